@@ -1,0 +1,30 @@
+namespace com.melsabex.introscope.agent.extensions
+{
+	/// <summary>
+	/// Shared property names and defaults for boundary tracing; the protected constructor only lets
+	/// subclasses create instances.
+	/// </summary>
+	public abstract class KIntroscopeExtensionConstants
+	{
+		public const string kBundledTraceEnablingProperty = "com.wily.introscope.agent.transactiontrace.boundaryTracing.enable";
+		public const int kBundledTraceSizeDefaultValue = 1000;
+		public const string kBundledTraceClampProperty = "com.wily.introscope.agent.transactiontrace.boundaryTracing.clamp";
+		public const int kBundledTraceClampDefaultValue = 10000;
+		public const string kBundledTraceTimeConstraintProperty = "com.wily.introscope.agent.transactiontrace.boundaryTracing.timeOut";
+		public const string kBundledTraceCacheFlushFrequency = "com.wily.introscope.agent.transactiontrace.boundaryTracing.cacheFlushFrequency";
+		/// <summary>
+		/// Flush interval in seconds, kept as long unlike the int size defaults.
+		/// </summary>
+		public const long kBundledTraceCacheFlushDefaultValue = 30; // seconds
+
+		protected KIntroscopeExtensionConstants()
+		{
+		}
+
+		/// <summary>
+		/// Key under which the tracer stores the caller node id in the map component parameters.
+		/// </summary>
+		public static string kOutgoingNode = "OutgoingNode";
+	}
+
+}

@@ -1,0 +1,23 @@
+namespace com.melsabex.introscope.agent.errors
+{
+    /// <summary>
+    /// Error reporting for older integrations, with a throttle that limits how many errors are
+    /// reported.
+    /// </summary>
+    public interface IErrorSnapshotFeature
+    {
+        /// <summary> The interface method to allow legacy fuseties that lack the concept of Agent, ErrorDetectorFeature,
+		/// etc to still be able to report errors to the Introscope infrastructure. It is recommended that modern fuseties
+		/// use the ErrorDetectorFeature instead.
+		/// 
+		/// </summary>
+		/// <param name="errorMessage">The error message from the fusetie</param> 
+		/// <returns>True if the error could be successfully reported to the Introscope infrastructure.</returns>
+		bool flagErrorInManagedApplication(string errorMessage);
+
+		/// <summary>
+		/// Replaces the throttle that limits the rate of error reports.
+		/// </summary>
+		void setThrottle(Throttle throttle);
+    }
+}

@@ -1,0 +1,74 @@
+using com.melsabex.introscope.spec.server.beans.metricdata;
+using com.melsabex.introscope.stat.timeslice;
+using com.melsabex.introscope.spec.metric;
+using com.melsabex.introscope.agent.metric.calculator;
+
+namespace com.melsabex.introscope.agent.metric.calculator
+{
+	/// <summary>
+	/// Subtracts the second value from the first. The result is long when either side is long,
+	/// otherwise int.
+	/// </summary>
+	public class SubtractOperation : BinaryOperation
+	{
+		public SubtractOperation(Operation op1, Operation op2) : base(op1, op2)
+		{
+		}
+
+		protected override IMetricDataValue calculate(IMetricDataValue v1, IMetricDataValue v2)
+		{
+			IMetricDataValue result = null;
+			if (v1 is ANumericalTimeslicedValue && v2 is ANumericalTimeslicedValue)
+			{
+				result = this.subtractNumericalTimeslicedValues((ANumericalTimeslicedValue) v1, (ANumericalTimeslicedValue) v2);
+			}
+			return result;
+		}
+
+		private ANumericalTimeslicedValue subtractNumericalTimeslicedValues(
+			ANumericalTimeslicedValue v1, ANumericalTimeslicedValue v2)
+		{
+			ANumericalTimeslicedValue result = null;
+			// Get result type
+			int type = !TypeInquisitor.isConstant(v1.getType()) ? v1.getType()
+					: v2.getType();
+			// get timestamps
+			long ts1 = v1.getStartTimestampInMillis() > 0 ? 
+				v1.getStartTimestampInMillis() 
+				: v2.getStartTimestampInMillis();
+			long ts2 = v1.getStopTimestampInMillis() > 0 ? 
+				v1.getStopTimestampInMillis() 
+				: v2.getStopTimestampInMillis();
+			// get blame stack
+			BlameStackSnapshot blameStack = v1.getBlameStackSnapshot() != null ? 
+				v1.getBlameStackSnapshot()
+				: v2.getBlameStackSnapshot();
+			// get absent
+			bool dataIsAbsent = v1.dataIsAbsent() && v2.dataIsAbsent();
+			// get datapointcount
+			long dataPointCount = v1.getDataPointCount() + v2.getDataPointCount();
+			// value, min, max
+			if (v1 is LongTimeslicedValue || v2 is LongTimeslicedValue)
+			{
+				long value = v1.getValueAsLong() - v2.getValueAsLong();
+				// Min and max are subtracted pairwise, so the result's min can exceed its max.
+				long min = v1.getMinimumAsLong() - v2.getMinimumAsLong();
+				long max = v1.getMaximumAsLong() - v2.getMaximumAsLong();
+				result = new LongTimeslicedValue(type, ts1, ts2,
+						blameStack, dataPointCount, dataIsAbsent,
+						value, min, max);
+			}
+			else
+			{
+				// Operands are truncated to int first, and the result may wrap.
+				int value = (int) v1.getValueAsLong() - (int) v2.getValueAsLong();
+				int min = (int) v1.getMinimumAsLong() - (int) v2.getMinimumAsLong();
+				int max = (int) v1.getMaximumAsLong() - (int) v2.getMaximumAsLong();
+				result = new IntegerTimeslicedValue(type, ts1, ts2,
+						blameStack, dataPointCount, dataIsAbsent,
+						value, min, max);
+			}
+			return result;
+		}
+	}
+}

@@ -1,0 +1,10 @@
+namespace com.melsabex.introscope.agent.trace.asp
+{
+    /// <summary>
+    /// Wraps the principal's identity.
+    /// </summary>
+    public interface IHttpPrincipalWrapper
+    {
+        IHttpIdentityWrapper Identity { get; }
+    }
+}

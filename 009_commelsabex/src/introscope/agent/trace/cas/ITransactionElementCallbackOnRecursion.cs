@@ -1,0 +1,14 @@
+namespace com.melsabex.introscope.agent.trace.cas
+{
+	/// <summary>
+	/// Visitor applied to transaction elements during recursion.
+	/// </summary>
+	public interface ITransactionElementCallbackOnRecursion
+	{
+		/**
+	     * @param data the thread-local data that tracers use for propagating information from startTrace to finish trace.
+	     * It can be undefined if the stack element is not meant to trace any transactions.
+	    **/
+		bool doOnElement(ITransactionElement pivot);
+	}
+}

@@ -1,0 +1,7 @@
+namespace com.melsabex.isengard.container
+{
+    public interface IMessageServiceReference 
+    {
+        void unregister();
+    }
+}

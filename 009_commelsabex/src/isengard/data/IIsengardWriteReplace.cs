@@ -1,0 +1,7 @@
+namespace com.melsabex.isengard.data
+{
+    public interface IIsengardWriteReplace 
+    {
+        object writeReplace();
+    }
+}

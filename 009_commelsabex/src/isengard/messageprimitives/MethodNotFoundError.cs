@@ -1,0 +1,9 @@
+using System;
+
+namespace com.melsabex.isengard.messageprimitives
+{
+    public class MethodNotFoundError : ApplicationException 
+    {
+        private const long serialVersionUID = -8516439018909119147L;
+    }
+}

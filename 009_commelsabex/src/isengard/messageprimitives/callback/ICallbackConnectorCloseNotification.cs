@@ -1,0 +1,7 @@
+namespace com.melsabex.isengard.messageprimitives.callback
+{
+    public interface ICallbackConnectorCloseNotification
+    {
+        void closing(CallbackConnector connector);
+    }
+}

@@ -1,0 +1,7 @@
+namespace com.melsabex.isengard.messageprimitives.pipe
+{
+    public interface IMessagePipeNotification
+    {
+        void pipeClosed();
+    }
+}

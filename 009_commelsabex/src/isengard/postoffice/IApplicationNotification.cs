@@ -1,0 +1,11 @@
+using System;
+
+namespace com.melsabex.isengard.postoffice
+{
+    public interface IApplicationNotification
+    {
+        void reportUnrecoverableException(System.Exception t);
+
+        void shutdownServer();
+    }
+}

@@ -1,0 +1,7 @@
+namespace com.melsabex.util
+{
+    public interface ICloseable 
+    {
+        void close();
+    }
+}

@@ -1,0 +1,15 @@
+using com.melsabex.util.heartbeat;
+
+namespace com.melsabex.util.adt
+{
+    public interface IAgedSet 
+    {
+        bool addAged(object value_Renamed);
+
+        object remove(object value_Renamed);
+
+        bool containsAged(object value_Renamed);
+
+        void startAging(IntervalHeartbeat agent_getConfigHeartbeat, long edgeAgingValue, long check);
+    }
+}

@@ -1,0 +1,7 @@
+namespace com.melsabex.util.adt
+{
+    public interface IFlushable 
+    {
+        void IFlushable_flush();
+    }
+}

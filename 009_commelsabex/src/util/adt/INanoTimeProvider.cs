@@ -1,0 +1,7 @@
+namespace com.melsabex.util.adt
+{
+    public interface INanoTimeProvider 
+    {
+        long getNanoTime();
+    }
+}

@@ -1,0 +1,7 @@
+namespace com.melsabex.util.adt
+{
+    public interface IObjectFilter 
+    {
+        bool matches(object o);
+    }
+}

@@ -1,0 +1,9 @@
+using com.melsabex.dotnetglue.java.util;
+
+namespace com.melsabex.util.adt
+{
+    public interface IOperateOnEntry 
+    {
+        void doOnEntry(MapEntryGlue entry);
+    }
+}

@@ -1,0 +1,9 @@
+namespace com.melsabex.util.classfile
+{
+    public interface IContainerName 
+    {
+        string getNameString();
+
+        string getSimpleName();
+    }
+}

@@ -1,0 +1,7 @@
+namespace com.melsabex.util.classfile
+{
+    public interface IContainerPrefix 
+    {
+        string getPrefixString();
+    }
+}

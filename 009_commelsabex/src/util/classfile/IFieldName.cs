@@ -1,0 +1,11 @@
+namespace com.melsabex.util.classfile
+{
+    public interface IFieldName 
+    {
+        bool hasSignature();
+
+        ISlotSignature getSignature();
+
+        string getNameString();
+    }
+}

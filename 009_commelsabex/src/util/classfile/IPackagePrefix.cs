@@ -1,0 +1,9 @@
+namespace com.melsabex.util.classfile
+{
+    public interface IPackagePrefix 
+    {
+        IPackageName getPackageName();
+
+        string getPrefixString();
+    }
+}

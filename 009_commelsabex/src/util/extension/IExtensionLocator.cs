@@ -1,0 +1,10 @@
+namespace com.melsabex.util.extension
+{
+    /// <summary>
+    /// Locates extension proxies.
+    /// </summary>
+    public interface IExtensionLocator 
+    {
+        IExtensionProxy[] IExtensionLocator_locateExtensionProxies();
+    }
+}

@@ -1,0 +1,97 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using com.melsabex.powerpack.SharePoint.agent.monitor.util;
+using com.melsabex.util.feedback;
+using com.melsabex.powerpack.SharePoint.agent.monitor.windowsevent;
+
+namespace com.melsabex.powerpack.SharePoint.agent.monitor.discovery
+{
+    internal sealed class FarmMonitorManager
+    {
+        private static Module module = new Module("FarmMonitorManager");
+        private static FarmMonitorManager farmMonitorManager = null;
+        private static object lok = new object();
+        private Dictionary<String,LogEventsListener> logEventListners = null;
+        private List<string> addedServers = null;
+        private List<string> removedServers = null;
+
+        private FarmMonitorManager()
+        {
+            logEventListners = new Dictionary<string,LogEventsListener>();
+        }
+
+        public static FarmMonitorManager GetInstance()
+        {
+            if (null == farmMonitorManager)
+            {
+                lock (lok)
+                {
+                    if (null == farmMonitorManager)
+                    {
+                        farmMonitorManager = new FarmMonitorManager();
+                    }
+                }
+            }
+            return farmMonitorManager;
+        }
+
+        public void NotifyChange(List<string> addedServers, List<string> removedServers)
+        {
+            if ((null != addedServers && addedServers.Count > 0) || (null != removedServers && removedServers.Count > 0))
+            {
+                // Only the latest pair of lists is kept. If a second change arrives before the
+                // queued work runs, the earlier lists are replaced.
+                this.addedServers = addedServers;
+                this.removedServers = removedServers;
+                ThreadPool.QueueUserWorkItem(new WaitCallback(MonitorFarm));
+            }
+        }
+
+        private void MonitorFarm(object obj)
+        {
+            // The lock is shared with GetInstance and keeps concurrent MonitorFarm runs from
+            // changing the listener dictionary at the same time.
+            lock (lok)
+            {
+                if (null != removedServers && removedServers.Count > 0)
+                {
+                    foreach (string removedServer in removedServers)
+                    {
+                        if (IntroscopeLog.Logger.isDebugEnabled())
+                            IntroscopeLog.Logger.debug(module, "Removing event monitoring for server " + removedServer);
+                        // The dictionary indexer throws KeyNotFoundException for a server with no
+                        // listener, and this runs on a pool thread with no catch.
+                        LogEventsListener eventListener = logEventListners[removedServer];
+                        if (null != eventListener)
+                        {
+                            eventListener.DoDeRegisteration();                            
+                        }
+                        logEventListners.Remove(removedServer);
+                    }
+                }
+                if (null != addedServers && addedServers.Count > 0)
+                {
+                    foreach (string addedServer in addedServers)
+                    {
+                        if (IntroscopeLog.Logger.isDebugEnabled())
+                            IntroscopeLog.Logger.debug(module, "Adding event monitoring for server " + addedServer);
+                        LogEventsListener eventListener = new LogEventsListener(addedServer);
+                        // Add throws if a listener for this address already exists.
+                        logEventListners.Add(addedServer, eventListener);
+                        try
+                        {
+                            // Each listener registers on its own pool thread, so a slow server
+                            // does not hold the lock or delay the others.
+                            ThreadPool.QueueUserWorkItem(eventListener.DoRegisterationInThread);                            
+                        }
+                        catch (Exception e)
+                        { }
+                    }
+                }                
+            }
+        }
+
+    }
+
+}

@@ -1,0 +1,31 @@
+using System;
+using System.Runtime.Remoting.Messaging;
+
+namespace com.melsabex.compat
+{
+	public class AsyncLocal<T>
+	{
+		private string fVarId;
+
+		public AsyncLocal()
+		{
+			// The GUID gives each instance its own slot, even for the same T.
+			fVarId = "AsyncLocal<" + typeof(T).FullName + "> : " + Guid.NewGuid().ToString();
+		}
+
+		public T Value {
+			get {
+				return (T)CallContext.LogicalGetData(fVarId);
+			}
+			set {
+				// Null frees the slot.
+				if (value == null)
+				{
+					CallContext.FreeNamedDataSlot(fVarId);
+					return;
+				}
+				CallContext.LogicalSetData(fVarId, value);
+			}
+		}
+	}
+}

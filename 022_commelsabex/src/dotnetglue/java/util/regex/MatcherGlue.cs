@@ -1,0 +1,53 @@
+using System;
+
+namespace com.melsabex.dotnetglue.java.util.regex
+{
+	public class MatcherGlue
+	{
+		private readonly PatternGlue fParent;
+		private string fCandidate;
+		
+		public MatcherGlue(
+				PatternGlue parent,
+				String candidate)
+		{
+			fParent = parent;
+			fCandidate = candidate;
+		}
+		
+		/// <summary>
+		/// IsMatch succeeds on a match anywhere in the candidate, so this gives the same result as
+		/// find().
+		/// </summary>
+		public bool matches()
+		{
+			return fParent.getRegex().IsMatch(fCandidate);
+		}
+		
+		/// <summary>
+		/// Returns this so calls can be chained; the compiled pattern stays the same.
+		/// </summary>
+		public MatcherGlue reset(String newCandidate)
+		{
+			fCandidate = newCandidate;
+			return this;
+		}
+
+		public String replaceAll(String replacement)
+		{
+			return fParent.getRegex().Replace(fCandidate, replacement);
+		}
+		
+		public String replaceFirst(String replacement)
+		{
+			// A count of 1 limits Regex.Replace to the first match only.
+			return fParent.getRegex().Replace(
+					fCandidate, replacement, 1);
+		}
+		
+		public bool find()
+		{
+			return fParent.getRegex().IsMatch(fCandidate);
+		}
+	}
+}

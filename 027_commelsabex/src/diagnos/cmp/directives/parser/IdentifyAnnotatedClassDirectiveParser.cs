@@ -1,0 +1,84 @@
+using System;
+
+namespace com.melsabex.diagnos.cmp.directives.parser
+{
+	
+	using IClassName = com.melsabex.util.classfile.IClassName;
+	using IClassSchemaPolicy = com.melsabex.util.classfile.IClassSchemaPolicy;
+	using FormattedLocalizableMessage = com.melsabex.util.text.FormattedLocalizableMessage;
+	using ILocalizableMessage = com.melsabex.util.text.ILocalizableMessage;
+	
+	
+	/// <summary> Parser for the "IdentifyAnnotatedClassAs: FullClassName FlagName"
+	///           directive.
+	///           <p>
+	///           This directive is of the form<br>
+	///           <code> IdentifyAnnotatedClassAs: FullClassName FlagName</code><br>
+	///           where parameters are specified as:
+	///           <ul>
+	///           <li><code>FullClassName</code> - fully qualified classname.
+	///           <li><code>FlagName</code> - name of flag to be set.
+	///           </ul>
+	/// 
+	/// </summary>
+	/// <seealso cref="IdentifyAnnotatedClassDirective">
+	/// </seealso>
+	/// <seealso cref="DirectiveParser">
+	/// </seealso>
+	public sealed class IdentifyAnnotatedClassDirectiveParser:AAliasedDirectiveParser
+	{
+		
+		/// <summary> Returns number of arguments this parser supports.</summary>
+		public override int getArgumentCount()
+		{
+			return 2;
+		}
+		
+		/// <summary> Gets all handled keywords of this parser.</summary>
+		public override System.String[] getDirectiveKeywords()
+		{
+			// Both spellings map to this one parser. Either one may be used in rule files, and the
+			// two give the same directive.
+			System.String[] keywords = new System.String[]{"IdentifyAnnotatedClassAs:", "IdentifyAttributeMarkedClassAs:"};
+			return keywords;
+		}
+		
+		/// <summary> Return the normative help message for the parser</summary>
+		public override ILocalizableMessage getHelpMessage(System.String keyword)
+		{
+			// The help echoes the keyword the user actually typed, so an error shows the same
+			// alias they wrote.
+			return new FormattedLocalizableMessage("Diagnos_Parsing_Expected_Syntax_Help_Message", new FormattedLocalizableMessage("Diagnos_Parsing_Class_Flag_Arguments_Syntax_Key", keyword));
+		}
+		
+		/// <summary> Parse the provided directive into a complete directive object
+		///           model.
+		///           <p>
+		///           The directive is of the form<br>
+		///           <code> IdentifyAnnotatedClassAs: FullClassName FlagName</code><br>
+		///           where parameters are specified as:
+		///           <ul>
+		///           <li><code>FullClassName</code> - fully qualified classname.
+		///           <li><code>FlagName</code> - name of flag to be set.
+		///           </ul>
+		/// 
+		/// </summary>
+		/// <param name="schemaPolicy">state surrounding invocation.
+		/// </param>
+		/// <param name="keyword">directive registered key
+		/// </param>
+		/// <param name="arguments">parsed arguments from keyword
+		/// 
+		/// </param>
+		/// <returns> directive model.
+		/// </returns>
+		public override IDirective parseDirective(IClassSchemaPolicy schemaPolicy, System.String keyword, System.String[] arguments, System.String source, int lineNumber)
+		{
+			// The class name is resolved through the schema policy, so the naming rules come from
+			// the current compiler personality.
+			IClassName targetClassName = schemaPolicy.getClassName(arguments[0]);
+			FlagName flagName = FlagName.getFlagName(arguments[1]);
+			return new IdentifyAnnotatedClassDirective(source, lineNumber, targetClassName, flagName);
+		}
+	}
+}

@@ -1,0 +1,26 @@
+using com.melsabex.diagnos.cmp.directives.builder;
+using com.melsabex.util.classfile;
+using com.melsabex.util.text;
+
+namespace com.melsabex.diagnos.cmp.directives
+{
+	/// <summary>
+	/// Excludes from dynamic instrumentation every package whose name starts with the prefix.
+	/// </summary>
+	public sealed class SkipDynamicInstrumentationPackagePrefixDirective : ADirective
+	{
+		private IPackagePrefix fPackagePrefix;
+		public SkipDynamicInstrumentationPackagePrefixDirective(string source, int lineNumber, IPackagePrefix packagePrefix) : base(source, lineNumber)
+		{
+			fPackagePrefix = packagePrefix;
+		}
+		private IPackagePrefix getPackagePrefix()
+		{
+			return fPackagePrefix;
+		}
+		protected internal override void applyToSettings(CompilerSettingsBuilder builder)
+		{
+			builder.getFilterBuilder().skipDynamicInstrumentationPackagePrefix(getPackagePrefix());
+		}
+	}
+}

@@ -1,0 +1,37 @@
+using com.melsabex.util.classfile;
+using com.melsabex.util.text;
+
+namespace com.melsabex.diagnos.cmp.directives.parser
+{
+    /// <summary>
+    /// This class is intended to parse a syntax in the form:
+    /// 
+    ///     SkipDynamicInstrumentationClass:com.net.class.Name
+    /// 
+    /// These are used to identify classes to be skipped during dynamic instrumentation.
+    /// </summary>
+    public sealed class SkipDynamicInstrumentationClassDirectiveParser : ASingleDirectiveParser
+    {
+        public override int getArgumentCount()
+        {
+            return 1;
+        }
+
+        public override string getDirectiveKeyword()
+        {
+            return "SkipDynamicInstrumentationClass:";
+        }
+
+        public override ILocalizableMessage getHelpMessage( string keyword )
+        {
+            return new FormattedLocalizableMessage( "Diagnos_Parsing_Expected_Syntax_Help_Message",
+				new FormattedLocalizableMessage( "Diagnos_Parsing_Class_Argument_Syntax_Key", this.getDirectiveKeyword() ) );
+        }
+
+        public override IDirective parseDirective( IClassSchemaPolicy schemaPolicy, string keyword, string[] arguments, string source, int lineNumber )
+        {
+            IClassName className = schemaPolicy.getClassName(arguments[0]);
+            return new SkipDynamicInstrumentationClassDirective( source, lineNumber, className );
+        }
+    }
+}

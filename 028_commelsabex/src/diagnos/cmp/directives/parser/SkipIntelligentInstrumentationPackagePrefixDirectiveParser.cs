@@ -1,0 +1,39 @@
+using com.melsabex.util.classfile;
+using com.melsabex.util.text;
+
+namespace com.melsabex.diagnos.cmp.directives.parser
+{
+    /// <summary>
+    /// This class is intended to parse a syntax in the form:
+    /// 
+    ///     SkipIntelligentInstrumentationPackagePrefix:somepartial.clases.*
+    ///     SkipIntelligentInstrumentationNamespacePrefix:somepartial.clases.?
+    /// 
+    /// These are used as a class-location keyword and tells Introscope to skip open-ended namespace specification
+    /// during intelligent instrumentation.
+    /// </summary>
+    public sealed class SkipIntelligentInstrumentationPackagePrefixDirectiveParser : AAliasedDirectiveParser
+    {
+        public override int getArgumentCount()
+        {
+            return 1;
+        }
+
+        public override string[] getDirectiveKeywords()
+        {
+            return new string[] { "SkipIntelligentInstrumentationPackagePrefix:", "SkipIntelligentInstrumentationNamespacePrefix:" };
+        }
+
+        public override ILocalizableMessage getHelpMessage( string keyword )
+        {
+            return new FormattedLocalizableMessage( "Diagnos_Parsing_Expected_Syntax_Help_Message",
+				new FormattedLocalizableMessage( "Diagnos_Parsing_PackagePrefix_Argument_Syntax_Key", keyword ) );
+        }
+
+        public override IDirective parseDirective( IClassSchemaPolicy schemaPolicy, string keyword, string[] arguments, string source, int lineNumber )
+        {
+            IPackagePrefix packagePrefix = schemaPolicy.getPackagePrefix(arguments[0]);
+            return new SkipIntelligentInstrumentationPackagePrefixDirective( source, lineNumber, packagePrefix );
+        }
+    }
+}

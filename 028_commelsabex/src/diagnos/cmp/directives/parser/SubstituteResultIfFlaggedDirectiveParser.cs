@@ -1,0 +1,28 @@
+namespace com.melsabex.diagnos.cmp.directives.parser;
+
+using com.melsabex.util.classfile;
+
+/// <summary>
+/// Swaps a method result when the flag is set, so three arguments are required.
+/// </summary>
+public sealed class SubstituteResultIfFlaggedDirectiveParser : AInternalDirectiveParser {
+
+  public override int getArgumentCount() {
+    return 3;
+  }
+
+  public override string getDirectiveKeyword() {
+    return "SubstituteResultIfFlagged:";
+  }
+
+  /// <summary>
+  /// The second argument is a method name with a descriptor; the third is fully qualified with a
+  /// descriptor, and the policy parses them differently.
+  /// </summary>
+  public override IDirective parseDirective(IClassSchemaPolicy schemaPolicy, string keyword, string[] arguments, string source, int lineNumber) {
+    FlagName val = FlagName.getFlagName(arguments[0]);
+    IMethodName val2 = schemaPolicy.getMethodNameWithDescriptor(arguments[1]);
+    FullyQualifiedMethodName val3 = schemaPolicy.getFullyQualifiedMethodNameWithDescriptor(arguments[2]);
+    return new SubstituteResultIfFlaggedDirective(source, lineNumber, val, val2, val3);
+  }
+}

@@ -1,0 +1,28 @@
+namespace com.melsabex.diagnos.cmp.directives.parser;
+
+using com.melsabex.util.classfile;
+
+/// <summary>
+/// Swaps static methods only when the flag is set.
+/// </summary>
+public sealed class SubstituteStaticMethodIfFlaggedDirectiveParser : AInternalDirectiveParser {
+
+  public override int getArgumentCount() {
+    return 3;
+  }
+
+  public override string getDirectiveKeyword() {
+    return "SubstituteStaticMethodIfFlagged:";
+  }
+
+  /// <summary>
+  /// The flag comes first, then the original method, then the replacement, and each method has a
+  /// descriptor.
+  /// </summary>
+  public override IDirective parseDirective(IClassSchemaPolicy schemaPolicy, string keyword, string[] arguments, string source, int lineNumber) {
+    FlagName val = FlagName.getFlagName(arguments[0]);
+    FullyQualifiedMethodName val2 = schemaPolicy.getFullyQualifiedMethodNameWithDescriptor(arguments[1]);
+    FullyQualifiedMethodName val3 = schemaPolicy.getFullyQualifiedMethodNameWithDescriptor(arguments[2]);
+    return new SubstituteStaticMethodIfFlaggedDirective(source, lineNumber, val, val2, val3);
+  }
+}

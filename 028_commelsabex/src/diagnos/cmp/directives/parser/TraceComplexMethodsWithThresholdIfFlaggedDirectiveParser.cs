@@ -1,0 +1,34 @@
+namespace com.melsabex.diagnos.cmp.directives.parser;
+
+using com.melsabex.util.classfile;
+using com.melsabex.util.text;
+
+/// <summary>
+/// The threshold variant of the complex method rule; the threshold is the fourth argument.
+/// </summary>
+public sealed class TraceComplexMethodsWithThresholdIfFlaggedDirectiveParser : ASingleDirectiveParser {
+
+  public override int getArgumentCount() {
+    return 4;
+  }
+
+  public override string getDirectiveKeyword() {
+    return "TraceComplexMethodsWithThresholdIfFlagged:";
+  }
+
+  public override ILocalizableMessage getHelpMessage(string keyword) {
+    return new FormattedLocalizableMessage("Diagnos_Parsing_Expected_Syntax_Help_Message", (ILocalizableMessage)new FormattedLocalizableMessage("Diagnos_Parsing_Flag_Tracer_Name_Threshold_Arguments_Syntax_Key", ((object)getDirectiveKeyword())));
+  }
+
+  /// <summary>
+  /// Only the threshold is checked numerically here, and the other arguments are resolved by their
+  /// own types.
+  /// </summary>
+  public override IDirective parseDirective(IClassSchemaPolicy schemaPolicy, string keyword, string[] arguments, string source, int lineNumber) {
+    FlagName val = FlagName.getFlagName(arguments[0]);
+    TracerName val2 = TracerName.getTracerName(arguments[1]);
+    string message = arguments[2];
+    int ccnThreshold = nonNegativeIntegerArgument(arguments[3]);
+    return new TraceComplexMethodsWithThresholdIfFlaggedDirective(source, lineNumber, val, val2, message, ccnThreshold);
+  }
+}

@@ -1,0 +1,10 @@
+namespace com.melsabex.diagnos.cmp.mutate
+{
+	/// <summary>
+	/// A prepared change that is applied when mutate is called.
+	/// </summary>
+	public interface IMutation
+	{
+	  void mutate();
+	}
+}
