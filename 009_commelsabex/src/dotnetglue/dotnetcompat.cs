@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.Loader;
 using System.Reflection;
 namespace com.melsabex.dotnetglue {
 	/// <summary>
@@ -47,11 +46,11 @@ namespace com.melsabex.dotnetglue {
 		/// Hooks the default load context once, the first time this class is touched.
 		/// </summary>
 		static LoaderCompat() {
-			AssemblyLoadContext.Default.Resolving += ResolveAssemblyHandler;
-			AssemblyLoadContext.Default.Unloading += UnloadAssemblyHandler;
+			AppDomain.CurrentDomain.AssemblyResolve += (sender, args) => ResolveAssemblyHandler(null, new AssemblyName(args.Name));
+			AppDomain.CurrentDomain.ProcessExit += (sender, args) => UnloadAssemblyHandler(null);
 		}
 		
-		static Assembly ResolveAssemblyHandler(AssemblyLoadContext context,AssemblyName assemblyName) {
+		static Assembly ResolveAssemblyHandler(object context,AssemblyName assemblyName) {
 			// With no subscriber the call throws and is caught, so resolution falls through as
 			// unresolved; a subscriber's exception is likewise swallowed. The requesting assembly
 			// is never known here and is passed as null.
@@ -66,7 +65,7 @@ namespace com.melsabex.dotnetglue {
 		/// Runs shutdown subscribers when the default load context unloads, typically at process
 		/// exit.
 		/// </summary>
-		static void  UnloadAssemblyHandler(AssemblyLoadContext context) {
+		static void  UnloadAssemblyHandler(object context) {
 			if (OnShutdown != null) {
 				OnShutdown();
 			}

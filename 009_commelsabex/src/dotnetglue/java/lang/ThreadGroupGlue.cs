@@ -15,6 +15,7 @@ namespace com.melsabex.dotnetglue.java.lang
         static ThreadGroupGlue sDummyEverythingGroup = new ThreadGroupGlue();
 
         int fThreadListHighWaterMark;
+        ArrayList fThreadList;
         String fName;
 
         public ThreadGroupGlue()

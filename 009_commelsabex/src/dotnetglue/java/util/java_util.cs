@@ -173,6 +173,7 @@ namespace com.melsabex.dotnetglue.java.util
 	
 	public partial class TimerGlue
 	{
+		private System.Collections.Hashtable timers;
 		private System.Object keepAlive;
 		private System.Threading.Thread keepAliveThread;
 		

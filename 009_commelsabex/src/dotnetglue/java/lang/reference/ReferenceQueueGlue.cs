@@ -6,6 +6,7 @@ namespace com.melsabex.dotnetglue.java.lang.reference
 {
     public partial class ReferenceQueueGlue
     {
+        ArrayList fRegisteredReferencesList;
         Queue fClearedReferencesQueue;
         object fLock;
 
