@@ -15,6 +15,7 @@ using com.melsabex.util.classfile;
 using com.melsabex.util.classfile.dotnet;
 using com.melsabex.util.exception;
 using com.melsabex.wilyassert;
+using AssemblyName = System.Reflection.AssemblyName;
 
 namespace com.melsabex.introscope.autoprobe.dotnet {
 	[Guid("00D2552C-496E-4990-B08E-19859C894BBF")]

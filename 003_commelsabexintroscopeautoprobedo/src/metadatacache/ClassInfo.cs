@@ -36,7 +36,7 @@ internal class ClassInfo  {
     }
 
     public ClassInfo(ClassCache owner, uint classToken, String assemblyNameString)
-    : this(owner, classToken, assemblyNameString, AssemblyName.getAssemblyName(assemblyNameString)) {
+    : this(owner, classToken, assemblyNameString, (AssemblyName) AssemblyName.getAssemblyName(assemblyNameString)) {
     }
 
     /// <summary>

@@ -31,7 +31,7 @@ namespace com.melsabex.introscope.autoprobe.dotnet.metadatacache {
             // The assembly name is fetched once here and never refreshed, so invalidateModule
             // leaves it and the parsed name unchanged.
             fAssemblyNameString = getManipulator ().getAssemblyName (fModuleID);
-            fAssemblyName = AssemblyName.getAssemblyName (fAssemblyNameString);
+            fAssemblyName = (AssemblyName) AssemblyName.getAssemblyName (fAssemblyNameString);
             fClassCache = new ClassCache (this);
             fMethodCache = new MethodCache (this);
             fTableCache = new TableCache (this);

@@ -1,6 +1,6 @@
 namespace com.melsabex.util
 {
-    using SupportClass = com.melsabex.dotnetglue.java.SupportClass;
+    using SupportClass = com.melsabex.dotnetglue.java.io.SupportClass;
 
     // Used for building hashCode methods.
     public sealed class HashCodeUtils
@@ -110,7 +110,7 @@ namespace com.melsabex.util
         {
             // Throws on a null appendee. Treats the current hash as a string prefix, so appending
             // "ab" multiplies the current hash by 31^2 = 961 before adding the appendee's hash.
-            return WilyMath.overflowExp(STRING_HASHCODE_PRIME, appendee.Length) * currentHash
+            return MelsabexMath.overflowExp(STRING_HASHCODE_PRIME, appendee.Length) * currentHash
                    + appendee.GetHashCode();
         }
         /// <summary>
@@ -120,7 +120,7 @@ namespace com.melsabex.util
         public static int appendHashCode(int currentHash, int appendeeHashCode, int appendeeLength)
         {
             return
-                WilyMath.overflowExp(STRING_HASHCODE_PRIME,
+                MelsabexMath.overflowExp(STRING_HASHCODE_PRIME,
                                      appendeeLength) * currentHash + (appendeeHashCode);
         }
     }

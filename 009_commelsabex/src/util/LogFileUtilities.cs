@@ -10,8 +10,8 @@ namespace com.melsabex.util
     using System.IO;
     using PrintWriter = System.IO.TextWriter;
     using IOException = System.IO.IOException;
-    using SupportClass = com.melsabex.dotnetglue.java.SupportClass;
-    using Collections = com.melsabex.dotnetglue.java.util.Collections;
+    using SupportClass = com.melsabex.dotnetglue.java.io.SupportClass;
+    using Collections = com.melsabex.dotnetglue.java.util.CollectionsGlue;
 
     /// <summary> Utilities removing non-letter/digit characters from a file name so that log files only
     /// contain alphabet characters, which can be used in a file name.
@@ -165,7 +165,7 @@ namespace com.melsabex.util
                             // above bounds this only in append mode.
                             sbyte[] src = new sbyte[(int)oldFile.length()];
                             
-                            com.melsabex.dotnetglue.java.SupportClass.ReadInput(srcStream, src, 0, src.Length);
+                            com.melsabex.dotnetglue.java.io.SupportClass.ReadInput(srcStream, src, 0, src.Length);
                             SupportClass.WriteOutput(destStream, src);
                             
                             srcStream.Close();

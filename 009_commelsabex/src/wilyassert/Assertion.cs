@@ -57,6 +57,12 @@ namespace com.melsabex.wilyassert
 			melsabexAssert(false);
 		}
 
+		/// <summary>The older form of <see cref="melsabexFail(string)"/>: a point that should never be reached, with a message.</summary>
+		public static void melsabexAssert(string message)
+		{
+			melsabexAssert(false, message);
+		}
+
 		/// <summary>As <see cref="melsabexFail()"/>, with a message.</summary>
 		public static void melsabexFail(string message)
 		{

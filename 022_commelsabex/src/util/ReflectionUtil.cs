@@ -231,6 +231,54 @@ namespace com.melsabex.util
             return implementsType;
         }
 
+        private static readonly Dictionary<Type, long> sEstimatedSizes = new Dictionary<Type, long>();
+
+        /// <summary>
+        /// An estimate of the memory one value of the type takes: for a class the object header
+        /// and its instance fields (its base classes' too), a reference field counting one
+        /// pointer; for a struct or primitive its fields or its own size.
+        /// </summary>
+        public static long EstSizeOf(Type type)
+        {
+            lock (sEstimatedSizes)
+            {
+                long size;
+                if (sEstimatedSizes.TryGetValue(type, out size))
+                {
+                    return size;
+                }
+                size = type.IsValueType ? estValueSizeOf(type) : 2 * IntPtr.Size + estFieldsSizeOf(type);
+                sEstimatedSizes[type] = size;
+                return size;
+            }
+        }
+
+        private static long estValueSizeOf(Type type)
+        {
+            if (type.IsEnum)
+            {
+                type = Enum.GetUnderlyingType(type);
+            }
+            if (type.IsPrimitive)
+            {
+                return type == typeof(IntPtr) || type == typeof(UIntPtr) ? IntPtr.Size : System.Runtime.InteropServices.Marshal.SizeOf(type == typeof(bool) ? typeof(byte) : type == typeof(char) ? typeof(short) : type);
+            }
+            return estFieldsSizeOf(type);
+        }
+
+        private static long estFieldsSizeOf(Type type)
+        {
+            long size = 0;
+            for (Type current = type; current != null; current = current.BaseType)
+            {
+                foreach (FieldInfo field in current.GetFields(instanceBindingFlags | BindingFlags.DeclaredOnly))
+                {
+                    size += field.FieldType.IsValueType ? estValueSizeOf(field.FieldType) : IntPtr.Size;
+                }
+            }
+            return size;
+        }
+
         public static string SafeFullName(this Type t)
         {
             if (t.FullName != null)

@@ -21,7 +21,6 @@ using com.melsabex.introscope.agent.blame;
 using com.melsabex.util;
 using com.melsabex.introscope.spec.agent.bizdef;
 using agent.dotnet.Generated.com.wily.introscope.agent.trace;
-using Type = agent.dotnet.Generated.com.wily.dotnetglue.java.lang.Type;
 
 namespace com.melsabex.introscope.agent.MVC
 {

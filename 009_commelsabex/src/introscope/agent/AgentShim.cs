@@ -2,15 +2,12 @@ namespace com.melsabex.introscope.agent
 {
 	using System;
 	using AgentMetric = com.melsabex.introscope.spec.metric.AgentMetric;
-	using com.melsabex.introscope.agent.status;
 	using ExceptionProcessor = com.melsabex.introscope.agent.exception.ExceptionProcessor;
 	using IMethodTracer = com.melsabex.introscope.agent.trace.IMethodTracer;
 	using EmptyMethodTracer = com.melsabex.introscope.agent.trace.EmptyMethodTracer;
 	using IParameterizedMethodTracer = com.melsabex.introscope.agent.trace.IParameterizedMethodTracer;
-	using ITracedObjectManager = com.melsabex.introscope.agent.trace.ITracedObjectManager;
 	using IModeledClass = com.melsabex.util.classfile.IModeledClass;
 	using IModeledMethod = com.melsabex.util.classfile.IModeledMethod;
-	using SingletonFeedbackChannel = com.melsabex.util.feedback.SingletonFeedbackChannel;
 	using ClassLoaderGlue = com.melsabex.dotnetglue.java.lang.ClassLoaderGlue;
 	using ProtectionDomainGlue = com.melsabex.dotnetglue.java.security.ProtectionDomainGlue;
 	using SystemGlue = com.melsabex.dotnetglue.java.lang.SystemGlue;

@@ -1,5 +1,4 @@
 using System;
-using com.melsabex.dotnetglue.comp;
 using com.melsabex.dotnetglue.java.lang;
 using com.melsabex.dotnetglue.java.util;
 using com.melsabex.dotnetglue.java.io;
@@ -9,11 +8,8 @@ using com.melsabex.isengard.messageprimitives;
 using com.melsabex.isengard.postoffice;
 using com.melsabex.isengard.postofficehub;
 using com.melsabex.isengard.postofficehub.auth;
-using com.melsabex.isengard.postofficehub.auth.client;
-using com.melsabex.isengard.postofficehub.registry;
 using com.melsabex.isengard.util;
 using com.melsabex.isengard.util.tree;
-using com.melsabex.util.application;
 using com.melsabex.util.feedback;
 using com.melsabex.util.properties;
 using com.melsabex.util.thread;

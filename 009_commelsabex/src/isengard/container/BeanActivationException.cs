@@ -13,6 +13,7 @@ namespace com.melsabex.isengard.container {
 		public BeanActivationException(String errorMessage) : base(errorMessage) { }
 		public BeanActivationException(Exception t) : base(t) {}
 		public BeanActivationException(String message, Exception t) : base(message, t) {}
+		public BeanActivationException(com.melsabex.isengard.container.beans.IsengardBeanDescriptor descriptor, Exception t) : base("Bean activation failed: " + descriptor, t) {}
 
 	}
 }

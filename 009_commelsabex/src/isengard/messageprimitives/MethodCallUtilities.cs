@@ -5,6 +5,7 @@ namespace com.melsabex.isengard.messageprimitives
     using com.melsabex.dotnetglue.java.lang.reflect;
     using com.melsabex.util.exception;
     using System.Reflection;
+    using com.melsabex.isengard.messageprimitives.service;
 
     /// <summary> This utility is used to make actual method calls, both remote and local.
     /// </summary>

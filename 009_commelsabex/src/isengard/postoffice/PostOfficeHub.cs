@@ -1,9 +1,7 @@
 using System;
-using melsabex;
 using com.melsabex;
 using com.melsabex.isengard;
 using com.melsabex.isengard.registry;
-using com.melsabex.ADT;
 using com.melsabex.util;
 using com.melsabex.util.feedback;
 using com.melsabex.util.io;
@@ -423,7 +421,7 @@ namespace com.melsabex.isengard.postoffice {
 				getFeedbackChannel().debug(sModule, "No route for message " + message + " -> " + destination);
 				//create a new undelivierable message but since it has not been incremented then any router that receives this message will treat it as a message from the current device
 				if (!(message is com.melsabex.isengard.message.AControlMessage)) {
-					com.melsabex.isengard.message.MessageUndeliverableMessage undeliverable = new MessageUndeliverableMessage(message, destination, "Route Unavailable", null);
+					MessageUndeliverableMessage undeliverable = new MessageUndeliverableMessage(message, destination, "Route Unavailable", null);
 					routeMessage(undeliverable, message.getSourceAddress());
 				}
 			}

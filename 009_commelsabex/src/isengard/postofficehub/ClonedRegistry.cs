@@ -7,7 +7,6 @@ using com.melsabex.isengard.messageprimitives.service;
 using com.melsabex.isengard.util.tree;
 using com.melsabex.isengard.util.parameter;
 using com.melsabex.isengard.postofficehub.link;
-using com.melsabex.util.random;
 using com.melsabex.util.feedback;
 using com.melsabex.util.exception;
 using com.melsabex.dotnetglue.java.util;

@@ -23,7 +23,7 @@ namespace com.melsabex.util.adt
 			if (type == TYPE_OFF)
 				return new EmptyDictionary();
 			if (type == TYPE_WEAK)
-				return new MapGlueToIDictionaryWrapper(new WeakElementArrayHashMap());
+				return new MapGlueToIDictionaryWrapper(new com.melsabex.dotnetglue.java.util.WeakHashMapGlue());
 			if (type == TYPE_LIMIT)
 				return new CappedDictionary(sz);
 			return new Hashtable();

@@ -4,7 +4,6 @@ using System.Threading;
 using com.melsabex.dotnetglue.java.util;
 using com.melsabex.util.adt;
 using com.melsabex.dotnetglue.java.lang;
-using com.melsabex.util.agent;
 using com.melsabex.util.feedback;
 
 namespace com.melsabex.util.adt

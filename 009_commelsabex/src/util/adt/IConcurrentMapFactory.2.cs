@@ -4,7 +4,7 @@ using com.melsabex.util.heartbeat;
 
 namespace com.melsabex.util.adt
 {
-    public interface IConcurrentMapFactory
+    public partial interface IConcurrentMapFactory
     {
         MapGlue getConcurrentMap(string name);
 

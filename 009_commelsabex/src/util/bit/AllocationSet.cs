@@ -1,6 +1,5 @@
 using System;
 using Console = System.Console;
-using SupportClass = SupportClass;
 namespace com.melsabex.util.bit
 {
 	public sealed class AllocationSet

@@ -6,7 +6,7 @@ namespace com.melsabex.util.feedback
 	/// recieve configuration change callback from agent CFG, then call <code>this</code>'s <code>onChange</code>
 	/// method to reset the log4net logging config
 	/// </summary>
-	public class MelsabexLog4NetConfigureAndWatchHelper : com.melsabex.util.container.IConfigurationListener
+	public class MelsabexLog4NetConfigureAndWatchHelper : com.melsabex.util.IConfigurationListener
 	{
 
 		private com.melsabex.util.resource.IResource resource;

@@ -271,7 +271,7 @@ namespace com.melsabex.util.task
             switch (state)
             {
                 // not started
-                case kUninitializedState:
+                case ITask_Fields.kUninitializedState:
                 // paused
                 case kPausedState:
                 // running

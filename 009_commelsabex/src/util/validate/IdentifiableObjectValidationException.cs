@@ -1,6 +1,5 @@
 namespace com.melsabex.util.validate
 {
-	using ReadOnlyLocalizableMessage = com.melsabex.util.text.ReadOnlyLocalizableMessage;
 	/// <summary> ValidationException added to be able to identify invalid object name,
 	/// log it and report to user. It is general validation exception for the case
 	/// when other more concrete validation exception can not be specified.

@@ -3,7 +3,6 @@ using System;
 namespace com.melsabex.util.validate
 {
 	
-	using ReadOnlyLocalizableMessage = com.melsabex.util.text.ReadOnlyLocalizableMessage;
 	/// <summary> This class represents a ValidationException thrown for validation problems
 	/// connected with non existing contents.
 	/// 

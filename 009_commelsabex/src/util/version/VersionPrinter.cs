@@ -34,7 +34,7 @@ namespace com.melsabex.util.version
 		private VersionPrinter(ClassLoaderGlue loader, System.String extraResourceKey, System.String fullNameKey)
 		{
 			
-			fTimeFormat = DateFormat.getDateTimeInstance(DateFormat.SHORT, DateFormat.LONG);
+			fTimeFormat = DateFormat.getDateTimeInstance((int) DateFormat.FormatStyle.SHORT, (int) DateFormat.FormatStyle.LONG);
 			
 			fResources = makeResourceBundles(loader, getResources(extraResourceKey));
 			

@@ -3,7 +3,6 @@ using com.melsabex.util.persistence.perst;
 using com.melsabex.dotnetglue.java.io;
 using SupportClass=com.melsabex.dotnetglue.java.io.SupportClass;
 using com.melsabex.rave.spec.ds;
-using RawInputStreamGlue=com.melsabex.dotnetglue.rave.RawInputStreamGlue;
 
 namespace com.melsabex.rave.spec.ds.filemonitor {
   /// <summary>

@@ -81,6 +81,15 @@ namespace com.melsabex.dotnetglue.java.io
 			log(message);
 		}
 
+		/// <summary>Appends the exception with its stack trace.</summary>
+		public virtual void log(Exception t)
+		{
+			if (t != null)
+			{
+				log(t.ToString());
+			}
+		}
+
 		/// <summary>
 		/// Writes the message to standard error, for code that has no log of its own (it reads no
 		/// property, so the property code itself can use it).

@@ -33,6 +33,14 @@ namespace com.melsabex.dotnetglue.java.util
 			fElements = new List<Object>(c.toArray());
 		}
 
+		/// <summary>
+		/// Holds the elements of the array in array order (Java's new ArrayList(Arrays.asList(a))).
+		/// </summary>
+		public ArrayListGlue(Object[] elements)
+		{
+			fElements = new List<Object>(elements);
+		}
+
 		public override int size()
 		{
 			return fElements.Count;

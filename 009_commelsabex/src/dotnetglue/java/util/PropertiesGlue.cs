@@ -108,6 +108,21 @@ namespace com.melsabex.dotnetglue.java.util
 		}
 
 		/// <summary>
+		/// As load(Stream), but the characters come from reader as they are (Java's load(Reader));
+		/// the reader is left open.
+		/// </summary>
+		public virtual void load(TextReader reader)
+		{
+			String text = reader.ReadToEnd();
+			int position = 0;
+			StringBuilder line = new StringBuilder();
+			while (readLogicalLine(text, ref position, line))
+			{
+				parseLine(line.ToString());
+			}
+		}
+
+		/// <summary>
 		/// Reads the next logical line that is neither blank nor a comment into line, with leading
 		/// blanks and line continuations removed (escapes are kept for parseLine). False at the end.
 		/// </summary>

@@ -1,6 +1,5 @@
 using com.melsabex.dotnetglue.java.lang;
 using com.melsabex.dotnetglue.java.util;
-using com.melsabex.introscope.agent.loader;
 using com.melsabex.introscope.agent.recording;
 using com.melsabex.introscope.agent.stat;
 

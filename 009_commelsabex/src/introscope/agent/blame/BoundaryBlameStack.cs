@@ -169,7 +169,7 @@ namespace com.melsabex.introscope.agent.blame
 				BlameStackSnapshot returnValue = BlameStackSnapshot.kEmptyBlameStackSnapshot;
                 if (fHeadNode != null)
                 {
-                    returnValue = BlameStackSnapshot.getBlameStackSnapshot(BlameStackSnapshot.kEmptyBlameStackSnapshot, fHeadNode);
+                    returnValue = BlameStackSnapshot.getBlameStackSnapshot(fHeadNode);
 				}
 				return returnValue;
 			}

@@ -1,7 +1,6 @@
 using com.melsabex.introscope.agent;
 using com.melsabex.introscope.stat.blame;
 using com.melsabex.util.feedback;
-using com.melsabex.util.log;
 using com.melsabex.dotnetglue.java.util;
 using System;
 

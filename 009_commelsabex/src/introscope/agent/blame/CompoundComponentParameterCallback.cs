@@ -1,4 +1,3 @@
-using com.melsabex.util.log;
 
 using MapGlue = com.melsabex.dotnetglue.java.util.MapGlue;
 

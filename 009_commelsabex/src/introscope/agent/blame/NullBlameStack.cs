@@ -2,8 +2,6 @@ using com.melsabex.introscope.agent.trace;
 using com.melsabex.util.heartbeat;
 using System;
 
-using Fit = com.melsabex.util.connection.packets.Fit;
-using ClassIndexTable = com.melsabex.introscope.agent.trace.ClassIndexTable;
 using com.melsabex.introscope.agent;
 using com.melsabex.util.feedback;
 using com.melsabex.introscope.stat.blame;

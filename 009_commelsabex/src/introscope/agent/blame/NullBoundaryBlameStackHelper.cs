@@ -1,4 +1,3 @@
-using com.melsabex.introscope.spec.agent.spi;
 namespace com.melsabex.introscope.agent.blame
 {
 	/// <summary>

@@ -1,5 +1,4 @@
 using com.melsabex.dotnetglue.java.util;
-using com.melsabex.util.log;
 
 namespace com.melsabex.introscope.agent.blame
 {

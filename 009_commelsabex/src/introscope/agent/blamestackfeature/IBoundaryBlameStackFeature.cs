@@ -1,6 +1,6 @@
 namespace com.melsabex.introscope.agent.blamestackfeature
 {
-    public interface IBoundaryBlameStackFeature
+    public interface IBoundaryBlameStackFeature : IBlameStackFeature
     {
         /// <summary>
         /// This is the same member as in IBoundaryBlameStack. The interfaces are unrelated, so one

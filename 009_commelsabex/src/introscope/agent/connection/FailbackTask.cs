@@ -1,17 +1,11 @@
 using com.melsabex.introscope.api;
-using com.melsabex.introscope.agentenvironment.ext;
-using com.melsabex.introscope.agentprofile.ext;
 using com.melsabex.isengard.api;
 using com.melsabex.util;
 using com.melsabex.util.clock;
 using com.melsabex.util.container;
 using com.melsabex.util.feedback;
 using com.melsabex.util.heartbeat;
-using com.melsabex.util.jmx;
 using com.melsabex.util.text;
-using com.melsabex.util.url;
-using com.melsabex.util.config;
-using com.melsabex.util.connectivity;
 using com.melsabex.dotnetglue.java.lang;
 using com.melsabex.dotnetglue.java.net;
 using com.melsabex.dotnetglue.java.util;

@@ -1,14 +1,8 @@
 using com.melsabex.introscope.api;
-using com.melsabex.introscope.agent.AgentUtilities;
-using com.melsabex.introscope.controller.protocol;
 using com.melsabex.util;
 using com.melsabex.util.clock;
-using com.melsabex.util.component.daemon;
-using com.melsabex.util.component;
 using com.melsabex.util.container;
 using com.melsabex.util.feedback;
-using com.melsabex.util.net;
-using com.melsabex.util.security;
 using com.melsabex.dotnetglue.java.lang;
 using com.melsabex.dotnetglue.java.util;
 using io=System.IO;
@@ -19,7 +13,6 @@ using System;
 using sn= System.Net;
 using System.Net.Http;
 using System.Threading;
-using com.melsabex.lang.reflect;
 
 namespace com.melsabex.introscope.agent.connection
 {

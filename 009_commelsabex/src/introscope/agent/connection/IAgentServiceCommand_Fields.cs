@@ -1,4 +1,3 @@
-using com.melsabex.util.component;
 using sc=System.ComponentModel;
 
 namespace com.melsabex.introscope.agent.connection

@@ -4,6 +4,7 @@ using System.IO;
 using System.Reflection;
 
 using com.melsabex.util.feedback;
+using Module = com.melsabex.util.feedback.Module;
 using com.melsabex.introscope.spec.metric;
 using com.melsabex.introscope.agent.connection;
 

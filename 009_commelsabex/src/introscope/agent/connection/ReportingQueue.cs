@@ -5,7 +5,6 @@ using com.melsabex.util.feedback;
 using com.melsabex.util.properties.hot;
 using com.melsabex.util.text;
 using System;
-using LoggedException = com.melsabex.util.exception.LoggedException;
 namespace com.melsabex.introscope.agent.connection
 {
 	

@@ -4,10 +4,6 @@ using com.melsabex.introscope.agent.trace.hc2;
 using com.melsabex.introscope.spec.metric;
 using System;
 using IOException = System.IO.IOException;
-using IAgent = com.melsabex.introscope.api.IAgent;
-using IMetric = com.melsabex.introscope.api.IMetric;
-using IManagedServer = com.melsabex.introscope.serverconnection.api.IManagedServer;
-using ServerStateEvent = com.melsabex.introscope.serverconnection.api.ServerStateEvent;
 using ICompressedTimesliceData = com.melsabex.introscope.spec.server.beans.agent.ICompressedTimesliceData;
 namespace com.melsabex.introscope.agent.connection
 {

@@ -1,6 +1,5 @@
 using com.melsabex.dotnetglue.java.lang;
 using com.melsabex.introscope.api;
-using com.melsabex.introscope.serverconnection.api;
 using com.melsabex.introscope.spec.server.transactiontrace;
 namespace com.melsabex.introscope.agent.connection
 {

@@ -36,6 +36,7 @@ namespace com.melsabex.introscope.agent.discovery
         private Dictionary<string, SampledFrameMatcher.IFrameMatcher> namedMatchers;
         // Count of errors encountered.
         private int fErrorCount;
+        private StringWriter fErrorStream;
 
         // The name of the top-level yaml dictionary key corresponding to the matcher currently being built.
         private string currentName;

@@ -1,4 +1,3 @@
-using com.melsabex.util.log;
 
 namespace com.melsabex.introscope.agent.environment
 {

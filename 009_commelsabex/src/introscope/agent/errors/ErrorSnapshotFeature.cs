@@ -10,7 +10,7 @@ using com.melsabex.dotnetglue.java.lang;
 using com.melsabex.util.heartbeat;
 using com.melsabex.util.properties;
 using com.melsabex.introscope.spec.server;
-using MelsabexAgent;
+using com.melsabex.introscope.agent.transactiontrace;
 
 namespace com.melsabex.introscope.agent.errors
 {

@@ -2,7 +2,6 @@ using System;
 using com.melsabex.util.heartbeat;
 using com.melsabex.introscope.spec.server;
 using com.melsabex.util.feedback;
-using MelsabexAgent;
 
 namespace com.melsabex.introscope.agent.errors
 {
@@ -21,7 +20,7 @@ namespace com.melsabex.introscope.agent.errors
 			this.currentCount = 0;
 			// The count is cleared every two default harvesting periods, so the limit applies to
 			// each such window.
-			clearHeartbeat.addBehavior(this, "Throttle clear", true, 2 * KIntroscopeConstants.kAgentDefaultHarvestingPeriodInMillis, false);
+			clearHeartbeat.addBehavior(this, "Throttle clear", true, 2 * KIntroscopeConstants_Fields.kAgentDefaultHarvestingPeriodInMillis, false);
 		}
 		
 		public virtual void  ITimestampedRunnable_execute(long nowInMillis)

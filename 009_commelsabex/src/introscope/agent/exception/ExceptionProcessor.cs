@@ -21,6 +21,8 @@ namespace com.melsabex.introscope.agent.exception
         public const bool kExceptionCatch = false;
 
         private static ExceptionProcessor sExceptionProcessor;
+
+        private static StackTracePrintStream sStackTracePrintStream;
         
         private MapGlue fExceptionLoggedTable;
         

@@ -268,7 +268,7 @@ namespace com.melsabex.introscope.agent.@extension
             var loadAll = extbundlesavail == "*";
             // Splitting keeps empty entries, and Contains compares exact names, so spaces around
             // the commas prevent a match.
-            var loadOnlySelected = new List<string>(extbundlesavail.Split(',', StringSplitOptions.None));
+            var loadOnlySelected = new List<string>(extbundlesavail.Split(new char[] {','}, StringSplitOptions.None));
             List<string> dll = new List<string>();
             foreach (var directory in scannedPluginsPath)
             {

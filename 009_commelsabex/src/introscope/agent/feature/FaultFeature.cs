@@ -76,7 +76,7 @@ namespace com.melsabex.introscope.agent.feature
         public static void decorateTransactionsWithFault(InvocationData data,
           String faultMsg)
         {
-            WilyTransactionStructure structure = WilyTransactionStructure.getInstance();
+            MelsabexTransactionStructure structure = MelsabexTransactionStructure.getInstance();
             // The message and callback are attached only when instance tracing applies to this
             // data. Otherwise the fault text never reaches a trace.
             if (structure.shouldTraceTransactionInstances(data))

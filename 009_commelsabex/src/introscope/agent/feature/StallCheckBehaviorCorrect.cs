@@ -31,7 +31,7 @@ namespace com.melsabex.introscope.agent.feature {
             // Anything that started before this instant has run longer than the threshold. For
             // example, now=10000 with a threshold of 3000 gives 7000.
             long stallStart = nowInMillis - StallFeatureBase.sStallThreshold.get_Renamed();
-            WilyTransactionStructure structure = WilyTransactionStructure.getInstance();
+            MelsabexTransactionStructure structure = MelsabexTransactionStructure.getInstance();
 
             IteratorGlue entryIterator = StallFeatureBase.getStallPointsEntrySet().iterator();
             while (entryIterator.hasNext()) {
@@ -54,7 +54,7 @@ namespace com.melsabex.introscope.agent.feature {
                         if(currentInvocationData == null || StallFeatureBase.hasAlreadyReported(currentInvocationData) || currentInvocationData.isTransactionAborted()) {
                             continue;
                         }
-                        bool isComponentStalled = isComponentStalled(currentInvocationData, stallStart, structure);
+                        bool isComponentStalled = StallCheckBehaviorCorrect.isComponentStalled(currentInvocationData, stallStart, structure);
                         if (isComponentStalled) {
                             //If the curr't component is stalled, increment upwards normally
                             incrementSelfRepositories(vetoedRepositories, currentInvocationData, nowInMillis);
@@ -126,7 +126,7 @@ namespace com.melsabex.introscope.agent.feature {
                     bool isTaskComplete = (bool)ReflectionUtil.GetProperty(task.task, new string[] { "IsCompleted" });
                     if (!isTaskComplete) {
                         SetGlue vetoedRepositories = new HashSetGlue();
-                        bool isComponentStalled = isComponentStalled(task.invocationData, stallStart, structure);
+                        bool isComponentStalled = StallCheckBehaviorCorrect.isComponentStalled(task.invocationData, stallStart, structure);
                         // Only once per task
                         if (isComponentStalled && !task.stalled) {
                             incrementSelfRepositories(vetoedRepositories, task.invocationData, nowInMillis);
@@ -189,7 +189,7 @@ namespace com.melsabex.introscope.agent.feature {
          * @return true If currentInvocationData is stalled.
          */
         private static bool isComponentStalled(IStackElement currentInvocationData, long stallStart,
-                WilyTransactionStructure structure) {
+                MelsabexTransactionStructure structure) {
             return StallFeatureBase.isComponentStalled(currentInvocationData, stallStart);
         }
 
@@ -232,7 +232,7 @@ namespace com.melsabex.introscope.agent.feature {
          * @return parentInvocationData if it or one of its parents is stalled, otherwise null.
          */
         private static IStackElement findStalledParentIfAny(IStackElement parentInvocationData, long nowInMillis,
-                long stallStart, WilyTransactionStructure structure) {
+                long stallStart, MelsabexTransactionStructure structure) {
             int recursiveKillSwitch = 0;
             IStackElement current = parentInvocationData;
             while (current != null) {
@@ -326,7 +326,7 @@ namespace com.melsabex.introscope.agent.feature {
                 }
             }
             else {
-                WilyTransactionStructure.getInstance().getAgent().IAgent_getModuleFeedback().debug(
+                MelsabexTransactionStructure.getInstance().getAgent().IAgent_getModuleFeedback().debug(
                   "startsub " + stallSub.ToString() + " does not have a local stall repository");
             }
         }

@@ -9,7 +9,7 @@ using com.melsabex.dotnetglue.java.lang;
 using com.melsabex.introscope.agent.trace;
 using com.melsabex.introscope.agent.trace.cas;
 using com.melsabex.introscope.agent.trace.hc2;
-using com.melsabex.introscope.agent.blame.VirtualStack;
+using static com.melsabex.introscope.agent.blame.VirtualStack;
 using System.Threading;
 using com.melsabex.introscope.spec.server.transactiontrace;
 

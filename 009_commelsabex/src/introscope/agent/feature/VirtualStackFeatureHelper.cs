@@ -12,11 +12,10 @@ using com.melsabex.introscope.agent.blame;
 using com.melsabex.introscope.agent.trace.hc2;
 using com.melsabex.introscope.agent.transactiontrace;
 using com.melsabex.introscope.agent.common.util;
+using Helper = com.melsabex.introscope.agent.common.util.Helper;
 using com.melsabex.util.clock;
 using com.melsabex.util.feedback;
 using com.melsabex.introscope.spec.agent.beans.dynamicinstrumentation;
-using com.melsabex.dotnetglue.melsabex.os.threads;
-using com.melsabex.logging;
 using com.melsabex.introscope.agent.trace.cas;
 using com.melsabex.introscope.agent.trace;
 

@@ -5,7 +5,6 @@ using com.melsabex.dotnetglue.java.util;
 using System.Collections;
 using com.melsabex.util.feedback;
 using com.melsabex.util.heartbeat;
-using com.melsabex.util.properties.spec;
 using com.melsabex.introscope.agent.service;
 using com.melsabex.introscope.spec.server.transactiontrace;
 

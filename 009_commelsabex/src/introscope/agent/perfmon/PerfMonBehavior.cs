@@ -7,6 +7,7 @@ using System.Globalization;
 using com.melsabex.introscope.spec.metric;
 using com.melsabex.introscope.agent.stat;
 using com.melsabex.util.feedback;
+using Module = com.melsabex.util.feedback.Module;
 using com.melsabex.util;
 using com.melsabex.util.heartbeat;
 using com.melsabex.dotnetglue.java.lang;

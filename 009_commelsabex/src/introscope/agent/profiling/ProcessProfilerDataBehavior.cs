@@ -2,7 +2,6 @@ namespace com.melsabex.introscope.agent.profiling
 {
     using com.melsabex.dotnetglue;
     using com.melsabex.introscope.agent.blame;
-    using com.melsabex.introscope.agent.stitcher.extrainfo;
     using com.melsabex.introscope.agent.trace;
     using com.melsabex.introscope.agent.transactiontrace;
     using com.melsabex.introscope.agent.transformer.dynamic;

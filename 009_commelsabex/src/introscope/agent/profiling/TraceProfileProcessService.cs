@@ -3,7 +3,6 @@ using com.melsabex.dotnetglue.java.util;
 using com.melsabex.introscope.agent.service;
 using com.melsabex.introscope.agent.stat;
 using com.melsabex.introscope.agent.trace;
-using com.melsabex.introscope.agent.trace.thread;
 using com.melsabex.util;
 using com.melsabex.util.adt;
 using com.melsabex.util.feedback;

@@ -2,7 +2,6 @@ using com.melsabex.introscope.agent.blame;
 using com.melsabex.introscope.agent.filter;
 using com.melsabex.introscope.agent.trace;
 using com.melsabex.introscope.agent.transactiontrace;
-using com.melsabex.introscope.api.profiling.management;
 using com.melsabex.introscope.spec.server.transactiontrace;
 using com.melsabex.dotnetglue.java.lang;
 using com.melsabex.util.properties;

@@ -11,6 +11,7 @@ using com.melsabex.dotnetglue;
 using com.melsabex.util.feedback;
 using com.melsabex.util;
 using System.Diagnostics;
+using Module = System.Reflection.Module;
 
 namespace com.melsabex.introscope.agent.profiling
 {
@@ -78,7 +79,7 @@ namespace com.melsabex.introscope.agent.profiling
         public static int StartProfilingForMethod(MethodBase method, int sampleLimit = 0)
         {
             String moduleName = method.Module.FullyQualifiedName;
-            int token = method.GetMetadataToken();
+            int token = method.MetadataToken;
             return Native_StartProfilingForMethod(moduleName, token, sampleLimit);
         }
 

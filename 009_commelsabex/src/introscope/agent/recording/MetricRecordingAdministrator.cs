@@ -386,7 +386,7 @@ namespace com.melsabex.introscope.agent.recording
         /// </summary>
         private void activateAccumulator(IDataAccumulator accumulator)
         {
-            accumulator.getGatherer().reset(MasterClock.currentTimeMillis());
+            accumulator.IDataAccumulator_getGatherer().IGatherer_reset(MasterClock.currentTimeMillis());
             addAccumulator(accumulator);
         }
 
@@ -397,14 +397,14 @@ namespace com.melsabex.introscope.agent.recording
         private void deactivateAccumulator(IDataAccumulator accumulator)
         {
             removeAccumulator(accumulator);
-            accumulator.getGatherer().reset(MasterClock.currentTimeMillis());
+            accumulator.IDataAccumulator_getGatherer().IGatherer_reset(MasterClock.currentTimeMillis());
         }
 
         private void addAccumulator(IDataAccumulator accumulator)
         {
             // A constant accumulator goes into both lists. The "newly active" list makes the next
             // harvest send it once, and the active list is used for first timeslices and resends.
-            if (accumulator.isConstant())
+            if (accumulator.IDataAccumulator_isConstant())
             {
                 lock (fNewlyActiveConstantDataAccumulators)
                 {
@@ -420,7 +420,7 @@ namespace com.melsabex.introscope.agent.recording
 
         private void removeAccumulator(IDataAccumulator accumulator)
         {
-            if (accumulator.isConstant())
+            if (accumulator.IDataAccumulator_isConstant())
             {
                 lock (fNewlyActiveConstantDataAccumulators)
                 {
@@ -714,12 +714,12 @@ namespace com.melsabex.introscope.agent.recording
         {
             // Listener notifications are queued rather than called directly, so listeners never
             // run inside the administrator's locks.
-            getNotificationQueue().addExecutableItem(new MetricShutOffNotificationItem(listener, metric));
+            getNotificationQueue().IExecutionQueue_addExecutableItem(new MetricShutOffNotificationItem(listener, metric));
         }
 
         internal void notifyListenerOfTurnedOnMetric(IMetricRecordingListener listener, AgentMetric metric)
         {
-            getNotificationQueue().addExecutableItem(new MetricTurnedOnNotificationItem(listener, metric));
+            getNotificationQueue().IExecutionQueue_addExecutableItem(new MetricTurnedOnNotificationItem(listener, metric));
         }
 
         public void setShutOffState(AgentMetric metric, bool isShutOff)
@@ -768,9 +768,9 @@ namespace com.melsabex.introscope.agent.recording
             {
             }
 
-            public override void execute()
+            public override void IExecutableItem_execute()
             {
-                getListener().metricIsShutOff(getMetric());
+                getListener().IMetricRecordingListener_metricIsShutOff(getMetric());
             }
         }
 
@@ -781,9 +781,9 @@ namespace com.melsabex.introscope.agent.recording
             {
             }
 
-            public override void execute()
+            public override void IExecutableItem_execute()
             {
-                getListener().metricIsTurnedOn(getMetric());
+                getListener().IMetricRecordingListener_metricIsTurnedOn(getMetric());
             }
         }
 
@@ -838,7 +838,7 @@ namespace com.melsabex.introscope.agent.recording
                             IDataAccumulator dataAccumulator = tracker.getDataAccumulator();
                             // Any data within the given number of timeslices keeps the metric
                             // alive.
-                            if (dataAccumulator.hasNewData(timeslices))
+                            if (dataAccumulator.IDataAccumulator_hasNewData(timeslices))
                             {
                                 // There is data.
                                 continue;
@@ -875,7 +875,7 @@ namespace com.melsabex.introscope.agent.recording
                                         IDataAccumulator tableAccumulator = tableMetricTracker.getDataAccumulator();
                                         if (tableAccumulator != null)
                                         {
-                                            if (tableAccumulator.hasNewData(timeslices))
+                                            if (tableAccumulator.IDataAccumulator_hasNewData(timeslices))
                                             {
                                                 // There is data.
                                                 hasCrossFoo = true;
@@ -921,7 +921,7 @@ namespace com.melsabex.introscope.agent.recording
                                         while (tableIter.hasNext())
                                         {
                                             removedMetricCount++;
-                                            getAgent().getDataAccumulatorFactory().removeMetric((AgentMetric)tableIter.next());
+                                            getAgent().IAgent_getDataAccumulatorFactory().removeMetric((AgentMetric)tableIter.next());
                                         }
                                         // For the case there are called backend metrics
                                         removeCalledBackendMetrics(prefix);
@@ -946,7 +946,7 @@ namespace com.melsabex.introscope.agent.recording
                                         }
                                         else
                                         {
-                                            getAgent().getDataAccumulatorFactory().removeMetric(metric);
+                                            getAgent().IAgent_getDataAccumulatorFactory().removeMetric(metric);
                                         }
                                         removedMetricCount++;
 
@@ -962,7 +962,7 @@ namespace com.melsabex.introscope.agent.recording
                                 }
                                 else
                                 {
-                                    getAgent().getDataAccumulatorFactory().removeMetric(metric);
+                                    getAgent().IAgent_getDataAccumulatorFactory().removeMetric(metric);
 
                                     removeCalledBackendMetrics(prefix);
                                 }
@@ -976,8 +976,8 @@ namespace com.melsabex.introscope.agent.recording
                 if (deleted)
                 {
                     // Runs once per pass, and only when something was removed.
-                    getAgent().getDataAccumulatorFactory().updateRemovalMetricKey();
-                    getAgent().getModuleFeedback().verbose(
+                    getAgent().IAgent_getDataAccumulatorFactory().updateRemovalMetricKey();
+                    getAgent().IAgent_getModuleFeedback().verbose(
                             "Agent Metric Aging: number of metrics removed are " + removedMetricCount);
                 }
             }

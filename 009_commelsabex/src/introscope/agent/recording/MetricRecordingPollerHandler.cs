@@ -38,14 +38,14 @@ namespace com.melsabex.introscope.agent.recording
         {
             fAgent = agent;
             fPoller = poller;
-            fMetrics = fPoller.getMetrics();
+            fMetrics = fPoller.IMetricRecordingAwareDataPoller_getMetrics();
             fIsRecording = new bool[fMetrics.Length];
             fRecordingCount = 0;
             fTornDown = false;
             // Registered disabled. The poller only starts once the first of its metrics reports
             // being turned on. The first run is scheduled initialPollingDelay milliseconds after
             // now.
-            fBehavior = fAgent.getCommonHeartbeat().addBehavior((ITimestampedRunnable) fPoller, "Data Poller", false, (long) KIntroscopeConstants_Fields.kAgentDefaultPollingPeriodInMillis, SystemGlue.currentTimeMillis() + initialPollingDelay);
+            fBehavior = fAgent.IAgent_getCommonHeartbeat().addBehavior((ITimestampedRunnable) fPoller, "Data Poller", false, (long) KIntroscopeConstants_Fields.kAgentDefaultPollingPeriodInMillis, SystemGlue.currentTimeMillis() + initialPollingDelay);
             addRecordingListeners();
         }
 
@@ -62,7 +62,7 @@ namespace com.melsabex.introscope.agent.recording
 
         private void addRecordingListeners()
         {
-            MetricRecordingAdministrator recordingAdmin = fAgent.getMetricRecordingAdministrator();
+            MetricRecordingAdministrator recordingAdmin = fAgent.IAgent_getMetricRecordingAdministrator();
             for (int i = 0; i < fMetrics.Length; ++i)
             {
                 // If a metric has no tracker yet, no listener is attached for it, and that metric
@@ -73,7 +73,7 @@ namespace com.melsabex.introscope.agent.recording
 
         private void removeRecordingListeners()
         {
-            MetricRecordingAdministrator recordingAdmin = fAgent.getMetricRecordingAdministrator();
+            MetricRecordingAdministrator recordingAdmin = fAgent.IAgent_getMetricRecordingAdministrator();
             for (int i = 0; i < fMetrics.Length; ++i)
             {
                 recordingAdmin.removeMetricRecordingListener(fMetrics[i], this);
@@ -98,7 +98,7 @@ namespace com.melsabex.introscope.agent.recording
             return -1;
         }
 
-        public void metricIsShutOff(AgentMetric metric)
+        public void IMetricRecordingListener_metricIsShutOff(AgentMetric metric)
         {
             int index = getMetricIndex(metric);
             // Repeated notifications of the same state are ignored, so the counter cannot drift.
@@ -112,7 +112,7 @@ namespace com.melsabex.introscope.agent.recording
             }
         }
 
-        public void metricIsTurnedOn(AgentMetric metric)
+        public void IMetricRecordingListener_metricIsTurnedOn(AgentMetric metric)
         {
             int index = getMetricIndex(metric);
             if ((index >= 0) && !fIsRecording[index])
@@ -133,8 +133,8 @@ namespace com.melsabex.introscope.agent.recording
                 {
                     // The poller is reset before it is re-enabled, so it does not carry state over
                     // from the time it was off.
-                    fPoller.resetPoller();
-                    fBehavior.setEnableState(true);
+                    fPoller.IMetricRecordingAwareDataPoller_resetPoller();
+                    fBehavior.IRegisteredBehavior_setEnableState(true);
                 }
             }
         }
@@ -147,7 +147,7 @@ namespace com.melsabex.introscope.agent.recording
                 // notifications must not toggle it.
                 if (!fTornDown)
                 {
-                    fBehavior.setEnableState(false);
+                    fBehavior.IRegisteredBehavior_setEnableState(false);
                 }
             }
         }
@@ -159,7 +159,7 @@ namespace com.melsabex.introscope.agent.recording
                 // The flag is set under the same lock as enable and disable, so a notification
                 // racing with teardown cannot enable the behavior again.
                 fTornDown = true;
-                bool result = fAgent.getCommonHeartbeat().removeBehavior(fBehavior);
+                bool result = fAgent.IAgent_getCommonHeartbeat().removeBehavior(fBehavior);
                 Assertion.melsabexAssert(false);
             }
         }

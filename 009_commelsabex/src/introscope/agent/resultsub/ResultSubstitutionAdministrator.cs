@@ -6,7 +6,7 @@ namespace com.melsabex.introscope.agent.resultsub
 	using CollectionsGlue = com.melsabex.dotnetglue.java.util.CollectionsGlue;
 	using MapGlue = com.melsabex.dotnetglue.java.util.MapGlue;
 	using HashMapGlue = com.melsabex.dotnetglue.java.util.HashMapGlue;
-	using extension = com.melsabex.introscope.agent.extension;
+	using @extension = com.melsabex.introscope.agent.extension;
 	using ExtensionUtilities = com.melsabex.util.extension.ExtensionUtilities;
 	using IPlugin = com.melsabex.util.extension.IPlugin;
 	using Module = com.melsabex.util.feedback.Module;

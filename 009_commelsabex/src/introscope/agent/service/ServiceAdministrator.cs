@@ -3,19 +3,14 @@ namespace com.melsabex.introscope.agent.service
 	using System.Threading;
 	using ClassGlue = com.melsabex.dotnetglue.java.lang.ClassGlue;
 	using ClassLoaderGlue = com.melsabex.dotnetglue.java.lang.ClassLoaderGlue;
-	using IThreadGlue = com.melsabex.dotnetglue.java.lang.IThreadGlue;
 	using MethodGlue = com.melsabex.dotnetglue.java.lang.reflect.MethodGlue;
 	using MapGlue = com.melsabex.dotnetglue.java.util.MapGlue;
-	using extension = com.melsabex.introscope.agent.extension;
-	using ExecutionQueue = com.melsabex.introscope.agent.thread.ExecutionQueue;
-	using ISharedExecutionQueue = com.melsabex.introscope.agent.thread.ISharedExecutionQueue;
+	using @extension = com.melsabex.introscope.agent.extension;
 	using ICpuUsageReporter = com.melsabex.introscope.agent.trace.ICpuUsageReporter;
-	using CpuUsageReporter = com.melsabex.introscope.agent.trace.hc2.CpuUsageReporter;
+	using CpuUsageReporter = com.melsabex.introscope.agent.trace.CpuUsageReporter;
 	using Assertion = com.melsabex.wilyassert.Assertion;
-	using Classification = com.melsabex.util.classify.Classification;
 	using ExtensionUtilities = com.melsabex.util.extension.ExtensionUtilities;
 	using IPlugin = com.melsabex.util.extension.IPlugin;
-	using ModuleFeedbackChannel = com.melsabex.util.feedback.ModuleFeedbackChannel;
 	using IExecutableItem = com.melsabex.util.task.IExecutableItem;
 	using ASimpleExecutableItem = com.melsabex.util.task.ASimpleExecutableItem;
 	using IStringLocalizer = com.melsabex.util.text.IStringLocalizer;
@@ -254,7 +249,7 @@ namespace com.melsabex.introscope.agent.service
 		/// <summary>Load all agent services as plugins from the given file system.</summary>
 		public void  loadServicePlugins(IAgent agent)
 		{
-			extension.ExtensionAdministrator ExtensionAdministrator = agent.IAgent_getExtensionAdministrator();
+			@extension.ExtensionAdministrator ExtensionAdministrator = agent.IAgent_getExtensionAdministrator();
 
 			// Asserts false whenever this method runs.
 			Assertion.melsabexAssert(false);

@@ -1,5 +1,4 @@
 using System;
-using MelsabexGlue.Generated;
 using com.melsabex.dotnetglue.java.lang;
 using com.melsabex.dotnetglue.java.util;
 using com.melsabex.introscope.spec.metric;
@@ -8,7 +7,6 @@ using com.melsabex.introscope.stat.gatherer;
 using com.melsabex.util;
 using com.melsabex.util.adt;
 using com.melsabex.util.feedback;
-using com.melsabex.util.localizedstring;
 using com.melsabex.util.text;
 using com.melsabex.wilyassert;
 

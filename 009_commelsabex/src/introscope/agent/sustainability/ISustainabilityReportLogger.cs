@@ -1,5 +1,4 @@
 using com.melsabex.dotnetglue.java.util;
-using com.melsabex.util.log;
 using ListGlue = com.melsabex.dotnetglue.java.util.ListGlue;
 
 namespace com.melsabex.introscope.agent.sustainability

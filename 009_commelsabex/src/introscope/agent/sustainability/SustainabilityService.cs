@@ -138,7 +138,7 @@ namespace com.melsabex.introscope.agent.sustainability
             agent.IAgent_getTracerAdministrator().setService(this);
             // The default report logger also listens for configuration changes, so it can follow
             // its own settings.
-            ISustainabilityReportLogger logger = new SustainabilityReportLogger(getAgent(), getAgent().IAgent_getConfigurationResource());
+            SustainabilityReportLogger logger = new SustainabilityReportLogger(getAgent(), getAgent().IAgent_getConfigurationResource());
             agent.addConfigurationListener(logger);
             addSustainabilityReportLogger(logger);
         }

@@ -1,5 +1,4 @@
 using com.melsabex;
-using com.melsabex.collections;
 using com.melsabex.dotnetglue.java.lang;
 using com.melsabex.introscope.agent;
 using com.melsabex.introscope.agent.blame;

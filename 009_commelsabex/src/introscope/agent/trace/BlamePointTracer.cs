@@ -57,6 +57,30 @@ namespace com.melsabex.introscope.agent.trace
 			private bool fShouldManageEJBContext;
 			protected internal MetricGroupContainerCache metricGroupContainerCache;
 			private bool optimizeMemory;
+			/// <summary>The updater that adds a value to a repository (a response time).</summary>
+			public static com.melsabex.introscope.agent.trace.cas.IUpdater getUpdater()
+			{
+				return com.melsabex.introscope.agent.trace.cas.UpdaterFactory.getCombiningUpdater();
+			}
+
+			/// <summary>The updater that counts one up (an invocation, an error, a stall).</summary>
+			public static com.melsabex.introscope.agent.trace.cas.IUpdater getIncreaser()
+			{
+				return com.melsabex.introscope.agent.trace.cas.UpdaterFactory.getIncreasingUpdater();
+			}
+
+			/// <summary>The updater that counts one down (a concurrent invocation that ended).</summary>
+			public static com.melsabex.introscope.agent.trace.cas.IUpdater getDecreaser()
+			{
+				return com.melsabex.introscope.agent.trace.cas.UpdaterFactory.getDecreasingUpdater();
+			}
+
+			/// <summary>A new counting repository for a per-interval count.</summary>
+			public static com.melsabex.introscope.agent.trace.cas.IRepository getCountQueuedRepository(bool shouldBeConsumedOnRead)
+			{
+				return com.melsabex.introscope.agent.trace.cas.RepositoryFactory.getCountQueuedRepository(shouldBeConsumedOnRead);
+			}
+
 			public BlamePointTracer(IAgent agent, AttributeListing parameters, ProbeIdentification probe, Object sampleTracedObject):base(agent, parameters, probe, sampleTracedObject)
 			{
 				// Fixed at construction and returned unchanged by

@@ -1,9 +1,7 @@
 using com.melsabex.util;
-using RuntimeInfoFactory = com.melsabex.util.heap.RuntimeInfoFactory;
 using IBlameStack = com.melsabex.introscope.agent.blame.IBlameStack;
 using ComponentTracer = com.melsabex.introscope.agent.blame.ComponentTracer;
 using IDynamicInstrumentationTracerConstants = com.melsabex.introscope.spec.agent.beans.dynamicinstrumentation.IDynamicInstrumentationTracerConstants_Fields;
-using AbortInstrumentationException = com.melsabex.introscope.spec.server.beans.introscopetess.AbortInstrumentationException;
 
 namespace com.melsabex.introscope.agent.trace
 {

@@ -1,4 +1,3 @@
-using SpecException = com.melsabex.introscope.spec.agent.beans.dynamicinstrumentation.SpecException;
 
 namespace com.melsabex.introscope.agent.trace
 {

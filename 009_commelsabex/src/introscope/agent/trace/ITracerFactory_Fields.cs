@@ -2,7 +2,6 @@ using com.melsabex.introscope.agent;
 using com.melsabex.introscope.agent.transformer.@dynamic;
 using com.melsabex.util.text;
 using com.melsabex.util.properties;
-using com.melsabex.util.adts;
 
 namespace com.melsabex.introscope.agent.trace
 {

@@ -1,6 +1,5 @@
 using com.melsabex.introscope.agent;
 using com.melsabex.introscope.agent.stat;
-using com.melsabex.introscope.agent.transformer.@event;
 using com.melsabex.introscope.stat.blame;
 using com.melsabex.util.feedback;
 using com.melsabex.util.properties;
@@ -115,7 +114,7 @@ namespace com.melsabex.introscope.agent.trace
             }
         }
 
-        public MethodCPUTimer(IAgent agent, AttributeListing parameters, com.melsabex.introscope.agent.transformer.@dynamic.ProbeIdentification probe, object sampleTracedObject)
+        public MethodCPUTimer(IAgent agent, AttributeListing parameters, ProbeIdentification probe, object sampleTracedObject)
             : base(agent, parameters, probe, sampleTracedObject)
         {
             // let lookup happen early instead of synchronized at first call of start

@@ -1,6 +1,5 @@
 using com.melsabex.introscope.agent;
 using com.melsabex.introscope.agent.stat;
-using com.melsabex.introscope.agent.transformer.@event;
 using com.melsabex.introscope.stat.blame;
 using com.melsabex.util.properties;
 using com.melsabex.wilyassert;
@@ -15,7 +14,7 @@ namespace com.melsabex.introscope.agent.trace
     {
         private int fDelta;
 
-        public MethodFinishCounterPermanent(IAgent agent, AttributeListing parameters, com.melsabex.introscope.agent.transformer.@dynamic.ProbeIdentification probe, object sampleTracedObject)
+        public MethodFinishCounterPermanent(IAgent agent, AttributeListing parameters, ProbeIdentification probe, object sampleTracedObject)
             : base(agent, parameters, probe, sampleTracedObject)
         {
             // The delta defaults to 0 when the parameter is absent, which leaves the counter

@@ -6,7 +6,7 @@ using com.melsabex.dotnetglue.java.util;
 
 namespace com.melsabex.introscope.agent.trace
 {
-	public class MethodNanoTimer : ASingleMetricTracerFactory
+	public class MethodNanoTimer : com.melsabex.introscope.agent.trace.hc2.ASingleMetricTracerFactory
 	{
         private static readonly IUpdater kUpdater = UpdaterFactory.getCombiningUpdater();
 

@@ -1,7 +1,6 @@
 using com.melsabex.introscope.agent;
 using com.melsabex.introscope.agent.stat;
 using com.melsabex.introscope.agent.transformer.@dynamic;
-using com.melsabex.introscope.agent.transformer.@event;
 using com.melsabex.introscope.stat.blame;
 using com.melsabex.util.properties;
 using com.melsabex.util.thread;

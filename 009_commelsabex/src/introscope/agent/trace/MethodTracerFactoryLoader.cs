@@ -28,7 +28,7 @@ namespace com.melsabex.introscope.agent.trace
         {
             typeof(com.melsabex.introscope.agent.IAgent),
             typeof(com.melsabex.util.properties.AttributeListing)
-            , typeof(com.melsabex.introscope.agent.transformer.dynamic.ProbeIdentification)
+            , typeof(ProbeIdentification)
             , typeof(object)
         };
 

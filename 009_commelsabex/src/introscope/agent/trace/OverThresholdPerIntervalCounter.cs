@@ -1,6 +1,5 @@
 using com.melsabex.introscope.agent;
 using com.melsabex.introscope.agent.stat;
-using com.melsabex.introscope.agent.transformer.@event;
 using com.melsabex.introscope.stat.blame;
 using com.melsabex.util.properties;
 using com.melsabex.wilyassert;
@@ -14,7 +13,7 @@ namespace com.melsabex.introscope.agent.trace
     {
         private int fThresholdInMillis;
 
-        public OverThresholdPerIntervalCounter(IAgent agent, AttributeListing parameters, com.melsabex.introscope.agent.transformer.@dynamic.ProbeIdentification probe, object sampleTracedObject)
+        public OverThresholdPerIntervalCounter(IAgent agent, AttributeListing parameters, ProbeIdentification probe, object sampleTracedObject)
             : base(agent, parameters, probe, sampleTracedObject)
         {
             // The threshold defaults to -1, so with no threshold parameter every invocation,

@@ -27,7 +27,7 @@ namespace com.melsabex.introscope.agent.trace
         /// Static field that each new counter overwrites in initialize, so every counter uses the
         /// agent passed most recently.
         /// </summary>
-        private static com.melsabex.introscope.agent.trace.IAgent fAgent;
+        private static com.melsabex.introscope.agent.IAgent fAgent;
 
         private sealed class InstanceCountingBehavior : com.melsabex.util.heartbeat.ITimestampedRunnable
         {

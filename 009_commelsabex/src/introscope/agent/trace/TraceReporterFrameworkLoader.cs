@@ -1,5 +1,4 @@
 using System;
-using Plugin = com.melsabex.introscope.agent.extension.Plugin;
 using DynamicClassLookup = com.melsabex.introscope.agent.extension.DynamicClassLookup;
 using DuplicateDynamicClassException = com.melsabex.introscope.agent.extension.DuplicateDynamicClassException;
 using ExtensionUtilities = com.melsabex.util.extension.ExtensionUtilities;

@@ -9,11 +9,8 @@ using com.melsabex.util.text;
 using com.melsabex.util.feedback;
 using com.melsabex.util.@extension;
 using com.melsabex.introscope.agent.@extension;
-using com.melsabex.introscope.agent.feature.envadapter;
 using com.melsabex.dotnetglue.java.io;
 using com.melsabex.introscope.agent.transformer.dynamic;
-using com.melsabex.util.test;
-using com.melsabex.introscope.agent.stat.monitor.system;
 using System.Reflection;
 namespace com.melsabex.introscope.agent.trace
 {

@@ -1,5 +1,4 @@
 using System;
-using SupportClass=com.melsabex.dotnetglue.SupportClass;
 using Assertion=com.melsabex.wilyassert.Assertion;
 using DuplicateDynamicClassException=com.melsabex.introscope.agent.extension.DuplicateDynamicClassException;
 using ExtensionAdministrator=com.melsabex.introscope.agent.extension.ExtensionAdministrator;

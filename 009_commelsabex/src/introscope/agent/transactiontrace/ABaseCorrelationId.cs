@@ -1,16 +1,13 @@
 using com.melsabex.introscope.agent.blame;
-using com.melsabex.introscope.agent.blame.apportion;
 using com.melsabex.dotnetglue.java.io;
 using com.melsabex.dotnetglue.java.lang;
 using com.melsabex.dotnetglue.java.util;
-using com.melsabex.introscope.agent.binding.binder;
 using com.melsabex.introscope.agent.stat;
 using com.melsabex.introscope.agent.trace;
 using com.melsabex.introscope.spec.server.transactiontrace;
 using com.melsabex.util.exception;
 using com.melsabex.util.feedback;
 using com.melsabex.util.properties.hot;
-using com.melsabex.util.feedback.impl;
 using System;
 
 

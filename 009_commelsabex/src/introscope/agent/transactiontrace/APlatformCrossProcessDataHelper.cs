@@ -1,5 +1,4 @@
 using com.melsabex.introscope.agent.blame;
-using com.melsabex.introscope.agent.binding.binder;
 using com.melsabex.introscope.agent.trace;
 using com.melsabex.util.feedback;
 using com.melsabex.dotnetglue.java.util;

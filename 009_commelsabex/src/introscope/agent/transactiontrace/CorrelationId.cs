@@ -6,7 +6,6 @@ using com.melsabex.util;
 using com.melsabex.util.feedback;
 using com.melsabex.isengard.util;
 using com.melsabex.util.text;
-using com.melsabex.util.string_conversion;
 using com.melsabex.util.io;
 using com.melsabex.util.properties.hot;
 namespace com.melsabex.introscope.agent.transactiontrace

@@ -9,6 +9,7 @@ using com.melsabex.dotnetglue.java.util;
 using com.melsabex.wilyassert;
 using com.melsabex.util;
 using System.Reflection;
+using Module = com.melsabex.util.feedback.Module;
 
 namespace com.melsabex.introscope.agent.transactiontrace
 {

@@ -3,7 +3,6 @@ using com.melsabex.introscope.agent.blame;
 using com.melsabex.util.feedback;
 using com.melsabex.util.text;
 using com.melsabex.introscope.agent.@extension;
-using com.melsabex.isengard.postofficehub.link.util;
 using com.melsabex.dotnetglue.java.lang;
 using com.melsabex.introscope.agent.recording;
 

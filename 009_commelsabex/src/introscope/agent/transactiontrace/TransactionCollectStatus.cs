@@ -4,7 +4,6 @@ using com.melsabex.introscope.agent.correlation;
 using com.melsabex.introscope.agent.trace;
 using com.melsabex.introscope.agent.trace.cas;
 using com.melsabex.introscope.spec.server.transactiontrace;
-using SupportClass = com.melsabex.util.SupportClass;
 
 namespace com.melsabex.introscope.agent.transactiontrace
 {

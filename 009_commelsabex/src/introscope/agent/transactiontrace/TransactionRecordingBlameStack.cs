@@ -5,7 +5,6 @@ using System.Threading;
 using com.melsabex.util.feedback;
 using com.melsabex.util.clock;
 using com.melsabex.util.text;
-using com.melsabex.introscope.logging;
 using com.melsabex.introscope.agent.blame;
 using com.melsabex.introscope.agent.trace;
 using com.melsabex.introscope.spec.server.transactiontrace;

@@ -1,5 +1,6 @@
 using com.melsabex.dotnetglue.java.lang;
 using com.melsabex.dotnetglue.java.util;
+using com.melsabex.dotnetglue.java.io;
 using com.melsabex.introscope.spec.server.transactiontrace;
 using com.melsabex.util;
 using com.melsabex.util.datetime;

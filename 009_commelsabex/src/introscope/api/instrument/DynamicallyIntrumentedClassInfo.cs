@@ -10,6 +10,7 @@ namespace com.melsabex.introscope.api.instrument
 		public System.Type instrumentedClass;
 		public System.Type instrumentationWrapper;
 		public System.Type methodDescHolder;
+		public ArrayList instrumentedMethods;
 
 		// constructor
 		public DynamicallyIntrumentedClassInfo()

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 
 using com.melsabex.introscope.agent;
 using com.melsabex.introscope.agent.trace;
-using com.melsabex.managedCommons;
 using com.melsabex.util.classfile;
 
 namespace com.melsabex.introscope.autoprobe.dotnet

@@ -9,18 +9,9 @@ using com.melsabex.EDU.oswego.cs.dl.util.concurrent;
 using com.melsabex.dotnetglue.java.util;
 using com.melsabex.util.feedback;
 using com.melsabex.util.properties;
-using com.melsabex.util.heap;
-using com.melsabex.util.util;
 
-using com.melsabex.introscope.spec.v8;
-using com.melsabex.introscope.filter.v8;
 using com.melsabex.introscope.agent;
 using com.melsabex.introscope.agent.trace;
-using com.melsabex.introscope.agent.configuration.measurement;
-using com.melsabex.introscope.agent.configuration.correlation;
-using com.melsabex.introscope.agent.configuration.metrictracing;
-using com.melsabex.introscope.agent.configuration.blame;
-using com.melsabex.introscope.agent.configuration.business.segments;
 using com.melsabex.introscope.autoprobe.dotnet;
 using com.melsabex.introscope.autoprobe.dotnet.metadata;
 

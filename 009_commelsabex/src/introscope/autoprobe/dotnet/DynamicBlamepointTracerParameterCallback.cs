@@ -1,10 +1,5 @@
 using com.melsabex.introscope.agent.trace;
-using com.melsabex.introscope.spec.agent.bean;
-using com.melsabex.introscope.spec.agent.beans.dynamicenhancestate;
 using com.melsabex.introscope.spec.agent.beans.dynamicinstrumentation;
-using com.melsabex.introscope.spec.agent.beans.parameterizedtracer;
-using com.melsabex.util.feedback.macro;
-using com.melsabex.util.regex;
 
 namespace com.melsabex.introscope.autoprobe.dotnet
 {

@@ -1,7 +1,6 @@
 using System;
 using com.melsabex.introscope.agent;
 using com.melsabex.introscope.agent.trace;
-using com.melsabex.managedCommons;
 
 
 namespace com.melsabex.introscope.autoprobe.dotnet

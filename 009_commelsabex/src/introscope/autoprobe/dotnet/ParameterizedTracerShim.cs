@@ -2,7 +2,6 @@ using System;
 using System.Reflection;
 using com.melsabex.introscope.agent;
 using com.melsabex.introscope.agent.trace;
-using com.melsabex.managedCommons;
 using com.melsabex.util.classfile;
 
 namespace com.melsabex.introscope.autoprobe.dotnet

@@ -13,7 +13,6 @@ namespace com.melsabex.introscope.spec.metric
 	using CanonicalObjectPool = com.melsabex.util.adt.CanonicalObjectPool;
 	using HashCodeUtils = com.melsabex.util.HashCodeUtils;
 	using IStringLocalizer = com.melsabex.util.text.IStringLocalizer;
-	using LocalizableMessageKeySupport = com.melsabex.util.text.LocalizableMessageKeySupport;
 	using System.Text;
 	/// <summary>
 	/// Interned full metric prefix: an agent name plus a metric path. Instances are shared through

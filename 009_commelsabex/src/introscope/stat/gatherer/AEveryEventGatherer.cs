@@ -1,6 +1,5 @@
 using com.melsabex.introscope.stat.blame;
 using com.melsabex.introscope.stat.timeslice;
-using com.melsabex.introscope.stat.timeslice.frequency;
 using com.melsabex.introscope.stat.timeslice.value;
 
 namespace com.melsabex.introscope.stat.gatherer

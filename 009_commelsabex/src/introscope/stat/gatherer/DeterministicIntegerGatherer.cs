@@ -1,4 +1,3 @@
-using com.melsabex.dotnetglue.stub;
 #nullable disable
 using com.melsabex.wilyassert;
 using System;

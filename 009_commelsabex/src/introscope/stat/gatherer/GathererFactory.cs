@@ -1,11 +1,9 @@
-using com.melsabex.dotnetglue.stub;
 #nullable disable
 using com.melsabex.wilyassert;
 using System;
 using com.melsabex.dotnetglue.java.util;
 using com.melsabex.dotnetglue.java.io;
 using com.melsabex.introscope.spec.metric;
-using com.melsabex.introscope.spec.agent.collector.gatherer;
 using com.melsabex.introscope.spec.server.beans.metricdata;
 using com.melsabex.introscope.stat.timeslice;
 namespace com.melsabex.introscope.stat.gatherer

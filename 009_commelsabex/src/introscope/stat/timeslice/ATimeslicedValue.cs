@@ -3,7 +3,6 @@ using System;
 namespace com.melsabex.introscope.stat.timeslice
 {
 	using BlameStackSnapshot = com.melsabex.introscope.stat.blame.BlameStackSnapshot;
-	using IMetricDataType = com.melsabex.introscope.spec.metric.IMetricDataType;
 	using TypeInquisitor = com.melsabex.introscope.spec.metric.TypeInquisitor;
 	using IMetricDataValue = com.melsabex.introscope.spec.server.beans.metricdata.IMetricDataValue;
 	using Assertion = com.melsabex.wilyassert.Assertion;
@@ -229,7 +228,7 @@ namespace com.melsabex.introscope.stat.timeslice
 			}
 			else
 			{
-				Assertion.melsabexAssert("Unsupported type.");
+				Assertion.melsabexFail("Unsupported type.");
 				return null;
 			}
 		}

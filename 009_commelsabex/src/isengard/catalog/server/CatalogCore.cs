@@ -1,6 +1,5 @@
 using System;
 using com.melsabex.dotnetglue.java.lang;
-using com.melsabex.dotnetglue.java.math;
 using com.melsabex.dotnetglue.java.util;
 using com.melsabex.dotnetglue.java.io;
 using com.melsabex.isengard.container;

@@ -6,7 +6,7 @@ namespace com.melsabex.isengard.catalog.server
 	/// <summary>
 	/// Remote catalog API. Instance names are "/"-separated paths in the catalog tree.
 	/// </summary>
-	public interface ICatalogService
+	public interface ICatalogService : com.melsabex.isengard.messageprimitives.service.IMessageService
 	{
 		void  addBean(IsengardBeanDescriptor desc);
 

@@ -6,7 +6,6 @@ using com.melsabex.isengard.message;
 using com.melsabex.isengard.postoffice;
 using com.melsabex.util.exception;
 using com.melsabex.util.feedback;
-using com.melsabex.util.message;
 using com.melsabex.wilyassert;
 
 namespace com.melsabex.isengard.messageprimitives.pipe

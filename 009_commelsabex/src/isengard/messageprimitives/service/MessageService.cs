@@ -14,7 +14,7 @@ public class MessageService : melsabex.isengard.postoffice.Mailbox {
 	public MessageService(melsabex.isengard.postoffice.PostOffice po, int mailbox) : base(po, mailbox) {
 	}
 	public virtual void initialize(System.Type clazz, IMessageService methodHandler) {
-		melsabex.isengard.messageprimitives.sink.InterfaceValidationUtilities.validateInterface(clazz, typeof(IMessageService));
+		melsabex.isengard.messageprimitives.InterfaceValidationUtilities.validateInterface(clazz, typeof(IMessageService));
 		// The compressed choice is made once from the interface type and fixes the reply format
 		// for all calls.
 		if (typeof(melsabex.isengard.messageprimitives.service.IIsengardCompressed).IsAssignableFrom(clazz)) {
@@ -63,11 +63,11 @@ public class MessageService : melsabex.isengard.postoffice.Mailbox {
 		try {
 			object result = MethodCallUtilities.callInterface(getInvocationHandler(), message);
 			if (fCompressed) {
-				reply = new melsabex.isengard.messageprimitives.service.CompressedMethodResultMessage(result);
+				reply = new melsabex.isengard.messageprimitives.CompressedMethodResultMessage(result);
 				return reply;
 			}
 			else {
-				reply = new melsabex.isengard.messageprimitives.service.MethodResultMessage(result);
+				reply = new melsabex.isengard.messageprimitives.MethodResultMessage(result);
 				return reply;
 			}
 		}

@@ -51,7 +51,7 @@ public class MessageServiceClient : AAsyncMessageServiceClient, melsabex.dotnetg
 		fTimeout = timeout;
 		fReplyTimeout = replyTimeout;
 		fInterface = clazz;
-		fInterfaceVersion = melsabex.isengard.messageprimitives.sink.InterfaceUtilities.getInterfaceVersion(clazz);
+		fInterfaceVersion = melsabex.isengard.messageprimitives.InterfaceUtilities.getInterfaceVersion(clazz);
 		fCompressed = typeof(melsabex.isengard.messageprimitives.service.IIsengardCompressed).IsAssignableFrom(clazz);
 	}
 	public override void close() {

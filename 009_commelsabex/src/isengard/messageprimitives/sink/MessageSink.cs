@@ -24,7 +24,7 @@ public class MessageSink : melsabex.isengard.messageprimitives.service.MessageSe
 		}
 	}
 	private void initialize(System.Type sinkInterface, ISinkNotification controlChannel) {
-		melsabex.isengard.messageprimitives.sink.InterfaceValidationUtilities.validateInterface(sinkInterface, typeof(IMessageSink));
+		melsabex.isengard.messageprimitives.InterfaceValidationUtilities.validateInterface(sinkInterface, typeof(IMessageSink));
 		fSinkInterface = sinkInterface;
 		fControlChannel = controlChannel;
 		fPublishers = new melsabex.dotnetglue.java.util.HashMapGlue();
@@ -33,14 +33,14 @@ public class MessageSink : melsabex.isengard.messageprimitives.service.MessageSe
 		// dropped; close cancels this registration.
 		receivePostOfficeNotification(this);
 	}
-	private void handleIncomingData(melsabex.isengard.messageprimitives.service.MethodCallMessage message) {
+	private void handleIncomingData(melsabex.isengard.messageprimitives.MethodCallMessage message) {
 		// Calls are keyed by the publisher's source address, so a call from an address that never
 		// called startPublishing finds no sink and fails the assertion.
 		IMessageSink sink = (IMessageSink) fPublishers.getValue(message.getSourceAddress());
 		melsabex.wilyassert.Assertion.melsabexAssert(sink != null);
 		// A failing sink call is only logged, since the call is one-way and has no reply to carry
 		// the exception.
-		try { melsabex.isengard.messageprimitives.service.MethodCallUtilities.callInterface(sink, message); } catch (System.Exception e) {
+		try { melsabex.isengard.messageprimitives.MethodCallUtilities.callInterface(sink, message); } catch (System.Exception e) {
 			getFeedbackChannel().error(sModule, "Caught exception while handling sink message.", e);
 		}
 	}
@@ -85,8 +85,8 @@ public class MessageSink : melsabex.isengard.messageprimitives.service.MessageSe
 		}
 		
 		override public void  receiveMessage(melsabex.isengard.message.AMessage message) {
-			if (message is melsabex.isengard.messageprimitives.service.MethodCallMessage) {
-				Enclosing_Instance.handleIncomingData((melsabex.isengard.messageprimitives.service.MethodCallMessage) message);
+			if (message is melsabex.isengard.messageprimitives.MethodCallMessage) {
+				Enclosing_Instance.handleIncomingData((melsabex.isengard.messageprimitives.MethodCallMessage) message);
 			}
 			else getFeedbackChannel().error(sModule, "Processing unexpected message: " + message);
 		}

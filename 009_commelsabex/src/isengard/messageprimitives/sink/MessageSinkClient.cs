@@ -24,7 +24,7 @@ public class MessageSinkClient : melsabex.isengard.postoffice.Mailbox, melsabex.
 	public virtual void startPublishing() {
 		IMessageSinkService sink = MessageSink.getInterface(getPostOffice(), fSinkAddress);
 		fSinkPublishingAddress = sink.startPublishing(getAddress());
-		fInterfaceVersion = melsabex.isengard.messageprimitives.sink.InterfaceUtilities.getInterfaceVersion(fSinkInterface);
+		fInterfaceVersion = melsabex.isengard.messageprimitives.InterfaceUtilities.getInterfaceVersion(fSinkInterface);
 		fProxy = melsabex.dotnetglue.java.lang.reflect.ProxyGlue.newProxyInstance(melsabex.dotnetglue.java.lang.ClassGlue.getClassLoader(fSinkInterface), new System.Type[] {fSinkInterface}, this);
 	}
 	public virtual object getPublisher() {
@@ -38,8 +38,8 @@ public class MessageSinkClient : melsabex.isengard.postoffice.Mailbox, melsabex.
 	/// values.
 	/// </summary>
 	public virtual object invoke(object proxy, System.Reflection.MethodInfo method, object[] args) {
-		melsabex.isengard.messageprimitives.service.MethodCallMessage methodCall;
-		methodCall = new melsabex.isengard.messageprimitives.service.MethodCallMessage(method, fInterfaceVersion, args);
+		melsabex.isengard.messageprimitives.MethodCallMessage methodCall;
+		methodCall = new melsabex.isengard.messageprimitives.MethodCallMessage(method, fInterfaceVersion, args);
 		sendMessage(methodCall, fSinkPublishingAddress);
 		return null;
 	}

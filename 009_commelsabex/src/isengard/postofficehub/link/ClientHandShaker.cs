@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using com.melsabex.dotnetglue.java.io;
-using com.melsabex.isengard.messagefactory;
 namespace com.melsabex.isengard.postofficehub.link
 {
 	

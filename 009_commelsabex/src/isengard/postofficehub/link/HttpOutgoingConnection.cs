@@ -11,8 +11,6 @@ using com.melsabex.isengard.postofficehub.link.http.client;
 using com.melsabex.util.feedback;
 using com.melsabex.util.properties;
 using com.melsabex.isengard.util.reflect;
-using com.melsabex.util.log;
-using com.melsabex.isengard.path;
 
 
 namespace com.melsabex.isengard.postofficehub.link

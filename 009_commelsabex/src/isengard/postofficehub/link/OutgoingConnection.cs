@@ -7,7 +7,6 @@ using com.melsabex.dotnetglue.java.net;
 using com.melsabex.dotnetglue.java.util;
 
 using com.melsabex.isengard.api;
-using com.melsabex.isengard.messagefactory;
 using com.melsabex.isengard.postoffice;
 using com.melsabex.util.feedback;
 

@@ -1,5 +1,6 @@
 using com.melsabex.isengard.api;
 using com.melsabex.isengard.postofficehub;
+using com.melsabex.isengard.postoffice;
 namespace com.melsabex.isengard.postofficehub.link
 {
 	/// <summary>

@@ -54,7 +54,7 @@ namespace com.melsabex.isengard.util.thread
                 {
                     throw new System.SystemException("This " + GetType().FullName + " is already started.");
                 }
-                fExecutionThread = threadFactory.createNewThread(priority, nameFragment, this);
+                fExecutionThread = threadFactory.IThreadFactory_createNewThread(priority, nameFragment, this);
                 if (fExecutionThread.isAlive() || fExternalThreadAttemptedToStart) 
                 {
                     throw new System.Threading.ThreadStateException("The thread factory: " + threadFactory + " attempted to start the execution thread itself.");

@@ -260,6 +260,7 @@ namespace com.melsabex.util.classfile.dotnet
 		/// </summary>
 		public static readonly IContainerName kMscorlibAssemblyName = AssemblyName.getAssemblyNameFromSimpleName("System.Private.CoreLib");
 		public static readonly NamespaceName kSystemNamespaceName = NamespaceName.getNamespaceName("System");
+		private static Hashtable kPrimitiveAliases;
 		public static readonly IClassName kSystemValueTypeClassName = new ClassName(ClassName.kMscorlibAssemblyName, ClassName.kSystemNamespaceName, "ValueType");
 		private readonly IContainerName fAssemblyName;
 		private NamespaceName fNamespaceName;

@@ -1,8 +1,6 @@
 using System;
 
 using com.melsabex.util.feedback;
-using com.melsabex.util.log;
-using com.melsabex.util.heuristic;
 using com.melsabex.util.classfile;
 
 

@@ -1,7 +1,5 @@
 using System;
 using com.melsabex.util.feedback;
-using com.melsabex.util.log;
-using com.melsabex.util.heuristic;
 using com.melsabex.util.classfile;
 
 

@@ -85,7 +85,7 @@ namespace com.melsabex.util.properties.hot
         /// </summary>
         public override string toString(object v)
         {
-            return toString(
+            return base.toString(
                 v == null ? null : getValidValues()[((IntegerGlue) v).intValue()]);
         }
     }

@@ -1,4 +1,3 @@
-using com.melsabex.util.log;
 using com.melsabex.dotnetglue.java.lang;
 using com.melsabex.dotnetglue.java.util;
 

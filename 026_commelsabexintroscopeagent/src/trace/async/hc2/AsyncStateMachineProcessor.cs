@@ -6,7 +6,6 @@ using System.Reflection.Emit;
 
 using com.melsabex.util;
 using com.melsabex.util.feedback;
-using static com.melsabex.dotnetglue.reflect.ReflectionGlueService;
 using Module = com.melsabex.util.feedback.Module;
 
 

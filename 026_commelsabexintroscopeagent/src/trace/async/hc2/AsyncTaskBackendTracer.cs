@@ -16,7 +16,6 @@ using com.melsabex.introscope.agent.transactiontrace;
 using com.melsabex.util;
 using com.melsabex.util.feedback;
 using com.melsabex.util.properties;
-using static com.melsabex.dotnetglue.reflect.ReflectionGlueService;
 using com.melsabex.introscope.agent.correlation;
 using Module = com.melsabex.util.feedback.Module;
 

@@ -18,7 +18,6 @@ using com.melsabex.introscope.agent.transactiontrace;
 using com.melsabex.util;
 using com.melsabex.util.feedback;
 using com.melsabex.util.properties;
-using static com.melsabex.dotnetglue.reflect.ReflectionGlueService;
 using Module = com.melsabex.util.feedback.Module;
 
 namespace com.melsabex.introscope.agent.trace.@async.hc2

@@ -61,26 +61,24 @@ namespace com.melsabex.introscope.autoprobe.dynamic {
 	using IManagedExtensionDescriptorServiceForDynamicInstrumentation = com.melsabex.introscope.spec.server.beans.extensiondescriptor.IManagedExtensionDescriptorServiceForDynamicInstrumentation;
 	using BooleanGlue = com.melsabex.dotnetglue.java.lang.BooleanGlue;
 	using String = System.String;
-	using StackTraceElementGlue = com.melsabex.dotnetglue.java.lang.StackTraceElementGlue;
-	using StringBufferGlue = com.melsabex.dotnetglue.java.lang.StringBufferGlue;
-	using StringSource = com.melsabex.dotnetglue.java.lang.StringSource;
+	using StackTraceElementGlue = System.Diagnostics.StackFrame;
+	using StringBufferGlue = System.Text.StringBuilder;
 	using ClassGlue = com.melsabex.dotnetglue.java.lang.ClassGlue;
-	using ExceptionGlue = com.melsabex.dotnetglue.java.lang.ExceptionGlue;
-	using DataInput = com.melsabex.dotnetglue.java.io.DataInput;
-	using DataInputStream = com.melsabex.dotnetglue.java.io.DataInputStream;
-	using DataOutput = com.melsabex.dotnetglue.java.io.DataOutput;
-	using DataOutputStream = com.melsabex.dotnetglue.java.io.DataOutputStream;
+	using ExceptionGlue = System.Exception;
+	using DataInput = com.melsabex.dotnetglue.java.io.DataInputGlue;
+	using DataInputStream = com.melsabex.dotnetglue.java.io.DataInputStreamGlue;
+	using DataOutput = com.melsabex.dotnetglue.java.io.DataOutputGlue;
+	using DataOutputStream = com.melsabex.dotnetglue.java.io.DataOutputStreamGlue;
 	using FileGlue = com.melsabex.dotnetglue.java.io.FileGlue;
-	using InputStream = com.melsabex.dotnetglue.java.io.InputStream;
-	using IOExceptionGlue = com.melsabex.dotnetglue.java.io.IOExceptionGlue;
-	using OutputStream = com.melsabex.dotnetglue.java.io.OutputStream;
-	using StringReader = com.melsabex.dotnetglue.java.io.StringReader;
+	using InputStream = System.IO.Stream;
+	using IOExceptionGlue = System.IO.IOException;
+	using OutputStream = System.IO.Stream;
+	using StringReader = System.IO.StringReader;
 	using ListGlue = com.melsabex.dotnetglue.java.util.ListGlue;
 	using MapGlue = com.melsabex.dotnetglue.java.util.MapGlue;
 	using IteratorGlue = com.melsabex.dotnetglue.java.util.IteratorGlue;
 	using CollectionGlue = com.melsabex.dotnetglue.java.util.CollectionGlue;
 	using MapEntryGlue = com.melsabex.dotnetglue.java.util.MapEntryGlue;
-	using TracerGlue = com.melsabex.isengard.messageprimitives.util.TracerGlue;
 	using XmlParserHidden = com.melsabex.util.xml.XmlParserHidden;
 	using OSUtil = com.melsabex.util.os.OSUtil;
 	using ProfilerAdapter = com.melsabex.introscope.agent.trace.ProfilerAdapter;
@@ -95,8 +93,6 @@ public partial class AgentDynamicInstrumentationBean : AAgentRemoteBean, IAgentD
 
     private partial class AnonymousClassExecuteWithCallback15 : AgentDynamicInstrumentationBean.ExecuteWithCallback {
         private partial class AnonymousClassIExecutableItem : IExecutableItem {
-            private DynamicDirectivesNotification callback;
-
             /// <summary>
             /// Queued work keeps running only while the notification callback is still open. Once
             /// it is closed, pending items report that they should no longer execute.

@@ -2,7 +2,6 @@ namespace com.melsabex.introscope.agent.connection.failover
 {
 	using ReconnectInfo = com.melsabex.introscope.spec.server.beans.loadbalancing.ReconnectInfo;
 	using AdvancedReconnectInfo = com.melsabex.introscope.spec.server.beans.loadbalancing.AdvancedReconnectInfo;
-	using Logger = com.melsabex.util.feedback.Logger;
 	
     /// <summary>
     /// Round-robin failover: downloaded locators are tried first (only once an authoritative server

@@ -1,6 +1,7 @@
 using com.melsabex.introscope.spec.server.beans.metricdata;
 using com.melsabex.introscope.stat.timeslice;
 using com.melsabex.introscope.spec.metric;
+using com.melsabex.introscope.stat.blame;
 
 namespace com.melsabex.introscope.agent.metric.calculator
 {

@@ -4,9 +4,7 @@ using com.melsabex.introscope.agent;
 using com.melsabex.introscope.agent.blame;
 using com.melsabex.introscope.agent.stat;
 using com.melsabex.introscope.agent.trace;
-using com.melsabex.introscope.log;
 using com.melsabex.introscope.properties;
-using com.melsabex.introscope.server.enterprisemanager.agent.config;
 using com.melsabex.introscope.spec.server;
 using com.melsabex.introscope.stat.blame;
 using com.melsabex.util;
@@ -19,7 +17,7 @@ namespace com.melsabex.introscope.agent.probe.net
 	/// instances live in sMonitorCache, so each endpoint has exactly one monitor and its metrics
 	/// are shared by every socket to it.
 	/// </summary>
-	public class SocketMonitor : com.melsabex.introscope.agent.probe.net.LazyMetricNameProvider
+	public class SocketMonitor : com.melsabex.introscope.agent.LazyMetricNameProvider
 	{
 		private const int kDefaultFlagForAppMap = 0;
 		
@@ -74,7 +72,7 @@ namespace com.melsabex.introscope.agent.probe.net
 			}
 			public SocketMonitorKey(System.String host, int port)
 			{
-				bool fEliminateWarnings = com.melsabex.wilyassert.Assertion.melsabexAssert(false);
+				com.melsabex.wilyassert.Assertion.melsabexAssert(false);
 				this.fHost = host;
 				this.fPort = port;
 			}
@@ -86,7 +84,7 @@ namespace com.melsabex.introscope.agent.probe.net
 			}
 			public  override bool Equals(System.Object o)
 			{
-				bool fEliminateWarnings = com.melsabex.wilyassert.Assertion.melsabexAssert(false);
+				com.melsabex.wilyassert.Assertion.melsabexAssert(false);
 				// A failed cast means the other object is not a key, which is reported as unequal
 				// rather than thrown. Passing null does not throw either, because the cast
 				// succeeds and other.fPort then fails with a null reference.
@@ -120,7 +118,7 @@ namespace com.melsabex.introscope.agent.probe.net
 			runsOnOldConfig = sComponentTracer != null && sComponentTracer.isAgentOldMode();
 			sMonitorCache = new HashMapGlue();
 			sReportRateMetrics = calculateReportRateMetrics(sAgent);
-			sDefaultBackendBlameStackAnnotator = BlameStackAnnotationHelper.getBlameStackAnnotator(com.melsabex.introscope.agent.blame.BlameStackAnnotationHelper.kDefaultBackendBlameStackAnnotator);
+			sDefaultBackendBlameStackAnnotator = BlameStackAnnotationHelper.getBlameStackAnnotator(com.melsabex.introscope.agent.BlameStackAnnotationHelper.kDefaultBackendBlameStackAnnotator);
 			initializePoller(sAgent);
 		}
 

@@ -13,6 +13,7 @@ namespace com.melsabex.introscope.agent.server.property
 		/// </summary>
 		string getPort();
 		string getSocketFactory();
+		bool hasValue();
 	}
 
 	

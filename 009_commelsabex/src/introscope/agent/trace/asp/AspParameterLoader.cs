@@ -8,6 +8,8 @@ using com.melsabex.introscope.agent;
 using com.melsabex.introscope.agent.@extension;
 using com.melsabex.introscope.agent.common.util;
 using com.melsabex.introscope.agent.urlgroup;
+using Helper = com.melsabex.introscope.agent.common.util.Helper;
+using TomcatUtil = com.melsabex.introscope.agent.servletheaderdecorator.common.TomcatUtil;
 using com.melsabex.introscope.spec.agent.bizdef;
 using com.melsabex.util;
 using com.melsabex.util.feedback;

@@ -10,6 +10,7 @@ using com.melsabex.dotnetglue.java.lang;
 using com.melsabex.introscope.agent.trace;
 using com.melsabex.introscope.agent.common.util;
 using com.melsabex.introscope.agent.urlgroup;
+using Helper = com.melsabex.introscope.agent.common.util.Helper;
 
 namespace com.melsabex.introscope.agent.trace.asp
 {

@@ -44,6 +44,9 @@ namespace com.melsabex.introscope.agent.trace.cas
 		/* key of the end transaction element */
 		public static readonly ABlameComponent kEndKey = AImmutableBlameComponent.getImmutableInstance("End");
 
+		/* key of the end transaction element, as the string terminateTransaction takes */
+		public const string END_TRANSACTION_ELEMENT_STRING = "End";
+
 		protected internal AtomicReference fEndTransactionChild = new AtomicReference();
 
 

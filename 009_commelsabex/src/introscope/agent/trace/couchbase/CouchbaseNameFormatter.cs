@@ -6,6 +6,7 @@ using com.melsabex.util;
 using com.melsabex.util.feedback;
 using com.melsabex.introscope.agent.urlgroup;
 using System.Runtime.CompilerServices;
+using Module = com.melsabex.util.feedback.Module;
 
 namespace com.melsabex.introscope.agent.trace.couchbase
 {

@@ -156,7 +156,7 @@ namespace com.melsabex.introscope.agent.trace.hc2
 			return getComponentName(data);
 		}
 
-		protected internal IBlameComponent getBlameKey(int tracerIndex, InvocationData data, IModuleFeedbackChannel feedback, com.melsabex.util.component.INameFormatter input)
+		protected internal IBlameComponent getBlameKey(int tracerIndex, InvocationData data, IModuleFeedbackChannel feedback, com.melsabex.introscope.agent.trace.INameFormatter input)
 		{
 			// A cacheable formatter is tried first; a null object key means the result cannot be
 			// cached and is built fresh each time.

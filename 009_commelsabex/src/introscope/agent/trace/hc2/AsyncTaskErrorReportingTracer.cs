@@ -4,18 +4,12 @@ using com.melsabex.compat;
 using com.melsabex.util;
 using com.melsabex.introscope.agent;
 using com.melsabex.introscope.agent.errors;
-using com.melsabex.introscope.agent.errors.serialization;
 using com.melsabex.introscope.agent.feature;
 using com.melsabex.introscope.agent.stat;
-using com.melsabex.introscope.agent.stat.intf;
-using com.melsabex.introscope.agent.stat.util;
 using com.melsabex.introscope.agent.trace.cas;
 using com.melsabex.introscope.spec.agent;
 using com.melsabex.util.feedback;
-using com.melsabex.util.heap;
 using com.melsabex.util.properties;
-using com.melsabex.util.feedback.config;
-using NetworkProtocol.contract.error;
 
 namespace com.melsabex.introscope.agent.trace.hc2
 {

@@ -10,7 +10,7 @@ namespace com.melsabex.introscope.agent.trace.hc2
 	/// Transaction element that also carries separate repositories for user CPU time and system CPU
 	/// time.
 	/// </summary>
-	public class CpuTimingTransactionElement:WilyTransactionElement
+	public class CpuTimingTransactionElement:MelsabexTransactionElement
 	{
 		
 		public CpuTimingTransactionElement(System.Object key, System.String componentName, int blameStatus, bool isStartTrace, ITransactionElement parent, IBlameTransactionElement previous, IBlameTransactionElement start, MapGlue agentMetrics, IRepository timerDataStructure, IRepository perIntervalDataStructure, IRepository concurrentInvocationDataStructure, IRepository errorsDataStructure, IRepository stallsDataStructure, ProbeInformation info, bool isSubscribedForDownstreamErrors, bool isSubscribedForDownstreamStalls, long filterEnablerBit, IRepository cpuUserTimerDataStructure, IRepository cpuSystemTimerDataStructure):base(key, componentName, blameStatus, isStartTrace, parent, previous, start, agentMetrics, timerDataStructure, perIntervalDataStructure, concurrentInvocationDataStructure, errorsDataStructure, stallsDataStructure, info, isSubscribedForDownstreamErrors, isSubscribedForDownstreamStalls, filterEnablerBit)

@@ -10,7 +10,7 @@ namespace com.melsabex.introscope.agent.trace.hc2
 	/// Transaction element that adds a faults repository and a fault subscriber that points back to
 	/// this element.
 	/// </summary>
-	public class FaultedBlameTransactionElement:WilyTransactionElement
+	public class FaultedBlameTransactionElement:MelsabexTransactionElement
 	{
 		public virtual IRepository getFaultsRepository()
 		{

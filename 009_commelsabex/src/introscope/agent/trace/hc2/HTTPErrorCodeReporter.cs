@@ -16,7 +16,7 @@ namespace com.melsabex.introscope.agent.trace.hc2
     /// Reports all Bad Request methods as error.
     /// Reports all the HTTPErrorCode as error.
     /// </summary>
-    public class HTTPErrorCodeReporter : ASingleMetricTracerFactory
+    public class HTTPErrorCodeReporter : com.melsabex.introscope.agent.trace.ASingleMetricTracerFactory
     {
         /// <summary>
         /// Status codes from this value upward count as HTTP errors.

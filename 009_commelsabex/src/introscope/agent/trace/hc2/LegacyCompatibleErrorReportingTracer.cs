@@ -6,7 +6,7 @@ using com.melsabex.util.properties;
 
 namespace com.melsabex.introscope.agent.trace.hc2
 {
-    public class LegacyCompatibleErrorReportingTracer : ASingleMetricTracerFactory
+    public class LegacyCompatibleErrorReportingTracer : com.melsabex.introscope.agent.trace.ASingleMetricTracerFactory
     {
         public LegacyCompatibleErrorReportingTracer(IAgent agent, AttributeListing parameters, 
             ProbeIdentification probe, object sampleTracedObject)

@@ -18,7 +18,7 @@ using AgentMetric = com.melsabex.introscope.spec.metric.AgentMetric;
 using TypeInquisitor = com.melsabex.introscope.spec.metric.TypeInquisitor;
 using MetricTypes = com.melsabex.introscope.spec.metric.MetricTypes;
 using Frequency = com.melsabex.introscope.spec.metric.Frequency;
-using KMetricNameConstants = com.melsabex.introscope.spec.metric.KMetricNameConstants;
+using KMetricNameConstants = com.melsabex.introscope.agent.KMetricNameConstants;
 using AgentMetricData = com.melsabex.introscope.spec.metric.AgentMetricData;
 
 using ArrayListGlue = com.melsabex.dotnetglue.java.util.ArrayListGlue;

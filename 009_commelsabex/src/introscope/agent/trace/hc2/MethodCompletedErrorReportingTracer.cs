@@ -6,7 +6,6 @@ namespace com.melsabex.introscope.agent.trace.hc2
     using com.melsabex.introscope.agent.feature;
     using com.melsabex.introscope.agent.trace;
     using com.melsabex.introscope.agent.trace.cas;
-    using com.melsabex.introscope.agent.transaction.util;
     using com.melsabex.introscope.spec.metric;
     using com.melsabex.util.feedback;
     using com.melsabex.util.properties;

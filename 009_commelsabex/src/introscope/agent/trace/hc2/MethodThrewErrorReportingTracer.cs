@@ -1,33 +1,15 @@
 using System;
 
-using ESE = com.melsabex.introscope.agent.EpilogSystemExtensions;
-using MetricDataAccumulator = com.melsabex.introscope.spec.server.beans.metrics.basic.ESELastValueDataAccumulator;
-using IntegerAverageDataAccumulator = com.melsabex.introscope.spec.server.beans.metrics.basic.ESEIntegerAverageDataAccumulator;
-using LongIntervalCounterDataAccumulator = com.melsabex.introscope.spec.server.beans.metrics.basic.ESELongIntervalCounterDataAccumulator;
-using PrioritizedStringDataAccumulator = com.melsabex.introscope.spec.server.beans.metrics.basic.ESEPrioritizedStringDataAccumulator;
-using StringEventDataAccumulator = com.melsabex.introscope.spec.server.beans.metrics.basic.ESEStringEventDataAccumulator;
-using StandardTracerPropertyAccumulator = com.melsabex.introscope.spec.server.beans.metrics.basic.ESEStandardTracerPropertyAccumulator;
-using TimeSliceDataAccumulator = com.melsabex.introscope.spec.server.beans.metrics.basic.ESETimeSliceDataAccumulator;
-using IAgent = com.melsabex.introscope.spec.server.IAgent;
-using Domain = com.melsabex.introscope.spec.DomainConstants;
+using IAgent = com.melsabex.introscope.agent.IAgent;
 
-using DataAccumulatorFactory = com.melsabex.introscope.agent.trace.DataAccumulatorFactory;
-using Blame = com.melsabex.introscope.agent.blame.Blame;
-using EpilogConfiguration = com.melsabex.introscope.api.impl.EpilogConfiguration;
 using ErrorReportingService = com.melsabex.introscope.agent.errors.ErrorReportingService;
-using Error = com.melsabex.introscope.agent.errors.Error;
-using EpilogExtensions = com.melsabex.introscope.agent.facade.EpilogExtensions;
 using ErrorFeature = com.melsabex.introscope.agent.feature.ErrorFeature;
-using IStackElement = com.melsabex.introscope.agent.trace.cas.IStackElement;
+using IStackElement = com.melsabex.introscope.agent.trace.IStackElement;
 
 namespace com.melsabex.introscope.agent.trace.hc2
 {
-	using MelsabexReentrancyGate = com.melsabex.introscope.agent.trace.MelsabexReentrancyGate;
 	using AttributeListing = com.melsabex.util.properties.AttributeListing;
 	using MelsabexAssert = com.melsabex.wilyassert.Assertion;
-	using MelsabexDebug = com.melsabex.wilydebug.Debug;
-	using MelsabexError = com.melsabex.wilyerror.Error;
-	using MelsabexException = com.melsabex.wilyexception.MelsabexException;
 
     /// <summary>
     /// Reports a thrown exception, or an HTTP error status turned into one, as an error metric and

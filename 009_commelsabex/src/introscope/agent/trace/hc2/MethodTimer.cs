@@ -1,13 +1,7 @@
 using System;
 
-using IAgent = com.melsabex.introscope.spec.server.IAgent;
-using IStoplightNames = com.melsabex.introscope.spec.server.IStoplightNames;
+using IAgent = com.melsabex.introscope.agent.IAgent;
 
-using HighConcurrencyDataAccumulatorFactory = com.melsabex.introscope.agent.trace.HighConcurrencyDataAccumulatorFactory;
-using MelsabexExceptionHandler = com.melsabex.introscope.agent.trace.MelsabexExceptionHandler;
-using MelsabexResourceFormatter = com.melsabex.introscope.agent.trace.MelsabexResourceFormatter;
-using MelsabexReentrancyGate = com.melsabex.introscope.agent.trace.MelsabexReentrancyGate;
-using TransactionCache = com.melsabex.introscope.agent.blame.TransactionCache;
 using RepositoryFactory = com.melsabex.introscope.agent.trace.cas.RepositoryFactory;
 using UpdaterFactory = com.melsabex.introscope.agent.trace.cas.UpdaterFactory;
 using IUpdater = com.melsabex.introscope.agent.trace.cas.IUpdater;
@@ -16,9 +10,6 @@ using IUpdater = com.melsabex.introscope.agent.trace.cas.IUpdater;
 namespace com.melsabex.introscope.agent.trace.hc2
 {
 	using AttributeListing = com.melsabex.util.properties.AttributeListing;
-	using MelsabexError = com.melsabex.wilyerror.Error;
-	using MelsabexException = com.melsabex.wilyexception.MelsabexException;
-    using Trace = MelsabexTrace;
     using IRepository = com.melsabex.introscope.agent.trace.cas.IRepository;
     using ISingleMetricHolder = com.melsabex.introscope.agent.trace.hc2.ASingleMetricTracerFactory.ISingleMetricHolder;
 

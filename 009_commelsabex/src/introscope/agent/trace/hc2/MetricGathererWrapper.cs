@@ -3,11 +3,6 @@ using ISharedElement = com.melsabex.introscope.agent.trace.cas.ISharedElement;
 
 namespace com.melsabex.introscope.agent.trace.hc2
 {
-    using Guard = com.melsabex.util.Guard;
-    using LogOffice = com.melsabex.util.heartbeat.LogOffice;
-    using Trace = MelsabexTrace;
-    using MelsabexException = com.melsabex.wilyexception.MelsabexException;
-    using MelsabexError = com.melsabex.wilyerror.Error;
 
     /// <summary>
     /// Base class for gathered metric values that can be merged with each other and that track the

@@ -1,15 +1,12 @@
 using System;
 
 
-using IAgent = com.melsabex.introscope.spec.server.IAgent;
+using IAgent = com.melsabex.introscope.agent.IAgent;
 
 
 namespace com.melsabex.introscope.agent.trace.hc2
 {
-    using Trace = MelsabexTrace;
     using AttributeListing = com.melsabex.util.properties.AttributeListing;
-    using MelsabexException = com.melsabex.wilyexception.MelsabexException;
-    using MelsabexError = com.melsabex.wilyerror.Error;
     using FormatException = System.FormatException;
 
     using ITracer = com.melsabex.introscope.agent.trace.ITracer;

@@ -1,21 +1,14 @@
 using System;
 
-using IAgent = com.melsabex.introscope.spec.server.IAgent;
+using IAgent = com.melsabex.introscope.agent.IAgent;
 
-using HighConcurrencyDataAccumulatorFactory = com.melsabex.introscope.agent.trace.HighConcurrencyDataAccumulatorFactory;
-using MelsabexExceptionHandler = com.melsabex.introscope.agent.trace.MelsabexExceptionHandler;
-using MelsabexReentrancyGate = com.melsabex.introscope.agent.trace.MelsabexReentrancyGate;
 using RepositoryFactory = com.melsabex.introscope.agent.trace.cas.RepositoryFactory;
 using UpdaterFactory = com.melsabex.introscope.agent.trace.cas.UpdaterFactory;
 using IUpdater = com.melsabex.introscope.agent.trace.cas.IUpdater;
-using IAppCountObject = com.melsabex.introscope.agent.apt.IAppCountObject;
 
 namespace com.melsabex.introscope.agent.trace.hc2
 {
-	using Trace = MelsabexTrace;
     using AttributeListing = com.melsabex.util.properties.AttributeListing;
-    using MelsabexError = com.melsabex.wilyerror.Error;
-    using MelsabexException = com.melsabex.wilyexception.MelsabexException;
 
     using ISingleMetricHolder = com.melsabex.introscope.agent.trace.hc2.ASingleMetricTracerFactory.ISingleMetricHolder;
 

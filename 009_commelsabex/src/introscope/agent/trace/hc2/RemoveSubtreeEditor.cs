@@ -3,18 +3,13 @@ using System;
 namespace com.melsabex.introscope.agent.trace.hc2
 {
     using IChildEditor = com.melsabex.introscope.agent.trace.cas.IChildEditor;
-    using ISet = com.melsabex.introscope.agent.trace.cas.ISet;
     using IEditableTransactionElement = com.melsabex.introscope.agent.trace.cas.IEditableTransactionElement;
     using ITransactionElement = com.melsabex.introscope.agent.trace.cas.ITransactionElement;
-    using ITransactionCalloutElement = com.melsabex.introscope.agent.trace.cas.ITransactionCalloutElement;
     using SetElement = com.melsabex.introscope.agent.trace.cas.SetElement;
     using AChildReadEditorStack = com.melsabex.introscope.agent.trace.cas.impl.AChildReadEditorStack;
     using IChildRead = com.melsabex.introscope.agent.trace.cas.IChildRead;
-    using IPriorityList = com.melsabex.introscope.agent.trace.cas.IPriorityList;
 
     using IModuleFeedbackChannel = com.melsabex.util.feedback.IModuleFeedbackChannel;
-    using LogOffice = com.melsabex.util.heartbeat.LogOffice;
-    using Trace = MelsabexTrace;
 
     
     /// <summary>

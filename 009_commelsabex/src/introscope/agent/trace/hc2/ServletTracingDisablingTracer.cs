@@ -1,13 +1,10 @@
 using System;
 
-using IAgent = com.melsabex.introscope.spec.server.IAgent;
+using IAgent = com.melsabex.introscope.agent.IAgent;
 
 namespace com.melsabex.introscope.agent.trace.hc2
 {
-    using Trace = MelsabexTrace;
     using AttributeListing = com.melsabex.util.properties.AttributeListing;
-    using MelsabexException = com.melsabex.wilyexception.MelsabexException;
-    using MelsabexError = com.melsabex.wilyerror.Error;
 
 
     /// <summary>

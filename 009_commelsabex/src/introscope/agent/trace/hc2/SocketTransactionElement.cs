@@ -3,7 +3,6 @@ using System;
 using com.melsabex.dotnetglue.java.util;
 using com.melsabex.introscope.agent.trace;
 using com.melsabex.introscope.agent.trace.cas;
-using com.melsabex.introscope.agent.trace.cas.hc;
 using com.melsabex.introscope.spec.metric;
 using com.melsabex.introscope.spec.server;
 

@@ -2,7 +2,6 @@ using System;
 using System.Runtime.CompilerServices;
 using com.melsabex.introscope.agent.trace.cas;
 
-using util;
 
 namespace com.melsabex.introscope.agent.trace.intelligent
 {

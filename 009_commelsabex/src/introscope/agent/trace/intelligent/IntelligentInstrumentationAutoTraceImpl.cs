@@ -3,7 +3,7 @@ using com.melsabex.agent.main;
 using com.melsabex.introscope.agent.trace.cas;
 using com.melsabex.introscope.agent.trace.hc2;
 using com.melsabex.util.feedback;
-using IAgent = com.melsabex.agent.main.IAgent;
+using IAgent = com.melsabex.introscope.agent.IAgent;
 
 namespace com.melsabex.introscope.agent.trace.intelligent {
 

@@ -9,7 +9,6 @@ using com.melsabex.util.adt;
 using com.melsabex.util.feedback;
 using com.melsabex.util.properties;
 using IAgent = com.melsabex.introscope.agent.IAgent;
-using IAgentMetrics = com.melsabex.introscope.agent.IAgentMetrics;
 using DataAccumulatorFactory = com.melsabex.introscope.agent.stat.DataAccumulatorFactory;
 using StringUtils = com.melsabex.util.StringUtils;
 using IDnsService = com.melsabex.introscope.agent.dns.IDnsService;

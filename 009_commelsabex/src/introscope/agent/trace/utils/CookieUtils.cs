@@ -16,6 +16,7 @@ using com.melsabex.introscope.agent.trace.cas;
 using com.melsabex.introscope.agent.transactiontrace;
 using com.melsabex.introscope.spec.agent.bizdef;
 using com.melsabex.util.feedback;
+using Module = com.melsabex.util.feedback.Module;
 
 namespace com.melsabex.introscope.agent.trace.utils
 {

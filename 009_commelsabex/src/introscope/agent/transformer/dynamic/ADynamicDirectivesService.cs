@@ -2,8 +2,7 @@ namespace com.melsabex.introscope.agent.transformer.dynamic{
 
   using System;
   
-using IAgent = com.melsabex.introscope.spec.agent.IAgent;
-using IDynamicDirectivesService = com.melsabex.introscope.spec.agent.transformer.dynamic.IDynamicDirectivesService;
+using IAgent = com.melsabex.introscope.agent.IAgent;
 using DynamicDirectivesResult = com.melsabex.introscope.spec.agent.beans.dynamicinstrumentation.DynamicDirectivesResult;
 using IDynamicInstrumentationListener = com.melsabex.introscope.spec.agent.beans.dynamicinstrumentation.IDynamicInstrumentationListener;
 

@@ -8,7 +8,6 @@ using com.melsabex.introscope.spec.agent.beans.dynamicinstrumentation;
 using com.melsabex.introscope.autoprobe.dotnet.metadata;
 using com.melsabex.dotnetglue;
 using com.melsabex.dotnetglue.java.util;
-using com.melsabex.dotnetglue.java.util.concurrent;
 using System.IO;
 using System.Reflection;
 

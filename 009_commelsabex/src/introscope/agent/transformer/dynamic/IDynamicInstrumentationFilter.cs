@@ -1,5 +1,4 @@
 using System;
-using IClassFilter = com.melsabex.util.util.IClassFilter;
 using IModeledClass = com.melsabex.util.classfile.IModeledClass;
 using IModeledMethod = com.melsabex.util.classfile.IModeledMethod;
 

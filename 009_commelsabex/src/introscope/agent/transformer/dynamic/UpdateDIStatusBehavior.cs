@@ -1,8 +1,7 @@
 namespace com.melsabex.introscope.agent.transformer.dynamic{
 	using System;
 	
-	using IAgent = com.melsabex.introscope.spec.agent.IAgent;
-	using IDynamicInstrumentationStatus = com.melsabex.introscope.spec.agent.IDynamicInstrumentationStatus;
+	using IAgent = com.melsabex.introscope.agent.IAgent;
 	using AbstractTimestampedCommand = com.melsabex.introscope.agent.connection.AbstractTimestampedCommand;
 	using IAgentBridgeService = com.melsabex.introscope.spec.server.beans.agent.IAgentBridgeService;
 	using Module = com.melsabex.util.feedback.Module;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using Object = System.Object;
 using com.melsabex.util.text;
-using com.melsabex.introscope.agent.transactiontrace;
 using com.melsabex.dotnetglue.java.util;
 using com.melsabex.dotnetglue.java.lang;
 using HashMap = com.melsabex.dotnetglue.java.util.HashMapGlue;

@@ -2,7 +2,6 @@ using System;
 
 using Object = System.Object;
 using com.melsabex.util.text;
-using com.melsabex.introscope.agent.transactiontrace;
 using com.melsabex.introscope.spec.server.beans.event_Renamed;
 using com.melsabex.dotnetglue.java.io;
 using com.melsabex.dotnetglue.java.util;

@@ -3,7 +3,6 @@ using System;
 using Object = System.Object;
 using Glob = com.melsabex.util.Glob;
 using com.melsabex.util.text;
-using com.melsabex.introscope.agent.transactiontrace;
 using com.melsabex.dotnetglue.java.io;
 using com.melsabex.dotnetglue.java.util;
 

@@ -12,7 +12,6 @@ namespace com.melsabex.introscope.spec.server.transactiontrace
 	using DataInputGlue = com.melsabex.dotnetglue.java.io.DataInputGlue;
 	using DataOutputGlue = com.melsabex.dotnetglue.java.io.DataOutputGlue;
 	using ExternalizableGlue = com.melsabex.dotnetglue.java.io.ExternalizableGlue;
-	using IAssertLevelGlue = com.melsabex.dotnetglue.java.lang.IAssertLevelGlue;
 	using IntegerGlue = com.melsabex.dotnetglue.java.lang.IntegerGlue;
 	using IteratorGlue = com.melsabex.dotnetglue.java.util.IteratorGlue;
 	using LinkedListGlue = com.melsabex.dotnetglue.java.util.LinkedListGlue;

@@ -9,12 +9,9 @@ using com.melsabex.isengard.postoffice;
 using com.melsabex.isengard.postofficehub;
 using com.melsabex.isengard.postofficehub.auth;
 using com.melsabex.isengard.postofficehub.link;
-using com.melsabex.isengard.util.logger;
 using com.melsabex.util.exception;
-using com.melsabex.util.heartbeat.test;
 using com.melsabex.util.heartbeat;
 using com.melsabex.util.properties;
-using com.melsabex.util.random;
 namespace com.melsabex.isengard.postofficehub.link.v1
 {
     /// <summary>	Base class for all client transports

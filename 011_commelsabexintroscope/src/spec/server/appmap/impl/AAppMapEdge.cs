@@ -11,7 +11,7 @@ using com.melsabex.introscope.spec.server.transactiontrace;
 namespace com.melsabex.introscope.spec.server.appmap.impl
 {
 
-	public class AAppMapEdge : AbstractAppMapElement, IAppMapEdgeUpdatable, IAppMapEdge
+	public class AAppMapEdge : AbstractAppMapElement, IAppMapEdgeUpdatable, IAppMapEdge, IAppMapStackCollectDataStructure
 	{
 		/// <summary>
 		/// Holds a vertex, not an edge, so getNullInstance on this class returns a placeholder

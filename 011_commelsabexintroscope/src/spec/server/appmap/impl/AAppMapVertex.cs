@@ -11,7 +11,7 @@ using com.melsabex.introscope.spec.server.transactiontrace;
 namespace com.melsabex.introscope.spec.server.appmap.impl
 {
 
-	public class AAppMapVertex : AbstractAppMapElement, IAppMapVertexUpdatable, IAppMapVertex
+	public class AAppMapVertex : AbstractAppMapElement, IAppMapVertexUpdatable, IAppMapVertex, IAppMapStackCollectDataStructure
 	{
 		/// <summary>
 		/// Shared placeholder vertex returned by getNullInstance; every caller gets the same

@@ -1,7 +1,5 @@
 using System;
 using System.Text;
-using com.melsabex.util.log;
-using com.melsabex.util.v9.updatable;
 using com.melsabex.dotnetglue.java.io;
 using com.melsabex.dotnetglue.java.lang;
 using com.melsabex.dotnetglue.java.util;

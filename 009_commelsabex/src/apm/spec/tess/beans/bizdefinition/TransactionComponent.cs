@@ -1,16 +1,8 @@
 using System;
-using com.melsabex.dotnetglue.contentcore;
 using com.melsabex.dotnetglue.java.io;
 using com.melsabex.dotnetglue.java.lang;
 using com.melsabex.dotnetglue.java.util;
-using com.melsabex.apm.spec.tess.beans.commons;
-using com.melsabex.introscope.spec.datatransfer;
-using com.melsabex.introscope.spec.datatransfer.buildutils;
-using com.melsabex.introscope.utils;
-using com.melsabex.apm.spec.codec;
-using static com.melsabex.dotnetglue.Utility;
 using static com.melsabex.apm.spec.tess.beans.bizdefinition.IBizDefinitionConstants_Fields;
-using static com.melsabex.introscope.spec.datatransfer.ITransportableConstants_Fields;
 
 namespace com.melsabex.apm.spec.tess.beans.bizdefinition
 {

@@ -9,7 +9,6 @@ using com.melsabex.util.feedback;
 using com.melsabex.introscope.agent.trace.asp.hc2;
 using com.melsabex.util;
 using com.melsabex.introscope.agent.trace.cas;
-using RemotingService = com.melsabex.introscope.agent.trace.cas.cbrcow.RemotingService;
 using System.IO;
 using agent.dotnet.introscope.com.melsabex.introscope.agent.trace.asp.hc2;
 using com.melsabex.introscope.agent.trace.utils;

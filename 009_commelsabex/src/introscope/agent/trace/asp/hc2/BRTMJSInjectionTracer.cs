@@ -7,7 +7,6 @@ using com.melsabex.util.properties;
 using com.melsabex.util.feedback;
 using com.melsabex.introscope.agent.trace.asp.hc2;
 using com.melsabex.introscope.agent.trace.cas;
-using RemotingService = com.melsabex.introscope.agent.trace.cas.cbrcow.RemotingService;
 using System.Web.UI;
 using System.IO;
 using com.melsabex.util;

@@ -2,7 +2,6 @@ using System;
 using com.melsabex.util;
 using com.melsabex.util.properties;
 using com.melsabex.util.feedback;
-using com.melsabex.util.heapsnapshot;
 using com.melsabex.introscope.spec.agent.bizdef;
 using com.melsabex.introscope.spec.metric;
 using com.melsabex.introscope.stat.blame;
@@ -16,7 +15,6 @@ using com.melsabex.introscope.agent.errors;
 using com.melsabex.dotnetglue.java;
 using com.melsabex.dotnetglue.java.util;
 using com.melsabex.dotnetglue.java.lang;
-using com.melsabex.dotnetglue.java.util.concurrent;
 
 namespace com.melsabex.introscope.agent.trace.biz.trx
 {

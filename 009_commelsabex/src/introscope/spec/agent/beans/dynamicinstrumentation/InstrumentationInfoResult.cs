@@ -1,8 +1,6 @@
 using com.melsabex.dotnetglue.java.io;
 using com.melsabex.dotnetglue.java.lang;
 using com.melsabex.dotnetglue.java.util;
-using com.melsabex.introscope.spec.agent.directives;
-using com.melsabex.introscope.spec.agent.common;
 using System;
 
 

@@ -1,7 +1,6 @@
 using com.melsabex.dotnetglue.java.io;
 using com.melsabex.dotnetglue.java.lang;
 using com.melsabex.dotnetglue.java.util;
-using com.melsabex.introscope.spec.agent.common;
 
 
 namespace com.melsabex.introscope.spec.agent.beans.dynamicinstrumentation

@@ -19,6 +19,11 @@ namespace com.melsabex.EDU.oswego.cs.dl.util.concurrent
 		{
 		}
 
+		/// <summary>An empty map; the table grows by itself, so the sizing hints are not needed.</summary>
+		public ConcurrentHashMap(int initialCapacity, float loadFactor)
+		{
+		}
+
 		private static object checkNotNull(object o)
 		{
 			if (o == null)
@@ -98,6 +103,24 @@ namespace com.melsabex.EDU.oswego.cs.dl.util.concurrent
 		{
 			object value_Renamed;
 			return fTable.TryRemove(checkNotNull(key), out value_Renamed) ? value_Renamed : null;
+		}
+
+		/// <summary>
+		/// Removes the key only while it maps to a value equal to the given one (any value when it is
+		/// null); returns the value removed, or null.
+		/// </summary>
+		protected internal virtual object remove(object key, object value_Renamed)
+		{
+			if (value_Renamed == null)
+			{
+				return remove(key);
+			}
+			object current;
+			if (fTable.TryGetValue(checkNotNull(key), out current) && value_Renamed.Equals(current) && ((ICollection<KeyValuePair<object, object>>) fTable).Remove(new KeyValuePair<object, object>(key, current)))
+			{
+				return current;
+			}
+			return null;
 		}
 
 		/// <summary>Whether the key has a value.</summary>

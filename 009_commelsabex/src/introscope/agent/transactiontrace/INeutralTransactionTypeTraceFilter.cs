@@ -1,0 +1,12 @@
+using com.melsabex.introscope.spec.server.transactiontrace;
+
+namespace com.melsabex.introscope.agent.transactiontrace
+{
+	/// <summary>
+	/// A filter that does not decide on the kind of transaction: when it passes, the trace is
+	/// kept only if no other filter decides against it.
+	/// </summary>
+	public interface INeutralTransactionTypeTraceFilter : ITransactionTraceFilter
+	{
+	}
+}
