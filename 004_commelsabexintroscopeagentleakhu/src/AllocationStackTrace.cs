@@ -2,7 +2,6 @@ using System;
 using DictionaryEntry = System.Collections.DictionaryEntry;
 using IEnumerator = System.Collections.IEnumerator;
 
-using SupportClass = global::SupportClass;
 
 namespace com.melsabex.introscope.agent.leakhunter
 {

@@ -1,10 +1,10 @@
 using System;
 using System.Diagnostics;
-using AgentShim = com.melsabex.introscope.autoprobe.dotnet.AgentShim;
+using AgentShim = com.melsabex.introscope.agent.AgentShim;
 using PreAgentShim = com.melsabex.introscope.autoprobe.dotnet.PreAgentShim;
 using ReflectedModeledMethod = com.melsabex.introscope.autoprobe.dotnet.metadata.ReflectedModeledMethod;
-using IAgent = com.melsabex.introscope.api.IAgent;
-using IAgentService = com.melsabex.introscope.api.IAgentService;
+using IAgent = com.melsabex.introscope.agent.IAgent;
+using IAgentService = com.melsabex.introscope.agent.service.IAgentService;
 using AttributeListing = com.melsabex.util.properties.AttributeListing;
 using ASingleInstanceTracerFactory = com.melsabex.introscope.agent.trace.ASingleInstanceTracerFactory;
 using InvocationData = com.melsabex.introscope.agent.trace.InvocationData;

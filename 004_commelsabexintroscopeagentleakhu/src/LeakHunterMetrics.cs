@@ -183,6 +183,14 @@ namespace com.melsabex.introscope.agent.leakhunter
 			}
 		}
 
+		/// <summary>
+		/// The tracked count as last changed or set here.
+		/// </summary>
+		public int getTrackedLeakReferenceCount()
+		{
+			return fTrackedLeakCountCurrentValue;
+		}
+
 		private Boolean fEnabled = false;
 		private LeakHunterSettings fSettings = null;
 		private int fTrackedLeakCountCurrentValue = 0;

@@ -1,5 +1,4 @@
 using System;
-using ConfigMessages = com.melsabex.util.properties.ConfigMessages;
 using AttributeListing = com.melsabex.util.properties.AttributeListing;
 
 namespace com.melsabex.introscope.agent.leakhunter

@@ -6,16 +6,13 @@ using com.melsabex.util.adt;
 using com.melsabex.util.feedback;
 using com.melsabex.util.properties;
 using com.melsabex.util.text;
-using com.melsabex.util.critbit;
 
 using com.melsabex.dotnetglue.java.lang;
 using com.melsabex.dotnetglue.java.lang.reflect;
 
 using com.melsabex.introscope.agent.trace;
 using com.melsabex.introscope.agent.trace.parameter;
-using com.melsabex.introscope.agent.trace.isengard;
 
-using melsabex.interfaces;
 
 namespace com.melsabex.introscope.agent.sqlagent
 {

@@ -175,7 +175,7 @@ namespace com.melsabex.introscope.agent.sqlagent
 					if (sRegexGroupKeys.size() != keysArray.Length)
 					{
 						init = false;
-						com.melsabex.dotnetglue.java.util.IteratorGlue iter = ((com.melsabex.dotnetglue.java.util.AbstractMapGlue) sRegexGroupKeys).entrySet().iterator();
+						com.melsabex.dotnetglue.java.util.IteratorGlue iter = ((com.melsabex.dotnetglue.java.util.MapGlue) sRegexGroupKeys).entrySet().iterator();
 						while (iter.hasNext())
 						{
 							MapEntryGlue mapEntry = (MapEntryGlue) iter.next();

@@ -4,15 +4,13 @@ using System.Reflection;
 
 using com.melsabex.introscope.agent;
 using com.melsabex.introscope.agent.trace;
-using com.melsabex.introscope.agent.counters;
 
 using com.melsabex.util;
 using com.melsabex.util.feedback;
+using Module = com.melsabex.util.feedback.Module;
 using com.melsabex.introscope.agent.urlgroup;
 
-using com.melsabex.dotnet.enhanced.connector;
 
-using com.melsabex.agent.jni;
 
 namespace com.melsabex.introscope.agent.tracing.ef
 {

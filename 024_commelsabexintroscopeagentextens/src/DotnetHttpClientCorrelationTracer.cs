@@ -4,7 +4,6 @@ using com.melsabex.util.container;
 using com.melsabex.introscope.agent;
 using com.melsabex.introscope.agent.trace;
 using com.melsabex.introscope.spec.server.transactiontrace;
-using com.melsabex.introscope.agent.types;
 using com.melsabex.introscope.agent.transactiontrace;
 using System.Net;
 using com.melsabex.util;

@@ -5,7 +5,6 @@ using com.melsabex.util.container;
 using com.melsabex.introscope.agent;
 using com.melsabex.introscope.agent.trace;
 using com.melsabex.introscope.spec.server.transactiontrace;
-using com.melsabex.introscope.agent.types;
 using com.melsabex.introscope.agent.transactiontrace;
 using System.Web;
 using System.Reflection;

@@ -1,8 +1,8 @@
 using System;
+using System.Configuration;
 using System.Text;
 using System.IO;
 using com.melsabex.introscope.agent;
-using com.melsabex.l1;
 using com.melsabex.introscope.api;
 using com.melsabex.util;
 using com.melsabex.util.properties;

@@ -3,7 +3,6 @@ using java = com.melsabex.dotnetglue.java;
 
 namespace com.melsabex.rave.spec
 {
-	using COLUtil = com.melsabex.util.collections.COLUtil;
 	using Externalizable = com.melsabex.dotnetglue.java.io.ExternalizableGlue;
 	using HashMap = com.melsabex.dotnetglue.java.util.HashMapGlue;
 	using Map = com.melsabex.dotnetglue.java.util.MapGlue;
@@ -16,6 +15,7 @@ namespace com.melsabex.rave.spec
     /// through FindDBObjects or in the static dataSources map, so equal data sources normally
     /// resolve to the same object.
     /// </summary>
+    [System.Serializable]
     public class DataSourceInstance : IDataSourceInstance, IAutoPersist, Externalizable
 	{
 		

@@ -1,4 +1,3 @@
-using com.melsabex.util.collections;
 namespace com.melsabex.rave.spec
 {
     /// <summary>IContentChangeEvent contains a bitset describing the type of IContentChange </summary>

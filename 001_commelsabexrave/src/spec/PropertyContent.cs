@@ -14,6 +14,7 @@ namespace com.melsabex.rave.spec
     /// <summary>
     /// A single named property value from a data source; it serves as its own summary.
     /// </summary>
+    [System.Serializable]
     public class PropertyContent : IContent, IContentSummary, IAutoPersist, Externalizable
 	{
 		

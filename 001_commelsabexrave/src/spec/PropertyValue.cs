@@ -11,6 +11,7 @@ namespace com.melsabex.rave.spec
     /// <summary>
     /// Text value of one property; it compares by its text.
     /// </summary>
+    [System.Serializable]
     public class PropertyValue : IContentValue, IAutoPersist, Externalizable
 	{
 		// For Externalizable support

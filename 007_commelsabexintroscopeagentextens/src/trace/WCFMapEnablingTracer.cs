@@ -1,12 +1,9 @@
 using System;
 using com.melsabex.introscope.agent;
-using com.melsabex.introscope.agent.instrumenter;
-using com.melsabex.introscope.agent.obfuscation;
 using com.melsabex.introscope.agent.trace;
 using com.melsabex.introscope.spec.server;
 using com.melsabex.util.feedback;
 using com.melsabex.util.properties;
-using melsabex.Agent;
 
 namespace com.melsabex.introscope.agent.extensions.trace
 {

@@ -11,7 +11,6 @@ using com.melsabex.dotnetglue.java.util;
 using com.melsabex.introscope.agent.trace.hc2;
 using com.melsabex.introscope.agent.trace.cas;
 using com.melsabex.introscope.agent.stat;
-using com.melsabex.env;
 
 
 namespace com.melsabex.introscope.agent.sqlagent.hc2
@@ -198,7 +197,7 @@ namespace com.melsabex.introscope.agent.sqlagent.hc2
 
 			lock ((WeakIdentityHashMapForDotnet)map)
 			{
-				return map.get(key);
+				return map.get_Renamed(key);
 			}
 		}
 
@@ -209,7 +208,7 @@ namespace com.melsabex.introscope.agent.sqlagent.hc2
 		private static DataReaderCreationRecord getFromMaps(Object key)
 		{
 			WeakIdentityHashMapForDotnet localThreadMap = (WeakIdentityHashMapForDotnet)(Object)threadLocalMap.getValue();
-			Object result = localThreadMap.get(key);
+			Object result = localThreadMap.get_Renamed(key);
 			if (result == null)
 			{
 				result = getFromStaticMap(key);

@@ -3,6 +3,7 @@ using System.Collections.Specialized;
 using System.Data.SqlClient;
 using com.melsabex.introscope.agent.trace;
 using com.melsabex.introscope.agent.trace.hc2;
+using BlamePointTracer = com.melsabex.introscope.agent.trace.hc2.BlamePointTracer;
 using com.melsabex.util;
 using com.melsabex.util.feedback;
 using com.melsabex.util.properties;

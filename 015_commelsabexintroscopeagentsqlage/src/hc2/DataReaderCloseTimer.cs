@@ -8,7 +8,6 @@ using com.melsabex.util.adt;
 using com.melsabex.util.properties;
 using System.Data;
 using com.melsabex.introscope.agent;
-using com.melsabex.env;
 
 namespace com.melsabex.introscope.agent.sqlagent.hc2
 {

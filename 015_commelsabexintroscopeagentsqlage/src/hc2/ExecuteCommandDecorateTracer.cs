@@ -5,6 +5,7 @@ using com.melsabex.introscope.agent.sqlagent;
 using com.melsabex.introscope.agent;
 using com.melsabex.introscope.agent.trace;
 using com.melsabex.introscope.agent.trace.hc2;
+using BlamePointTracer = com.melsabex.introscope.agent.trace.hc2.BlamePointTracer;
 
 using com.melsabex.util.properties;
 using com.melsabex.util.feedback;

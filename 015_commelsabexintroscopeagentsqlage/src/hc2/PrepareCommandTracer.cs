@@ -93,7 +93,7 @@ namespace com.melsabex.introscope.agent.sqlagent.hc2
 			WeakIdentityHashMapForDotnet m = sPreparedCommands[getIndex(key)];
 			lock(m)
 			{
-				return m.get(key);
+				return m.get_Renamed(key);
 			}
 		}
 		
@@ -115,7 +115,7 @@ namespace com.melsabex.introscope.agent.sqlagent.hc2
 		{
 			
 			WeakIdentityHashMapForDotnet threadLocalMap_subject = (WeakIdentityHashMapForDotnet)threadLocalMap.getValue();
-			Object record = threadLocalMap_subject.get(key);
+			Object record = threadLocalMap_subject.get_Renamed(key);
 			if(record == null)
 			{
 				record = getFromStaticMap(key);

@@ -1,6 +1,5 @@
 using System;
 using com.melsabex.util.feedback;
-using com.melsabex.introscope.server.dataenterprise;
 using com.melsabex.rave.agent;
 using com.melsabex.rave.utils;
 using com.melsabex.dotnetglue.java.util;

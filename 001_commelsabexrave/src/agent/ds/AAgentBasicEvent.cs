@@ -2,7 +2,6 @@ using System;
 
 using com.melsabex.rave.spec;
 using com.melsabex.util;
-using com.melsabex.util.javaops;
 using com.melsabex.wilyassert;
 
 namespace com.melsabex.rave.agent.ds

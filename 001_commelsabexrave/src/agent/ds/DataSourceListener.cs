@@ -9,7 +9,6 @@ namespace com.melsabex.rave.agent.ds
     using com.melsabex.rave.agent.api;
     using com.melsabex.rave.agent.cache;
     using com.melsabex.rave.agent.ds.exception;
-    using com.melsabex.rave.agent.ds.spec;
     using com.melsabex.rave.agent.ds.states;
     using com.melsabex.rave.agent.ds.task;
     using com.melsabex.rave.agent.task;

@@ -134,6 +134,8 @@ namespace com.melsabex.introscope.agent
 			fComponentTracer.initializeBlame();
 			fTransactionTraceController = new TransactionTraceController(fConfigurationManager, sModule, this, this, fMetricRecordingAdministrator, fComponentTracer, fCommonHeartbeat, feedback, fLocalizer);
 			fTransactionTraceController.loadConfiguration(fProperties);
+			// the blame stacks of the controller's filters record the transaction traces
+			fComponentTracer.addBlameStackAllocator(fTransactionTraceController.getBlameStackAllocator());
 			fExtensionsTraceController = new ExtensionsTraceController(this, this, fMetricRecordingAdministrator, fComponentTracer, fCommonHeartbeat, feedback, fLocalizer);
 
 			fServiceAdministrator = new ServiceAdministrator(this);

@@ -29,5 +29,10 @@ namespace com.melsabex.util.classfile
         bool containsAnnotation(IClassName annotationName);
 
         bool referencesClass(IClassName referencedName);
+
+        /// <summary>
+        /// Writes a readable description of the class to the log.
+        /// </summary>
+        void debugDump(com.melsabex.dotnetglue.java.io.PrintWriterGlue log);
     }
 }

@@ -76,6 +76,8 @@ namespace com.melsabex.util.@extension
                             foreach (var CAHandle in mdReader.CustomAttributes)
                             {
                                 var CA = mdReader.GetCustomAttribute(CAHandle);
+                                // Attributes the assembly defines itself (compiler-embedded ones) have a method definition as constructor: not the one looked for.
+                                if (CA.Constructor.Kind != HandleKind.MemberReference || mdReader.GetMemberReference((MemberReferenceHandle)CA.Constructor).Parent.Kind != HandleKind.TypeReference) continue;
                                 var MRef = mdReader.GetMemberReference((MemberReferenceHandle)CA.Constructor);
                                 var TRef = mdReader.GetTypeReference((TypeReferenceHandle)MRef.Parent);
                                 var name = mdReader.GetString(TRef.Name);

@@ -46,7 +46,7 @@ namespace com.melsabex.util.feedback
 
             // The resolved location replaces the raw value. This must happen before
             // configureFromProperties so the backend reads the resolved path.
-            newProps.put(kAgentExternalLogConfigPathKey, logfilePath);
+            if (logfilePath != null) newProps.put(kAgentExternalLogConfigPathKey, logfilePath); else newProps.remove(kAgentExternalLogConfigPathKey);
             com.melsabex.util.feedback.backend.NativeFeedbackBackend.getNativeFeedbackBackend().configureFromProperties(newProps);
             // Raised only after the backend has been reconfigured.
             FeedbackLevelFlag.LogConfigurationChanged();

@@ -253,6 +253,29 @@ namespace com.melsabex.util.properties
 			setProperty(prefix + kIndexSeparator + next, value);
 		}
 
+		/// <summary>
+		/// Replaces the indexed list of the prefix by the values, stored at <code>prefix.0</code>,
+		/// <code>prefix.1</code>, ... in their order.
+		/// </summary>
+		public virtual void putIndexedProperties(string prefix, string[] values)
+		{
+			int[] indices = getIndices(prefix);
+			for (int i = 0; i < indices.Length; i++)
+			{
+				remove(prefix + kIndexSeparator + indices[i]);
+			}
+			for (int i = 0; i < values.Length; i++)
+			{
+				setProperty(prefix + kIndexSeparator + i, values[i]);
+			}
+		}
+
+		/// <returns>the indexed list of the prefix, in index order; empty (never null) when there is none</returns>
+		public virtual string[] getIndexedProperties(string prefix)
+		{
+			return getAndCondenseAllTrimmedIndexedProperties(prefix);
+		}
+
 		private int[] getIndices(string prefix)
 		{
 			string start = prefix + kIndexSeparator;

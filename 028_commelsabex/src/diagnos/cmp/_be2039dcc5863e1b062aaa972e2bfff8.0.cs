@@ -18,7 +18,7 @@ namespace com.melsabex.diagnos.cmp
 
         public static string getVersionString(IStringLocalizer localizer)
         {
-            return localizer.getFormattedLocalizedString("Diagnos_Version_Text", kDiagnosVersion.ToString());
+            return localizer.IStringLocalizer_getFormattedLocalizedString("Diagnos_Version_Text", kDiagnosVersion.ToString());
         }
     }
 }

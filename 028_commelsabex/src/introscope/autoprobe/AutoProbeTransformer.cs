@@ -2536,7 +2536,7 @@ namespace com.melsabex.introscope.autoprobe
 			/// Returns true once listeners are attached, which ends the wait. Until then it returns
 			/// false and is retried on the heartbeat.
 			/// </summary>
-			protected override bool execute()
+			protected internal override bool execute()
 			{
 				// wait until connected
 				com.melsabex.introscope.agent.connection.IsengardServerConnectionManager conn = Enclosing_Instance.fAgent.IAgent_getIsengardServerConnection();

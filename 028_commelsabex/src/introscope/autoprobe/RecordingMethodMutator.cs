@@ -1,5 +1,4 @@
 using com.melsabex.diagnos.cmp.directives;
-using com.melsabex.diagnos.cmp.instrument;
 using com.melsabex.diagnos.cmp.mutate;
 using com.melsabex.diagnos.cmp.tracer;
 using com.melsabex.diagnos.cmp.transform;

@@ -5,6 +5,7 @@ using com.melsabex.dotnetglue.java.lang;
 namespace com.melsabex.rave.agent.ds.classmonitor
 {
 	
+    [System.Serializable]
     public class ClassCacheEntry : ExternalizableGlue, SerializableGlue
 	{
 		private const long serialVersionUID = 1L;

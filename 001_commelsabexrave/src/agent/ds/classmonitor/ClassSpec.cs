@@ -7,6 +7,7 @@ using com.melsabex.dotnetglue.java.util;
 namespace com.melsabex.rave.agent.ds.classmonitor
 {
 	
+	[System.Serializable]
 	public class ClassSpec : ExternalizableGlue, SerializableGlue
 	{
 		

@@ -1,5 +1,6 @@
 using System;
 using com.melsabex.dotnetglue.java.lang;
+using com.melsabex.rave.agent.ds.task;
 namespace com.melsabex.rave.agent.ds.classmonitor
 {
 	/// <summary> 
@@ -88,12 +89,12 @@ namespace com.melsabex.rave.agent.ds.classmonitor
 					ClassCacheEntry entry = (ClassCacheEntry) cache.get_Renamed(hostingClassInfo.getClassSpec());
 					if (entry == null)
 					{
-						listener.contentChangeEvent(new com.melsabex.introscope.agent.events.classmonitor.AgentClassAdditionEvent(getMillisecondNow(), hostingClassInfo.getClassSpec(), getContent(hostingClassInfo), createEntry(hostingClassInfo)));
+						listener.contentChangeEvent(new AgentClassAdditionEvent(getMillisecondNow(), hostingClassInfo.getClassSpec(), getContent(hostingClassInfo), createEntry(hostingClassInfo)));
 						needEndOfScan = true;
 					}
 					else if (entry.getSize() != hostingClassInfo.getClassBytes().Length || !SupportClass.ArraySupport.Equals(SupportClass.ToByteArray(entry.getDigest()), SupportClass.ToByteArray(hostingClassInfo.getDigest(encoder))))
 					{
-						listener.contentChangeEvent(new com.melsabex.introscope.agent.events.classmonitor.AgentClassModificationEvent(getMillisecondNow(), hostingClassInfo.getClassSpec(), getContent(hostingClassInfo), createEntry(hostingClassInfo)));
+						listener.contentChangeEvent(new AgentClassModificationEvent(getMillisecondNow(), hostingClassInfo.getClassSpec(), getContent(hostingClassInfo), createEntry(hostingClassInfo)));
 						needEndOfScan = true;
 					}
 					// Only classes that pass the exclude filter count toward maxClassesPerRun, so

@@ -1,5 +1,6 @@
 using System;
 using com.melsabex.dotnetglue.java.lang;
+using com.melsabex.rave.agent.ds.task;
 namespace com.melsabex.rave.agent.ds.classmonitor
 {
 	/// <summary> 
@@ -71,12 +72,12 @@ namespace com.melsabex.rave.agent.ds.classmonitor
 					{
 						// Event times here are DateTime ticks and not the Unix milliseconds used
 						// by the assembly monitor.
-						listener.contentChangeEvent(new com.melsabex.introscope.agent.events.classmonitor.AgentClassAdditionEvent(System.DateTime.Now.Ticks, hostingClassInfo.getClassSpec(), getContent(hostingClassInfo), createEntry(hostingClassInfo)));
+						listener.contentChangeEvent(new AgentClassAdditionEvent(System.DateTime.Now.Ticks, hostingClassInfo.getClassSpec(), getContent(hostingClassInfo), createEntry(hostingClassInfo)));
 						needEndOfScan = true;
 					}
 					else if (entry.getSize() != hostingClassInfo.getClassBytes().Length || ! SupportClass.ArraySupport.Equals(SupportClass.ToByteArray(entry.getDigest()), SupportClass.ToByteArray(hostingClassInfo.getDigest(encoder))))
 					{
-						listener.contentChangeEvent(new com.melsabex.introscope.agent.events.classmonitor.AgentClassModificationEvent(System.DateTime.Now.Ticks, hostingClassInfo.getClassSpec(), getContent(hostingClassInfo), createEntry(hostingClassInfo)));
+						listener.contentChangeEvent(new AgentClassModificationEvent(System.DateTime.Now.Ticks, hostingClassInfo.getClassSpec(), getContent(hostingClassInfo), createEntry(hostingClassInfo)));
 						needEndOfScan = true;
 					}
 					classesProcessed++;

@@ -10,6 +10,7 @@ namespace com.melsabex.rave.agent.ds.file
 	///
 	/// This class is not part of the Agent LiveBench API.
 	/// </summary>
+	[System.Serializable]
 	public class FileCacheEntry : ExternalizableGlue, SerializableGlue
 	{
 		

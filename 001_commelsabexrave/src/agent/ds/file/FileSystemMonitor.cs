@@ -550,7 +550,7 @@ namespace com.melsabex.rave.agent.ds.file
 					{
 						// Content is attached only for small ASCII files that are not on the
 						// binary list, so the upload size stays bounded.
-						if (reportContent(fileS))
+						if (this.reportContent(fileS))
 						{
 							fileContent = new ASCIIFileContent(listener.getDSInstance(), fileS.getFullName(), fileS.getFileOwner(), new FileContentValue(fileS.getContent()), lastMod, length, digest);
 						}
@@ -561,7 +561,7 @@ namespace com.melsabex.rave.agent.ds.file
 					}
 					else
 					{
-						if (reportContent(fileS))
+						if (this.reportContent(fileS))
 						{
 							fileContent = new ASCIIFileContent(listener.getDSInstance(), fileS.getFullName(), fileS.getFileOwner(), new FileContentValue(fileS.getContent()), lastMod, length);
 						}

@@ -11,6 +11,7 @@ namespace com.melsabex.rave.agent.ds.states
 	/// or null to stay in the current one. Events that a state does not override are rejected with
 	/// an exception.
 	/// </summary>
+	[System.Serializable]
 	public abstract class AAgentDataSourceState : IAgentDataSourceState, com.melsabex.dotnetglue.java.io.ExternalizableGlue, com.melsabex.dotnetglue.java.io.SerializableGlue
 	{
 		protected AAgentDataSourceState()

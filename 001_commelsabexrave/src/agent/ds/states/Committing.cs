@@ -7,6 +7,7 @@ namespace com.melsabex.rave.agent.ds.states
 	/// Entered from ReadyToCommit. It commits on the agent bean and then in the listener, and
 	/// always moves on to ReadyForData.
 	/// </summary>
+	[System.Serializable]
 	public class Committing : AAgentDataSourceState
 	{
 		private const long serialVersionUID = 1L;

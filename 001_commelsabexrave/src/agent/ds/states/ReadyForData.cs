@@ -6,6 +6,7 @@ namespace com.melsabex.rave.agent.ds.states
 	/// The scanning state. Changes go into the full cache and are buffered. A batch is sent
 	/// whenever the buffer hands one back, and the rest is flushed at end of scan.
 	/// </summary>
+	[System.Serializable]
 	public class ReadyForData : AAgentDataSourceState
 	{
 		private const long serialVersionUID = 1L;

@@ -6,6 +6,7 @@ namespace com.melsabex.rave.agent.ds.states
 	/// A short-lived state. Entering it reports end of scan to the server and then moves straight
 	/// on to Committing.
 	/// </summary>
+	[System.Serializable]
 	public class ReadyToCommit : AAgentDataSourceState
 	{
 		private const long serialVersionUID = 1L;

@@ -9,6 +9,7 @@ namespace com.melsabex.rave.agent.ds.states
 	/// Initial state. It recreates the local cache and registers the data source with the server,
 	/// then waits in ReadyForData.
 	/// </summary>
+	[System.Serializable]
 	public class StartState : AAgentDataSourceState
 	{
 		private const long serialVersionUID = 1L;

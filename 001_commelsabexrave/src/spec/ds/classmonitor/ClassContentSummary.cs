@@ -11,6 +11,7 @@ namespace com.melsabex.rave.spec.ds.classmonitor {
   /// Summary of one class: name, data source instance, size and digest. It has no owner and no
   /// change timestamp.
   /// </summary>
+  [System.Serializable]
   public class ClassContentSummary : IContentSummary, IAutoPersist, ExternalizableGlue, SerializableGlue {
     /// <summary>
     /// These names become the metadata item names, and change lists pair items by position and

@@ -8,6 +8,7 @@ namespace com.melsabex.rave.spec.ds.filemonitor {
   /// <summary>
   /// Snapshot of one file: the summary, plus an optional content value.
   /// </summary>
+  [System.Serializable]
   public class FileContent : IContent, IAutoPersist, ExternalizableGlue, SerializableGlue {
     public FileContent() {
     }
@@ -153,7 +154,7 @@ namespace com.melsabex.rave.spec.ds.filemonitor {
     #region IContent Members
 
 
-    public virtual com.melsabex.rave.spec.ds.IContentMetadataItem[] getMetadata()
+    public virtual com.melsabex.rave.spec.IContentMetadataItem[] getMetadata()
     {
       return contentSummary.getMetadata();
     }

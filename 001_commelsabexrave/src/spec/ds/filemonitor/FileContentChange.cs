@@ -1,7 +1,6 @@
 using System;
 using com.melsabex.util.persistence.perst;
 using com.melsabex.dotnetglue.java.io;
-using SupportClass=com.melsabex.dotnetglue.java.io.SupportClass;
 using com.melsabex.rave.spec.ds;
 using MD5Glue=com.melsabex.dotnetglue.rave.MD5Glue;
 

@@ -4,7 +4,6 @@ using com.melsabex.dotnetglue.java.io;
 using ObjectInputGlue=com.melsabex.dotnetglue.java.io.ObjectInputGlue;
 using ObjectOutputGlue=com.melsabex.dotnetglue.java.io.ObjectOutputGlue;
 using ObjectInputStreamGlue=com.melsabex.dotnetglue.java.io.ObjectInputStreamGlue;
-using SupportClass=com.melsabex.dotnetglue.java.io.SupportClass;
 using IntegerGlue=com.melsabex.dotnetglue.java.lang.IntegerGlue;
 using LongGlue=com.melsabex.dotnetglue.java.lang.LongGlue;
 using com.melsabex.rave.spec.ds;
@@ -16,6 +15,7 @@ namespace com.melsabex.rave.spec.ds.filemonitor {
   /// Summary of a file: name, owner, data source instance, modification time, size and an optional
   /// digest.
   /// </summary>
+  [System.Serializable]
   public class FileContentSummary : IContentSummary, IAutoPersist, ExternalizableGlue, SerializableGlue {
     internal const string LAST_MODIFIED_TIME = "Last Time Modified";
     internal const string CURRENT_SIZE = "File Size";

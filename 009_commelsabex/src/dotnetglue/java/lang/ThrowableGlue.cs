@@ -11,7 +11,7 @@ namespace com.melsabex.dotnetglue.java.lang
         /// </summary>
         public static Exception fillInStackTrace(Exception e)
         {
-            AssertionGlue.unimplemented("ThrowableGlue::fillInStackTrace");
+            AssertionGlue.log_unimplemented("ThrowableGlue::fillInStackTrace");
             return e;
         }
     }

@@ -19,7 +19,7 @@ namespace com.melsabex.dotnetglue.java.net
 		/// <summary>
 		/// For subclasses that carry the connection themselves; no socket is made.
 		/// </summary>
-		protected SocketGlue()
+		public SocketGlue()
 		{
 		}
 

@@ -148,6 +148,7 @@ namespace com.melsabex.introscope.agent.enterprise
 			IsengardServerConnectionManager manager = new IsengardServerConnectionManager(policy, fHostName, fIPAddress, fProcessName, agentName, fClonedAgent, getPreferredSerializationMode(), getModuleFeedback(), IAgent_getStringLocalizer(), IAgent_getAgentThreadFactory(), IAgent_getSharedAsyncQueue(), IAgent_getTransactionTraceController(), this, IAgent_getCommonHeartbeat(), IAgent_getConfigurationManager());
 			setNewTransport(manager);
 			manager.addConnectionObserver((IServerConnectionNotification) this);
+			manager.addConnectionObserver(new TransactionTraceSessionObserver(IAgent_getTransactionTraceController()));
 			manager.connect();
 		}
 
@@ -361,6 +362,54 @@ namespace com.melsabex.introscope.agent.enterprise
 			lock (fQueuedTransactions)
 			{
 				fQueuedTransactions.add(data);
+			}
+		}
+
+		/// <summary>
+		/// Hands the transaction trace sessions the server starts and ends (its updateTTFilter calls)
+		/// to the transaction trace controller; the observer's other events are not its concern.
+		/// </summary>
+		private sealed class TransactionTraceSessionObserver : IServerConnectionObserver
+		{
+			private com.melsabex.introscope.agent.transactiontrace.TransactionTraceController fController;
+
+			public TransactionTraceSessionObserver(com.melsabex.introscope.agent.transactiontrace.TransactionTraceController controller)
+			{
+				fController = controller;
+			}
+
+			public void agentControlAddTTFilter(ITransactionTraceFilter filter)
+			{
+				fController.addEMFilter(filter);
+			}
+
+			public void agentControlRemoveTTFilter(ITransactionTraceFilter filter)
+			{
+				fController.removeFilter(filter);
+			}
+
+			public void serverConnected()
+			{
+			}
+
+			public void serverDisconnected()
+			{
+			}
+
+			public void serverConnectionCycleFailed(int cycleCount)
+			{
+			}
+
+			public void agentControlSetReportingState(bool report)
+			{
+			}
+
+			public void agentControlStopReportingMetric(AgentMetric metric)
+			{
+			}
+
+			public void agentControlStartReportingMetric(AgentMetric metric)
+			{
 			}
 		}
 	}

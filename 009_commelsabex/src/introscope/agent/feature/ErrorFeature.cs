@@ -10,6 +10,7 @@ using com.melsabex.introscope.agent.stat;
 using com.melsabex.introscope.agent.trace;
 using com.melsabex.introscope.agent.trace.cas;
 using com.melsabex.introscope.agent.trace.hc2;
+using BlamePointTracer = com.melsabex.introscope.agent.trace.hc2.BlamePointTracer;
 using com.melsabex.introscope.agent.trace.intelligent;
 using com.melsabex.introscope.agent.transactiontrace;
 using com.melsabex.introscope.spec.metric;

@@ -7,6 +7,7 @@ using com.melsabex.dotnetglue.java.util;
 using com.melsabex.introscope.agent.trace;
 using com.melsabex.introscope.agent.trace.cas;
 using com.melsabex.introscope.agent.trace.hc2;
+using BlamePointTracer = com.melsabex.introscope.agent.trace.hc2.BlamePointTracer;
 using com.melsabex.util.heartbeat;
 using com.melsabex.util;
 using com.melsabex.introscope.spec.server.transactiontrace;

@@ -10,6 +10,7 @@ using System.Text;
 using com.melsabex.util.text;
 using com.melsabex.introscope.agent.blame;
 using com.melsabex.introscope.agent.trace.hc2;
+using BlamePointTracer = com.melsabex.introscope.agent.trace.hc2.BlamePointTracer;
 using com.melsabex.introscope.agent.transactiontrace;
 using com.melsabex.introscope.agent.common.util;
 using Helper = com.melsabex.introscope.agent.common.util.Helper;

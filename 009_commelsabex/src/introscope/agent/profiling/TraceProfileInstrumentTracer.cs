@@ -5,6 +5,7 @@ namespace com.melsabex.introscope.agent.profiling
     using com.melsabex.introscope.agent.trace;
     using com.melsabex.introscope.agent.trace.cas;
     using com.melsabex.introscope.agent.trace.hc2;
+    using BlamePointTracer = com.melsabex.introscope.agent.trace.hc2.BlamePointTracer;
     using com.melsabex.introscope.agent.transactiontrace;
     using com.melsabex.util.adt;
     using com.melsabex.util.feedback;

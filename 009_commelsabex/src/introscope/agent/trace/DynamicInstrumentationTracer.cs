@@ -1,5 +1,5 @@
 using com.melsabex.dotnetglue.java.util;
-using com.melsabex.introscope.agent.trace.blame;
+using com.melsabex.introscope.agent.blame;
 using com.melsabex.introscope.agent.trace.cas;
 using com.melsabex.introscope.agent.trace.hc2;
 using com.melsabex.util.properties;
@@ -10,7 +10,7 @@ namespace com.melsabex.introscope.agent.trace
     
     /// <summary> A BlamePointTracer that always constructs its transaction elements as start-of-trace elements.
     /// </summary>
-    public class DynamicInstrumentationTracer:BlamePointTracer
+    public class DynamicInstrumentationTracer:com.melsabex.introscope.agent.trace.hc2.BlamePointTracer
     {
 		public DynamicInstrumentationTracer(IAgent agent, AttributeListing parameters, ProbeIdentification probe, System.Object sampleTracedObject) : base(agent, parameters, probe, sampleTracedObject)
 		{

@@ -350,8 +350,8 @@ namespace com.melsabex.introscope.agent.trace
 		public virtual void IParameterizedMethodTracer_setParameter(int index, uint value) { setParameter(index, value); }
 		public virtual void IParameterizedMethodTracer_setParameter(int index, double value) { setParameter(index, value); }
 		public virtual void IParameterizedMethodTracer_setParameter(int index, float value) { setParameter(index, value); }
-		public virtual void IParameterizedMethodTracer_setParameter(int index, int value) { setParameter(index, value); }
-		public virtual void IParameterizedMethodTracer_setParameter(int index, long value) { setParameter(index, value); }
+		public virtual void IParameterizedMethodTracer_setParameter(int index, int value) { setParameter(index, new IntegerGlue(value)); }
+		public virtual void IParameterizedMethodTracer_setParameter(int index, long value) { setParameter(index, new LongGlue(value)); }
 		public virtual void IParameterizedMethodTracer_setParameter(int index, ulong value) { setParameter(index, value); }
 		public virtual void IParameterizedMethodTracer_setParameter(int index, short value) { setParameter(index, value); }
 		public virtual void IParameterizedMethodTracer_setParameter(int index, bool value) { setParameter(index, value); }
@@ -363,8 +363,8 @@ namespace com.melsabex.introscope.agent.trace
 		public virtual void IParameterizedMethodTracer_setReturnValue(uint value) { IMethodTracer_setReturnValue(value); }
 		public virtual void IParameterizedMethodTracer_setReturnValue(double value) { IMethodTracer_setReturnValue(value); }
 		public virtual void IParameterizedMethodTracer_setReturnValue(float value) { IMethodTracer_setReturnValue(value); }
-		public virtual void IParameterizedMethodTracer_setReturnValue(int value) { IMethodTracer_setReturnValue(value); }
-		public virtual void IParameterizedMethodTracer_setReturnValue(long value) { IMethodTracer_setReturnValue(value); }
+		public virtual void IParameterizedMethodTracer_setReturnValue(int value) { IMethodTracer_setReturnValue(new IntegerGlue(value)); }
+		public virtual void IParameterizedMethodTracer_setReturnValue(long value) { IMethodTracer_setReturnValue(new LongGlue(value)); }
 		public virtual void IParameterizedMethodTracer_setReturnValue(ulong value) { IMethodTracer_setReturnValue(value); }
 		public virtual void IParameterizedMethodTracer_setReturnValue(short value) { IMethodTracer_setReturnValue(value); }
 		public virtual void IParameterizedMethodTracer_setReturnValue(bool value) { IMethodTracer_setReturnValue(value); }

@@ -51,6 +51,19 @@ namespace com.melsabex.util.classfile.dotnet
     {
       return new MethodName(name, signature);
     }
+
+    /// <summary>
+    /// The name of a reflected method; with withSignature, also its signature, built from its
+    /// return and parameter types as ReflectedModeledMethod names them.
+    /// </summary>
+    public static MethodName getMethodName(MethodInfo method, bool withSignature)
+    {
+      if (!withSignature)
+      {
+        return new MethodName(method.Name);
+      }
+      return (MethodName) com.melsabex.introscope.autoprobe.dotnet.metadata.ReflectedModeledMethod.getMethodName(method);
+    }
     
     private MethodName(String name) : this(name, null)
     {

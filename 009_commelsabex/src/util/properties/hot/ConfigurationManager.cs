@@ -108,6 +108,23 @@ namespace com.melsabex.util.properties.hot
 			}
 		}
 
+		/// <summary>Removes a set; with removeMembers, each of its properties added on its own goes too.</summary>
+		public virtual void remove(ConfigurationPropertySet set, bool removeMembers)
+		{
+			lock (fLock)
+			{
+				fSets.remove(set);
+				if (removeMembers)
+				{
+					IteratorGlue it = set.iterator();
+					while (it.hasNext())
+					{
+						fConfigurationProperties.remove(it.next());
+					}
+				}
+			}
+		}
+
 		/// <summary>Takes the new configuration and hands every changed value to its property.</summary>
 		public virtual void onChange(IndexedProperties newProps)
 		{
@@ -228,7 +245,7 @@ namespace com.melsabex.util.properties.hot
 			string text = properties == null ? null : properties.getProperty(property.getName());
 			try
 			{
-				value = text == null ? property.getDefaultValue() : property.convert(text);
+				value = text == null ? property.getDefaultValue() : property.convertText(text);
 			}
 			catch (Exception e)
 			{

@@ -32,6 +32,7 @@ namespace com.melsabex.util.properties.hot
 		private IStringLocalizer fLocalizer;
 		private bool fHasBeenSet;
 		private bool fInitialized;
+		private bool fIsList;
 
 		/// <summary>A hot property that accepts null, with the generic description.</summary>
 		public ConfigurationProperty(string name, object defaultValue, IModuleFeedbackChannel feedback, Module module, IStringLocalizer localizer)
@@ -48,6 +49,16 @@ namespace com.melsabex.util.properties.hot
 		public ConfigurationProperty(string name, object defaultValue, string descriptionKey, string unitsKey, bool isHot, bool isNullValid, IModuleFeedbackChannel feedback, Module module, IStringLocalizer localizer)
 			: this(name, defaultValue, null, descriptionKey, unitsKey, isHot, isNullValid, feedback, module, localizer)
 		{
+		}
+
+		/// <summary>
+		/// With isList, the text is a comma-separated list: each item goes through convert, and the
+		/// value is the list of the results.
+		/// </summary>
+		public ConfigurationProperty(string name, object defaultValue, string descriptionKey, string unitsKey, bool isHot, bool isNullValid, bool isList, IModuleFeedbackChannel feedback, Module module, IStringLocalizer localizer)
+			: this(name, defaultValue, null, descriptionKey, unitsKey, isHot, isNullValid, feedback, module, localizer)
+		{
+			fIsList = isList;
 		}
 
 		/// <summary>A property whose text must be one of the valid values (see EnumConfigurationProperty).</summary>
@@ -129,6 +140,21 @@ namespace com.melsabex.util.properties.hot
 		public virtual object convert(string s)
 		{
 			return s;
+		}
+
+		/// <summary>The value of the text: convert's result, or for a list property the list of each item's.</summary>
+		internal object convertText(string text)
+		{
+			if (!fIsList)
+			{
+				return convert(text);
+			}
+			com.melsabex.dotnetglue.java.util.ListGlue values = new com.melsabex.dotnetglue.java.util.ArrayListGlue();
+			foreach (string item in text.Split(','))
+			{
+				values.add(convert(item));
+			}
+			return values;
 		}
 
 		/// <returns>the value written as text, as convert reads it</returns>

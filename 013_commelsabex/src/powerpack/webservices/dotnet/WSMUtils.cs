@@ -6,7 +6,7 @@ namespace com.melsabex.powerpack.webservices.dotnet
     using com.melsabex.util.feedback;
     using com.melsabex.introscope.agent;
 	using com.melsabex.introscope.spec.server.transactiontrace;
-	using com.melsabex.introscope.agent.transaction;
+	using Module = com.melsabex.util.feedback.Module;
 
 	public class WSMUtils : KConstants
 	{    

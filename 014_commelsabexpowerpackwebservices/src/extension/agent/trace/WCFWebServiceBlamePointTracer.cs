@@ -1,6 +1,6 @@
 using com.melsabex.introscope.agent;
 using com.melsabex.introscope.agent.trace;
-using com.melsabex.introscope.agent.@event;
+using com.melsabex.introscope.agent.event_Renamed;
 using com.melsabex.util.properties;
 using com.melsabex.introscope.agent.stat;
 using com.melsabex.util.feedback;

@@ -2,7 +2,6 @@ using System;
 using com.melsabex.util;
 using com.melsabex.util.classfile;
 using com.melsabex.util.feedback;
-using com.melsabex.util.heap;
 using com.melsabex.util.text;
 using com.melsabex.diagnos.cmp.methodmatcher;
 using com.melsabex.diagnos.cmp.directives.parser;

@@ -6,10 +6,7 @@ using com.melsabex.util;
 using com.melsabex.util.feedback;
 using com.melsabex.util.text;
 using com.melsabex.isengard.messageprimitives;
-using com.melsabex.isengard.postofficehelpers;
 using com.melsabex.isengard;
-using com.melsabex.util.heap;
-using com.melsabex.util.io.blackbox;
 using com.melsabex.introscope.agent;
 using com.melsabex.isengard.postoffice;
 

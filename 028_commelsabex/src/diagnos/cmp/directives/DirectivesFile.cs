@@ -3,7 +3,6 @@ using com.melsabex.diagnos.personality;
 using com.melsabex.dotnetglue.java.util;
 using com.melsabex.dotnetglue.java.lang;
 using com.melsabex.diagnos.cmp.directives.builder;
-using com.melsabex.diagnos.instrument;
 using com.melsabex.diagnos.cmp.directives.parser;
 using com.melsabex.dotnetglue.java.io;
 using com.melsabex.util.io;

@@ -496,7 +496,7 @@ namespace com.melsabex.diagnos.cmp.directives
         /// Export sends the same values that applyToSettings uses. The flag may be null here as
         /// well, and the last three arguments are fixed to true, null and null.
         /// </summary>
-        public void export(IExportDirectiveCallback callback)
+        public void IExportableDirective_export(IExportDirectiveCallback callback)
         {
             callback.export(getSource(), fTracerFlag, getClassName(), getMethodName(), getTracerName(), getNameParameter(), getLabel(), true, null, null);
         }
@@ -720,7 +720,7 @@ namespace com.melsabex.diagnos.cmp.directives
         /// Export goes through the same callback shape as the labeled exact-class directive, so
         /// both kinds of labeled directive are exported in the same way.
         /// </summary>
-        public void export(IExportDirectiveCallback callback)
+        public void IExportableDirective_export(IExportDirectiveCallback callback)
         {
             callback.export(getSource(), fTracerFlag, getClassName(), getMethodName(), getTracerName(), getNameParameter(), getLabel(), true, null, null);
         }

@@ -1,12 +1,8 @@
-using com.melsabex.extensions.java.lang;
 using com.melsabex.util;
 using com.melsabex.dotnetglue.java.util;
 using com.melsabex.util.classfile;
-using com.melsabex.diagnos.cmp.util;
 using com.melsabex.diagnos.cmp.mutate;
 using com.melsabex.diagnos.cmp.log;
-using com.melsabex.diagnos.cmp.log.messages;
-using com.melsabex.diagnos.cmp.classmatch.executionobserver;
 using com.melsabex.wilyassert;
 using com.melsabex.diagnos.cmp.directives;
 

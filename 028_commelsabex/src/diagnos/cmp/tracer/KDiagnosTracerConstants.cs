@@ -1,7 +1,6 @@
 using System;
 using com.melsabex.wilyassert;
 using com.melsabex.util;
-using com.melsabex.extensions.java.lang;
 using com.melsabex.util.classfile;
 
 namespace com.melsabex.diagnos.cmp.tracer {

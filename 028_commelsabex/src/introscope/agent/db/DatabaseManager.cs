@@ -1,5 +1,4 @@
 using com.melsabex.introscope.spec.agent;
-using com.melsabex.introscope.spec.probe;
 using com.melsabex.introscope.autoprobe;
 using com.melsabex.introscope.agent.transformer;
 using com.melsabex.introscope.agent.transformer.@dynamic;
@@ -9,7 +8,6 @@ using com.melsabex.util.properties;
 using com.melsabex.util.classfile;
 using com.melsabex.util.heartbeat;
 using com.melsabex.util.feedback;
-using com.melsabex.introscope.agent.metrics.tracers;
 
 using com.melsabex.util.properties.hot;
 using com.melsabex.util.task;
@@ -19,8 +17,6 @@ using com.melsabex.dotnetglue;
 using com.melsabex.dotnetglue.java.util;
 using com.melsabex.dotnetglue.java.lang;
 using com.melsabex.diagnos.cmp.log;
-using com.melsabex.util.logging;
-using com.melsabex.util.message;
 using com.melsabex.introscope.spec.agent.beans.dynamicinstrumentation;
 
 namespace com.melsabex.introscope.agent.db

@@ -4,7 +4,6 @@ using com.melsabex.util.feedback;
 
 using com.melsabex.introscope.spec.agent.beans.dynamicinstrumentation;
 using com.melsabex.introscope.agent.transformer.dynamic;
-using com.melsabex.introscope.agent.events.directives;
 using com.melsabex.introscope.agent.mem.directives;
 using com.melsabex.dotnetglue;
 using com.melsabex.dotnetglue.java.lang;
@@ -16,8 +15,6 @@ using com.melsabex.diagnos.cmp.directives;
 using com.melsabex.diagnos.cmp.directives.apply;
 using com.melsabex.diagnos.cmp;
 using com.melsabex.diagnos.cmp.log;
-using com.melsabex.diagnos.cmp.source;
-using com.melsabex.diagnos.cmp.tracer.parser;
 
 using com.melsabex.util.classfile;
 using com.melsabex.util.classfile.dotnet;

@@ -1,7 +1,6 @@
 using System;
 using com.melsabex.dotnetglue.java.lang;
 using com.melsabex.dotnetglue.java.util;
-using com.melsabex.util.log;
 using com.melsabex.util.properties;
 using com.melsabex.util.text;
 using com.melsabex.util.validate;

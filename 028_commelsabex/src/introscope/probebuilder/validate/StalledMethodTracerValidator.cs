@@ -1,7 +1,6 @@
 using com.melsabex.dotnetglue.java.util;
 using com.melsabex.util.properties;
 using com.melsabex.util.text;
-using com.melsabex.util.log;
 using com.melsabex.util.validate;
 using com.melsabex.introscope.spec.metric;
 using com.melsabex.introscope.spec.server;

@@ -6,6 +6,7 @@ namespace com.melsabex.rave.agent.ds.file.fileSpec
 	/// Provides the a versioning field for serialization, as well as
 	/// the methods to write and read the file name in serialization.
 	/// </summary>
+	[System.Serializable]
 	public abstract class AFileSpec : ExternalizableGlue, SerializableGlue
 	{
 		/// <summary> The name of the file.</summary>

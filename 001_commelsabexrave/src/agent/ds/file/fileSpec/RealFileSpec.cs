@@ -10,6 +10,7 @@ namespace com.melsabex.rave.agent.ds.file.fileSpec
     /// FileName is the actual filename of the file.
     /// Directory is the full directory path.
     /// </summary>
+    [System.Serializable]
     public class RealFileSpec : AFileSpec
     {
         /// <summary>

@@ -36,7 +36,7 @@ namespace com.melsabex.introscope.agent.common.util
             return sb.ToString();
         }
 
-        public static string ExtractLastFolderNameFromPath(string path)
+        public static string ExtractLastFolderNameFromPath(this string path)
         {
             // Empty path has no last char and throws here; a null path throws before this. A lone
             // separator gives endIndex -1, which LastIndexOf rejects.

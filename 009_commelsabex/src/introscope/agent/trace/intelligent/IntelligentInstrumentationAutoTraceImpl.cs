@@ -201,5 +201,13 @@ namespace com.melsabex.introscope.agent.trace.intelligent {
 		{
 			return null;
 		}
+
+		/// <summary>
+		/// Gives no probe information either, since this helper keeps no intelligent probes.
+		/// </summary>
+		public string[] getIntelligentInstrumentationInfoForSequentialHashCode(int probeHashCode)
+		{
+			return null;
+		}
     }
 }

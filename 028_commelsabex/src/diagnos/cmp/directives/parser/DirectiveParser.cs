@@ -1,6 +1,5 @@
 using com.melsabex.wilyassert;
 using com.melsabex.diagnos.cmp.directives;
-using com.melsabex.diagnos.cmp.resource;
 using com.melsabex.diagnos.personality;
 using com.melsabex.dotnetglue.java.util;
 using com.melsabex.util.classfile;

@@ -1,15 +1,9 @@
-using com.melsabex.extensions.java.lang;
 using com.melsabex.diagnos.cmp.directives;
 using com.melsabex.dotnetglue.java.util;
 using com.melsabex.diagnos.cmp.log;
 using com.melsabex.util.classfile;
-using com.melsabex.diagnos.cmp.util;
-using com.melsabex.diagnos.cmp.method.instcollector;
 using com.melsabex.diagnos.cmp.mutate;
 using com.melsabex.wilyassert;
-using com.melsabex.isengard.parameter;
-using com.melsabex.diagnos.cmp.iseng;
-using com.melsabex.diagnos.cmp.transform.print;
 using com.melsabex.diagnos.cmp.directives.builder;
 
 namespace com.melsabex.diagnos.cmp.transform.builder {

@@ -4,7 +4,6 @@ using com.melsabex.diagnos.cmp.directives;
 using com.melsabex.diagnos.personality.dotnet.perwapi.lib;
 using com.melsabex.diagnos.personality.dotnet.perwapi.model;
 using com.melsabex.diagnos.personality.dotnet.perwapi.mutate.util;
-using com.melsabex.diagnos.personality.dotnet.util;
 using com.melsabex.util.classfile;
 using com.melsabex.util.classfile.dotnet;
 using com.melsabex.wilyassert;

@@ -14,11 +14,7 @@ using com.melsabex.util.classfile.dotnet;
 using com.melsabex.util.feedback;
 using com.melsabex.util.text;
 using com.melsabex.wilyassert;
-using com.melsabex.introscope.agent.config.configadmin;
-using com.melsabex.introscope.agent.apm;
-using com.melsabex.diagnos.personality.dotnet.common.directives;
 using com.melsabex.diagnos.personality.dotnet.perwapi.ext;
-using com.melsabex.Collections;
 
 namespace com.melsabex.diagnos.personality.dotnet.perwapi
 {

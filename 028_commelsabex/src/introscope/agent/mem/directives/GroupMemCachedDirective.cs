@@ -8,7 +8,6 @@ using com.melsabex.util.classfile;
 using com.melsabex.util.feedback;
 using com.melsabex.util.text;
 using com.melsabex.util.validate;
-using com.melsabex.spec.agent.beans.dynamicinstrumentation;
 
 namespace com.melsabex.introscope.agent.mem.directives
 {

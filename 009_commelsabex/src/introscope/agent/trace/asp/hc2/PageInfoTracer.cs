@@ -19,6 +19,7 @@ using com.melsabex.introscope.agent.util;
 using com.melsabex.introscope.agent.trace;
 using com.melsabex.introscope.agent.blame;
 using com.melsabex.introscope.spec.agent.bizdef;
+using Helper = com.melsabex.introscope.agent.common.util.Helper;
 
 namespace com.melsabex.introscope.agent.trace.asp.hc2
 {

@@ -9,9 +9,7 @@ using com.melsabex.diagnos.cmp.log;
 using com.melsabex.diagnos.personality.dotnet.common;
 using com.melsabex.diagnos.personality.dotnet.perwapi.model;
 using com.melsabex.diagnos.personality.dotnet.perwapi.mutate;
-using com.melsabex.diagnos.personality.common.apply;
 using com.melsabex.diagnos.cmp.mutate;
-using com.melsabex.dotnetglue.System.Text;
 using com.melsabex.wilyassert;
 
 using com.melsabex.dotnetglue.java.io;

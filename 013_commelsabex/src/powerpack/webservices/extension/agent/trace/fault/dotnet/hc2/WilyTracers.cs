@@ -2,23 +2,19 @@ namespace com.melsabex.powerpack.webservices.@extension.agent.trace.fault.dotnet
 using System;
 using com.melsabex.introscope.agent;
 using com.melsabex.introscope.agent.trace;
-using com.melsabex.introscope.agent.trace.atc2;
+using BlamePointTracer = com.melsabex.introscope.agent.trace.hc2.BlamePointTracer;
 using com.melsabex.introscope.agent.trace.cas;
 using com.melsabex.introscope.agent.trace.hc2;
 using com.melsabex.introscope.agent.stat;
-using com.melsabex.introscope.agent.transaction.context.cookie;
 using com.melsabex.introscope.agent.errors;
-using com.melsabex.introscope.agent.errors.dotnet;
 using com.melsabex.introscope.agent.feature;
 using com.melsabex.introscope.spec.metric;
 using com.melsabex.introscope.spec.server.transactiontrace;
 using com.melsabex.util.feedback;
-using com.melsabex.trace.dotnet;
 using com.melsabex.util.properties;
 using com.melsabex.dotnetglue.java.util;
 using System.Web.Services.Protocols;
 using com.melsabex.powerpack.webservices.dotnet;
-using com.melsabex.powerpack.webservices.@extension.agent.spec;
 
 /// <summary>
 /// Traces errors only for calls that start while the current thread is flagged as running a web
@@ -128,7 +124,7 @@ public class SOAPFaultTracer : BlamePointTracer
     }
     
     
-	protected override WilyTransactionElement constructTransactionElement(Object key, String componentName, int blameStatus, bool isStartTrace, ITransactionElement parent, IBlameTransactionElement previous, IBlameTransactionElement start, ProbeInformation info) 
+	protected override MelsabexTransactionElement constructTransactionElement(Object key, String componentName, int blameStatus, bool isStartTrace, ITransactionElement parent, IBlameTransactionElement previous, IBlameTransactionElement start, ProbeInformation info) 
 	{
 		// When SOAP faults are set to be ignored, a plain blame element is built and no fault
 		// metric is created.
@@ -242,7 +238,7 @@ public class SOAPFaultTracer : BlamePointTracer
 
 	}
 
-	protected override void updateCustomMetricsIfAny(WilyTransactionElement start, InvocationData data)
+	protected override void updateCustomMetricsIfAny(MelsabexTransactionElement start, InvocationData data)
 	{
 			SoapMessage message = (SoapMessage) data.getInvocationObject(); 
 			Exception exception = message.Exception;
@@ -281,19 +277,11 @@ namespace com.melsabex.powerpack.webservices.@extension.agent.trace.hc2 {
 using System;
 using com.melsabex.introscope.agent;
 using com.melsabex.introscope.agent.trace;
-using com.melsabex.introscope.agent.trace.ap2;
 using com.melsabex.introscope.agent.trace.cas;
 using com.melsabex.introscope.agent.trace.hc2;
 using com.melsabex.introscope.agent.stat;
-using com.melsabex.introscope.agent.transaction.context.cookie;
 using com.melsabex.util.feedback;
-using com.melsabex.trace.dotnet;
 using com.melsabex.util.properties;
-using com.melsabex.spc.agent.client2;
-using com.melsabex.introscope.agent.trace.mp;
-using com.melsabex.introscope.agent.trace.hc2.ws;
-using com.melsabex.trace.dotnet.http;
-using com.melsabex.powerpack.webservices.@extension.agent.spec;
 using com.melsabex.introscope.spec.metric;
 using com.melsabex.powerpack.webservices.dotnet;
 

@@ -1,0 +1,33 @@
+using com.melsabex.diagnos.cmp.directives.builder;
+using com.melsabex.util.classfile;
+
+namespace com.melsabex.diagnos.cmp.directives
+{
+	/// <summary>
+	/// Keeps every namespace starting with the prefix out of the instrumentation of the flag's tracer group.
+	/// </summary>
+	public sealed class SkipNamespacePrefixForFlagDirective : ADirective
+	{
+		private IPackagePrefix fPackagePrefix;
+		private FlagName fFlagName;
+		public SkipNamespacePrefixForFlagDirective(string source, int lineNumber, IPackagePrefix packagePrefix, FlagName flagName) : base(source, lineNumber)
+		{
+			fPackagePrefix = packagePrefix;
+			fFlagName = flagName;
+		}
+		private IPackagePrefix getPackagePrefix()
+		{
+			return fPackagePrefix;
+		}
+		private FlagName getFlagName()
+		{
+			return fFlagName;
+		}
+		protected internal override void applyToSettings(CompilerSettingsBuilder builder)
+		{
+			// Namespaces are held as packages, so this uses the package prefix skip.
+			TracerGroupBuilder tracerGroupBuilder = builder.getTracerGroupBuilder(getFlagName());
+			tracerGroupBuilder.skipInstrumentationInPackagePrefix(getPackagePrefix());
+		}
+	}
+}

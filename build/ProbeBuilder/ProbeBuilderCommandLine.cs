@@ -1,0 +1,93 @@
+using System;
+using System.Collections.Generic;
+
+using com.melsabex.diagnos.cmp.batch;
+using com.melsabex.diagnos.cmp.directives;
+using com.melsabex.diagnos.cmp.log;
+using com.melsabex.diagnos.personality;
+using com.melsabex.util.feedback;
+using com.melsabex.util.text;
+
+namespace com.melsabex.introscope.probebuilder
+{
+	/// <summary>
+	/// The probe builder's command line. Each argument is Key=value with a key of
+	/// CompilerEnvironment (SourceAssembly, InstrumentedDestAssembly, UserDirectivesFile,
+	/// LogLocation, ...); UserDirectivesFile may be given more than once (a .pbd, a .pbl or a
+	/// folder of .pbd files), and a key without a value (Verbose) turns its flag on. The
+	/// directives are loaded and checked, then the PERWAPI personality's batch compiler writes
+	/// the instrumented copy of the assembly. Exit code 0 on success, 1 on an error.
+	/// </summary>
+	public sealed class ProbeBuilderCommandLine
+	{
+		private const string kApplicationName = "ProbeBuilder";
+
+		private ProbeBuilderCommandLine()
+		{
+		}
+
+		public static int Main(string[] args)
+		{
+			IModuleFeedbackChannel feedback = new SystemOutFeedbackChannel(kApplicationName);
+			IStringLocalizer localizer = StringLocalizerHandle.getStringLocalizer();
+			CompilerEnvironment env = new CompilerEnvironment(localizer);
+			List<string> directivesFiles = new List<string>();
+			for (int i = 0; i < args.Length; i++)
+			{
+				int equals = args[i].IndexOf('=');
+				string key = (equals < 0) ? args[i] : args[i].Substring(0, equals);
+				string value = (equals < 0) ? "true" : args[i].Substring(equals + 1);
+				if (key.Equals(CompilerEnvironment.kUserDirectivesFileKey))
+				{
+					directivesFiles.Add(value);
+				}
+				else
+				{
+					env.setProperty(key, value);
+				}
+			}
+			env.setUserDirectivesFiles(directivesFiles.ToArray());
+
+			ICompilerLog log = null;
+			try
+			{
+				env.IValidatable_validate();
+				ICompilerPersonality personality = NativePersonality.getNativePersonality();
+				log = new DGCompilerLog(env.getLogFilePath(), kApplicationName, localizer, feedback);
+
+				DirectivesFileList directives = new DirectivesFileList(feedback, log, localizer, personality);
+				directives.add(env.getUserDirectivesFiles());
+				// As in the agent: the required directives (the tracer class mappings, embedded in
+				// melsabex.Agent) come after the user's files.
+				directives.add(InternalDirectivesLoader.loadRequiredDirectives(personality));
+				CompilerSettingsBuilder settingsBuilder = new CompilerSettingsBuilder(feedback, log, localizer, personality);
+				directives.applyToSettings(settingsBuilder, log);
+				DGCompilerSettings settings = settingsBuilder.generateSettings(log);
+
+				IBatchCompiler compiler = personality.newBatchCompiler(env, settings, new DGFileSettings(env.getCopyItems()), null, log, feedback, localizer);
+				compiler.compileAll();
+				feedback.info(kApplicationName + ": " + env.getSourceAssembly() + " -> " + env.getInstrumentedDestinationAssembly() + ", log " + env.getLogFilePath());
+				return 0;
+			}
+			catch (Exception e) when (e is ILocalizableException)
+			{
+				// Directive, list file, validation and compilation errors: the internal message
+				// names the file and line where there is one.
+				feedback.error(kApplicationName + ": " + ((e is ALocalizableException) ? ((ALocalizableException) e).getInternalMessage() : e.Message));
+				return 1;
+			}
+			catch (System.IO.IOException e)
+			{
+				feedback.error(kApplicationName + ": " + e.Message);
+				return 1;
+			}
+			finally
+			{
+				if (log != null)
+				{
+					log.ICompilerLog_close();
+				}
+			}
+		}
+	}
+}

@@ -1,0 +1,20 @@
+# The agent's profile, read from the working folder (Java properties syntax).
+
+# The name the agent registers under.
+introscope.agent.agentName=driverapp
+
+# The server the agent reports to.
+introscope.agent.enterprisemanager.transport.tcp.host=127.0.0.1
+introscope.agent.enterprisemanager.transport.tcp.port=5001
+
+# Logging: the agent's messages go to the console and to the log file.
+log4j.logger.IntroscopeAgent=INFO, console, logfile
+log4j.appender.console=log4net.Appender.ConsoleAppender
+log4j.appender.logfile=log4net.Appender.RollingFileAppender
+log4j.appender.logfile.File=logs/IntroscopeAgent.log
+
+# The extensions folder, beside driverapp.exe.
+introscope.agent.ext.directory=ext
+
+# The probe builder directives (a comma list of .pbd/.pbl files, beside the profile).
+introscope.autoprobe.directivesFile=default.pbd

@@ -1,0 +1,190 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml;
+using com.melsabex.rave.agent;
+using com.melsabex.rave.agent.ds;
+using com.melsabex.rave.agent.ds.file;
+using com.melsabex.rave.agent.task;
+using com.melsabex.rave.server.api;
+using com.melsabex.rave.spec;
+using com.melsabex.util.feedback;
+using Xunit;
+
+namespace ChangeDetector.Tests
+{
+	/// <summary>
+	/// The file data source as the ChangeDetector runs it: a datasource-instance element parsed by
+	/// FileDataSourceConfig, its FileSystemMonitor and DirectoryScanners run by a DataSourceListener
+	/// whose state machine sends the changes to the server's IWatchedAgent. Only the RaveAgent's
+	/// scheduler and its server connection are replaced (tasks are run in rounds, the watched agent
+	/// records what it receives).
+	/// </summary>
+	public class FileDataSourceTests
+	{
+		[Fact]
+		public void FileSetPatternsChooseTheScannedFiles()
+		{
+			string dir = newFolder("a.log", "b.tmp", "keep.tmp", "sub/c.log", "skipped/d.log");
+			// \.tmp$ excludes b.tmp, its include ^keep exempts keep.tmp; the skipped folder is left out.
+			Scan scan = new Scan(dir,
+				"<fileset name='set'><exclude pattern='\\.tmp$'><include pattern='^keep'/></exclude></fileset>" +
+				"<scan-directory name='" + dir + "' fileset='set'><exclude name='skipped'/></scan-directory>");
+
+			scan.runRounds(50);
+
+			Assert.Equal(new[] { "addition a.log", "addition c.log", "addition keep.tmp" }, scan.takeEvents());
+		}
+
+		[Fact]
+		public void ScanReportsEachChangeOnce()
+		{
+			string dir = newFolder("a.txt", "b.txt", "c.txt");
+			Scan scan = new Scan(dir, "<fileset name='all'/><scan-directory name='" + dir + "' fileset='all'/>");
+
+			scan.runRounds(50);
+			Assert.Equal(new[] { "addition a.txt", "addition b.txt", "addition c.txt" }, scan.takeEvents());
+
+			File.AppendAllText(Path.Combine(dir, "a.txt"), " and more");
+			File.Delete(Path.Combine(dir, "b.txt"));
+			File.WriteAllText(Path.Combine(dir, "d.txt"), "d");
+			scan.runRounds(50);
+
+			Assert.Equal(new[] { "addition d.txt", "deletion b.txt", "modification a.txt" }, scan.takeEvents());
+		}
+
+		private static string newFolder(params string[] files)
+		{
+			string dir = Path.Combine(Path.GetTempPath(), "cd-test-" + Guid.NewGuid().ToString("N"));
+			foreach (string file in files)
+			{
+				string path = Path.Combine(dir, file);
+				Directory.CreateDirectory(Path.GetDirectoryName(path));
+				File.WriteAllText(path, "content of " + file);
+			}
+			return dir;
+		}
+
+		/// <summary>One file data source instance over a folder, with its own state folder.</summary>
+		private class Scan
+		{
+			internal TestRaveAgent fAgent;
+
+			internal Scan(string dir, string children)
+			{
+				IModuleFeedbackChannel feedback = new SystemOutFeedbackChannel("ChangeDetector.Tests", SeverityLevel.WARN);
+				XmlDocument doc = new XmlDocument();
+				string name = "files" + Guid.NewGuid().ToString("N");
+				doc.LoadXml("<datasource-instance name='" + name + "' type='FSMonitor' version='8.0'>" + children + "</datasource-instance>");
+				FileDataSourceConfig config = new FileDataSourceConfig();
+				IPolledDataSource monitor = config.parseConfig(doc.DocumentElement, null, feedback, null);
+				fAgent = new TestRaveAgent(dir + "-state" + Path.DirectorySeparatorChar);
+				DataSourceListener listener = new DataSourceListener(fAgent, feedback, name, name, config.getDataSourceType(), config.supportsEventDeletion(), 10, null, null);
+				listener.addCollectionTask(monitor, config.getMainTaskSchedule(), config.getDataSourceType() + ":" + name);
+			}
+
+			/// <summary>Runs the scheduled tasks for a number of rounds (heartbeat periods), enough
+			/// for several full scans of the small test folders.</summary>
+			internal void runRounds(int rounds)
+			{
+				for (int round = 0; round < rounds; round++)
+				{
+					fAgent.runRound();
+				}
+			}
+
+			/// <summary>The events received so far as "kind file name", sorted; clears them.</summary>
+			internal string[] takeEvents()
+			{
+				string[] events = fAgent.fWatched.fEvents.OrderBy(e => e, StringComparer.Ordinal).ToArray();
+				fAgent.fWatched.fEvents.Clear();
+				return events;
+			}
+		}
+
+		/// <summary>The RaveAgent with its scheduler run by the test and no server connection.</summary>
+		private class TestRaveAgent : RaveAgent
+		{
+			private readonly string fDataDir;
+			private readonly List<Task> fTasks = new List<Task>();
+			internal readonly RecordingWatchedAgent fWatched = new RecordingWatchedAgent();
+
+			internal TestRaveAgent(string dataDir)
+			{
+				fDataDir = dataDir;
+				Directory.CreateDirectory(dataDir);
+			}
+
+			private class Task : ITaskId
+			{
+				internal IRaveTask fTask;
+				internal bool fOneRun;
+				internal bool fInitialized;
+			}
+
+			public override ITaskId addRaveTask(IRaveTask task, Schedule schedule)
+			{
+				Task id = new Task { fTask = task, fOneRun = schedule.isOneRun() };
+				fTasks.Add(id);
+				return id;
+			}
+
+			public override void rmRaveTask(ITaskId taskId)
+			{
+				fTasks.Remove((Task) taskId);
+			}
+
+			/// <summary>Runs each task once, as one heartbeat period does.</summary>
+			internal void runRound()
+			{
+				foreach (Task task in fTasks.ToArray())
+				{
+					if (!task.fInitialized)
+					{
+						task.fInitialized = true;
+						task.fTask.init();
+					}
+					task.fTask.collect();
+					if (task.fOneRun)
+					{
+						fTasks.Remove(task);
+					}
+				}
+			}
+
+			public override string getName() { return "test"; }
+			public override string getDataDir() { return fDataDir; }
+			public override string getTmpDir() { return fDataDir; }
+			public override bool shouldSendData() { return true; }
+			public override IWatchedAgent getWatchedAgentBean() { return fWatched; }
+			public override bool staleWatchedAgent(IWatchedAgent watchedAgent) { return false; }
+		}
+
+		/// <summary>The server side of the protocol: records the changes it receives.</summary>
+		private class RecordingWatchedAgent : IWatchedAgent
+		{
+			internal readonly List<string> fEvents = new List<string>();
+
+			public void crash(IDataSourceInstance dsInstance) { }
+			public void newDS(IDataSourceInstance dsInstance) { }
+			public void startScan(IDataSourceInstance dsInstance) { }
+			public void endOfScan(IDataSourceInstance dsInstance) { }
+			public void commit(IDataSourceInstance dsInstance) { }
+
+			public void contentChangeEvent(IContentChangeEvent changeEvent)
+			{
+				contentChangeEvent(new IContentChangeEvent[] { changeEvent });
+			}
+
+			public void contentChangeEvent(IContentChangeEvent[] contentChangeEvents)
+			{
+				foreach (IContentChangeEvent e in contentChangeEvents)
+				{
+					string kind = e.isAdditionEvent() ? "addition" : e.isDeletionEvent() ? "deletion" : e.isModificationEvent() ? "modification" : "?";
+					fEvents.Add(kind + " " + Path.GetFileName(e.getResourceName()));
+				}
+			}
+		}
+	}
+}
