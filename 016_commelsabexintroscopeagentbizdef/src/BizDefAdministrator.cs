@@ -31,6 +31,7 @@ using IBizTrx = com.melsabex.introscope.spec.agent.bizdef.IBizTrx;
 
 using com.melsabex.introscope.agent.external.biz.def;
 using com.melsabex.dotnetglue.java.net;
+using com.melsabex.introscope.agent.servletheaderdecorator.common;
 
 namespace com.melsabex.introscope.agent.bizdef
 {

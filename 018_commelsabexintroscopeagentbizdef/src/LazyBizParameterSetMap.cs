@@ -5,6 +5,7 @@ namespace com.melsabex.introscope.agent.bizdef {
 	using com.melsabex.introscope.agent.bizdef.parameters;
 	using com.melsabex.introscope.agent.bizdef.types;
 	using com.melsabex.introscope.agent.urlgroup;
+	using com.melsabex.introscope.agent.servletheaderdecorator.common;
 	using com.melsabex.introscope.spec.agent.beans.bizdef;
 	using com.melsabex.util.feedback;
 	using com.melsabex.util.text;

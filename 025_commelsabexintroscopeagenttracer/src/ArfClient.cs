@@ -12,7 +12,6 @@ using com.melsabex.introscope.spec.metric;
 using com.melsabex.introscope.agent.connection;
 using com.melsabex.introscope.agent.enterprise;
 using com.melsabex.introscope.agent.tracer.arf;
-using com.melsabex.introscope.agent.connection.stream;
 using com.melsabex.introscope.agent.trace.facade;
 using com.melsabex.util.clock;
 using com.melsabex.dotnetglue;
@@ -306,7 +305,7 @@ namespace com.melsabex.introscope.agent.tracer.arf {
                     fConnection.Reconnect();
                     continue;
                 }
-                this.fHarvester.harvest(MasterClock.currentTimeMillis(), this.fMetricTimeSlice);
+                this.fHarvester.harvest(MasterClock.currentTimeMillis(), this.fMetricTimeSlice, true);
                 // Timeslices move Initial, then First, then Regular, and stay at Regular.
                 if (this.fMetricTimeSlice == IAgentHarvester_Fields.kInitialTimeslice)
                 {

@@ -29,7 +29,7 @@ namespace com.melsabex.introscope.agent.tracer.arf
         private long fRetryInterval = 5000;
 
         public ArfSocketMessageTransport(String host, int port, IModuleFeedbackChannel feedback,
-                ArfMessage initMessage, ArfSocketMessageTransport primary) {
+                ArfMessage initMessage, ArfSocketMessageTransport primary = null) {
             fPrimary = primary;
             fFeedback = feedback;
             fDebug = new FeedbackDebugFlag(feedback);

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 
 using com.melsabex.diagnos.cmp.batch;
 using com.melsabex.diagnos.cmp.directives;
+using com.melsabex.diagnos.cmp.directives.builder;
 using com.melsabex.diagnos.cmp.log;
 using com.melsabex.diagnos.personality;
 using com.melsabex.util.feedback;

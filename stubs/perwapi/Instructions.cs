@@ -195,7 +195,7 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.lib
 	public class StringInstr : Instr
 	{
 		private readonly string fVal;
-		private readonly uint fStrIndex;
+		internal readonly uint fStrIndex;
 
 		public StringInstr(SpecialOp inst, string str, uint strIndex) : base((uint)inst)
 		{
@@ -206,6 +206,17 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.lib
 		public string GetString()
 		{
 			return fVal;
+		}
+	}
+
+	/// <summary>calli, with the stand-alone signature of its call site.</summary>
+	public class SigInstr : Instr
+	{
+		internal readonly CalliSig fSig;
+
+		public SigInstr(SpecialOp inst, CalliSig sig) : base((uint)inst)
+		{
+			fSig = sig;
 		}
 	}
 
@@ -232,6 +243,15 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.lib
 			fDest = dst;
 		}
 
+		/// <summary>As read from a body: the target is a byte offset from the next instruction until
+		/// the body is resolved.</summary>
+		internal BranchInstr(uint inst, int offset) : base(inst)
+		{
+			fOffset = offset;
+		}
+
+		internal int fOffset;
+
 		public CILLabel GetDest()
 		{
 			return fDest;
@@ -251,6 +271,15 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.lib
 		{
 			fCases = dsts;
 		}
+
+		/// <summary>As read from a body: byte offsets from the next instruction until resolved.</summary>
+		internal SwitchInstr(int[] offsets) : base(0x45)
+		{
+			fOffsets = offsets;
+			fCases = new CILLabel[offsets.Length];
+		}
+
+		internal readonly int[] fOffsets;
 
 		public CILLabel[] GetDests()
 		{
@@ -378,7 +407,7 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.lib
 	/// ReplaceInstruction(pos) deletes the element at pos and starts an insert that takes its place;
 	/// its EndInsert leaves the cursor on the first element put in (or before pos if none).
 	/// </summary>
-	public class CILInstructions : Instructions
+	public partial class CILInstructions : Instructions
 	{
 		private readonly MethodDef fMethod;
 		private readonly ArrayList fBuffer = new ArrayList();
@@ -411,18 +440,31 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.lib
 			}
 		}
 
-		/// <summary>Puts a read body in place of whatever the buffer holds.</summary>
+		/// <summary>Puts a read body in place of whatever the buffer holds; branch offsets and
+		/// exception clauses read from bytes are turned into labels and try blocks.</summary>
 		public void SetAndResolveInstructions(CILInstruction[] insts)
 		{
 			fBuffer.Clear();
+			bool raw = fClauses.Count > 0;
 			foreach (CILInstruction i in insts)
 			{
 				if (i != null)
 				{
 					fBuffer.Add(i);
+					raw |= (i is BranchInstr && ((BranchInstr)i).GetDest() == null) || (i is SwitchInstr && ((SwitchInstr)i).fOffsets != null);
 				}
 			}
 			Renumber();
+			if (raw)
+			{
+				ResolveOffsets();
+			}
+		}
+
+		/// <summary>Writes the body as bytes with what CheckCode took.</summary>
+		internal void Write(System.IO.BinaryWriter writer)
+		{
+			Write(writer, false);
 		}
 
 		internal void AddTryBlock(TryBlock t)

@@ -12,7 +12,7 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.lib
 	/// <summary>
 	/// A method or field of a class.
 	/// </summary>
-	public abstract class Member : MetaDataElement
+	public abstract partial class Member : MethodMetaDataElement
 	{
 		protected string fName;
 		protected Class fParent;
@@ -82,7 +82,7 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.lib
 	/// </summary>
 	public abstract class Method : Member
 	{
-		protected MethSig fSig;
+		protected internal MethSig fSig;
 		protected GenericParam[] fGenericParams = new GenericParam[0];
 
 		protected Method(string name, Class parent, MethSig sig) : base(name, parent)
@@ -121,6 +121,22 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.lib
 			return index < fGenericParams.Length ? fGenericParams[index] : null;
 		}
 
+		/// <summary>Writes the method's signature blob (calling convention, counts, return and parameter types).</summary>
+		public void TypeSig(MemoryStream str)
+		{
+			str.WriteByte((byte)fSig.callConv);
+			if ((fSig.callConv & CallConv.Generic) != 0)
+			{
+				SigWriter.WriteCompressedNum(str, (uint)fGenericParams.Length);
+			}
+			SigWriter.WriteCompressedNum(str, (uint)fSig.parTypes.Length);
+			SigWriter.WriteType(str, fSig.retType);
+			foreach (Type t in fSig.parTypes)
+			{
+				SigWriter.WriteType(str, t);
+			}
+		}
+
 		/// <summary>The method's name with its parent, for messages.</summary>
 		public string NameString()
 		{
@@ -136,7 +152,7 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.lib
 	/// <summary>
 	/// A method of another class, made by ClassRef.AddMethod or read from an instruction.
 	/// </summary>
-	public class MethodRef : Method
+	public partial class MethodRef : Method
 	{
 		/// <summary>The Mono.Cecil reference this was read from, null for references made here.</summary>
 		internal Mono.Cecil.MethodReference fCecil;
@@ -144,6 +160,11 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.lib
 		internal override void ForgetReadReference()
 		{
 			fCecil = null;
+		}
+
+		internal override uint TableId()
+		{
+			return (uint)MDTable.MemberRef;
 		}
 
 		internal MethodRef(Class parent, string name, Type retType, Type[] pars) : base(name, parent, new MethSig(name))
@@ -170,7 +191,7 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.lib
 	/// <summary>
 	/// A method defined in the assembly being instrumented.
 	/// </summary>
-	public class MethodDef : Method, IBackendMethod
+	public partial class MethodDef : Method, IBackendMethod
 	{
 		internal readonly PEFile fFile;
 		internal readonly Mono.Cecil.MethodDefinition fDef;
@@ -213,7 +234,7 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.lib
 		{
 			if (fDef == null)
 			{
-				return true;
+				return (fImplFlags & (ushort)ImplAttr.Runtime) == (ushort)ImplAttr.IL && (fImplFlags & (ushort)(ImplAttr.InternalCall | ImplAttr.Unmanaged)) == 0;
 			}
 			return fDef.IsIL && !fDef.IsInternalCall && !fDef.IsPInvokeImpl;
 		}
@@ -323,7 +344,12 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.lib
 
 		public override uint Token()
 		{
-			return fDef != null ? fDef.MetadataToken.ToUInt32() : (0x06000000 | Row);
+			return fDef != null ? fDef.MetadataToken.ToUInt32() : base.Token();
+		}
+
+		internal override uint TableId()
+		{
+			return (uint)MDTable.Method;
 		}
 	}
 
@@ -350,7 +376,7 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.lib
 	/// <summary>
 	/// A field of another class.
 	/// </summary>
-	public class FieldRef : Field
+	public partial class FieldRef : Field
 	{
 		internal Mono.Cecil.FieldReference fCecil;
 
@@ -362,17 +388,27 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.lib
 		internal FieldRef(Class parent, string name, Type fType) : base(name, fType, parent)
 		{
 		}
+
+		internal override uint TableId()
+		{
+			return (uint)MDTable.MemberRef;
+		}
 	}
 
 	/// <summary>
 	/// A field defined in the assembly being instrumented.
 	/// </summary>
-	public class FieldDef : Field
+	public partial class FieldDef : Field
 	{
 		internal Mono.Cecil.FieldDefinition fDef;
 
 		internal FieldDef(string name, Type fType, Class parent) : base(name, fType, parent)
 		{
+		}
+
+		internal override uint TableId()
+		{
+			return (uint)MDTable.Field;
 		}
 	}
 

@@ -45,5 +45,17 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.lib
 		internal MethodReader(Stream stream) : base(stream)
 		{
 		}
+
+		internal abstract Type GetBlobType(uint blobIx);
+		internal abstract Type GetFieldType(uint blobIx);
+		internal abstract MethSig ReadMethSig(Method thisMeth, uint blobIx);
+		internal abstract MethSig ReadMethSig(Method thisMeth, string name, uint blobIx);
+		internal abstract Type[] ReadMethSpecSig(uint blobIx);
+		internal abstract Local[] ReadLocalSig(uint sigIx);
+		internal abstract MetaDataElement GetElement(MDTable tabIx, uint ix);
+		internal abstract MetaDataElement GetCodedElement(CIx code, uint ix);
+		internal abstract void ReplaceSig(Signature sig, Type sigType);
+		internal abstract void InsertInTable(MDTable tabIx, uint ix, MetaDataElement elem);
+		public abstract void ReadByteCodes(MethodDef meth, uint rva);
 	}
 }

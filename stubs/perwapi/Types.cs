@@ -24,9 +24,17 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.lib
 		{
 		}
 
+		/// <summary>The metadata token: Row when it holds a whole token (given by an emitter), else
+		/// Row in the element's own table.</summary>
 		public virtual uint Token()
 		{
-			return Row;
+			return (Row & 0xFF000000) != 0 ? Row : (TableId() << 24) | Row;
+		}
+
+		/// <summary>The metadata table of this kind of element.</summary>
+		internal virtual uint TableId()
+		{
+			return 0;
 		}
 	}
 
@@ -51,11 +59,19 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.lib
 		/// <summary>The class of that namespace and name added to this scope, or null.</summary>
 		public virtual ClassRef GetClass(string nsName, string name)
 		{
-			foreach (ClassRef c in fClasses)
+			return FindClass(nsName, name);
+		}
+
+		private ClassRef FindClass(string nsName, string name)
+		{
+			lock (fClasses)
 			{
-				if (c.Name() == name && c.NameSpace() == nsName)
+				foreach (ClassRef c in fClasses)
 				{
-					return c;
+					if (c.Name() == name && c.NameSpace() == nsName)
+					{
+						return c;
+					}
 				}
 			}
 			return null;
@@ -63,20 +79,26 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.lib
 
 		public ClassRef AddClass(string nsName, string name)
 		{
-			ClassRef c = GetClass(nsName, name);
-			if (c == null)
+			lock (fClasses)
 			{
-				c = new ClassRef(this, nsName, name);
-				fClasses.Add(c);
+				ClassRef c = FindClass(nsName, name);
+				if (c == null)
+				{
+					c = new ClassRef(this, nsName, name);
+					fClasses.Add(c);
+				}
+				return c;
 			}
-			return c;
 		}
 
 		public void AddClass(ClassRef newClass)
 		{
-			if (!fClasses.Contains(newClass))
+			lock (fClasses)
 			{
-				fClasses.Add(newClass);
+				if (!fClasses.Contains(newClass))
+				{
+					fClasses.Add(newClass);
+				}
 			}
 		}
 	}
@@ -84,7 +106,7 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.lib
 	/// <summary>
 	/// A reference to another assembly, with its version and public key token.
 	/// </summary>
-	public class AssemblyRef : ResolutionScope
+	public partial class AssemblyRef : ResolutionScope
 	{
 		private int fMajor, fMinor, fBuild, fRevision;
 		private byte[] fKeyToken;
@@ -152,13 +174,26 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.lib
 
 		public override ClassRef GetClass(string nsName, string name)
 		{
+			lock (this)
+			{
+				return FaultInClass(nsName, name);
+			}
+		}
+
+		private ClassRef FaultInClass(string nsName, string name)
+		{
 			ClassRef c = base.GetClass(nsName, name);
 			if (c == null)
 			{
-				c = AddClass(nsName, name);
-				if (nsName == "System" && PrimitiveType.IsValueTypeName(name))
+				PrimitiveType prim = nsName == "System" ? PrimitiveType.FromName(name) : null;
+				if (prim != null)
 				{
-					c.MakeValueClass();
+					c = new SystemClass(this, prim);
+					AddClass(c);
+				}
+				else
+				{
+					c = AddClass(nsName, name);
 				}
 			}
 			return c;
@@ -168,7 +203,7 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.lib
 	/// <summary>
 	/// A reference to another module of the same assembly.
 	/// </summary>
-	public class ModuleRef : ResolutionScope
+	public partial class ModuleRef : ResolutionScope
 	{
 		public ModuleRef(string name) : base(name)
 		{
@@ -178,7 +213,7 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.lib
 	/// <summary>
 	/// Any type a signature or an instruction can name.
 	/// </summary>
-	public abstract class Type : MetaDataElement
+	public abstract class Type : MethodMetaDataElement
 	{
 		/// <summary>The element type byte (ECMA-335 II.23.1.16) that starts this type's signature.</summary>
 		protected byte fTypeIndex;
@@ -266,10 +301,9 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.lib
 			return null;
 		}
 
-		internal static bool IsValueTypeName(string name)
+		internal bool IsValue()
 		{
-			PrimitiveType p = FromName(name);
-			return p != null && p.fIsValue;
+			return fIsValue;
 		}
 	}
 
@@ -339,6 +373,18 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.lib
 			fGenericParams = pars;
 		}
 
+		/// <summary>Sets the generic parameter at index, growing the list as needed.</summary>
+		public void SetGenericParam(GenericParam par, int index)
+		{
+			if (index >= fGenericParams.Length)
+			{
+				GenericParam[] grown = new GenericParam[index + 1];
+				Array.Copy(fGenericParams, grown, fGenericParams.Length);
+				fGenericParams = grown;
+			}
+			fGenericParams[index] = par;
+		}
+
 		public GenericParam GetGenPar(uint index)
 		{
 			return index < fGenericParams.Length ? fGenericParams[index] : null;
@@ -353,7 +399,7 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.lib
 	/// <summary>
 	/// A class described by name (defined here or referenced), as opposed to a constructed one.
 	/// </summary>
-	public abstract class ClassDesc : Class
+	public abstract partial class ClassDesc : Class
 	{
 		protected ClassDesc(string nsName, string name) : base(nsName, name)
 		{
@@ -363,7 +409,7 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.lib
 	/// <summary>
 	/// A class of another assembly or module.
 	/// </summary>
-	public class ClassRef : ClassDesc
+	public partial class ClassRef : ClassDesc
 	{
 		private readonly ResolutionScope fScope;
 		private readonly ArrayList fMethods = new ArrayList();
@@ -372,6 +418,11 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.lib
 		public ClassRef(ResolutionScope scope, string nsName, string name) : base(nsName, name)
 		{
 			fScope = scope;
+		}
+
+		internal override uint TableId()
+		{
+			return (uint)MDTable.TypeRef;
 		}
 
 		public override ResolutionScope GetScope()
@@ -383,18 +434,24 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.lib
 		public MethodRef AddMethod(string name, Type retType, Type[] pars)
 		{
 			MethodRef m = new MethodRef(this, name, retType, pars);
-			fMethods.Add(m);
+			lock (fMethods)
+			{
+				fMethods.Add(m);
+			}
 			return m;
 		}
 
 		/// <summary>The method added with that name and exactly those parameter types, or null.</summary>
 		public MethodRef GetMethod(string name, Type[] parTypes)
 		{
-			foreach (MethodRef m in fMethods)
+			lock (fMethods)
 			{
-				if (m.Name() == name && SameTypes(m.GetParTypes(), parTypes))
+				foreach (MethodRef m in fMethods)
 				{
-					return m;
+					if (m.Name() == name && SameTypes(m.GetParTypes(), parTypes))
+					{
+						return m;
+					}
 				}
 			}
 			return null;
@@ -403,17 +460,23 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.lib
 		public FieldRef AddField(string name, Type fType)
 		{
 			FieldRef f = new FieldRef(this, name, fType);
-			fFields.Add(f);
+			lock (fFields)
+			{
+				fFields.Add(f);
+			}
 			return f;
 		}
 
 		public FieldRef GetField(string name)
 		{
-			foreach (FieldRef f in fFields)
+			lock (fFields)
 			{
-				if (f.Name() == name)
+				foreach (FieldRef f in fFields)
 				{
-					return f;
+					if (f.Name() == name)
+					{
+						return f;
+					}
 				}
 			}
 			return null;
@@ -437,10 +500,28 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.lib
 	}
 
 	/// <summary>
+	/// A built-in type of the system library named as a class ("System.Int32"); signatures write it
+	/// as its primitive element type.
+	/// </summary>
+	public class SystemClass : ClassRef
+	{
+		internal readonly PrimitiveType fPrimitive;
+
+		internal SystemClass(ResolutionScope scope, PrimitiveType prim) : base(scope, "System", prim.GetName())
+		{
+			fPrimitive = prim;
+			if (prim.IsValue())
+			{
+				MakeValueClass();
+			}
+		}
+	}
+
+	/// <summary>
 	/// A class defined in the assembly being read; backed by its Mono.Cecil definition when it was
 	/// read from a file.
 	/// </summary>
-	public class ClassDef : ClassDesc
+	public partial class ClassDef : ClassDesc
 	{
 		private readonly ResolutionScope fScope;
 		internal readonly PEFile fFile;
@@ -463,7 +544,8 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.lib
 			fDef = def;
 			fCecil = def;
 			fAttributes = (TypeAttr)def.Attributes;
-			if (def.IsValueType)
+			// a value class is one that derives directly from System.ValueType (what ModeledClass checks)
+			if (def.FullName == "System.ValueType" || (def.BaseType != null && def.BaseType.FullName == "System.ValueType"))
 			{
 				MakeValueClass();
 			}
@@ -561,7 +643,12 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.lib
 
 		public override uint Token()
 		{
-			return fDef != null ? fDef.MetadataToken.ToUInt32() : (0x02000000 | Row);
+			return fDef != null ? fDef.MetadataToken.ToUInt32() : base.Token();
+		}
+
+		internal override uint TableId()
+		{
+			return (uint)MDTable.TypeDef;
 		}
 	}
 
@@ -611,7 +698,7 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.lib
 	/// <summary>
 	/// A generic class with its type arguments.
 	/// </summary>
-	public class ClassSpec : Class
+	public class ClassSpec : ConstructedTypeSpec
 	{
 		private readonly Class fGenClass;
 		private readonly Type[] fGenericArgs;
@@ -646,7 +733,7 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.lib
 	/// <summary>
 	/// A generic parameter of a class or of a method, by its position.
 	/// </summary>
-	public class GenericParam : Type
+	public partial class GenericParam : Type
 	{
 		private readonly string fName;
 		private readonly object fParent;

@@ -68,6 +68,8 @@ namespace com.melsabex.stubs.profiler
 				{
 					tracer.IMethodTracer_finishTrace();
 				}
+				// the end of the request, as the host ends it
+				context.Response.Flush();
 				Console.WriteLine("request " + i + " /shop/" + page + ".aspx: " + context.Response.StatusCode + " " + output.ToString().Trim());
 				Thread.Sleep(1000);
 			}

@@ -61,10 +61,30 @@ namespace com.melsabex.stubs.server
 			offer(typeof(IAgentManager), new StandInAgentManager(this));
 			offer(typeof(IAppMapAgentService), new StandInAppMapAgentService(this));
 			offer(typeof(IPropertyService), new StandInPropertyService());
+			offer(typeof(com.melsabex.rave.server.api.IAgentServiceLocator), new StandInAgentServiceLocator(this));
 		}
 
 		/// <summary>Starts a service and enters it in the registry under its interface's name.</summary>
 		private void offer(Type serviceInterface, IMessageService handler)
+		{
+			offer(serviceInterface, handler, null);
+		}
+
+		private HashSet<string> fWatchedAgents = new HashSet<string>();
+
+		/// <summary>Starts the IWatchedAgent service of a ChangeDetector agent once.</summary>
+		internal void offerWatchedAgent(string agentName)
+		{
+			lock (fWatchedAgents)
+			{
+				if (fWatchedAgents.Add(agentName))
+				{
+					offer(typeof(com.melsabex.rave.server.api.IWatchedAgent), new StandInWatchedAgent(this, agentName), agentName);
+				}
+			}
+		}
+
+		private void offer(Type serviceInterface, IMessageService handler, string location)
 		{
 			MessageService service = new MessageService(fPostOffice);
 			service.initialize(serviceInterface, handler);
@@ -72,7 +92,7 @@ namespace com.melsabex.stubs.server
 			RegistryEntry entry = new RegistryEntry();
 			entry.setAddress(service.getAddress());
 			entry.setProperty(MessageService.kRegistryInterfaceProperty, serviceInterface.FullName);
-			fRegistry.addEntry(fPostOffice.getSpecifier(), new DirectoryPath(RegisteredMessageService.getServiceName(serviceInterface, null)), entry);
+			fRegistry.addEntry(fPostOffice.getSpecifier(), new DirectoryPath(RegisteredMessageService.getServiceName(serviceInterface, location)), entry);
 			fServices.Add(service);
 		}
 

@@ -24,7 +24,7 @@ namespace Extensions.Tests
 	public class CorrelationTests
 	{
 		/// <summary>A request of ASP.NET's own worker-request kind, with the headers given.</summary>
-		private sealed class HeaderWorkerRequest : SimpleWorkerRequest
+		internal sealed class HeaderWorkerRequest : SimpleWorkerRequest
 		{
 			private readonly string[][] fHeaders;
 
@@ -96,7 +96,10 @@ namespace Extensions.Tests
 		}
 	}
 
-	/// <summary>The agent of this process, started once by the shim, with this folder's *.ext.dll as its extensions.</summary>
+	/// <summary>
+	/// The agent of this process, started once by the shim, with the test output folder (not the
+	/// shadow copies the runner loads from) and its *.ext.dll as its extensions.
+	/// </summary>
 	internal static class AgentProcess
 	{
 		private static readonly object sLock = new object();
@@ -113,7 +116,9 @@ namespace Extensions.Tests
 					string profile = Path.Combine(home, KIntroscopeConfigConstants.kDefaultAgentProfileFileName);
 					File.WriteAllText(profile,
 						"introscope.agent.agentName=ExtensionsTests\n" +
-						"introscope.agent.ext.directory=" + Path.GetDirectoryName(typeof(DotnetHttpClientCorrelationTracer).Assembly.Location) + "\n");
+						"introscope.agent.decorator.enabled=true\n" +
+						"introscope.agent.decorator.security=clear\n" +
+						"introscope.agent.ext.directory=" + AppDomain.CurrentDomain.BaseDirectory + "\n");
 					SystemGlue.setProperty(KIntroscopeConfigConstants.kAgentProfilePathKey.ToLower(), profile);
 					AgentShim.ProbeBuilderEntryPoint_initializeAgentShim("ExtensionsTests");
 					sAgent = AgentShim.getAgent();

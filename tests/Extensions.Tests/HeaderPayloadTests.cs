@@ -1,6 +1,11 @@
 using System;
 using System.Text;
+using System.Web;
+using com.melsabex.introscope.agent;
+using com.melsabex.introscope.agent.servletheaderdecorator;
 using com.melsabex.introscope.agent.servletheaderdecorator.ws;
+using com.melsabex.introscope.agent.trace;
+using com.melsabex.util.properties;
 using com.melsabex.util;
 using com.melsabex.util.obfuscation;
 using Xunit;
@@ -10,6 +15,8 @@ namespace Extensions.Tests
 	/// <summary>
 	/// The decorator's header value: "slot=value" pairs in slot order, in clear, Base64, or masked
 	/// (obfuscated, encrypted: each with its own seed) and then Base64, per the security setting.
+	/// On an ASP.NET request the tracer writes it into the response headers x-melsabex-info (the
+	/// correlation GUID, the caller's when the request brings one) and x-melsabex-servlet.
 	/// </summary>
 	public class HeaderPayloadTests
 	{
@@ -45,6 +52,25 @@ namespace Extensions.Tests
 			Assert.DoesNotContain("127.0.0.1", Encoding.UTF8.GetString(Convert.FromBase64String(obfuscated)));
 			Assert.Equal(kClear, unmask(obfuscated, 180150000));
 			Assert.Equal(kClear, unmask(encrypted, 3939834));
+		}
+
+		[Fact]
+		public void DecoratorTracerWritesBothHeadersOnTheResponse()
+		{
+			AgentProcess.start();
+			HttpContext context = new HttpContext(new CorrelationTests.HeaderWorkerRequest(new string[][] { new string[] { "x-melsabex-guid", "CALLER-GUID" } }));
+			AttributeListing parameters = new AttributeListing();
+			parameters.put(ITracerFactory_Fields.kNameKey, "HTTPHeaderDecorator");
+			IParameterizedMethodTracer tracer = AgentShim.ProbeBuilderEntryPoint_loadParameterizedTracer(7501, "Shop.Page", "ProcessRequest", "[mscorlib]System.Void([System.Web]System.Web.HttpContext)", null, typeof(HTTPHeaderDecorator).FullName + "," + parameters.save());
+			tracer.IParameterizedMethodTracer_setParameter(0, (object) context);
+			tracer.IMethodTracer_startTrace();
+			tracer.IMethodTracer_finishTrace();
+
+			Assert.Equal("0=CALLER-GUID", context.Response.Headers["x-melsabex-info"]);
+			string servlet = context.Response.Headers["x-melsabex-servlet"];
+			Assert.StartsWith("1=", servlet);
+			Assert.Contains(";2=ExtensionsTests;3=Page;4=", servlet);
+			Assert.Contains(";8=;", servlet);
 		}
 	}
 }

@@ -4,6 +4,7 @@ using System.IO;
 using System.Threading;
 using com.melsabex.dotnetglue.java.lang;
 using com.melsabex.introscope.agent;
+using com.melsabex.introscope.install;
 using com.melsabex.stubs.server;
 using com.melsabex.util.feedback;
 using Xunit;
@@ -32,7 +33,8 @@ namespace ServerStandIn.Tests
 				File.WriteAllText(profile, "introscope.agent.agentName=TestAgent\n"
 					+ "introscope.agent.enterprisemanager.transport.tcp.host=127.0.0.1\n"
 					+ "introscope.agent.enterprisemanager.transport.tcp.port=" + port + "\n");
-				SystemGlue.setProperty("com.melsabex.introscope.agentProfile", profile);
+				// the agent looks its system properties up by lower-cased key
+				SystemGlue.setProperty(KIntroscopeConfigConstants.kAgentProfilePathKey.ToLowerInvariant(), profile);
 				AgentShim.ProbeBuilderEntryPoint_initializeAgentShim("ServerStandIn.Tests");
 
 				Stopwatch watch = Stopwatch.StartNew();

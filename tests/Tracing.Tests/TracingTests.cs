@@ -61,6 +61,10 @@ namespace melsabex.Tracing.Tests
 			ThresholdTransactionTraceFilter session = new ThresholdTransactionTraceFilter(40);
 			sAgent.IAgent_getTransactionTraceController().addEMFilter(session);
 
+			// a call under the session's threshold gives no trace
+			AgentShim.ProbeBuilderEntryPoint_loadTracer(8200, "Shop.Cart", "View", kVoid, null, "," + typeof(FrontendTracer).FullName + ",name=Apps|View").IMethodTracer_finishTrace();
+			Assert.Null(traced[0]);
+
 			IMethodTracer frontend = AgentShim.ProbeBuilderEntryPoint_loadTracer(8201, "Shop.Cart", "Checkout", kVoid, null,
 				"," + typeof(FrontendTracer).FullName + ",name=Apps|Shop");
 			IMethodTracer backend = AgentShim.ProbeBuilderEntryPoint_loadTracer(8202, "Shop.Stock", "Reserve", kVoid, null,

@@ -15,7 +15,6 @@ namespace com.melsabex.rave.spec
     /// through FindDBObjects or in the static dataSources map, so equal data sources normally
     /// resolve to the same object.
     /// </summary>
-    [System.Serializable]
     public class DataSourceInstance : IDataSourceInstance, IAutoPersist, Externalizable
 	{
 		

@@ -12,7 +12,6 @@ namespace com.melsabex.rave.spec
     /// Value equality lets previously recorded metadata be compared with new metadata by content,
     /// not by reference.
     /// </summary>
-    [System.Serializable]
     public class DateContentMetadataItem : IContentMetadataItem, Externalizable
 	{
 		

@@ -7,7 +7,6 @@ namespace com.melsabex.rave.spec
 	/// <summary>
 	/// Wraps a non-empty digest byte array with value equality and hexadecimal output.
 	/// </summary>
-	[System.Serializable]
 	public sealed class Digest : com.melsabex.dotnetglue.java.io.ExternalizableGlue
 	{
 		private const long serialVersionUID = 1L;

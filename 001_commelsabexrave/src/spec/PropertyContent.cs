@@ -14,7 +14,6 @@ namespace com.melsabex.rave.spec
     /// <summary>
     /// A single named property value from a data source; it serves as its own summary.
     /// </summary>
-    [System.Serializable]
     public class PropertyContent : IContent, IContentSummary, IAutoPersist, Externalizable
 	{
 		

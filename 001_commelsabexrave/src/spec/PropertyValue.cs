@@ -11,7 +11,6 @@ namespace com.melsabex.rave.spec
     /// <summary>
     /// Text value of one property; it compares by its text.
     /// </summary>
-    [System.Serializable]
     public class PropertyValue : IContentValue, IAutoPersist, Externalizable
 	{
 		// For Externalizable support

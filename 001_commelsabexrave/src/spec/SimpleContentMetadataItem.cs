@@ -9,7 +9,6 @@ namespace com.melsabex.rave.spec
 	/// <summary>
 	/// A metadata item holding a name and a string value, compared by value.
 	/// </summary>
-	[System.Serializable]
 	public class SimpleContentMetadataItem:IContentMetadataItem, Externalizable
 	{
 		// For Externalizable support

@@ -1,6 +1,5 @@
 using com.melsabex.introscope.agent.bizdef.constants;
 using com.melsabex.dotnetglue.java.lang;
-using com.melsabex.introscope.instrumentation;
 using com.melsabex.dotnetglue.java.util;
 using com.melsabex.dotnetglue.java.util.regex;
 using com.melsabex.introscope.agent.bizdef.types;

@@ -1,7 +1,6 @@
 using com.melsabex.dotnetglue.java.lang;
 using com.melsabex.dotnetglue.java.util;
 using com.melsabex.introscope.agent.bizdef.types;
-using com.melsabex.introscope.instrumentation;
 
 
 

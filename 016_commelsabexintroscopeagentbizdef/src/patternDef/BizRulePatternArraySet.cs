@@ -136,7 +136,19 @@ namespace com.melsabex.introscope.agent.bizdef.patternDef
 
                 if (patternSet.isIdentifying() || (!forceTurnOffNonIdentifyingTxn && CEMFilterHelper.getInstance().isTraceRequestedFor(patternSet.getBusinessTxnName())))
                 {
-                    if (patternSet.matches(bizParameterSet, feedback, postFlag, isVerbose))
+                    bool setMatches;
+                    try
+                    {
+                        setMatches = patternSet.matches(bizParameterSet, feedback, postFlag, isVerbose);
+                    }
+                    catch (com.melsabex.dotnetglue.java.util.regex.PatternSyntaxExceptionGlue e)
+                    {
+                        // A rule set holding an invalid regular expression is reported and
+                        // skipped, so the other rule sets are still tried.
+                        feedback.warn(KBizConstants.kBizDefModule, "Business Pattern Rule Set " + patternSet + " has an invalid regular expression and is skipped: " + e.Message);
+                        setMatches = false;
+                    }
+                    if (setMatches)
                     {
                        
                             if (isVerbose)

@@ -3,7 +3,6 @@ using com.melsabex.introscope.spec.agent.bizdef;
 using com.melsabex.wilyassert;
 using com.melsabex.introscope.agent.trace;
 using com.melsabex.dotnetglue.java.lang;
-using com.melsabex.util.operation;
 
 using com.melsabex.introscope.spec.server;
 

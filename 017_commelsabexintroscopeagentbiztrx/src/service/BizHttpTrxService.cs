@@ -8,9 +8,7 @@ using com.melsabex.util.text;
 using com.melsabex.util.resource;
 using com.melsabex.dotnetglue.java.util;
 using com.melsabex.introscope.agent.trace;
-using com.melsabex.introscope.agent.trace.tagging;
 using com.melsabex.introscope.spec.agent.beans.bizdef;
-using com.melsabex.io;
 using com.melsabex.introscope.agent.biztrxhttp.definition;
 
 namespace com.melsabex.introscope.agent.biztrxhttp.service

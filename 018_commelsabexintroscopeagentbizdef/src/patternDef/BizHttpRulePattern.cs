@@ -4,6 +4,7 @@ using com.melsabex.introscope.agent.bizdef.adt;
 using com.melsabex.introscope.agent.bizdef.operations;
 using com.melsabex.introscope.agent.bizdef.types;
 using com.melsabex.dotnetglue.java.util;
+using IBizNameType = com.melsabex.introscope.agent.bizdef.operations.IBizNameType;
 
 namespace com.melsabex.introscope.agent.bizdef.patternDef
 {

@@ -7,6 +7,7 @@ using com.melsabex.introscope.agent.transactiontrace;
 using com.melsabex.introscope.agent.util;
 using com.melsabex.util.feedback;
 using com.melsabex.util.properties;
+using FrontendTracer = com.melsabex.introscope.agent.trace.hc2.FrontendTracer;
 
 namespace com.melsabex.introscope.agent.MVC
 {

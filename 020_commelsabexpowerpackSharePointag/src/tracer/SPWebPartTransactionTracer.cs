@@ -6,7 +6,6 @@ using com.melsabex.introscope.agent.trace;
 using com.melsabex.introscope.agent.trace.cas;
 using com.melsabex.introscope.agent.trace.hc2;
 using com.melsabex.introscope.spec.metric;
-using com.melsabex.powerpack.SharePoint.agent.extensions.nameformatter.adapters;
 using com.melsabex.powerpack.SharePoint.agent.extensions.nameformatter.logger;
 using com.melsabex.powerpack.SharePoint.agent.extensions.nameformatter.trace;
 using com.melsabex.util.properties;

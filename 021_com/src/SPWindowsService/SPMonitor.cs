@@ -112,16 +112,16 @@ namespace SPWindowsService
                 // levels below the root that holds IntroscopeAgent.profile.
                 for (int i = 0; i < 2; i++)
                 {
-                    path = path.Substring(0, path.LastIndexOf('\\'));
+                    path = path.Substring(0, path.LastIndexOf(System.IO.Path.DirectorySeparatorChar));
                 }
                 LOCATION_ROOT = path;
             }
 
-            LOCATION_INTROSCOPEAGENT_PROFILE = LOCATION_ROOT + "\\" + FILENAME_INTROSCOPEAGENT_PROFILE;
+            LOCATION_INTROSCOPEAGENT_PROFILE = LOCATION_ROOT + System.IO.Path.DirectorySeparatorChar + FILENAME_INTROSCOPEAGENT_PROFILE;
 
             // Set in this process before SPMonitorManager is created, so the agent started from it
             // can find the profile.
-            Environment.SetEnvironmentVariable("com.wily.introscope.agentProfile", LOCATION_INTROSCOPEAGENT_PROFILE);
+            Environment.SetEnvironmentVariable("com.melsabex.introscope.agentProfile", LOCATION_INTROSCOPEAGENT_PROFILE);
             spmm = new SPMonitorManager();
 
             // The thread is created once here; starting it a second time on a later OnStart throws

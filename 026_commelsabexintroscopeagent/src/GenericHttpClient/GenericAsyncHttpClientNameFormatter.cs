@@ -1,10 +1,8 @@
 using System;
 
-using com.melsabex.introscope.agent.Generated;
 using com.melsabex.introscope.agent.trace;
 using com.melsabex.introscope.agent.common.util;
 using com.melsabex.util.feedback;
-using agent.common.Generated.com.wily.util.feedback;
 
 namespace com.melsabex.introscope.agent.GenericHttpClient
 {

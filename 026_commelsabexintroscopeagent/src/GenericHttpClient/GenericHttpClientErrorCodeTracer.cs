@@ -3,13 +3,12 @@ using System.Net;
 using System.Reflection;
 
 using com.melsabex.util.feedback;
-using com.melsabex.introscope.agent.Generated;
 using com.melsabex.introscope.agent.trace;
 using com.melsabex.dotnetglue.java.lang;
 using com.melsabex.introscope.agent.trace.hc2;
 using com.melsabex.util.properties;
-using agent.common.Generated.com.wily.util.feedback;
 using com.melsabex.introscope.agent.common.util;
+using Module = com.melsabex.util.feedback.Module;
 
 namespace com.melsabex.introscope.agent.GenericHttpClient
 {

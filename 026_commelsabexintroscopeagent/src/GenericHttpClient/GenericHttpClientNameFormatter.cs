@@ -2,12 +2,12 @@ using System;
 using System.Net;
 using System.Text;
 
-using com.melsabex.introscope.agent.Generated;
 using com.melsabex.introscope.agent.trace;
 using com.melsabex.introscope.agent.urlgroup;
 using com.melsabex.util.feedback;
 using com.melsabex.dotnetglue.java.util;
 using com.melsabex.introscope.agent.common.util;
+using Helper = com.melsabex.introscope.agent.common.util.Helper;
 
 namespace com.melsabex.introscope.agent.GenericHttpClient
 {

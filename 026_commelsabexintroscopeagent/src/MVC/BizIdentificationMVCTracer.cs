@@ -3,14 +3,11 @@ using System.Web;
 using System.Reflection;
 
 using com.melsabex.util.feedback;
-using com.melsabex.introscope.agent.Generated;
+using com.melsabex.util.properties;
 using com.melsabex.introscope.agent.trace;
 using com.melsabex.introscope.agent.trace.hc2;
-using com.melsabex.introscope.agent.trace.loaderidentification.instrumented;
 using com.melsabex.introscope.spec.metric;
 using com.melsabex.introscope.spec.agent.beans.bizdef;
-using agent.common.Generated.com.wily.introscope.agent.trace;
-using agent.dotnet.Generated.com.wily.util.feedback;
 using com.melsabex.dotnetglue.java.lang;
 using com.melsabex.dotnetglue.java.util;
 using com.melsabex.introscope.agent.transactiontrace;
@@ -20,7 +17,9 @@ using com.melsabex.introscope.agent.enterprise;
 using com.melsabex.introscope.agent.blame;
 using com.melsabex.util;
 using com.melsabex.introscope.spec.agent.bizdef;
-using agent.dotnet.Generated.com.wily.introscope.agent.trace;
+using BlamePointTracer = com.melsabex.introscope.agent.trace.hc2.BlamePointTracer;
+using Module = com.melsabex.util.feedback.Module;
+using Helper = com.melsabex.introscope.agent.common.util.Helper;
 
 namespace com.melsabex.introscope.agent.MVC
 {
@@ -161,7 +160,7 @@ namespace com.melsabex.introscope.agent.MVC
 
                     //Assumption: Once BizDef is created for a trx, it never changes. So, strictly not required to get
                     //            TransactionCache object to get the biz trx. Just use data.get_Renamed("BusinessTrxData)
-                    TransactionCache.getTransactionCache().setBizTrx(bizTrx);
+                    VirtualStack.getTransactionCache().setBizTrx(bizTrx);
                     if (isDebugEnabled)
                     {
                         String msg = String.Format("ITracer_startTrace Added a bizTrx under key {0}", "BusinessTrxData");
@@ -188,9 +187,9 @@ namespace com.melsabex.introscope.agent.MVC
         /// Builds the transaction element with concurrency, response-time and per-interval metrics,
         /// plus stalls and errors only when standard blame metrics are forced.
         /// </summary>
-        protected override WilyTransactionElement constructTransactionElement(Object key, String metricName, int blameStatus, bool isStartTrace, ITransactionElement parent, IBlameTransactionElement previous, IBlameTransactionElement start, ProbeInformation probeInformation)
+        protected override MelsabexTransactionElement constructTransactionElement(Object key, String metricName, int blameStatus, bool isStartTrace, ITransactionElement parent, IBlameTransactionElement previous, IBlameTransactionElement start, ProbeInformation probeInformation)
         {
-            WilyTransactionStructure wts = getWilyTransactionStructureInstance();
+            MelsabexTransactionStructure wts = getMelsabexTransactionStructureInstance();
             bool hasContextualMetrics = computeHasContextualMetrics();
             MapGlue metricsWithContextualMetrics = null;
             if (hasContextualMetrics)
@@ -209,7 +208,7 @@ namespace com.melsabex.introscope.agent.MVC
             {
                 AgentMetric[] concurrentInvocationMetrics = createConcurrentInvocationMetricBtc(getConcurrentInvocationMetricName(metricName));
                 concurrentInvocationMetricsRepository = getSharedRepositoryNoSharedStructure(false);//not a GOLDEN
-                concurrentInvocationMetricsRepository = WilyTransactionStructure.putIntoGlobalGathererIfAbsent(new AAgentMetricArray(concurrentInvocationMetrics), concurrentInvocationMetricsRepository);
+                concurrentInvocationMetricsRepository = MelsabexTransactionStructure.putIntoGlobalGathererIfAbsent(new AAgentMetricArray(concurrentInvocationMetrics), concurrentInvocationMetricsRepository);
                 list.add(concurrentInvocationMetrics[0]);
 
                 AgentMetric[] timerMetrics = createTimerMetricBtc(getTimerMetricName(metricName));
@@ -222,7 +221,7 @@ namespace com.melsabex.introscope.agent.MVC
                 }
                 else
                 {
-                    timerMetricsRepository = WilyTransactionStructure.putIntoGlobalGathererIfAbsent(new AAgentMetricArray(timerMetrics), timerMetricsRepository);
+                    timerMetricsRepository = MelsabexTransactionStructure.putIntoGlobalGathererIfAbsent(new AAgentMetricArray(timerMetrics), timerMetricsRepository);
                 }
                 list.add(timerMetrics[0]);
 
@@ -234,7 +233,7 @@ namespace com.melsabex.introscope.agent.MVC
                 }
                 else
                 {
-                    resourceMetricsRepository = WilyTransactionStructure.putIntoGlobalGathererIfAbsent(new AAgentMetricArray(resourceMetrics), resourceMetricsRepository);
+                    resourceMetricsRepository = MelsabexTransactionStructure.putIntoGlobalGathererIfAbsent(new AAgentMetricArray(resourceMetrics), resourceMetricsRepository);
                 }
                 list.add(resourceMetrics[0]);
 
@@ -249,7 +248,7 @@ namespace com.melsabex.introscope.agent.MVC
                     }
                     else
                     {
-                        stallsMetricsRepository = WilyTransactionStructure.putIntoGlobalGathererIfAbsent(new AAgentMetricArray(stallsMetrics), stallsMetricsRepository);
+                        stallsMetricsRepository = MelsabexTransactionStructure.putIntoGlobalGathererIfAbsent(new AAgentMetricArray(stallsMetrics), stallsMetricsRepository);
                     }
                     list.add(stallsMetrics[0]);
 
@@ -262,7 +261,7 @@ namespace com.melsabex.introscope.agent.MVC
                     }
                     else
                     {
-                        errorsMetricsRepository = WilyTransactionStructure.putIntoGlobalGathererIfAbsent(new AAgentMetricArray(errorsMetrics), errorsMetricsRepository);
+                        errorsMetricsRepository = MelsabexTransactionStructure.putIntoGlobalGathererIfAbsent(new AAgentMetricArray(errorsMetrics), errorsMetricsRepository);
                     }
                     list.add(errorsMetrics[0]);
                 }
@@ -275,7 +274,7 @@ namespace com.melsabex.introscope.agent.MVC
             // Called even when ShouldCreateMetrics is false, which registers an empty group under
             // the metric name.
             getAgent().IAgent_getMetricRecordingAdministrator().addMetricGroup(metricName, list);
-            WilyTransactionElement wte = new WilyTransactionElement(
+            MelsabexTransactionElement wte = new MelsabexTransactionElement(
                 key,
                 metricName,
                 getBlameStatus(),

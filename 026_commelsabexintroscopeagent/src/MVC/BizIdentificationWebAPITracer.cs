@@ -15,6 +15,8 @@ namespace com.melsabex.introscope.agent.MVC {
 	using com.melsabex.dotnetglue.java.util;
 	using com.melsabex.dotnetglue.java.lang;
 	using System.Web;
+	using BlamePointTracer = com.melsabex.introscope.agent.trace.hc2.BlamePointTracer;
+	using Helper = com.melsabex.introscope.agent.common.util.Helper;
 
 	/// <summary>
 	/// This class extends BlamePointTracer to produce metrics to identify resource consumption during methods related to Web API support.

@@ -1,11 +1,7 @@
 using com.melsabex.util.properties;
-using agent.common.Generated.com.wily.introscope.agent.trace;
-using agent.common.Generated.com.wily.introscope.agent.urlgroup;
-using agent.dotnet.Generated.com.wily.util.feedback;
 using com.melsabex.introscope.agent.enterprise;
 using com.melsabex.introscope.agent.bizrecording;
 using com.melsabex.introscope.agent.trace;
-using com.melsabex.introscope.agent.trace.loaderidentification.instrumented;
 using com.melsabex.introscope.agent.urlgroup;
 using com.melsabex.util.feedback;
 using com.melsabex.wilyassert;

@@ -11,6 +11,7 @@ using com.melsabex.dotnetglue.java.lang;
 using com.melsabex.dotnetglue.java.util;
 using System.Web;
 using com.melsabex.introscope.agent.common.util;
+using Helper = com.melsabex.introscope.agent.common.util.Helper;
 
 namespace com.melsabex.introscope.agent.MVC
 {

@@ -9,6 +9,8 @@ using com.melsabex.introscope.agent.common.util;
 using com.melsabex.introscope.agent.util;
 using com.melsabex.dotnetglue.java.util;
 using System.Net;
+using BlamePointTracer = com.melsabex.introscope.agent.trace.hc2.BlamePointTracer;
+using Helper = com.melsabex.introscope.agent.common.util.Helper;
 
 namespace com.melsabex.introscope.agent.MVC
 {

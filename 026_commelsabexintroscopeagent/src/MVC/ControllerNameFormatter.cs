@@ -1,4 +1,3 @@
-using agent.dotnet.Generated.com.melsabex.introscope.agent.urlgroup;
 using com.melsabex.dotnetglue.java.util;
 using com.melsabex.introscope.agent.common.util;
 using com.melsabex.introscope.agent.trace;
@@ -13,6 +12,7 @@ using System.Security.Claims;
 using System.Reflection;
 using System.Security.Principal;
 using System.Text;
+using Helper = com.melsabex.introscope.agent.common.util.Helper;
 
 namespace com.melsabex.introscope.agent.MVC {
     /// <summary>

@@ -14,6 +14,8 @@ using com.melsabex.dotnetglue.java.util;
 using com.melsabex.introscope.agent;
 
 using com.melsabex.introscope.agent.common.util;
+using BlamePointTracer = com.melsabex.introscope.agent.trace.hc2.BlamePointTracer;
+using Helper = com.melsabex.introscope.agent.common.util.Helper;
 
 namespace com.melsabex.introscope.agent.MVC
 {

@@ -1,6 +1,7 @@
 using com.melsabex.introscope.agent.trace;
 using com.melsabex.introscope.agent.trace.hc2;
 using com.melsabex.util.properties;
+using BlamePointTracer = com.melsabex.introscope.agent.trace.hc2.BlamePointTracer;
  
 namespace com.melsabex.introscope.agent.WebAPI
 {

@@ -9,6 +9,7 @@ using com.melsabex.introscope.agent.util;
 using com.melsabex.util;
 using com.melsabex.util.feedback;
 using com.melsabex.util.properties;
+using BlamePointTracer = com.melsabex.introscope.agent.trace.hc2.BlamePointTracer;
 
 namespace com.melsabex.introscope.agent.WebAPI
 {
@@ -130,7 +131,7 @@ namespace com.melsabex.introscope.agent.WebAPI
             // own chain.
             if (!isCorrelationEstablished)
             {
-                ABaseCorrelationId idObj = new CorrelationId();
+                CorrelationId idObj = new CorrelationId();
                 if (isDebugEnabled)
                 {
                     string msg = String.Format("ITracer_startTrace(..): Http header was null, created a new correlation: {0}", idObj.getCorrelationId());

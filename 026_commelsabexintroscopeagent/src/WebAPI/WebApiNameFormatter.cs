@@ -9,6 +9,7 @@ using com.melsabex.introscope.agent.trace.facade;
 using com.melsabex.introscope.agent.urlgroup;
 using com.melsabex.util;
 using com.melsabex.util.feedback;
+using Helper = com.melsabex.introscope.agent.common.util.Helper;
 
 namespace com.melsabex.introscope.agent.WebAPI
 {

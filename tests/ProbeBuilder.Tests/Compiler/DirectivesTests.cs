@@ -1,18 +1,15 @@
 using System.IO;
 using System.Text;
-using com.melsabex.diagnos.cmp.batch;
 using com.melsabex.diagnos.cmp.directives;
 using com.melsabex.diagnos.cmp.directives.builder;
 using com.melsabex.diagnos.cmp.directives.parser;
 using com.melsabex.diagnos.cmp.log;
 using com.melsabex.diagnos.cmp.tracer;
-using com.melsabex.diagnos.cmp.ui;
 using com.melsabex.diagnos.personality;
 using com.melsabex.dotnetglue.java.util;
 using com.melsabex.introscope.autoprobe.dotnet.metadata;
 using com.melsabex.introscope.probebuilder;
 using com.melsabex.util.classfile;
-using com.melsabex.util.classfile.dotnet;
 using com.melsabex.util.feedback;
 using com.melsabex.util.text;
 using Xunit;
@@ -25,36 +22,6 @@ namespace ProbeBuilder.Tests.Compiler
 		public static void Checkout() { }
 		public static void Browse() { }
 		public static void Refund() { }
-	}
-
-	/// <summary>
-	/// Directive parsing asks the personality only for its class schema policy; this one gives the
-	/// .NET policy, as PERWAPIPersonality does (which is not in the build while its JIT-time
-	/// method compiler waits for the fork's ILReader), and makes no compilers.
-	/// </summary>
-	internal sealed class DotNetNamesPersonality : ICompilerPersonality
-	{
-		internal static readonly DotNetNamesPersonality sInstance = new DotNetNamesPersonality();
-
-		public IClassSchemaPolicy getClassSchemaPolicy()
-		{
-			return DotNetClassSchemaPolicy.getDotNetClassSchemaPolicy();
-		}
-
-		public IBatchCompiler newBatchCompiler(CompilerEnvironment env, DGCompilerSettings settings, DGFileSettings fileSettings, ICompilerUI ui, ICompilerLog log, IModuleFeedbackChannel feedback, IStringLocalizer localizer)
-		{
-			throw new System.NotSupportedException();
-		}
-
-		public IClassCompiler newClassCompiler(DGCompilerSettings settings, ICompilerLog log)
-		{
-			throw new System.NotSupportedException();
-		}
-
-		public IMethodCompiler newMethodCompiler(DGCompilerSettings settings, ICompilerLog log, IModuleFeedbackChannel feedback, IStringLocalizer localizer, object contextCallback)
-		{
-			throw new System.NotSupportedException();
-		}
 	}
 
 	/// <summary>
@@ -74,7 +41,7 @@ namespace ProbeBuilder.Tests.Compiler
 
 		private static ICompilerPersonality personality()
 		{
-			return DotNetNamesPersonality.sInstance;
+			return NativePersonality.getNativePersonality();
 		}
 
 		private static DirectivesFile load(string name, string text)

@@ -7,7 +7,6 @@ using com.melsabex.util.properties.hot;
 using com.melsabex.util.feedback;
 using com.melsabex.util.text;
 using com.melsabex.util.@extension;
-using com.melsabex.util.io.profiles;
 using com.melsabex.util.heartbeat;
 using com.melsabex.util.adt;
 using com.melsabex.wilyassert;
@@ -340,7 +339,7 @@ public class AppMapService : IAgentService
           // Setting the enabled property to false runs its set_Renamed, which unregisters the four
           // allocators through registerBlameStack. Stacks stop being built until the property
           // becomes true again.
-          fIsEnabledProperty.Renamed = BooleanGlue.kFalse;
+          fIsEnabledProperty.set_Renamed(BooleanGlue.kFalse);
           // The delay is read when the behavior is scheduled; with the default of 1800000 ms the
           // setting is re-read after 30 minutes. A later change to the delay property affects only
           // shutdowns that happen after it.
@@ -478,7 +477,7 @@ public class AppMapService : IAgentService
         public virtual void ITimestampedRunnable_execute(long nowInMillis)
         {
             bool currentProperty = getAgent().IAgent_getIndexedProperties().getBooleanProperty(kAppMapEnablingProperty);
-            fIsEnabledProperty.Renamed = currentProperty? BooleanGlue.kTrue:BooleanGlue.kFalse;
+            fIsEnabledProperty.set_Renamed(currentProperty? BooleanGlue.kTrue:BooleanGlue.kFalse);
         }
     }
 

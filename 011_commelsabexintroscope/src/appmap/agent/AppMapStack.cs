@@ -255,8 +255,8 @@ namespace com.melsabex.introscope.appmap.agent
 				}
 				else if(handleCrossCorrelation)
                 {
-					AppMapCrossProcessHelper.setCallingComponentName(sharedData, getStackType(), null);
-					AppMapCrossProcessHelper.setCallingComponentType(sharedData, null);
+					AppMapCrossProcessHelper.setCallingComponentName(sharedData, getStackType(), (String) null);
+					AppMapCrossProcessHelper.setCallingComponentType(sharedData, (String) null);
 				}
 
 				IOwnerRepository repository = getOracleInstance().getCurrentOwnerList(fOwnerString);

@@ -2,7 +2,7 @@ using com.melsabex.introscope.agent;
 using com.melsabex.introscope.agent.blame;
 using com.melsabex.introscope.agent.trace;
 using com.melsabex.introscope.agent.trace.hc2;
-using com.melsabex.powerpack.SharePoint.agent.extensions.nameformatter.adapters;
+using BlamePointTracer = com.melsabex.introscope.agent.trace.hc2.BlamePointTracer;
 using com.melsabex.powerpack.SharePoint.agent.extensions.nameformatter.logger;
 using com.melsabex.powerpack.SharePoint.agent.extensions.nameformatter.trace;
 using com.melsabex.util.properties;
@@ -67,7 +67,7 @@ namespace com.melsabex.powerpack.SharePoint.agent.extensions.tracer.hc2
             base.ITracer_finishTrace(tracerIndex, data);
         }
 
-        protected override string getComponentName(InvocationData data)
+        public override string getComponentName(InvocationData data)
         {
             // Send the data for descriptor also
             return string.Intern(formatParameterizedName(data));

@@ -4,7 +4,7 @@ using com.melsabex.introscope.agent.blame;
 using com.melsabex.introscope.agent.trace;
 using com.melsabex.introscope.agent.trace.cas;
 using com.melsabex.introscope.agent.trace.hc2;
-using com.melsabex.powerpack.SharePoint.agent.extensions.nameformatter.adapters;
+using BlamePointTracer = com.melsabex.introscope.agent.trace.hc2.BlamePointTracer;
 using com.melsabex.powerpack.SharePoint.agent.extensions.nameformatter.logger;
 using com.melsabex.powerpack.SharePoint.agent.extensions.nameformatter.trace;
 using com.melsabex.util.properties;
@@ -112,7 +112,7 @@ namespace com.melsabex.powerpack.SharePoint.agent.extensions.tracer.hc2
         /// Builds the element with every downstream repository set to null, so this page element
         /// records no downstream call count, error, stall, response time or socket read time.
         /// </summary>
-        protected override WilyTransactionElement constructTransactionElement(
+        protected override MelsabexTransactionElement constructTransactionElement(
                     System.Object key,
                     string metricName,
                     int blameStatus,
@@ -139,7 +139,7 @@ namespace com.melsabex.powerpack.SharePoint.agent.extensions.tracer.hc2
             IRepository downstreamSocketReadTimeRepository = null;
 
             // Uses getBlameStatus() rather than the blameStatus argument, which goes unused.
-            WilyTransactionElement transactionElement = new WilyTransactionElement(
+            MelsabexTransactionElement transactionElement = new MelsabexTransactionElement(
                 key, metricName, getBlameStatus(), isStartTrace, parent, previous, start, metrics,
                 downstreamAverageResponseTimeRepository, downstreamStallCountRepository,
                 downstreamSocketReadTimeRepository, downstreamCallCountRepository, downstreamErrorRepository,

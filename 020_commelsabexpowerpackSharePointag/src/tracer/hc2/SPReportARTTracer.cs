@@ -3,8 +3,8 @@ using com.melsabex.introscope.agent.blame;
 using com.melsabex.introscope.agent.trace;
 using com.melsabex.introscope.agent.trace.cas;
 using com.melsabex.introscope.agent.trace.hc2;
+using BlamePointTracer = com.melsabex.introscope.agent.trace.hc2.BlamePointTracer;
 using com.melsabex.introscope.spec.metric;
-using com.melsabex.powerpack.SharePoint.agent.extensions.nameformatter.adapters;
 using com.melsabex.powerpack.SharePoint.agent.extensions.nameformatter.logger;
 using com.melsabex.powerpack.SharePoint.agent.extensions.nameformatter.trace;
 using com.melsabex.util.properties;
@@ -20,7 +20,7 @@ namespace com.melsabex.powerpack.SharePoint.agent.extensions.tracer.hc2
         private string renamedResponseTimeAttrSuffix = null;
         private string responseTimeAttrSuffix;
 
-        protected internal WilyTransactionStructure structure;
+        protected internal MelsabexTransactionStructure structure;
 
         public SPReportARTTracer(IAgent agent, AttributeListing parameters, ProbeIdentification probe, System.Object sampleTracedObject)
             : base(agent, parameters, probe, sampleTracedObject)
@@ -35,7 +35,7 @@ namespace com.melsabex.powerpack.SharePoint.agent.extensions.tracer.hc2
             {
                 renamedResponseTimeAttrSuffix = ":" + renamedResponseTimeAttr;
             }
-            structure = WilyTransactionStructure.getInstance();
+            structure = MelsabexTransactionStructure.getInstance();
         }
 
         protected internal virtual string getComponentName(InvocationData data)
@@ -120,7 +120,7 @@ namespace com.melsabex.powerpack.SharePoint.agent.extensions.tracer.hc2
             IRepository arrivalRateRepository = BlamePointTracer.getAverageMetricRepository();
             // If the metric is already registered the existing repository is returned and used, so
             // all calls for the same name update one shared average.
-            IRepository temp = WilyTransactionStructure.putIntoGlobalGathererIfAbsent(
+            IRepository temp = MelsabexTransactionStructure.putIntoGlobalGathererIfAbsent(
                         arrivalRateMetric, arrivalRateRepository);
             if (temp != null)
             {

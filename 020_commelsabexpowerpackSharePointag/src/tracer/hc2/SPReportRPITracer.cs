@@ -3,8 +3,8 @@ using com.melsabex.introscope.agent.blame;
 using com.melsabex.introscope.agent.trace;
 using com.melsabex.introscope.agent.trace.cas;
 using com.melsabex.introscope.agent.trace.hc2;
+using BlamePointTracer = com.melsabex.introscope.agent.trace.hc2.BlamePointTracer;
 using com.melsabex.introscope.spec.metric;
-using com.melsabex.powerpack.SharePoint.agent.extensions.nameformatter.adapters;
 using com.melsabex.powerpack.SharePoint.agent.extensions.nameformatter.logger;
 using com.melsabex.powerpack.SharePoint.agent.extensions.nameformatter.trace;
 using com.melsabex.util.properties;
@@ -21,7 +21,7 @@ namespace com.melsabex.powerpack.SharePoint.agent.extensions.tracer.hc2
         private string perIntervalAttrSuffix;
         private string renamedPerIntervalAttrSuffix = null;
 
-        protected internal WilyTransactionStructure structure;
+        protected internal MelsabexTransactionStructure structure;
 
         public SPReportRPITracer(IAgent agent, AttributeListing parameters, ProbeIdentification probe, System.Object sampleTracedObject)
             : base(agent, parameters, probe, sampleTracedObject)
@@ -36,7 +36,7 @@ namespace com.melsabex.powerpack.SharePoint.agent.extensions.tracer.hc2
             {
                 renamedPerIntervalAttrSuffix = ":" + renamedPerIntervalAttr;
             }
-            structure = WilyTransactionStructure.getInstance();
+            structure = MelsabexTransactionStructure.getInstance();
         }
 
         protected internal virtual string getComponentName(InvocationData data)
@@ -105,7 +105,7 @@ namespace com.melsabex.powerpack.SharePoint.agent.extensions.tracer.hc2
             IRepository requestPerIntervalRepository = BlamePointTracer.getCountQueuedRepository(true);
             // If another caller already registered this metric, its repository is reused so every
             // request adds to one counter.
-            IRepository temp = WilyTransactionStructure.putIntoGlobalGathererIfAbsent(
+            IRepository temp = MelsabexTransactionStructure.putIntoGlobalGathererIfAbsent(
                         requestPerIntervalMetric, requestPerIntervalRepository);
             if (temp != null)
             {

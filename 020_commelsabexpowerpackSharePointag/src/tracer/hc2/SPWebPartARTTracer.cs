@@ -4,6 +4,7 @@ using com.melsabex.introscope.agent;
 using com.melsabex.introscope.agent.trace;
 using com.melsabex.introscope.agent.trace.cas;
 using com.melsabex.introscope.agent.trace.hc2;
+using BlamePointTracer = com.melsabex.introscope.agent.trace.hc2.BlamePointTracer;
 using com.melsabex.introscope.spec.metric;
 using com.melsabex.powerpack.SharePoint.agent.extensions.nameformatter.logger;
 using com.melsabex.powerpack.SharePoint.agent.extensions.nameformatter.trace;
@@ -29,7 +30,7 @@ namespace com.melsabex.powerpack.SharePoint.agent.extensions.tracer.hc2
 			{
 				renamedResponseTimeAttrSuffix = ":" + text;
 			}
-			structure = WilyTransactionStructure.getInstance();
+			structure = MelsabexTransactionStructure.getInstance();
 		}
 		protected internal virtual string getComponentName(InvocationData data)
 		{
@@ -179,7 +180,7 @@ namespace com.melsabex.powerpack.SharePoint.agent.extensions.tracer.hc2
 			IRepository repository = BlamePointTracer.getAverageMetricRepository();
 			// A repository already registered for this metric takes precedence over the shared
 			// average repository.
-			IRepository repository2 = WilyTransactionStructure.putIntoGlobalGathererIfAbsent(agentMetric, repository);
+			IRepository repository2 = MelsabexTransactionStructure.putIntoGlobalGathererIfAbsent(agentMetric, repository);
 			if (repository2 != null)
 			{
 				repository = repository2;
@@ -345,7 +346,7 @@ namespace com.melsabex.powerpack.SharePoint.agent.extensions.tracer.hc2
 		private ReentrancyLevel fReentrancyLevel;
 		private string renamedResponseTimeAttrSuffix;
 		private string responseTimeAttrSuffix;
-		protected internal WilyTransactionStructure structure;
+		protected internal MelsabexTransactionStructure structure;
 		private static HashtableGlue webPartARTAwareMap;
 		private static global::System.Object lock_For_webPartARTAwareMap;
 		public static int DEFAULT_CLEAN_DURATION_IN_MILLISECONDS;

@@ -3,6 +3,7 @@ using com.melsabex.introscope.agent;
 using com.melsabex.introscope.agent.trace;
 using com.melsabex.introscope.agent.trace.cas;
 using com.melsabex.introscope.agent.trace.hc2;
+using BlamePointTracer = com.melsabex.introscope.agent.trace.hc2.BlamePointTracer;
 using com.melsabex.powerpack.SharePoint.agent.extensions.nameformatter.logger;
 using com.melsabex.powerpack.SharePoint.agent.extensions.nameformatter.trace;
 using com.melsabex.util.properties;
@@ -98,7 +99,7 @@ namespace com.melsabex.powerpack.SharePoint.agent.extensions.tracer.hc2
 				parameters.put(Kconstants_Feilds.kListName, text6);
 			}
 		}
-		protected override WilyTransactionElement constructTransactionElement(global::System.Object key, string metricName, int blameStatus, bool isStartTrace, ITransactionElement parent, IBlameTransactionElement previous, IBlameTransactionElement start, ProbeInformation probeInformation)
+		protected override MelsabexTransactionElement constructTransactionElement(global::System.Object key, string metricName, int blameStatus, bool isStartTrace, ITransactionElement parent, IBlameTransactionElement previous, IBlameTransactionElement start, ProbeInformation probeInformation)
 		{
 			bool flag = hasContextualMetrics();
 			MapGlue parameters = null;
@@ -113,7 +114,7 @@ namespace com.melsabex.powerpack.SharePoint.agent.extensions.tracer.hc2
 			IRepository adaptiveTransactionStatusRepository = null;
 			IRepository adaptiveTransactionTtolRepository = null;
 			IRepository user = null;
-			return new WilyTransactionElement(key, metricName, getBlameStatus(), isStartTrace, parent, previous, start, parameters, correlationRepository, user, contextRepository, adaptiveTransactionTtolRepository, adaptiveTransactionStatusRepository, probeInformation, subscribeToDownstreamErrors(), subscribeToDownstreamStalls(), getFilterEnablerBit());
+			return new MelsabexTransactionElement(key, metricName, getBlameStatus(), isStartTrace, parent, previous, start, parameters, correlationRepository, user, contextRepository, adaptiveTransactionTtolRepository, adaptiveTransactionStatusRepository, probeInformation, subscribeToDownstreamErrors(), subscribeToDownstreamStalls(), getFilterEnablerBit());
 		}
 		protected override long getFilterEnablerBit()
 		{

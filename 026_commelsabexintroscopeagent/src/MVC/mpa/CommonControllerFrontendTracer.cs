@@ -1,5 +1,4 @@
 namespace com.melsabex.introscope.agent.MVC.mpa {
-	using com.melsabex.introscope.agent.SupportabilityPoint;
 	using com.melsabex.introscope.agent.trace;
 	using com.melsabex.introscope.agent.trace.asp;
 	using com.melsabex.introscope.agent.trace.asp.hc2;
@@ -7,21 +6,13 @@ namespace com.melsabex.introscope.agent.MVC.mpa {
 	using com.melsabex.introscope.agent.trace.common;
 	using com.melsabex.introscope.agent.trace.facade;
 	using com.melsabex.introscope.agent.trace.hc2;
-	using com.melsabex.introscope.agent.trace.hc3;
-	using com.melsabex.introscope.agent.trace.hc3.hc2;
 	using com.melsabex.introscope.agent.trace.utils;
 	using com.melsabex.introscope.spec.metric;
-	using com.melsabex.introscope.spec.supportability;
 	using com.melsabex.util;
 	using com.melsabex.util.feedback;
 	using com.melsabex.util.properties;
-	using com.melsabex.util.StringLocalizerSpace;
 	using com.melsabex.dotnetglue.java.lang;
 	using com.melsabex.dotnetglue.java.util;
-	using com.melsabex.dotnetglue.@interface;
-	using com.melsabex.dotnetglue.System.util;
-	using com.melsabex.dotnetglue.NET.http;
-	using com.melsabex.dotnetglue.java.nio.charset;
 	using System.Web;
 
 	/// <summary>

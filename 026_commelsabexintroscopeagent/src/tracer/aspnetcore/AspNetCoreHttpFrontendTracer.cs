@@ -4,6 +4,7 @@ using com.melsabex.introscope.agent.trace.common;
 using com.melsabex.introscope.agent.trace.hc2;
 using com.melsabex.util.properties;
 using Microsoft.AspNetCore.Http;
+using FrontendTracer = com.melsabex.introscope.agent.trace.hc2.FrontendTracer;
 
 namespace com.melsabex.introscope.agent.tracer.aspnetcore
 {

@@ -19,7 +19,6 @@ namespace com.melsabex.rave.spec.ds.classmonitor
 	/// of one java class (or interface)
 	/// 
 	/// </summary>
-    [System.Serializable]
     public class ClassContent : IContent, IAutoPersist, Externalizable
 	{
 		private const long serialVersionUID = 1L;

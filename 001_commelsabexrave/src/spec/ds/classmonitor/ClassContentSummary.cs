@@ -11,7 +11,6 @@ namespace com.melsabex.rave.spec.ds.classmonitor {
   /// Summary of one class: name, data source instance, size and digest. It has no owner and no
   /// change timestamp.
   /// </summary>
-  [System.Serializable]
   public class ClassContentSummary : IContentSummary, IAutoPersist, ExternalizableGlue, SerializableGlue {
     /// <summary>
     /// These names become the metadata item names, and change lists pair items by position and

@@ -7,7 +7,6 @@ namespace com.melsabex.rave.spec.ds.classmonitor {
   /// <summary>
   /// Holds the raw bytes of a class snapshot; it has no string form.
   /// </summary>
-  [System.Serializable]
   public class ClassContentValue: IContentValue, IAutoPersist, ExternalizableGlue, SerializableGlue {
     private const long serialVersionUID = 1;
     private sbyte[] content ;

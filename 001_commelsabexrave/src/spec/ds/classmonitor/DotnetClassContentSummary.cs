@@ -14,7 +14,6 @@ namespace com.melsabex.rave.spec.ds.classmonitor
   /// Class summary that also records the assembly path and version. It keeps its own copies of
   /// every field instead of using the base class fields.
   /// </summary>
-  [System.Serializable]
   public class DotnetClassContentSummary : ClassContentSummary, IContentSummary, IAutoPersist, ExternalizableGlue, SerializableGlue
   {
     /// <summary>

@@ -8,7 +8,6 @@ namespace com.melsabex.rave.spec.ds.filemonitor {
   /// <summary>
   /// Marks a file snapshot as text; the data and behaviour are those of FileContent.
   /// </summary>
-  [System.Serializable]
   public class ASCIIFileContent : FileContent {
     public ASCIIFileContent() {
     }

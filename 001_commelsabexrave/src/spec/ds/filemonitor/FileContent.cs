@@ -8,7 +8,6 @@ namespace com.melsabex.rave.spec.ds.filemonitor {
   /// <summary>
   /// Snapshot of one file: the summary, plus an optional content value.
   /// </summary>
-  [System.Serializable]
   public class FileContent : IContent, IAutoPersist, ExternalizableGlue, SerializableGlue {
     public FileContent() {
     }

@@ -15,7 +15,6 @@ namespace com.melsabex.rave.spec.ds.filemonitor {
   /// Summary of a file: name, owner, data source instance, modification time, size and an optional
   /// digest.
   /// </summary>
-  [System.Serializable]
   public class FileContentSummary : IContentSummary, IAutoPersist, ExternalizableGlue, SerializableGlue {
     internal const string LAST_MODIFIED_TIME = "Last Time Modified";
     internal const string CURRENT_SIZE = "File Size";

@@ -13,7 +13,6 @@ namespace com.melsabex.rave.spec.ds.filemonitor
 	/// A scheme for the representation of the content value part of a content object that is produced by a file monitor
 	/// data source.
 	/// </summary>
-	[System.Serializable]
 	public class FileContentValue : IContentValue, IAutoPersist, ExternalizableGlue, SerializableGlue
 	{
         /// <summary>

@@ -295,10 +295,20 @@ namespace com.melsabex.introscope.agent.blame
 
         public void frontBoundaryPopped(System.String component)
 		{
+			IBlameStack stack = getCurrentThreadStack();
+			if (stack != null)
+			{
+				stack.frontBoundaryPopped(component);
+			}
 		}
 
         public void endBoundaryPopped(System.String component)
         {
+			IBlameStack stack = getCurrentThreadStack();
+			if (stack != null)
+			{
+				stack.endBoundaryPopped(component);
+			}
         }
 		
 		public void setComponentMetricPropagateFlag(System.String component, System.Int32 flag)

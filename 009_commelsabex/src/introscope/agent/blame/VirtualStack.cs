@@ -274,9 +274,13 @@ namespace com.melsabex.introscope.agent.blame
 			getTransactionCache().setFrontBoundary(component);
 		}
 
+		/// <summary>
+		/// Only while a call is on the stack: classic tracers push nothing here, so the frontend
+		/// they set is answered for by the other blame stacks, which drop it when it is popped.
+		/// </summary>
 		public virtual bool hasFrontBoundary()
 		{
-			return getTransactionCache().getFrontend() != null;
+			return peek() != null && getTransactionCache().getFrontend() != null;
 		}
 
 		public virtual void endBoundaryPopped(string component)

@@ -95,8 +95,11 @@ namespace com.melsabex.introscope.agent.connection
 				ServerInstanceLocator locator = policy.getNextFailoverServer();
 				if (locator == null)
 				{
-					// every server of the list failed once: one full cycle
-					fManager.tellObserversAboutFailedConnectionCycle(policy.getCycleCount());
+					// every server of the list failed once: one full cycle; the next pass starts over, the cycles counted on
+					int cycleCount = policy.getCycleCount();
+					fManager.tellObserversAboutFailedConnectionCycle(cycleCount);
+					policy.resetFailoverCounters();
+					policy.setCycleCount(cycleCount);
 					continue;
 				}
 				try

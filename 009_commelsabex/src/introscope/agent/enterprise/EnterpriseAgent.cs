@@ -196,8 +196,18 @@ namespace com.melsabex.introscope.agent.enterprise
 			}
 		}
 
+		/// <summary>
+		/// The active trace reporter's metric reporter when one is loaded (its reporter harvests
+		/// the agent itself), else the server connection.
+		/// </summary>
 		protected internal virtual IAgentMetricReporter getAgentMetricReporter()
 		{
+			com.melsabex.introscope.agent.trace.TracerAdministrator tracers = IAgent_getTracerAdministrator();
+			com.melsabex.introscope.agent.trace.common.ITraceReporterFramework reporter = tracers == null ? null : tracers.getTraceReporter();
+			if (reporter != null && reporter.MetricReporter != null)
+			{
+				return reporter.MetricReporter;
+			}
 			return fServerConnectionManager;
 		}
 

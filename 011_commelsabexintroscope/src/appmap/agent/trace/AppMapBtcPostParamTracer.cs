@@ -7,7 +7,6 @@ namespace com.melsabex.introscope.appmap.agent.trace
 	using IOSGiPlugin = com.melsabex.introscope.agent.activation.IOSGiPlugin;
 	using IBlameStack = com.melsabex.introscope.agent.blame.IBlameStack;
 	using ComponentTracer = com.melsabex.introscope.agent.blame.ComponentTracer;
-	using TracerParameters = com.melsabex.introscope.agent.groups.configuration.node.TracerParameters;
 	using IMetricNameFormatListener = com.melsabex.introscope.agent.trace.IMetricNameFormatListener;
 	using InvocationData = com.melsabex.introscope.agent.trace.InvocationData;
 	using ReentrancyLevel = com.melsabex.introscope.agent.trace.ReentrancyLevel;

@@ -6,7 +6,7 @@ namespace com.melsabex.introscope.appmap.agent.trace
 	using SharedCrossProcessData = com.melsabex.introscope.agent.transactiontrace.SharedCrossProcessData;
 	using InvocationData = com.melsabex.introscope.agent.trace.InvocationData;
 	using IOwnerRepository = com.melsabex.introscope.spec.agent.beans.appmap.IOwnerRepository;
-	using AppDef = com.melsabex.introscope.spec.server.appmap.AppDef;
+	using AppDef = com.melsabex.introscope.appmap.agent.AppDef;
 	using IAppMapOwner = com.melsabex.introscope.spec.server.appmap.IAppMapOwner;
 
 	/// <summary>

@@ -3,12 +3,11 @@ using System;
 namespace com.melsabex.introscope.appmap.agent.trace
 {
 	using IAgent = com.melsabex.introscope.agent.IAgent;
-	using ComponentTracerRegistry = com.melsabex.introscope.agent.blame.ComponentTracerRegistry;
 	using InvocationData = com.melsabex.introscope.agent.trace.InvocationData;
 	using SharedCrossProcessData = com.melsabex.introscope.agent.transactiontrace.SharedCrossProcessData;
 	using IBizDefSupportBean = com.melsabex.introscope.spec.agent.beans.bizdef.IBizDefSupportBean;
 	using IBizTrx = com.melsabex.introscope.spec.agent.bizdef.IBizTrx;
-	using BizDef = com.melsabex.introscope.spec.server.appmap.BizDef;
+	using BizDef = com.melsabex.introscope.appmap.agent.BizDef;
 	using IAppMapOwner = com.melsabex.introscope.spec.server.appmap.IAppMapOwner;
 	using ThreadLocalGlue = com.melsabex.dotnetglue.java.lang.ThreadLocalGlue;
 	using BooleanGlue = com.melsabex.dotnetglue.java.lang.BooleanGlue;

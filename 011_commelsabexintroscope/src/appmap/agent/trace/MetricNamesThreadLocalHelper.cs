@@ -1,7 +1,6 @@
 namespace com.melsabex.introscope.appmap.agent.trace
 {
 	using IAgent = com.melsabex.introscope.agent.IAgent;
-	using ProbeFileRepository = com.melsabex.introscope.agent.load.ProbeFileRepository;
 	using IMetricNameFormatListener = com.melsabex.introscope.agent.trace.IMetricNameFormatListener;
 	using InvocationData = com.melsabex.introscope.agent.trace.InvocationData;
 	using ProbeIdentification = com.melsabex.introscope.agent.trace.ProbeIdentification;

@@ -5,15 +5,12 @@ using com.melsabex.util.feedback;
 using com.melsabex.util.properties;
 using com.melsabex.util;
 using com.melsabex.introscope.agent;
-using com.melsabex.util.heap;
-using com.melsabex.dotnetglue.attribute;
 using com.melsabex.dotnetglue.java.lang;
 using com.melsabex.dotnetglue.java.util;
 using System.Text;
 using System.Threading;
 using System.Web;
 
-using com.melsabex.introscope.spec.agent.logger;
 using com.melsabex.introscope.agent.trace.@async.hc2;
 using com.melsabex.introscope.agent.trace.cas;
 using com.melsabex.introscope.agent.trace.hc2;
@@ -395,7 +392,7 @@ namespace com.melsabex.introscope.agent.trace.@async.hc2
 				var httpContext = HttpContext.Current;
 				// HttpContext.Current may be null off the request thread; it is passed through as
 				// is.
-				bizTrxData = this.fBizDefSupport.getBusinessTransactionComponent(data, httpContext, true);
+				bizTrxData = this.fBizDefSupport.getBusinessTransactionComponent(data, new com.melsabex.introscope.agent.MVC.HttpContextWrapper(data.getAgent(), httpContext), true);
 				if(bizTrxData == null)
 				{
 					if (isDebug) {
@@ -674,7 +671,7 @@ namespace com.melsabex.introscope.agent.trace.@async.hc2
 		/// <summary>
 		/// Overrides base class impl to add a Fragment equivalent Agent component as well
 		/// </summary>
-		protected override string getComponentName(InvocationData data)
+		public override string getComponentName(InvocationData data)
 		{
 			// Fields keep the last computed names, so the getters below reflect the most recent
 			// call on this instance.

@@ -9,10 +9,8 @@ using com.melsabex.introscope.agent.common.util;
 using com.melsabex.introscope.agent.trace;
 using com.melsabex.introscope.agent.trace.cas;
 using com.melsabex.introscope.agent.trace.hc2;
-using com.melsabex.introscope.agent.trace.spi;
 using com.melsabex.introscope.spec.agent.beans.bizdef;
 using com.melsabex.introscope.spec.agent.bizdef;
-using com.melsabex.introscope.spec.measurement;
 using com.melsabex.introscope.spec.metric;
 using com.melsabex.introscope.spec.server;
 using com.melsabex.util;
@@ -21,6 +19,7 @@ using com.melsabex.util.properties;
 
 namespace com.melsabex.introscope.agent.trace.async.hc2
 {
+    using FrontendTracer = com.melsabex.introscope.agent.trace.hc2.FrontendTracer;
     /// <summary>
     /// Frontend tracer for asynchronous state machine fragments. It does nothing unless the
     /// IsFragmentsEnabled parameter is true, and that flag also picks plain or frontend metric
@@ -89,7 +88,7 @@ namespace com.melsabex.introscope.agent.trace.async.hc2
             return ReentrancyLevel.kInstance;
         }
 
-        protected override string getComponentName(InvocationData data)
+        public override string getComponentName(InvocationData data)
         {
             string userDefinedName = base.getComponentName(data);
             // Component names are placed under the Fragments segment instead of Frontends. Names
@@ -208,7 +207,7 @@ namespace com.melsabex.introscope.agent.trace.async.hc2
             return result;
         }
 
-        public override int getBlameStatus()
+        protected override int getBlameStatus()
         {
             // A fixed blame status is passed to every element this tracer builds.
             return 3;
@@ -367,7 +366,7 @@ namespace com.melsabex.introscope.agent.trace.async.hc2
             getAgent().IAgent_getMetricRecordingAdministrator().addMetricGroup(calledPrefix, metricGroup);
         }
 
-        public override AgentMetric[] createTimerMetric(String formattedMetricName)
+        protected override AgentMetric[] createTimerMetric(String formattedMetricName)
         {
             // Each create*Metric override follows the same rule: plain metric types when fragments
             // are enabled, frontend types otherwise. Each returns a one-element array, which is
@@ -378,7 +377,7 @@ namespace com.melsabex.introscope.agent.trace.async.hc2
             return new AgentMetric[] { metric };
         }
 
-        public override AgentMetric[] createPerIntervalMetric(String formattedMetricName)
+        protected override AgentMetric[] createPerIntervalMetric(String formattedMetricName)
         {
             int metricType = bIsFragmentsEnabled ? MetricTypes.kLongIntervalCounter : MetricTypes.kFrontendLongIntervalCounter;
             AgentMetric metric = RepositoryFactory.unSafeGetMetricOfType(getAgent(), formattedMetricName, metricType,
@@ -386,7 +385,7 @@ namespace com.melsabex.introscope.agent.trace.async.hc2
             return new AgentMetric[] { metric };
         }
 
-        public override AgentMetric[] createConcurrentInvocationMetric(String formattedMetricName)
+        protected override AgentMetric[] createConcurrentInvocationMetric(String formattedMetricName)
         {
             int metricType = bIsFragmentsEnabled ? MetricTypes.kIntegerFluctuatingCounter : MetricTypes.kFrontendIntegerFluctuatingCounter;
             AgentMetric metric = RepositoryFactory.unSafeGetMetricOfType(getAgent(), formattedMetricName, metricType,
@@ -394,7 +393,7 @@ namespace com.melsabex.introscope.agent.trace.async.hc2
             return new AgentMetric[] { metric };
         }
 
-        public override AgentMetric[] createErrorsMetric(String formattedMetricName)
+        protected override AgentMetric[] createErrorsMetric(String formattedMetricName)
         {
             int metricType = bIsFragmentsEnabled ? MetricTypes.kLongIntervalCounter : MetricTypes.kFrontendLongIntervalCounter;
             AgentMetric metric = RepositoryFactory.unSafeGetMetricOfType(getAgent(), formattedMetricName, metricType,
@@ -402,7 +401,7 @@ namespace com.melsabex.introscope.agent.trace.async.hc2
             return new AgentMetric[] { metric };
         }
 
-        public override AgentMetric[] createStallsMetric(String formattedMetricName)
+        protected override AgentMetric[] createStallsMetric(String formattedMetricName)
         {
             int metricType = bIsFragmentsEnabled ? MetricTypes.kIntegerAggregatingFluctuatingCounter : MetricTypes.kFrontendIntegerAggregatingFluctuatingCounter;
             AgentMetric metric = RepositoryFactory.unSafeGetMetricOfType(getAgent(), formattedMetricName, metricType,

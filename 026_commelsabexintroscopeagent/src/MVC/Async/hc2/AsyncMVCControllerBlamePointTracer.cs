@@ -1,8 +1,6 @@
 namespace com.melsabex.introscope.agent.MVC.Async.hc2 {
-	using com.melsabex.dotnetglue.@interface;
 	using com.melsabex.dotnetglue.java.lang;
 	using com.melsabex.dotnetglue.java.util;
-	using com.melsabex.introscope.agent.SupportabilityPoint;
 	using com.melsabex.introscope.agent.common.util;
 	using com.melsabex.introscope.agent.trace;
 	using com.melsabex.introscope.agent.trace.asp.hc2;
@@ -11,7 +9,6 @@ namespace com.melsabex.introscope.agent.MVC.Async.hc2 {
 	using com.melsabex.introscope.agent.trace.@async;
 	using com.melsabex.introscope.agent.trace.@async.hc2;
 	using com.melsabex.introscope.agent.trace.hc2;
-	using com.melsabex.introscope.agent.trace.hc3.hc2;
 	using com.melsabex.introscope.agent.trace.utils;
 	using com.melsabex.introscope.spec.metric;
 	using com.melsabex.util;
@@ -19,6 +16,7 @@ namespace com.melsabex.introscope.agent.MVC.Async.hc2 {
 	using com.melsabex.util.properties;
 	using System;
 	using System.Collections.Concurrent;
+	using Helper = com.melsabex.introscope.agent.common.util.Helper;
 
 	/// <summary>
 	/// This class extends BlamePointTracer to produce metrics to identify resource consumption in Asynchronous MVC Controller Action methods.

@@ -2,7 +2,6 @@ using com.melsabex.introscope.agent.transactiontrace;
 using System;
 using System.Collections.Generic;
 using System.Threading;
-using melsabex.introscope.spec.@event;
 
 namespace com.melsabex.introscope.agent.trace.async.hc2
 {

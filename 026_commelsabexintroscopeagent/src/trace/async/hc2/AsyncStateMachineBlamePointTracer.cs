@@ -1,29 +1,22 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.Concurrent;
-using melsabex.introscope.spec.@event;
 using com.melsabex.introscope.agent;
 using com.melsabex.util.feedback;
-using com.melsabex.util.filter;
 using com.melsabex.util.properties;
 using com.melsabex.util;
 using com.melsabex.introscope.agent.trace.hc2;
-using com.melsabex.introscope.agent.trace.hc2.txerror;
-using com.melsabex.introscope.agent.trace.correlation;
 using com.melsabex.introscope.agent.trace.cas;
 using com.melsabex.introscope.spec.metric;
 using com.melsabex.introscope.agent.transactiontrace;
-using com.melsabex.introscope.spec.server.beans.tracing;
 using com.melsabex.introscope.spec.server;
-using com.melsabex.agent.config;
-using melsabex.introscope.agent.thread;
 using com.melsabex.dotnetglue;
 using com.melsabex.dotnetglue.java.util;
 using Entry = System.Collections.Generic.KeyValuePair<System.Object, System.Object>;
-using hc = com.melsabex.introscope.agent.trace.hc2.txerror;
 
 namespace com.melsabex.introscope.agent.trace.async.hc2
 {
+    using BlamePointTracer = com.melsabex.introscope.agent.trace.hc2.BlamePointTracer;
     /// <summary>
     /// <para> Tracer id: com.melsabex.introscope.agent.trace.async.hc2.AsyncStateMachineBlamePointTracer. </para>
     /// <para> Class name: com.melsabex.introscope.agent.trace.async.hc2.AsyncStateMachineBlamePointTracer.cs </para>

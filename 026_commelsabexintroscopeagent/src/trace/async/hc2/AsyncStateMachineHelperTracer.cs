@@ -12,7 +12,6 @@ using com.melsabex.introscope.agent.trace;
 using com.melsabex.introscope.agent.trace.cas;
 using com.melsabex.introscope.agent.trace.hc2;
 using com.melsabex.introscope.agent.util;
-using com.melsabex.message;
 using com.melsabex.util.feedback;
 using com.melsabex.introscope.spec.server.transactiontrace;
 using com.melsabex.dotnetglue;
@@ -24,6 +23,7 @@ using com.melsabex.util.properties;
 
 namespace com.melsabex.introscope.agent.trace.async.hc2 
 {
+	using BlamePointTracer = com.melsabex.introscope.agent.trace.hc2.BlamePointTracer;
 	/// <summary>
 	/// Tracer for async state machine methods. One instance serves every invocation (allocateTracer
 	/// returns this), so per-call state lives in InvocationData and in the async-local transaction
@@ -42,7 +42,7 @@ namespace com.melsabex.introscope.agent.trace.async.hc2
 		bool bIsFragmentsEnabled;
 		public static readonly TransactionComponentData[] kNoCalledComponents = new TransactionComponentData[0];
 		public static readonly string ApplicationPlaceHolder = "{applicationname}";
-		public AsyncStateMachineHelperTracer(IAgent agent, AttributeListing parameters, com.melsabex.introscope.agent.ProbeIdentification probe, object sampleTracedObject, com.melsabex.util.feedback.Module moduleIn) : base(agent, parameters, probe, sampleTracedObject) 
+		public AsyncStateMachineHelperTracer(IAgent agent, AttributeListing parameters, com.melsabex.introscope.agent.trace.ProbeIdentification probe, object sampleTracedObject, com.melsabex.util.feedback.Module moduleIn) : base(agent, parameters, probe, sampleTracedObject) 
 		{
 			this.logger = agent.IAgent_getModuleFeedback();
 			this.agent = agent;
@@ -90,9 +90,9 @@ namespace com.melsabex.introscope.agent.trace.async.hc2
 
                     // When a front-end start time has been recorded on this async flow, the
                     // transaction is timed from it rather than from this method's own start.
-                    if (AsyncLocalHelper.firstFrontendStartTime.Value > 0)
+                    if (com.melsabex.introscope.agent.util.AsyncLocalHelper.firstFrontendStartTime.Value > 0)
                     {
-                        startTime = AsyncLocalHelper.firstFrontendStartTime.Value;
+                        startTime = com.melsabex.introscope.agent.util.AsyncLocalHelper.firstFrontendStartTime.Value;
 					}
 
 					context = new StateMachineTransactionContext(corId, cache, startTime, prevOutboundCorrIdStack);
@@ -545,7 +545,7 @@ namespace com.melsabex.introscope.agent.trace.async.hc2
 					context.mainCache.addParamOut("TxnTraceId", context.mainTxnTraceId);
 					componentCache.addParamOut("FrontendTxnTraceId", context.mainTxnTraceId);
 					componentCache.removeParamOut("Caller Component ID");
-					if (AsyncLocalHelper.callerTxnTraceIdFromHeaderAsyncLocal.Value == null)
+					if (com.melsabex.introscope.agent.util.AsyncLocalHelper.callerTxnTraceIdFromHeaderAsyncLocal.Value == null)
 					{
 						context.mainCache.removeParamIn("TxnTraceId");
 						context.mainCache.removeParamIn("CallerTimestamp");
@@ -559,7 +559,7 @@ namespace com.melsabex.introscope.agent.trace.async.hc2
 				var txnTraceId = componentCache.getStringParamOut("FrontendTxnTraceId");
 				if (txnTraceId != null)
 				{
-					AsyncLocalHelper.UpdateFrontTxnTraceId(txnTraceId, logger, this.module);
+					com.melsabex.introscope.agent.util.AsyncLocalHelper.UpdateFrontTxnTraceId(txnTraceId, logger, this.module);
 				}
 			}
 		}

@@ -4,9 +4,6 @@ using System.Reflection;
 
 
 using com.melsabex.introscope.agent;
-using com.melsabex.introscope.agent.blame.MethodObserver;
-using com.melsabex.introscope.agent.blame.retreival;
-using com.melsabex.introscope.agent.blame.utils;
 using com.melsabex.introscope.agent.filter;
 using com.melsabex.introscope.agent.trace;
 using com.melsabex.introscope.agent.trace.hc2;
@@ -21,6 +18,7 @@ using Module = com.melsabex.util.feedback.Module;
 
 namespace com.melsabex.introscope.agent.trace.@async.hc2
 {
+    using BackendTracer = com.melsabex.introscope.agent.trace.hc2.BackendTracer;
     /// <summary>
     /// Back end tracer for methods returning Task. It records metrics and an optional transaction
     /// trace when the returned task completes, not when the method returns.
@@ -45,7 +43,7 @@ namespace com.melsabex.introscope.agent.trace.@async.hc2
             // Transaction traces are off by default here, unlike the front end and blame point
             // tracers, where they default to true.
             shouldDoTT = calculateBooleanParameter("shouldDoTT", false);
-            shouldShutOff = AsyncLocalHelper.shouldSkipTracerForNet5(getParameter(KAgentConstants.TR_classNamesOnlyForNet5_key), probe, agent, module);
+            shouldShutOff = com.melsabex.introscope.agent.util.AsyncLocalHelper.shouldSkipTracerForNet5(getParameter(KAgentConstants.TR_classNamesOnlyForNet5_key), probe, agent, module);
         }
 
         override public void ITracer_startTrace(int tracerIndex, InvocationData data)
@@ -71,7 +69,7 @@ namespace com.melsabex.introscope.agent.trace.@async.hc2
             {
                 Object theTaskObject = realData.getInvocationReturnValueAsObject();
 
-                WilyTransactionElement cursor = realData.getStartCursorAt(tracerIndex) as WilyTransactionElement;
+                MelsabexTransactionElement cursor = realData.getStartCursorAt(tracerIndex) as MelsabexTransactionElement;
                 if (null != cursor)
                 {
                     var resource = getComponentName(realData);

@@ -22,6 +22,7 @@ using Module = com.melsabex.util.feedback.Module;
 
 namespace com.melsabex.introscope.agent.trace.@async.hc2
 {
+    using BlamePointTracer = com.melsabex.introscope.agent.trace.hc2.BlamePointTracer;
     /// <summary>
     /// Blame point tracer for async methods. It captures correlation ids at start, then defers
     /// metrics and the transaction trace to a continuation on the returned task.
@@ -47,7 +48,7 @@ namespace com.melsabex.introscope.agent.trace.@async.hc2
             shouldDoTT = calculateBooleanParameter("shouldDoTT", true);
             taskType = Type.GetType("System.Threading.Tasks.Task");
 
-            shouldShutOff = AsyncLocalHelper.shouldSkipTracerForNet5(getParameter(KAgentConstants.TR_classNamesOnlyForNet5_key), probe, agent, module);
+            shouldShutOff = com.melsabex.introscope.agent.util.AsyncLocalHelper.shouldSkipTracerForNet5(getParameter(KAgentConstants.TR_classNamesOnlyForNet5_key), probe, agent, module);
         }
 
         public override void ITracer_startTrace(int tracerIndex, InvocationData data)
@@ -103,7 +104,7 @@ namespace com.melsabex.introscope.agent.trace.@async.hc2
 
                     // Caller info is pushed to the async local only outside the back end.
                     if (!transactionCache.isInBackend())
-                        AsyncLocalHelper.UpdateAsyncCallerInfo(data.getWallClockStartTime().ToString(), asyncTxnTraceId, logger, module);
+                        com.melsabex.introscope.agent.util.AsyncLocalHelper.UpdateAsyncCallerInfo(data.getWallClockStartTime().ToString(), asyncTxnTraceId, logger, module);
                 }
             }
 
@@ -162,7 +163,7 @@ namespace com.melsabex.introscope.agent.trace.@async.hc2
 
                 var resource = getComponentName(realData);
 
-                WilyTransactionElement cursor = realData.getStartCursorAt(tracerIndex) as WilyTransactionElement;
+                MelsabexTransactionElement cursor = realData.getStartCursorAt(tracerIndex) as MelsabexTransactionElement;
 
                 if (null != cursor)
                 {

@@ -1,5 +1,4 @@
 using System;
-using melsabex.introscope.spec.@event;
 using com.melsabex.introscope.agent;
 using com.melsabex.util.feedback;
 using com.melsabex.util;

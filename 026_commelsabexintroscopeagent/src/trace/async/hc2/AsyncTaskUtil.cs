@@ -1,7 +1,5 @@
 using com.melsabex.dotnetglue;
-using com.melsabex.introscope.agent.timer;
 using com.melsabex.introscope.agent.trace.hc2;
-using com.melsabex.introscope.agent.trace.hc2.txerror;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

@@ -8,7 +8,6 @@ using com.melsabex.introscope.agent.trace.asp.hc2;
 using com.melsabex.util.feedback;
 using com.melsabex.introscope.agent.trace.hc2;
 using com.melsabex.dotnetglue.java.util;
-using com.melsabex.introscope.agent.trace.asp.hc2.aspnet;
 using com.melsabex.dotnetglue.java.lang;
 using com.melsabex.introscope.agent.trace.ba.utils;
 using System.IO;
@@ -17,6 +16,9 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Http.Features;
 using com.melsabex.introscope.agent.common.util;
 using System.Net;
+using HttpResponse = Microsoft.AspNetCore.Http.HttpResponse;
+using HttpRequest = Microsoft.AspNetCore.Http.HttpRequest;
+using Helper = com.melsabex.introscope.agent.common.util.Helper;
 
 namespace com.melsabex.introscope.agent.trace.ba.hc2
 {

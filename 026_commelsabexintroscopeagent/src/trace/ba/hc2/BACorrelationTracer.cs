@@ -12,7 +12,6 @@ using com.melsabex.introscope.agent.trace.cas;
 using com.melsabex.dotnetglue.java.lang;
 using com.melsabex.dotnetglue.java.lang.reflect;
 using com.melsabex.introscope.agent.trace.hc2;
-using com.melsabex.introscope.agent.trace.spec;
 using System.Reflection;
 using System.Web;
 using com.melsabex.introscope.agent.trace.ba.utils;

@@ -1,7 +1,6 @@
 using com.melsabex.introscope.agent.common.util;
 using com.melsabex.introscope.agent.trace.asp.hc2;
 using com.melsabex.introscope.agent.trace.utils;
-using com.melsabex.dotnetglue.System;
 using com.melsabex.util.feedback;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Primitives;

@@ -25,6 +25,7 @@ using com.melsabex.introscope.agent.common.util;
 using com.melsabex.introscope.agent.trace.ba.utils;
 using com.melsabex.introscope.agent.filter;
 using com.melsabex.introscope.spec.agent.bizdef;
+using Helper = com.melsabex.introscope.agent.common.util.Helper;
 
 namespace com.melsabex.introscope.agent.trace.ba.utils
 {

@@ -16,13 +16,13 @@ namespace com.melsabex.introscope.agent.trace.cas
 		/// Default stripe count for high-concurrency stores, used when the agent property is absent
 		/// or the agent is not available yet.
 		/// </summary>
-		private const int kHighConcurrencyNumberOfStripes = 16;
+		internal const int kHighConcurrencyNumberOfStripes = 16;
 		private const int kLowConcurrencyNumberOfStripes = 1;
 		/// <summary>
 		/// Agent property that overrides the high-concurrency stripe count; it is ignored for
 		/// low-concurrency factories.
 		/// </summary>
-		private const string kNumberOfStripes = "com.melsabex.introscope.agent.highconcurrency.numberofstripes";
+		internal const string kNumberOfStripes = "com.melsabex.introscope.agent.highconcurrency.numberofstripes";
 		/// <summary>
 		/// Lets callers of the static safeGetMetricOfType handle a missing metric without catching
 		/// an exception.

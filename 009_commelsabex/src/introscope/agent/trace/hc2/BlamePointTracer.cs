@@ -26,9 +26,13 @@ namespace com.melsabex.introscope.agent.trace.hc2
 
 		private ReentrancyLevel fReentrancyLevel;
 
+		/// <summary>The stripes of the repositories shared by all calls: the agent's high-concurrency stripe count.</summary>
+		protected internal int fNumberOfStripes;
+
 		public BlamePointTracer(IAgent agent, AttributeListing parameters, ProbeIdentification probe, Object sampleTracedObject) : base(agent, parameters, probe, sampleTracedObject)
 		{
 			fReentrancyLevel = calculateReentrancyLevel(ReentrancyLevel.kNone);
+			fNumberOfStripes = agent.IAgent_getIndexedProperties().getIntProperty(RepositoryFactory.kNumberOfStripes, RepositoryFactory.kHighConcurrencyNumberOfStripes);
 		}
 
 		/// <summary>The updater that adds a value to a repository (a response time).</summary>
@@ -159,6 +163,11 @@ namespace com.melsabex.introscope.agent.trace.hc2
 			{
 				return new MelsabexTransactionElement(key, metricName, blameStatus, false, parent, previous, start, (MapGlue) null, null, null, null, null, null, probeInformation, false, false, getFilterEnablerBit());
 			}
+			if (!ShouldCreateMetrics())
+			{
+				// The path is still an element of the structure, but records no metric.
+				return new MelsabexTransactionElement(key, metricName, blameStatus, true, parent, previous, start, (MapGlue) null, null, null, null, null, null, probeInformation, subscribeToDownstreamErrors(), subscribeToDownstreamStalls(), getFilterEnablerBit());
+			}
 			MapGlue metricMap = new HashMapGlue(5);
 			ListGlue metricsList = new ArrayListGlue(5);
 
@@ -269,9 +278,86 @@ namespace com.melsabex.introscope.agent.trace.hc2
 			return new SharedDataStructure5(false);
 		}
 
+		/// <summary>A striped repository of the given gatherer kind, shared by all calls of a path.</summary>
+		protected internal IRepository getSharedRepository(MetricGathererWrapper factory, int numberOfStripes)
+		{
+			return new SharedDataStructure4(factory, numberOfStripes);
+		}
+
+		/// <summary>A striped counting repository (responses or errors per interval), shared by all calls of a path.</summary>
+		protected internal IRepository getSharedRepository(bool shouldBeConsumedOnRead, int numberOfStripes)
+		{
+			return new SharedDataStructure4(CountMetricGathererWrapper.getFactory(shouldBeConsumedOnRead), numberOfStripes);
+		}
+
+		/// <summary>
+		/// Whether an element keeps its time, count, error and stall repositories in its own metric
+		/// map, as constructTransactionElement here does, instead of in the global gatherer.
+		/// </summary>
+		public virtual bool hasContextualMetrics()
+		{
+			return true;
+		}
+
+		/// <summary>What the elements built now do: as <see cref="hasContextualMetrics"/> says.</summary>
+		protected internal virtual bool computeHasContextualMetrics()
+		{
+			return hasContextualMetrics();
+		}
+
+		/// <summary>The metrics of a business transaction component: of the same kinds as the blame point's own.</summary>
+		protected internal virtual AgentMetric[] createTimerMetricBtc(String formattedMetricName)
+		{
+			return createTimerMetric(formattedMetricName);
+		}
+
+		protected internal virtual AgentMetric[] createPerIntervalMetricBtc(String formattedMetricName)
+		{
+			return createPerIntervalMetric(formattedMetricName);
+		}
+
+		protected internal virtual AgentMetric[] createConcurrentInvocationMetricBtc(String formattedMetricName)
+		{
+			return createConcurrentInvocationMetric(formattedMetricName);
+		}
+
+		protected internal virtual AgentMetric[] createErrorsMetricBtc(String formattedMetricName)
+		{
+			return createErrorsMetric(formattedMetricName);
+		}
+
+		protected internal virtual AgentMetric[] createStallsMetricBtc(String formattedMetricName)
+		{
+			return createStallsMetric(formattedMetricName);
+		}
+
+		/// <summary>Counts a call in at the given element, for a subclass that starts its calls itself.</summary>
+		protected internal void IncreaseConcurrentInvocations(long time, MelsabexTransactionElement element)
+		{
+			if (element != null)
+			{
+				changeConcurrency(element, true, time);
+			}
+		}
+
+		/// <summary>Counts a call out at the given element, for a subclass that ends its calls itself.</summary>
+		protected internal void DecreaseConcurrentInvocations(long time, MelsabexTransactionElement element)
+		{
+			if (element != null)
+			{
+				changeConcurrency(element, false, time);
+			}
+		}
+
 		private AgentMetric[] createMetric(String formattedMetricName, int metricType, String placeHolderName)
 		{
 			return new AgentMetric[]{getDataAccumulatorFactory().safeGetMetricOfType(formattedMetricName, metricType, placeHolderName)};
+		}
+
+		/// <summary>Whether the start elements of this blame point carry metrics; a subclass may turn them off or on.</summary>
+		protected virtual bool ShouldCreateMetrics()
+		{
+			return true;
 		}
 
 		/// <summary>False in a subclass that records the end of its calls itself (later, e.g. when a task completes).</summary>

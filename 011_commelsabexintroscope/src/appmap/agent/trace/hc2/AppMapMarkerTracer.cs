@@ -5,18 +5,14 @@ using com.melsabex.introscope.appmap.agent.trace.hc2;
 using com.melsabex.introscope.spec.agent.beans.appmap;
 using Module = com.melsabex.util.feedback.Module;
 using com.melsabex.introscope.agent;
-using com.melsabex.introscope.agent.activation.bundle;
 using com.melsabex.introscope.agent.blame;
 using com.melsabex.util.feedback;
 using com.melsabex.util.properties;
 using com.melsabex.introscope.agent.transactiontrace;
 using System;
 using AttributeListing = com.melsabex.util.properties.AttributeListing;
-using IOSGiActivationHandler = com.melsabex.introscope.agent.activation.bundle.IOSGiActivationHandler;
 using com.melsabex.introscope.agent.trace.cas;
-using com.melsabex.introscope.spec.agent.beans.informIntroscope;
 using com.melsabex.introscope.spec.server.transactiontrace;
-using com.melsabex.util.time;
 using ABundledTracerFactory = com.melsabex.introscope.agent.trace.ABundledTracerFactory;
 
 namespace com.melsabex.introscope.appmap.agent.trace.hc2
@@ -26,7 +22,7 @@ namespace com.melsabex.introscope.appmap.agent.trace.hc2
     /// parameters and are fixed once the object is built, and one instance serves every invocation
     /// on the probe.
     /// </summary>
-    public class AppMapMarkerTracer : ABundledTracerFactory, IAppMapReplayerTracer, CrossCorrelationStringParameterProvider, ICacheableInvocationDataTracerFactory, IMetricNameFormatListener
+    public class AppMapMarkerTracer : ABundledTracerFactory, ITracer, IAppMapReplayerTracer, CrossCorrelationStringParameterProvider, ICacheableInvocationDataTracerFactory, IMetricNameFormatListener
     {
         private const string kName = "AppMapMarkerTracer";
 

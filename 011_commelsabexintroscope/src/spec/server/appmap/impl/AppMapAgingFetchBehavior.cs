@@ -34,7 +34,7 @@ namespace com.melsabex.introscope.spec.server.appmap.impl
 		// such as s390, they are so infrequent as to make this sort of bug very difficult to detect.  Putting a synchronized
 		// block around the boolean makes sense, particularlly, because of the small time windows in which we are dealing the
 		// the command being finished and the reset call being prepared.
-		protected internal override bool execute()
+		protected override bool execute()
 		{
 			IAgent agent = fOracle.getAgent();
 			// used for test harness when booting does not occur on first pass

@@ -90,7 +90,7 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.compiler
             IMethodMutator mutator = null;
             bool wasModified = false;
 
-            getLog().setCurrentMethod(modeledClass.getClassName(), modeledMethod.getMethodName());
+            getLog().ICompilerLog_setCurrentMethod(modeledClass.getClassName(), modeledMethod.getMethodName());
 
             if (isDisabled())
             {
@@ -140,11 +140,11 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.compiler
             }
             catch (DGSetAsSkippedException sse)
             {
-                fLog.logSkippedMethod(modeledMethod.getModeledClass().getClassName(), modeledMethod.getMethodName());
+                fLog.ICompilerLog_logSkippedMethod(modeledMethod.getModeledClass().getClassName(), modeledMethod.getMethodName());
             }
             catch (com.melsabex.diagnos.cmp.classfile.DGAlreadyInstrumentedException aie)
             {
-                fLog.logMessage(aie.Message + " No additional Changes will be attempted");
+                fLog.ICompilerLog_logMessage(aie.Message + " No additional Changes will be attempted");
             }
 
             return methodBytes;

@@ -78,11 +78,11 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.lib
 
 
 			switch(elemType)
-			{	case (byte)ElementType.UnmanagedPointer:
+			{	case (byte)ElementType.Ptr:
 					return new UnmanagedPointer(GetBlobType());
-				case (byte)ElementType.ManagedPointer:
+				case (byte)ElementType.ByRef:
 					return new ManagedPointer(GetBlobType());
-				case (byte)ElementType.Class: 
+				case (byte)ElementType.ValueType: 
 				{	// we want the index here ..
 					// This element type marks the TypeDefOrRef class as a value class before
 					// returning it; ReferenceClass returns it unchanged.
@@ -93,7 +93,7 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.lib
 					tClass.MakeValueClass();
 					return tClass;
 				}
-				case (byte)ElementType.ReferenceClass:
+				case (byte)ElementType.Class:
 				{	uint ix = ReadCompressedNum();
 					return (Class) GetCodedElement(CIx.TypeDefOrRef, ix);
 				}
@@ -139,11 +139,11 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.lib
 				}
 				case (byte)ElementType.TypedByRef:
 					return PrimitiveType.TypedRef;
-				case (byte)ElementType.IntPtr:
+				case (byte)ElementType.I:
 					return PrimitiveType.IntPtr;
-				case (byte)ElementType.UIntPtr:
+				case (byte)ElementType.U:
 					return PrimitiveType.UIntPtr;
-				case (byte)ElementType.FunctionPointer:
+				case (byte)ElementType.FnPtr:
 				{	MethSig msig = ReadMethSig(null,false);
 					return new MethPtrType(msig);
 				}
@@ -152,8 +152,8 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.lib
 				case (byte)ElementType.SZArray:
 				{	return new ZeroBasedArray(GetBlobType());
 				}
-				case (byte)ElementType.RequiredModifier:
-				case (byte)ElementType.OptionalModifier:
+				case (byte)ElementType.CmodReqd:
+				case (byte)ElementType.CmodOpt:
 				{	Class modif_type =  (Class) GetCodedElement(CIx.TypeDefOrRef,ReadCompressedNum());
 					Type def = GetBlobType();
 					bool pinned = false;
@@ -167,7 +167,7 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.lib
 					return Sentinel.getSingleton();
 				case (byte)ElementType.Pinned:
 					return Pinned.getSingleton();
-				case (byte)ElementType.GenericInstantiation:
+				case (byte)ElementType.GenericInst:
 				{	Class gClass = (Class) GetBlobType();
 					// note the following must be saved during a generic instantiation
 					// so that when the scope is re-enabled the scope is preserved

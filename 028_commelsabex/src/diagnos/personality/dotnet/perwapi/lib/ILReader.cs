@@ -4,6 +4,7 @@ using System.Collections;
 using System.IO;
 using com.melsabex.diagnos.personality.dotnet.common;
 using com.melsabex.util.classfile;
+using com.melsabex.dotnetglue.java.io;
 
 namespace com.melsabex.diagnos.personality.dotnet.perwapi.lib
 {
@@ -650,7 +651,7 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.lib
                 case MDTable.MemberRef :
                     result = Member.ReadMember(reader, rowIx); 
                     break;
-                case MDTable.MethodDef :
+                case MDTable.Method :
                 {
                     Class parent = GetParentForMethod(rowIx);
                     result = MethodDef.Read(reader, rowIx, parent);
@@ -876,7 +877,7 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.lib
                             uint token = BitConverter.ToUInt32(fourByte, 0);
                             // For catch clauses the 4 bytes are a class token; every other kind
                             // stores them as a filter offset.
-                            if (clauseType == EHClauseType.Catch)
+                            if (clauseType == EHClauseType.Exception)
                             {
                                 clause.ClassToken(GetTokenElement(token));
                             } else {
@@ -900,7 +901,7 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.lib
                                 }
                             }
                             uint token = BitConverter.ToUInt32(appended, 0);
-                            if (clauseType == EHClauseType.Catch)
+                            if (clauseType == EHClauseType.Exception)
                             {
                                 clause.ClassToken(GetTokenElement(token));
                             } else {

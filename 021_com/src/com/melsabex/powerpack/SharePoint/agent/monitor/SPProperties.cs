@@ -3,6 +3,7 @@ using System.Reflection;
 using com.melsabex.dotnetglue.java.util;
 using com.melsabex.powerpack.SharePoint.agent.monitor.util;
 using com.melsabex.util.feedback;
+using Module = com.melsabex.util.feedback.Module;
 using System.IO;
 using com.melsabex.powerpack.SharePoint.agent.monitor.discovery;
 
@@ -16,7 +17,7 @@ namespace com.melsabex.powerpack.SharePoint.agent.monitor
         private static Module module = new Module("SPProperties");
         
         //relative path of the properties file name
-        public const string FILENAME_PROPERTIES = "properties\\SPMonitor.properties";
+        public const string FILENAME_PROPERTIES = "properties/SPMonitor.properties";
         
         //relative path of performance counter list file
         public const string FILENAME_PERFMON_COUNTER_LIST = "SPPerfCounters.list.xml";
@@ -112,7 +113,7 @@ namespace com.melsabex.powerpack.SharePoint.agent.monitor
                         // GetInstance re-enters the lock it already holds, which Monitor allows,
                         // and returns the instance being built because spProperties is already
                         // set.
-                        Environment.SetEnvironmentVariable("com.wily.introscope.agentProfile", GetInstance().LOCATION_INTROSCOPEAGENT_PROFILE);
+                        Environment.SetEnvironmentVariable("com.melsabex.introscope.agentProfile", GetInstance().LOCATION_INTROSCOPEAGENT_PROFILE);
                         if (isFileLocationSetCorrectly)
                         {
                             bool isSuccess = spProperties.Prepare();
@@ -196,17 +197,17 @@ namespace com.melsabex.powerpack.SharePoint.agent.monitor
                     string path = Assembly.GetExecutingAssembly().Location;
                     //assuming that SPMonitor DLLs are in a sub folder of agent installation folder.
                     for (int i = 0; i < 2; i++)
-                        path = path.Substring(0, path.LastIndexOf('\\'));
+                        path = path.Substring(0, path.LastIndexOf(Path.DirectorySeparatorChar));
 
                     LOCATION_ROOT = path;
                 }
 
                 // Every file location is built from LOCATION_ROOT, so SetSPMonitorHomeFolder has
                 // to be called before the first GetInstance to take effect.
-                LOCATION_PROPERTIES = LOCATION_ROOT + "\\" + FILENAME_PROPERTIES;
-                LOCATION_PERMON_COUNTER_LIST_XML = LOCATION_ROOT + "\\" + FILENAME_PERFMON_COUNTER_LIST;
-                LOCATION_INTROSCOPEAGENT_PROFILE = LOCATION_ROOT + "\\" + FILENAME_INTROSCOPEAGENT_PROFILE;
-                LOCATION_EVENT_SOURCES_LIST = LOCATION_ROOT + "\\" + FILENAME_EVENT_SOURCES_LIST;
+                LOCATION_PROPERTIES = LOCATION_ROOT + Path.DirectorySeparatorChar + FILENAME_PROPERTIES;
+                LOCATION_PERMON_COUNTER_LIST_XML = LOCATION_ROOT + Path.DirectorySeparatorChar + FILENAME_PERFMON_COUNTER_LIST;
+                LOCATION_INTROSCOPEAGENT_PROFILE = LOCATION_ROOT + Path.DirectorySeparatorChar + FILENAME_INTROSCOPEAGENT_PROFILE;
+                LOCATION_EVENT_SOURCES_LIST = LOCATION_ROOT + Path.DirectorySeparatorChar + FILENAME_EVENT_SOURCES_LIST;
             }
             catch (Exception e)
             {

@@ -4,6 +4,7 @@ using com.melsabex.powerpack.SharePoint.agent.monitor.discovery;
 using com.melsabex.powerpack.SharePoint.agent.monitor.perfmon;
 using com.melsabex.powerpack.SharePoint.agent.monitor.util;
 using com.melsabex.util.feedback;
+using Module = com.melsabex.util.feedback.Module;
 using Microsoft.SharePoint.Administration;
 using System.Diagnostics;
 using System.Reflection;
@@ -224,7 +225,7 @@ namespace com.melsabex.powerpack.SharePoint.agent.monitor.farmservices
 
             // Only four service types are collected, and only while their monitor level is not
             // "none"; skipAdd marks a match.
-            foreach (SPService serviceInstance in farmServices)
+            foreach (Microsoft.SharePoint.Administration.SPService serviceInstance in farmServices)
             {
                 skipAdd = false;
 

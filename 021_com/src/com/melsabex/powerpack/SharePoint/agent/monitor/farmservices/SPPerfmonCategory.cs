@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Diagnostics;
 using com.melsabex.dotnetglue.java.lang;
 using com.melsabex.util.feedback;
-using com.melsabex.powerpack.SharePoint.agent.monitor.Exceptions;
 using com.melsabex.powerpack.SharePoint.agent.monitor.perfmon;
 using com.melsabex.powerpack.SharePoint.agent.monitor.util;
 

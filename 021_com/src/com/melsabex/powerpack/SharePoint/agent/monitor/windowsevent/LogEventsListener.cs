@@ -5,7 +5,6 @@ using System.Management;
 using System.ServiceProcess;
 using System.Threading;
 using com.melsabex.introscope.agent;
-using com.melsabex.introscope.agent.spi;
 using com.melsabex.util.properties;
 using com.melsabex.util.feedback;
 using com.melsabex.powerpack.SharePoint.agent.monitor.discovery;

@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
 using com.melsabex.introscope.agent;
-using com.melsabex.introscope.agent.spi;
 using com.melsabex.util.properties;
 using com.melsabex.util.feedback;
-using com.melsabex.power.introscope.agent;
-using com.melsabex.power.introscope.agent.assemblyload;
 using com.melsabex.powerpack.SharePoint.agent.monitor.util;
 
 namespace com.melsabex.powerpack.SharePoint.agent.monitor.windowsevent

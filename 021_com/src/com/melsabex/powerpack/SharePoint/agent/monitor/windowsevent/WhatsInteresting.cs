@@ -2,9 +2,7 @@ using System;
 using com.melsabex.introscope.agent;
 using com.melsabex.util.feedback;
 using com.melsabex.dotnetglue.java.util;
-using com.melsabex.introscope.agent.spi;
 using com.melsabex.introscope.spec.server.transactiontrace;
-using com.melsabex.introscope.spec.server.transactiontrace.herd;
 using com.melsabex.powerpack.SharePoint.agent.monitor.farmservices;
 using com.melsabex.powerpack.SharePoint.agent.monitor.util;
 

@@ -7,7 +7,6 @@ using System.Management;
 using System.Collections.Generic;
 using System.Text;
 using com.melsabex.introscope.agent;
-using com.melsabex.introscope.agent.spi;
 using com.melsabex.util.feedback;
 using com.melsabex.powerpack.SharePoint.agent.monitor.util;
 using com.melsabex.powerpack.SharePoint.agent.monitor.discovery;

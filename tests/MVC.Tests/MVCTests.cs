@@ -1,0 +1,114 @@
+using System;
+using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
+using com.melsabex.dotnetglue.java.lang;
+using com.melsabex.introscope.agent;
+using com.melsabex.introscope.agent.MVC;
+using com.melsabex.introscope.agent.trace;
+using com.melsabex.introscope.agent.trace.async.hc2;
+using com.melsabex.introscope.install;
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.Mvc.Controllers;
+using Microsoft.AspNetCore.Routing;
+using Xunit;
+
+namespace MVC.Tests
+{
+	/// <summary>An ASP.NET Core controller whose action returns an action result (an MVC action).</summary>
+	public class OrdersController : ControllerBase
+	{
+		public IActionResult List()
+		{
+			return null;
+		}
+	}
+
+	public class MVCTests
+	{
+		/// <summary>
+		/// The controller name formatter fills the controller kind, area, controller, action and
+		/// host of a real ASP.NET Core controller call, and turns characters illegal in a metric
+		/// name into '_'.
+		/// </summary>
+		[Fact]
+		public void ControllerNameFormatterFillsTheRouteOfTheCall()
+		{
+			IAgent agent = AgentProcess.start();
+			OrdersController controller = new OrdersController();
+			DefaultHttpContext http = new DefaultHttpContext();
+			http.Request.Scheme = "http";
+			http.Request.Host = new HostString("127.0.0.1", 5000);
+			http.Request.Path = "/shop/orders/list";
+			RouteData route = new RouteData();
+			route.Values["controller"] = "Orders";
+			route.Values["action"] = "List";
+			route.DataTokens["area"] = "Sh:op";
+			ControllerActionDescriptor action = new ControllerActionDescriptor();
+			action.MethodInfo = typeof(OrdersController).GetMethod("List");
+			action.ActionName = "List";
+			controller.ControllerContext = new ControllerContext { HttpContext = http, RouteData = route, ActionDescriptor = action };
+
+			string name = null;
+			// A flow of its own, as a request has: the controller kind is kept for the rest of it.
+			Task.Run(() => name = new ControllerNameFormatter(agent).INameFormatter_format("{controllertype}|{areaname}|{controllername}|{actionname}|{hostname}", new InvocationData(agent, null, controller, false))).Wait();
+
+			Assert.Equal("MVC|Sh_op|Orders|List|127.0.0.1", name);
+		}
+
+		/// <summary>
+		/// The correlation id kept for a request reaches the fragments that run after its awaits,
+		/// on other threads, while a request running beside it keeps its own.
+		/// </summary>
+		[Fact]
+		public async Task AsyncFragmentsKeepTheirRequestsCorrelation()
+		{
+			Func<string, Task<string[]>> request = async id =>
+			{
+				AsyncTaskMethodTracerHelper.UpdateCorrelationIdInAsyncLocal(id);
+				await Task.Delay(20).ConfigureAwait(false);
+				string afterAwait = AsyncTaskMethodTracerHelper.GetCorrelationIdFromAsyncLocal();
+				string inTask = await Task.Run(() => AsyncTaskMethodTracerHelper.GetCorrelationIdFromAsyncLocal());
+				return new string[] { afterAwait, inTask };
+			};
+			Task<string[]> first = Task.Run(() => request("cor-1"));
+			Task<string[]> second = Task.Run(() => request("cor-2"));
+			await Task.WhenAll(first, second);
+
+			Assert.Equal(new string[] { "cor-1", "cor-1" }, first.Result);
+			Assert.Equal(new string[] { "cor-2", "cor-2" }, second.Result);
+		}
+	}
+
+	/// <summary>
+	/// The agent of this process, started once by the shim, with the test output folder as its
+	/// extensions folder (melsabex.MVC.ext.dll is there).
+	/// </summary>
+	internal static class AgentProcess
+	{
+		private static readonly object sLock = new object();
+		private static IAgent sAgent;
+
+		public static IAgent start()
+		{
+			lock (sLock)
+			{
+				if (sAgent == null)
+				{
+					string home = Path.Combine(Path.GetTempPath(), "mvc-tests-" + Guid.NewGuid().ToString("N"));
+					Directory.CreateDirectory(home);
+					string profile = Path.Combine(home, KIntroscopeConfigConstants.kDefaultAgentProfileFileName);
+					File.WriteAllText(profile,
+						"introscope.agent.agentName=MVCTests\n" +
+						"introscope.agent.ext.directory=" + AppDomain.CurrentDomain.BaseDirectory + "\n");
+					SystemGlue.setProperty(KIntroscopeConfigConstants.kAgentProfilePathKey.ToLower(), profile);
+					AgentShim.ProbeBuilderEntryPoint_initializeAgentShim("MVCTests");
+					sAgent = AgentShim.getAgent();
+					Assert.NotNull(sAgent);
+				}
+				return sAgent;
+			}
+		}
+	}
+}

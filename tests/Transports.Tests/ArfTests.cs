@@ -1,0 +1,144 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using com.melsabex.introscope.agent;
+using com.melsabex.introscope.agent.tracer.arf;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace com.melsabex.tests.transports
+{
+	/// <summary>
+	/// The ARF reporter loaded from its extension, against a collector played by this test: the
+	/// JSON lines of its two links, the speak/arf handshake, the function map command, and data
+	/// messages through the client's queue.
+	/// </summary>
+	public class ArfTests
+	{
+		private static readonly TimeSpan kTimeout = TimeSpan.FromSeconds(30);
+
+		[Fact]
+		public void ReporterSpeaksArfJsonLinesToTheCollector()
+		{
+			IAgent agent = AgentProcess.start();
+			Assert.IsType<MPATraceReporterFramework>(agent.IAgent_getTracerAdministrator().getTraceReporter());
+
+			ArfClient client = null;
+			Thread starter = new Thread(() => client = ArfClient.Instance);
+			starter.Start();
+			using (Link command = Link.accept(AgentProcess.Collector))
+			using (Link data = Link.accept(AgentProcess.Collector))
+			{
+				starter.Join();
+				string pid = Process.GetCurrentProcess().Id.ToString();
+				string instance = "dotnet-" + Dns.GetHostName() + "-" + pid;
+
+				JObject init = command.readJson();
+				Assert.Equal("commandConn", (string) init["op"]);
+				Assert.Equal("dotnet", (string) init["probe"]);
+				Assert.Equal(pid, (string) init["pid"]);
+				Assert.Equal(instance, (string) init["instid"]);
+				Assert.Equal(Dns.GetHostName(), (string) init["prms"]["hostName"]);
+				JObject dataInit = data.readJson();
+				Assert.Equal("dataConn", (string) dataInit["op"]);
+				Assert.Equal(instance, (string) dataInit["instid"]);
+
+				command.writeLine("{\"op\":\"speak\"}");
+				Assert.Equal("{\"op\":\"arf\"}", command.readLine());
+
+				// a mapped id is kept plus one, so 0 stays "not mapped"
+				command.writeLine("{\"op\":\"config\",\"cmd\":\"map\",\"fn\":\"Shop.Cart.View\",\"fnid\":4}");
+				Assert.True(SpinWait.SpinUntil(() => client.GetFunctionId("Shop.Cart.View") == 5, kTimeout));
+				command.writeLine("{\"op\":\"config\",\"cmd\":\"version\"}");
+				Assert.True(SpinWait.SpinUntil(() => client.GetFunctionId("Shop.Cart.View") == 0, kTimeout));
+
+				ArfMessage call = new ArfMessage(ArfMessage.kOpFunctionCall);
+				call.Fn = "Shop.Cart.View";
+				call.Seq = 7;
+				call.Tid = "1";
+				call.SetParam("query", "a=\"1\"\\b");
+				Dictionary<string, object> nested = new Dictionary<string, object>();
+				nested["status"] = 200L;
+				call.SetParam("response", nested);
+				client.SendDataMessage(call.WriteMessage());
+				JObject sent = data.readJsonWhere(line => line.Contains("\"fnC\""));
+				Assert.Equal("Shop.Cart.View", (string) sent["fn"]);
+				Assert.Equal(7L, (long) sent["seq"]);
+				Assert.Null(sent["cseq"]);
+				Assert.Equal("a=\"1\"\\b", (string) sent["prms"]["query"]);
+				Assert.Equal(200L, (long) sent["prms"]["response"]["status"]);
+
+				// the agent's harvests reach the collector as metric lines
+				JObject metric = data.readJsonWhere(line => line.Contains("\"mid\""));
+				Assert.False(String.IsNullOrEmpty((string) metric["mid"]));
+				Assert.NotNull(metric["val"]);
+				Assert.Equal(Process.GetCurrentProcess().Id, (int) metric["pid"]);
+			}
+		}
+
+		/// <summary>One accepted link of the collector, read and written in lines.</summary>
+		private sealed class Link : IDisposable
+		{
+			private TcpClient fClient;
+			private StreamReader fReader;
+			private StreamWriter fWriter;
+
+			public static Link accept(TcpListener listener)
+			{
+				Task<TcpClient> accepted = listener.AcceptTcpClientAsync();
+				Assert.True(accepted.Wait(kTimeout), "the agent did not open its ARF link");
+				return new Link(accepted.Result);
+			}
+
+			private Link(TcpClient client)
+			{
+				fClient = client;
+				fClient.ReceiveTimeout = (int) kTimeout.TotalMilliseconds;
+				fReader = new StreamReader(client.GetStream(), new UTF8Encoding(false));
+				fWriter = new StreamWriter(client.GetStream(), new UTF8Encoding(false));
+			}
+
+			public string readLine()
+			{
+				return fReader.ReadLine();
+			}
+
+			public JObject readJson()
+			{
+				return JObject.Parse(readLine());
+			}
+
+			public JObject readJsonWhere(Func<string, bool> accept)
+			{
+				DateTime end = DateTime.UtcNow + kTimeout;
+				while (DateTime.UtcNow < end)
+				{
+					string line = readLine();
+					Assert.NotNull(line);
+					if (accept(line))
+					{
+						return JObject.Parse(line);
+					}
+				}
+				throw new TimeoutException("no such line");
+			}
+
+			public void writeLine(string line)
+			{
+				fWriter.WriteLine(line);
+				fWriter.Flush();
+			}
+
+			public void Dispose()
+			{
+				fClient.Close();
+			}
+		}
+	}
+}
