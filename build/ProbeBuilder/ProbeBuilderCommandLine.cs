@@ -27,6 +27,31 @@ namespace com.melsabex.introscope.probebuilder
 		{
 		}
 
+		/// <summary>
+		/// The internal messages down the chain of causes (the first names the file and line of a
+		/// bad directive, its cause the directive), or the user message where there is no internal one.
+		/// </summary>
+		private static string describe(Exception e, IStringLocalizer localizer)
+		{
+			string text = "";
+			for (Exception cause = e; cause != null; cause = cause.InnerException)
+			{
+				if (cause is ALocalizableException)
+				{
+					text += ((ALocalizableException) cause).getInternalMessage() + " ";
+				}
+				else if (cause is ILocalizableException && ((ILocalizableException) cause).ILocalizableException_getLocalizableMessage() != null)
+				{
+					text += ((ILocalizableException) cause).ILocalizableException_getLocalizableMessage().ILocalizableMessage_getLocalizedMessage(localizer) + " ";
+				}
+				else
+				{
+					text += cause.Message + " ";
+				}
+			}
+			return text.Trim();
+		}
+
 		public static int Main(string[] args)
 		{
 			IModuleFeedbackChannel feedback = new SystemOutFeedbackChannel(kApplicationName);
@@ -72,9 +97,8 @@ namespace com.melsabex.introscope.probebuilder
 			}
 			catch (Exception e) when (e is ILocalizableException)
 			{
-				// Directive, list file, validation and compilation errors: the internal message
-				// names the file and line where there is one.
-				feedback.error(kApplicationName + ": " + ((e is ALocalizableException) ? ((ALocalizableException) e).getInternalMessage() : e.Message));
+				// Directive, list file, validation and compilation errors
+				feedback.error(kApplicationName + ": " + describe(e, localizer));
 				return 1;
 			}
 			catch (System.IO.IOException e)

@@ -6,6 +6,7 @@ using com.melsabex.dotnetglue.java.lang;
 using com.melsabex.introscope.agent;
 using com.melsabex.introscope.agent.MVC;
 using com.melsabex.introscope.agent.trace;
+using com.melsabex.introscope.agent.trace.asp;
 using com.melsabex.introscope.agent.trace.async.hc2;
 using com.melsabex.introscope.install;
 using Microsoft.AspNetCore.Http;
@@ -33,7 +34,7 @@ namespace MVC.Tests
 		/// name into '_'.
 		/// </summary>
 		[Fact]
-		public void ControllerNameFormatterFillsTheRouteOfTheCall()
+		public async Task ControllerNameFormatterFillsTheRouteOfTheCall()
 		{
 			IAgent agent = AgentProcess.start();
 			OrdersController controller = new OrdersController();
@@ -52,9 +53,27 @@ namespace MVC.Tests
 
 			string name = null;
 			// A flow of its own, as a request has: the controller kind is kept for the rest of it.
-			Task.Run(() => name = new ControllerNameFormatter(agent).INameFormatter_format("{controllertype}|{areaname}|{controllername}|{actionname}|{hostname}", new InvocationData(agent, null, controller, false))).Wait();
+			await Task.Run(() => name = new ControllerNameFormatter(agent).INameFormatter_format("{controllertype}|{areaname}|{controllername}|{actionname}|{hostname}", new InvocationData(agent, null, controller, false)));
 
 			Assert.Equal("MVC|Sh_op|Orders|List|127.0.0.1", name);
+		}
+
+		/// <summary>
+		/// The core reaches the request wrapper of this extension by the extension's name, as the
+		/// ASP parameter loader does: the agent loaded melsabex.MVC.ext.dll from its ext folder, and
+		/// the wrapper reads the ASP.NET Core request it is given.
+		/// </summary>
+		[Fact]
+		public void CoreFindsTheHttpContextWrapperByExtensionName()
+		{
+			IAgent agent = AgentProcess.start();
+			DefaultHttpContext http = new DefaultHttpContext();
+			http.Request.Path = "/shop/orders";
+			IHttpContextWrapper wrapper = agent.IAgent_getExtensionAdministrator().CreateExtensionInstance<IHttpContextWrapper>(
+				"melsabex.MVC", "com.melsabex.introscope.agent.MVC.HttpContextWrapper", new object[] { agent, http });
+
+			Assert.NotNull(wrapper);
+			Assert.Equal("/shop/orders", wrapper.Request.Path);
 		}
 
 		/// <summary>
