@@ -315,6 +315,10 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.lib
 		/// <summary>Adds a local at the next index; a method given a new local zeroes its locals.</summary>
 		public void AddLocal(Local local)
 		{
+			if (local.fCecil == null && fCode == null && fDef != null && fDef.HasBody)
+			{
+				GetCodeBuffer(); // the method's own locals are read first and keep their indexes
+			}
 			if (fLocals == null)
 			{
 				fLocals = new ArrayList();

@@ -574,7 +574,8 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.lib
 			{
 				if (fSuperType == null && fDef != null && fDef.BaseType != null)
 				{
-					fSuperType = (Class)fFile.FromCecil(fDef.BaseType);
+					// System.Object reads as a primitive type; as a base type it is mscorlib's class
+					fSuperType = fFile.FromCecil(fDef.BaseType) as Class ?? MSCorLib.mscorlib.GetClass(fDef.BaseType.Namespace, fDef.BaseType.Name);
 				}
 				return fSuperType;
 			}

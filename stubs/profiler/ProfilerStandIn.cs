@@ -19,6 +19,9 @@ namespace com.melsabex.stubs.profiler
 	/// the given time (default 30 s) serves one ASP.NET request a second through Mono's System.Web. Each
 	/// request's handler calls a local HttpListener with HttpWebRequest and makes a socket round trip on
 	/// 127.0.0.1, and every fourth request asks for a page that is missing, so GetResponse throws.
+	/// Beside them, from the third second on, one request on its own thread asks for a page the listener
+	/// answers only ten seconds before the run ends (a slow, concurrent call), and each request's page name is read by a method whose
+	/// encoding names a tracer the agent does not know (it logs that, and the method still runs).
 	/// Every traced method is wrapped as the profiler wraps it: load the tracer with the encoding the
 	/// shipped directives (required.pbd, default.pbd) give it, hand over the arguments, start, run the
 	/// original body, hand over the result or the exception, finish.
@@ -31,12 +34,15 @@ namespace com.melsabex.stubs.profiler
 		private const string kGetResponseEncoding = ",com.melsabex.introscope.agent.trace.BackendTracer,name={classname}"
 			+ ",com.melsabex.introscope.agent.errors.MethodThrewErrorReportingTracer,name=Backends|{classname}:Errors Per Interval";
 		private const string kSocketEncoding = ",com.melsabex.introscope.agent.trace.socket.Socket{0}Tracer,name=Sockets";
+		// An encoding naming a tracer class that no assembly of the agent holds.
+		private const string kUnknownEncoding = ",com.melsabex.introscope.agent.trace.NoSuchTracer,name=Shop|Page";
 
 		private const string kVoid = "[mscorlib]System.Void";
 		private const string kInt = "[mscorlib]System.Int32";
 
 		internal static int sHttpPort;
 		internal static int sEchoPort;
+		internal static int sSlowMillis;
 
 		public static int Main(string[] args)
 		{
@@ -44,38 +50,69 @@ namespace com.melsabex.stubs.profiler
 			// InstrumentPoint: AgentInitialization
 			AgentShim.ProbeBuilderEntryPoint_initializeAgentShim(typeof(ProfilerStandIn).FullName);
 
+			sSlowMillis = Math.Max(seconds - 12, 0) * 1000;
 			HttpListener listener = startHttpListener();
 			TcpListener echo = startEchoListener();
+			Thread slow = new Thread(() => serve(-1, "slow"));
 			for (int i = 0; i < seconds; i++)
 			{
-				string page = (i % 4 == 3) ? "missing" : "hello";
-				StringWriter output = new StringWriter();
-				HttpContext context = new HttpContext(new SimpleWorkerRequest("/shop", Directory.GetCurrentDirectory(), page + ".aspx", "round=" + i, output));
-				IHttpHandler handler = new ShopHandler();
-				// TraceOneMethodWithParametersIfInherits: System.Web.IHttpHandler ProcessRequest PageInfoTracer ...
-				IParameterizedMethodTracer tracer = loadParameterized(typeof(ShopHandler).FullName, "ProcessRequest", kVoid + "([System.Web]System.Web.HttpContext)", handler, kHandlerEncoding);
-				tracer.IParameterizedMethodTracer_setParameter(0, (object) context);
-				tracer.IMethodTracer_startTrace();
-				try
+				if (i == 2)
 				{
-					handler.ProcessRequest(context);
+					slow.Start();
 				}
-				catch (Exception e)
-				{
-					tracer.IParameterizedMethodTracer_setThrownException(e);
-				}
-				finally
-				{
-					tracer.IMethodTracer_finishTrace();
-				}
-				// the end of the request, as the host ends it
-				context.Response.Flush();
-				Console.WriteLine("request " + i + " /shop/" + page + ".aspx: " + context.Response.StatusCode + " " + output.ToString().Trim());
+				serve(i, (i % 4 == 3) ? "missing" : "hello");
 				Thread.Sleep(1000);
+			}
+			if (slow.IsAlive)
+			{
+				slow.Join();
 			}
 			listener.Stop();
 			echo.Stop();
 			return 0;
+		}
+
+		/// <summary>One ASP.NET request through the traced handler, ended as the host ends it.</summary>
+		private static void serve(int i, string page)
+		{
+			StringWriter output = new StringWriter();
+			HttpContext context = new HttpContext(new SimpleWorkerRequest("/shop", Directory.GetCurrentDirectory(), page + ".aspx", "round=" + i, output));
+			IHttpHandler handler = new ShopHandler();
+			// TraceOneMethodWithParametersIfInherits: System.Web.IHttpHandler ProcessRequest PageInfoTracer ...
+			IParameterizedMethodTracer tracer = loadParameterized(typeof(ShopHandler).FullName, "ProcessRequest", kVoid + "([System.Web]System.Web.HttpContext)", handler, kHandlerEncoding);
+			tracer.IParameterizedMethodTracer_setParameter(0, (object) context);
+			tracer.IMethodTracer_startTrace();
+			try
+			{
+				handler.ProcessRequest(context);
+			}
+			catch (Exception e)
+			{
+				tracer.IParameterizedMethodTracer_setThrownException(e);
+			}
+			finally
+			{
+				tracer.IMethodTracer_finishTrace();
+			}
+			// the end of the request, as the host ends it
+			context.Response.Flush();
+			Console.WriteLine("request " + i + " /shop/" + page + ".aspx: " + context.Response.StatusCode + " " + output.ToString().Trim());
+		}
+
+		/// <summary>The page name of a request, read by a method whose directive names an unknown tracer.</summary>
+		internal static string pageName(HttpContext context)
+		{
+			IMethodTracer tracer = AgentShim.ProbeBuilderEntryPoint_loadTracer(hash(typeof(ShopHandler).FullName, "pageName", "[mscorlib]System.String()", kUnknownEncoding),
+				typeof(ShopHandler).FullName, "pageName", "[mscorlib]System.String()", null, kUnknownEncoding);
+			tracer.IMethodTracer_startTrace();
+			try
+			{
+				return Path.GetFileNameWithoutExtension(context.Request.Path);
+			}
+			finally
+			{
+				tracer.IMethodTracer_finishTrace();
+			}
 		}
 
 		/// <summary>A call of HttpWebRequest.GetResponse, as rewritten (it is a host method the directives name).</summary>
@@ -172,7 +209,7 @@ namespace com.melsabex.stubs.profiler
 			return HashCodeUtils.accumulateHashCode(hashCode, encoding.GetHashCode());
 		}
 
-		/// <summary>A local HTTP server (not traced): /hello answers, anything else is 404.</summary>
+		/// <summary>A local HTTP server (not traced): /hello answers, /slow answers late, anything else is 404.</summary>
 		private static HttpListener startHttpListener()
 		{
 			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
@@ -188,11 +225,19 @@ namespace com.melsabex.stubs.profiler
 				{
 					HttpListenerContext context;
 					try { context = listener.GetContext(); } catch (Exception) { return; }
-					bool found = context.Request.Url.AbsolutePath == "/hello";
-					context.Response.StatusCode = found ? 200 : 404;
-					byte[] body = System.Text.Encoding.ASCII.GetBytes(found ? "in stock" : "no such page");
-					context.Response.OutputStream.Write(body, 0, body.Length);
-					context.Response.Close();
+					ThreadPool.QueueUserWorkItem(state =>
+					{
+						string path = context.Request.Url.AbsolutePath;
+						if (path == "/slow")
+						{
+							Thread.Sleep(sSlowMillis);
+						}
+						bool found = path == "/hello" || path == "/slow";
+						context.Response.StatusCode = found ? 200 : 404;
+						byte[] body = System.Text.Encoding.ASCII.GetBytes(found ? "in stock" : "no such page");
+						context.Response.OutputStream.Write(body, 0, body.Length);
+						context.Response.Close();
+					});
 				}
 			}) { IsBackground = true }.Start();
 			return listener;
@@ -233,7 +278,7 @@ namespace com.melsabex.stubs.profiler
 
 		public void ProcessRequest(HttpContext context)
 		{
-			string page = Path.GetFileNameWithoutExtension(context.Request.Path);
+			string page = ProfilerStandIn.pageName(context);
 			HttpWebRequest request = (HttpWebRequest) WebRequest.Create("http://127.0.0.1:" + ProfilerStandIn.sHttpPort + "/" + page);
 			try
 			{

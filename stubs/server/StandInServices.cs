@@ -205,6 +205,10 @@ namespace com.melsabex.stubs.server
 		public void handleTransactions(TransactionComponentData[] transactions)
 		{
 			fServer.print("Transactions from " + fAgentName + ": " + transactions.Length);
+			foreach (TransactionComponentData trace in transactions)
+			{
+				fServer.print("    trace from " + fAgentName + ": " + trace.getResource() + ", " + trace.getDurationInMillisecs() + " ms");
+			}
 		}
 
 		public void handleClientDisconnect()

@@ -104,6 +104,27 @@ namespace melsabex.Tracing.Tests
 			Assert.Empty(((InvocationData) tracer).getProbeInformation().getTracerFactories());
 		}
 
+		[Fact]
+		public void ExceptionThrownOutOfATracedCallCountsAsOneErrorPerInterval()
+		{
+			string errors = "Backends|Pay:Errors Per Interval";
+			IMethodTracer frontend = AgentShim.ProbeBuilderEntryPoint_loadTracer(8401, "Shop.Cart", "Pay", kVoid, null,
+				"," + typeof(FrontendTracer).FullName + ",name=Apps|Pay");
+			IMethodTracer backend = AgentShim.ProbeBuilderEntryPoint_loadTracer(8402, "Shop.Bank", "Charge", kVoid, null,
+				"," + typeof(BackendTracer).FullName + ",name=Pay," + typeof(com.melsabex.introscope.agent.errors.MethodThrewErrorReportingTracer).FullName + ",name=" + errors);
+			backend.IMethodTracer_setThrownException(new InvalidOperationException("card declined"));
+			backend.IMethodTracer_finishTrace();
+			frontend.IMethodTracer_finishTrace();
+
+			ATimeslicedValue[] counted = harvest(sAgent.IAgent_getDataAccumulatorFactory().getLongIntervalCounterDataAccumulator(errors));
+			double sum = 0;
+			foreach (ATimeslicedValue value in counted)
+			{
+				sum += value.getValueAsDouble(0);
+			}
+			Assert.Equal(1, sum);
+		}
+
 		private static ATimeslicedValue[] harvest(IDataAccumulator accumulator)
 		{
 			return accumulator.IDataAccumulator_getGatherer().IGatherer_harvest(SystemGlue.currentTimeMillis());

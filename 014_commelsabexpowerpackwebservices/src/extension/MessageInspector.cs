@@ -107,6 +107,7 @@ namespace com.melsabex.powerpack.webservices.extension
                     MessageInspector.channel.debug(kModule, "OperationName is ." + operation[1]);
                 }
                 WSMThreadLocal.insertOpNSIntoThreadContext(operation[0]);
+                WSMThreadLocal.insertOpNameIntoThreadContext(operation[1]);
                 opNS = operation[0];
                 opName = operation[1];
             }

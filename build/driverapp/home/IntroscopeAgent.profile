@@ -17,4 +17,4 @@ log4j.appender.logfile.File=logs/IntroscopeAgent.log
 introscope.agent.ext.directory=ext
 
 # The probe builder directives (a comma list of .pbd/.pbl files, beside the profile).
-introscope.autoprobe.directivesFile=default.pbd,SQLAgent.pbd,LeakHunter.pbd,MapTracing.pbd,HttpHeaderDecorator.pbd,Correlation.pbd,EFAsync.pbd,WebServices.pbd,BizTrxHttp.pbd,AppMap.pbd,melsabex.MVC.pbd
+introscope.autoprobe.directivesFile=default.pbd,SQLAgent.pbd,LeakHunter.pbd,MapTracing.pbd,HttpHeaderDecorator.pbd,Correlation.pbd,EFAsync.pbd,WebServices.pbd,BizTrxHttp.pbd,AppMap.pbd,melsabex.MVC.pbd,SharePoint.pbd

@@ -98,6 +98,10 @@ namespace com.melsabex.dotnetglue.java.lang
 			catch (ThreadInterruptedException)
 			{
 			}
+			catch (ThreadAbortException)
+			{
+				// a daemon thread ended with the process, silently as in Java
+			}
 			catch (Exception e)
 			{
 				Console.Error.WriteLine("Exception in thread \"" + fName + "\" " + e);

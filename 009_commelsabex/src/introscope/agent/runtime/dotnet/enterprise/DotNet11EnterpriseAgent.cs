@@ -248,6 +248,8 @@ namespace com.melsabex.introscope.agent.runtime.dotnet.enterprise
       environmentService.registerAsync(this, this.getServiceAdministrator());
       ASimpleService threadCorrelatorService = (ASimpleService)new ThreadMonService();
       threadCorrelatorService.registerAsync(this, this.getServiceAdministrator());
+      com.melsabex.introscope.agent.feature.ErrorFeature.startErrorFeature(this);
+      new com.melsabex.introscope.agent.stalls.StallService().registerAsync(this, this.getServiceAdministrator());
       bool perfMonEnabled = IAgent_getIndexedProperties().getBooleanProperty(KPerfMonConstants.kPerfMonEnableKey, true);
       if (perfMonEnabled)
       {

@@ -1,0 +1,114 @@
+using System;
+using System.IO;
+using System.Reflection;
+using com.melsabex.diagnos.cmp.batch;
+using com.melsabex.diagnos.cmp.directives;
+using com.melsabex.diagnos.cmp.directives.builder;
+using com.melsabex.diagnos.cmp.log;
+using com.melsabex.diagnos.personality;
+using com.melsabex.dotnetglue.java.lang;
+using com.melsabex.introscope.agent;
+using com.melsabex.introscope.install;
+using com.melsabex.introscope.probebuilder;
+using com.melsabex.util.feedback;
+using com.melsabex.util.text;
+using Mono.Cecil;
+using Mono.Cecil.Cil;
+using Xunit;
+
+namespace ProbeBuilder.Tests.Compiler
+{
+	/// <summary>
+	/// The offline path of the probe builder: directives and an assembly go through the PERWAPI
+	/// personality's batch compiler (as ProbeBuilder.exe runs it), and the traced method of the
+	/// written assembly must still return its own result and throw its own exception.
+	/// </summary>
+	public class BatchCompilerTests
+	{
+		/// <summary>Sample.Calc.Scale(int x) { int r = x * 3; if (x &lt; 0) throw new ArgumentException("negative"); return r; }
+		/// (a local of its own, so the tracer's local must not take its index).</summary>
+		private static string MakeSample(string dir, string name)
+		{
+			AssemblyDefinition asm = AssemblyDefinition.CreateAssembly(new AssemblyNameDefinition(name, new Version(1, 0, 0, 0)), name + ".dll", new ModuleParameters { Kind = ModuleKind.Dll, Runtime = TargetRuntime.Net_4_0 });
+			ModuleDefinition module = asm.MainModule;
+			TypeDefinition calc = new TypeDefinition("Sample", "Calc", Mono.Cecil.TypeAttributes.Public | Mono.Cecil.TypeAttributes.Class, module.TypeSystem.Object);
+			module.Types.Add(calc);
+			MethodDefinition scale = new MethodDefinition("Scale", Mono.Cecil.MethodAttributes.Public | Mono.Cecil.MethodAttributes.Static, module.TypeSystem.Int32);
+			scale.Parameters.Add(new ParameterDefinition("x", Mono.Cecil.ParameterAttributes.None, module.TypeSystem.Int32));
+			scale.Body.Variables.Add(new VariableDefinition(module.TypeSystem.Int32));
+			calc.Methods.Add(scale);
+			ILProcessor il = scale.Body.GetILProcessor();
+			Instruction result = il.Create(OpCodes.Ldloc_0);
+			il.Emit(OpCodes.Ldarg_0);
+			il.Emit(OpCodes.Ldc_I4_3);
+			il.Emit(OpCodes.Mul);
+			il.Emit(OpCodes.Stloc_0);
+			il.Emit(OpCodes.Ldarg_0);
+			il.Emit(OpCodes.Ldc_I4_0);
+			il.Emit(OpCodes.Bge_S, result);
+			il.Emit(OpCodes.Ldstr, "negative");
+			il.Emit(OpCodes.Newobj, module.ImportReference(typeof(ArgumentException).GetConstructor(new[] { typeof(string) })));
+			il.Emit(OpCodes.Throw);
+			il.Append(result);
+			il.Emit(OpCodes.Ret);
+			string path = Path.Combine(dir, name + ".dll");
+			asm.Write(path);
+			return path;
+		}
+
+		/// <summary>What ProbeBuilderCommandLine does with SourceAssembly, InstrumentedDestAssembly,
+		/// UserDirectivesFile and LogLocation.</summary>
+		private static void Compile(string source, string destination, string pbd, string logFile)
+		{
+			IModuleFeedbackChannel feedback = new SystemOutFeedbackChannel("test");
+			IStringLocalizer localizer = StringLocalizerHandle.getStringLocalizer();
+			CompilerEnvironment env = new CompilerEnvironment(localizer);
+			env.setProperty(CompilerEnvironment.kSourceAssemblyKey, source);
+			env.setProperty(CompilerEnvironment.kInstrumentedDestAssemblyKey, destination);
+			env.setProperty(CompilerEnvironment.kLogLocationKey, logFile);
+			env.setUserDirectivesFiles(new[] { pbd });
+			env.IValidatable_validate();
+			ICompilerPersonality personality = NativePersonality.getNativePersonality();
+			ICompilerLog log = new DGCompilerLog(env.getLogFilePath(), "test", localizer, feedback);
+			try
+			{
+				DirectivesFileList directives = new DirectivesFileList(feedback, log, localizer, personality);
+				directives.add(env.getUserDirectivesFiles());
+				directives.add(InternalDirectivesLoader.loadRequiredDirectives(personality));
+				CompilerSettingsBuilder settingsBuilder = new CompilerSettingsBuilder(feedback, log, localizer, personality);
+				directives.applyToSettings(settingsBuilder, log);
+				DGCompilerSettings settings = settingsBuilder.generateSettings(log);
+				personality.newBatchCompiler(env, settings, new DGFileSettings(env.getCopyItems()), null, log, feedback, localizer).compileAll();
+			}
+			finally
+			{
+				log.ICompilerLog_close();
+			}
+		}
+
+		[Fact]
+		public void TracedMethodKeepsItsResultAndItsException()
+		{
+			string dir = Path.Combine(Path.GetTempPath(), "pb-batch-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(dir);
+			string name = "Sample" + Guid.NewGuid().ToString("N");
+			string pbd = Path.Combine(dir, "sample.pbd");
+			File.WriteAllText(pbd, "TraceOneMethodOfClass: Sample.Calc Scale BlamePointTracer \"Sample|Scale\"\n");
+			string destination = Path.Combine(dir, "out", name + ".dll");
+			Compile(MakeSample(dir, name), destination, pbd, Path.Combine(dir, "ProbeBuilder.log"));
+
+			// the instrumented method calls the agent: start it from a profile of its own
+			string profile = Path.Combine(dir, KIntroscopeConfigConstants.kDefaultAgentProfileFileName);
+			File.WriteAllText(profile, "introscope.agent.agentName=BatchCompilerTests\n");
+			SystemGlue.setProperty(KIntroscopeConfigConstants.kAgentProfilePathKey.ToLower(), profile);
+			AgentShim.ProbeBuilderEntryPoint_initializeAgentShim("BatchCompilerTests");
+
+			MethodDefinition written = ModuleDefinition.ReadModule(new MemoryStream(File.ReadAllBytes(destination))).GetType("Sample.Calc").Methods[0];
+			Assert.Contains(written.Body.Instructions, i => i.Operand is MethodReference && ((MethodReference) i.Operand).Name == "ProbeBuilderEntryPoint_loadTracer");
+			MethodInfo scale = Assembly.Load(File.ReadAllBytes(destination)).GetType("Sample.Calc").GetMethod("Scale");
+			Assert.Equal(21, scale.Invoke(null, new object[] { 7 }));
+			TargetInvocationException thrown = Assert.Throws<TargetInvocationException>(() => scale.Invoke(null, new object[] { -1 }));
+			Assert.Equal("negative", Assert.IsType<ArgumentException>(thrown.InnerException).Message);
+		}
+	}
+}

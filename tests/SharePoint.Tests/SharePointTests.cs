@@ -1,0 +1,134 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Web;
+using com.melsabex.dotnetglue.java.lang;
+using com.melsabex.introscope.agent;
+using com.melsabex.introscope.agent.stat;
+using com.melsabex.introscope.agent.trace;
+using com.melsabex.introscope.install;
+using com.melsabex.introscope.stat.timeslice;
+using com.melsabex.powerpack.SharePoint.agent.extensions.nameformatter.trace;
+using Microsoft.SharePoint;
+using Microsoft.SharePoint.WebPartPages;
+using Xunit;
+
+namespace SharePoint.Tests
+{
+	/// <summary>
+	/// The SharePoint name formatter names a page or web part by web application, site collection,
+	/// site, page and web part, reading the stand-in objects by reflection as it reads the real ones;
+	/// the farm monitor reports each farm service's status from the farm file of the stand-in.
+	/// </summary>
+	public class SharePointTests
+	{
+		private const string kPageTemplate = "SharePoint|{webapplication}|{sitecollection}|{sitename}|{pagename}";
+		private const string kWebPartTemplate = kPageTemplate + "|Web Parts|{webpartname}";
+
+		private static readonly object sLock = new object();
+		private static IAgent sAgent;
+
+		[Fact]
+		public void PagesAndWebPartsAreNamedByWebApplicationSiteCollectionSitePageAndWebPart()
+		{
+			IAgent agent = start();
+			SPSite site = new SPSite("http://127.0.0.1:8080", "/sites/Team");
+			SPWeb web = new SPWeb(site, "/sites/Team/Projects", "http://127.0.0.1:8080/sites/Team/Projects/Default.aspx?x=1");
+			ANameFormatter formatter = new ANameFormatter(agent);
+
+			// a web-part page finds its site through its web-part manager (no site in the request's items)
+			WebPartPage page = new WebPartPage(new SPWebPartManager(web));
+			HttpContext.Current = new HttpContext(new HttpRequest("Default.aspx", "http://127.0.0.1:8080/", ""), new HttpResponse(TextWriter.Null));
+			Assert.Equal("SharePoint|http_//127.0.0.1_8080|/sites/team|/projects|/default.aspx",
+				formatter.INameFormatter_format(kPageTemplate, data(page, "ProcessRequest")));
+
+			// a web part is named by its title, a list web part by its list
+			Assert.Equal("SharePoint|http_//127.0.0.1_8080|/sites/team|/projects|/default.aspx|Web Parts|News",
+				formatter.INameFormatter_format(kWebPartTemplate, data(new WebPart(web, "News"), "Render")));
+			Assert.Equal("SharePoint|http_//127.0.0.1_8080|/sites/team|/projects|/default.aspx|Lists|Tasks|Tasks view",
+				formatter.INameFormatter_format(kWebPartTemplate, data(new ListViewWebPart(web, "Tasks view", new SPList("Tasks")), "Render")));
+
+			// the root site of a collection is "/"; pages under _layouts/ are not named one by one
+			SPWeb root = new SPWeb(site, "/sites/Team", "http://127.0.0.1:8080/sites/Team/_layouts/settings.aspx");
+			Assert.Equal("SharePoint|Application _layout Pages",
+				formatter.INameFormatter_format(kWebPartTemplate, data(new WebPart(root, "Settings"), "Render")));
+			SPWeb rootPage = new SPWeb(site, "/sites/Team", "http://127.0.0.1:8080/sites/Team/Home.aspx");
+			Assert.Equal("SharePoint|http_//127.0.0.1_8080|/sites/team|/|/home.aspx",
+				formatter.INameFormatter_format(kPageTemplate, data(new WebPart(rootPage, "Home"), "Render")));
+		}
+
+		[Fact]
+		public void FarmServicesReportOnlineAsOneAndDisabledAsZero()
+		{
+			IAgent agent = start();
+			string dir = Path.Combine(Path.GetTempPath(), "sharepoint-tests-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(dir);
+			string farm = Path.Combine(dir, "SPFarm.txt");
+			File.WriteAllText(farm,
+				"farm|Farm01\n" +
+				"version|14.0.0.0\n" +
+				"server|web1|127.0.0.1\n" +
+				"server|app1|127.0.0.1\n" +
+				"service|Microsoft SharePoint Foundation Web Application|web1|Online\n" +
+				"service|Excel Calculation Services|app1|Disabled\n");
+			Environment.SetEnvironmentVariable("SPFARM_FILE", farm);
+			Assembly monitor = typeof(SPWindowsService.SPMonitor).Assembly;
+			string home = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "spmonitor-home");
+			monitor.GetType("com.melsabex.powerpack.SharePoint.agent.monitor.SPProperties").GetMethod("SetSPMonitorHomeFolder").Invoke(null, new object[] {home});
+
+			// one poll of the farm service thread (FarmService.ThreadFunction without its loop)
+			Type type = monitor.GetType("com.melsabex.powerpack.SharePoint.agent.monitor.farmservices.FarmService");
+			object service = Activator.CreateInstance(type, true);
+			object snapshot = call(service, "AddDefaultServices");
+			snapshot = call(service, "GetFarmServicesSnapshot", snapshot);
+			call(service, "ProcessOnFarmSnapshot", snapshot);
+			call(service, "Update");
+
+			Assert.Equal("Online", harvest(agent, "SharePoint Monitor|Farm01|web1|Services|Web Application:Status", true).getValueAsString());
+			Assert.Equal(1L, (long) harvest(agent, "SharePoint Monitor|Farm01|web1|Services|Web Application:Status Value", false).getValueAsDouble(-1));
+			Assert.Equal("Disabled", harvest(agent, "SharePoint Monitor|Farm01|app1|Services|Excel:Status", true).getValueAsString());
+			Assert.Equal(0L, (long) harvest(agent, "SharePoint Monitor|Farm01|app1|Services|Excel:Status Value", false).getValueAsDouble(-1));
+		}
+
+		private static object call(object target, string method, params object[] arguments)
+		{
+			return target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target, arguments);
+		}
+
+		/// <summary>The call of a probed method on the object, as the agent hands it to the name formatter.</summary>
+		private static InvocationData data(object traced, string method)
+		{
+			string type = traced.GetType().FullName;
+			ProbeIdentification probe = new ProbeIdentification(type, method, "[mscorlib]System.Void()", type);
+			return new InvocationData(null, new ProbeInformation(null, probe, new ITracerFactory[0]), traced, false);
+		}
+
+		private static ATimeslicedValue harvest(IAgent agent, string metricName, bool text)
+		{
+			IDataAccumulator accumulator = text
+				? (IDataAccumulator) agent.IAgent_getDataAccumulatorFactory().getStringEveryEventDataAccumulator(metricName)
+				: agent.IAgent_getDataAccumulatorFactory().getLongFluctuatingCounterDataAccumulator(metricName);
+			return Assert.Single(accumulator.IDataAccumulator_getGatherer().IGatherer_harvest(SystemGlue.currentTimeMillis()));
+		}
+
+		/// <summary>The agent of this process; the tracers and the monitor log and record through it.</summary>
+		private static IAgent start()
+		{
+			lock (sLock)
+			{
+				if (sAgent == null)
+				{
+					string home = Path.Combine(Path.GetTempPath(), "sharepoint-tests-" + Guid.NewGuid().ToString("N"));
+					Directory.CreateDirectory(home);
+					string profile = Path.Combine(home, KIntroscopeConfigConstants.kDefaultAgentProfileFileName);
+					File.WriteAllText(profile, "introscope.agent.agentName=SharePointTests\n");
+					SystemGlue.setProperty(KIntroscopeConfigConstants.kAgentProfilePathKey.ToLower(), profile);
+					AgentShim.ProbeBuilderEntryPoint_initializeAgentShim("SharePointTests");
+					sAgent = AgentShim.getAgent();
+					Assert.NotNull(sAgent);
+				}
+				return sAgent;
+			}
+		}
+	}
+}
