@@ -51,7 +51,7 @@ namespace com.melsabex.introscope.agent.tracer.arf {
         private int fMaxQueuedMessages = kMaxMessageQueueSize;
         private ArfConnection fConnection;
 
-        private Dictionary<string, long> fFunctionMap = new Dictionary<string, long>();
+        private System.Collections.Concurrent.ConcurrentDictionary<string, long> fFunctionMap = new System.Collections.Concurrent.ConcurrentDictionary<string, long>();
 
         private class Singleton
         {
@@ -122,9 +122,10 @@ namespace com.melsabex.introscope.agent.tracer.arf {
         {
             // Returns 0 when the name has no mapping. Mapped ids are stored plus one, so 0 never
             // clashes with a real id.
-            if (fFunctionMap.ContainsKey(functionName))
+            long functionId;
+            if (fFunctionMap.TryGetValue(functionName, out functionId))
             {
-                return fFunctionMap[functionName];
+                return functionId;
             }
             return 0;
         }

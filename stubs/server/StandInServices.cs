@@ -207,7 +207,7 @@ namespace com.melsabex.stubs.server
 			fServer.print("Transactions from " + fAgentName + ": " + transactions.Length);
 			foreach (TransactionComponentData trace in transactions)
 			{
-				fServer.print("    trace from " + fAgentName + ": " + trace.getResource() + ", " + trace.getDurationInMillisecs() + " ms");
+				fServer.print("    trace from " + fAgentName + ": " + trace.getResource() + ", " + trace.getDurationInMillisecs() + " ms, " + trace.getParameterValue("Trace Type"));
 			}
 		}
 

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml;
+using com.melsabex.isengard.hub.transport.support;
+using com.melsabex.isengard.postofficehub.link.v1;
 using com.melsabex.rave.agent;
 using com.melsabex.rave.agent.ds;
 using com.melsabex.rave.agent.ds.file;
@@ -161,7 +163,21 @@ namespace ChangeDetector.Tests
 			public override bool staleWatchedAgent(IWatchedAgent watchedAgent) { return false; }
 		}
 
-		/// <summary>The server side of the protocol: records the changes it receives.</summary>
+		/// <summary>The value after a trip through the isengard object stream of the agent's
+		/// connection to the server.</summary>
+		private static object overTheWire(object value)
+		{
+			IModuleFeedbackChannel feedback = new SystemOutFeedbackChannel("ChangeDetector.Tests", SeverityLevel.WARN);
+			ThrowableOnlySerializationHandler handler = new ThrowableOnlySerializationHandler(feedback, new Module("ChangeDetector.Tests"));
+			MemoryStream buffer = new MemoryStream();
+			IsengardObjectOutputStream output = new IsengardObjectOutputStream(null, buffer, handler, feedback);
+			output.writeObject(value);
+			output.flush();
+			return new IsengardObjectInputStream(null, new MemoryStream(buffer.ToArray()), handler, feedback).readObject();
+		}
+
+		/// <summary>The server side of the protocol: records the changes it receives (after they
+		/// crossed the isengard stream).</summary>
 		private class RecordingWatchedAgent : IWatchedAgent
 		{
 			internal readonly List<string> fEvents = new List<string>();
@@ -179,7 +195,7 @@ namespace ChangeDetector.Tests
 
 			public void contentChangeEvent(IContentChangeEvent[] contentChangeEvents)
 			{
-				foreach (IContentChangeEvent e in contentChangeEvents)
+				foreach (IContentChangeEvent e in (IContentChangeEvent[]) overTheWire(contentChangeEvents))
 				{
 					string kind = e.isAdditionEvent() ? "addition" : e.isDeletionEvent() ? "deletion" : e.isModificationEvent() ? "modification" : "?";
 					fEvents.Add(kind + " " + Path.GetFileName(e.getResourceName()));

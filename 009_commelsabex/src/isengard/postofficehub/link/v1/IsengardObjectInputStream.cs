@@ -125,6 +125,9 @@ namespace com.melsabex.isengard.postofficehub.link.v1
 			{
 				case IsengardObjectStreamConstants.kNullObject:
 					return null;
+				case IsengardObjectStreamConstants.kClassByID:
+				case IsengardObjectStreamConstants.kClassByValue:
+					return readClass(tag);
 				case IsengardObjectStreamConstants.kStringByValue:
 				{
 					String s = readString();
@@ -302,7 +305,13 @@ namespace com.melsabex.isengard.postofficehub.link.v1
 
 		private Type readClass()
 		{
-			Type type = readClassOrNull();
+			return readClass(readUnsignedByte());
+		}
+
+		/// <summary>The class of a class tag already read.</summary>
+		private Type readClass(int tag)
+		{
+			Type type = readClassOrNull(tag);
 			if (type == null)
 			{
 				throw new IOException("Class not found: " + fLastMissingClass);
@@ -315,7 +324,11 @@ namespace com.melsabex.isengard.postofficehub.link.v1
 		/// <summary>Reads a class written by writeClass; null when this side has no such class.</summary>
 		private Type readClassOrNull()
 		{
-			int tag = readUnsignedByte();
+			return readClassOrNull(readUnsignedByte());
+		}
+
+		private Type readClassOrNull(int tag)
+		{
 			if (tag == IsengardObjectStreamConstants.kClassByID)
 			{
 				return fClasses[readInt()];

@@ -152,6 +152,12 @@ namespace com.melsabex.isengard.postofficehub.link.v1
 				writeArray((Array) obj);
 				return;
 			}
+			if (obj is Type)
+			{
+				// A class object (a Java Class) goes as its class descriptor.
+				writeClass((Type) obj);
+				return;
+			}
 			if (isExternalizable(obj))
 			{
 				if (obj is IIsengardCachedData)
