@@ -7,21 +7,29 @@ using com.melsabex.util.feedback;
 namespace com.melsabex.stubs.server
 {
 	/// <summary>
-	/// ServerStandIn.exe [port]: listens on 127.0.0.1 (the port the agent's code defaults to
+	/// ServerStandIn.exe [port [trace-threshold-ms [bizdefs-file]]]: listens on 127.0.0.1 (the port the agent's code defaults to
 	/// unless given), answers the agents' handshake and the services they call while they
-	/// register, and prints each agent that registers and each timeslice of metrics it sends.
+	/// register, and prints each agent that registers and each timeslice of metrics it sends. With
+	/// a threshold (-1: none) it starts a transaction-trace session on each agent, as the server's user does;
+	/// with a file it hands the agents the business definitions written there (StandInBizDefinitions).
 	/// </summary>
 	public static class ServerStandIn
 	{
 		public static int Main(string[] args)
 		{
 			int port = KIntroscopeConfigConstants.kDefaultAgentServerTCPPort;
-			if (args.Length > 0 && !Int32.TryParse(args[0], out port))
+			int traceThreshold = -1;
+			if ((args.Length > 0 && !Int32.TryParse(args[0], out port)) || (args.Length > 1 && !Int32.TryParse(args[1], out traceThreshold)))
 			{
-				Console.Error.WriteLine("usage: ServerStandIn.exe [port]");
+				Console.Error.WriteLine("usage: ServerStandIn.exe [port [trace-threshold-ms [bizdefs-file]]]");
 				return 1;
 			}
 			StandInServer server = new StandInServer(Console.Out, SeverityLevel.WARN);
+			server.setTraceThreshold(traceThreshold);
+			if (args.Length > 2)
+			{
+				server.offerBizDefinitions(args[2]);
+			}
 			server.start(port);
 			Thread.Sleep(Timeout.Infinite);
 			return 0;

@@ -44,6 +44,21 @@ namespace com.melsabex.stubs.server
 		private Thread fAcceptThread;
 		private int fConnectionCount;
 		private volatile bool fClosed;
+		private int fTraceThresholdMillis = -1;
+
+		/// <summary>
+		/// A threshold of zero or more makes the server start a transaction-trace session on each
+		/// agent once it is ready: calls that take at least that long are traced.
+		/// </summary>
+		public void setTraceThreshold(int millis)
+		{
+			fTraceThresholdMillis = millis;
+		}
+
+		public int getTraceThreshold()
+		{
+			return fTraceThresholdMillis;
+		}
 
 		public StandInServer(TextWriter output, SeverityLevel logLevel)
 		{
@@ -68,6 +83,14 @@ namespace com.melsabex.stubs.server
 		private void offer(Type serviceInterface, IMessageService handler)
 		{
 			offer(serviceInterface, handler, null);
+		}
+
+		/// <summary>Offers the business-definition services with the definitions of a file.</summary>
+		public void offerBizDefinitions(string path)
+		{
+			StandInBizDefinitions definitions = new StandInBizDefinitions(this, path);
+			offer(typeof(com.melsabex.apm.spec.tess.beans.bizdefinition.IBizDefinitionLibrary), definitions);
+			offer(typeof(com.melsabex.apm.spec.tess.beans.bizdefinition.IBizDefinitionUpdatesRegistrationService), definitions);
 		}
 
 		private HashSet<string> fWatchedAgents = new HashSet<string>();

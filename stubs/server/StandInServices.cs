@@ -222,6 +222,11 @@ namespace com.melsabex.stubs.server
 			fControlChannel = new AAsyncMessagePipeEndpoint(fServer.getPostOffice(), typeof(IAsyncAgentControlChannel), this);
 			fControlChannel.connectToPipeEndpoint(fControlChannelAddress);
 			((IAsyncAgentControlChannel) fControlChannel.getPublisher()).startSendingData();
+			if (fServer.getTraceThreshold() >= 0)
+			{
+				fServer.print("Starting a transaction trace session on " + fAgentName + ": calls of " + fServer.getTraceThreshold() + " ms or more");
+				((IAsyncAgentControlChannel) fControlChannel.getPublisher()).updateTTFilter(new ThresholdTransactionTraceFilter(fServer.getTraceThreshold()), true);
+			}
 		}
 
 		public void handleClampChanged(AgentMonitorEventContext eventCnt)

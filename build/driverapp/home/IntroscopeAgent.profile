@@ -18,3 +18,10 @@ introscope.agent.ext.directory=ext
 
 # The probe builder directives (a comma list of .pbd/.pbl files, beside the profile).
 introscope.autoprobe.directivesFile=default.pbd,SQLAgent.pbd,LeakHunter.pbd,MapTracing.pbd,HttpHeaderDecorator.pbd,Correlation.pbd,EFAsync.pbd,WebServices.pbd,BizTrxHttp.pbd,AppMap.pbd,melsabex.MVC.pbd,SharePoint.pbd
+
+# ChangeDetector (ChangeDetector.ext.dll): true starts it; its data sources are in the profile named
+# below (beside this one), its state in the folder named by rootDir.
+introscope.changeDetector.enable=false
+introscope.changeDetector.profile=ChangeDetector-config.xml
+introscope.changeDetector.rootDir=change_detector
+introscope.changeDetector.agentName=CDAgent

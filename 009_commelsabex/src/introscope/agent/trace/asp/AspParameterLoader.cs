@@ -424,7 +424,7 @@ namespace com.melsabex.introscope.agent.trace.asp
                 httpContext = ReflectionUtil.GetProperty(data.getInvocationObject(), new string[] { "HttpContext" });
 
 			ExtensionAdministrator extAdmin = data.getAgent().IAgent_getExtensionAdministrator();
-			IHttpContextWrapper context = extAdmin.CreateExtensionInstance<IHttpContextWrapper>(
+			IHttpContextWrapper context = httpContext is System.Web.HttpContext ? new SystemWebHttpContextWrapper((System.Web.HttpContext) httpContext) : extAdmin.CreateExtensionInstance<IHttpContextWrapper>(
 				"melsabex.MVC", "com.melsabex.introscope.agent.MVC.HttpContextWrapper", new System.Object[] { data.getAgent(), httpContext });
 			if(context!=null){
 				loadParametersWithCaching(data,context);
