@@ -5,14 +5,10 @@ using com.melsabex.util.properties;
 using com.melsabex.introscope.agent.trace;
 using com.melsabex.introscope.agent.tracing;
 using com.melsabex.introscope.agent.trace.cas;
-using com.melsabex.introscope.agent.trace.correlation;
 
 using com.melsabex.introscope.agent.trace.async.hc2;
 
-using com.melsabex.dotnet.enhanced.connector;
 
-using com.melsabex.agent.jni;
-using com.melsabex.platform.services.dotnet.configuration;
 using com.melsabex.util;
 using com.melsabex.util.heartbeat;
 

@@ -8,6 +8,7 @@ using com.melsabex.introscope.agent;
 using com.melsabex.introscope.agent.trace;
 using com.melsabex.introscope.spec.metric;
 using com.melsabex.introscope.agent.trace.hc2;
+using BlamePointTracer = com.melsabex.introscope.agent.trace.hc2.BlamePointTracer;
 
 using com.melsabex.util.properties;
 using com.melsabex.util.feedback;
