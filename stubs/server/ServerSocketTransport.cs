@@ -24,10 +24,15 @@ namespace com.melsabex.stubs.server
 		private Stream fStream;
 		private IPEndPoint fRemote;
 
-		public ServerSocketTransport(TcpClient client, int version) : base(version)
+		public ServerSocketTransport(TcpClient client, int version) : this(client, client.GetStream(), version)
+		{
+		}
+
+		/// <summary>The agent stream carried by the socket inside another protocol (WebSocket, TLS).</summary>
+		public ServerSocketTransport(TcpClient client, Stream stream, int version) : base(version)
 		{
 			fClient = client;
-			fStream = client.GetStream();
+			fStream = stream;
 			fRemote = (IPEndPoint) client.Client.RemoteEndPoint;
 		}
 

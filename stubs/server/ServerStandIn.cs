@@ -19,6 +19,8 @@ namespace com.melsabex.stubs.server
 		{
 			int port = KIntroscopeConfigConstants.kDefaultAgentServerTCPPort;
 			int traceThreshold = -1;
+			StandInTransports transports = new StandInTransports();
+			args = transports.parse(args);
 			if ((args.Length > 0 && !Int32.TryParse(args[0], out port)) || (args.Length > 1 && !Int32.TryParse(args[1], out traceThreshold)))
 			{
 				Console.Error.WriteLine("usage: ServerStandIn.exe [port [trace-threshold-ms [bizdefs-file]]]");
@@ -31,6 +33,7 @@ namespace com.melsabex.stubs.server
 				server.offerBizDefinitions(args[2]);
 			}
 			server.start(port);
+			transports.start(server);
 			Thread.Sleep(Timeout.Infinite);
 			return 0;
 		}

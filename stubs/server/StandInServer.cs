@@ -40,7 +40,7 @@ namespace com.melsabex.stubs.server
 		private MessageService fRegistryService;
 		private List<MessageService> fServices = new List<MessageService>();
 		private Dictionary<string, List<MessageService>> fBridges = new Dictionary<string, List<MessageService>>();
-		private TcpListener fListener;
+		private List<TcpListener> fListeners = new List<TcpListener>();
 		private Thread fAcceptThread;
 		private int fConnectionCount;
 		private volatile bool fClosed;
@@ -127,31 +127,41 @@ namespace com.melsabex.stubs.server
 		/// <summary>Listens on 127.0.0.1 at the port (0: any free one); returns the port.</summary>
 		public int start(int port)
 		{
-			fListener = new TcpListener(IPAddress.Loopback, port);
-			fListener.Start();
-			int actualPort = ((IPEndPoint) fListener.LocalEndpoint).Port;
-			fAcceptThread = new Thread(new ThreadStart(acceptLoop));
+			return start(port, null, "");
+		}
+
+		/// <summary>
+		/// Listens on 127.0.0.1 for agents whose socket carries the agent stream inside another
+		/// protocol: wrap turns the accepted socket's stream into the agent stream (null: plain).
+		/// </summary>
+		public int start(int port, Func<Stream, Stream> wrap, string transport)
+		{
+			TcpListener listener = new TcpListener(IPAddress.Loopback, port);
+			listener.Start();
+			fListeners.Add(listener);
+			int actualPort = ((IPEndPoint) listener.LocalEndpoint).Port;
+			fAcceptThread = new Thread(() => acceptLoop(listener, wrap));
 			fAcceptThread.IsBackground = true;
 			fAcceptThread.Name = "Server Stand-in Accept";
 			fAcceptThread.Start();
-			print("Listening on 127.0.0.1:" + actualPort);
+			print("Listening on 127.0.0.1:" + actualPort + transport);
 			return actualPort;
 		}
 
-		private void acceptLoop()
+		private void acceptLoop(TcpListener listener, Func<Stream, Stream> wrap)
 		{
 			while (!fClosed)
 			{
 				TcpClient client;
 				try
 				{
-					client = fListener.AcceptTcpClient();
+					client = listener.AcceptTcpClient();
 				}
 				catch (Exception)
 				{
 					return;
 				}
-				Thread connection = new Thread(() => acceptAgent(client));
+				Thread connection = new Thread(() => acceptAgent(client, wrap));
 				connection.IsBackground = true;
 				connection.Name = "Server Stand-in Login";
 				connection.Start();
@@ -159,12 +169,13 @@ namespace com.melsabex.stubs.server
 		}
 
 		/// <summary>Handshake and login on the connection's own thread; a failed one is closed.</summary>
-		private void acceptAgent(TcpClient client)
+		private void acceptAgent(TcpClient client, Func<Stream, Stream> wrap)
 		{
 			string clientHubName = "Agent" + Interlocked.Increment(ref fConnectionCount);
-			ServerSocketTransport transport = new ServerSocketTransport(client, KIsengardConstants.kIsengardProtocolVersion);
+			ServerSocketTransport transport = null;
 			try
 			{
+				transport = new ServerSocketTransport(client, wrap == null ? client.GetStream() : wrap(client.GetStream()), KIsengardConstants.kIsengardProtocolVersion);
 				client.NoDelay = true;
 				transport.setTransportConfiguration(fHub.getDefaultTransportConfiguration());
 				transport.setThreadFactory(fHub.getThreadFactory());
@@ -175,7 +186,14 @@ namespace com.melsabex.stubs.server
 			catch (Exception e)
 			{
 				print("Connection from " + client.Client.RemoteEndPoint + " refused: " + e.Message);
-				transport.close();
+				if (transport != null)
+				{
+					transport.close();
+				}
+				else
+				{
+					client.Close();
+				}
 			}
 		}
 
@@ -245,9 +263,9 @@ namespace com.melsabex.stubs.server
 		public void close()
 		{
 			fClosed = true;
-			if (fListener != null)
+			foreach (TcpListener listener in fListeners)
 			{
-				fListener.Stop();
+				listener.Stop();
 			}
 			fHub.close();
 		}

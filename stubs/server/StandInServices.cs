@@ -287,13 +287,25 @@ namespace com.melsabex.stubs.server
 		public bool handleUpdateEdgeData(ListGlue edgeData)
 		{
 			fServer.print("Map edges: " + edgeData.size());
+			printEach(edgeData);
 			return true;
 		}
 
 		public bool handleUpdateVertexData(ListGlue vertexData)
 		{
 			fServer.print("Map vertices: " + vertexData.size());
+			printEach(vertexData);
 			return true;
+		}
+
+		/// <summary>One line (or more: a vertex prints its properties below it) per element, as it reads itself.</summary>
+		private void printEach(ListGlue data)
+		{
+			IteratorGlue iterator = data.iterator();
+			while (iterator.hasNext())
+			{
+				fServer.print("  " + iterator.next());
+			}
 		}
 
 		public long getGranularityForAgent()

@@ -94,6 +94,25 @@ namespace melsabex.BizDef.Tests
 		}
 
 		[Fact]
+		public void ASystemWebRequestGivenToTheTracedMethodIsIdentified()
+		{
+			((ITransactionComponentUpdatesCallback) field(sSupport, "fTrxComponentCallbackHandler")).transactionComponentResetAll(new TransactionComponent[] {
+				component(21, "Buy", param("QUERY", "item", IBizDefinitionConstants_Fields.kParamNameTypeLiteral, IBizDefinitionConstants_Fields.kParamActionPattern, "42")) });
+			// the handler's HttpContext argument, as the rewritten IL hands it over (no wrapper)
+			IParameterizedMethodTracer tracer = AgentShim.ProbeBuilderEntryPoint_loadParameterizedTracer(9303, "Shop.CartPage", "ProcessRequest", "[mscorlib]System.Void([System.Web]System.Web.HttpContext)", null, "," + typeof(FrontendTracer).FullName + ",name=Shop");
+			tracer.IParameterizedMethodTracer_setParameter(0, (object) newContext(kUrl, kQuery, "gold"));
+			tracer.IMethodTracer_startTrace();
+			try
+			{
+				Assert.Equal("Business Segment|Shop|Buy|Buy", sSupport.getBusinessTransactionComponent(tracer, true).getBizFullName());
+			}
+			finally
+			{
+				tracer.IMethodTracer_finishTrace();
+			}
+		}
+
+		[Fact]
 		public void TheTracerGetsTheDefinitionSupportFromTheExtensionsFolder()
 		{
 			IMethodTracer tracer = AgentShim.ProbeBuilderEntryPoint_loadTracer(9302, "Shop.CartPage", "ProcessRequest", kVoid, null, "," + typeof(BizTrxHttpTracer).FullName + ",name=Business Segment");
@@ -114,7 +133,7 @@ namespace melsabex.BizDef.Tests
 			InvocationData data = newInvocationData();
 			try
 			{
-				return sSupport.getBusinessTransactionComponent(data, new SystemWebContext(newContext(url, query, tier)), true);
+				return sSupport.getBusinessTransactionComponent(data, new com.melsabex.introscope.agent.trace.asp.SystemWebHttpContextWrapper(newContext(url, query, tier)), true);
 			}
 			finally
 			{
@@ -129,7 +148,7 @@ namespace melsabex.BizDef.Tests
 			ServletParameterLoader loader = new ServletParameterLoader(sAgent, sAgent.IAgent_getModuleFeedback(), "BizDefTests", parameters);
 			loader.setLoadExtraParams(true);
 			InvocationData data = newInvocationData();
-			loader.executeSafe(data, new SystemWebContext(newContext(url, query, "gold")));
+			loader.executeSafe(data, new com.melsabex.introscope.agent.trace.asp.SystemWebHttpContextWrapper(newContext(url, query, "gold")));
 			data.IMethodTracer_finishTrace();
 			return new LazyBizParameterSetMap(sSupport, parameters, sAgent);
 		}

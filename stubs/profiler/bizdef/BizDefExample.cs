@@ -15,7 +15,7 @@ namespace com.melsabex.stubs.profiler.bizdef
 	/// BizDefExample.exe [seconds]: starts the agent (it reads IntroscopeAgent.profile from the working
 	/// folder), then for the given time (default 40 s) serves three ASP.NET requests a second through
 	/// Mono's System.Web: /shop/cart.aspx?item=42, /shop/browse.aspx with the cookie tier=gold, and
-	/// /help/index.aspx?item=7 with the cookie tier=silver. The handler's ProcessRequest is wrapped as
+	/// /help/index.aspx?item=7 with the cookie tier=silver, each also with mode=fast in its query. The handler's ProcessRequest is wrapped as
 	/// the directive of BizTrxHttp.pbd has it (TraceOneMethodWithParametersIfInherits:
 	/// System.Web.IHttpHandler ProcessRequest BizTrxHttpTracer "Business Segment").
 	/// </summary>
@@ -31,9 +31,9 @@ namespace com.melsabex.stubs.profiler.bizdef
 			AgentShim.ProbeBuilderEntryPoint_initializeAgentShim(typeof(BizDefExample).FullName);
 			for (int i = 0; i < seconds; i++)
 			{
-				serve("cart.aspx", "/shop", "item=42&round=" + i, null);
-				serve("browse.aspx", "/shop", "round=" + i, "tier=gold");
-				serve("index.aspx", "/help", "item=7&round=" + i, "tier=silver");
+				serve("cart.aspx", "/shop", "item=42&mode=fast&round=" + i, null);
+				serve("browse.aspx", "/shop", "mode=fast&round=" + i, "tier=gold");
+				serve("index.aspx", "/help", "item=7&mode=fast&round=" + i, "tier=silver");
 				System.Threading.Thread.Sleep(1000);
 			}
 			return 0;

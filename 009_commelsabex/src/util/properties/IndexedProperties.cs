@@ -64,7 +64,8 @@ namespace com.melsabex.util.properties
 			string value = null;
 			if (name != null)
 			{
-				value = getProperty(key + kIndexSeparator + name);
+				// a prefix that ends with the separator ("client.socketfactory.") takes the name directly
+				value = getProperty(key[key.Length - 1] == kIndexSeparator ? key + name : key + kIndexSeparator + name);
 			}
 			return value == null ? getProperty(key) : value;
 		}

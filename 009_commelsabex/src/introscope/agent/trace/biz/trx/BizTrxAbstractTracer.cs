@@ -27,8 +27,9 @@ namespace com.melsabex.introscope.agent.trace.biz.trx
 
         internal protected override string getComponentName(InvocationData data)
 		{
-			// Business transactions don't want to sample
-			return formatParameterizedName(data);
+			// Business transactions don't want to sample; an identified one is named after its definition
+			IBizTrx bizTrx = (IBizTrx) data.get_Renamed("BusinessTrxData");
+			return bizTrx != null ? bizTrx.getBizFullName() : formatParameterizedName(data);
 		}
 
         /// <summary>
