@@ -28,6 +28,16 @@ namespace com.melsabex.stubs.server
 		{
 		}
 
+		/// <summary>
+		/// The agent stream of an HTTP tunnel (no socket of its own): unscrambled, as the client's
+		/// ClientHttpTransport sends it.
+		/// </summary>
+		public ServerSocketTransport(Stream stream, IPEndPoint remote, int version) : base(version)
+		{
+			fStream = stream;
+			fRemote = remote;
+		}
+
 		/// <summary>The agent stream carried by the socket inside another protocol (WebSocket, TLS).</summary>
 		public ServerSocketTransport(TcpClient client, Stream stream, int version) : base(version)
 		{
@@ -106,7 +116,14 @@ namespace com.melsabex.stubs.server
 		{
 			try
 			{
-				fClient.Close();
+				if (fClient == null)
+				{
+					fStream.Close();
+				}
+				else
+				{
+					fClient.Close();
+				}
 			}
 			catch (Exception)
 			{
@@ -114,15 +131,15 @@ namespace com.melsabex.stubs.server
 			}
 		}
 
-		/// <summary>Socket traffic is scrambled after the handshake, as on the client end.</summary>
+		/// <summary>Socket traffic is scrambled after the handshake, as on the client end; tunnel traffic is not.</summary>
 		protected override bool isTrafficObfuscated()
 		{
-			return true;
+			return fClient != null;
 		}
 
 		public override string getType()
 		{
-			return "socket";
+			return fClient != null ? "socket" : "http";
 		}
 
 		public override string ToString()

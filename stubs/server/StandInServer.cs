@@ -171,29 +171,38 @@ namespace com.melsabex.stubs.server
 		/// <summary>Handshake and login on the connection's own thread; a failed one is closed.</summary>
 		private void acceptAgent(TcpClient client, Func<Stream, Stream> wrap)
 		{
-			string clientHubName = "Agent" + Interlocked.Increment(ref fConnectionCount);
-			ServerSocketTransport transport = null;
+			EndPoint remote = client.Client.RemoteEndPoint;
+			ServerSocketTransport transport;
 			try
 			{
 				transport = new ServerSocketTransport(client, wrap == null ? client.GetStream() : wrap(client.GetStream()), KIsengardConstants.kIsengardProtocolVersion);
 				client.NoDelay = true;
+			}
+			catch (Exception e)
+			{
+				print("Connection from " + remote + " refused: " + e.Message);
+				client.Close();
+				return;
+			}
+			login(transport, remote);
+		}
+
+		/// <summary>Handshake and login of an agent's transport (socket or tunnel); a failed one is closed.</summary>
+		internal void login(ServerSocketTransport transport, EndPoint remote)
+		{
+			string clientHubName = "Agent" + Interlocked.Increment(ref fConnectionCount);
+			try
+			{
 				transport.setTransportConfiguration(fHub.getDefaultTransportConfiguration());
 				transport.setThreadFactory(fHub.getThreadFactory());
 				transport.initialize(fHub);
 				string group = transport.accept(kServerHubName, clientHubName, fRegistryService.getAddress());
-				print("Connection from " + client.Client.RemoteEndPoint + " (group " + group + ", hub " + clientHubName + ")");
+				print("Connection from " + remote + " (group " + group + ", hub " + clientHubName + ")");
 			}
 			catch (Exception e)
 			{
-				print("Connection from " + client.Client.RemoteEndPoint + " refused: " + e.Message);
-				if (transport != null)
-				{
-					transport.close();
-				}
-				else
-				{
-					client.Close();
-				}
+				print("Connection from " + remote + " refused: " + e.Message);
+				transport.close();
 			}
 		}
 

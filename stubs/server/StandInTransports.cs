@@ -11,12 +11,14 @@ namespace com.melsabex.stubs.server
 	/// <summary>
 	/// The named options of ServerStandIn.exe, each one more listener on 127.0.0.1 for the same
 	/// agent stream: --ws PORT (WebSocket, path /transport/socket), --tls PORT CERT.pfx
-	/// (TLS with the certificate and key of the file, a PKCS#12 file without password).
+	/// (TLS with the certificate and key of the file, a PKCS#12 file without password), --http PORT
+	/// (HTTP tunnelling, StandInHttpTunnel).
 	/// </summary>
 	public sealed class StandInTransports
 	{
 		private int fWebSocketPort = -1;
 		private int fTlsPort = -1;
+		private int fHttpPort = -1;
 		private X509Certificate2 fCertificate;
 
 		/// <summary>Takes the named options out of the arguments; returns the rest.</summary>
@@ -28,6 +30,10 @@ namespace com.melsabex.stubs.server
 				if (args[i] == "--ws" && i + 1 < args.Length)
 				{
 					fWebSocketPort = Int32.Parse(args[++i]);
+				}
+				else if (args[i] == "--http" && i + 1 < args.Length)
+				{
+					fHttpPort = Int32.Parse(args[++i]);
 				}
 				else if (args[i] == "--tls" && i + 2 < args.Length)
 				{
@@ -52,6 +58,10 @@ namespace com.melsabex.stubs.server
 			{
 				X509Certificate2 certificate = fCertificate;
 				server.start(fTlsPort, stream => acceptTls(stream, certificate), " (TLS, certificate " + certificate.Subject + ")");
+			}
+			if (fHttpPort >= 0)
+			{
+				new StandInHttpTunnel(server, fHttpPort);
 			}
 		}
 

@@ -342,6 +342,12 @@ namespace com.melsabex.introscope.agent.enterprise
 					bindings.add(new AgentMetricData(accumulator.IDataAccumulator_getMetric(), frequency, values[i]));
 				}
 			}
+			// the values the transaction structure (hc2 tracers) gathered in this timeslice
+			AgentMetricData[] structureBindings = com.melsabex.introscope.agent.trace.hc2.MelsabexTransactionStructure.getInstance().harvestForTimeslice();
+			for (int i = 0; i < structureBindings.Length; i++)
+			{
+				bindings.add(structureBindings[i]);
+			}
 			AgentMetricData[] timeslicedBindings = (AgentMetricData[]) bindings.toArray(new AgentMetricData[bindings.size()]);
 			doReportTimeslice(snapshot.getNewMetrics(), timeslicedBindings, snapshot.getDeadMetrics(), timesliceType);
 

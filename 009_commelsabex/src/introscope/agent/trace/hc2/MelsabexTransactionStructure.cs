@@ -94,6 +94,14 @@ namespace com.melsabex.introscope.agent.trace.hc2
 			return fAgent;
 		}
 
+		/// <summary>The harvest of the structure for the agent's timeslice: its elements' and the global gatherer's values.</summary>
+		public virtual AgentMetricData[] harvestForTimeslice()
+		{
+			IAgent agent = fAgent;
+			MelsabexAggregateMetricsHarvester harvester = fHarvester;
+			return (agent == null || harvester == null) ? new AgentMetricData[0] : harvester.doHarvest(agent);
+		}
+
 		/// <summary>The agent, which tracks the accumulators of the harvested metrics.</summary>
 		public virtual IDataAccumulatorTracker getTracker()
 		{
@@ -403,7 +411,6 @@ namespace com.melsabex.introscope.agent.trace.hc2
 				{
 					return;
 				}
-				harvester.doHarvest(agent);
 				harvester.doCleanup(agent);
 			}
 		}

@@ -16,10 +16,8 @@ namespace com.melsabex.isengard.postofficehub.link.net
 	/// </summary>
 	public class SSLSocketFactory : ASSLSocketFactory, IURLSocketFactory
 	{
-		public SSLSocketFactory(IModuleFeedbackChannel feedback) : base(feedback)
-		{
-		}
-
+		// Only the constructor with properties: SocketFactoryUtils takes the first that fits, and
+		// the SSL context (certificate policy, keystore, TLS versions) is read from them.
 		public SSLSocketFactory(IndexedProperties properties, IModuleFeedbackChannel feedback) : base(properties, feedback)
 		{
 		}
