@@ -342,11 +342,19 @@ namespace com.melsabex.introscope.agent.enterprise
 					bindings.add(new AgentMetricData(accumulator.IDataAccumulator_getMetric(), frequency, values[i]));
 				}
 			}
-			// the values the transaction structure (hc2 tracers) gathered in this timeslice
+			// the values the transaction structure (hc2 tracers) gathered in this timeslice, for the metrics no accumulator above reported
+			System.Collections.Generic.HashSet<string> bound = new System.Collections.Generic.HashSet<string>();
+			foreach (object binding in bindings.toArray())
+			{
+				bound.Add(((AgentMetricData) binding).getAgentMetric().ToString(null));
+			}
 			AgentMetricData[] structureBindings = com.melsabex.introscope.agent.trace.hc2.MelsabexTransactionStructure.getInstance().harvestForTimeslice();
 			for (int i = 0; i < structureBindings.Length; i++)
 			{
-				bindings.add(structureBindings[i]);
+				if (!bound.Contains(structureBindings[i].getAgentMetric().ToString(null)))
+				{
+					bindings.add(structureBindings[i]);
+				}
 			}
 			AgentMetricData[] timeslicedBindings = (AgentMetricData[]) bindings.toArray(new AgentMetricData[bindings.size()]);
 			doReportTimeslice(snapshot.getNewMetrics(), timeslicedBindings, snapshot.getDeadMetrics(), timesliceType);
