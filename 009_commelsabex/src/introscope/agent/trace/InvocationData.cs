@@ -529,18 +529,21 @@ namespace com.melsabex.introscope.agent.trace
 			return false;
 		}
 
-		/// <summary>The tracers started for this call that are a type (all of them for null), in probe order.</summary>
+		/// <summary>
+		/// The tracers started for this call that are a type (all of them for null), each at its
+		/// tracer index (callers pass the index on, e.g. to getComponentNameAt); other slots are null.
+		/// </summary>
 		public virtual ITracer[] getTracersByType(Type type)
 		{
-			System.Collections.Generic.List<ITracer> found = new System.Collections.Generic.List<ITracer>();
+			ITracer[] found = new ITracer[fTracers.Length];
 			for (int i = 0; i < fTracers.Length; i++)
 			{
 				if (fTracers[i] != null && (type == null || type.IsInstanceOfType(fTracers[i])))
 				{
-					found.Add(fTracers[i]);
+					found[i] = fTracers[i];
 				}
 			}
-			return found.ToArray();
+			return found;
 		}
 
 		/// <summary>

@@ -24,6 +24,8 @@ namespace com.melsabex.introscope.appmap.agent.trace.hc2 {
             Socket socket = (Socket)data.getInvocationObject();
             SocketData socketData = SocketTracer.getSocketData(socket);
             if (socketData != null && !socketData.isServer()) {
+                // A client connect opens the app map cursor that finishTrace replays.
+                data.setHasNewCursor();
                 return this;
             }
 
