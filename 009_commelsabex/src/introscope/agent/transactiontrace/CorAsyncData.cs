@@ -3,60 +3,16 @@ namespace com.melsabex.introscope.agent.transactiontrace
 	/// <summary>
 	/// The correlation ids of an async call, taken on the calling thread when the call starts, so
 	/// that the continuation (which may run elsewhere, later) can link its metrics and trace back
-	/// to the caller.
+	/// to the caller: the request's shared ids, and the component and trace ids of the async work.
 	/// </summary>
-	public class CorAsyncData
+	public class CorAsyncData : SharedAsyncData
 	{
-		private string fCorid;
-		private string fFrontendTxnTraceId;
-		private string fCallerTxnTraceId;
-		private string fCallerTimestamp;
 		private string fComponentId;
 		private string fCallerComponentId;
 		private string fAsyncTxnTraceId;
 
 		public CorAsyncData()
 		{
-		}
-
-		public virtual string GetCorid()
-		{
-			return fCorid;
-		}
-
-		public virtual void SetCorid(string corid)
-		{
-			fCorid = corid;
-		}
-
-		public virtual string GetFrontendTxnTraceId()
-		{
-			return fFrontendTxnTraceId;
-		}
-
-		public virtual void SetFrontendTxnTraceId(string frontendTxnTraceId)
-		{
-			fFrontendTxnTraceId = frontendTxnTraceId;
-		}
-
-		public virtual string GetCallerTxnTraceId()
-		{
-			return fCallerTxnTraceId;
-		}
-
-		public virtual void SetCallerTxnTraceId(string callerTxnTraceId)
-		{
-			fCallerTxnTraceId = callerTxnTraceId;
-		}
-
-		public virtual string GetCallerTimestamp()
-		{
-			return fCallerTimestamp;
-		}
-
-		public virtual void SetCallerTimestamp(string callerTimestamp)
-		{
-			fCallerTimestamp = callerTimestamp;
 		}
 
 		/// <summary>
@@ -97,7 +53,7 @@ namespace com.melsabex.introscope.agent.transactiontrace
 
 		public override string ToString()
 		{
-			return "CorAsyncData[Corid=" + fCorid + ", FrontendTxnTraceId=" + fFrontendTxnTraceId + ", CallerTxnTraceId=" + fCallerTxnTraceId + ", CallerTimestamp=" + fCallerTimestamp + ", ComponentId=" + fComponentId + ", CallerComponentId=" + fCallerComponentId + ", AsyncTxnTraceId=" + fAsyncTxnTraceId + "]";
+			return "CorAsyncData[Corid=" + GetCorid() + ", FrontendTxnTraceId=" + GetFrontendTxnTraceId() + ", CallerTxnTraceId=" + GetCallerTxnTraceId() + ", CallerTimestamp=" + GetCallerTimestamp() + ", ComponentId=" + fComponentId + ", CallerComponentId=" + fCallerComponentId + ", AsyncTxnTraceId=" + fAsyncTxnTraceId + "]";
 		}
 	}
 }
