@@ -11,7 +11,9 @@ namespace com.melsabex.stubs.server
 	/// unless given), answers the agents' handshake and the services they call while they
 	/// register, and prints each agent that registers and each timeslice of metrics it sends. With
 	/// a threshold (-1: none) it starts a transaction-trace session on each agent, as the server's user does;
-	/// with a file it hands the agents the business definitions written there (StandInBizDefinitions).
+	/// with a file it hands the agents the business definitions written there (StandInBizDefinitions);
+	/// with --di CALLING-CLASS CALLING-METHOD CLASS METHOD it asks each agent once for a dynamic
+	/// directive (StandInDynamicInstrumentation).
 	/// </summary>
 	public static class ServerStandIn
 	{
@@ -21,6 +23,8 @@ namespace com.melsabex.stubs.server
 			int traceThreshold = -1;
 			StandInTransports transports = new StandInTransports();
 			args = transports.parse(args);
+			StandInDynamicInstrumentation dynamicInstrumentation = new StandInDynamicInstrumentation();
+			args = dynamicInstrumentation.parse(args);
 			if ((args.Length > 0 && !Int32.TryParse(args[0], out port)) || (args.Length > 1 && !Int32.TryParse(args[1], out traceThreshold)))
 			{
 				Console.Error.WriteLine("usage: ServerStandIn.exe [port [trace-threshold-ms [bizdefs-file]]]");
@@ -34,6 +38,7 @@ namespace com.melsabex.stubs.server
 			}
 			server.start(port);
 			transports.start(server);
+			dynamicInstrumentation.start(server);
 			Thread.Sleep(Timeout.Infinite);
 			return 0;
 		}

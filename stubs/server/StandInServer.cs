@@ -119,6 +119,11 @@ namespace com.melsabex.stubs.server
 			fServices.Add(service);
 		}
 
+		internal StandInRegistry getRegistry()
+		{
+			return fRegistry;
+		}
+
 		public PostOffice getPostOffice()
 		{
 			return fPostOffice;

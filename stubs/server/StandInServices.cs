@@ -29,6 +29,13 @@ namespace com.melsabex.stubs.server
 	{
 		private RegistryServiceLocal fTree = new RegistryServiceLocal();
 		private SortedDictionary<string, RegistryEntry> fEntries = new SortedDictionary<string, RegistryEntry>();
+		private Action<DirectoryPath, RegistryEntry> fEntryAdded;
+
+		/// <summary>Called after each entry is added (StandInDynamicInstrumentation watches for the agents' services).</summary>
+		public void setEntryAddedListener(Action<DirectoryPath, RegistryEntry> listener)
+		{
+			fEntryAdded = listener;
+		}
 
 		public DirectoryPathAndEntry[] queryEntries(string query)
 		{
@@ -61,6 +68,10 @@ namespace com.melsabex.stubs.server
 			{
 				fTree.addEntry(path, entry);
 				fEntries[path.getPathString()] = entry;
+			}
+			if (fEntryAdded != null)
+			{
+				fEntryAdded(path, entry);
 			}
 		}
 

@@ -29,7 +29,7 @@ namespace com.melsabex.stubs.profiler.webservices
 	/// SoapMessage.RunExtensions at each message stage, endpoint behaviors the probes of the ClientRuntime
 	/// and DispatchRuntime constructors and of IOperationInvoker.Invoke, a remoting proxy the probe of the
 	/// client channel's call (Mono's ClientRealProxy.Invoke, where the directives name the framework's
-	/// ServiceChannelProxy.InvokeService), and the application's IErrorHandler.ProvideFault is wrapped.
+	/// ServiceChannelProxy.InvokeService, played by a stand-in), and the application's IErrorHandler.ProvideFault is wrapped.
 	/// </summary>
 	public static class WebServicesExample
 	{
@@ -256,6 +256,7 @@ namespace com.melsabex.stubs.profiler.webservices
 		public void ApplyClientBehavior(ServiceEndpoint endpoint, ClientRuntime clientRuntime)
 		{
 			WebServicesExample.load(typeof(ClientRuntime).FullName, ".ctor", WebServicesExample.kVoid + "()", clientRuntime, WebServicesExample.kRuntimeEncoding).IMethodTracer_finishTrace();
+			ClientCallProbe.sRuntime = clientRuntime;
 			// the example reads the header the agent put on the outgoing message, to print it
 			clientRuntime.MessageInspectors.Add(new SentHeaderReader());
 		}
@@ -425,16 +426,22 @@ namespace com.melsabex.stubs.profiler.webservices
 
 	/// <summary>
 	/// The WCF client's channel call as rewritten (TraceOneMethodWithParametersOfClass): Mono's proxy of the
-	/// channel (ClientRealProxy) plays the framework's ServiceChannelProxy, its Invoke(IMessage) the
-	/// InvokeService the directives name; the argument is the call message.
+	/// channel (ClientRealProxy) does the call; the probe is that of the framework's
+	/// ServiceChannelProxy.InvokeService the directives name, on the stand-ins below, with the call message
+	/// and the operation as its arguments.
 	/// </summary>
 	public class ClientCallProbe : RealProxy
 	{
+		/// <summary>The client runtime of the example's one channel factory (ClientRuntimeProbe keeps it).</summary>
+		internal static ClientRuntime sRuntime;
+
 		private readonly RealProxy fChannelProxy;
+		private readonly ServiceChannelProxy fFrameworkProxy;
 
 		private ClientCallProbe(object channel, Type contract) : base(contract)
 		{
 			fChannelProxy = RemotingServices.GetRealProxy(channel);
+			fFrameworkProxy = new ServiceChannelProxy(((IClientChannel) channel).RemoteAddress.Uri, sRuntime.ContractName);
 		}
 
 		internal static T wrap<T>(T channel)
@@ -444,9 +451,12 @@ namespace com.melsabex.stubs.profiler.webservices
 
 		public override IMessage Invoke(IMessage message)
 		{
-			IParameterizedMethodTracer tracer = WebServicesExample.loadParameterized(fChannelProxy.GetType().FullName, "Invoke",
-				"[mscorlib]System.Runtime.Remoting.Messaging.IMessage([mscorlib]System.Runtime.Remoting.Messaging.IMessage)", fChannelProxy, WebServicesExample.kWcfClientEncoding);
+			ClientOperation operation = sRuntime.Operations[((IMethodCallMessage) message).MethodName];
+			IParameterizedMethodTracer tracer = WebServicesExample.loadParameterized("System.ServiceModel.Channels.ServiceChannelProxy", "InvokeService",
+				"[mscorlib]System.Runtime.Remoting.Messaging.IMethodReturnMessage([mscorlib]System.Runtime.Remoting.Messaging.IMethodCallMessage,[System.ServiceModel]System.ServiceModel.Dispatcher.ProxyOperationRuntime)",
+				fFrameworkProxy, WebServicesExample.kWcfClientEncoding);
 			tracer.IParameterizedMethodTracer_setParameter(0, (object) message);
+			tracer.IParameterizedMethodTracer_setParameter(1, (object) new ProxyOperationRuntime(operation.Name, operation.Action));
 			tracer.IMethodTracer_startTrace();
 			try
 			{
@@ -471,6 +481,68 @@ namespace com.melsabex.stubs.profiler.webservices
 			{
 				tracer.IMethodTracer_finishTrace();
 			}
+		}
+	}
+
+	/// <summary>
+	/// Stand-in for the framework's internal System.ServiceModel.Channels.ServiceChannelProxy, which Mono's
+	/// System.ServiceModel does not have: only the private members WCFClientNameFormatter reads from it
+	/// (serviceChannel, its RemoteAddress and clientRuntime, the address's uri, the runtime's contractName),
+	/// holding the values of Mono's real channel.
+	/// </summary>
+	public class ServiceChannelProxy
+	{
+		private readonly ServiceChannel serviceChannel;
+
+		internal ServiceChannelProxy(Uri address, string contract)
+		{
+			serviceChannel = new ServiceChannel(address, contract);
+		}
+
+		public class ServiceChannel
+		{
+			private readonly RuntimeNames clientRuntime = new RuntimeNames();
+
+			internal ServiceChannel(Uri address, string contract)
+			{
+				RemoteAddress = new Address(address);
+				clientRuntime.contractName = contract;
+			}
+
+			public Address RemoteAddress { get; private set; }
+		}
+
+		public class Address
+		{
+			private readonly Uri uri;
+
+			internal Address(Uri address)
+			{
+				uri = address;
+			}
+
+			public override string ToString()
+			{
+				return uri.ToString();
+			}
+		}
+
+		internal class RuntimeNames
+		{
+			internal string contractName;
+		}
+	}
+
+	/// <summary>Stand-in for the framework's internal ProxyOperationRuntime: the operation's name and action fields.</summary>
+	public class ProxyOperationRuntime
+	{
+		private readonly string name;
+		private readonly string action;
+
+		internal ProxyOperationRuntime(string name, string action)
+		{
+			this.name = name;
+			this.action = action;
 		}
 	}
 }

@@ -18,6 +18,7 @@ using com.melsabex.introscope.agent.common.util;
 using System.Net;
 using HttpResponse = Microsoft.AspNetCore.Http.HttpResponse;
 using HttpRequest = Microsoft.AspNetCore.Http.HttpRequest;
+using HttpContext = Microsoft.AspNetCore.Http.HttpContext;
 using Helper = com.melsabex.introscope.agent.common.util.Helper;
 
 namespace com.melsabex.introscope.agent.trace.ba.hc2

@@ -7,6 +7,7 @@ using com.melsabex.util.feedback;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
 using com.melsabex.introscope.agent.trace.ba.utils;
+using com.melsabex.introscope.agent.trace.asp.hc2;
 
 namespace com.melsabex.introscope.agent.trace.ba.hc2
 {

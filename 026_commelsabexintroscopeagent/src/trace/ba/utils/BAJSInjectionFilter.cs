@@ -61,7 +61,7 @@ namespace com.melsabex.introscope.agent.trace.ba.utils {
 				// is not found there.
 				if (headIndex > -1) {
 					string snippet = BTThreadLocalAdministrator.getInstance().getJSSnippet();
-					string snippetToInject = CookieUtils.AddXApmBaResponseBtToJsSnippet(snippet, fAgent, fStartTime);
+					string snippetToInject = com.melsabex.introscope.agent.trace.utils.CookieUtils.AddXApmBaResponseBtToJsSnippet(snippet, fAgent, fStartTime);
 					contentInBuffer = contentInBuffer.Insert(headIndex, snippetToInject);
 					// Set before the write so that no later chunk is injected, even if this write
 					// throws.
@@ -156,7 +156,7 @@ namespace com.melsabex.introscope.agent.trace.ba.utils {
 				GetInjectionIndex(buffer, offset, count, out contentInBuffer, out headIndex);
 				if (headIndex > -1) {
 					var snippet = BTThreadLocalAdministrator.getInstance().getJSSnippet();
-					string snippetToInject = CookieUtils.AddXApmBaResponseBtToJsSnippet(snippet, fAgent, fStartTime);
+					string snippetToInject = com.melsabex.introscope.agent.trace.utils.CookieUtils.AddXApmBaResponseBtToJsSnippet(snippet, fAgent, fStartTime);
 					contentInBuffer = contentInBuffer.Insert(headIndex, snippetToInject);
 					//Append the rest of the buffer contents and write them out then return
 					fSkip = true;

@@ -1,5 +1,6 @@
 using com.melsabex.util.feedback;
 using com.melsabex.util;
+using com.melsabex.dotnetglue.java.lang;
 using com.melsabex.introscope.agent.trace.asp.hc2;
 using Microsoft.AspNetCore.Http;
 using System;
@@ -21,8 +22,11 @@ namespace com.melsabex.introscope.agent.trace.ba.utils
 			_next = next;
 		}
 
-		public async Task Invoke(HttpContext context, string startTime)
+		public async Task Invoke(HttpContext context)
 		{
+			// The request's start, in the form the filter injection tracer gives it (no service
+			// provides a start time to a middleware's Invoke).
+			string startTime = String.Format(",startTime={0}", SystemGlue.currentTimeMillis());
 			if (ShouldContinueAutoInjection(context))
 			{
 				// The original body is restored in finally so that later middleware and the server

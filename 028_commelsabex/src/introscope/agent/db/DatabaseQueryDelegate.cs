@@ -1152,7 +1152,7 @@ namespace com.melsabex.introscope.agent.db
         {
             // The removal result is just the status from deactivating the directive; no
             // instrumentation info is added to it.
-            DynamicInstrumentationResult result = setTemporaryDynamicDirectiveNotActive(lineNumber);
+            DynamicDirectivesResult result = setTemporaryDynamicDirectiveNotActive(lineNumber);
             InstrumentationInfoResult iir = new InstrumentationInfoResult(result);
             return iir;
         }

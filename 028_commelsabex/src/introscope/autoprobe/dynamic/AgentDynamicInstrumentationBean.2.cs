@@ -9,7 +9,6 @@ using com.melsabex.introscope.agent.transformer.dynamic;
 using com.melsabex.introscope.agent.trace;
 using com.melsabex.introscope.spec.agent.beans.dynamicinstrumentation;
 using com.melsabex.introscope.spec.server.beans.dynamicinstrumentationtrace;
-using com.melsabex.introscope.spec.server.beans.dynamicinstrumentationresults;
 using com.melsabex.isengard.messageprimitives.callback;
 using com.melsabex.isengard.messageprimitives.service;
 using com.melsabex.isengard.postoffice;
@@ -18,11 +17,8 @@ using com.melsabex.util.heartbeat;
 using com.melsabex.dotnetglue.java.lang;
 using com.melsabex.dotnetglue.java.util;
 using com.melsabex.dotnetglue.java.lang.reflect;
-using com.melsabex.util.threads;
-using com.melsabex.introscope.agent.classloader.util;
 using com.melsabex.introscope.agent;
 using com.melsabex.introscope.agent.transformer;
-using com.melsabex.introscope.spec.agent.beans.dynamicinstrumentation.editor;
 
 
 namespace com.melsabex.introscope.autoprobe.@dynamic

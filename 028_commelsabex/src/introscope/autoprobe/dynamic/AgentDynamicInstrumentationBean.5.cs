@@ -1,64 +1,36 @@
 using System.IO;
-using com.melsabex.introscope.spec.beans;
 using com.melsabex.introscope.spec.server.beans;
 using com.melsabex.introscope.agent.beans;
-using com.melsabex.introscope.spec.metadata;
 using com.melsabex.util.task;
-using com.melsabex.util.signals;
 using com.melsabex.introscope.agent;
 using com.melsabex.isengard.messageprimitives.callback;
 using com.melsabex.dotnetglue.java.io;
-using com.melsabex.isengard.messageprimitives.message;
 using System;
-using com.melsabex.isengard.messageprimitives.util;
 using com.melsabex.dotnetglue.java.lang;
 using com.melsabex.dotnetglue.java.util;
 using com.melsabex.introscope.spec.agent;
 using com.melsabex.introscope.spec.metric;
 using com.melsabex.introscope.agent.trace;
 using com.melsabex.introscope.spec.agent.beans.dynamicinstrumentation;
-using com.melsabex.log;
-using com.melsabex.introscope.spec.server.beans.tracing;
 using com.melsabex.introscope.spec.server.beans.dynamicinstrumentationtrace;
-using com.melsabex.util.os;
 using com.melsabex.util;
-using com.melsabex.introscope.spec.server.beans.extensiondescriptor;
 
 /// <summary>
 /// Introscope Agent Instrumentation Bean.
 /// </summary>
 namespace com.melsabex.introscope.autoprobe.dynamic {
 	using Callback = com.melsabex.isengard.messageprimitives.callback.Callback;
-	using ProcessInformation = com.melsabex.introscope.spec.beans.process.ProcessInformation;
-	using ProcessInformationRequests = com.melsabex.introscope.spec.beans.process.ProcessInformationRequests;
-	using AgentConstants = com.melsabex.introscope.spec.agent.AgentConstants;
-	using JMXConstants = com.melsabex.introscope.spec.metric.JMXConstants;
-	using IMetricGroupingConstants = com.melsabex.introscope.spec.metric.IMetricGroupingConstants;
 	using AAgentRemoteBean = com.melsabex.introscope.agent.beans.AAgentRemoteBean;
 
 	using IAgentDynamicInstrumentationServiceWithCallbacks = com.melsabex.introscope.spec.agent.beans.dynamicinstrumentation.IAgentDynamicInstrumentationServiceWithCallbacks;
 	using IDynamicInstrumentationListener = com.melsabex.introscope.spec.agent.beans.dynamicinstrumentation.IDynamicInstrumentationListener;
 	using DynamicInstrumentationResult = com.melsabex.introscope.spec.agent.beans.dynamicinstrumentation.DynamicInstrumentationResult;
 	using InstrumentationInfo = com.melsabex.introscope.spec.agent.beans.dynamicinstrumentation.InstrumentationInfo;
-	using InstrumentationPointInfo = com.melsabex.introscope.spec.agent.beans.dynamicinstrumentation.InstrumentationPointInfo;
 	using GroupInstrumentationInfoResult = com.melsabex.introscope.spec.agent.beans.dynamicinstrumentation.GroupInstrumentationInfoResult;
-	using MethodInfoResult = com.melsabex.introscope.spec.agent.beans.dynamicinstrumentation.MethodInfoResult;
-	using DynamicInstrumentationDirectiveInfo = com.melsabex.introscope.spec.agent.beans.dynamicinstrumentation.DynamicInstrumentationDirectiveInfo;
-	using DynamicInstrumentationServiceAvailability = com.melsabex.introscope.spec.agent.beans.dynamicinstrumentation.DynamicInstrumentationServiceAvailability;
-	using DynamicInstrumentationStatus = com.melsabex.introscope.spec.agent.beans.dynamicinstrumentation.DynamicInstrumentationStatus;
 	using IAgentDynamicInstrumentationService = com.melsabex.introscope.spec.agent.beans.dynamicinstrumentation.IAgentDynamicInstrumentationService;
 	using IDynamicInstrumentationImplementationConstants = com.melsabex.introscope.spec.agent.beans.dynamicinstrumentation.IDynamicInstrumentationImplementationConstants;
 
-	using ILogKeys = com.melsabex.introscope.spec.server.beans.tracing.ILogKeys;
-	using TraceRelatedTime = com.melsabex.introscope.spec.server.beans.tracing.TraceRelatedTime;
-	using TriggerData = com.melsabex.introscope.spec.server.beans.tracing.TriggerData;
-	using TraceProcessInformation = com.melsabex.introscope.spec.server.beans.tracing.TraceProcessInformation;
-	using DirectiveNotificationUtil = com.melsabex.introscope.spec.server.beans.dynamicinstrumentationtrace.DirectiveNotificationUtil;
-	using LabelNameUtil = com.melsabex.introscope.spec.server.beans.dynamicinstrumentationtrace.LabelNameUtil;
 	using DynamicDirectivesNotification = com.melsabex.introscope.spec.server.beans.dynamicinstrumentationtrace.DynamicDirectivesNotification;
-	using ExtensionDescriptorServiceAvailability = com.melsabex.introscope.spec.server.beans.extensiondescriptor.ExtensionDescriptorServiceAvailability;
-	using ExtensionDescriptorGroupNameUtil = com.melsabex.introscope.spec.server.beans.extensiondescriptor.ExtensionDescriptorGroupNameUtil;
-	using IManagedExtensionDescriptorServiceForDynamicInstrumentation = com.melsabex.introscope.spec.server.beans.extensiondescriptor.IManagedExtensionDescriptorServiceForDynamicInstrumentation;
 	using BooleanGlue = com.melsabex.dotnetglue.java.lang.BooleanGlue;
 	using String = System.String;
 	using StackTraceElementGlue = System.Diagnostics.StackFrame;
@@ -79,13 +51,6 @@ namespace com.melsabex.introscope.autoprobe.dynamic {
 	using IteratorGlue = com.melsabex.dotnetglue.java.util.IteratorGlue;
 	using CollectionGlue = com.melsabex.dotnetglue.java.util.CollectionGlue;
 	using MapEntryGlue = com.melsabex.dotnetglue.java.util.MapEntryGlue;
-	using XmlParserHidden = com.melsabex.util.xml.XmlParserHidden;
-	using OSUtil = com.melsabex.util.os.OSUtil;
-	using ProfilerAdapter = com.melsabex.introscope.agent.trace.ProfilerAdapter;
-	using Shell = com.melsabex.util.os.Shell;
-	using Config = com.melsabex.util.properties.Config;
-	using Base64 = com.melsabex.util.xml.Base64;
-	using Tracer = com.melsabex.introscope.spec.metric.Tracer;
 	using IMessageService = com.melsabex.isengard.messageprimitives.service.IMessageService;
 	using TimeSpan = System.TimeSpan;
 

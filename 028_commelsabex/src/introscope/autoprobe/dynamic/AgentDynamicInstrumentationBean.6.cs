@@ -151,7 +151,7 @@ namespace com.melsabex.introscope.autoprobe.dynamic
                     /// busy. Returning true, on success or on failure, ends the retries, so a
                     /// rollback that throws is logged and not attempted again.
                     /// </summary>
-                    protected override bool execute()
+                    protected internal override bool execute()
                     {
                         try
                         {

@@ -17,7 +17,6 @@ using com.melsabex.isengard.messageprimitives.service;
 using com.melsabex.util;
 using com.melsabex.util.classfile;
 using com.melsabex.util.feedback;
-using com.melsabex.util.service;
 using com.melsabex.introscope.spec.server.beans.dynamicinstrumentationtrace;
 
 namespace com.melsabex.introscope.autoprobe.dynamic
@@ -43,7 +42,7 @@ namespace com.melsabex.introscope.autoprobe.dynamic
             return synchronizePermanentResult(getInstrumentationInfoResult(checkAndExecute(new AnonymousClassExecuteInstrumentation7(lineNumber, className, methodName, this))));
         }
 
-        protected override INameChangeListener createChangeListener()
+        protected internal override INameChangeListener createChangeListener()
         {
             return new AnonymousClassAAgentBeanNameListener(this, this, getServiceClass());
         }

@@ -34,7 +34,7 @@ namespace com.melsabex.introscope.autoprobe.@dynamic
         private const string METHOD_CALLED_ADDED_BY_DI = " called {method} (DI)";
         private const string CALLED_IN_CLASSNAME_ADDED_BY_DI = " called in {classname} (DI)";
         private const string CALLED_ADDED_BY_DI = " called (DI)";
-        private static readonly string DYNAMIC_BLAME_POINT_TRACER = com.melsabex.diagnos.cmp.@internal.MethodLevelTracerUtils.DYNAMIC_BLAME_POINT_TRACER;
+        private static readonly string DYNAMIC_BLAME_POINT_TRACER = com.melsabex.introscope.agent.transformer.@dynamic.IDynamicInstrumentationService_Fields.kDynamicBlamePointTracer;
         private const string CANNOT_ACCESS_CLASS_REPOSITORY = "Cannot access class repository";
         private const string AGENT_INSTRUMENTATION_TRANSFORMER_OR_ITS_SERVICER_ARE_NOT_SET = "Agent Instrumentation Transformer or its servicer are not set";
         private const string INVALID_METHOD_NAME_IN_DYNAMIC_INTRUMENTATION_REQUEST = "Invalid method name in dynamic intrumentation request: ";
@@ -66,6 +66,16 @@ namespace com.melsabex.introscope.autoprobe.@dynamic
 			return fIsInstrumentationAvailable;
 		}
 
+		/// <summary>
+		/// Dynamic instrumentation is available on every runtime this agent runs on, and each thread's
+		/// busy re-entrancy count starts at zero (the static block of 027's copy of this class).
+		/// </summary>
+		static AgentDynamicInstrumentationBean()
+		{
+			fIsInstrumentationAvailable = true;
+			kBusyReentrancy = new AnonymousClassThreadLocal();
+		}
+
 		private const string kRemoteAgentDynamicInstrumentationEnabledKey = "introscope.agent.remoteagentdynamicinstrumentation.enabled";
 		private const string kRemoteAgentDynamicInstrumentationStrictMethodCallsKey = "introscope.agent.remoteagentdynamicinstrumentation.strictMethodCalls";
 		private const string kRemoteAgentDynamicInstrumentationStrictMethodKey = "introscope.agent.remoteagentdynamicinstrumentation.strictMethod";
@@ -80,7 +90,7 @@ namespace com.melsabex.introscope.autoprobe.@dynamic
 			return kRemoteAgentDynamicInstrumentationEnabledKey;
 		}
 
-		protected override System.Type getServiceClass() {
+		protected internal override System.Type getServiceClass() {
 			return typeof(IAgentDynamicInstrumentationServiceWithCallbacks);
 		}
 

@@ -17,6 +17,10 @@ using com.melsabex.util.properties;
 namespace com.melsabex.introscope.agent.trace.async
 
 {
+    using BackendTracer = com.melsabex.introscope.agent.trace.hc2.BackendTracer;
+    using BlamePointTracer = com.melsabex.introscope.agent.trace.hc2.BlamePointTracer;
+    using IAsyncTaskCommand = com.melsabex.introscope.agent.trace.async.hc2.IAsyncTaskCommand;
+    using TransactionTraceCommand = com.melsabex.introscope.agent.trace.async.hc2.TransactionTraceCommand;
     /// <summary>
     /// Backend tracer for methods that return a task; metrics and the optional transaction trace
     /// are recorded when the returned task completes, not when the method returns.

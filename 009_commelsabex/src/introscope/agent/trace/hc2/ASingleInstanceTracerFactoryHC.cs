@@ -291,7 +291,7 @@ namespace com.melsabex.introscope.agent.trace.hc2
 				if (progress  == StartTransactionStackElement.kInstance)
 				{
 					object key = getBlameComponent(tracerIndex, data);
-					getMelsabexTransactionStructureInstance().submitStartTransaction(key, tracerIndex, data, provider, this, this);
+					data.setCursor(getMelsabexTransactionStructureInstance().submitStartTransaction(key, tracerIndex, data, provider, this, this));
 					SharedCrossProcessData crossProcessCache = getAgent().IAgent_getComponentTracer().getCrossProcessDataCache();
 					if (crossProcessCache != null)
 					{
@@ -318,7 +318,7 @@ namespace com.melsabex.introscope.agent.trace.hc2
 						return;
 					}
 					object key = getBlameComponent(tracerIndex, data);
-					getMelsabexTransactionStructureInstance().submitNextStartTransaction(key, parent, tracerIndex, data, provider, this, this);
+					data.setCursor(getMelsabexTransactionStructureInstance().submitNextStartTransaction(key, parent, tracerIndex, data, provider, this, this));
 				}
 			}
 			finally

@@ -8,6 +8,7 @@ using com.melsabex.dotnetglue.java.util;
 using System.Web.UI;
 using com.melsabex.introscope.agent.trace.utils;
 using System.Reflection;
+using Module = com.melsabex.util.feedback.Module;
 
 namespace com.melsabex.introscope.agent.trace.asp.hc2 {
 	/// <summary>

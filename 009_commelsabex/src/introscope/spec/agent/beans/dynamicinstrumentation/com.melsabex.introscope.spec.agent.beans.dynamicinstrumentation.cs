@@ -390,6 +390,16 @@ namespace com.melsabex.introscope.spec.agent.beans.dynamicinstrumentation
         public const int kAgentBusy = 115;
         public const int kNotAuthorized = 116;
         public const int kUnsupportedClassRedefinition = 117;
+        /// <summary>
+        /// The statuses the agent's dynamic instrumentation delegates answer with, by what
+        /// happened: done, an error reported from outside the request, an invalid directive, a
+        /// directive the compiler settings cannot take at reload, no running application.
+        /// </summary>
+        public const int sOK = kNormalStatus;
+        public const int sExternalError = kGenericErrorStatus;
+        public const int sInvalidDirective = kInvalideDynamicInstrumentation;
+        public const int sDirectiveDifferenceError = kUnsupportedClassRedefinition;
+        public const int sApplicationNotRunning = kOperationNotAvailable;
         public const string kEmptyString = "";
         public static readonly string[] kEmptyStringArray = new string[0];
         public static readonly CollectionGlue kEmptyCollection = new ArrayListGlue(0);
