@@ -205,16 +205,20 @@ namespace com.melsabex.introscope.agent.tracer.arf {
 
         private void StartNetworkTasks()
         {
+            // daemon threads: the reporter must not keep the application alive after its own threads end
             // Task to send trace messages to collector   
             ThreadGlue feedTask = new ThreadGlue(WriteEnqueuedDataMessages);        
+            feedTask.setDaemon(true);
             feedTask.start();
 
             // Task to command messages from collector
             ThreadGlue commandTask = new ThreadGlue(ReadCommandMessages);
+            commandTask.setDaemon(true);
             commandTask.start();
 
             // Task to harvest mtrics from enterprise connection
             ThreadGlue harvestTask = new ThreadGlue(HarvestMetrics);
+            harvestTask.setDaemon(true);
             harvestTask.start();
         }
 

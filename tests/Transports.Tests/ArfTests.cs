@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data.SqlClient;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -7,7 +8,9 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using com.melsabex.diagnos.cmp.tracer;
 using com.melsabex.introscope.agent;
+using com.melsabex.introscope.agent.trace;
 using com.melsabex.introscope.agent.tracer.arf;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -17,7 +20,7 @@ namespace com.melsabex.tests.transports
 	/// <summary>
 	/// The ARF reporter loaded from its extension, against a collector played by this test: the
 	/// JSON lines of its two links, the speak/arf handshake, the function map command, and data
-	/// messages through the client's queue.
+	/// messages through the client's queue, and the fnC/fnR lines of a call traced by a common tracer.
 	/// </summary>
 	public class ArfTests
 	{
@@ -79,6 +82,22 @@ namespace com.melsabex.tests.transports
 				Assert.False(String.IsNullOrEmpty((string) metric["mid"]));
 				Assert.NotNull(metric["val"]);
 				Assert.Equal(Process.GetCurrentProcess().Id, (int) metric["pid"]);
+
+				// a traced call whose probe names a common tracer (SQLAgent.pbd's SQLCommonExecuteCommandTracer):
+				// its fnC carries what the tracer adds, its fnR answers that seq
+				SqlCommand sql = new SqlCommand("select qty from orders where id = 5", new SqlConnection("Data Source=dbhost\\shop"));
+				string type = "[System.Data]System.Data.SqlClient.SqlCommand", descriptor = "[System.Data]System.Data.SqlClient.SqlDataReader()";
+				string encoding = ",com.melsabex.introscope.agent.sqlagent.hc2.ExecuteCommandTracer,name=Backends|{database}|SQL|{commandtype}|{sql}";
+				IMethodTracer tracer = AgentShim.ProbeBuilderEntryPoint_loadTracer(TracerUtilities.calculateProbeHashCode(type, "ExecuteReader", descriptor, encoding), type, "ExecuteReader", descriptor, sql, encoding);
+				tracer.IMethodTracer_startTrace();
+				tracer.IMethodTracer_finishTrace();
+				JObject called = data.readJsonWhere(line => line.Contains("\"fnC\""));
+				Assert.Equal("System.Data.SqlClient.SqlCommand ExecuteReader System.Data.SqlClient.SqlDataReader()", (string) called["fn"]);
+				Assert.Equal("dbhost", (string) called["prms"]["host"]);
+				Assert.Equal("shop", (string) called["prms"]["database"]);
+				Assert.Equal("SELECT QTY FROM ORDERS WHERE ID = ?", (string) called["prms"]["sql"]);
+				JObject returned = data.readJsonWhere(line => line.Contains("\"fnR\""));
+				Assert.Equal((long) called["seq"], (long) returned["cseq"]);
 			}
 		}
 

@@ -25,3 +25,13 @@ introscope.changeDetector.enable=false
 introscope.changeDetector.profile=ChangeDetector-config.xml
 introscope.changeDetector.rootDir=change_detector
 introscope.changeDetector.agentName=CDAgent
+
+# AppMap (AppMap.ext.dll): true starts its map stacks and oracle; the map levels (Class,
+# MethodClass) its markers in AppMap.pbd may report on (none when unset).
+introscope.agent.appmap.enabled=false
+introscope.agent.appmap.levels.enabled=Class
+
+# ARF trace reporter (ArfTraceReporter.ext.dll): true sends traces and metrics as JSON lines to the
+# collector at collector.url (and only tracers of the common kind then run).
+collector.enabled=false
+collector.url=tcp://localhost:5005

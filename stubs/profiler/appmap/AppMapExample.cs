@@ -28,6 +28,8 @@ namespace com.melsabex.stubs.profiler.appmap
 		// probe builder joins a tracer's parameters with '&', lower-cases their names and escapes the values.
 		private const string kHandlerEncoding = ",com.melsabex.introscope.agent.trace.asp.PageInfoTracer,name=ASP.NET"
 			+ ",com.melsabex.introscope.agent.errors.HTTPErrorCodeReporter,name=ASP.NET:Errors Per Interval"
+			+ ",com.melsabex.introscope.appmap.agent.trace.hc2.AppMapApplicationNameTracer,name=Application Name"
+			+ "&ownertype=Application&nameformatter=com.melsabex.introscope.appmap.agent.trace.hc2.AppMapApplicationNameFormatter"
 			+ ",com.melsabex.introscope.appmap.agent.trace.hc2.AppMapMarkerTracer,name=ASP.NET|{classname}"
 			+ "&nodelevel=Class%2CMethodClass&ownertype=Application&nodetype=GenericFrontend";
 		private const string kConnectEncoding = ",com.melsabex.introscope.agent.trace.socket.SocketConnectTracer,name=Sockets"

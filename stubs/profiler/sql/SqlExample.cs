@@ -15,7 +15,7 @@ using Mono.Data.Sqlite;
 namespace com.melsabex.stubs.profiler.sql
 {
 	/// <summary>
-	/// SqlExample.exe [rounds] [database file]: starts the agent as the profiler's first rewritten method
+	/// SqlExample.exe [rounds] [database file] [common]: starts the agent as the profiler's first rewritten method
 	/// does (the agent reads IntroscopeAgent.profile from the working folder, as driverapp's does), opens
 	/// an SQLite database (default /tmp/sqlexample.db) and runs, once a second for the given rounds
 	/// (default 20): an insert, a select with literals read to its end, an update in a transaction, and
@@ -42,6 +42,9 @@ namespace com.melsabex.stubs.profiler.sql
 		private const string kBeginEncoding = "," + kSqlAgent + "TransactionToConnectionMappingTracer,name=Backends|SQL";
 		// TraceOneMethodIfInherits: System.Data.IDataReader Close SQLDataReaderCloseTimer ...
 		private const string kCloseEncoding = "," + kSqlAgent + "DataReaderCloseTimer," + kStatementName + ":Average Result Processing Time (ms)&nameformatter=" + kSqlAgent + "DataReaderNameFormatter";
+		// with "TurnOn: SQLAgentCommonCommands" (for the ARF reporter) the commands also have SQLCommonExecuteCommandTracer
+		private const string kCommonEncoding = "," + kSqlAgent + "hc2.ExecuteCommandTracer," + kStatementName + "&nameformatter=" + kSqlAgent + "DatabaseNameFormatter";
+		private static string sCommon = "";
 
 		private const string kCommand = "[Mono.Data.Sqlite]Mono.Data.Sqlite.SqliteCommand";
 		private const string kConnection = "[Mono.Data.Sqlite]Mono.Data.Sqlite.SqliteConnection";
@@ -52,6 +55,7 @@ namespace com.melsabex.stubs.profiler.sql
 		{
 			int rounds = args.Length > 0 ? int.Parse(args[0]) : 20;
 			string file = args.Length > 1 ? args[1] : Path.Combine(Path.GetTempPath(), "sqlexample.db");
+			sCommon = args.Length > 2 && args[2] == "common" ? kCommonEncoding : "";
 			// InstrumentPoint: AgentInitialization
 			AgentShim.ProbeBuilderEntryPoint_initializeAgentShim(typeof(SqlExample).FullName);
 
@@ -128,7 +132,7 @@ namespace com.melsabex.stubs.profiler.sql
 			SqliteCommand command = connection.CreateCommand();
 			command.CommandText = sql;
 			command.Transaction = transaction;
-			IParameterizedMethodTracer tracer = loadParameterized(kCommand, "ExecuteNonQuery", "[mscorlib]System.Int32()", command, kNonQueryEncoding);
+			IParameterizedMethodTracer tracer = loadParameterized(kCommand, "ExecuteNonQuery", "[mscorlib]System.Int32()", command, kNonQueryEncoding + sCommon);
 			tracer.IMethodTracer_startTrace();
 			int count;
 			try
@@ -153,7 +157,7 @@ namespace com.melsabex.stubs.profiler.sql
 		{
 			SqliteCommand command = connection.CreateCommand();
 			command.CommandText = sql;
-			IParameterizedMethodTracer tracer = loadParameterized(kCommand, "ExecuteReader", kReader + "()", command, kReaderEncoding);
+			IParameterizedMethodTracer tracer = loadParameterized(kCommand, "ExecuteReader", kReader + "()", command, kReaderEncoding + sCommon);
 			tracer.IMethodTracer_startTrace();
 			SqliteDataReader reader;
 			try
