@@ -13,7 +13,7 @@ namespace com.melsabex.stubs.server
 	/// a threshold (-1: none) it starts a transaction-trace session on each agent, as the server's user does;
 	/// with a file it hands the agents the business definitions written there (StandInBizDefinitions);
 	/// with --di CALLING-CLASS CALLING-METHOD CLASS METHOD it asks each agent once for a dynamic
-	/// directive (StandInDynamicInstrumentation).
+	/// directive (StandInDynamicInstrumentation), and with --di-permanent LABEL for it as a permanent one.
 	/// </summary>
 	public static class ServerStandIn
 	{

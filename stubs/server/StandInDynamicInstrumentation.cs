@@ -19,6 +19,10 @@ namespace com.melsabex.stubs.server
 	/// of CALLING-CLASS, with the default tracer, in the default group, and prints each result the
 	/// agent sends back. Methods are named with their signature, as the agent names them
 	/// ("Add;[mscorlib]System.Int32([mscorlib]System.Int32,[mscorlib]System.Int32)").
+	/// With --di-permanent LABEL it then asks, once the first result is in, for the same directive
+	/// as a permanent one under LABEL (addPermanentInstrumentation), again every five seconds while
+	/// the agent answers that it is busy (until its status is refreshed after the first request);
+	/// the agent writes the label's directives to dynamic/LABEL.pbd beside its profile.
 	/// </summary>
 	public sealed class StandInDynamicInstrumentation
 	{
@@ -29,6 +33,7 @@ namespace com.melsabex.stubs.server
 		private string fCallingMethodPattern;
 		private string fClassPattern;
 		private string fMethodPattern;
+		private string fLabel;
 		private StandInServer fServer;
 		private HashSet<string> fAsked = new HashSet<string>();
 
@@ -44,6 +49,10 @@ namespace com.melsabex.stubs.server
 					fCallingMethodPattern = args[++i];
 					fClassPattern = args[++i];
 					fMethodPattern = args[++i];
+				}
+				else if (args[i] == "--di-permanent" && i + 1 < args.Length)
+				{
+					fLabel = args[++i];
 				}
 				else
 				{
@@ -92,8 +101,24 @@ namespace com.melsabex.stubs.server
 				fServer.print("Asking for a directive: calls of " + fClassPattern + " " + fMethodPattern + " in " + fCallingClassPattern + " " + fCallingMethodPattern);
 				MessageServiceClient client = new MessageServiceClient(fServer.getPostOffice(), typeof(IAgentDynamicInstrumentationServiceWithCallbacks), entry.getAddress());
 				IAgentDynamicInstrumentationServiceWithCallbacks service = (IAgentDynamicInstrumentationServiceWithCallbacks) client.proxyInterface();
-				InstrumentationInfoNotification notification = InstrumentationInfoNotification.getInstance(fServer.getPostOffice(), new PrintedResult(fServer));
+				PrintedResult printed = new PrintedResult(fServer);
+				InstrumentationInfoNotification notification = InstrumentationInfoNotification.getInstance(fServer.getPostOffice(), printed);
 				service.addInstrumentation(notification, fCallingMethodPattern, fCallingClassPattern, fMethodPattern, fClassPattern, kResourceName, null, IDynamicInstrumentationImplementationConstants_Fields.kDefaultGroup);
+				if (fLabel != null && printed.fResult.WaitOne(30000))
+				{
+					for (int tries = 0; tries < 12; tries++)
+					{
+						fServer.print("Asking to make it permanent under label " + fLabel);
+						printed = new PrintedResult(fServer);
+						notification = InstrumentationInfoNotification.getInstance(fServer.getPostOffice(), printed);
+						service.addPermanentInstrumentation(notification, fCallingMethodPattern, fCallingClassPattern, fMethodPattern, fClassPattern, kResourceName, null, IDynamicInstrumentationImplementationConstants_Fields.kDefaultGroup, fLabel);
+						if (!printed.fResult.WaitOne(30000) || printed.fStatus != DynamicInstrumentationResult.kAgentBusy)
+						{
+							break;
+						}
+						Thread.Sleep(5000);
+					}
+				}
 			}
 			catch (Exception e)
 			{
@@ -105,6 +130,9 @@ namespace com.melsabex.stubs.server
 		private sealed class PrintedResult : AInstrumentationInfoNotification
 		{
 			private StandInServer fServer;
+			/// <summary>Set once a result is printed.</summary>
+			internal ManualResetEvent fResult = new ManualResetEvent(false);
+			internal int fStatus;
 
 			public PrintedResult(StandInServer server)
 			{
@@ -120,6 +148,8 @@ namespace com.melsabex.stubs.server
 					InstrumentationInfo info = (InstrumentationInfo) infos.next();
 					fServer.print("    " + info.getClassName() + " " + info.getMethodName() + " " + info.getTracerType() + " \"" + info.getResourceName() + "\", group " + info.getGroupName() + ", label " + info.getLabelName() + (info.isActive() ? ", active" : "") + (info.isPermanent() ? ", permanent" : "") + ", line " + info.getLineNumber());
 				}
+				fStatus = result.getStatus();
+				fResult.Set();
 			}
 
 			public override void executeOnClosing()
