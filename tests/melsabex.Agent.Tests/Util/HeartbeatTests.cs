@@ -64,9 +64,10 @@ namespace melsabex.Agent.Tests.Util
 				Assert.Equal(60L, heartbeat.getMinimumPeriodInMillis());
 
 				long[] runs = behavior.waitForRuns(3, 5000);
-				// The first run comes one period after registration, the next ones a period apart.
+				// The first run comes one period after registration, the next ones on the following
+				// periods (a run that comes late doesn't move them).
 				Assert.True(runs[0] >= 50, "first run at " + runs[0]);
-				Assert.True(runs[2] - runs[0] >= 100, "runs at " + string.Join(",", runs));
+				Assert.True(runs[2] >= 170, "runs at " + string.Join(",", runs));
 
 				handle.close();
 				Assert.False(handle.IRegisteredBehavior_isActive());
@@ -95,7 +96,8 @@ namespace melsabex.Agent.Tests.Util
 				RecordingBehavior once = new RecordingBehavior();
 				IRegisteredBehavior onceHandle = heartbeat.addBehavior(once, "once", true, 20, false, 1);
 
-				Thread.Sleep(300);
+				once.waitForRuns(1, 5000);
+				Thread.Sleep(200);
 				Assert.Equal(0, disabled.count());
 				Assert.True(disabledHandle.IRegisteredBehavior_isActive() == false);
 				Assert.Equal(1, once.count());
