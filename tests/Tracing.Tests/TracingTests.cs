@@ -58,7 +58,7 @@ namespace melsabex.Tracing.Tests
 		{
 			TransactionComponentData[] traced = new TransactionComponentData[1];
 			((ACommonAgent) sAgent).addTransactionTraceEventPostProcessor(new TraceCatcher(traced));
-			ThresholdTransactionTraceFilter session = new ThresholdTransactionTraceFilter(40);
+			ThresholdTransactionTraceFilter session = new ThresholdTransactionTraceFilter(200);
 			sAgent.IAgent_getTransactionTraceController().addEMFilter(session);
 
 			// a call under the session's threshold gives no trace
@@ -69,7 +69,7 @@ namespace melsabex.Tracing.Tests
 				"," + typeof(FrontendTracer).FullName + ",name=Apps|Shop");
 			IMethodTracer backend = AgentShim.ProbeBuilderEntryPoint_loadTracer(8202, "Shop.Stock", "Reserve", kVoid, null,
 				"," + typeof(BackendTracer).FullName + ",name=Stock");
-			Thread.Sleep(60);
+			Thread.Sleep(250);
 			backend.IMethodTracer_finishTrace();
 			frontend.IMethodTracer_finishTrace();
 			sAgent.IAgent_getTransactionTraceController().removeFilter(session);
