@@ -9,7 +9,7 @@ using System.Web;
 using System.Web.Hosting;
 using com.melsabex.introscope.agent;
 using com.melsabex.introscope.agent.trace;
-using HashCodeUtils = com.melsabex.util.HashCodeUtils;
+using TracerUtilities = com.melsabex.diagnos.cmp.tracer.TracerUtilities;
 
 namespace com.melsabex.stubs.profiler
 {
@@ -102,7 +102,7 @@ namespace com.melsabex.stubs.profiler
 		/// <summary>The page name of a request, read by a method whose directive names an unknown tracer.</summary>
 		internal static string pageName(HttpContext context)
 		{
-			IMethodTracer tracer = AgentShim.ProbeBuilderEntryPoint_loadTracer(hash(typeof(ShopHandler).FullName, "pageName", "[mscorlib]System.String()", kUnknownEncoding),
+			IMethodTracer tracer = AgentShim.ProbeBuilderEntryPoint_loadTracer(TracerUtilities.calculateProbeHashCode(typeof(ShopHandler).FullName, "pageName", "[mscorlib]System.String()", kUnknownEncoding),
 				typeof(ShopHandler).FullName, "pageName", "[mscorlib]System.String()", null, kUnknownEncoding);
 			tracer.IMethodTracer_startTrace();
 			try
@@ -118,7 +118,7 @@ namespace com.melsabex.stubs.profiler
 		/// <summary>A call of HttpWebRequest.GetResponse, as rewritten (it is a host method the directives name).</summary>
 		internal static HttpWebResponse getResponse(HttpWebRequest request)
 		{
-			IMethodTracer tracer = AgentShim.ProbeBuilderEntryPoint_loadTracer(hash(typeof(HttpWebRequest).FullName, "GetResponse", "[System]System.Net.WebResponse()", kGetResponseEncoding),
+			IMethodTracer tracer = AgentShim.ProbeBuilderEntryPoint_loadTracer(TracerUtilities.calculateProbeHashCode(typeof(HttpWebRequest).FullName, "GetResponse", "[System]System.Net.WebResponse()", kGetResponseEncoding),
 				typeof(HttpWebRequest).FullName, "GetResponse", "[System]System.Net.WebResponse()", request, kGetResponseEncoding);
 			try
 			{
@@ -196,17 +196,7 @@ namespace com.melsabex.stubs.profiler
 
 		private static IParameterizedMethodTracer loadParameterized(string className, string method, string descriptor, object self, string encoding)
 		{
-			return AgentShim.ProbeBuilderEntryPoint_loadParameterizedTracer(hash(className, method, descriptor, encoding), className, method, descriptor, self, encoding);
-		}
-
-		/// <summary>The probe's hash code, computed as the probe builder computes it (TracerUtilities.calculateProbeHashCode).</summary>
-		private static int hash(string className, string method, string descriptor, string encoding)
-		{
-			int hashCode = 17;
-			hashCode = HashCodeUtils.accumulateHashCode(hashCode, className.GetHashCode());
-			hashCode = HashCodeUtils.accumulateHashCode(hashCode, method.GetHashCode());
-			hashCode = HashCodeUtils.accumulateHashCode(hashCode, descriptor.GetHashCode());
-			return HashCodeUtils.accumulateHashCode(hashCode, encoding.GetHashCode());
+			return AgentShim.ProbeBuilderEntryPoint_loadParameterizedTracer(TracerUtilities.calculateProbeHashCode(className, method, descriptor, encoding), className, method, descriptor, self, encoding);
 		}
 
 		/// <summary>A local HTTP server (not traced): /hello answers, /slow answers late, anything else is 404.</summary>

@@ -10,7 +10,7 @@ using System.Web;
 using System.Web.Hosting;
 using com.melsabex.introscope.agent;
 using com.melsabex.introscope.agent.trace;
-using HashCodeUtils = com.melsabex.util.HashCodeUtils;
+using TracerUtilities = com.melsabex.diagnos.cmp.tracer.TracerUtilities;
 
 namespace com.melsabex.stubs.profiler.appmap
 {
@@ -106,17 +106,7 @@ namespace com.melsabex.stubs.profiler.appmap
 
 		private static IParameterizedMethodTracer load(string className, string method, string descriptor, object self, string encoding)
 		{
-			return AgentShim.ProbeBuilderEntryPoint_loadParameterizedTracer(hash(className, method, descriptor, encoding), className, method, descriptor, self, encoding);
-		}
-
-		/// <summary>The probe's hash code, computed as the probe builder computes it (TracerUtilities.calculateProbeHashCode).</summary>
-		private static int hash(string className, string method, string descriptor, string encoding)
-		{
-			int hashCode = 17;
-			hashCode = HashCodeUtils.accumulateHashCode(hashCode, className.GetHashCode());
-			hashCode = HashCodeUtils.accumulateHashCode(hashCode, method.GetHashCode());
-			hashCode = HashCodeUtils.accumulateHashCode(hashCode, descriptor.GetHashCode());
-			return HashCodeUtils.accumulateHashCode(hashCode, encoding.GetHashCode());
+			return AgentShim.ProbeBuilderEntryPoint_loadParameterizedTracer(TracerUtilities.calculateProbeHashCode(className, method, descriptor, encoding), className, method, descriptor, self, encoding);
 		}
 
 		/// <summary>The socket server (not traced): answers each line with "<n> in stock".</summary>

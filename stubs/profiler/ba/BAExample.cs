@@ -12,7 +12,7 @@ using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.DependencyInjection;
-using HashCodeUtils = com.melsabex.util.HashCodeUtils;
+using TracerUtilities = com.melsabex.diagnos.cmp.tracer.TracerUtilities;
 
 namespace com.melsabex.stubs.profiler.ba
 {
@@ -56,7 +56,7 @@ namespace com.melsabex.stubs.profiler.ba
 		{
 			string className = startup.GetType().FullName;
 			string descriptor = "[mscorlib]System.Void([Microsoft.Extensions.DependencyInjection.Abstractions]Microsoft.Extensions.DependencyInjection.IServiceCollection)";
-			IParameterizedMethodTracer tracer = AgentShim.ProbeBuilderEntryPoint_loadParameterizedTracer(hash(className, "ConfigureServices", descriptor, kConfigureServicesEncoding), className, "ConfigureServices", descriptor, startup, kConfigureServicesEncoding);
+			IParameterizedMethodTracer tracer = AgentShim.ProbeBuilderEntryPoint_loadParameterizedTracer(TracerUtilities.calculateProbeHashCode(className, "ConfigureServices", descriptor, kConfigureServicesEncoding), className, "ConfigureServices", descriptor, startup, kConfigureServicesEncoding);
 			tracer.IMethodTracer_setCalledMethod(startup.GetType().GetMethod("ConfigureServices"));
 			tracer.IParameterizedMethodTracer_setParameter(0, services);
 			tracer.IMethodTracer_startTrace();
@@ -73,16 +73,6 @@ namespace com.melsabex.stubs.profiler.ba
 			{
 				tracer.IMethodTracer_finishTrace();
 			}
-		}
-
-		/// <summary>The probe's hash, as the profiler computes it from the method and the encoding.</summary>
-		private static int hash(string className, string method, string descriptor, string encoding)
-		{
-			int hashCode = 17;
-			hashCode = HashCodeUtils.accumulateHashCode(hashCode, className.GetHashCode());
-			hashCode = HashCodeUtils.accumulateHashCode(hashCode, method.GetHashCode());
-			hashCode = HashCodeUtils.accumulateHashCode(hashCode, descriptor.GetHashCode());
-			return HashCodeUtils.accumulateHashCode(hashCode, encoding.GetHashCode());
 		}
 	}
 

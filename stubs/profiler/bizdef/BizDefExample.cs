@@ -7,7 +7,7 @@ using System.Web;
 using System.Web.Hosting;
 using com.melsabex.introscope.agent;
 using com.melsabex.introscope.agent.trace;
-using HashCodeUtils = com.melsabex.util.HashCodeUtils;
+using TracerUtilities = com.melsabex.diagnos.cmp.tracer.TracerUtilities;
 
 namespace com.melsabex.stubs.profiler.bizdef
 {
@@ -46,7 +46,7 @@ namespace com.melsabex.stubs.profiler.bizdef
 			HttpContext context = new HttpContext(new CookieWorkerRequest(application, page, query, cookie, output));
 			IHttpHandler handler = new PageHandler();
 			string className = typeof(PageHandler).FullName;
-			IParameterizedMethodTracer tracer = AgentShim.ProbeBuilderEntryPoint_loadParameterizedTracer(hash(className, "ProcessRequest", kDescriptor, kHandlerEncoding),
+			IParameterizedMethodTracer tracer = AgentShim.ProbeBuilderEntryPoint_loadParameterizedTracer(TracerUtilities.calculateProbeHashCode(className, "ProcessRequest", kDescriptor, kHandlerEncoding),
 				className, "ProcessRequest", kDescriptor, handler, kHandlerEncoding);
 			tracer.IParameterizedMethodTracer_setParameter(0, (object) context);
 			tracer.IMethodTracer_startTrace();
@@ -64,16 +64,6 @@ namespace com.melsabex.stubs.profiler.bizdef
 			}
 			context.Response.Flush();
 			Console.WriteLine(application + "/" + page + "?" + query + (cookie == null ? "" : " (cookie " + cookie + ")") + ": " + context.Response.StatusCode + " " + output.ToString().Trim());
-		}
-
-		/// <summary>The probe's hash code, computed as the probe builder computes it (TracerUtilities.calculateProbeHashCode).</summary>
-		private static int hash(string className, string method, string descriptor, string encoding)
-		{
-			int hashCode = 17;
-			hashCode = HashCodeUtils.accumulateHashCode(hashCode, className.GetHashCode());
-			hashCode = HashCodeUtils.accumulateHashCode(hashCode, method.GetHashCode());
-			hashCode = HashCodeUtils.accumulateHashCode(hashCode, descriptor.GetHashCode());
-			return HashCodeUtils.accumulateHashCode(hashCode, encoding.GetHashCode());
 		}
 	}
 

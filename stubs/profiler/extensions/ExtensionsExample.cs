@@ -14,7 +14,7 @@ using System.Web.Hosting;
 using com.melsabex.introscope.agent;
 using com.melsabex.introscope.agent.correlation;
 using com.melsabex.introscope.agent.trace;
-using HashCodeUtils = com.melsabex.util.HashCodeUtils;
+using TracerUtilities = com.melsabex.diagnos.cmp.tracer.TracerUtilities;
 
 namespace com.melsabex.stubs.profiler.extensions
 {
@@ -144,7 +144,7 @@ namespace com.melsabex.stubs.profiler.extensions
 		/// </summary>
 		private static void serve(HttpContext context, IHttpHandler handler, string encoding)
 		{
-			IParameterizedMethodTracer tracer = AgentShim.ProbeBuilderEntryPoint_loadParameterizedTracer(hash(handler.GetType().FullName, "ProcessRequest", kProcessRequest, encoding),
+			IParameterizedMethodTracer tracer = AgentShim.ProbeBuilderEntryPoint_loadParameterizedTracer(TracerUtilities.calculateProbeHashCode(handler.GetType().FullName, "ProcessRequest", kProcessRequest, encoding),
 				handler.GetType().FullName, "ProcessRequest", kProcessRequest, handler, encoding);
 			tracer.IParameterizedMethodTracer_setParameter(0, (object) context);
 			tracer.IMethodTracer_startTrace();
@@ -171,7 +171,7 @@ namespace com.melsabex.stubs.profiler.extensions
 		/// <summary>A call of HttpWebRequest.GetResponse, as rewritten (the tracers start as they load).</summary>
 		internal static HttpWebResponse getResponse(HttpWebRequest request)
 		{
-			IMethodTracer tracer = AgentShim.ProbeBuilderEntryPoint_loadTracer(hash(typeof(HttpWebRequest).FullName, "GetResponse", "[System]System.Net.WebResponse()", kGetResponseEncoding),
+			IMethodTracer tracer = AgentShim.ProbeBuilderEntryPoint_loadTracer(TracerUtilities.calculateProbeHashCode(typeof(HttpWebRequest).FullName, "GetResponse", "[System]System.Net.WebResponse()", kGetResponseEncoding),
 				typeof(HttpWebRequest).FullName, "GetResponse", "[System]System.Net.WebResponse()", request, kGetResponseEncoding);
 			Console.WriteLine("  client: request carries CorID " + request.Headers.Get("CorID") + "; transaction correlation " + currentCorrelation());
 			try
@@ -195,16 +195,6 @@ namespace com.melsabex.stubs.profiler.extensions
 		private static string currentCorrelation()
 		{
 			return CrossProcessCorrelationAdmin.getCrossProcessCorrelationCache().getCorrelationID();
-		}
-
-		/// <summary>The probe's hash code, computed as the probe builder computes it (TracerUtilities.calculateProbeHashCode).</summary>
-		private static int hash(string className, string method, string descriptor, string encoding)
-		{
-			int hashCode = 17;
-			hashCode = HashCodeUtils.accumulateHashCode(hashCode, className.GetHashCode());
-			hashCode = HashCodeUtils.accumulateHashCode(hashCode, method.GetHashCode());
-			hashCode = HashCodeUtils.accumulateHashCode(hashCode, descriptor.GetHashCode());
-			return HashCodeUtils.accumulateHashCode(hashCode, encoding.GetHashCode());
 		}
 
 		/// <summary>

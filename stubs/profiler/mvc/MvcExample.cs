@@ -19,7 +19,7 @@ using System.Web.Routing;
 using com.melsabex.introscope.agent;
 using com.melsabex.introscope.agent.trace;
 using ComponentTracer = com.melsabex.introscope.agent.blame.ComponentTracer;
-using HashCodeUtils = com.melsabex.util.HashCodeUtils;
+using TracerUtilities = com.melsabex.diagnos.cmp.tracer.TracerUtilities;
 
 namespace com.melsabex.stubs.profiler.mvc
 {
@@ -159,7 +159,7 @@ namespace com.melsabex.stubs.profiler.mvc
 		internal static IParameterizedMethodTracer start(Type type, string method, string descriptor, object self, string encoding, MethodBase called, params object[] arguments)
 		{
 			string className = type.FullName;
-			IParameterizedMethodTracer tracer = AgentShim.ProbeBuilderEntryPoint_loadParameterizedTracer(hash(className, method, descriptor, encoding), className, method, descriptor, self, encoding);
+			IParameterizedMethodTracer tracer = AgentShim.ProbeBuilderEntryPoint_loadParameterizedTracer(TracerUtilities.calculateProbeHashCode(className, method, descriptor, encoding), className, method, descriptor, self, encoding);
 			tracer.IMethodTracer_setCalledMethod(called);
 			for (int i = 0; i < arguments.Length; i++)
 			{
@@ -212,7 +212,7 @@ namespace com.melsabex.stubs.profiler.mvc
 			HttpWebRequest request = (HttpWebRequest) WebRequest.Create(sBackend + path);
 			string className = typeof(HttpWebRequest).FullName;
 			string descriptor = "[System]System.Net.WebResponse()";
-			IMethodTracer tracer = AgentShim.ProbeBuilderEntryPoint_loadTracer(hash(className, "GetResponse", descriptor, kGetResponseEncoding), className, "GetResponse", descriptor, request, kGetResponseEncoding);
+			IMethodTracer tracer = AgentShim.ProbeBuilderEntryPoint_loadTracer(TracerUtilities.calculateProbeHashCode(className, "GetResponse", descriptor, kGetResponseEncoding), className, "GetResponse", descriptor, request, kGetResponseEncoding);
 			try
 			{
 				using (WebResponse response = request.GetResponse())
@@ -231,16 +231,6 @@ namespace com.melsabex.stubs.profiler.mvc
 			{
 				tracer.IMethodTracer_finishTrace();
 			}
-		}
-
-		/// <summary>The probe's hash code, computed as the probe builder computes it (TracerUtilities.calculateProbeHashCode).</summary>
-		internal static int hash(string className, string method, string descriptor, string encoding)
-		{
-			int hashCode = 17;
-			hashCode = HashCodeUtils.accumulateHashCode(hashCode, className.GetHashCode());
-			hashCode = HashCodeUtils.accumulateHashCode(hashCode, method.GetHashCode());
-			hashCode = HashCodeUtils.accumulateHashCode(hashCode, descriptor.GetHashCode());
-			return HashCodeUtils.accumulateHashCode(hashCode, encoding.GetHashCode());
 		}
 	}
 
@@ -280,7 +270,7 @@ namespace com.melsabex.stubs.profiler.mvc
 			// resumed part runs in the probe, on the thread the delay completed on
 			Type stateMachine = typeof(StockController).GetMethod("Refill").GetCustomAttribute<AsyncStateMachineAttribute>().StateMachineType;
 			string className = stateMachine.FullName;
-			IMethodTracer tracer = AgentShim.ProbeBuilderEntryPoint_loadTracer(MvcExample.hash(className, "MoveNext", "[mscorlib]System.Void()", MvcExample.kMoveNextEncoding),
+			IMethodTracer tracer = AgentShim.ProbeBuilderEntryPoint_loadTracer(TracerUtilities.calculateProbeHashCode(className, "MoveNext", "[mscorlib]System.Void()", MvcExample.kMoveNextEncoding),
 				className, "MoveNext", "[mscorlib]System.Void()", null, MvcExample.kMoveNextEncoding);
 			try
 			{

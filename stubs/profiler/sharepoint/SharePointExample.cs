@@ -14,7 +14,7 @@ using com.melsabex.introscope.agent;
 using com.melsabex.introscope.agent.trace;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.WebPartPages;
-using HashCodeUtils = com.melsabex.util.HashCodeUtils;
+using TracerUtilities = com.melsabex.diagnos.cmp.tracer.TracerUtilities;
 
 namespace com.melsabex.stubs.profiler.sharepoint
 {
@@ -93,7 +93,7 @@ namespace com.melsabex.stubs.profiler.sharepoint
 		internal static IMethodTracer load(object self, string method, string descriptor, string encoding)
 		{
 			string className = self.GetType().FullName;
-			return AgentShim.ProbeBuilderEntryPoint_loadTracer(hash(className, method, descriptor, encoding), className, method, descriptor, self, encoding);
+			return AgentShim.ProbeBuilderEntryPoint_loadTracer(TracerUtilities.calculateProbeHashCode(className, method, descriptor, encoding), className, method, descriptor, self, encoding);
 		}
 
 		/// <summary>Start, the original body, its exception, finish.</summary>
@@ -113,16 +113,6 @@ namespace com.melsabex.stubs.profiler.sharepoint
 			{
 				tracer.IMethodTracer_finishTrace();
 			}
-		}
-
-		/// <summary>The probe's hash code, computed as the probe builder computes it (TracerUtilities.calculateProbeHashCode).</summary>
-		private static int hash(string className, string method, string descriptor, string encoding)
-		{
-			int hashCode = 17;
-			hashCode = HashCodeUtils.accumulateHashCode(hashCode, className.GetHashCode());
-			hashCode = HashCodeUtils.accumulateHashCode(hashCode, method.GetHashCode());
-			hashCode = HashCodeUtils.accumulateHashCode(hashCode, descriptor.GetHashCode());
-			return HashCodeUtils.accumulateHashCode(hashCode, encoding.GetHashCode());
 		}
 	}
 

@@ -15,7 +15,7 @@ using System.Web.Services;
 using System.Web.Services.Protocols;
 using com.melsabex.introscope.agent;
 using com.melsabex.introscope.agent.trace;
-using HashCodeUtils = com.melsabex.util.HashCodeUtils;
+using TracerUtilities = com.melsabex.diagnos.cmp.tracer.TracerUtilities;
 
 namespace com.melsabex.stubs.profiler.webservices
 {
@@ -110,22 +110,12 @@ namespace com.melsabex.stubs.profiler.webservices
 
 		internal static IMethodTracer load(string className, string method, string descriptor, object self, string encoding)
 		{
-			return AgentShim.ProbeBuilderEntryPoint_loadTracer(hash(className, method, descriptor, encoding), className, method, descriptor, self, encoding);
+			return AgentShim.ProbeBuilderEntryPoint_loadTracer(TracerUtilities.calculateProbeHashCode(className, method, descriptor, encoding), className, method, descriptor, self, encoding);
 		}
 
 		internal static IParameterizedMethodTracer loadParameterized(string className, string method, string descriptor, object self, string encoding)
 		{
-			return AgentShim.ProbeBuilderEntryPoint_loadParameterizedTracer(hash(className, method, descriptor, encoding), className, method, descriptor, self, encoding);
-		}
-
-		/// <summary>The probe's hash code, computed as the probe builder computes it (TracerUtilities.calculateProbeHashCode).</summary>
-		private static int hash(string className, string method, string descriptor, string encoding)
-		{
-			int hashCode = 17;
-			hashCode = HashCodeUtils.accumulateHashCode(hashCode, className.GetHashCode());
-			hashCode = HashCodeUtils.accumulateHashCode(hashCode, method.GetHashCode());
-			hashCode = HashCodeUtils.accumulateHashCode(hashCode, descriptor.GetHashCode());
-			return HashCodeUtils.accumulateHashCode(hashCode, encoding.GetHashCode());
+			return AgentShim.ProbeBuilderEntryPoint_loadParameterizedTracer(TracerUtilities.calculateProbeHashCode(className, method, descriptor, encoding), className, method, descriptor, self, encoding);
 		}
 	}
 
