@@ -152,7 +152,7 @@ namespace com.melsabex.isengard.link.websocket {
             return 80;
         }
 
-        public String getSocketType() {
+        public override String getSocketType() {
             return "websocket";
         }
     }

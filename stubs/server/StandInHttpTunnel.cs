@@ -5,7 +5,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
+using System.Security.Cryptography.X509Certificates;
 using System.Threading;
+using Mono.Security.Interface;
 using com.melsabex.isengard.postofficehub.link;
 using com.melsabex.isengard.postofficehub.link.http.client;
 
@@ -15,7 +17,8 @@ namespace com.melsabex.stubs.server
 	/// Answers the tunnel's POSTs to CommonsHttpTunnelingClient.kTunnelPath: a request without the
 	/// session cookie opens a session (one agent stream, logged in like a socket); each request's
 	/// body is fed to the session's stream and the response body carries what the server wrote
-	/// to it since the last request.
+	/// to it since the last request. With a certificate it listens for https:// (TLS with that
+	/// certificate and its key, through Mono's listener factory) instead of http://.
 	/// </summary>
 	public sealed class StandInHttpTunnel
 	{
@@ -28,17 +31,18 @@ namespace com.melsabex.stubs.server
 		private Dictionary<string, TunnelStream> fSessions = new Dictionary<string, TunnelStream>();
 		private int fSessionCount;
 
-		public StandInHttpTunnel(StandInServer server, int port)
+		public StandInHttpTunnel(StandInServer server, int port, X509Certificate2 certificate)
 		{
 			fServer = server;
-			fListener = new HttpListener();
-			fListener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+			fListener = certificate == null ? new HttpListener() : MonoTlsProviderFactory.CreateHttpListener(certificate);
+			string scheme = certificate == null ? "http" : "https";
+			fListener.Prefixes.Add(scheme + "://127.0.0.1:" + port + "/");
 			fListener.Start();
 			Thread thread = new Thread(new ThreadStart(serve));
 			thread.IsBackground = true;
 			thread.Name = "Server Stand-in HTTP Tunnel";
 			thread.Start();
-			server.print("Listening on 127.0.0.1:" + port + " (HTTP tunnelling, http:// path " + CommonsHttpTunnelingClient.kTunnelPath + ")");
+			server.print("Listening on 127.0.0.1:" + port + (certificate == null ? " (HTTP tunnelling, " : " (HTTP tunnelling over TLS, ") + scheme + ":// path " + CommonsHttpTunnelingClient.kTunnelPath + (certificate == null ? ")" : ", certificate " + certificate.Subject + ")"));
 		}
 
 		private void serve()

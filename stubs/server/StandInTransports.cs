@@ -12,14 +12,19 @@ namespace com.melsabex.stubs.server
 	/// The named options of ServerStandIn.exe, each one more listener on 127.0.0.1 for the same
 	/// agent stream: --ws PORT (WebSocket, path /transport/socket), --tls PORT CERT.pfx
 	/// (TLS with the certificate and key of the file, a PKCS#12 file without password), --http PORT
-	/// (HTTP tunnelling, StandInHttpTunnel).
+	/// (HTTP tunnelling, StandInHttpTunnel), and the first and last behind TLS: --wss PORT CERT.pfx
+	/// (WebSocket inside TLS) and --https PORT CERT.pfx (HTTP tunnelling inside TLS).
 	/// </summary>
 	public sealed class StandInTransports
 	{
 		private int fWebSocketPort = -1;
 		private int fTlsPort = -1;
 		private int fHttpPort = -1;
+		private int fWssPort = -1;
+		private int fHttpsPort = -1;
 		private X509Certificate2 fCertificate;
+		private X509Certificate2 fWssCertificate;
+		private X509Certificate2 fHttpsCertificate;
 
 		/// <summary>Takes the named options out of the arguments; returns the rest.</summary>
 		public string[] parse(string[] args)
@@ -39,6 +44,16 @@ namespace com.melsabex.stubs.server
 				{
 					fTlsPort = Int32.Parse(args[++i]);
 					fCertificate = new X509Certificate2(args[++i], "");
+				}
+				else if (args[i] == "--wss" && i + 2 < args.Length)
+				{
+					fWssPort = Int32.Parse(args[++i]);
+					fWssCertificate = new X509Certificate2(args[++i], "");
+				}
+				else if (args[i] == "--https" && i + 2 < args.Length)
+				{
+					fHttpsPort = Int32.Parse(args[++i]);
+					fHttpsCertificate = new X509Certificate2(args[++i], "");
 				}
 				else
 				{
@@ -61,7 +76,16 @@ namespace com.melsabex.stubs.server
 			}
 			if (fHttpPort >= 0)
 			{
-				new StandInHttpTunnel(server, fHttpPort);
+				new StandInHttpTunnel(server, fHttpPort, null);
+			}
+			if (fWssPort >= 0)
+			{
+				X509Certificate2 certificate = fWssCertificate;
+				server.start(fWssPort, stream => StandInWebSocket.accept(acceptTls(stream, certificate)), " (WebSocket over TLS, wss:// path /transport/socket, certificate " + certificate.Subject + ")");
+			}
+			if (fHttpsPort >= 0)
+			{
+				new StandInHttpTunnel(server, fHttpsPort, fHttpsCertificate);
 			}
 		}
 
