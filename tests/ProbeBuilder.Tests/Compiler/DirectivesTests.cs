@@ -1,4 +1,5 @@
 using System.IO;
+using System.Runtime.CompilerServices;
 using System.Text;
 using com.melsabex.diagnos.cmp.directives;
 using com.melsabex.diagnos.cmp.directives.builder;
@@ -105,6 +106,47 @@ namespace ProbeBuilder.Tests.Compiler
 			// run on it); the same lines with the keyword mended give all their tracers.
 			DirectivesFile mended = load("mended.pbd", text.Replace("TraceOneMethodOfKlass", "TraceOneMethodOfClass"));
 			Assert.Equal(3, build(mended).getTracersCount());
+		}
+
+		/// <summary>
+		/// The directives files the agent ships, read together in the order of the shipped
+		/// profile's introscope.autoprobe.directivesFile, as AutoProbe reads them: each tracer's
+		/// parameters pass the validator its mapping names (one that fails makes AutoProbe refuse
+		/// to run at all).
+		/// </summary>
+		private static string thisFolder([CallerFilePath] string path = null)
+		{
+			return Path.GetDirectoryName(path);
+		}
+
+		[Fact]
+		public void ShippedDirectivesPassTheirValidators()
+		{
+			string build = Path.Combine(thisFolder(), "..", "..", "..", "build");
+			string home = Path.Combine(build, "driverapp", "home");
+			string list = null;
+			foreach (string line in File.ReadAllLines(Path.Combine(home, "IntroscopeAgent.profile")))
+			{
+				if (line.StartsWith("introscope.autoprobe.directivesFile="))
+				{
+					list = line.Substring(line.IndexOf('=') + 1);
+				}
+			}
+			ICompilerLog log = new NullCompilerLog();
+			CompilerSettingsBuilder builder = new CompilerSettingsBuilder(new SystemOutFeedbackChannel("test"), log, StringLocalizerHandle.getStringLocalizer(), personality());
+			string[] names = list.Split(',');
+			foreach (string name in names)
+			{
+				string file = Path.Combine(home, name);
+				if (!File.Exists(file))
+				{
+					file = Path.Combine(build, Path.GetFileNameWithoutExtension(name), name);
+				}
+				builder.applySettings(new DirectivesFile(personality(), file), log);
+			}
+			builder.applySettings(InternalDirectivesLoader.loadRequiredDirectives(personality()), log);
+			Assert.True(names.Length > 10);
+			Assert.True(builder.generateSettings(log).getTracersCount() > 50);
 		}
 
 		[Fact]
