@@ -3,6 +3,7 @@ using System.Collections.Specialized;
 using System.IO;
 using System.Text;
 using System.Web;
+using com.melsabex.dotnetglue.java.io;
 using com.melsabex.dotnetglue.java.lang;
 using com.melsabex.introscope.agent.trace;
 
@@ -206,14 +207,12 @@ namespace com.melsabex.introscope.agent.bizrecording
 		/// <summary>
 		/// Passes the response on to the stream it filters and keeps a copy.
 		/// </summary>
-		private class ResponseCopyStream : Stream
+		private class ResponseCopyStream : FilterOutputStreamGlue
 		{
-			private readonly Stream fInner;
 			private readonly MemoryStream fCopy = new MemoryStream();
 
-			internal ResponseCopyStream(Stream inner)
+			internal ResponseCopyStream(Stream inner) : base(inner)
 			{
-				fInner = inner;
 			}
 
 			internal virtual string getCopy(Encoding encoding)
@@ -230,59 +229,12 @@ namespace com.melsabex.introscope.agent.bizrecording
 				{
 					fCopy.Write(buffer, offset, count);
 				}
-				fInner.Write(buffer, offset, count);
+				fOutputStream.Write(buffer, offset, count);
 			}
 
-			public override void Flush()
+			public override void WriteByte(byte value)
 			{
-				fInner.Flush();
-			}
-
-			public override void Close()
-			{
-				fInner.Close();
-				base.Close();
-			}
-
-			public override bool CanRead
-			{
-				get { return false; }
-			}
-
-			public override bool CanSeek
-			{
-				get { return false; }
-			}
-
-			public override bool CanWrite
-			{
-				get { return true; }
-			}
-
-			public override long Length
-			{
-				get { throw new NotSupportedException(); }
-			}
-
-			public override long Position
-			{
-				get { throw new NotSupportedException(); }
-				set { throw new NotSupportedException(); }
-			}
-
-			public override int Read(byte[] buffer, int offset, int count)
-			{
-				throw new NotSupportedException();
-			}
-
-			public override long Seek(long offset, SeekOrigin origin)
-			{
-				throw new NotSupportedException();
-			}
-
-			public override void SetLength(long value)
-			{
-				throw new NotSupportedException();
+				Write(new byte[] { value }, 0, 1);
 			}
 		}
 	}

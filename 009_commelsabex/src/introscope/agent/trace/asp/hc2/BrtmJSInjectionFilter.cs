@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Text;
+using com.melsabex.dotnetglue.java.io;
 using com.melsabex.introscope.agent;
 using com.melsabex.util.feedback;
 
@@ -13,7 +14,7 @@ namespace agent.dotnet.introscope.com.melsabex.introscope.agent.trace.asp.hc2
 	/// before the body tag). A page whose content type is no longer HTML when it is written passes
 	/// unchanged.
 	/// </summary>
-	public class BrtmJSInjectionFilter : Stream
+	public class BrtmJSInjectionFilter : FilterOutputStreamGlue
 	{
 		private static Module sModule = new Module("BrtmJSInjectionFilter");
 		private static String HEAD_TAG = "<head";
@@ -21,17 +22,15 @@ namespace agent.dotnet.introscope.com.melsabex.introscope.agent.trace.asp.hc2
 		private static String BODY_TAG = "<body";
 
 		private IAgent fAgent;
-		private Stream fOutput;
 		private Encoding fEncoding;
 		private String fSnippet;
 		private Object fResponse;
 		private String fURL;
 		private bool fSkip;
 
-		public BrtmJSInjectionFilter(IAgent agent, Stream output, Encoding encoding, String snippet, Object response, String url)
+		public BrtmJSInjectionFilter(IAgent agent, Stream output, Encoding encoding, String snippet, Object response, String url) : base(output)
 		{
 			fAgent = agent;
-			fOutput = output;
 			fEncoding = encoding != null ? encoding : Encoding.UTF8;
 			fSnippet = snippet;
 			fResponse = response;
@@ -42,7 +41,7 @@ namespace agent.dotnet.introscope.com.melsabex.introscope.agent.trace.asp.hc2
 		{
 			if (fSkip || isNotHtml())
 			{
-				fOutput.Write(buffer, offset, count);
+				fOutputStream.Write(buffer, offset, count);
 				return;
 			}
 			try
@@ -60,12 +59,12 @@ namespace agent.dotnet.introscope.com.melsabex.introscope.agent.trace.asp.hc2
 				}
 				if (index < 0)
 				{
-					fOutput.Write(buffer, offset, count);
+					fOutputStream.Write(buffer, offset, count);
 					return;
 				}
 				fSkip = true;
 				byte[] injected = fEncoding.GetBytes(content.Insert(index, fSnippet));
-				fOutput.Write(injected, 0, injected.Length);
+				fOutputStream.Write(injected, 0, injected.Length);
 				if (fAgent.IAgent_getModuleFeedback().isDebugEnabled())
 				{
 					fAgent.IAgent_getModuleFeedback().debug(sModule, "Snippet injected for URL: " + fURL);
@@ -74,8 +73,13 @@ namespace agent.dotnet.introscope.com.melsabex.introscope.agent.trace.asp.hc2
 			catch (Exception e)
 			{
 				fAgent.IAgent_getModuleFeedback().debug(sModule, "Unable to inject the snippet; the original content is written: " + e);
-				fOutput.Write(buffer, offset, count);
+				fOutputStream.Write(buffer, offset, count);
 			}
+		}
+
+		public override void WriteByte(byte value)
+		{
+			Write(new byte[] { value }, 0, 1);
 		}
 
 		/// <summary>
@@ -110,58 +114,6 @@ namespace agent.dotnet.introscope.com.melsabex.introscope.agent.trace.asp.hc2
 			}
 			int end = content.IndexOf('>', tagIndex);
 			return end < 0 ? -1 : end + 1;
-		}
-
-		public override void Flush()
-		{
-			fOutput.Flush();
-		}
-
-		public override void Close()
-		{
-			fOutput.Close();
-			base.Close();
-		}
-
-		public override bool CanRead
-		{
-			get { return false; }
-		}
-
-		public override bool CanSeek
-		{
-			get { return false; }
-		}
-
-		public override bool CanWrite
-		{
-			get { return true; }
-		}
-
-		public override long Length
-		{
-			get { throw new NotSupportedException(); }
-		}
-
-		public override long Position
-		{
-			get { throw new NotSupportedException(); }
-			set { throw new NotSupportedException(); }
-		}
-
-		public override int Read(byte[] buffer, int offset, int count)
-		{
-			throw new NotSupportedException();
-		}
-
-		public override long Seek(long offset, SeekOrigin origin)
-		{
-			throw new NotSupportedException();
-		}
-
-		public override void SetLength(long value)
-		{
-			throw new NotSupportedException();
 		}
 	}
 }
