@@ -97,8 +97,8 @@ namespace Extensions.Tests
 	}
 
 	/// <summary>
-	/// The agent of this process, started once by the shim, with the test output folder (not the
-	/// shadow copies the runner loads from) and its *.ext.dll as its extensions.
+	/// The agent of this process, started once by the shim, with the test output folder and its
+	/// *.ext.dll as its extensions.
 	/// </summary>
 	internal static class AgentProcess
 	{
@@ -118,7 +118,7 @@ namespace Extensions.Tests
 						"introscope.agent.agentName=ExtensionsTests\n" +
 						"introscope.agent.decorator.enabled=true\n" +
 						"introscope.agent.decorator.security=clear\n" +
-						"introscope.agent.ext.directory=" + AppDomain.CurrentDomain.BaseDirectory + "\n");
+						"introscope.agent.ext.directory=" + Path.GetDirectoryName(typeof(AgentProcess).Assembly.Location) + "\n");
 					SystemGlue.setProperty(KIntroscopeConfigConstants.kAgentProfilePathKey.ToLower(), profile);
 					AgentShim.ProbeBuilderEntryPoint_initializeAgentShim("ExtensionsTests");
 					sAgent = AgentShim.getAgent();

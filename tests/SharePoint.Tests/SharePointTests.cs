@@ -73,7 +73,7 @@ namespace SharePoint.Tests
 				"service|Excel Calculation Services|app1|Disabled\n");
 			Environment.SetEnvironmentVariable("SPFARM_FILE", farm);
 			Assembly monitor = typeof(SPWindowsService.SPMonitor).Assembly;
-			string home = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "spmonitor-home");
+			string home = Path.Combine(Path.GetDirectoryName(typeof(SharePointTests).Assembly.Location), "spmonitor-home");
 			monitor.GetType("com.melsabex.powerpack.SharePoint.agent.monitor.SPProperties").GetMethod("SetSPMonitorHomeFolder").Invoke(null, new object[] {home});
 
 			// one poll of the farm service thread (FarmService.ThreadFunction without its loop)

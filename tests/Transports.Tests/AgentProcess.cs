@@ -44,7 +44,7 @@ namespace com.melsabex.tests.transports
 						"collector.enabled=true\n" +
 						"collector.url=tcp://127.0.0.1:" + port + "\n" +
 						"agentManager.credential=" + kCredential + "\n" +
-						"introscope.agent.ext.directory=" + AppDomain.CurrentDomain.BaseDirectory + "\n");
+						"introscope.agent.ext.directory=" + Path.GetDirectoryName(typeof(AgentProcess).Assembly.Location) + "\n");
 					SystemGlue.setProperty(KIntroscopeConfigConstants.kAgentProfilePathKey.ToLower(), profile);
 					AgentShim.ProbeBuilderEntryPoint_initializeAgentShim("TransportsTests");
 					sAgent = AgentShim.getAgent();
