@@ -14,8 +14,8 @@ namespace com.melsabex.introscope.agent.trace.hc2
 		private static readonly CountMetricGathererWrapper kConsumedInstancer = new CountMetricGathererWrapper(true);
 		private static readonly CountMetricGathererWrapper kNonConsumedInstancer = new CountMetricGathererWrapper(false);
 
-		private long fValue;
-		private long fCount;
+		protected long fValue;
+		protected long fCount;
 		private long fMinimum;
 		private long fMaximum;
 
@@ -31,7 +31,7 @@ namespace com.melsabex.introscope.agent.trace.hc2
 			}
 		}
 
-		private CountMetricGathererWrapper(bool shouldBeConsumedOnRead) : base(shouldBeConsumedOnRead)
+		protected CountMetricGathererWrapper(bool shouldBeConsumedOnRead) : base(shouldBeConsumedOnRead)
 		{
 		}
 
@@ -121,7 +121,7 @@ namespace com.melsabex.introscope.agent.trace.hc2
 			return new CountMetricGathererWrapper(shouldBeConsumendOnRead());
 		}
 
-		private void widenMinMax(long value_Renamed)
+		protected void widenMinMax(long value_Renamed)
 		{
 			if (value_Renamed < fMinimum)
 			{
