@@ -1,5 +1,4 @@
 using System;
-using com.melsabex.isengard.postofficehub.link.jip;
 using System.Security.Cryptography.X509Certificates;
 
 namespace com.melsabex.jip.tcp

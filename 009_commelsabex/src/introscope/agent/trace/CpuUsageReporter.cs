@@ -2,8 +2,7 @@ namespace com.melsabex.introscope.agent.trace
 {
     /// <summary>
     /// The CPU time of the current thread, from the thread times of the OS (kernel32, or the
-    /// native profiler library on Unix). The class as it stands in MethodCPUTimer.2.cs, the
-    /// hc2 variant of MethodCPUTimer that is not built.
+    /// native profiler library on Unix).
     /// </summary>
     public class CpuUsageReporter : ICpuUsageReporter
     {

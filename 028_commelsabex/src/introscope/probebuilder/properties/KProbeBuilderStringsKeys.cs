@@ -1,8 +1,6 @@
 using com.melsabex.dotnetglue.java.lang;
 using com.melsabex.dotnetglue.java.io;
 using com.melsabex.dotnetglue.java.util;
-using com.melsabex.util.bundle;
-using com.melsabex.util.log;
 using com.melsabex.util.properties;
 using com.melsabex.util.validate;
 
