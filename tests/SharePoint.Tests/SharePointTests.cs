@@ -6,9 +6,12 @@ using com.melsabex.dotnetglue.java.lang;
 using com.melsabex.introscope.agent;
 using com.melsabex.introscope.agent.stat;
 using com.melsabex.introscope.agent.trace;
+using com.melsabex.introscope.agent.trace.hc2;
 using com.melsabex.introscope.install;
 using com.melsabex.introscope.stat.timeslice;
+using com.melsabex.introscope.spec.metric;
 using com.melsabex.powerpack.SharePoint.agent.extensions.nameformatter.trace;
+using com.melsabex.stubs.profiler.sharepoint;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.WebPartPages;
 using Xunit;
@@ -55,6 +58,37 @@ namespace SharePoint.Tests
 			SPWeb rootPage = new SPWeb(site, "/sites/Team", "http://127.0.0.1:8080/sites/Team/Home.aspx");
 			Assert.Equal("SharePoint|http_//127.0.0.1_8080|/sites/team|/|/home.aspx",
 				formatter.INameFormatter_format(kPageTemplate, data(new WebPart(rootPage, "Home"), "Render")));
+		}
+
+		[Fact]
+		public void PageMetricsAreThoseOfItsWholeRequest()
+		{
+			start();
+			SPSite site = new SPSite("http://127.0.0.1:8080", "/sites/Team");
+			SPWeb web = new SPWeb(site, "/sites/Team/Projects", "http://127.0.0.1:8080/sites/Team/Projects/Default.aspx");
+			// the site's application at / in this folder, as a web server sets up its application domain
+			AppDomain.CurrentDomain.SetData(".appPath", AppDomain.CurrentDomain.BaseDirectory);
+			AppDomain.CurrentDomain.SetData(".hostingInstallDir", Path.GetDirectoryName(typeof(object).Assembly.Location));
+			AppDomain.CurrentDomain.SetData(".appVPath", "/");
+			AppDomain.CurrentDomain.SetData(".appId", "/");
+			MelsabexTransactionStructure.getInstance().harvestForTimeslice();
+
+			// three requests of the example's page, traced as SharePoint.pbd has it: its OnInit takes
+			// 20 ms, its web parts 30 and 60 ms
+			for (int i = 0; i < 3; i++)
+			{
+				HttpContext.Current = null;
+				ProjectsPage projects = new ProjectsPage(web);
+				HttpContext context = new HttpContext(new HttpRequest("Default.aspx", "http://127.0.0.1:8080/sites/Team/Projects/Default.aspx", ""), new HttpResponse(TextWriter.Null));
+				HttpContext.Current = context;
+				projects.ProcessRequest(context);
+				HttpContext.Current = null;
+			}
+
+			AgentMetricData[] harvested = MelsabexTransactionStructure.getInstance().harvestForTimeslice();
+			string page = "SharePoint|http_//127.0.0.1_8080|/sites/team|/projects|/default.aspx:";
+			Assert.Equal(3L, (long) Assert.Single(harvested, d => d.getAgentMetric().ToString(null) == page + "Responses Per Interval").getTimeslicedValue().getValueAsDouble(-1));
+			Assert.InRange(Assert.Single(harvested, d => d.getAgentMetric().ToString(null) == page + "Average Response Time (ms)").getTimeslicedValue().getValueAsDouble(-1), 110, 1000);
 		}
 
 		[Fact]
@@ -121,7 +155,8 @@ namespace SharePoint.Tests
 					string home = Path.Combine(Path.GetTempPath(), "sharepoint-tests-" + Guid.NewGuid().ToString("N"));
 					Directory.CreateDirectory(home);
 					string profile = Path.Combine(home, KIntroscopeConfigConstants.kDefaultAgentProfileFileName);
-					File.WriteAllText(profile, "introscope.agent.agentName=SharePointTests\n");
+					File.WriteAllText(profile, "introscope.agent.agentName=SharePointTests\n"
+						+ "introscope.agent.ext.directory=" + Path.GetDirectoryName(typeof(ANameFormatter).Assembly.Location) + "\n");
 					SystemGlue.setProperty(KIntroscopeConfigConstants.kAgentProfilePathKey.ToLower(), profile);
 					AgentShim.ProbeBuilderEntryPoint_initializeAgentShim("SharePointTests");
 					sAgent = AgentShim.getAgent();

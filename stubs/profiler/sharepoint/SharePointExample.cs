@@ -1,6 +1,6 @@
 // Stand-in for the native CLR profiler (outside this project), an example for the SharePoint extension:
 // it does by hand only what the IL rewritten after build/SharePoint/SharePoint.pbd does (its tracers on
-// the page's OnInit and ProcessRequest, and on each web part's OnInit, OnLoad and Render), and nothing
+// the page's ProcessRequest, and on each web part's OnInit, OnLoad and Render), and nothing
 // more. The page and web parts are classes of a site, built on the SharePoint object-model stand-in
 // (stubs/sharepoint); the request goes through Mono's System.Web. All measuring, naming and reporting is
 // the agent's and its SharePoint extension's.
@@ -22,8 +22,8 @@ namespace com.melsabex.stubs.profiler.sharepoint
 	/// SharePointExample.exe [seconds]: starts the agent as the profiler's first rewritten method does (the
 	/// agent reads IntroscopeAgent.profile from the working folder, or the one the environment variable
 	/// com.melsabex.introscope.agentProfile names), then for the given time (default 20 s) serves one
-	/// request a second for the page /sites/Team/Projects/Default.aspx, a web-part page with the web parts
-	/// "News" and "Calendar", through Mono's System.Web.
+	/// request a second for the page /sites/Team/Projects/Default.aspx, a web-part page (its OnInit takes
+	/// 20 ms) with the web parts "News" and "Calendar" (30 and 60 ms), through Mono's System.Web.
 	/// </summary>
 	public static class SharePointExample
 	{
@@ -32,7 +32,6 @@ namespace com.melsabex.stubs.profiler.sharepoint
 		private const string kFormatter = "&nameformatter=com.melsabex.powerpack.SharePoint.agent.extensions.nameformatter.trace.ANameFormatter";
 		private const string kPageName = "name=SharePoint|{webapplication}|{sitecollection}|{sitename}|{pagename}" + kFormatter;
 		private const string kWebPartName = "name=SharePoint|{webapplication}|{sitecollection}|{sitename}|{pagename}|Web Parts|{webpartname}" + kFormatter;
-		internal const string kPageOnInitEncoding = "," + kTracers + "SPPageForceBlameTracer," + kPageName;
 		internal const string kProcessRequestEncoding = "," + kTracers + "SPPageTransactionTracer," + kPageName
 			+ "," + kTracers + "SPReportARTTracer," + kPageName
 			+ "," + kTracers + "SPReportRPITracer," + kPageName;
@@ -133,11 +132,11 @@ namespace com.melsabex.stubs.profiler.sharepoint
 			Controls.Add(new TeamWebPart(fWeb, "Calendar", 60));
 		}
 
-		// TraceOneMethodIfInherits: Microsoft.SharePoint.WebPartPages.WebPartPage OnInit SPPageForceBlameTracer ...
+		// no tracer of its own: the page's time is its whole request (ProcessRequest)
 		protected override void OnInit(EventArgs e)
 		{
-			IMethodTracer tracer = SharePointExample.load(this, "OnInit", SharePointExample.kEventArgs, SharePointExample.kPageOnInitEncoding);
-			SharePointExample.run(tracer, () => base.OnInit(e));
+			base.OnInit(e);
+			Thread.Sleep(20);
 		}
 
 		// TraceOneMethodIfInherits: Microsoft.SharePoint.WebPartPages.WebPartPage ProcessRequest SPPageTracer, SPPageResponseTimeTracer, SPPageRequestsTracer ...
