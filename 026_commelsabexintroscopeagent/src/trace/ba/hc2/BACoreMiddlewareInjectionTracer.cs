@@ -35,6 +35,12 @@ namespace com.melsabex.introscope.agent.trace.ba.hc2
             {
                 initFlag = BAScriptInjectorMiddleware.Initialize(agent, feedback);
             }
+            // The snippet the middleware injects carries the agent's identity, which BAInfoTracer
+            // keeps.
+            if (!BAInfoTracer.g_initialized)
+            {
+                BAInfoTracer.Init(agent);
+            }
         }
 
         public override void ITracer_startTrace(int tracerIndex, InvocationData data)
