@@ -1,12 +1,27 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Reflection;
+using System.Text;
 using System.Threading.Tasks;
+using System.Web.Hosting;
+using System.Web.Http;
+using System.Web.Http.WebHost;
+using System.Web.Routing;
 using com.melsabex.introscope.agent;
+using com.melsabex.introscope.agent.trace;
 using com.melsabex.introscope.agent.trace.asp.hc2;
-using com.melsabex.introscope.agent.trace.ba.utils;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Mvc;
+using HttpContext = System.Web.HttpContext;
+using IHttpAsyncHandler = System.Web.IHttpAsyncHandler;
+using Microsoft.AspNetCore.Mvc.ApplicationParts;
 using Microsoft.AspNetCore.TestHost;
+using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
 namespace MVC.Tests
@@ -14,51 +29,197 @@ namespace MVC.Tests
 	public class BAInjectionTests
 	{
 		private const string kSnippet = "<script type=\"text/javascript\"></script>";
+		private const string kBA = ",com.melsabex.introscope.agent.trace.ba.hc2.";
+
+		// the encodings of melsabex.MVC.pbd's browser-agent lines
+		internal const string kConfigureServicesEncoding = kBA + "BACoreMiddlewareInjectionTracer,name=Browser Agent";
+		internal const string kActionEncoding = kBA + "BACoreFilterInjectionTracer,name=Browser Agent" + kBA + "BACorrelationTracer,name=Browser Agent";
+		// the encoding of default.pbd's browser-agent lines on IHttpAsyncHandler.BeginProcessRequest
+		private const string kHC2 = ",com.melsabex.introscope.agent.trace.asp.hc2.";
+		private const string kAsyncHandlerEncoding = kHC2 + "BAInfoTracer,name=Browser Agent" + kHC2 + "BRTMFilterInjectionTracer,name=Browser Agent" + kHC2 + "BRTMCorrelationTracer,name=Browser Agent";
+
+		internal static readonly string[] kPage = { "<html><he", "ad><title>t</title></head><body><p>one</p>", "<script>var x;</script><p>two</p></body></html>" };
+
+		/// <summary>A method as its rewritten IL runs it: the probe of the encoding around the body.</summary>
+		internal static T traced<T>(int probe, object self, string method, string descriptor, string encoding, object[] arguments, Func<T> body)
+		{
+			IParameterizedMethodTracer tracer = AgentShim.ProbeBuilderEntryPoint_loadParameterizedTracer(probe, self.GetType().FullName, method, descriptor, self, encoding);
+			for (int i = 0; i < arguments.Length; i++)
+			{
+				tracer.IParameterizedMethodTracer_setParameter(i, arguments[i]);
+			}
+			tracer.IMethodTracer_startTrace();
+			try
+			{
+				return body();
+			}
+			finally
+			{
+				tracer.IMethodTracer_finishTrace();
+			}
+		}
 
 		/// <summary>
-		/// With the browser agent on, the startup filter that BACoreMiddlewareInjectionTracer
-		/// registers at ConfigureServices puts the injection middleware ahead of the application:
-		/// an HTML page written in pieces (its head tag split across two writes, a later piece
-		/// holding another script tag) gets the snippet once, and a JSON answer is left as written.
+		/// With the browser agent on, the lines melsabex.MVC.pbd ships: BACoreMiddlewareInjectionTracer
+		/// on the startup's IStartup.ConfigureServices registers the injection middleware, so a page
+		/// outside MVC written in pieces (its head tag split across two writes, a later piece holding
+		/// another script tag) gets the snippet once, with the agent's identity; a controller action
+		/// (BACoreFilterInjectionTracer, BACorrelationTracer) answers with the snippet once and the
+		/// x-apm-ba-response-bt header; a JSON answer is left as written.
 		/// </summary>
 		[Fact]
-		public async Task MiddlewareInjectsTheSnippetOnceIntoHtmlAndLeavesJsonAlone()
+		public async Task ShippedLinesInjectTheSnippetOnceWithTheAgentsIdentityAndDecorateActions()
 		{
 			IAgent agent = AgentProcess.start();
 			agent.IAgent_getIndexedProperties().setProperty(BTThreadLocalAdministrator.kBrowserAgentEnabledKey, "true");
 			File.WriteAllText(agent.IAgent_getConfigurationResource().IResource_getResourceReader().IResourceReader_getResourceLocation(BTThreadLocalAdministrator.kJSSnippetFileName), kSnippet);
-			BAScriptInjectorMiddleware.Initialize(agent, agent.IAgent_getModuleFeedback());
 
-			string[] page = { "<html><he", "ad><title>t</title></head><body><p>one</p>", "<script>var x;</script><p>two</p></body></html>" };
-			string json = "{\"markup\":\"<head><body>\"}";
-			IWebHostBuilder host = new WebHostBuilder()
-				.ConfigureServices(services => services.UseBAScriptInjector())
-				.Configure(app => app.Run(async context =>
-				{
-					if (context.Request.Path == "/data")
-					{
-						context.Response.ContentType = "application/json";
-						await context.Response.WriteAsync(json);
-						return;
-					}
-					context.Response.ContentType = "text/html; charset=utf-8";
-					foreach (string piece in page)
-					{
-						await context.Response.WriteAsync(piece);
-					}
-				}));
-			using (TestServer server = new TestServer(host))
+			using (TestServer server = new TestServer(new WebHostBuilder().UseStartup<ShopStartup>()))
 			{
-				string html = await server.CreateClient().GetStringAsync("/page");
-				string data = await server.CreateClient().GetStringAsync("/data");
+				HttpClient browser = server.CreateClient();
+				string plain = await browser.GetStringAsync("/plain");
+				HttpResponseMessage action = await browser.GetAsync("/shop/page");
+				string html = await action.Content.ReadAsStringAsync();
+				string data = await browser.GetStringAsync("/shop/data");
 
-				int injected = html.IndexOf("<script x-apm-ba-response-bt=\"");
-				Assert.True(injected > 0, html);
-				int end = html.IndexOf(" type=\"text/javascript\"></script>", injected) + " type=\"text/javascript\"></script>".Length;
-				// the snippet goes before the body tag (the head tag was split), and nowhere else
-				Assert.Equal("<body>", html.Substring(end, 6));
-				Assert.Equal(string.Concat(page), html.Remove(injected, end - injected));
-				Assert.Equal(json, data);
+				foreach (string page in new string[] { plain, html })
+				{
+					int injected = page.IndexOf("<script x-apm-ba-response-bt=\"");
+					Assert.True(injected > 0, page);
+					int end = page.IndexOf(" type=\"text/javascript\"></script>", injected) + " type=\"text/javascript\"></script>".Length;
+					// the agent's identity, before the body tag (the head tag was split), and nowhere else
+					Assert.Contains("apmAgentName%3D", page.Substring(injected, end - injected));
+					Assert.Equal("<body>", page.Substring(end, 6));
+					Assert.Equal(string.Concat(kPage), page.Remove(injected, end - injected));
+				}
+				Assert.False(browser.GetAsync("/plain").Result.Headers.Contains("x-apm-ba-response-bt"));
+				Assert.Contains("apmAgentName%3D", action.Headers.GetValues("x-apm-ba-response-bt").Single());
+				Assert.Equal("{\"markup\":\"<head><body>\"}", data);
+			}
+		}
+
+		/// <summary>
+		/// With the browser agent on, default.pbd's lines on IHttpAsyncHandler.BeginProcessRequest, the
+		/// method the host calls on Web API's HttpControllerHandler (Mono's System.Web.Http.WebHost):
+		/// the handler's Web API branch sets the injection filter on the response of its HttpContext
+		/// (argument 0), so the HTML page of an API action gets the snippet once, with the agent's
+		/// identity, and the x-apm-ba-response-bt header.
+		/// </summary>
+		[Fact]
+		public void ShippedLinesInjectAndDecorateAWebApiPageOfTheAsyncHandler()
+		{
+			IAgent agent = AgentProcess.start();
+			agent.IAgent_getIndexedProperties().setProperty(BTThreadLocalAdministrator.kBrowserAgentEnabledKey, "true");
+			File.WriteAllText(agent.IAgent_getConfigurationResource().IResource_getResourceReader().IResourceReader_getResourceLocation(BTThreadLocalAdministrator.kJSSnippetFileName), kSnippet);
+			GlobalConfiguration.Configuration.Services.Replace(typeof(System.Web.Http.Dispatcher.IAssembliesResolver), new TestAssemblies());
+			GlobalConfiguration.Configuration.Routes.MapHttpRoute("api", "api/{controller}/{action}/{id}");
+			RouteData route = new RouteData(RouteTable.Routes[0], new StopRoutingHandler());
+			route.Values["controller"] = "page";
+			route.Values["action"] = "show";
+			route.Values["id"] = "42";
+			StringWriter output = new StringWriter();
+			HttpContext context = new HttpContext(new SimpleWorkerRequest("/", Path.GetTempPath(), "api/page/show/42", "", output));
+			IHttpAsyncHandler handler = new HttpControllerHandler(route);
+
+			IAsyncResult pending = traced(7704, handler, "BeginProcessRequest", "[mscorlib]System.IAsyncResult([System.Web]System.Web.HttpContext,[mscorlib]System.AsyncCallback,[mscorlib]System.Object)",
+				kAsyncHandlerEncoding, new object[] { context, null, null }, () => handler.BeginProcessRequest(context, null, null));
+			pending.AsyncWaitHandle.WaitOne(10000);
+			handler.EndProcessRequest(pending);
+			string header = context.Response.Headers["x-apm-ba-response-bt"];
+			context.Response.Flush();
+			string html = output.ToString();
+
+			int injected = html.IndexOf("<script x-apm-ba-response-bt=\"");
+			Assert.True(injected > 0, html);
+			int end = html.IndexOf(" type=\"text/javascript\"></script>", injected) + " type=\"text/javascript\"></script>".Length;
+			Assert.Contains("apmAgentName%3D", html.Substring(injected, end - injected));
+			Assert.Equal(PageController.kPage, html.Remove(injected, end - injected));
+			Assert.Equal("<html><head>", html.Substring(0, injected));
+			Assert.Contains("apmAgentName%3D", header);
+		}
+	}
+
+	/// <summary>The Web API controllers are this assembly's.</summary>
+	public class TestAssemblies : System.Web.Http.Dispatcher.IAssembliesResolver
+	{
+		public ICollection<Assembly> GetAssemblies()
+		{
+			return new Assembly[] { typeof(TestAssemblies).Assembly };
+		}
+	}
+
+	/// <summary>A Web API controller answering an HTML page.</summary>
+	public class PageController : ApiController
+	{
+		internal const string kPage = "<html><head><title>t</title></head><body><script>var x;</script></body></html>";
+
+		[System.Web.Http.HttpGet]
+		public HttpResponseMessage Show(int id)
+		{
+			HttpResponseMessage page = new HttpResponseMessage();
+			page.Content = new StringContent(kPage, Encoding.UTF8, "text/html");
+			return page;
+		}
+	}
+
+	/// <summary>The application's startup, which the host calls through IStartup.</summary>
+	public class ShopStartup : IStartup
+	{
+		public IServiceProvider ConfigureServices(IServiceCollection services)
+		{
+			return BAInjectionTests.traced(7701, this, "ConfigureServices", "[mscorlib]System.IServiceProvider([Microsoft.Extensions.DependencyInjection.Abstractions]Microsoft.Extensions.DependencyInjection.IServiceCollection)",
+				BAInjectionTests.kConfigureServicesEncoding, new object[] { services }, () =>
+			{
+				services.AddMvcCore().ConfigureApplicationPartManager(parts =>
+				{
+					parts.ApplicationParts.Clear();
+					parts.ApplicationParts.Add(new AssemblyPart(typeof(ShopController).Assembly));
+				});
+				return services.BuildServiceProvider();
+			});
+		}
+
+		public void Configure(IApplicationBuilder app)
+		{
+			app.UseMvc(routes => routes.MapRoute("shop", "{controller}/{action}"));
+			app.Run((Microsoft.AspNetCore.Http.HttpContext context) => new PiecesResult("text/html; charset=utf-8", BAInjectionTests.kPage).ExecuteResultAsync(new ActionContext { HttpContext = context }));
+		}
+	}
+
+	/// <summary>The application's controller, whose actions melsabex.MVC.pbd flags.</summary>
+	public class ShopController : ControllerBase
+	{
+		private const string kDescriptor = "[Microsoft.AspNetCore.Mvc.Abstractions]Microsoft.AspNetCore.Mvc.IActionResult()";
+
+		public IActionResult Page()
+		{
+			return BAInjectionTests.traced(7702, this, "Page", kDescriptor, BAInjectionTests.kActionEncoding, new object[0], () => (IActionResult) new PiecesResult("text/html; charset=utf-8", BAInjectionTests.kPage));
+		}
+
+		public IActionResult Data()
+		{
+			return BAInjectionTests.traced(7703, this, "Data", kDescriptor, BAInjectionTests.kActionEncoding, new object[0], () => (IActionResult) new PiecesResult("application/json", "{\"markup\":\"<head><body>\"}"));
+		}
+	}
+
+	/// <summary>An answer written in the pieces given.</summary>
+	public class PiecesResult : IActionResult
+	{
+		private readonly string fContentType;
+		private readonly string[] fPieces;
+
+		public PiecesResult(string contentType, params string[] pieces)
+		{
+			fContentType = contentType;
+			fPieces = pieces;
+		}
+
+		public async Task ExecuteResultAsync(ActionContext context)
+		{
+			context.HttpContext.Response.ContentType = fContentType;
+			foreach (string piece in fPieces)
+			{
+				await context.HttpContext.Response.WriteAsync(piece);
 			}
 		}
 	}
