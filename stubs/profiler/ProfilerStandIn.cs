@@ -31,7 +31,9 @@ namespace com.melsabex.stubs.profiler
 		// The encodings: ",<tracer class>,<parameters>" for each tracer the directives put on the method.
 		private const string kHandlerEncoding = ",com.melsabex.introscope.agent.trace.asp.PageInfoTracer,name=ASP.NET"
 			+ ",com.melsabex.introscope.agent.errors.HTTPErrorCodeReporter,name=ASP.NET:Errors Per Interval"
-			+ ",com.melsabex.introscope.agent.trace.asp.hc2.BRTMFilterInjectionTracer,name=Browser Agent";
+			+ ",com.melsabex.introscope.agent.trace.asp.hc2.BAInfoTracer,name=Browser Agent"
+			+ ",com.melsabex.introscope.agent.trace.asp.hc2.BRTMFilterInjectionTracer,name=Browser Agent"
+			+ ",com.melsabex.introscope.agent.trace.asp.hc2.BRTMCorrelationTracer,name=Browser Agent";
 		private const string kGetResponseEncoding = ",com.melsabex.introscope.agent.trace.BackendTracer,name={classname}"
 			+ ",com.melsabex.introscope.agent.errors.MethodThrewErrorReportingTracer,name=Backends|{classname}:Errors Per Interval";
 		private const string kSocketEncoding = ",com.melsabex.introscope.agent.trace.socket.Socket{0}Tracer,name=Sockets";

@@ -14,6 +14,7 @@ using System.Web;
 using System.Web.Hosting;
 using System.Web.Http;
 using System.Web.Http.Controllers;
+using System.Web.Http.WebHost;
 using System.Web.Mvc;
 using System.Web.Routing;
 using com.melsabex.introscope.agent;
@@ -33,7 +34,10 @@ namespace com.melsabex.stubs.profiler.mvc
 	/// through HttpClient and once through HttpWebRequest (that one answers 500); the Web API action
 	/// api/stock/get/42; and the async Web API action api/stock/refill/42, which awaits a delay and then
 	/// calls the backend through HttpClient on the thread the delay completed on (Mono's System.Web.Http,
-	/// through an in-memory HttpServer).
+	/// through an in-memory HttpServer); and the Web API HTML page api/stock/page/42 through the System.Web
+	/// host's async handler (Mono's System.Web.Http.WebHost), whose BeginProcessRequest carries
+	/// default.pbd's browser-agent tracers (with introscope.agent.browseragent.enabled=true the page
+	/// gets the snippet and the x-apm-ba-response-bt header).
 	/// Each probe of melsabex.MVC.pbd is applied where the code reaches the method it names: in the
 	/// controller's actions, around the framework's action descriptor (an action selector hands out one
 	/// whose ExecuteAsync is rewritten), in the resumed part of the async action's MoveNext, and around
@@ -56,6 +60,10 @@ namespace com.melsabex.stubs.profiler.mvc
 			+ ",com.melsabex.introscope.agent.trace.hc2.BackendTracer,name=HTTP|{host}|{port}" + kHttpFormatter
 			+ ",com.melsabex.introscope.agent.GenericHttpClient.GenericHttpClientErrorCodeTracer,name=Backends|HTTP|{host}|{port}" + kHttpFormatter
 			+ ",com.melsabex.introscope.agent.trace.hc2.MethodThrewErrorReportingTracer,name=Backends|HTTP|{host}|{port}:Errors Per Interval" + kHttpFormatter;
+		// default.pbd's browser-agent lines on IHttpAsyncHandler.BeginProcessRequest
+		internal const string kBeginProcessRequestEncoding = ",com.melsabex.introscope.agent.trace.asp.hc2.BAInfoTracer,name=Browser Agent"
+			+ ",com.melsabex.introscope.agent.trace.asp.hc2.BRTMFilterInjectionTracer,name=Browser Agent"
+			+ ",com.melsabex.introscope.agent.trace.asp.hc2.BRTMCorrelationTracer,name=Browser Agent";
 
 		internal const string kCorIdHeader = "CorID";
 
@@ -80,11 +88,9 @@ namespace com.melsabex.stubs.profiler.mvc
 			Console.WriteLine("backend on " + sBackend);
 
 			HttpConfiguration configuration = new HttpConfiguration();
-			configuration.Routes.MapHttpRoute("api", "api/{controller}/{action}/{id}");
-			configuration.Services.Replace(typeof(IHttpActionSelector), new ProbedActionSelector());
-			// the application's controllers are in this assembly (the framework would look through every
-			// loaded one, the agent's extensions too, whose ASP.NET Core references do not load here)
-			configuration.Services.Replace(typeof(System.Web.Http.Dispatcher.IAssembliesResolver), new ApplicationAssemblies());
+			configure(configuration);
+			// the System.Web host's configuration, for the page served through its handler
+			configure(GlobalConfiguration.Configuration);
 			HttpClient browser = new HttpClient(new HttpServer(configuration));
 
 			for (int i = 0; i < rounds; i++)
@@ -93,10 +99,46 @@ namespace com.melsabex.stubs.profiler.mvc
 				Console.WriteLine("round " + i + ": MVC Shop/Index: " + Task.Run(() => serveMvc("Shop", "Index")).Result);
 				Console.WriteLine("round " + i + ": WebAPI stock/get: " + Task.Run(() => call(browser, "http://127.0.0.1/api/stock/get/42")).Result);
 				Console.WriteLine("round " + i + ": WebAPI stock/refill: " + Task.Run(() => call(browser, "http://127.0.0.1/api/stock/refill/42")).Result);
+				Console.WriteLine("round " + i + ": WebAPI stock/page: " + Task.Run(() => serveWebApiPage("stock", "page", "42")).Result);
 				Thread.Sleep(1000);
 			}
 			listener.Stop();
 			return 0;
+		}
+
+		/// <summary>The application's Web API configuration: its route, its controllers, the probed action selector.</summary>
+		private static void configure(HttpConfiguration configuration)
+		{
+			configuration.Routes.MapHttpRoute("api", "api/{controller}/{action}/{id}");
+			configuration.Services.Replace(typeof(IHttpActionSelector), new ProbedActionSelector());
+			// the application's controllers are in this assembly (the framework would look through every
+			// loaded one, the agent's extensions too, whose ASP.NET Core references do not load here)
+			configuration.Services.Replace(typeof(System.Web.Http.Dispatcher.IAssembliesResolver), new ApplicationAssemblies());
+		}
+
+		/// <summary>
+		/// One Web API request as the System.Web host runs it: the route's HttpControllerHandler, whose
+		/// IHttpAsyncHandler.BeginProcessRequest is rewritten (TraceOneMethodWithParametersIfInherits), the
+		/// HttpContext its first argument. Gives the page and its x-apm-ba-response-bt header.
+		/// </summary>
+		private static string serveWebApiPage(string controller, string action, string id)
+		{
+			StringWriter output = new StringWriter();
+			HttpContext context = new HttpContext(new SimpleWorkerRequest("/", Directory.GetCurrentDirectory(), "api/" + controller + "/" + action + "/" + id, "", output));
+			RouteData route = new RouteData(RouteTable.Routes["api"], new StopRoutingHandler());
+			route.Values["controller"] = controller;
+			route.Values["action"] = action;
+			route.Values["id"] = id;
+			IHttpAsyncHandler handler = new HttpControllerHandler(route);
+			IParameterizedMethodTracer tracer = start(typeof(HttpControllerHandler), "BeginProcessRequest",
+				"[mscorlib]System.IAsyncResult([System.Web]System.Web.HttpContext,[mscorlib]System.AsyncCallback,[mscorlib]System.Object)",
+				handler, kBeginProcessRequestEncoding, typeof(IHttpAsyncHandler).GetMethod("BeginProcessRequest"), context, null, null);
+			IAsyncResult pending = traced(tracer, () => handler.BeginProcessRequest(context, null, null));
+			pending.AsyncWaitHandle.WaitOne();
+			handler.EndProcessRequest(pending);
+			string header = context.Response.Headers["x-apm-ba-response-bt"];
+			context.Response.Flush();
+			return output.ToString().Trim() + "; x-apm-ba-response-bt: " + (header ?? "none");
 		}
 
 		/// <summary>One Web API request: the answer's status and body.</summary>
@@ -254,6 +296,14 @@ namespace com.melsabex.stubs.profiler.mvc
 	/// <summary>The application's Web API controller (its actions are traced through the action descriptor).</summary>
 	public class StockController : ApiController
 	{
+		[System.Web.Http.HttpGet]
+		public HttpResponseMessage Page(int id)
+		{
+			HttpResponseMessage page = new HttpResponseMessage();
+			page.Content = new StringContent("<html><head><title>Stock</title></head><body>item " + id + "</body></html>", System.Text.Encoding.UTF8, "text/html");
+			return page;
+		}
+
 		[System.Web.Http.HttpGet]
 		public string Get(int id)
 		{
