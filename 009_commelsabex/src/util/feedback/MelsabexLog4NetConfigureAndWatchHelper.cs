@@ -47,6 +47,14 @@ namespace com.melsabex.util.feedback
             // The resolved location replaces the raw value. This must happen before
             // configureFromProperties so the backend reads the resolved path.
             if (logfilePath != null) newProps.put(kAgentExternalLogConfigPathKey, logfilePath); else newProps.remove(kAgentExternalLogConfigPathKey);
+            // The appenders' files are resolved the same way, as the agent's log line shows
+            // them (ACommonAgent.doGetLogFilePath), not against the working folder.
+            com.melsabex.dotnetglue.java.util.IteratorGlue appenderFiles = LogFileUtilities.getAppendersBasedOnFile(newProps).iterator();
+            while (appenderFiles.hasNext())
+            {
+                String key = (String) appenderFiles.next();
+                newProps.put(key, resource.IResource_getResourceReader().IResourceReader_getResourceLocation(newProps.getProperty(key)));
+            }
             com.melsabex.util.feedback.backend.NativeFeedbackBackend.getNativeFeedbackBackend().configureFromProperties(newProps);
             // Raised only after the backend has been reconfigured.
             FeedbackLevelFlag.LogConfigurationChanged();

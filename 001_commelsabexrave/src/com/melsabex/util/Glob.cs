@@ -50,7 +50,8 @@ namespace com.melsabex.util
 			
 			// If the last glob segment is empty, it means there is a trailing asterisk,
 			// which means that the end doesn't matter. Otherwise it must be present.
-			return (input.StartsWith(globs[0]) && input.EndsWith(globs[globs.Length - 1]));
+			// A pattern without asterisk is one segment, which must be the whole input.
+			return (globs.Length > 1 || input.Length == globs[0].Length) && input.StartsWith(globs[0]) && input.EndsWith(globs[globs.Length - 1]);
 		}
 		
 		public virtual System.String getPattern()

@@ -35,7 +35,7 @@ namespace com.melsabex.isengard.postofficehub.link
 		protected internal override void doTask()
 		{
 			string scheme = fAdapter.getSSLContext() != null ? "https" : "http";
-			CommonsHttpTunnelingClient client = new CommonsHttpTunnelingClient(scheme, fAdapter.getRemoteHostName(), fAdapter.getRemotePort(), fFeedback);
+			CommonsHttpTunnelingClient client = new CommonsHttpTunnelingClient(scheme, fAdapter.getRemoteHostName(), fAdapter.getRemotePort(), fFeedback, fAdapter.getSSLContext());
 			try
 			{
 				client.connect(fProperties == null ? null : ProxyConfiguration.newInstance(fProperties, fFeedback));

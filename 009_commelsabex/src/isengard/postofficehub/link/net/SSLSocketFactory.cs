@@ -126,26 +126,34 @@ namespace com.melsabex.isengard.postofficehub.link.net
 			return protocols;
 		}
 
-		/// <summary>Trusted certificates pass; untrusted ones as the context's policy says.</summary>
 		private bool validateServerCertificate(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors errors)
+		{
+			return validateServerCertificate(fContext, fFeedback, fModule, certificate, errors);
+		}
+
+		/// <summary>
+		/// Trusted certificates pass; untrusted ones as the context's policy says. The https://
+		/// tunnel (CommonsHttpTunnelingClient) checks with it too.
+		/// </summary>
+		internal static bool validateServerCertificate(SSLContextGlue context, IModuleFeedbackChannel feedback, com.melsabex.util.feedback.Module module, X509Certificate certificate, SslPolicyErrors errors)
 		{
 			if (errors == SslPolicyErrors.None)
 			{
 				return true;
 			}
 			string message = "Untrusted server certificate (" + errors + "): " + (certificate == null ? "none" : certificate.Subject);
-			switch (fContext.getCertificateValidationPolicy())
+			switch (context.getCertificateValidationPolicy())
 			{
 				case SSLContextGlue.CertificateValidationPolicy.Accept:
 					return true;
 				case SSLContextGlue.CertificateValidationPolicy.AcceptLogWarning:
-					fFeedback.warn(fModule, message);
+					feedback.warn(module, message);
 					return true;
 				case SSLContextGlue.CertificateValidationPolicy.AcceptLogError:
-					fFeedback.error(fModule, message);
+					feedback.error(module, message);
 					return true;
 				default:
-					fFeedback.error(fModule, message + "; connection refused");
+					feedback.error(module, message + "; connection refused");
 					return false;
 			}
 		}

@@ -2,6 +2,10 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Http;
+using System.Net.Security;
+using System.Security.Cryptography.X509Certificates;
+using com.melsabex.dotnetglue.javax.net.ssl;
+using com.melsabex.isengard.postofficehub.link.net;
 using com.melsabex.util.feedback;
 
 namespace com.melsabex.isengard.postofficehub.link.http.client
@@ -9,7 +13,8 @@ namespace com.melsabex.isengard.postofficehub.link.http.client
 	/// <summary>
 	/// Carries the transport's bytes to the server in HTTP POST requests to
 	/// kTunnelPath and takes the server's bytes from each response body. The session is kept
-	/// by the cookies the server sets.
+	/// by the cookies the server sets. Over https the server's certificate is checked as for
+	/// ssl:// (SSLSocket), by the SSL context's policy.
 	/// </summary>
 	public class CommonsHttpTunnelingClient : IHttpTunnelingClient
 	{
@@ -26,11 +31,14 @@ namespace com.melsabex.isengard.postofficehub.link.http.client
 		private CookieContainer fCookies;
 		private IWebProxy fProxy;
 		private string fProxyAuthorization;
+		private SSLContextGlue fSSLContext;
+		private string fAcceptedCertificate;
 
-		public CommonsHttpTunnelingClient(string scheme, string hostName, int port, IModuleFeedbackChannel feedback)
+		public CommonsHttpTunnelingClient(string scheme, string hostName, int port, IModuleFeedbackChannel feedback, SSLContextGlue sslContext)
 		{
 			fUri = new UriBuilder(scheme, hostName, port, kTunnelPath).Uri;
 			fFeedback = feedback;
+			fSSLContext = sslContext;
 		}
 
 		public virtual void connect()
@@ -42,6 +50,7 @@ namespace com.melsabex.isengard.postofficehub.link.http.client
 		public virtual void connect(ProxyConfiguration server)
 		{
 			fCookies = new CookieContainer();
+			fAcceptedCertificate = null;
 			if (server != null)
 			{
 				fProxy = server.WebProxy;
@@ -69,7 +78,7 @@ namespace com.melsabex.isengard.postofficehub.link.http.client
 			{
 				throw new HTTPNotRunningException("HTTP tunnel is not connected");
 			}
-			HttpRequest request = new HttpRequest(fUri, HttpMethod.Post, fCookies, fProxy);
+			HttpRequest request = new HttpRequest(fUri, HttpMethod.Post, fCookies, fProxy, fSSLContext == null ? null : new Func<HttpRequestMessage, X509Certificate2, X509Chain, SslPolicyErrors, bool>(validateServerCertificate));
 			request.httpRequest.Content = new ByteArrayContent((byte[]) (Array) serverData);
 			if (fProxyAuthorization != null)
 			{
@@ -98,6 +107,24 @@ namespace com.melsabex.isengard.postofficehub.link.http.client
 					response.Close();
 				}
 			}
+		}
+
+		/// <summary>
+		/// The policy's check of SSLSocket; each request has its own connection, so a certificate
+		/// it accepted is taken again without a check (and its log line) until the next connect.
+		/// </summary>
+		private bool validateServerCertificate(HttpRequestMessage request, X509Certificate2 certificate, X509Chain chain, SslPolicyErrors errors)
+		{
+			if (certificate != null && certificate.GetCertHashString() == fAcceptedCertificate)
+			{
+				return true;
+			}
+			bool accepted = SSLSocket.validateServerCertificate(fSSLContext, fFeedback, sModule, certificate, errors);
+			if (accepted)
+			{
+				fAcceptedCertificate = certificate == null ? null : certificate.GetCertHashString();
+			}
+			return accepted;
 		}
 	}
 }
