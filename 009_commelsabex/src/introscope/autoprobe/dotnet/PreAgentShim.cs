@@ -1,8 +1,12 @@
 using System;
 using System.Collections;
 using System.Reflection;
+using System.Threading.Tasks;
 using com.melsabex.dotnetglue.java.util;
 using com.melsabex.introscope.agent;
+using com.melsabex.introscope.agent.trace;
+using com.melsabex.introscope.autoprobe.dotnet.metadata;
+using com.melsabex.util.classfile;
 
 namespace com.melsabex.introscope.autoprobe.dotnet
 {
@@ -10,6 +14,9 @@ namespace com.melsabex.introscope.autoprobe.dotnet
 	/// Static front of the code that the native profiler instruments. It holds one tracer shim
 	/// factory per instrumented method id, and passes the dynamic instrumentation calls on to its
 	/// DynamicPreAgentShim. The single instance is made on first use, once the agent is there.
+	/// An instrumented method calls initTrace on entry and, when that returns a trace level above
+	/// TraceLevel.None, loadTrace, pushTrace for each argument, startTrace, and finishTrace or
+	/// catchTrace on exit; these go to the innermost tracer shim of the thread's stack.
 	/// </summary>
 	public class PreAgentShim
 	{
@@ -41,6 +48,12 @@ namespace com.melsabex.introscope.autoprobe.dotnet
 		private readonly Hashtable fTracerShimFactories;
 
 		private readonly DynamicPreAgentShim fDynamicPreAgentShim;
+
+		/// <summary>
+		/// The tracer shims of the instrumented calls running on this thread, innermost on top.
+		/// </summary>
+		[ThreadStatic]
+		private static StackedTracer gTracerStack;
 
 		private PreAgentShim()
 		{
@@ -76,6 +89,130 @@ namespace com.melsabex.introscope.autoprobe.dotnet
 		internal bool containsKeyForTracerShimFactory(int id)
 		{
 			return fTracerShimFactories.ContainsKey(id);
+		}
+
+		/// <summary>
+		/// Entry of an instrumented method: pushes a tracer shim for this call on the thread's stack
+		/// and returns its trace level. The first call of an id builds the id's factory from the
+		/// encoding and registers the method under the id, for dynamic instrumentation. TraceLevel.None
+		/// (no shim pushed, also when tracer code fails) tells the instrumented code to make none of
+		/// the other calls.
+		/// </summary>
+		public static int initTrace(int id, MethodInfo method, TracerEncoding encoding)
+		{
+			try
+			{
+				return getInstance().pushTracerShim(id, method, encoding);
+			}
+			catch (Exception e)
+			{
+				reportException(e);
+			}
+			return TraceLevel.None;
+		}
+
+		private int pushTracerShim(int id, MethodInfo method, TracerEncoding encoding)
+		{
+			StackedTracer tracerStack = getTracerStack();
+			// Tracer code that runs instrumented code on this thread is not traced itself.
+			if (tracerStack.isTracingInProgress())
+			{
+				return TraceLevel.None;
+			}
+			try
+			{
+				tracerStack.setTracingInProgress(true);
+				IIndividualTracerShimFactory factory = getTracerShimFactory(id);
+				if (factory == null)
+				{
+					factory = createTracerShimFactory(id, method, encoding);
+					insertTracerShimFactory(id, factory);
+					fDynamicPreAgentShim.addInMethodInfo2FunctionIDMap(method, id);
+				}
+				ITracerShim shim = factory.createTracerShim();
+				// Only shims with a real trace level are pushed, so each finish or catch pops the
+				// shim of its own call.
+				if (shim.getTraceLevel() > TraceLevel.None)
+				{
+					tracerStack.push(shim);
+				}
+				return shim.getTraceLevel();
+			}
+			finally
+			{
+				tracerStack.setTracingInProgress(false);
+			}
+		}
+
+		/// <summary>
+		/// The shim family the encoding calls for: none for an encoding that names no tracer,
+		/// parameterized for a parameterized encoding, and the async kind for a method that returns
+		/// a Task, which finishes its trace when the task ends.
+		/// </summary>
+		private IIndividualTracerShimFactory createTracerShimFactory(int id, MethodInfo method, TracerEncoding encoding)
+		{
+			if (encoding == null || String.IsNullOrEmpty(encoding.getEncoding()))
+			{
+				return new EmptyTracerShim();
+			}
+			IModeledMethod mm = ReflectedModeledMethod.getModeledMethod(method);
+			string classname = mm.getModeledClass().getClassName().getContainerAndPackageAndNameString();
+			IMethodSignature signature = mm.getMethodName().getSignature();
+			ProbeIdentification pi = new ProbeIdentification(classname, mm.getMethodName().getNameString(), signature.getSignatureString(), classname);
+			IAgent agent = fDynamicPreAgentShim.fAgent;
+			bool async = typeof(Task).IsAssignableFrom(method.ReturnType);
+			if (encoding.isParameterized())
+			{
+				return async ? new AsyncParameterizedTracerShim(agent, id, pi, encoding.getEncoding(), signature) : new ParameterizedTracerShim(agent, id, pi, encoding.getEncoding(), signature, method);
+			}
+			return async ? new AsyncMethodTracerShim(agent, id, pi, encoding.getEncoding()) : new MethodTracerShim(agent, id, pi, encoding.getEncoding(), method);
+		}
+
+		private static StackedTracer getTracerStack()
+		{
+			if (gTracerStack == null)
+			{
+				gTracerStack = new StackedTracer();
+			}
+			return gTracerStack;
+		}
+
+		public static void loadTrace()
+		{
+			getTracerStack().loadTrace();
+		}
+
+		public static void loadTrace(object calledObject)
+		{
+			getTracerStack().loadTrace(calledObject);
+		}
+
+		/// <summary>
+		/// The argument at index, for a parameterized tracer.
+		/// </summary>
+		public static void pushTrace(int index, object param)
+		{
+			getTracerStack().pushTrace(index, param);
+		}
+
+		public static void startTrace()
+		{
+			getTracerStack().startTrace();
+		}
+
+		public static void finishTrace()
+		{
+			getTracerStack().finishTrace();
+		}
+
+		public static void finishTrace(object returnValue)
+		{
+			getTracerStack().finishTrace(returnValue);
+		}
+
+		public static void catchTrace(Exception exception)
+		{
+			getTracerStack().catchTrace(exception);
 		}
 
 		/// <summary>
