@@ -257,7 +257,11 @@ namespace com.melsabex.stubs.server
 			fOut.Flush();
 		}
 
-		/// <summary>One timeslice: the agent, the slice's end, then each metric with its value.</summary>
+		/// <summary>
+		/// One timeslice: the agent, the slice's end, then each metric with its value. A value the
+		/// agent marks as holding no data (a blame context of the metric that recorded nothing) is
+		/// left out.
+		/// </summary>
 		internal void printTimeslice(string agentName, AgentMetricData[] bindings)
 		{
 			StringBuilder text = new StringBuilder();
@@ -267,6 +271,10 @@ namespace com.melsabex.stubs.server
 			Array.Sort(sorted, (a, b) => String.CompareOrdinal(a.getAgentMetric().ToString(null), b.getAgentMetric().ToString(null)));
 			foreach (AgentMetricData binding in sorted)
 			{
+				if (binding.getTimeslicedValue() != null && binding.getTimeslicedValue().dataIsAbsent())
+				{
+					continue;
+				}
 				text.Append(Environment.NewLine).Append("    ").Append(binding.getAgentMetric().ToString(null)).Append(" = ").Append(binding.getDataValue().getValueAsString());
 			}
 			fOut.WriteLine(text.ToString());

@@ -219,6 +219,18 @@ namespace com.melsabex.stubs.server
 			foreach (TransactionComponentData trace in transactions)
 			{
 				fServer.print("    trace from " + fAgentName + ": " + trace.getResource() + ", " + trace.getDurationInMillisecs() + " ms, " + trace.getParameterValue("Trace Type"));
+				printComponents(trace, "        ");
+			}
+		}
+
+		/// <summary>Prints the components a trace's component called, nested, with their durations.</summary>
+		private void printComponents(TransactionComponentData component, string indent)
+		{
+			for (int i = 0; i < component.getCalledComponentCount(); i++)
+			{
+				TransactionComponentData called = component.getCalledComponent(i);
+				fServer.print(indent + called.getResource() + ", " + called.getDurationInMillisecs() + " ms");
+				printComponents(called, indent + "    ");
 			}
 		}
 

@@ -64,8 +64,13 @@ namespace com.melsabex.introscope.agent.errors
 						// is only logged.
 						if (formattedName != null)
 						{
-							getAgent().IAgent_getComponentTracer().noteBoundaryError();
-							getDataAccumulatorFactory().getLongIntervalCounterDataAccumulator(formattedName).ILongIntervalCounterDataAccumulator_addSingleIncident();
+							// The blame stack counts the error on its boundary; when that is the blame
+							// point of this call and the metric is its own errors metric, that one
+							// count stands.
+							if (!getAgent().IAgent_getComponentTracer().noteBoundaryError() || !isBlamePointErrorsMetric(data, formattedName))
+							{
+								getDataAccumulatorFactory().getLongIntervalCounterDataAccumulator(formattedName).ILongIntervalCounterDataAccumulator_addSingleIncident();
+							}
 						}
 						else
 						{
@@ -81,6 +86,20 @@ namespace com.melsabex.introscope.agent.errors
 					}
 				}
 			}
+		}
+
+		/// <returns>true when the name is the errors metric of a blame point tracing the same call</returns>
+		private static bool isBlamePointErrorsMetric(InvocationData data, System.String name)
+		{
+			ITracer[] tracers = data.getTracersByType(typeof(BlamePointTracer));
+			for (int i = 0; i < tracers.Length; i++)
+			{
+				if (tracers[i] != null && name.Equals(data.getComponentNameAt(i) + ":Errors Per Interval"))
+				{
+					return true;
+				}
+			}
+			return false;
 		}
 	}
 }

@@ -14,6 +14,7 @@ using IModuleFeedbackChannel = com.melsabex.util.feedback.IModuleFeedbackChannel
 using IStringLocalizer = com.melsabex.util.text.IStringLocalizer;
 using BooleanGlue = com.melsabex.dotnetglue.java.lang.BooleanGlue;
 using IntegerGlue = com.melsabex.dotnetglue.java.lang.IntegerGlue;
+using FilterController = com.melsabex.introscope.agent.filter.FilterController;
 namespace com.melsabex.introscope.agent.transactiontrace
 {
 	
@@ -38,10 +39,11 @@ namespace com.melsabex.introscope.agent.transactiontrace
         private volatile int fComponentCountClamp;
         /// <summary>
         /// Written by configuration callbacks on another thread; volatile so allocateBlameStack
-        /// reads the latest value. If the properties are never registered, both clamps stay at
-        /// zero.
+        /// reads the latest value. Used with the old blame configuration only; the default one
+        /// takes FilterController's clamps.
         /// </summary>
         private volatile int fHeadFilterClamp;
+        private bool fOldConfiguration;
         private ITransactionEnvironment fTransactionEnv;
         private IAgent fAgent;
 
@@ -71,12 +73,17 @@ namespace com.melsabex.introscope.agent.transactiontrace
 
         private void defineConfigurationProperties(ConfigurationManager configManager, Module module, IModuleFeedbackChannel feedback, IStringLocalizer localizer)
         {
-            // The clamps are hot-configurable only when the agent is an ACommonAgent and its blame
-            // configuration flag is true. For any other agent no property is added.
-            if (typeof(ACommonAgent).IsAssignableFrom(fAgent.GetType()) && ((BooleanGlue) (((ACommonAgent) fAgent).fAgentBlameConfigurationOldProperty.getValue())).booleanValue())
+            // The clamps are this allocator's own properties only when the agent is an ACommonAgent
+            // and its blame configuration flag is true; otherwise FilterController defines them.
+            fOldConfiguration = typeof(ACommonAgent).IsAssignableFrom(fAgent.GetType()) && ((BooleanGlue) (((ACommonAgent) fAgent).fAgentBlameConfigurationOldProperty.getValue())).booleanValue();
+            if (fOldConfiguration)
             {
                 configManager.add(new AnonymousClassPositiveIntegerConfigurationProperty(this, "introscope.agent.transactiontrace.componentCountClamp", new IntegerGlue(5000), "TT_Component_Count_Limit", feedback, module, localizer));
                 configManager.add(new AnonymousClassPositiveIntegerConfigurationProperty1(this, "introscope.agent.transactiontrace.headFilterClamp", new IntegerGlue(30), "TT_Head_Filter_Limit", feedback, module, localizer));
+            }
+            else
+            {
+                FilterController.init(fAgent);
             }
         }
 
@@ -150,7 +157,9 @@ namespace com.melsabex.introscope.agent.transactiontrace
         public virtual IBlameStack allocateBlameStack(BlameStackSnapshotPolicy policy)
         {
             // policies are ignored in the agent.
-            return new DuplicateHandlingBlameStack(new TransactionRecordingBlameStack(fFeedback, fLocalizer, fListener, fFilters, fComponentCountClamp, fHeadFilterClamp, fTransactionEnv));
+            int componentCountClamp = fOldConfiguration ? fComponentCountClamp : FilterController.getComponentCountLimit();
+            int headFilterClamp = fOldConfiguration ? fHeadFilterClamp : FilterController.getHeadFilterComponentLimit();
+            return new DuplicateHandlingBlameStack(new TransactionRecordingBlameStack(fFeedback, fLocalizer, fListener, fFilters, componentCountClamp, headFilterClamp, fTransactionEnv));
         }
 
         internal virtual ITransactionTraceFilter[] debug_getFilters()

@@ -29,15 +29,18 @@ namespace com.melsabex.util.properties.hot
 		}
 
 		/// <summary>
-		/// Adds a property. Its setter is called at once only when the configured value is not
-		/// its default (its owner already starts from the default).
+		/// Adds a property. Its setter is called at once with its starting value (the configured
+		/// value, else its default): its owner's fields start from that call, not from the default.
 		/// </summary>
 		public virtual void add(ConfigurationProperty property)
 		{
-			add(property, false);
+			add(property, true);
 		}
 
-		/// <summary>Adds a property; with forceInitialSet its setter is called at once in every case.</summary>
+		/// <summary>
+		/// Adds a property; with forceInitialSet its setter is called at once in every case, else only
+		/// when the configured value is not its default.
+		/// </summary>
 		public virtual void add(ConfigurationProperty property, bool forceInitialSet)
 		{
 			if (property == null)
