@@ -84,6 +84,8 @@ namespace melsabex.Tracing.Tests
 
 			Assert.NotNull(traced[0]);
 			Assert.InRange(traced[0].getDurationInMillisecs(), 50, 5000);
+			// under the default profile the trace keeps the backend the frontend called
+			Assert.Equal("Backends|Stock", Assert.Single(traced[0].getSubNodes()).getResource());
 		}
 
 		[Fact]

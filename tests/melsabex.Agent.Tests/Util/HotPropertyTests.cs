@@ -79,5 +79,17 @@ namespace melsabex.Agent.Tests.Util
 				File.Delete(profile);
 			}
 		}
+
+		[Fact]
+		public void PropertyAddedStartsFromItsDefaultWhenTheProfileLeavesItOut()
+		{
+			ConfigurationManager manager = new ConfigurationManager(null, null, null);
+			int clamp = 0;
+			PositiveIntegerConfigurationProperty property = new PositiveIntegerConfigurationProperty("agent.clamp", new IntegerGlue(5000), null, null, StringLocalizerHandle.getStringLocalizer());
+			property.Set = value => clamp = value;
+			manager.add(property);
+			// its owner's field starts from the setter, not from the default
+			Assert.Equal(5000, clamp);
+		}
 	}
 }
