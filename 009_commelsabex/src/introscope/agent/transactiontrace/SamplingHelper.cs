@@ -103,8 +103,7 @@ namespace com.melsabex.introscope.agent.transactiontrace
 
                     /* mark for internal properties logging */
                     fSamplingBehaviorSetInAgentProfileProperties = true;
-                    // Logs the current static values, which may still be zero here because the
-                    // defaults are applied further down.
+                    // Logs the values the properties were started with.
                     fFeedback.info(localizer.IStringLocalizer_getFormattedLocalizedString("Agent_Transaction_Trace_Sampling_Interval_Set_Message", System.Convert.ToString(fSamplingIntervalInSeconds)));
                     fFeedback.info(localizer.IStringLocalizer_getFormattedLocalizedString("Agent_Transaction_Trace_Samples_Per_Interval_Set_Message", System.Convert.ToString(fSamplesPerInterval)));
                 }
