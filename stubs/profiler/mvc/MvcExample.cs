@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Reflection;
@@ -17,6 +18,7 @@ using System.Web.Http.Controllers;
 using System.Web.Http.WebHost;
 using System.Web.Mvc;
 using System.Web.Routing;
+using Microsoft.EntityFrameworkCore;
 using com.melsabex.introscope.agent;
 using com.melsabex.introscope.agent.trace;
 using ComponentTracer = com.melsabex.introscope.agent.blame.ComponentTracer;
@@ -25,7 +27,7 @@ using TracerUtilities = com.melsabex.diagnos.cmp.tracer.TracerUtilities;
 namespace com.melsabex.stubs.profiler.mvc
 {
 	/// <summary>
-	/// MvcExample.exe [rounds [listener-port]]: starts the agent as the profiler's first rewritten method
+	/// MvcExample.exe [ef] [rounds [listener-port]]: starts the agent as the profiler's first rewritten method
 	/// does (the agent reads IntroscopeAgent.profile from the working folder), serves a backend on
 	/// http://127.0.0.1:listener-port/ (default 5151; /stock/ok answers 200, /stock/fail 500, each
 	/// printing the CorID header it got), then each second (default 30 rounds) serves, each request in a
@@ -37,7 +39,9 @@ namespace com.melsabex.stubs.profiler.mvc
 	/// through an in-memory HttpServer); and the Web API HTML page api/stock/page/42 through the System.Web
 	/// host's async handler (Mono's System.Web.Http.WebHost), whose BeginProcessRequest carries
 	/// default.pbd's browser-agent tracers (with introscope.agent.browseragent.enabled=true the page
-	/// gets the snippet and the x-apm-ba-response-bt header).
+	/// gets the snippet and the x-apm-ba-response-bt header). With ef, each second only the async Web API
+	/// action api/stock/orders/42, which awaits two queries of an Entity Framework Core context (its
+	/// in-memory provider): each MoveNextAsync of the query's enumerator as EFAsync.pbd has it rewritten.
 	/// Each probe of melsabex.MVC.pbd is applied where the code reaches the method it names: in the
 	/// controller's actions, around the framework's action descriptor (an action selector hands out one
 	/// whose ExecuteAsync is rewritten), in the resumed part of the async action's MoveNext, and around
@@ -64,6 +68,8 @@ namespace com.melsabex.stubs.profiler.mvc
 		internal const string kBeginProcessRequestEncoding = ",com.melsabex.introscope.agent.trace.asp.hc2.BAInfoTracer,name=Browser Agent"
 			+ ",com.melsabex.introscope.agent.trace.asp.hc2.BRTMFilterInjectionTracer,name=Browser Agent"
 			+ ",com.melsabex.introscope.agent.trace.asp.hc2.BRTMCorrelationTracer,name=Browser Agent";
+		// EFAsync.pbd's line on IAsyncEnumerator`1 MoveNextAsync
+		internal const string kMoveNextAsyncEncoding = ",com.melsabex.introscope.agent.tracing.ef.AsyncEntityAccessBlamePointTracer,name=EntityFramework|{context}|{entity}&nameformatter=com.melsabex.introscope.agent.tracing.ef.EntityAccessNameFormatter";
 
 		internal const string kCorIdHeader = "CorID";
 
@@ -75,6 +81,11 @@ namespace com.melsabex.stubs.profiler.mvc
 
 		public static int Main(string[] args)
 		{
+			bool ef = args.Length > 0 && args[0] == "ef";
+			if (ef)
+			{
+				args = args.Skip(1).ToArray();
+			}
 			int rounds = args.Length > 0 ? int.Parse(args[0]) : 30;
 			int port = args.Length > 1 ? int.Parse(args[1]) : 5151;
 			// InstrumentPoint: AgentInitialization
@@ -93,7 +104,16 @@ namespace com.melsabex.stubs.profiler.mvc
 			configure(GlobalConfiguration.Configuration);
 			HttpClient browser = new HttpClient(new HttpServer(configuration));
 
-			for (int i = 0; i < rounds; i++)
+			if (ef)
+			{
+				ShopContext.fill();
+			}
+			for (int i = 0; ef && i < rounds; i++)
+			{
+				Console.WriteLine("round " + i + ": WebAPI stock/orders: " + Task.Run(() => call(browser, "http://127.0.0.1/api/stock/orders/42")).Result);
+				Thread.Sleep(1000);
+			}
+			for (int i = 0; !ef && i < rounds; i++)
 			{
 				// each request in a flow of its own, as a web server runs it
 				Console.WriteLine("round " + i + ": MVC Shop/Index: " + Task.Run(() => serveMvc("Shop", "Index")).Result);
@@ -231,6 +251,35 @@ namespace com.melsabex.stubs.profiler.mvc
 			}
 		}
 
+		/// <summary>The query's rows, enumerated as ToListAsync does, each MoveNextAsync as rewritten (TraceOneMethodWithParametersIfInherits).</summary>
+		internal static async Task<List<T>> query<T>(IQueryable<T> query)
+		{
+			List<T> rows = new List<T>();
+			IAsyncEnumerator<T> enumerator = query.AsAsyncEnumerable().GetAsyncEnumerator();
+			try
+			{
+				while (await moveNextAsync(enumerator))
+				{
+					rows.Add(enumerator.Current);
+				}
+			}
+			finally
+			{
+				await enumerator.DisposeAsync();
+			}
+			return rows;
+		}
+
+		/// <summary>The enumerator's MoveNextAsync in its probe: the enumerator is the traced object, the ValueTask its result.</summary>
+		private static ValueTask<bool> moveNextAsync<T>(IAsyncEnumerator<T> enumerator)
+		{
+			// the probe builder names the open class (EF's QueryingEnumerable`1+AsyncEnumerator) and the open return type
+			Type type = enumerator.GetType();
+			IParameterizedMethodTracer tracer = start(type.GetGenericTypeDefinition(), "MoveNextAsync", "[System.Threading.Tasks.Extensions]System.Threading.Tasks.ValueTask`1()",
+				enumerator, kMoveNextAsyncEncoding, type.GetMethod("MoveNextAsync"));
+			return traced(tracer, () => enumerator.MoveNextAsync());
+		}
+
 		/// <summary>
 		/// HttpClient.SendAsync as rewritten (TraceOneMethodWithParametersOfClass): the client is the
 		/// traced object, the request message its first argument, the returned task its result. Gives
@@ -311,6 +360,17 @@ namespace com.melsabex.stubs.profiler.mvc
 		}
 
 		[System.Web.Http.HttpGet]
+		public async Task<string> Orders(int id)
+		{
+			using (ShopContext shop = new ShopContext())
+			{
+				List<Order> orders = await MvcExample.query(shop.Orders.Where(order => order.CustomerId == id));
+				List<Customer> customers = await MvcExample.query(shop.Customers.Where(customer => customer.Id == id));
+				return "customer " + id + " (" + customers[0].Name + "): " + orders.Count + " orders";
+			}
+		}
+
+		[System.Web.Http.HttpGet]
 		public async Task<string> Refill(int id)
 		{
 			string requestCorId = MvcExample.currentCorrelation();
@@ -332,6 +392,49 @@ namespace com.melsabex.stubs.profiler.mvc
 				tracer.IMethodTracer_finishTrace();
 			}
 		}
+	}
+
+	/// <summary>The application's Entity Framework Core context, on the in-memory provider.</summary>
+	public class ShopContext : DbContext
+	{
+		public DbSet<Order> Orders { get; set; }
+
+		public DbSet<Customer> Customers { get; set; }
+
+		protected override void OnConfiguring(DbContextOptionsBuilder options)
+		{
+			options.UseInMemoryDatabase("shop");
+		}
+
+		/// <summary>The shop's customer 42 and its three orders.</summary>
+		internal static void fill()
+		{
+			using (ShopContext shop = new ShopContext())
+			{
+				shop.Customers.Add(new Customer { Id = 42, Name = "Ada" });
+				for (int i = 1; i <= 3; i++)
+				{
+					shop.Orders.Add(new Order { Id = i, CustomerId = 42, Item = "item " + i });
+				}
+				shop.SaveChanges();
+			}
+		}
+	}
+
+	public class Customer
+	{
+		public int Id { get; set; }
+
+		public string Name { get; set; }
+	}
+
+	public class Order
+	{
+		public int Id { get; set; }
+
+		public int CustomerId { get; set; }
+
+		public string Item { get; set; }
 	}
 
 	/// <summary>The assemblies the Web API looks for controllers in: the application's.</summary>
