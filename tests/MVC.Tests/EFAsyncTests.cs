@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Threading.Tasks;
 using com.melsabex.introscope.agent;
 using com.melsabex.introscope.agent.trace;
@@ -50,8 +49,8 @@ namespace MVC.Tests
 				billing.SaveChanges();
 			}
 			List<Invoice> rows = new List<Invoice>();
-			// the request the query runs in (a controller action)
 			MelsabexTransactionStructure.getInstance().harvestForTimeslice();
+			// the request the query runs in (a controller action)
 			IMethodTracer request = AgentShim.ProbeBuilderEntryPoint_loadTracer(9201, "Billing.InvoicesController", "List", "[mscorlib]System.Void()", null,
 				",com.melsabex.introscope.agent.MVC.ControllerFrontendTracer,name=MVC|Invoices|List");
 			using (BillingContext billing = new BillingContext())
