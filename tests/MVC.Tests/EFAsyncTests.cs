@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Threading.Tasks;
 using com.melsabex.introscope.agent;
 using com.melsabex.introscope.agent.trace;
@@ -16,14 +17,14 @@ namespace MVC.Tests
 		public int Id { get; set; }
 	}
 
-	/// <summary>An Entity Framework Core context on the in-memory provider.</summary>
+	/// <summary>An Entity Framework Core context on SQLite (a database file in the temp folder).</summary>
 	public class BillingContext : DbContext
 	{
 		public DbSet<Invoice> Invoices { get; set; }
 
 		protected override void OnConfiguring(DbContextOptionsBuilder options)
 		{
-			options.UseInMemoryDatabase("billing");
+			options.UseSqlite("Data Source=" + Path.Combine(Path.GetTempPath(), "MVC.Tests-billing.db"));
 		}
 	}
 
@@ -36,7 +37,7 @@ namespace MVC.Tests
 		/// <summary>
 		/// A real EF Core query, its enumerator's MoveNextAsync run in the probe EFAsync.pbd puts
 		/// there: the extension names the metric by the context and entity types, one response per
-		/// call (the in-memory enumerator has no data reader that marks a repeat call).
+		/// query (the calls after the first find the enumerator's data reader and are skipped).
 		/// </summary>
 		[Fact]
 		public async Task QueryEnumerationReportsUnderItsContextAndEntity()
@@ -44,6 +45,8 @@ namespace MVC.Tests
 			AgentProcess.start();
 			using (BillingContext billing = new BillingContext())
 			{
+				billing.Database.EnsureDeleted();
+				billing.Database.EnsureCreated();
 				billing.Invoices.Add(new Invoice { Id = 1 });
 				billing.Invoices.Add(new Invoice { Id = 2 });
 				billing.SaveChanges();
@@ -76,7 +79,7 @@ namespace MVC.Tests
 
 			Assert.Equal(2, rows.Count);
 			AgentMetricData[] harvested = MelsabexTransactionStructure.getInstance().harvestForTimeslice();
-			Assert.Equal(3L, (long) Assert.Single(harvested, d => d.getAgentMetric().ToString(null) == "EntityFramework|BillingContext|Invoice:Responses Per Interval").getTimeslicedValue().getValueAsDouble(-1));
+			Assert.Equal(1L, (long) Assert.Single(harvested, d => d.getAgentMetric().ToString(null) == "EntityFramework|BillingContext|Invoice:Responses Per Interval").getTimeslicedValue().getValueAsDouble(-1));
 		}
 	}
 }

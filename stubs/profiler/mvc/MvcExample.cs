@@ -40,8 +40,8 @@ namespace com.melsabex.stubs.profiler.mvc
 	/// host's async handler (Mono's System.Web.Http.WebHost), whose BeginProcessRequest carries
 	/// default.pbd's browser-agent tracers (with introscope.agent.browseragent.enabled=true the page
 	/// gets the snippet and the x-apm-ba-response-bt header). With ef, each second only the async Web API
-	/// action api/stock/orders/42, which awaits two queries of an Entity Framework Core context (its
-	/// in-memory provider): each MoveNextAsync of the query's enumerator as EFAsync.pbd has it rewritten.
+	/// action api/stock/orders/42, which awaits two queries of an Entity Framework Core context (on
+	/// SQLite): each MoveNextAsync of the query's enumerator as EFAsync.pbd has it rewritten.
 	/// Each probe of melsabex.MVC.pbd is applied where the code reaches the method it names: in the
 	/// controller's actions, around the framework's action descriptor (an action selector hands out one
 	/// whose ExecuteAsync is rewritten), in the resumed part of the async action's MoveNext, and around
@@ -364,6 +364,10 @@ namespace com.melsabex.stubs.profiler.mvc
 		{
 			using (ShopContext shop = new ShopContext())
 			{
+				// opened here, so EF leaves it open after each query and the context's Dispose closes it: under
+				// Mono, EF Core 3.1's async close (DbConnectionExtensions) fails, its ValueTask (package
+				// System.Threading.Tasks.Extensions) not Mono's (mscorlib)
+				shop.Database.OpenConnection();
 				List<Order> orders = await MvcExample.query(shop.Orders.Where(order => order.CustomerId == id));
 				List<Customer> customers = await MvcExample.query(shop.Customers.Where(customer => customer.Id == id));
 				return "customer " + id + " (" + customers[0].Name + "): " + orders.Count + " orders";
@@ -394,7 +398,7 @@ namespace com.melsabex.stubs.profiler.mvc
 		}
 	}
 
-	/// <summary>The application's Entity Framework Core context, on the in-memory provider.</summary>
+	/// <summary>The application's Entity Framework Core context, on SQLite (a database file in the temp folder).</summary>
 	public class ShopContext : DbContext
 	{
 		public DbSet<Order> Orders { get; set; }
@@ -403,14 +407,16 @@ namespace com.melsabex.stubs.profiler.mvc
 
 		protected override void OnConfiguring(DbContextOptionsBuilder options)
 		{
-			options.UseInMemoryDatabase("shop");
+			options.UseSqlite("Data Source=" + Path.Combine(Path.GetTempPath(), "MvcExample-shop.db"));
 		}
 
-		/// <summary>The shop's customer 42 and its three orders.</summary>
+		/// <summary>The shop, made anew: customer 42 and its three orders.</summary>
 		internal static void fill()
 		{
 			using (ShopContext shop = new ShopContext())
 			{
+				shop.Database.EnsureDeleted();
+				shop.Database.EnsureCreated();
 				shop.Customers.Add(new Customer { Id = 42, Name = "Ada" });
 				for (int i = 1; i <= 3; i++)
 				{
