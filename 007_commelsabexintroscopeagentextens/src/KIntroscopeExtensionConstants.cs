@@ -6,7 +6,11 @@ namespace com.melsabex.introscope.agent.extensions
 	/// </summary>
 	public abstract class KIntroscopeExtensionConstants
 	{
-		public const string kBundledTraceEnablingProperty = "com.wily.introscope.agent.transactiontrace.boundaryTracing.enable";
+		/// <summary>
+		/// The switch of boundary tracing: the key the core's allocator reads, so one setting turns
+		/// both the service and the allocated stacks off.
+		/// </summary>
+		public const string kBundledTraceEnablingProperty = com.melsabex.introscope.agent.transactiontrace.ExtensionsBlameStackAllocator.kBundledTraceEnablingProperty;
 		public const int kBundledTraceSizeDefaultValue = 1000;
 		public const string kBundledTraceClampProperty = "com.wily.introscope.agent.transactiontrace.boundaryTracing.clamp";
 		public const int kBundledTraceClampDefaultValue = 10000;

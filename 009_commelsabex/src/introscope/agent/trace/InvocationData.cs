@@ -309,11 +309,35 @@ namespace com.melsabex.introscope.agent.trace
 				{
 					sCurrentInvocationData.setValue(fParent);
 				}
+				endTransactionIfOutermost();
 				if (fSustainabilityTrace != null)
 				{
 					fSustainabilityTrace.endEndTrace();
 				}
 			}
+		}
+
+		/// <summary>
+		/// Outside old mode, the outermost traced call of a thread ends its transaction: unless a
+		/// tracer of this call already ended it in the transaction structure, the structure's end
+		/// triggers run here (its listeners drop the thread's cross-process data).
+		/// </summary>
+		private void endTransactionIfOutermost()
+		{
+			if (fOldMode || fParent != null || !fContainsFrontendTracer)
+			{
+				return;
+			}
+			for (int i = 0; i < fTransactionStatus.Length; i++)
+			{
+				if (fTransactionStatus[i] == 2)
+				{
+					return;
+				}
+			}
+			com.melsabex.introscope.agent.trace.hc2.MelsabexTransactionStructure structure = com.melsabex.introscope.agent.trace.hc2.MelsabexTransactionStructure.getInstance();
+			structure.preEndTransactionTrigger(this);
+			structure.postEndTransactionTrigger(this);
 		}
 
 		public virtual void IMethodTracer_setCalledMethod(MethodBase m)
