@@ -51,7 +51,7 @@ namespace Extensions.Tests
 			}
 		}
 
-		private static string encoding(Type tracer)
+		internal static string encoding(Type tracer)
 		{
 			AttributeListing parameters = new AttributeListing();
 			parameters.put(ITracerFactory_Fields.kNameKey, "Correlation");
@@ -93,6 +93,51 @@ namespace Extensions.Tests
 			server.Join();
 			Assert.Null(failure);
 			Assert.Equal(clientCorrelation, serverCorrelation);
+		}
+	}
+
+	/// <summary>
+	/// In the default configuration the correlation of one request ends with it: two requests
+	/// served one after the other on one thread each send their own CorID, each at sequence 1:1.
+	/// </summary>
+	public class RequestCorrelationTests
+	{
+		[Fact]
+		public void EachRequestOnAThreadCarriesItsOwnCorrelation()
+		{
+			AgentProcess.start();
+			string[] carried = new string[2];
+			Exception failure = null;
+			Thread thread = new Thread(() =>
+			{
+				try
+				{
+					for (int i = 0; i < carried.Length; i++)
+					{
+						HttpContext context = new HttpContext(new CorrelationTests.HeaderWorkerRequest(new string[0][]));
+						IParameterizedMethodTracer server = AgentShim.ProbeBuilderEntryPoint_loadParameterizedTracer(7403, "Shop.FrontHandler", "ProcessRequest", "[mscorlib]System.Void([System.Web]System.Web.HttpContext)", null, CorrelationTests.encoding(typeof(DotnetHttpServerCorrelationTracer)));
+						server.IParameterizedMethodTracer_setParameter(0, (object) context);
+						server.IMethodTracer_startTrace();
+						HttpWebRequest request = (HttpWebRequest) WebRequest.Create("http://127.0.0.1:9/stock");
+						IMethodTracer client = AgentShim.ProbeBuilderEntryPoint_loadTracer(7404, typeof(HttpWebRequest).FullName, "GetResponse", "[System]System.Net.WebResponse()", request, CorrelationTests.encoding(typeof(DotnetHttpClientCorrelationTracer)));
+						carried[i] = request.Headers.Get("CorID");
+						client.IMethodTracer_finishTrace();
+						server.IMethodTracer_finishTrace();
+					}
+				}
+				catch (Exception e)
+				{
+					failure = e;
+				}
+			});
+			thread.Start();
+			thread.Join();
+			Assert.Null(failure);
+			string[] first = carried[0].Split(',');
+			string[] second = carried[1].Split(',');
+			Assert.NotEqual(first[0], second[0]);
+			Assert.Equal("1:1", first[1]);
+			Assert.Equal("1:1", second[1]);
 		}
 	}
 

@@ -194,15 +194,14 @@ namespace WebServices.Tests
 
 		/// <summary>
 		/// The correlation id this call's thread holds; the inspector has also kept the operation
-		/// namespace (of the body element) for the thread. The thread's transaction ends here, which
-		/// drops its cross-process data.
+		/// namespace (of the body element) for the thread. The thread's transaction ends with the
+		/// traced operation, which drops its cross-process data.
 		/// </summary>
 		public string SeenCorrelationId()
 		{
 			Assert.Equal(WebServicesTests.kNamespace, WSMThreadLocal.getOpNSFromCurrentThreadContext());
-			WebServicesTests.traceOperation(this);
 			string corId = com.melsabex.introscope.agent.blame.ComponentTracer.staticGetCrossProcessDataCache().getCorrelationID();
-			CrossProcessCorrelationAdmin.invalidateCrossProcessDataCache();
+			WebServicesTests.traceOperation(this);
 			return corId;
 		}
 	}

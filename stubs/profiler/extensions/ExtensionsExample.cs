@@ -1,7 +1,7 @@
 // Stand-in for the native CLR profiler (outside this project), an example for the LeakHunter, HTTP header
-// decorator and correlation extensions: it does by hand only what the IL rewritten after their .pbd files
-// (LeakHunter.pbd, HttpHeaderDecorator.pbd, Correlation.pbd, with default.pbd's tracers on the same
-// methods) does, and nothing more. All measuring, naming and reporting is the agent's and its extensions'.
+// decorator, correlation and map tracing extensions: it does by hand only what the IL rewritten after their
+// .pbd files (LeakHunter.pbd, HttpHeaderDecorator.pbd, Correlation.pbd, MapTracing.pbd, with default.pbd's
+// tracers on the same methods) does, and nothing more. All measuring, naming and reporting is the agent's and its extensions'.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -19,7 +19,7 @@ using TracerUtilities = com.melsabex.diagnos.cmp.tracer.TracerUtilities;
 namespace com.melsabex.stubs.profiler.extensions
 {
 	/// <summary>
-	/// ExtensionsExample.exe leak|decorator|correlation [rounds]: starts the agent as the profiler's first
+	/// ExtensionsExample.exe leak|decorator|correlation|map [rounds]: starts the agent as the profiler's first
 	/// rewritten method does (the agent reads IntroscopeAgent.profile from the working folder, or the one
 	/// the environment variable com.melsabex.introscope.agentProfile names), then runs one case:
 	/// leak: for the given seconds (default 25) an order book keeps adding to the list held in its field,
@@ -27,7 +27,8 @@ namespace com.melsabex.stubs.profiler.extensions
 	/// LeakHunter noticers. decorator: the given number (default 3) of ASP.NET requests through Mono's
 	/// System.Web, printing the response headers sent. correlation: the given number (default 2) of
 	/// ASP.NET requests whose handler calls a local HttpListener with HttpWebRequest; the listener serves
-	/// the call as an ASP.NET request of its own.
+	/// the call as an ASP.NET request of its own. map: after 16 seconds (the agent's first timeslices), the given
+	/// number (default 10) of ASP.NET requests whose handler MapTracing.pbd's MapEnablingTracer also traces.
 	/// </summary>
 	public static class ExtensionsExample
 	{
@@ -38,6 +39,8 @@ namespace com.melsabex.stubs.profiler.extensions
 			+ ",com.melsabex.introscope.agent.servletheaderdecorator.HTTPHeaderDecorator,name=HTTPHeaderDecorator";
 		private const string kServerCorrelationEncoding = kHandlerEncoding
 			+ ",com.melsabex.introscope.agent.extensions.webservices.trace.DotnetHttpServerCorrelationTracer,name=Correlation";
+		private const string kMapEncoding = kHandlerEncoding
+			+ ",com.melsabex.introscope.agent.extensions.trace.MapEnablingTracer,name=ASP.NET|{classname}&nodetype=1";
 		private const string kGetResponseEncoding = ",com.melsabex.introscope.agent.trace.BackendTracer,name={classname}"
 			+ ",com.melsabex.introscope.agent.errors.MethodThrewErrorReportingTracer,name=Backends|{classname}:Errors Per Interval"
 			+ ",com.melsabex.introscope.agent.extensions.webservices.trace.DotnetHttpClientCorrelationTracer,name=Correlation";
@@ -56,9 +59,9 @@ namespace com.melsabex.stubs.profiler.extensions
 		public static int Main(string[] args)
 		{
 			string example = args.Length > 0 ? args[0] : "";
-			if (example != "leak" && example != "decorator" && example != "correlation")
+			if (example != "leak" && example != "decorator" && example != "correlation" && example != "map")
 			{
-				Console.WriteLine("usage: ExtensionsExample.exe leak|decorator|correlation [rounds]");
+				Console.WriteLine("usage: ExtensionsExample.exe leak|decorator|correlation|map [rounds]");
 				return 1;
 			}
 			// InstrumentPoint: AgentInitialization
@@ -70,6 +73,10 @@ namespace com.melsabex.stubs.profiler.extensions
 			else if (example == "decorator")
 			{
 				decorator(args.Length > 1 ? int.Parse(args[1]) : 3);
+			}
+			else if (example == "map")
+			{
+				map(args.Length > 1 ? int.Parse(args[1]) : 10);
 			}
 			else
 			{
@@ -119,6 +126,20 @@ namespace com.melsabex.stubs.profiler.extensions
 				{
 					Console.WriteLine("  " + header);
 				}
+				Thread.Sleep(1000);
+			}
+		}
+
+		/// <summary>ASP.NET requests whose handler the map enabling tracer (and default.pbd's tracers) trace.</summary>
+		private static void map(int rounds)
+		{
+			// an edge is sent once per process: the first request waits for the agent's first timeslices
+			Thread.Sleep(16000);
+			for (int i = 0; i < rounds; i++)
+			{
+				HeaderWorkerRequest request = new HeaderWorkerRequest("/shop", "hello.aspx", "round=" + i, new string[0][]);
+				serve(new HttpContext(request), new Shop.PageHandler(), kMapEncoding);
+				Console.WriteLine("request " + i + " /shop/hello.aspx: " + request.getOutput());
 				Thread.Sleep(1000);
 			}
 		}
