@@ -28,28 +28,13 @@ namespace com.melsabex.introscope.probebuilder
 		}
 
 		/// <summary>
-		/// The internal messages down the chain of causes (the first names the file and line of a
-		/// bad directive, its cause the directive), or the user message where there is no internal one.
+		/// The exception's message in the words of the bundles (with the file and line of a bad
+		/// directive), or its plain message where it carries none.
 		/// </summary>
 		private static string describe(Exception e, IStringLocalizer localizer)
 		{
-			string text = "";
-			for (Exception cause = e; cause != null; cause = cause.InnerException)
-			{
-				if (cause is ALocalizableException)
-				{
-					text += ((ALocalizableException) cause).getInternalMessage() + " ";
-				}
-				else if (cause is ILocalizableException && ((ILocalizableException) cause).ILocalizableException_getLocalizableMessage() != null)
-				{
-					text += ((ILocalizableException) cause).ILocalizableException_getLocalizableMessage().ILocalizableMessage_getLocalizedMessage(localizer) + " ";
-				}
-				else
-				{
-					text += cause.Message + " ";
-				}
-			}
-			return text.Trim();
+			ILocalizableMessage message = ((ILocalizableException) e).ILocalizableException_getLocalizableMessage();
+			return (message != null) ? message.ILocalizableMessage_getLocalizedMessage(localizer) : e.Message;
 		}
 
 		public static int Main(string[] args)

@@ -12,6 +12,7 @@ using com.melsabex.introscope.install;
 using com.melsabex.introscope.probebuilder;
 using com.melsabex.util.feedback;
 using com.melsabex.util.text;
+using com.melsabex.util.validate;
 using Mono.Cecil;
 using Mono.Cecil.Cil;
 using Xunit;
@@ -58,7 +59,7 @@ namespace ProbeBuilder.Tests.Compiler
 
 		/// <summary>What ProbeBuilderCommandLine does with SourceAssembly, InstrumentedDestAssembly,
 		/// UserDirectivesFile and LogLocation.</summary>
-		private static void Compile(string source, string destination, string pbd, string logFile)
+		private static ISummaryInfo Compile(string source, string destination, string pbd, string logFile)
 		{
 			IModuleFeedbackChannel feedback = new SystemOutFeedbackChannel("test");
 			IStringLocalizer localizer = StringLocalizerHandle.getStringLocalizer();
@@ -79,6 +80,7 @@ namespace ProbeBuilder.Tests.Compiler
 				directives.applyToSettings(settingsBuilder, log);
 				DGCompilerSettings settings = settingsBuilder.generateSettings(log);
 				personality.newBatchCompiler(env, settings, new DGFileSettings(env.getCopyItems()), null, log, feedback, localizer).compileAll();
+				return log.ICompilerLog_getSummaryInfo();
 			}
 			finally
 			{
@@ -109,6 +111,51 @@ namespace ProbeBuilder.Tests.Compiler
 			Assert.Equal(21, scale.Invoke(null, new object[] { 7 }));
 			TargetInvocationException thrown = Assert.Throws<TargetInvocationException>(() => scale.Invoke(null, new object[] { -1 }));
 			Assert.Equal("negative", Assert.IsType<ArgumentException>(thrown.InnerException).Message);
+		}
+
+		/// <summary>
+		/// Each class of the assembly counts once in the summary, and each changed class once as
+		/// modified: four classes (and the module's own type), three traced, one skipped.
+		/// </summary>
+		[Fact]
+		public void SummaryCountsEveryClass()
+		{
+			string dir = Path.Combine(Path.GetTempPath(), "pb-count-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(dir);
+			string name = "Shop" + Guid.NewGuid().ToString("N");
+			AssemblyDefinition asm = AssemblyDefinition.CreateAssembly(new AssemblyNameDefinition(name, new Version(1, 0, 0, 0)), name + ".dll", ModuleKind.Dll);
+			string pbd = "SkipClass: Shop.D\n";
+			foreach (string className in new[] { "A", "B", "C", "D" })
+			{
+				TypeDefinition type = new TypeDefinition("Shop", className, Mono.Cecil.TypeAttributes.Public | Mono.Cecil.TypeAttributes.Class, asm.MainModule.TypeSystem.Object);
+				MethodDefinition get = new MethodDefinition("Get", Mono.Cecil.MethodAttributes.Public | Mono.Cecil.MethodAttributes.Static, asm.MainModule.TypeSystem.Int32);
+				get.Body.GetILProcessor().Emit(OpCodes.Ldc_I4_1);
+				get.Body.GetILProcessor().Emit(OpCodes.Ret);
+				type.Methods.Add(get);
+				asm.MainModule.Types.Add(type);
+				pbd += "TraceOneMethodOfClass: Shop." + className + " Get BlamePointTracer \"Shop|" + className + "\"\n";
+			}
+			string source = Path.Combine(dir, name + ".dll");
+			asm.Write(source);
+			File.WriteAllText(Path.Combine(dir, "shop.pbd"), pbd);
+
+			ISummaryInfo summary = Compile(source, Path.Combine(dir, "out", name + ".dll"), Path.Combine(dir, "shop.pbd"), Path.Combine(dir, "ProbeBuilder.log"));
+			Assert.Equal(5, summary.ISummaryInfo_getNumClasses());
+			Assert.Equal(3, summary.ISummaryInfo_getNumModifiedClasses());
+			Assert.Equal(1, summary.ISummaryInfo_getNumSkippedClasses());
+		}
+
+		/// <summary>A missing source assembly is told in words from the bundles, with its name.</summary>
+		[Fact]
+		public void MissingSourceAssemblyIsNamedInTheMessage()
+		{
+			IStringLocalizer localizer = StringLocalizerHandle.getStringLocalizer();
+			CompilerEnvironment env = new CompilerEnvironment(localizer);
+			env.setProperty(CompilerEnvironment.kSourceAssemblyKey, "/no/such/Shop.dll");
+			env.setProperty(CompilerEnvironment.kInstrumentedDestAssemblyKey, "/tmp/out/Shop.dll");
+			env.setUserDirectivesFiles(new[] { "shop.pbd" });
+			ValidationException e = Assert.Throws<ValidationException>(() => env.IValidatable_validate());
+			Assert.Equal("The settings are not valid: the source /no/such/Shop.dll does not exist.", e.ILocalizableException_getLocalizableMessage().ILocalizableMessage_getLocalizedMessage(localizer));
 		}
 	}
 }

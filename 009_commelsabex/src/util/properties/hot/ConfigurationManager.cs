@@ -251,7 +251,7 @@ namespace com.melsabex.util.properties.hot
 			{
 				if (reportProblems)
 				{
-					report(true, "Hot_Property_Invalid_Message", e.Message, text);
+					report(true, "Hot_Property_Invalid_Message", property.getName(), text);
 				}
 				return false;
 			}
@@ -278,7 +278,7 @@ namespace com.melsabex.util.properties.hot
 			{
 				if (reportProblems)
 				{
-					report(true, "Hot_Property_Invalid_Message", e.Message, text);
+					report(true, "Hot_Property_Invalid_Message", property.getName(), text);
 				}
 				return false;
 			}
@@ -295,7 +295,7 @@ namespace com.melsabex.util.properties.hot
 			}
 			catch (Exception e)
 			{
-				report(true, "Hot_Property_Invalid_Message", e.Message, property.toString(value));
+				report(true, "Hot_Property_Invalid_Message", property.getName(), property.toString(value));
 			}
 		}
 

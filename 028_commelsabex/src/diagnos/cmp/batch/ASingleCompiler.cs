@@ -28,20 +28,23 @@ namespace com.melsabex.diagnos.cmp.batch
 		protected internal abstract void doCommit(IModeledClass targetClass, IClassMutator mutator);
 
 		/// <summary>
-		/// A class that the settings skip is logged as skipped and left unchanged; any other class
-		/// failure (already instrumented, unreadable) is passed on to the caller.
+		/// The class is made the log's current class first, so the log counts it once and each
+		/// class's changes count it as modified. A class that the settings skip is logged as
+		/// skipped and left unchanged; any other class failure (already instrumented, unreadable)
+		/// is passed on to the caller.
 		/// </summary>
 		public virtual void compileOneClass()
 		{
 			IModeledClass targetClass = doNewModeledClass();
 			IClassMutator mutator = doNewMutator(targetClass);
+			fLog.ICompilerLog_setCurrentClass(targetClass.getClassName());
 			try
 			{
 				new ClassSettingsApplier(fSettings, fLog, targetClass, mutator).apply();
 			}
 			catch (DGSetAsSkippedException)
 			{
-				fLog.ICompilerLog_logSkippedClass(targetClass.getClassName().ToString());
+				fLog.ICompilerLog_setSkippedClass(targetClass.getClassName());
 				return;
 			}
 			doCommit(targetClass, mutator);

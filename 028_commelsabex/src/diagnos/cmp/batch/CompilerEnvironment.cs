@@ -657,7 +657,7 @@ namespace com.melsabex.diagnos.cmp.batch
 				
 				if (!sourceFile.exists())
 				{
-					throwValidationError("Probe_Builder_Validation_Exception_Source_Jar_Does_Not_Exist_Error");
+					throwValidationError("Probe_Builder_Validation_Exception_Source_Jar_Does_Not_Exist_Error", sourceFile.getPath());
 				}
 				
 				confirmUnique(sourceFile, destinationFile, 
@@ -688,7 +688,7 @@ namespace com.melsabex.diagnos.cmp.batch
 				if (!sourceFile.exists())
 				{
 					// The assembly branch reports a missing source using the jar message key.
-					throwValidationError("Probe_Builder_Validation_Exception_Source_Jar_Does_Not_Exist_Error");
+					throwValidationError("Probe_Builder_Validation_Exception_Source_Jar_Does_Not_Exist_Error", sourceFile.getPath());
 				}
 				
 				confirmUnique(sourceFile, destinationFile, 
@@ -735,6 +735,12 @@ namespace com.melsabex.diagnos.cmp.batch
 		private void  throwValidationError(System.String messageKey)
 		{
 			throw new ValidationException(new SimpleLocalizableMessage(messageKey));
+		}
+
+		/// <summary>The message names the file it is about.</summary>
+		private void  throwValidationError(System.String messageKey, System.String fileName)
+		{
+			throw new ValidationException(new FormattedLocalizableMessage(messageKey, fileName));
 		}
 		
 		/// <summary>

@@ -360,7 +360,7 @@ namespace com.melsabex.introscope.agent.trace.asp
 				if (userIDMethod == null)
 				{
 					userIdAccessor = new NoUserIDAccessor();
-					feedback.warn("Agent_Transaction_Trace_UserID_Not_Configured");
+					feedback.warn(com.melsabex.util.text.StringLocalizerHandle.getStringLocalizer().IStringLocalizer_getLocalizedString("Agent_Transaction_Trace_UserID_Not_Configured"));
 				}
 				else if (StringGlue.equalsIgnoreCase(userIDMethod, kUrlUserInfoGetValue))
 				{
