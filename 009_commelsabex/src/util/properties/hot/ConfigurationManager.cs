@@ -254,7 +254,7 @@ namespace com.melsabex.util.properties.hot
 			{
 				if (reportProblems)
 				{
-					report(true, "Hot_Property_Invalid_Message", e.Message, text);
+					report(true, "Hot_Property_Invalid_Message", property.getName(), text);
 				}
 				return false;
 			}
@@ -281,7 +281,7 @@ namespace com.melsabex.util.properties.hot
 			{
 				if (reportProblems)
 				{
-					report(true, "Hot_Property_Invalid_Message", e.Message, text);
+					report(true, "Hot_Property_Invalid_Message", property.getName(), text);
 				}
 				return false;
 			}
@@ -298,7 +298,7 @@ namespace com.melsabex.util.properties.hot
 			}
 			catch (Exception e)
 			{
-				report(true, "Hot_Property_Invalid_Message", e.Message, property.toString(value));
+				report(true, "Hot_Property_Invalid_Message", property.getName(), property.toString(value));
 			}
 		}
 
