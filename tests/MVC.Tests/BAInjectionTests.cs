@@ -21,6 +21,7 @@ using HttpContext = System.Web.HttpContext;
 using IHttpAsyncHandler = System.Web.IHttpAsyncHandler;
 using Microsoft.AspNetCore.Mvc.ApplicationParts;
 using Microsoft.AspNetCore.TestHost;
+using PiecesResult = com.melsabex.stubs.profiler.ba.PiecesResult;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
@@ -199,28 +200,6 @@ namespace MVC.Tests
 		public IActionResult Data()
 		{
 			return BAInjectionTests.traced(7703, this, "Data", kDescriptor, BAInjectionTests.kActionEncoding, new object[0], () => (IActionResult) new PiecesResult("application/json", "{\"markup\":\"<head><body>\"}"));
-		}
-	}
-
-	/// <summary>An answer written in the pieces given.</summary>
-	public class PiecesResult : IActionResult
-	{
-		private readonly string fContentType;
-		private readonly string[] fPieces;
-
-		public PiecesResult(string contentType, params string[] pieces)
-		{
-			fContentType = contentType;
-			fPieces = pieces;
-		}
-
-		public async Task ExecuteResultAsync(ActionContext context)
-		{
-			context.HttpContext.Response.ContentType = fContentType;
-			foreach (string piece in fPieces)
-			{
-				await context.HttpContext.Response.WriteAsync(piece);
-			}
 		}
 	}
 }
