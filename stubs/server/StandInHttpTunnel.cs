@@ -115,7 +115,7 @@ namespace com.melsabex.stubs.server
 		/// The agent stream of one session: reads take the request bodies' bytes (blocking until
 		/// some come; the end once the session is idle or closed), writes wait for the next response.
 		/// </summary>
-		private sealed class TunnelStream : Stream
+		private sealed class TunnelStream : StandInStream
 		{
 			private MemoryStream fIncoming = new MemoryStream();
 			private int fIncomingPosition;
@@ -187,42 +187,6 @@ namespace com.melsabex.stubs.server
 
 			public override void Flush()
 			{
-			}
-
-			public override bool CanRead
-			{
-				get { return true; }
-			}
-
-			public override bool CanSeek
-			{
-				get { return false; }
-			}
-
-			public override bool CanWrite
-			{
-				get { return true; }
-			}
-
-			public override long Length
-			{
-				get { throw new NotSupportedException(); }
-			}
-
-			public override long Position
-			{
-				get { throw new NotSupportedException(); }
-				set { throw new NotSupportedException(); }
-			}
-
-			public override long Seek(long offset, SeekOrigin origin)
-			{
-				throw new NotSupportedException();
-			}
-
-			public override void SetLength(long value)
-			{
-				throw new NotSupportedException();
 			}
 		}
 	}

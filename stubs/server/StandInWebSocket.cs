@@ -12,7 +12,7 @@ namespace com.melsabex.stubs.server
 	/// /transport/socket; then each client frame (masked) is read back as stream bytes and each
 	/// write goes out as one final, unmasked binary frame.
 	/// </summary>
-	public sealed class StandInWebSocket : Stream
+	public sealed class StandInWebSocket : StandInStream
 	{
 		private const string kAcceptGuid = "258EAFA5-E914-47DA-95CA-C5AB0DC85B11";
 
@@ -176,42 +176,6 @@ namespace com.melsabex.stubs.server
 		public override void Flush()
 		{
 			fStream.Flush();
-		}
-
-		public override bool CanRead
-		{
-			get { return true; }
-		}
-
-		public override bool CanSeek
-		{
-			get { return false; }
-		}
-
-		public override bool CanWrite
-		{
-			get { return true; }
-		}
-
-		public override long Length
-		{
-			get { throw new NotSupportedException(); }
-		}
-
-		public override long Position
-		{
-			get { throw new NotSupportedException(); }
-			set { throw new NotSupportedException(); }
-		}
-
-		public override long Seek(long offset, SeekOrigin origin)
-		{
-			throw new NotSupportedException();
-		}
-
-		public override void SetLength(long value)
-		{
-			throw new NotSupportedException();
 		}
 	}
 }
