@@ -114,6 +114,25 @@ namespace ProbeBuilder.Tests.Compiler
 		}
 
 		/// <summary>
+		/// The probe builder marks each class it instruments with the agent's marker attribute: the
+		/// written class's attributes load (as MVC reads a controller's), the marker among them.
+		/// </summary>
+		[Fact]
+		public void InstrumentedClassAttributesLoadWithTheMarker()
+		{
+			string dir = Path.Combine(Path.GetTempPath(), "pb-marker-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(dir);
+			string name = "Sample" + Guid.NewGuid().ToString("N");
+			string pbd = Path.Combine(dir, "sample.pbd");
+			File.WriteAllText(pbd, "TraceOneMethodOfClass: Sample.Calc Scale BlamePointTracer \"Sample|Scale\"\n");
+			string destination = Path.Combine(dir, "out", name + ".dll");
+			Compile(MakeSample(dir, name), destination, pbd, Path.Combine(dir, "ProbeBuilder.log"));
+
+			object[] attributes = Assembly.Load(File.ReadAllBytes(destination)).GetType("Sample.Calc").GetCustomAttributes(false);
+			Assert.Contains(attributes, a => a is com.melsabex.introscope.agent.runtime.dotnet.MelsabexAttribute);
+		}
+
+		/// <summary>
 		/// Each class of the assembly counts once in the summary, and each changed class once as
 		/// modified: four classes (and the module's own type), three traced, one skipped.
 		/// </summary>

@@ -9,8 +9,8 @@ namespace com.melsabex.introscope.agent.runtime.dotnet
 	/// Marker attribute for classes and methods. It has no members.
 	/// </summary>
 	[AttributeUsage( AttributeTargets.Class | AttributeTargets.Method )]
-	[Serializable]public class WilyAttribute : Attribute
+	[Serializable]public class MelsabexAttribute : Attribute
 	{
-		public WilyAttribute(){}
+		public MelsabexAttribute(){}
 	}
 }
