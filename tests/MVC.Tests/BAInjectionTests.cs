@@ -100,6 +100,40 @@ namespace MVC.Tests
 		}
 
 		/// <summary>
+		/// With the browser agent on and the user-id cookie named (uid, in the profile), a controller
+		/// action's page of a request with the cookie uid=bob carries an apmUserId in its snippet; the
+		/// page of the next request, on the same thread and without the cookie, carries none.
+		/// </summary>
+		[Fact]
+		public void AUserIdIsNotCarriedToTheNextRequestOfItsThread()
+		{
+			IAgent agent = AgentProcess.start();
+			agent.IAgent_getIndexedProperties().setProperty(BTThreadLocalAdministrator.kBrowserAgentEnabledKey, "true");
+			File.WriteAllText(agent.IAgent_getConfigurationResource().IResource_getResourceReader().IResourceReader_getResourceLocation(BTThreadLocalAdministrator.kJSSnippetFileName), kSnippet);
+
+			Func<string, string> page = cookie =>
+			{
+				DefaultHttpContext context = new DefaultHttpContext();
+				context.Request.Path = "/shop/page";
+				if (cookie != null)
+				{
+					context.Request.Headers["Cookie"] = cookie;
+				}
+				MemoryStream body = new MemoryStream();
+				context.Response.Body = body;
+				ShopController shop = new ShopController { ControllerContext = new ControllerContext { HttpContext = context } };
+				// waited for here: the next request runs on this thread
+				shop.Page().ExecuteResultAsync(new ActionContext { HttpContext = context }).Wait();
+				return Encoding.UTF8.GetString(body.ToArray());
+			};
+
+			Assert.Contains("apmUserId%3D", page("uid=bob"));
+			string anonymous = page(null);
+			Assert.Contains("apmAgentName%3D", anonymous);
+			Assert.DoesNotContain("apmUserId", anonymous);
+		}
+
+		/// <summary>
 		/// With the browser agent on, default.pbd's lines on IHttpAsyncHandler.BeginProcessRequest, the
 		/// method the host calls on Web API's HttpControllerHandler (Mono's System.Web.Http.WebHost):
 		/// the handler's Web API branch sets the injection filter on the response of its HttpContext

@@ -120,6 +120,7 @@ namespace MVC.Tests
 					string profile = Path.Combine(home, KIntroscopeConfigConstants.kDefaultAgentProfileFileName);
 					File.WriteAllText(profile,
 						"introscope.agent.agentName=MVCTests\n" +
+						"introscope.agent.decorator.userid.cookie.name=uid\n" +
 						"introscope.agent.ext.directory=" + Path.GetDirectoryName(typeof(AgentProcess).Assembly.Location) + "\n");
 					SystemGlue.setProperty(KIntroscopeConfigConstants.kAgentProfilePathKey.ToLower(), profile);
 					AgentShim.ProbeBuilderEntryPoint_initializeAgentShim("MVCTests");

@@ -83,6 +83,7 @@ namespace com.melsabex.introscope.agent.trace.ba.hc2
 
         public override void ITracer_finishTrace(int tracerIndex, InvocationData data)
         {
+            BTThreadLocalAdministrator.getInstance().remove(KBRTMConstants.USERID);
         }
 
         ///Get the reentrancy level
