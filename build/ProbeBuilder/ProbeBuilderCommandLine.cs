@@ -29,12 +29,29 @@ namespace com.melsabex.introscope.probebuilder
 
 		/// <summary>
 		/// The exception's message in the words of the bundles (with the file and line of a bad
-		/// directive), or its plain message where it carries none.
+		/// directive), or its plain message where it carries none. Where the bundles have no text
+		/// for the message of the exception or of one of its causes (it comes out as its bare key),
+		/// that exception's own message stands in its place.
 		/// </summary>
 		private static string describe(Exception e, IStringLocalizer localizer)
 		{
 			ILocalizableMessage message = ((ILocalizableException) e).ILocalizableException_getLocalizableMessage();
-			return (message != null) ? message.ILocalizableMessage_getLocalizedMessage(localizer) : e.Message;
+			if (message == null)
+			{
+				return e.Message;
+			}
+			string text = message.ILocalizableMessage_getLocalizedMessage(localizer);
+			IStringLocalizer keysOnly = new MultipleResourceBundleStringLocalizer(null, null, new string[0], false);
+			for (Exception cause = e; cause != null; cause = cause.InnerException)
+			{
+				ALocalizableException localizable = cause as ALocalizableException;
+				ILocalizableMessage causeMessage = (localizable != null) ? localizable.ILocalizableException_getLocalizableMessage() : null;
+				if (causeMessage != null && causeMessage.ILocalizableMessage_getLocalizedMessage(localizer).Equals(causeMessage.ILocalizableMessage_getLocalizedMessage(keysOnly)))
+				{
+					text = text.Replace(causeMessage.ILocalizableMessage_getLocalizedMessage(keysOnly), localizable.getInternalMessage());
+				}
+			}
+			return text;
 		}
 
 		public static int Main(string[] args)

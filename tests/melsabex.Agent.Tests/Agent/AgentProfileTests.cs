@@ -6,6 +6,8 @@ using com.melsabex.introscope.agent;
 using com.melsabex.introscope.agent.runtime.dotnet.enterprise;
 using com.melsabex.introscope.agent.server.property;
 using com.melsabex.introscope.install;
+using log4net.Appender;
+using log4net.Repository.Hierarchy;
 using Xunit;
 
 namespace melsabex.Agent.Tests.Agent
@@ -91,6 +93,40 @@ namespace melsabex.Agent.Tests.Agent
 			Assert.Equal("com.example.A3TestSocketFactory", added.getSocketFactory());
 
 			Assert.False(new ServerUrlProperty("agentManager.url", null, feedback).hasValue());
+		}
+
+		/// <summary>
+		/// A profile value that isn't of its type: the agent logs, in the words of its bundles, the
+		/// property, the value and the default it uses instead (as LeakHunter's settings read it).
+		/// </summary>
+		[Fact]
+		public void MalformedProfileValueIsReportedWithItsPropertyValueAndDefault()
+		{
+			string profile = Path.Combine(Path.GetTempPath(), "a3-malformed-" + Guid.NewGuid().ToString("N") + ".profile");
+			File.WriteAllText(profile, "introscope.agent.leakhunter.pollPeriodInSeconds=fast\n");
+			string variable = KIntroscopeConfigConstants.kAgentProfilePathKey.ToLower();
+			MemoryAppender log = new MemoryAppender();
+			Logger logger = (Logger) ((Hierarchy) log4net.LogManager.GetRepository(typeof(IAgent).Assembly)).GetLogger("IntroscopeAgent");
+			try
+			{
+				SystemGlue.setProperty(variable, profile);
+				IAgent agent = newAgent();
+				logger.AddAppender(log);
+				Assert.Equal(15, agent.IAgent_getIndexedProperties().safeGetPositiveIntProperty("introscope.agent.leakhunter.pollPeriodInSeconds", 15, agent.IAgent_getModuleFeedback(), agent.IAgent_getStringLocalizer()));
+				string expected = "The value fast of introscope.agent.leakhunter.pollPeriodInSeconds is not an integer above zero: using 15";
+				// the agent logs on its own thread
+				for (int i = 0; i < 50 && !Array.Exists(log.GetEvents(), e => e.RenderedMessage == expected); i++)
+				{
+					System.Threading.Thread.Sleep(100);
+				}
+				Assert.Contains(expected, Array.ConvertAll(log.GetEvents(), e => e.RenderedMessage));
+			}
+			finally
+			{
+				logger.RemoveAppender(log);
+				removeSystemProperty(variable);
+				File.Delete(profile);
+			}
 		}
 
 		private static IAgent newAgent()
