@@ -847,7 +847,27 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.lib
 
 		public override IClassName GetClassName()
 		{
-			return DotNetClassName.getClassName(fCecil.FullName.Replace('/', '+'));
+			return DotNetClassName.getClassName(NameOf(fCecil));
+		}
+
+		/// <summary>
+		/// The type's name as the project's parser reads it: Cecil names a dimension of a
+		/// multi-dimensional array "lo..." when only its lower bound is known, which the parser does not
+		/// read; such a dimension is named empty, one with both bounds "lo...hi".
+		/// </summary>
+		private static string NameOf(Mono.Cecil.TypeReference t)
+		{
+			Mono.Cecil.ArrayType array = t as Mono.Cecil.ArrayType;
+			if (array == null)
+			{
+				return t.FullName.Replace('/', '+');
+			}
+			string[] dimensions = new string[array.Rank];
+			for (int i = 0; i < dimensions.Length; i++)
+			{
+				dimensions[i] = array.Dimensions[i].UpperBound.HasValue ? array.Dimensions[i].ToString() : "";
+			}
+			return NameOf(array.ElementType) + "[" + string.Join(",", dimensions) + "]";
 		}
 	}
 

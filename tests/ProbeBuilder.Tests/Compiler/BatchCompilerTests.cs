@@ -114,6 +114,49 @@ namespace ProbeBuilder.Tests.Compiler
 		}
 
 		/// <summary>
+		/// Sample.Grid.Count(object[,] cells) { return cells.Length; }, its parameter typed as C#
+		/// writes it (each dimension with lower bound 0, "System.Object[0...,0...]" to Cecil): the
+		/// assembly is written with the method traced, and the method still counts the cells.
+		/// </summary>
+		[Fact]
+		public void MethodTakingATwoDimensionalArrayIsInstrumented()
+		{
+			string dir = Path.Combine(Path.GetTempPath(), "pb-grid-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(dir);
+			string name = "Grid" + Guid.NewGuid().ToString("N");
+			AssemblyDefinition asm = AssemblyDefinition.CreateAssembly(new AssemblyNameDefinition(name, new Version(1, 0, 0, 0)), name + ".dll", ModuleKind.Dll);
+			ModuleDefinition module = asm.MainModule;
+			TypeDefinition grid = new TypeDefinition("Sample", "Grid", Mono.Cecil.TypeAttributes.Public | Mono.Cecil.TypeAttributes.Class, module.TypeSystem.Object);
+			module.Types.Add(grid);
+			Mono.Cecil.ArrayType cells = new Mono.Cecil.ArrayType(module.TypeSystem.Object, 2);
+			cells.Dimensions[0] = new ArrayDimension(0, null);
+			cells.Dimensions[1] = new ArrayDimension(0, null);
+			MethodDefinition count = new MethodDefinition("Count", Mono.Cecil.MethodAttributes.Public | Mono.Cecil.MethodAttributes.Static, module.TypeSystem.Int32);
+			count.Parameters.Add(new ParameterDefinition("cells", Mono.Cecil.ParameterAttributes.None, cells));
+			grid.Methods.Add(count);
+			ILProcessor il = count.Body.GetILProcessor();
+			il.Emit(OpCodes.Ldarg_0);
+			il.Emit(OpCodes.Callvirt, module.ImportReference(typeof(Array).GetProperty("Length").GetGetMethod()));
+			il.Emit(OpCodes.Ret);
+			string source = Path.Combine(dir, name + ".dll");
+			asm.Write(source);
+			string pbd = Path.Combine(dir, "grid.pbd");
+			File.WriteAllText(pbd, "TraceOneMethodOfClass: Sample.Grid Count BlamePointTracer \"Sample|Grid\"\n");
+			string destination = Path.Combine(dir, "out", name + ".dll");
+			Compile(source, destination, pbd, Path.Combine(dir, "ProbeBuilder.log"));
+
+			string profile = Path.Combine(dir, KIntroscopeConfigConstants.kDefaultAgentProfileFileName);
+			File.WriteAllText(profile, "introscope.agent.agentName=BatchCompilerTests\n");
+			SystemGlue.setProperty(KIntroscopeConfigConstants.kAgentProfilePathKey.ToLower(), profile);
+			AgentShim.ProbeBuilderEntryPoint_initializeAgentShim("BatchCompilerTests");
+
+			MethodDefinition written = ModuleDefinition.ReadModule(new MemoryStream(File.ReadAllBytes(destination))).GetType("Sample.Grid").Methods[0];
+			Assert.Contains(written.Body.Instructions, i => i.Operand is MethodReference && ((MethodReference) i.Operand).Name == "ProbeBuilderEntryPoint_loadTracer");
+			MethodInfo traced = Assembly.Load(File.ReadAllBytes(destination)).GetType("Sample.Grid").GetMethod("Count");
+			Assert.Equal(6, traced.Invoke(null, new object[] { new object[2, 3] }));
+		}
+
+		/// <summary>
 		/// Each class of the assembly counts once in the summary, and each changed class once as
 		/// modified: four classes (and the module's own type), three traced, one skipped.
 		/// </summary>
