@@ -237,7 +237,12 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.lib
 				{
 					args[i] = FromCecil(gi.GenericArguments[i]);
 				}
-				result = new ClassSpec(AsClass(gi.ElementType), args);
+				ClassSpec spec = new ClassSpec(AsClass(gi.ElementType), args);
+				if (gi.IsValueType)
+				{
+					spec.MakeValueClass();
+				}
+				result = spec;
 			}
 			else if (t is TypeSpecification)
 			{

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using com.melsabex.diagnos.cmp.batch;
@@ -154,6 +155,49 @@ namespace ProbeBuilder.Tests.Compiler
 			Assert.Contains(written.Body.Instructions, i => i.Operand is MethodReference && ((MethodReference) i.Operand).Name == "ProbeBuilderEntryPoint_loadTracer");
 			MethodInfo traced = Assembly.Load(File.ReadAllBytes(destination)).GetType("Sample.Grid").GetMethod("Count");
 			Assert.Equal(6, traced.Invoke(null, new object[] { new object[2, 3] }));
+		}
+
+		/// <summary>
+		/// Sample.Pairs.Make(int k) { return new KeyValuePair&lt;int, int&gt;(k, k * 2); }, traced with its
+		/// parameters: a generic value type return is not handed to the tracer (it is no object), so
+		/// the written method runs and still returns its pair.
+		/// </summary>
+		[Fact]
+		public void MethodTracedWithParametersReturningAGenericValueTypeRuns()
+		{
+			string dir = Path.Combine(Path.GetTempPath(), "pb-pair-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(dir);
+			string name = "Pairs" + Guid.NewGuid().ToString("N");
+			AssemblyDefinition asm = AssemblyDefinition.CreateAssembly(new AssemblyNameDefinition(name, new Version(1, 0, 0, 0)), name + ".dll", ModuleKind.Dll);
+			ModuleDefinition module = asm.MainModule;
+			TypeDefinition pairs = new TypeDefinition("Sample", "Pairs", Mono.Cecil.TypeAttributes.Public | Mono.Cecil.TypeAttributes.Class, module.TypeSystem.Object);
+			module.Types.Add(pairs);
+			MethodDefinition make = new MethodDefinition("Make", Mono.Cecil.MethodAttributes.Public | Mono.Cecil.MethodAttributes.Static, module.ImportReference(typeof(KeyValuePair<int, int>)));
+			make.Parameters.Add(new ParameterDefinition("k", Mono.Cecil.ParameterAttributes.None, module.TypeSystem.Int32));
+			pairs.Methods.Add(make);
+			ILProcessor il = make.Body.GetILProcessor();
+			il.Emit(OpCodes.Ldarg_0);
+			il.Emit(OpCodes.Ldarg_0);
+			il.Emit(OpCodes.Ldc_I4_2);
+			il.Emit(OpCodes.Mul);
+			il.Emit(OpCodes.Newobj, module.ImportReference(typeof(KeyValuePair<int, int>).GetConstructor(new[] { typeof(int), typeof(int) })));
+			il.Emit(OpCodes.Ret);
+			string source = Path.Combine(dir, name + ".dll");
+			asm.Write(source);
+			string pbd = Path.Combine(dir, "pairs.pbd");
+			File.WriteAllText(pbd, "TraceOneMethodWithParametersOfClass: Sample.Pairs Make BlamePointTracer \"Sample|Pairs\"\n");
+			string destination = Path.Combine(dir, "out", name + ".dll");
+			Compile(source, destination, pbd, Path.Combine(dir, "ProbeBuilder.log"));
+
+			string profile = Path.Combine(dir, KIntroscopeConfigConstants.kDefaultAgentProfileFileName);
+			File.WriteAllText(profile, "introscope.agent.agentName=BatchCompilerTests\n");
+			SystemGlue.setProperty(KIntroscopeConfigConstants.kAgentProfilePathKey.ToLower(), profile);
+			AgentShim.ProbeBuilderEntryPoint_initializeAgentShim("BatchCompilerTests");
+
+			MethodDefinition written = ModuleDefinition.ReadModule(new MemoryStream(File.ReadAllBytes(destination))).GetType("Sample.Pairs").Methods[0];
+			Assert.Contains(written.Body.Instructions, i => i.Operand is MethodReference && ((MethodReference) i.Operand).Name == "ProbeBuilderEntryPoint_loadParameterizedTracer");
+			MethodInfo traced = Assembly.Load(File.ReadAllBytes(destination)).GetType("Sample.Pairs").GetMethod("Make");
+			Assert.Equal(new KeyValuePair<int, int>(7, 14), traced.Invoke(null, new object[] { 7 }));
 		}
 
 		/// <summary>
