@@ -56,6 +56,25 @@ namespace ChangeDetector.Tests
 			Assert.Equal(new[] { "addition d.txt", "deletion b.txt", "modification a.txt" }, scan.takeEvents());
 		}
 
+		[Fact]
+		public void RestartResumesFromTheSavedState()
+		{
+			string dir = newFolder("a.txt", "b.txt");
+			string children = "<fileset name='all'/><scan-directory name='" + dir + "' fileset='all'/>";
+			Scan scan = new Scan(dir, children);
+			scan.runRounds(50);
+			Assert.Equal(new[] { "addition a.txt", "addition b.txt" }, scan.takeEvents());
+
+			File.AppendAllText(Path.Combine(dir, "a.txt"), " and more");
+			File.Delete(Path.Combine(dir, "b.txt"));
+			File.WriteAllText(Path.Combine(dir, "c.txt"), "c");
+			// A new listener of the same data source reads the state and cache the first one saved.
+			Scan restarted = new Scan(dir, children, scan.fName);
+			restarted.runRounds(50);
+
+			Assert.Equal(new[] { "addition c.txt", "deletion b.txt", "modification a.txt" }, restarted.takeEvents());
+		}
+
 		private static string newFolder(params string[] files)
 		{
 			string dir = Path.Combine(Path.GetTempPath(), "cd-test-" + Guid.NewGuid().ToString("N"));
@@ -72,12 +91,14 @@ namespace ChangeDetector.Tests
 		private class Scan
 		{
 			internal TestRaveAgent fAgent;
+			internal string fName;
 
-			internal Scan(string dir, string children)
+			/// <summary>A name already used continues that data source from its saved state.</summary>
+			internal Scan(string dir, string children, string name = null)
 			{
 				IModuleFeedbackChannel feedback = new SystemOutFeedbackChannel("ChangeDetector.Tests", SeverityLevel.WARN);
 				XmlDocument doc = new XmlDocument();
-				string name = "files" + Guid.NewGuid().ToString("N");
+				name = fName = name ?? "files" + Guid.NewGuid().ToString("N");
 				doc.LoadXml("<datasource-instance name='" + name + "' type='FSMonitor' version='8.0'>" + children + "</datasource-instance>");
 				FileDataSourceConfig config = new FileDataSourceConfig();
 				IPolledDataSource monitor = config.parseConfig(doc.DocumentElement, null, feedback, null);

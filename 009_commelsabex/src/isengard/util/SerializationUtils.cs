@@ -4,14 +4,14 @@ using System.IO;
 using System.IO.Compression;
 using com.melsabex.isengard.postofficehub.link.v1;
 using com.melsabex.isengard.util.io;
+using com.melsabex.util.adt.identityMap;
 using com.melsabex.util.io;
 
 namespace com.melsabex.isengard.util
 {
 	/// <summary>
-	/// Turns objects into bytes (or Base64 strings) and back: whole [Serializable] graphs
-	/// through ObjectOutputStreamWithLoader, and deflate-compressed isengard streams for
-	/// compressed method calls.
+	/// Turns objects into bytes (or Base64 strings) and back: isengard object streams (the
+	/// format PersistentState reads back), deflate-compressed for compressed method calls.
 	/// </summary>
 	public sealed class SerializationUtils
 	{
@@ -24,7 +24,9 @@ namespace com.melsabex.isengard.util
 			MemoryStream bytes = new MemoryStream();
 			try
 			{
-				new ObjectOutputStreamWithLoader(bytes, null).writeObject(obj);
+				IsengardObjectOutputStream out_Renamed = new IsengardObjectOutputStream(null, bytes, new DefaultSerializationHandler(), null);
+				out_Renamed.fContainerIDs = new IdentityMap();
+				out_Renamed.writeObject(obj);
 			}
 			catch (Exception e)
 			{
@@ -39,7 +41,7 @@ namespace com.melsabex.isengard.util
 		{
 			try
 			{
-				return new ObjectInputStreamWithLoader(new MemoryStream((byte[]) (Array) bytes), keyedClassLoader).readObject();
+				return new IsengardObjectInputStream(keyedClassLoader, new MemoryStream((byte[]) (Array) bytes), null).readObject();
 			}
 			catch (Exception e)
 			{

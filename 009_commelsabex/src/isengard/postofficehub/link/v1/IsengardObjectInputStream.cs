@@ -32,6 +32,8 @@ namespace com.melsabex.isengard.postofficehub.link.v1
 		private List<MethodInfo> fMethods = new List<MethodInfo>();
 		private List<String> fStrings = new List<String>();
 		private List<Object> fObjects = new List<Object>();
+		private List<Object> fContainers = new List<Object>();
+		private int fObjectDepth;
 		private Address fLastMessageSourceAddress;
 
 		/// <summary>Reads the stream version; objects other than the explicit kinds go through the
@@ -118,7 +120,25 @@ namespace com.melsabex.isengard.postofficehub.link.v1
 			return method;
 		}
 
+		/// <summary>Reads an object graph; the maps and collections it refers to by id are those
+		/// read earlier in the same graph.</summary>
 		public virtual Object readObject()
+		{
+			fObjectDepth++;
+			try
+			{
+				return readGraphObject();
+			}
+			finally
+			{
+				if (--fObjectDepth == 0)
+				{
+					fContainers.Clear();
+				}
+			}
+		}
+
+		private Object readGraphObject()
 		{
 			int tag = readUnsignedByte();
 			switch (tag)
@@ -141,6 +161,8 @@ namespace com.melsabex.isengard.postofficehub.link.v1
 					return fStrings[readInt()];
 				case IsengardObjectStreamConstants.kCachedObjectByID:
 					return fObjects[readInt()];
+				case IsengardObjectStreamConstants.kObjectByID:
+					return fContainers[readInt()];
 				case IsengardObjectStreamConstants.kIsengardCachedDataByValue:
 				{
 					int id = fObjects.Count;
@@ -251,6 +273,7 @@ namespace com.melsabex.isengard.postofficehub.link.v1
 			}
 			if (type.IsPrimitive || type == typeof(DateTime)) return readPrimitive(type);
 			Object container = Activator.CreateInstance(type, true);
+			fContainers.Add(container);
 			int count = readInt();
 			if (container is MapGlue)
 			{

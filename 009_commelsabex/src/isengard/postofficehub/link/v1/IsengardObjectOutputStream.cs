@@ -8,6 +8,7 @@ using com.melsabex.dotnetglue.java.lang;
 using com.melsabex.dotnetglue.java.util;
 using com.melsabex.isengard.data;
 using com.melsabex.isengard.util.io;
+using com.melsabex.util.adt.identityMap;
 using com.melsabex.util.feedback;
 using com.melsabex.util.io;
 
@@ -35,6 +36,10 @@ namespace com.melsabex.isengard.postofficehub.link.v1
 		private Dictionary<String, int> fStringCache = new Dictionary<String, int>();
 		private Dictionary<Object, int> fObjectCache = new Dictionary<Object, int>();
 		private int fMarkClassID, fMarkMethods, fMarkStrings, fMarkObjects;
+		/// <summary>Where set (the streams of SerializationUtils, one object graph each), a map
+		/// or collection met again is written by its id here, as a graph may hold itself through
+		/// its elements. Null on a connection.</summary>
+		internal IdentityMap fContainerIDs;
 
 		/// <summary>Opens the stream and writes its version.</summary>
 		public IsengardObjectOutputStream(IKeyedClassLoader keyedClassLoader, Stream output, ISerializationHandler serializationHandler, IModuleFeedbackChannel feedback) : base(output)
@@ -190,6 +195,17 @@ namespace com.melsabex.isengard.postofficehub.link.v1
 					((IIsengardStaticExternalizable) obj).writeExternal(this);
 				}
 				return;
+			}
+			if (fContainerIDs != null && (obj is MapGlue || obj is CollectionGlue))
+			{
+				Object id = fContainerIDs.get_Renamed(obj);
+				if (id != null)
+				{
+					writeByte(IsengardObjectStreamConstants.kObjectByID);
+					writeInt((int) id);
+					return;
+				}
+				fContainerIDs.put(obj, fContainerIDs.size());
 			}
 			writeByte(IsengardObjectStreamConstants.kSerializableByValue);
 			writeClass(obj.GetType());
