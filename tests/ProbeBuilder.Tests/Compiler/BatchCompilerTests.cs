@@ -139,21 +139,8 @@ namespace ProbeBuilder.Tests.Compiler
 			il.Emit(OpCodes.Ldarg_0);
 			il.Emit(OpCodes.Callvirt, module.ImportReference(typeof(Array).GetProperty("Length").GetGetMethod()));
 			il.Emit(OpCodes.Ret);
-			string source = Path.Combine(dir, name + ".dll");
-			asm.Write(source);
-			string pbd = Path.Combine(dir, "grid.pbd");
-			File.WriteAllText(pbd, "TraceOneMethodOfClass: Sample.Grid Count BlamePointTracer \"Sample|Grid\"\n");
-			string destination = Path.Combine(dir, "out", name + ".dll");
-			Compile(source, destination, pbd, Path.Combine(dir, "ProbeBuilder.log"));
 
-			string profile = Path.Combine(dir, KIntroscopeConfigConstants.kDefaultAgentProfileFileName);
-			File.WriteAllText(profile, "introscope.agent.agentName=BatchCompilerTests\n");
-			SystemGlue.setProperty(KIntroscopeConfigConstants.kAgentProfilePathKey.ToLower(), profile);
-			AgentShim.ProbeBuilderEntryPoint_initializeAgentShim("BatchCompilerTests");
-
-			MethodDefinition written = ModuleDefinition.ReadModule(new MemoryStream(File.ReadAllBytes(destination))).GetType("Sample.Grid").Methods[0];
-			Assert.Contains(written.Body.Instructions, i => i.Operand is MethodReference && ((MethodReference) i.Operand).Name == "ProbeBuilderEntryPoint_loadTracer");
-			MethodInfo traced = Assembly.Load(File.ReadAllBytes(destination)).GetType("Sample.Grid").GetMethod("Count");
+			MethodInfo traced = InstrumentAndStartAgent(dir, asm, "TraceOneMethodOfClass: Sample.Grid Count BlamePointTracer \"Sample|Grid\"", "Sample.Grid", "ProbeBuilderEntryPoint_loadTracer");
 			Assert.Equal(6, traced.Invoke(null, new object[] { new object[2, 3] }));
 		}
 
@@ -182,11 +169,23 @@ namespace ProbeBuilder.Tests.Compiler
 			il.Emit(OpCodes.Mul);
 			il.Emit(OpCodes.Newobj, module.ImportReference(typeof(KeyValuePair<int, int>).GetConstructor(new[] { typeof(int), typeof(int) })));
 			il.Emit(OpCodes.Ret);
-			string source = Path.Combine(dir, name + ".dll");
+
+			MethodInfo traced = InstrumentAndStartAgent(dir, asm, "TraceOneMethodWithParametersOfClass: Sample.Pairs Make BlamePointTracer \"Sample|Pairs\"", "Sample.Pairs", "ProbeBuilderEntryPoint_loadParameterizedTracer");
+			Assert.Equal(new KeyValuePair<int, int>(7, 14), traced.Invoke(null, new object[] { 7 }));
+		}
+
+		/// <summary>
+		/// Writes the assembly, instruments it with the one directive, starts the agent from a
+		/// profile of its own, and checks that the written type's first method calls the entry
+		/// point; returns that method, loaded.
+		/// </summary>
+		private static MethodInfo InstrumentAndStartAgent(string dir, AssemblyDefinition asm, string directive, string typeName, string entryPoint)
+		{
+			string source = Path.Combine(dir, asm.Name.Name + ".dll");
 			asm.Write(source);
-			string pbd = Path.Combine(dir, "pairs.pbd");
-			File.WriteAllText(pbd, "TraceOneMethodWithParametersOfClass: Sample.Pairs Make BlamePointTracer \"Sample|Pairs\"\n");
-			string destination = Path.Combine(dir, "out", name + ".dll");
+			string pbd = Path.Combine(dir, "directive.pbd");
+			File.WriteAllText(pbd, directive + "\n");
+			string destination = Path.Combine(dir, "out", asm.Name.Name + ".dll");
 			Compile(source, destination, pbd, Path.Combine(dir, "ProbeBuilder.log"));
 
 			string profile = Path.Combine(dir, KIntroscopeConfigConstants.kDefaultAgentProfileFileName);
@@ -194,10 +193,9 @@ namespace ProbeBuilder.Tests.Compiler
 			SystemGlue.setProperty(KIntroscopeConfigConstants.kAgentProfilePathKey.ToLower(), profile);
 			AgentShim.ProbeBuilderEntryPoint_initializeAgentShim("BatchCompilerTests");
 
-			MethodDefinition written = ModuleDefinition.ReadModule(new MemoryStream(File.ReadAllBytes(destination))).GetType("Sample.Pairs").Methods[0];
-			Assert.Contains(written.Body.Instructions, i => i.Operand is MethodReference && ((MethodReference) i.Operand).Name == "ProbeBuilderEntryPoint_loadParameterizedTracer");
-			MethodInfo traced = Assembly.Load(File.ReadAllBytes(destination)).GetType("Sample.Pairs").GetMethod("Make");
-			Assert.Equal(new KeyValuePair<int, int>(7, 14), traced.Invoke(null, new object[] { 7 }));
+			MethodDefinition written = ModuleDefinition.ReadModule(new MemoryStream(File.ReadAllBytes(destination))).GetType(typeName).Methods[0];
+			Assert.Contains(written.Body.Instructions, i => i.Operand is MethodReference && ((MethodReference) i.Operand).Name == entryPoint);
+			return Assembly.Load(File.ReadAllBytes(destination)).GetType(typeName).GetMethod(written.Name);
 		}
 
 		/// <summary>
