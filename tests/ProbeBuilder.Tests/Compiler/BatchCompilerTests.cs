@@ -122,13 +122,8 @@ namespace ProbeBuilder.Tests.Compiler
 		[Fact]
 		public void MethodTakingATwoDimensionalArrayIsInstrumented()
 		{
-			string dir = Path.Combine(Path.GetTempPath(), "pb-grid-" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(dir);
-			string name = "Grid" + Guid.NewGuid().ToString("N");
-			AssemblyDefinition asm = AssemblyDefinition.CreateAssembly(new AssemblyNameDefinition(name, new Version(1, 0, 0, 0)), name + ".dll", ModuleKind.Dll);
-			ModuleDefinition module = asm.MainModule;
-			TypeDefinition grid = new TypeDefinition("Sample", "Grid", Mono.Cecil.TypeAttributes.Public | Mono.Cecil.TypeAttributes.Class, module.TypeSystem.Object);
-			module.Types.Add(grid);
+			TypeDefinition grid = NewSampleType("Grid");
+			ModuleDefinition module = grid.Module;
 			Mono.Cecil.ArrayType cells = new Mono.Cecil.ArrayType(module.TypeSystem.Object, 2);
 			cells.Dimensions[0] = new ArrayDimension(0, null);
 			cells.Dimensions[1] = new ArrayDimension(0, null);
@@ -140,7 +135,7 @@ namespace ProbeBuilder.Tests.Compiler
 			il.Emit(OpCodes.Callvirt, module.ImportReference(typeof(Array).GetProperty("Length").GetGetMethod()));
 			il.Emit(OpCodes.Ret);
 
-			MethodInfo traced = InstrumentAndStartAgent(dir, asm, "TraceOneMethodOfClass: Sample.Grid Count BlamePointTracer \"Sample|Grid\"", "Sample.Grid", "ProbeBuilderEntryPoint_loadTracer");
+			MethodInfo traced = InstrumentAndStartAgent(grid, "TraceOneMethodOfClass: Sample.Grid Count BlamePointTracer \"Sample|Grid\"", "ProbeBuilderEntryPoint_loadTracer");
 			Assert.Equal(6, traced.Invoke(null, new object[] { new object[2, 3] }));
 		}
 
@@ -152,13 +147,8 @@ namespace ProbeBuilder.Tests.Compiler
 		[Fact]
 		public void MethodTracedWithParametersReturningAGenericValueTypeRuns()
 		{
-			string dir = Path.Combine(Path.GetTempPath(), "pb-pair-" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(dir);
-			string name = "Pairs" + Guid.NewGuid().ToString("N");
-			AssemblyDefinition asm = AssemblyDefinition.CreateAssembly(new AssemblyNameDefinition(name, new Version(1, 0, 0, 0)), name + ".dll", ModuleKind.Dll);
-			ModuleDefinition module = asm.MainModule;
-			TypeDefinition pairs = new TypeDefinition("Sample", "Pairs", Mono.Cecil.TypeAttributes.Public | Mono.Cecil.TypeAttributes.Class, module.TypeSystem.Object);
-			module.Types.Add(pairs);
+			TypeDefinition pairs = NewSampleType("Pairs");
+			ModuleDefinition module = pairs.Module;
 			MethodDefinition make = new MethodDefinition("Make", Mono.Cecil.MethodAttributes.Public | Mono.Cecil.MethodAttributes.Static, module.ImportReference(typeof(KeyValuePair<int, int>)));
 			make.Parameters.Add(new ParameterDefinition("k", Mono.Cecil.ParameterAttributes.None, module.TypeSystem.Int32));
 			pairs.Methods.Add(make);
@@ -170,17 +160,31 @@ namespace ProbeBuilder.Tests.Compiler
 			il.Emit(OpCodes.Newobj, module.ImportReference(typeof(KeyValuePair<int, int>).GetConstructor(new[] { typeof(int), typeof(int) })));
 			il.Emit(OpCodes.Ret);
 
-			MethodInfo traced = InstrumentAndStartAgent(dir, asm, "TraceOneMethodWithParametersOfClass: Sample.Pairs Make BlamePointTracer \"Sample|Pairs\"", "Sample.Pairs", "ProbeBuilderEntryPoint_loadParameterizedTracer");
+			MethodInfo traced = InstrumentAndStartAgent(pairs, "TraceOneMethodWithParametersOfClass: Sample.Pairs Make BlamePointTracer \"Sample|Pairs\"", "ProbeBuilderEntryPoint_loadParameterizedTracer");
 			Assert.Equal(new KeyValuePair<int, int>(7, 14), traced.Invoke(null, new object[] { 7 }));
 		}
 
-		/// <summary>
-		/// Writes the assembly, instruments it with the one directive, starts the agent from a
-		/// profile of its own, and checks that the written type's first method calls the entry
-		/// point; returns that method, loaded.
-		/// </summary>
-		private static MethodInfo InstrumentAndStartAgent(string dir, AssemblyDefinition asm, string directive, string typeName, string entryPoint)
+		/// <summary>A public class Sample.&lt;name&gt; alone in an assembly of its own.</summary>
+		private static TypeDefinition NewSampleType(string name)
 		{
+			string assemblyName = name + Guid.NewGuid().ToString("N");
+			AssemblyDefinition asm = AssemblyDefinition.CreateAssembly(new AssemblyNameDefinition(assemblyName, new Version(1, 0, 0, 0)), assemblyName + ".dll", ModuleKind.Dll);
+			TypeDefinition type = new TypeDefinition("Sample", name, Mono.Cecil.TypeAttributes.Public | Mono.Cecil.TypeAttributes.Class, asm.MainModule.TypeSystem.Object);
+			asm.MainModule.Types.Add(type);
+			return type;
+		}
+
+		/// <summary>
+		/// Writes the type's assembly, instruments it with the one directive, starts the agent from
+		/// a profile of its own, and checks that the type's first method calls the entry point;
+		/// returns that method, loaded from the written assembly.
+		/// </summary>
+		private static MethodInfo InstrumentAndStartAgent(TypeDefinition type, string directive, string entryPoint)
+		{
+			AssemblyDefinition asm = type.Module.Assembly;
+			string typeName = type.FullName;
+			string dir = Path.Combine(Path.GetTempPath(), "pb-" + asm.Name.Name);
+			Directory.CreateDirectory(dir);
 			string source = Path.Combine(dir, asm.Name.Name + ".dll");
 			asm.Write(source);
 			string pbd = Path.Combine(dir, "directive.pbd");
