@@ -60,6 +60,14 @@ namespace MVC.Tests
 			}
 		}
 
+		/// <summary>Starts the agent with the browser agent on and the snippet file beside its profile.</summary>
+		private static void startWithBrowserAgent()
+		{
+			IAgent agent = AgentProcess.start();
+			agent.IAgent_getIndexedProperties().setProperty(BTThreadLocalAdministrator.kBrowserAgentEnabledKey, "true");
+			File.WriteAllText(agent.IAgent_getConfigurationResource().IResource_getResourceReader().IResourceReader_getResourceLocation(BTThreadLocalAdministrator.kJSSnippetFileName), kSnippet);
+		}
+
 		/// <summary>
 		/// With the browser agent on, the lines melsabex.MVC.pbd ships: BACoreMiddlewareInjectionTracer
 		/// on the startup's IStartup.ConfigureServices registers the injection middleware, so a page
@@ -71,9 +79,7 @@ namespace MVC.Tests
 		[Fact]
 		public async Task ShippedLinesInjectTheSnippetOnceWithTheAgentsIdentityAndDecorateActions()
 		{
-			IAgent agent = AgentProcess.start();
-			agent.IAgent_getIndexedProperties().setProperty(BTThreadLocalAdministrator.kBrowserAgentEnabledKey, "true");
-			File.WriteAllText(agent.IAgent_getConfigurationResource().IResource_getResourceReader().IResourceReader_getResourceLocation(BTThreadLocalAdministrator.kJSSnippetFileName), kSnippet);
+			startWithBrowserAgent();
 
 			using (TestServer server = new TestServer(new WebHostBuilder().UseStartup<ShopStartup>()))
 			{
@@ -107,9 +113,7 @@ namespace MVC.Tests
 		[Fact]
 		public void AUserIdIsNotCarriedToTheNextRequestOfItsThread()
 		{
-			IAgent agent = AgentProcess.start();
-			agent.IAgent_getIndexedProperties().setProperty(BTThreadLocalAdministrator.kBrowserAgentEnabledKey, "true");
-			File.WriteAllText(agent.IAgent_getConfigurationResource().IResource_getResourceReader().IResourceReader_getResourceLocation(BTThreadLocalAdministrator.kJSSnippetFileName), kSnippet);
+			startWithBrowserAgent();
 
 			Func<string, string> page = cookie =>
 			{
@@ -143,9 +147,7 @@ namespace MVC.Tests
 		[Fact]
 		public void ShippedLinesInjectAndDecorateAWebApiPageOfTheAsyncHandler()
 		{
-			IAgent agent = AgentProcess.start();
-			agent.IAgent_getIndexedProperties().setProperty(BTThreadLocalAdministrator.kBrowserAgentEnabledKey, "true");
-			File.WriteAllText(agent.IAgent_getConfigurationResource().IResource_getResourceReader().IResourceReader_getResourceLocation(BTThreadLocalAdministrator.kJSSnippetFileName), kSnippet);
+			startWithBrowserAgent();
 			GlobalConfiguration.Configuration.Services.Replace(typeof(System.Web.Http.Dispatcher.IAssembliesResolver), new TestAssemblies());
 			GlobalConfiguration.Configuration.Routes.MapHttpRoute("api", "api/{controller}/{action}/{id}");
 			RouteData route = new RouteData(RouteTable.Routes[0], new StopRoutingHandler());

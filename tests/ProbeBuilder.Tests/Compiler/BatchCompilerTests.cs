@@ -89,16 +89,27 @@ namespace ProbeBuilder.Tests.Compiler
 			}
 		}
 
-		[Fact]
-		public void TracedMethodKeepsItsResultAndItsException()
+		/// <summary>
+		/// The sample instrumented in a new folder (dir) with Calc.Scale traced by a blame point;
+		/// returns the written assembly's path.
+		/// </summary>
+		private static string CompileScaleSample(out string dir)
 		{
-			string dir = Path.Combine(Path.GetTempPath(), "pb-batch-" + Guid.NewGuid().ToString("N"));
+			dir = Path.Combine(Path.GetTempPath(), "pb-batch-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(dir);
 			string name = "Sample" + Guid.NewGuid().ToString("N");
 			string pbd = Path.Combine(dir, "sample.pbd");
 			File.WriteAllText(pbd, "TraceOneMethodOfClass: Sample.Calc Scale BlamePointTracer \"Sample|Scale\"\n");
 			string destination = Path.Combine(dir, "out", name + ".dll");
 			Compile(MakeSample(dir, name), destination, pbd, Path.Combine(dir, "ProbeBuilder.log"));
+			return destination;
+		}
+
+		[Fact]
+		public void TracedMethodKeepsItsResultAndItsException()
+		{
+			string dir;
+			string destination = CompileScaleSample(out dir);
 
 			// the instrumented method calls the agent: start it from a profile of its own
 			string profile = Path.Combine(dir, KIntroscopeConfigConstants.kDefaultAgentProfileFileName);
@@ -209,13 +220,7 @@ namespace ProbeBuilder.Tests.Compiler
 		[Fact]
 		public void InstrumentedClassAttributesLoadWithTheMarker()
 		{
-			string dir = Path.Combine(Path.GetTempPath(), "pb-marker-" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(dir);
-			string name = "Sample" + Guid.NewGuid().ToString("N");
-			string pbd = Path.Combine(dir, "sample.pbd");
-			File.WriteAllText(pbd, "TraceOneMethodOfClass: Sample.Calc Scale BlamePointTracer \"Sample|Scale\"\n");
-			string destination = Path.Combine(dir, "out", name + ".dll");
-			Compile(MakeSample(dir, name), destination, pbd, Path.Combine(dir, "ProbeBuilder.log"));
+			string destination = CompileScaleSample(out _);
 
 			object[] attributes = Assembly.Load(File.ReadAllBytes(destination)).GetType("Sample.Calc").GetCustomAttributes(false);
 			Assert.Contains(attributes, a => a is com.melsabex.introscope.agent.runtime.dotnet.MelsabexAttribute);
