@@ -46,9 +46,14 @@ namespace com.melsabex.introscope.probebuilder
 			{
 				ALocalizableException localizable = cause as ALocalizableException;
 				ILocalizableMessage causeMessage = (localizable != null) ? localizable.ILocalizableException_getLocalizableMessage() : null;
-				if (causeMessage != null && causeMessage.ILocalizableMessage_getLocalizedMessage(localizer).Equals(causeMessage.ILocalizableMessage_getLocalizedMessage(keysOnly)))
+				if (causeMessage == null)
 				{
-					text = text.Replace(causeMessage.ILocalizableMessage_getLocalizedMessage(keysOnly), localizable.getInternalMessage());
+					continue;
+				}
+				string bareKey = causeMessage.ILocalizableMessage_getLocalizedMessage(keysOnly);
+				if (causeMessage.ILocalizableMessage_getLocalizedMessage(localizer).Equals(bareKey))
+				{
+					text = text.Replace(bareKey, localizable.getInternalMessage());
 				}
 			}
 			return text;
