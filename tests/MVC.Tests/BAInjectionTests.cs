@@ -13,6 +13,7 @@ using System.Web.Routing;
 using com.melsabex.introscope.agent;
 using com.melsabex.introscope.agent.trace;
 using com.melsabex.introscope.agent.trace.asp.hc2;
+using com.melsabex.introscope.agent.trace.ba.utils;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
@@ -106,16 +107,21 @@ namespace MVC.Tests
 		}
 
 		/// <summary>
-		/// With the browser agent on and the user-id cookie named (uid, in the profile), a controller
-		/// action's page of a request with the cookie uid=bob carries an apmUserId in its snippet; the
-		/// page of the next request, on the same thread and without the cookie, carries none.
+		/// With the browser agent on and the user-id cookie named (uid, in the profile), requests served
+		/// on one thread through the startup filter's injection middleware: a controller action's page
+		/// of a request with the cookie uid=bob carries an apmUserId in its snippet; the pages of the
+		/// next requests, without the cookie, carry none: one outside MVC, then a controller action's.
 		/// </summary>
 		[Fact]
 		public void AUserIdIsNotCarriedToTheNextRequestOfItsThread()
 		{
 			startWithBrowserAgent();
+			// the middleware as BACoreMiddlewareInjectionTracer readies it
+			BAScriptInjectorMiddleware.Initialize(AgentShim.getAgent(), AgentShim.getAgent().IAgent_getModuleFeedback());
+			RequestDelegate action = context => new ShopController { ControllerContext = new ControllerContext { HttpContext = context } }.Page().ExecuteResultAsync(new ActionContext { HttpContext = context });
+			RequestDelegate plain = context => new PiecesResult("text/html; charset=utf-8", kPage).ExecuteResultAsync(new ActionContext { HttpContext = context });
 
-			Func<string, string> page = cookie =>
+			Func<RequestDelegate, string, string> page = (application, cookie) =>
 			{
 				DefaultHttpContext context = new DefaultHttpContext();
 				context.Request.Path = "/shop/page";
@@ -125,16 +131,18 @@ namespace MVC.Tests
 				}
 				MemoryStream body = new MemoryStream();
 				context.Response.Body = body;
-				ShopController shop = new ShopController { ControllerContext = new ControllerContext { HttpContext = context } };
 				// waited for here: the next request runs on this thread
-				shop.Page().ExecuteResultAsync(new ActionContext { HttpContext = context }).Wait();
+				new BAScriptInjectorMiddleware(application).Invoke(context).Wait();
 				return Encoding.UTF8.GetString(body.ToArray());
 			};
 
-			Assert.Contains("apmUserId%3D", page("uid=bob"));
-			string anonymous = page(null);
-			Assert.Contains("apmAgentName%3D", anonymous);
-			Assert.DoesNotContain("apmUserId", anonymous);
+			Assert.Contains("apmUserId%3D", page(action, "uid=bob"));
+			foreach (RequestDelegate application in new RequestDelegate[] { plain, action })
+			{
+				string anonymous = page(application, null);
+				Assert.Contains("apmAgentName%3D", anonymous);
+				Assert.DoesNotContain("apmUserId", anonymous);
+			}
 		}
 
 		/// <summary>
@@ -158,7 +166,7 @@ namespace MVC.Tests
 			HttpContext context = new HttpContext(new SimpleWorkerRequest("/", Path.GetTempPath(), "api/page/show/42", "", output));
 			IHttpAsyncHandler handler = new HttpControllerHandler(route);
 
-			IAsyncResult pending = traced(7704, handler, "BeginProcessRequest", "[mscorlib]System.IAsyncResult([System.Web]System.Web.HttpContext,[mscorlib]System.AsyncCallback,[mscorlib]System.Object)",
+			IAsyncResult pending = traced(7704, handler, "System.Web.IHttpAsyncHandler.BeginProcessRequest", "[mscorlib]System.IAsyncResult([System.Web]System.Web.HttpContext,[mscorlib]System.AsyncCallback,[mscorlib]System.Object)",
 				kAsyncHandlerEncoding, new object[] { context, null, null }, () => handler.BeginProcessRequest(context, null, null));
 			pending.AsyncWaitHandle.WaitOne(10000);
 			handler.EndProcessRequest(pending);

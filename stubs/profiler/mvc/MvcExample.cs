@@ -138,8 +138,8 @@ namespace com.melsabex.stubs.profiler.mvc
 
 		/// <summary>
 		/// One Web API request as the System.Web host runs it: the route's HttpControllerHandler, whose
-		/// IHttpAsyncHandler.BeginProcessRequest is rewritten (TraceOneMethodWithParametersIfInherits), the
-		/// HttpContext its first argument. Gives the page and its x-apm-ba-response-bt header.
+		/// System.Web.IHttpAsyncHandler.BeginProcessRequest is rewritten (TraceOneMethodWithParametersOfClass),
+		/// the HttpContext its first argument. Gives the page and its x-apm-ba-response-bt header.
 		/// </summary>
 		private static string serveWebApiPage(string controller, string action, string id)
 		{
@@ -150,7 +150,7 @@ namespace com.melsabex.stubs.profiler.mvc
 			route.Values["action"] = action;
 			route.Values["id"] = id;
 			IHttpAsyncHandler handler = new HttpControllerHandler(route);
-			IParameterizedMethodTracer tracer = start(typeof(HttpControllerHandler), "BeginProcessRequest",
+			IParameterizedMethodTracer tracer = start(typeof(HttpControllerHandler), "System.Web.IHttpAsyncHandler.BeginProcessRequest",
 				"[mscorlib]System.IAsyncResult([System.Web]System.Web.HttpContext,[mscorlib]System.AsyncCallback,[mscorlib]System.Object)",
 				handler, kBeginProcessRequestEncoding, typeof(IHttpAsyncHandler).GetMethod("BeginProcessRequest"), context, null, null);
 			IAsyncResult pending = traced(tracer, () => handler.BeginProcessRequest(context, null, null));

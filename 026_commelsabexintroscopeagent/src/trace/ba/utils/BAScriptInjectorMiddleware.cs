@@ -50,6 +50,8 @@ namespace com.melsabex.introscope.agent.trace.ba.utils
 			{
 				await _next(context);
 			}
+			// The agent info kept for this request's snippet (with its user id) ends with it.
+			BTThreadLocalAdministrator.getInstance().remove(KBRTMConstants.AGENTINFO);
 		}
 
 		/// <summary>

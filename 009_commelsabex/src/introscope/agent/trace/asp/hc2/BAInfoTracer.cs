@@ -125,6 +125,7 @@ namespace com.melsabex.introscope.agent.trace.asp.hc2 {
 		public override void ITracer_finishTrace(int tracerIndex, InvocationData data)
 		{
 			BTThreadLocalAdministrator.getInstance().remove(KBRTMConstants.USERID);
+			BTThreadLocalAdministrator.getInstance().remove(KBRTMConstants.AGENTINFO);
 			if (! BTThreadLocalAdministrator.getInstance().isResponseDecorationEnabled())
 				return;
 			int stackDepth = (int) stackDepthLocal.getValue();
