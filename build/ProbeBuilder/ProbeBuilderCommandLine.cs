@@ -23,6 +23,10 @@ namespace com.melsabex.introscope.probebuilder
 	{
 		private const string kApplicationName = "ProbeBuilder";
 
+		/// <summary>The message of an exception built without one of its own (the localizable
+		/// exceptions' base class is an ApplicationException, which then carries its default).</summary>
+		private static readonly string sNoOwnMessage = new ApplicationException().Message;
+
 		private ProbeBuilderCommandLine()
 		{
 		}
@@ -31,7 +35,7 @@ namespace com.melsabex.introscope.probebuilder
 		/// The exception's message in the words of the bundles (with the file and line of a bad
 		/// directive), or its plain message where it carries none. Where the bundles have no text
 		/// for the message of the exception or of one of its causes (it comes out as its bare key),
-		/// that exception's own message stands in its place.
+		/// that exception's own message stands in its place where it has one.
 		/// </summary>
 		private static string describe(Exception e, IStringLocalizer localizer)
 		{
@@ -51,9 +55,10 @@ namespace com.melsabex.introscope.probebuilder
 					continue;
 				}
 				string bareKey = causeMessage.ILocalizableMessage_getLocalizedMessage(keysOnly);
-				if (causeMessage.ILocalizableMessage_getLocalizedMessage(localizer).Equals(bareKey))
+				string ownMessage = localizable.getInternalMessage();
+				if (causeMessage.ILocalizableMessage_getLocalizedMessage(localizer).Equals(bareKey) && ownMessage.Length > 0 && !ownMessage.Equals(sNoOwnMessage))
 				{
-					text = text.Replace(bareKey, localizable.getInternalMessage());
+					text = text.Replace(bareKey, ownMessage);
 				}
 			}
 			return text;

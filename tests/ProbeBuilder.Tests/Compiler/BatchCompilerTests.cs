@@ -5,6 +5,7 @@ using System.Reflection;
 using com.melsabex.diagnos.cmp.batch;
 using com.melsabex.diagnos.cmp.directives;
 using com.melsabex.diagnos.cmp.directives.builder;
+using com.melsabex.diagnos.cmp.directives.parser;
 using com.melsabex.diagnos.cmp.log;
 using com.melsabex.diagnos.personality;
 using com.melsabex.dotnetglue.java.lang;
@@ -269,6 +270,17 @@ namespace ProbeBuilder.Tests.Compiler
 			env.setUserDirectivesFiles(new[] { "shop.pbd" });
 			ValidationException e = Assert.Throws<ValidationException>(() => env.IValidatable_validate());
 			Assert.Equal("The settings are not valid: the source /no/such/Shop.dll does not exist.", e.ILocalizableException_getLocalizableMessage().ILocalizableMessage_getLocalizedMessage(localizer));
+		}
+
+		/// <summary>ProbeBuilder.exe's message: a key the bundles hold no text for gives way to its
+		/// exception's own message, and stays where the exception has none.</summary>
+		[Fact]
+		public void BareKeyGivesWayOnlyToTheExceptionsOwnMessage()
+		{
+			MethodInfo describe = typeof(ProbeBuilderCommandLine).GetMethod("describe", BindingFlags.NonPublic | BindingFlags.Static);
+			IStringLocalizer localizer = StringLocalizerHandle.getStringLocalizer();
+			Assert.Equal("found 2, expected 3", describe.Invoke(null, new object[] { new DGParserException("found 2, expected 3", new SimpleLocalizableMessage("No_Text_Key")), localizer }));
+			Assert.Equal("No_Text_Key", describe.Invoke(null, new object[] { new DGParserException(new SimpleLocalizableMessage("No_Text_Key")), localizer }));
 		}
 	}
 }

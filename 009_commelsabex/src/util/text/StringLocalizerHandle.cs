@@ -9,8 +9,8 @@ namespace com.melsabex.util.text
 	public sealed class StringLocalizerHandle
 	{
 		/// <summary>The agent's messages, the common texts and error messages of the util
-		/// layer, and the probe builder's (diagnos) messages.</summary>
-		public static readonly string[] kStringBundles = new string[]{"com.melsabex.introscope.agent.properties.AgentStrings", "com.melsabex.properties.CoreCommonStrings", "com.melsabex.properties.CoreErrorMessages", "com.melsabex.diagnos.properties.DiagnosStrings"};
+		/// layer, the probe builder's (diagnos) messages, and the metric name errors.</summary>
+		public static readonly string[] kStringBundles = new string[]{"com.melsabex.introscope.agent.properties.AgentStrings", "com.melsabex.properties.CoreCommonStrings", "com.melsabex.properties.CoreErrorMessages", "com.melsabex.diagnos.properties.DiagnosStrings", "com.melsabex.introscope.properties.IntroscopeErrorMessages"};
 
 		private static readonly object sLock = new object();
 		private static IStringLocalizer sStringLocalizer;
