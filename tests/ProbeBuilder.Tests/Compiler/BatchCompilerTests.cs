@@ -1,7 +1,10 @@
 using System;
+using System.CodeDom.Compiler;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using com.melsabex.diagnos.cmp.batch;
 using com.melsabex.diagnos.cmp.directives;
 using com.melsabex.diagnos.cmp.directives.builder;
@@ -14,6 +17,7 @@ using com.melsabex.introscope.probebuilder;
 using com.melsabex.util.feedback;
 using com.melsabex.util.text;
 using com.melsabex.util.validate;
+using Microsoft.CSharp;
 using Mono.Cecil;
 using Mono.Cecil.Cil;
 using Xunit;
@@ -256,6 +260,37 @@ namespace ProbeBuilder.Tests.Compiler
 			Assert.Equal(5, summary.ISummaryInfo_getNumClasses());
 			Assert.Equal(3, summary.ISummaryInfo_getNumModifiedClasses());
 			Assert.Equal(1, summary.ISummaryInfo_getNumSkippedClasses());
+		}
+
+		/// <summary>The folder of this file (the repository's build/ is three folders up).</summary>
+		private static string thisFolder([CallerFilePath] string path = null)
+		{
+			return Path.GetDirectoryName(path);
+		}
+
+		/// <summary>
+		/// An MVC controller compiled by the C# compiler, each action with a lambda (one that uses this,
+		/// one static), instrumented with the shipped melsabex.MVC.pbd: the actions call the agent, the
+		/// methods the compiler made of the lambdas do not.
+		/// </summary>
+		[Fact]
+		public void ControllerActionsAreTracedAndNotTheirLambdas()
+		{
+			string dir = Path.Combine(Path.GetTempPath(), "pb-mvc-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(dir);
+			CompilerParameters parameters = new CompilerParameters(new[] { "System.dll", "System.Core.dll", "System.Web.dll", "System.Web.Mvc.dll" }, Path.Combine(dir, "Shop.dll"));
+			CompilerResults compiled = new CSharpCodeProvider().CompileAssemblyFromSource(parameters,
+				"using System.Linq; using System.Web.Mvc; namespace Shop { public class CartController : Controller { int[] fItems = { 3, 1 };"
+				+ " public ActionResult Index() { System.Func<ActionResult> body = () => Content(\"cart \" + fItems.Length); return body(); }"
+				+ " public ActionResult Names() { return Content(string.Join(\",\", fItems.Select(i => \"n\" + i))); } } }");
+			Assert.Empty(compiled.Errors);
+			string destination = Path.Combine(dir, "out", "Shop.dll");
+			Compile(parameters.OutputAssembly, destination, Path.Combine(thisFolder(), "..", "..", "..", "build", "melsabex.MVC", "melsabex.MVC.pbd"), Path.Combine(dir, "ProbeBuilder.log"));
+
+			TypeDefinition controller = ModuleDefinition.ReadModule(new MemoryStream(File.ReadAllBytes(destination))).GetType("Shop.CartController");
+			Assert.Equal(2, controller.Methods.Count(m => m.Name.StartsWith("<")));
+			IEnumerable<string> traced = controller.Methods.Where(m => m.HasBody && m.Body.Instructions.Any(i => i.Operand is MethodReference && ((MethodReference) i.Operand).Name == "ProbeBuilderEntryPoint_loadParameterizedTracer")).Select(m => m.Name);
+			Assert.Equal(new[] { "Index", "Names" }, traced.OrderBy(n => n));
 		}
 
 		/// <summary>A missing source assembly is told in words from the bundles, with its name.</summary>

@@ -1,12 +1,13 @@
 using com.melsabex.diagnos.cmp.classmatcher;
 using com.melsabex.diagnos.cmp.directives.builder;
+using com.melsabex.diagnos.cmp.methodmatcher;
 using com.melsabex.util.classfile;
 
 namespace com.melsabex.diagnos.cmp.directives
 {
 	/// <summary>
-	/// For one flag, skips instrumentation of classes that carry the given annotation. Other flags
-	/// are not affected.
+	/// For one flag, skips instrumentation of classes and of methods that carry the given annotation.
+	/// Other flags are not affected.
 	/// </summary>
 	public sealed class SkipAnnotatedForFlagDirective : ADirective
 	{
@@ -26,14 +27,15 @@ namespace com.melsabex.diagnos.cmp.directives
 			return fFlagName;
 		}
 		/// <summary>
-		/// The annotation is wrapped in a class matcher, so the skip is tested against each class
-		/// as it is compiled, not against a fixed list of names.
+		/// The annotation is wrapped in a class matcher and a method matcher, so the skip is tested
+		/// against each class and method as it is compiled, not against a fixed list of names.
 		/// </summary>
 		protected internal override void applyToSettings(CompilerSettingsBuilder builder)
 		{
 			TracerGroupBuilder tracerGroupBuilder = builder.getTracerGroupBuilder(getFlagName());
 			IClassMatcher iClassMatcher = new DGAnnotationClassMatcher(getAnnotationName());
 			tracerGroupBuilder.skipInstrumentationInMatchingClasses(iClassMatcher);
+			tracerGroupBuilder.skipInstrumentationInMethod(new AnnotationMethodMatcher(getAnnotationName()));
 		}
 	}
 }

@@ -8,7 +8,7 @@ namespace com.melsabex.diagnos.cmp.directives.parser
     /// 
     /// 	SkipAnnotatedForFlag:class.name, FlagName
     /// 
-    /// These are used to identify classes to be skipped when instrumenting.  They also key off 
+    /// These are used to identify classes and methods to be skipped when instrumenting.  They also key off 
     /// of a given flag name, which must be set before the skipping directive is applied.
     /// </summary>
 	public sealed class SkipAnnotatedForFlagDirectiveParser : ASingleDirectiveParser
