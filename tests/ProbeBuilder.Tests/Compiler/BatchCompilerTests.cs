@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using com.melsabex.diagnos.cmp.batch;
 using com.melsabex.diagnos.cmp.directives;
 using com.melsabex.diagnos.cmp.directives.builder;
@@ -263,12 +262,6 @@ namespace ProbeBuilder.Tests.Compiler
 			Assert.Equal(1, summary.ISummaryInfo_getNumSkippedClasses());
 		}
 
-		/// <summary>The folder of this file (the repository's build/ is three folders up).</summary>
-		private static string thisFolder([CallerFilePath] string path = null)
-		{
-			return Path.GetDirectoryName(path);
-		}
-
 		/// <summary>
 		/// An MVC controller compiled by the C# compiler, each action with a lambda (one that uses this,
 		/// one static), instrumented with the shipped melsabex.MVC.pbd: the actions call the agent, the
@@ -286,7 +279,7 @@ namespace ProbeBuilder.Tests.Compiler
 				+ " public ActionResult Names() { return Content(string.Join(\",\", fItems.Select(i => \"n\" + i))); } } }");
 			Assert.Empty(compiled.Errors);
 			string destination = Path.Combine(dir, "out", "Shop.dll");
-			Compile(parameters.OutputAssembly, destination, Path.Combine(thisFolder(), "..", "..", "..", "build", "melsabex.MVC", "melsabex.MVC.pbd"), Path.Combine(dir, "ProbeBuilder.log"));
+			Compile(parameters.OutputAssembly, destination, Path.Combine(DirectivesTests.thisFolder(), "..", "..", "..", "build", "melsabex.MVC", "melsabex.MVC.pbd"), Path.Combine(dir, "ProbeBuilder.log"));
 
 			TypeDefinition controller = ModuleDefinition.ReadModule(new MemoryStream(File.ReadAllBytes(destination))).GetType("Shop.CartController");
 			Assert.Equal(2, controller.Methods.Count(m => m.Name.StartsWith("<")));

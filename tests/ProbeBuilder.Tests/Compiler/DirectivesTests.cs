@@ -114,7 +114,7 @@ namespace ProbeBuilder.Tests.Compiler
 		/// parameters pass the validator its mapping names (one that fails makes AutoProbe refuse
 		/// to run at all).
 		/// </summary>
-		private static string thisFolder([CallerFilePath] string path = null)
+		internal static string thisFolder([CallerFilePath] string path = null)
 		{
 			return Path.GetDirectoryName(path);
 		}
