@@ -330,15 +330,21 @@ namespace com.melsabex.stubs.profiler.mvc
 	{
 		public ActionResult Index()
 		{
-			IParameterizedMethodTracer tracer = MvcExample.start(typeof(ShopController), "Index",
-				"[System.Web.Mvc]System.Web.Mvc.ActionResult()", this, MvcExample.kActionEncoding, MethodBase.GetCurrentMethod());
-			return MvcExample.traced(tracer, () =>
+			Func<ActionResult> body = () =>
 			{
 				// the original body
 				string corId = MvcExample.currentCorrelation();
 				return (ActionResult) Content("request CorID " + corId + "; HttpClient /stock/ok: " + MvcExample.send("stock/ok")
 					+ "; HttpWebRequest /stock/fail: " + MvcExample.getResponse("stock/fail"));
-			});
+			};
+			// A copy the probe builder wrote (it carries the agent's marker) calls the agent itself.
+			if (typeof(ShopController).IsDefined(typeof(com.melsabex.introscope.agent.runtime.dotnet.MelsabexAttribute), false))
+			{
+				return body();
+			}
+			IParameterizedMethodTracer tracer = MvcExample.start(typeof(ShopController), "Index",
+				"[System.Web.Mvc]System.Web.Mvc.ActionResult()", this, MvcExample.kActionEncoding, MethodBase.GetCurrentMethod());
+			return MvcExample.traced(tracer, body);
 		}
 	}
 
