@@ -213,8 +213,14 @@ namespace ProbeBuilder.Tests.Compiler
 			AgentShim.ProbeBuilderEntryPoint_initializeAgentShim("BatchCompilerTests");
 
 			MethodDefinition written = ModuleDefinition.ReadModule(new MemoryStream(File.ReadAllBytes(destination))).GetType(typeName).Methods[0];
-			Assert.Contains(written.Body.Instructions, i => i.Operand is MethodReference && ((MethodReference) i.Operand).Name == entryPoint);
+			Assert.True(CallsEntryPoint(written, entryPoint));
 			return Assembly.Load(File.ReadAllBytes(destination)).GetType(typeName).GetMethod(written.Name);
+		}
+
+		/// <summary>Whether the written method's body calls the agent's entry point of that name.</summary>
+		private static bool CallsEntryPoint(MethodDefinition method, string entryPoint)
+		{
+			return method.HasBody && method.Body.Instructions.Any(i => i.Operand is MethodReference && ((MethodReference) i.Operand).Name == entryPoint);
 		}
 
 		/// <summary>
@@ -283,7 +289,7 @@ namespace ProbeBuilder.Tests.Compiler
 
 			TypeDefinition controller = ModuleDefinition.ReadModule(new MemoryStream(File.ReadAllBytes(destination))).GetType("Shop.CartController");
 			Assert.Equal(2, controller.Methods.Count(m => m.Name.StartsWith("<")));
-			IEnumerable<string> traced = controller.Methods.Where(m => m.HasBody && m.Body.Instructions.Any(i => i.Operand is MethodReference && ((MethodReference) i.Operand).Name == "ProbeBuilderEntryPoint_loadParameterizedTracer")).Select(m => m.Name);
+			IEnumerable<string> traced = controller.Methods.Where(m => CallsEntryPoint(m, "ProbeBuilderEntryPoint_loadParameterizedTracer")).Select(m => m.Name);
 			Assert.Equal(new[] { "Index", "Names" }, traced.OrderBy(n => n));
 		}
 
