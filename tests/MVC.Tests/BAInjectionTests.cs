@@ -110,7 +110,8 @@ namespace MVC.Tests
 		/// With the browser agent on and the user-id cookie named (uid, in the profile), requests served
 		/// on one thread through the startup filter's injection middleware: a controller action's page
 		/// of a request with the cookie uid=bob carries an apmUserId in its snippet; the pages of the
-		/// next requests, without the cookie, carry none: one outside MVC, then a controller action's.
+		/// next requests, without the cookie, carry none: one outside MVC, then a controller action's;
+		/// nor does a page outside MVC after a controller action that threw with the cookie.
 		/// </summary>
 		[Fact]
 		public void AUserIdIsNotCarriedToTheNextRequestOfItsThread()
@@ -119,6 +120,7 @@ namespace MVC.Tests
 			// the middleware as BACoreMiddlewareInjectionTracer readies it
 			BAScriptInjectorMiddleware.Initialize(AgentShim.getAgent(), AgentShim.getAgent().IAgent_getModuleFeedback());
 			RequestDelegate action = context => new ShopController { ControllerContext = new ControllerContext { HttpContext = context } }.Page().ExecuteResultAsync(new ActionContext { HttpContext = context });
+			RequestDelegate failing = context => traced<Task>(7704, new ShopController { ControllerContext = new ControllerContext { HttpContext = context } }, "Fail", "[Microsoft.AspNetCore.Mvc.Abstractions]Microsoft.AspNetCore.Mvc.IActionResult()", kActionEncoding, new object[0], () => throw new InvalidOperationException("declined"));
 			RequestDelegate plain = context => new PiecesResult("text/html; charset=utf-8", kPage).ExecuteResultAsync(new ActionContext { HttpContext = context });
 
 			Func<RequestDelegate, string, string> page = (application, cookie) =>
@@ -143,6 +145,8 @@ namespace MVC.Tests
 				Assert.Contains("apmAgentName%3D", anonymous);
 				Assert.DoesNotContain("apmUserId", anonymous);
 			}
+			Assert.Throws<AggregateException>(() => page(failing, "uid=mallory"));
+			Assert.DoesNotContain("apmUserId", page(plain, null));
 		}
 
 		/// <summary>

@@ -27,31 +27,38 @@ namespace com.melsabex.introscope.agent.trace.ba.utils
 			// The request's start, in the form the filter injection tracer gives it (no service
 			// provides a start time to a middleware's Invoke).
 			string startTime = String.Format(",startTime={0}", SystemGlue.currentTimeMillis());
-			if (ShouldContinueAutoInjection(context))
+			try
 			{
-				// The original body is restored in finally so that later middleware and the server
-				// see the real stream after the filter is disposed.
-				var existingBody = context.Response.Body;
-				try
+				if (ShouldContinueAutoInjection(context))
 				{
-					using (var newBody = new BAJSInjectionFilter(fAgent, context.Response.Body, context.Response, logger, startTime))
+					// The original body is restored in finally so that later middleware and the server
+					// see the real stream after the filter is disposed.
+					var existingBody = context.Response.Body;
+					try
 					{
-						context.Response.Body = newBody;
+						using (var newBody = new BAJSInjectionFilter(fAgent, context.Response.Body, context.Response, logger, startTime))
+						{
+							context.Response.Body = newBody;
 
-						await _next(context);
+							await _next(context);
+						}
+					}
+					finally
+					{
+						context.Response.Body = existingBody;
 					}
 				}
-				finally
+				else
 				{
-					context.Response.Body = existingBody;
+					await _next(context);
 				}
 			}
-			else
+			finally
 			{
-				await _next(context);
+				// The agent info kept for this request's snippet (with its user id) ends with it, however
+				// the request ends.
+				BTThreadLocalAdministrator.getInstance().remove(KBRTMConstants.AGENTINFO);
 			}
-			// The agent info kept for this request's snippet (with its user id) ends with it.
-			BTThreadLocalAdministrator.getInstance().remove(KBRTMConstants.AGENTINFO);
 		}
 
 		/// <summary>
