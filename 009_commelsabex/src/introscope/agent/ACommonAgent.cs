@@ -49,9 +49,9 @@ namespace com.melsabex.introscope.agent
 	/// </summary>
 	public abstract class ACommonAgent : IAgent, IMetricShutoffService, IDataAccumulatorTracker, IConfigurationListener, ITransactionTraceListener
 	{
-		/// <summary>String bundles of the agent: its messages, and the util layer's error messages
-		/// (the profile's malformed values, IndexedProperties).</summary>
-		public static readonly string[] kAgentStringBundles = new string[]{"com.melsabex.introscope.agent.properties.AgentStrings", "com.melsabex.properties.CoreErrorMessages"};
+		/// <summary>String bundles of the agent: its messages, the util layer's error messages
+		/// (the profile's malformed values, IndexedProperties) and the directive parser's (AutoProbe).</summary>
+		public static readonly string[] kAgentStringBundles = new string[]{"com.melsabex.introscope.agent.properties.AgentStrings", "com.melsabex.properties.CoreErrorMessages", "com.melsabex.diagnos.properties.DiagnosStrings"};
 
 		public const string kAgentBlameConfigurationOldKey = "introscope.agent.configuration.old";
 
