@@ -89,6 +89,25 @@ namespace melsabex.Tracing.Tests
 		}
 
 		[Fact]
+		public void HighConcurrencyFrontendRequestIsTracedUnderASessionAndNotWithoutOne()
+		{
+			TransactionComponentData[] traced = new TransactionComponentData[1];
+			((ACommonAgent) sAgent).addTransactionTraceEventPostProcessor(new TraceCatcher(traced));
+			string encoding = "," + typeof(com.melsabex.introscope.agent.trace.hc2.FrontendTracer).FullName + ",name=Apps|Orders";
+			AgentShim.ProbeBuilderEntryPoint_loadTracer(8501, "Shop.Orders", "List", kVoid, null, encoding).IMethodTracer_finishTrace();
+			Assert.Null(traced[0]);
+
+			ThresholdTransactionTraceFilter session = new ThresholdTransactionTraceFilter(0);
+			sAgent.IAgent_getTransactionTraceController().addEMFilter(session);
+			AgentShim.ProbeBuilderEntryPoint_loadTracer(8501, "Shop.Orders", "List", kVoid, null, encoding).IMethodTracer_finishTrace();
+			sAgent.IAgent_getTransactionTraceController().removeFilter(session);
+
+			Assert.NotNull(traced[0]);
+			Assert.Equal("Frontends|Apps|Orders", traced[0].getResource());
+			Assert.Equal("Normal", traced[0].getParameterValue("Trace Type"));
+		}
+
+		[Fact]
 		public void EncodingNamingNoTracerGivesAnEmptyTracerAndTheCallStillRuns()
 		{
 			IMethodTracer tracer = AgentShim.ProbeBuilderEntryPoint_loadTracer(8301, "Shop.Cart", "Total", kVoid, null, ",com.example.NoSuchTracer,name=Nothing");

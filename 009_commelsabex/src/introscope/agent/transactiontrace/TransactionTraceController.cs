@@ -1,5 +1,6 @@
 using System;
 using Assertion = com.melsabex.wilyassert.Assertion;
+using FilterController = com.melsabex.introscope.agent.filter.FilterController;
 using MetricRecordingAdministrator = com.melsabex.introscope.agent.recording.MetricRecordingAdministrator;
 using IAgent = com.melsabex.introscope.agent.IAgent;
 using BlameStackSnapshotPolicy = com.melsabex.introscope.stat.blame.BlameStackSnapshotPolicy;
@@ -534,6 +535,7 @@ namespace com.melsabex.introscope.agent.transactiontrace
             {
                 fFilterRepository.addTransient(filter);
                 updateAllocator();
+                FilterController.addFilter(filter);
                 fDynamicFilterCount++;
             }
 
@@ -570,6 +572,7 @@ namespace com.melsabex.introscope.agent.transactiontrace
                 // The count is decremented whether or not the filter was present or transient.
                 fFilterRepository.remove(filter);
                 updateAllocator();
+                FilterController.removeFilter(filter);
                 fDynamicFilterCount--;
             }
 

@@ -2,6 +2,7 @@ using System;
 using com.melsabex.dotnetglue.java.lang;
 using com.melsabex.dotnetglue.java.util;
 using com.melsabex.EDU.oswego.cs.dl.util.concurrent;
+using com.melsabex.introscope.agent.filter;
 using com.melsabex.introscope.agent.stat;
 using com.melsabex.introscope.agent.trace.cas;
 using com.melsabex.introscope.agent.transactiontrace;
@@ -348,6 +349,38 @@ namespace com.melsabex.introscope.agent.trace.hc2
 				return false;
 			}
 			return status.getDoTraceFlag() || status.anyPendingTailFilters() || status.isSampled() || !fElapsedTimeThresholds.isEmpty();
+		}
+
+		/// <summary>
+		/// At a transaction's start, gives it a collect status holding the session filters, and runs
+		/// their head part; then records the call's start instance while a trace may be wanted.
+		/// </summary>
+		protected internal override bool conditionalStartTransactionInstanceCreate(ITransactionInstanceProvider instanceProvider, IStackElement data, ITransactionElement element, int tracerIndex, bool onStartTransaction, bool doTrySampling)
+		{
+			if (onStartTransaction)
+			{
+				TransactionCollectStatus status = FilterController.updateTransactionCollectStatus(data, false, false, 0);
+				FilterController.prepareFiltersForTransaction(status, fAgent);
+				if (FilterController.optimisticFilterExecute(FilterEncodeHelper.sCatchAllFilterBit, status, data, fAgent))
+				{
+					status.setDoTraceFlag(true);
+				}
+			}
+			if (!shouldTraceTransactionInstances(data))
+			{
+				return false;
+			}
+			instanceProvider.offerNewTransactionInstanceElementOnStartTrace(tracerIndex, data, element);
+			return true;
+		}
+
+		/// <summary>Records the call's end instance while a trace may be wanted.</summary>
+		protected internal override void conditionalEndTransactionInstanceCreate(ITransactionInstanceProvider instanceProvider, IStackElement data, ITransactionElement element, int tracerIndex)
+		{
+			if (shouldTraceTransactionInstances(data))
+			{
+				instanceProvider.offerNewTransactionInstanceElementOnEndTrace(tracerIndex, data, element);
+			}
 		}
 
 		/// <summary>Adds the elapsed-time thresholds that start auto tracing; true when any was new or changed.</summary>

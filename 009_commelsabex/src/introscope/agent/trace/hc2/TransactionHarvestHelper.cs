@@ -1,6 +1,7 @@
 using com.melsabex.dotnetglue.java.util;
 using com.melsabex.introscope.agent.blame;
 using com.melsabex.introscope.agent.feature;
+using com.melsabex.introscope.agent.filter;
 using com.melsabex.introscope.agent.trace.cas;
 using com.melsabex.introscope.agent.transactiontrace;
 using com.melsabex.introscope.spec.agent.bizdef;
@@ -30,7 +31,7 @@ namespace com.melsabex.introscope.agent.trace.hc2
 
 		/// <summary>
 		/// Builds and reports the trace of the transaction data ends, once the call that opened
-		/// the transaction (its first start instance) ends.
+		/// the transaction (its first start instance) ends, when a session filter wants it.
 		/// </summary>
 		public static void doHarvest(MelsabexTransactionStructure structure, IStackElement data)
 		{
@@ -46,7 +47,8 @@ namespace com.melsabex.introscope.agent.trace.hc2
 				return;
 			}
 			TransactionComponentData root = buildTrace(instances);
-			if (root == null)
+			TransactionCollectStatus status = data.getTransactionCollectionStatus();
+			if (root == null || !(status.getDoTraceFlag() || FilterController.pessimisticLegacyFiltersExecute(root, status)))
 			{
 				return;
 			}
@@ -59,6 +61,7 @@ namespace com.melsabex.introscope.agent.trace.hc2
 					root = business;
 				}
 			}
+			root.getParameters().put("Trace Type", "Normal");
 			agent.IAgent_getTransactionTraceController().ITransactionTraceListener_reportTransaction(root);
 		}
 
