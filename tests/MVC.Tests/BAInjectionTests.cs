@@ -120,7 +120,7 @@ namespace MVC.Tests
 			// the middleware as BACoreMiddlewareInjectionTracer readies it
 			BAScriptInjectorMiddleware.Initialize(AgentShim.getAgent(), AgentShim.getAgent().IAgent_getModuleFeedback());
 			RequestDelegate action = context => new ShopController { ControllerContext = new ControllerContext { HttpContext = context } }.Page().ExecuteResultAsync(new ActionContext { HttpContext = context });
-			RequestDelegate failing = context => traced<Task>(7704, new ShopController { ControllerContext = new ControllerContext { HttpContext = context } }, "Fail", "[Microsoft.AspNetCore.Mvc.Abstractions]Microsoft.AspNetCore.Mvc.IActionResult()", kActionEncoding, new object[0], () => throw new InvalidOperationException("declined"));
+			RequestDelegate failing = context => traced<Task>(7704, new ShopController { ControllerContext = new ControllerContext { HttpContext = context } }, "Fail", ShopController.kDescriptor, kActionEncoding, new object[0], () => throw new InvalidOperationException("declined"));
 			RequestDelegate plain = context => new PiecesResult("text/html; charset=utf-8", kPage).ExecuteResultAsync(new ActionContext { HttpContext = context });
 
 			Func<RequestDelegate, string, string> page = (application, cookie) =>
@@ -238,7 +238,7 @@ namespace MVC.Tests
 	/// <summary>The application's controller, whose actions melsabex.MVC.pbd flags.</summary>
 	public class ShopController : ControllerBase
 	{
-		private const string kDescriptor = "[Microsoft.AspNetCore.Mvc.Abstractions]Microsoft.AspNetCore.Mvc.IActionResult()";
+		internal const string kDescriptor = "[Microsoft.AspNetCore.Mvc.Abstractions]Microsoft.AspNetCore.Mvc.IActionResult()";
 
 		public IActionResult Page()
 		{
