@@ -101,7 +101,7 @@ namespace com.melsabex.introscope.agent
 		{
 			fFeedback = feedback;
 			fMainClassName = mainClassName;
-			fLocalizer = new MultipleResourceBundleStringLocalizer(feedback, ClassGlue.getClassLoader(typeof(ACommonAgent)), kAgentStringBundles, false);
+			fLocalizer = new MultipleResourceBundleStringLocalizer(feedback, ClassGlue.getClassLoader(typeof(ACommonAgent)), StringLocalizerHandle.kStringBundles, false);
 
 			fProperties = findProfile();
 			fProfileResource = findProfileResource();
