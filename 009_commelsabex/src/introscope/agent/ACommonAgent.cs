@@ -49,9 +49,9 @@ namespace com.melsabex.introscope.agent
 	/// </summary>
 	public abstract class ACommonAgent : IAgent, IMetricShutoffService, IDataAccumulatorTracker, IConfigurationListener, ITransactionTraceListener
 	{
-		/// <summary>String bundles of the agent: its messages, the util layer's error messages
-		/// (the profile's malformed values, IndexedProperties) and the directive parser's (AutoProbe).</summary>
-		public static readonly string[] kAgentStringBundles = new string[]{"com.melsabex.introscope.agent.properties.AgentStrings", "com.melsabex.properties.CoreErrorMessages", "com.melsabex.diagnos.properties.DiagnosStrings"};
+		/// <summary>String bundles of the agent: the same list as the probe builder's
+		/// (<see cref="StringLocalizerHandle.kStringBundles"/>), which the agent's localizer reads.</summary>
+		public static readonly string[] kAgentStringBundles = StringLocalizerHandle.kStringBundles;
 
 		public const string kAgentBlameConfigurationOldKey = "introscope.agent.configuration.old";
 
