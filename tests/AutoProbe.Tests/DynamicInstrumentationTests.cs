@@ -172,7 +172,8 @@ namespace AutoProbe.Tests
 		public void ServerAddsADirectiveTheAgentStoresItAndExportsItWhenPermanent()
 		{
 			string exported = Path.Combine(fAgent.fHome, "dynamic", "Prices.pbd");
-			waitFor(() => File.Exists(exported));
+			// the agent exports the file before its result reaches the server
+			waitFor(() => File.Exists(exported) && fAgent.fOutput.ToString().Contains(", label Prices, active, permanent"));
 			string text = fAgent.fOutput.ToString();
 			Assert.Contains("Dynamic instrumentation service offered at ", text);
 			Assert.Contains("Dynamic instrumentation result: Agent Name: ; Status: 0, is Error False", text);
