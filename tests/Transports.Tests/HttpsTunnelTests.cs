@@ -69,10 +69,20 @@ namespace com.melsabex.tests.transports
 			}
 		}
 
-		/// <summary>A certificate for CN=127.0.0.1 signed by its own key, with that key.</summary>
+		/// <summary>
+		/// A certificate for CN=127.0.0.1 signed by its own key, with that key. Mono's TLS server end
+		/// fails now and then on a key whose private parameters begin with a zero byte, so such a key is drawn again.
+		/// </summary>
 		private static X509Certificate2 newSelfSignedCertificate()
 		{
-			RSA key = new RSACryptoServiceProvider(2048);
+			RSA key;
+			RSAParameters parameters;
+			do
+			{
+				key = new RSACryptoServiceProvider(2048);
+				parameters = key.ExportParameters(true);
+			}
+			while (parameters.D[0] == 0 || parameters.DP[0] == 0 || parameters.DQ[0] == 0 || parameters.InverseQ[0] == 0);
 			X509CertificateBuilder builder = new X509CertificateBuilder(3);
 			builder.SerialNumber = new byte[] { 1, 2, 3, 4 };
 			builder.IssuerName = builder.SubjectName = "CN=127.0.0.1";
