@@ -49,10 +49,6 @@ namespace com.melsabex.introscope.agent
 	/// </summary>
 	public abstract class ACommonAgent : IAgent, IMetricShutoffService, IDataAccumulatorTracker, IConfigurationListener, ITransactionTraceListener
 	{
-		/// <summary>String bundles of the agent: the same list as the probe builder's
-		/// (<see cref="StringLocalizerHandle.kStringBundles"/>), which the agent's localizer reads.</summary>
-		public static readonly string[] kAgentStringBundles = StringLocalizerHandle.kStringBundles;
-
 		public const string kAgentBlameConfigurationOldKey = "introscope.agent.configuration.old";
 
 		/// <summary>The log4net file of the agent's log file appender.</summary>
