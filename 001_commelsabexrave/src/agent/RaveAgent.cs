@@ -186,11 +186,12 @@ namespace com.melsabex.rave.agent{using System;using System.Configuration;using 
 			
 			BooleanConfigurationProperty rave_enabled = new BooleanConfigurationProperty(RaveConfiguration.PARAM_ENABLE_CD, BooleanGlue.kFalse, com.melsabex.rave.agent.properties.KRaveAgentStringKeys_Fields.kRaveAgentEnabled, fFeedback, changeDetectorModule, fLocalizer);
 			agent.IAgent_getConfigurationManager().add(rave_enabled);
-			// When disabled, init returns before the latch is released, so any caller of
-			// checkWaitInitialization on another thread blocks indefinitely.
+			// When disabled, init releases the latch before returning, so callers of
+			// checkWaitInitialization on other threads do not wait on it.
 			if (!((Boolean) rave_enabled.getValue()).booleanValue())
 			{
 				fFeedback.warn("ChangeDetector is currently disabled and won't run. To enable ChangeDetector set the property " + RaveConfiguration.PARAM_ENABLE_CD + " to true.");
+				fInitialized.release();
 				return ;
 			}
 			
@@ -661,7 +662,7 @@ namespace com.melsabex.rave.agent{using System;using System.Configuration;using 
 				fFeedback.debug(e);
 				// Restores the original: removes any partial file at the config path, then moves
 				// the backup back into place.
-				if (backupFile != null)
+				if (backupFile != null && backupFile != raveConfigFile)
 				{
 					//in case the raveConfigFile was created to write
 					if (raveConfigFile.exists())
