@@ -73,7 +73,7 @@ namespace com.melsabex.rave.agent
 						baos.Write(SupportClass.ToByteArray(buff), 0, count);
 						count = SupportClass.ReadInput(is_Renamed, buff, 0, buff.Length);
 					}
-					System.Console.Out.WriteLine(System.Text.Encoding.GetEncoding("UTF8").GetString(SupportClass.ToByteArray(SupportClass.ToSByteArray(baos.ToArray()))));
+					System.Console.Out.WriteLine(System.Text.Encoding.GetEncoding("UTF-8").GetString(SupportClass.ToByteArray(SupportClass.ToSByteArray(baos.ToArray()))));
 					return SupportClass.ToSByteArray(baos.ToArray());
 				}
 				catch (System.IO.FileNotFoundException e)
@@ -124,7 +124,14 @@ namespace com.melsabex.rave.agent
 					// block closes it again.
 					os.Close();
 					
-					tmpFile.renameTo(fname);
+					if (!tmpFile.renameTo(fname))
+					{
+						System.IO.File.Delete(fname.getAbsolutePath());
+						if (!tmpFile.renameTo(fname))
+						{
+							throw new System.IO.IOException("Could not rename " + tmpFile.getAbsolutePath() + " to " + fname.getAbsolutePath());
+						}
+					}
 				}
 				catch (System.IO.FileNotFoundException e)
 				{
