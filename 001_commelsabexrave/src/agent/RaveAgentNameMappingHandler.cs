@@ -35,7 +35,7 @@ lock (this)
     this.feedback = feedback;
     this.raveAgentName = raveAgentName;
     // Registering here means every later rename restarts the notification cycle; destroy removes
-    // the listener but not a running behavior.
+    // the listener and any running behavior.
     agent.IAgent_addNameChangeListener(this);
 }
 		}
@@ -58,6 +58,11 @@ lock (this)
 lock (this)
 {
     agent.IAgent_removeNameChangeListener(this);
+    if (agentNameMappingNotifBehav != null)
+    {
+        heartbeat.removeBehavior(agentNameMappingNotifBehav);
+        agentNameMappingNotifBehav = null;
+    }
 }
 		}
 
