@@ -217,7 +217,7 @@ public class RaveConfiguration : IAgentConfiguration {
                     applicationName = applicationName.Substring(0, (ind + 1));
                 // The application-name trimming here must stay the same as in createIDAtomically.
                 // Otherwise this filter no longer finds the files that method writes.
-                pattern = pattern + applicationName + "_";
+                pattern = System.Text.RegularExpressions.Regex.Escape(pattern + applicationName + "_");
             this.regExp = new PatternGlue(pattern + CHANGE_DETECTOR_AUTO_ID_REGEXP + extension); 
         }
 
@@ -613,7 +613,7 @@ public class RaveConfiguration : IAgentConfiguration {
                                 {
                                     feedback.info("Using configuration folder:" + eachValue + " for " + applicationName);
                                     isPathFound = true;
-                                    raveProfileDirPath = eachValue;
+                                    raveProfileDirPath = eachValue.Trim();
                                 }
                             }
                         }
