@@ -259,8 +259,8 @@ namespace com.melsabex.rave.agent.config.parser
         {
             //Get the logical root of the document, which is represented in the document as sibling nodes to the
             //physical root.
-            XmlNode root = document.FirstChild;
-            // A cached document whose first node is not change-detector produces no children, so
+            XmlNode root = document.DocumentElement;
+            // A cached document whose root element is not change-detector produces no children, so
             // the caller still writes an empty change-detector pair.
             System.String rootName = root.Name;
             if (!CHANGE_DETECTOR.Equals(rootName))
@@ -380,7 +380,7 @@ namespace com.melsabex.rave.agent.config.parser
         /// </param>
         private void parseDocument(XmlDocument document)
         {
-            XmlNode root = document.FirstChild;
+            XmlNode root = document.DocumentElement;
             String rootName = root.Name;
             if (!CHANGE_DETECTOR.Equals(rootName))
             {
