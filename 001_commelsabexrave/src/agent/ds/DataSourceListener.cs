@@ -666,7 +666,7 @@ namespace com.melsabex.rave.agent.ds
 			}
 			else if (restartScanThrown)
 			{
-				throw new com.melsabex.rave.agent.ds.exception.RestartCollectionException("Scan must be restarted before proceeding!");
+				throw new com.melsabex.rave.agent.ds.exception.RestartScanException("Scan must be restarted before proceeding!");
 			}
 			else if (collectionStopped_Renamed)
 			{
@@ -784,6 +784,10 @@ namespace com.melsabex.rave.agent.ds
 			/// </summary>
 			public virtual void  ITimestampedRunnable_execute(long nowInMillis)
 			{
+				if (Enclosing_Instance.coreAgent == null)
+				{
+					return ;
+				}
 				try
 				{
 					Enclosing_Instance.sendAdditionsTotalDataPointsMetricValue();
