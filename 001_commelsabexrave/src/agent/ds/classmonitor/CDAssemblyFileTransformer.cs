@@ -107,9 +107,21 @@ namespace com.melsabex.rave.agent.ds.classmonitor
             // disk at that path.
             Assembly assem = Assembly.LoadFrom(assemblyPath);
             String version = assem.GetName().Version.ToString();
-            Type[] allClasses = assem.GetTypes();
+            Type[] allClasses;
+            try
+            {
+                allClasses = assem.GetTypes();
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                allClasses = e.Types;
+            }
             foreach (Type aClass in allClasses)
             {
+                if (aClass == null)
+                {
+                    continue;
+                }
                 // The fingerprint for each type is built in this order: assembly path, type flags
                 // and hierarchy, constructors, declared methods, declared properties, fields, then
                 // member attributes.
