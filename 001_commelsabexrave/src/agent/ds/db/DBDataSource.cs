@@ -46,7 +46,7 @@ namespace com.melsabex.rave.agent.ds.db
 		
 		public override System.String ToString()
 		{
-			return fDriver + "; " + fUrl + "; " + fUsername + "; " + fPassword;
+			return fDriver + "; " + fUrl + "; " + fUsername + "; " + (fPassword == null ? "null" : "****");
 		}
 		
 		public override void  collect()
@@ -108,6 +108,14 @@ namespace com.melsabex.rave.agent.ds.db
 					catch (System.InvalidCastException )
 					{
 						getFeedback().error("The result column column type is not a String");
+					}
+					catch (com.melsabex.rave.agent.ds.exception.StopCollectionException)
+					{
+						throw;
+					}
+					catch (System.Data.OleDb.OleDbException)
+					{
+						throw;
 					}
 					catch (System.Exception other)
 					{
