@@ -112,10 +112,10 @@ namespace com.melsabex.rave.agent.ds.file
             }
 
             //This is still a bit of a hack...we are just converting the config to a string and comparing for differences
-            if (!clonedElement.ToString().Equals(dataSourceRoot.ToString()))
+            if (!clonedElement.OuterXml.Equals(dataSourceRoot.OuterXml))
             {
-                XmlText extraTab = new XmlDocument().CreateTextNode("\n\t\t");
-                XmlComment comment = new XmlDocument().CreateComment("One or more fileset elements were updated to fit the new schema.  Please refer to the documentation on possible implications for the update");
+                XmlText extraTab = clonedElement.OwnerDocument.CreateTextNode("\n\t\t");
+                XmlComment comment = clonedElement.OwnerDocument.CreateComment("One or more fileset elements were updated to fit the new schema.  Please refer to the documentation on possible implications for the update");
                 // firstNode is taken before the notice comment is inserted, so it still points at
                 // the original first child and the walk below starts after the comment.
                 XmlNode firstNode = clonedElement.FirstChild;
@@ -231,11 +231,11 @@ namespace com.melsabex.rave.agent.ds.file
         /// </summary>
         private void insertUseDigestElement(XmlElement clonedElement, XmlNode currentNode)
         {
-            XmlText lastTab = new XmlDocument().CreateTextNode("\n\n\t\t");
-            XmlComment comment = new XmlDocument().CreateComment("The useDigest property has been added to your config file with the default setting of \"needed\".  Please refer to the documentation for more information.");
-            XmlText secondTab = new XmlDocument().CreateTextNode("\n\t\t");
-            XmlText firstTab = new XmlDocument().CreateTextNode("\n\n\t\t");
-            XmlElement node = new XmlDocument().CreateElement("property");
+            XmlText lastTab = clonedElement.OwnerDocument.CreateTextNode("\n\n\t\t");
+            XmlComment comment = clonedElement.OwnerDocument.CreateComment("The useDigest property has been added to your config file with the default setting of \"needed\".  Please refer to the documentation for more information.");
+            XmlText secondTab = clonedElement.OwnerDocument.CreateTextNode("\n\t\t");
+            XmlText firstTab = clonedElement.OwnerDocument.CreateTextNode("\n\n\t\t");
+            XmlElement node = clonedElement.OwnerDocument.CreateElement("property");
             node.SetAttribute("name", PROP_USE_DIGEST);
             node.SetAttribute("value", "needed");
 
@@ -320,37 +320,37 @@ namespace com.melsabex.rave.agent.ds.file
                     //we can convert this fine...wrap the includeFilter as it is
                     for (int i = 0; i < excludePatterns.Length; i++)
                     {
-                        XmlElement el = (XmlElement)new XmlDocument().CreateElement("exclude");
+                        XmlElement el = (XmlElement)element.OwnerDocument.CreateElement("exclude");
                         el.SetAttribute("pattern", GlobToRegularExpression.convertGlobPattern(excludePatterns[i]));
                         if (includePatterns.Length > 0)
                         {
                             for (int j = 0; j < includePatterns.Length; j++)
                             {
-                                XmlElement del = new XmlDocument().CreateElement("include");
+                                XmlElement del = element.OwnerDocument.CreateElement("include");
                                 del.SetAttribute("pattern", GlobToRegularExpression.convertGlobPattern(includePatterns[j]));
-                                el.AppendChild(new XmlDocument().CreateTextNode(newLineAndTab + "\t\t\t\t"));
+                                el.AppendChild(element.OwnerDocument.CreateTextNode(newLineAndTab + "\t\t\t\t"));
                                 el.AppendChild(del);
 
                             }
                         }
-                        el.AppendChild(new XmlDocument().CreateTextNode(newLineAndTab + "\t\t\t"));
+                        el.AppendChild(element.OwnerDocument.CreateTextNode(newLineAndTab + "\t\t\t"));
 
-                        element.AppendChild(new XmlDocument().CreateTextNode(newLineAndTab + "\t\t\t"));
+                        element.AppendChild(element.OwnerDocument.CreateTextNode(newLineAndTab + "\t\t\t"));
                         element.AppendChild(el);
                     }
                 }
                 else if (includePatterns.Length > 0)
                 {
                     //we can't convert this...the user was relying on everything being excluded except for the include patterns
-                    XmlComment comment = new XmlDocument().CreateComment("Since there are no exclude elements in this fileset, there is no semantic equivalent for the current version.");
-                    element.AppendChild(new XmlDocument().CreateTextNode(newLineAndTab + "\t\t\t"));
+                    XmlComment comment = element.OwnerDocument.CreateComment("Since there are no exclude elements in this fileset, there is no semantic equivalent for the current version.");
+                    element.AppendChild(element.OwnerDocument.CreateTextNode(newLineAndTab + "\t\t\t"));
                     element.AppendChild(comment);
-                    element.AppendChild(new XmlDocument().CreateTextNode(newLineAndTab + "\t\t\t"));
-                    comment = new XmlDocument().CreateComment("The conversion process will comment out the include elements.");
+                    element.AppendChild(element.OwnerDocument.CreateTextNode(newLineAndTab + "\t\t\t"));
+                    comment = element.OwnerDocument.CreateComment("The conversion process will comment out the include elements.");
                     element.AppendChild(comment);
 
                     //build a comment with all the includes commented out
-                    XmlComment fakeOutIncludes = new XmlDocument().CreateComment("");
+                    XmlComment fakeOutIncludes = element.OwnerDocument.CreateComment("");
                     StringBuilder fakeOutBuffer = new StringBuilder();
                     if (includePatterns.Length > 0)
                     {
@@ -366,11 +366,11 @@ namespace com.melsabex.rave.agent.ds.file
                     fakeOutBuffer.Append(newLineAndTab);
                     fakeOutBuffer.Append("\t\t\t");
                     fakeOutIncludes.Data = fakeOutBuffer.ToString();
-                    element.AppendChild(new XmlDocument().CreateTextNode(newLineAndTab + "\t\t\t"));
+                    element.AppendChild(element.OwnerDocument.CreateTextNode(newLineAndTab + "\t\t\t"));
                     element.AppendChild(fakeOutIncludes);
                 }
 
-                element.AppendChild(new XmlDocument().CreateTextNode(newLineAndTab + "\t\t"));
+                element.AppendChild(element.OwnerDocument.CreateTextNode(newLineAndTab + "\t\t"));
             }
             catch (ConfigException e1)
             {
