@@ -42,7 +42,7 @@ namespace com.melsabex.rave.agent.ds.states
 		{
 			// A connection loss during the commit is retried by committing again, instead of
 			// restarting the scan.
-			if (ex == null || ex is ConnectionException)
+			if (ex is ConnectionException)
 			{
 				dsCtx.notifyConnectionDeath();
 				return commit(dsCtx);
