@@ -18,9 +18,9 @@ namespace com.melsabex.rave.agent.ds.sysprop
 		
 		public override IPolledDataSource parseConfig(XmlElement dataSourceRoot, IAgent agent, IModuleFeedbackChannel feedback, com.melsabex.util.text.IStringLocalizer localizer)
 		{
+			fExcludePatterns = new com.melsabex.dotnetglue.java.util.LinkedListGlue();
 			doParse(dataSourceRoot, feedback);
-			// Each call to parseConfig parses again into the same list, so patterns from earlier
-			// calls stay in it.
+			// Each call to parseConfig parses into a fresh list, so only the latest patterns are used.
 			fDataSource = new SystemPropertyMonitor((ExcludePattern[]) (ExcludePattern[]) fExcludePatterns.toArray(new ExcludePattern[fExcludePatterns.size()]));
 			return fDataSource;
 		}
