@@ -77,7 +77,7 @@ namespace com.melsabex.util {
 			System.Object[] arr = a;
 			if (a.Length < fHash.size())
 			{
-				arr = (System.Object[]) System.Array.CreateInstance(a.GetType(), fHash.size());
+				arr = (System.Object[]) System.Array.CreateInstance(a.GetType().GetElementType(), fHash.size());
 			}
 			
 			copyIntoArray(arr);
@@ -260,6 +260,7 @@ namespace com.melsabex.util {
 				
 			}
 			private LinkedHashSet.Node fCurrent;
+			private System.Object fLast;
 			
 			public NodeDataIterator(LinkedHashSet enclosingInstance, LinkedHashSet.Node head) {
 				InitBlock(enclosingInstance);
@@ -280,14 +281,13 @@ namespace com.melsabex.util {
 				
 				LinkedHashSet.Node n = fCurrent;
 				fCurrent = fCurrent.fNext;
+				fLast = n.fData;
 				
 				return n.fData;
 			}
 			
 			public void  remove() {
-				System.Object o = fCurrent.fData;
-				fCurrent = fCurrent.fNext;
-				Enclosing_Instance.remove(o);
+				Enclosing_Instance.remove(fLast);
 			}
 		}
 	}
