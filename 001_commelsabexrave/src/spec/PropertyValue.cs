@@ -61,7 +61,7 @@ namespace com.melsabex.rave.spec
 		
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			return fValue == null ? 0 : fValue.GetHashCode();
 		}
 	}
 }
