@@ -36,7 +36,7 @@ namespace com.melsabex.rave.spec.ds.classmonitor
 
 
     /// <summary>
-    /// Leaves assembly path and version null; writeExternal writes both with writeUTF.
+    /// Leaves assembly path and version null; writeExternal writes each as an empty string.
     /// </summary>
     public DotnetClassContentSummary(System.String className, long size, sbyte[] digest, IDataSourceInstance dsInstance)
     {
@@ -136,8 +136,8 @@ namespace com.melsabex.rave.spec.ds.classmonitor
     /// </summary>
     public override void writeExternal(ObjectOutputGlue out_Renamed)
     {
-      out_Renamed.writeUTF(assemblyPath);
-      out_Renamed.writeUTF(assemblyVersion);
+      out_Renamed.writeUTF(assemblyPath == null ? "" : assemblyPath);
+      out_Renamed.writeUTF(assemblyVersion == null ? "" : assemblyVersion);
       out_Renamed.writeUTF(className);
       out_Renamed.writeLong(1);
       out_Renamed.writeObject(dsInstance);
