@@ -94,7 +94,7 @@ namespace com.melsabex.rave.spec.ds.filemonitor {
 
     public virtual bool contentsAvailable()
     {
-      return fileContentValue == null;
+      return fileContentValue != null;
     }
 
     public virtual IDataSourceInstance getDataSourceInstance()
