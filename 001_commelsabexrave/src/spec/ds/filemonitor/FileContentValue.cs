@@ -19,7 +19,7 @@ namespace com.melsabex.rave.spec.ds.filemonitor
         /// Encoding name used by Encoding.GetEncoding in both directions. Bytes built from a string
         /// and strings read back from bytes must use the same name, or round trips change the text.
         /// </summary>
-        public const string DEFAULT_ENCODING = "UTF8";
+        public const string DEFAULT_ENCODING = "UTF-8";
 
 		private const long serialVersionUID = 1L;
 		private sbyte[] completeContent;
