@@ -266,7 +266,7 @@ namespace com.melsabex.rave.utils
                 {
                     //StateEngine has all of its transition method signatures fully determined at compile time and
                     //proxy wrappings are now handled appropriately so we can now use the more standard getTargetException
-                    System.Exception cause = ie.GetBaseException();
+                    System.Exception cause = ie.InnerException;
                     // Exceptions not listed as crash exceptions propagate to the caller, with
                     // fState left at the last state reached.
                     if (isCrash(cause))
