@@ -13,7 +13,7 @@ namespace com.melsabex.rave.utils
 		{
 			for (int i = 0; i < array.Length; i++)
 			{
-				array[i] = (sbyte) ((foo >> (i * 8)) % 255);
+				array[i] = unchecked((sbyte) ((foo >> (i * 8)) & 0xFF));
 			}
 			return array;
 		}
