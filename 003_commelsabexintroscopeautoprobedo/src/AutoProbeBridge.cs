@@ -341,8 +341,8 @@ namespace com.melsabex.introscope.autoprobe.dotnet {
 	class MetaDataInquisitor : IMetaDataInquisitor, IRuntimeInfo {
 		/// <summary>
 		/// Shared by every instance and keyed by module ID, so a module stays marked for the life
-		/// of the process. Hashtable is only safe for one writer at a time, and nothing here locks
-		/// it.
+		/// of the process. Hashtable is only safe for one writer at a time, so writes are done
+		/// under a lock on the table.
 		/// </summary>
 		private static readonly IDictionary sModifiedModules = new Hashtable();
 		private static bool sCanForceLargeIndices = false;
@@ -372,8 +372,10 @@ namespace com.melsabex.introscope.autoprobe.dotnet {
 		}
 		
 		private static void addModifiedModule(IntPtr moduleID) {
-			if (!sModifiedModules.Contains(moduleID)) {
-				sModifiedModules.Add(moduleID, true);
+			lock (sModifiedModules.SyncRoot) {
+				if (!sModifiedModules.Contains(moduleID)) {
+					sModifiedModules.Add(moduleID, true);
+				}
 			}
 		}
 		
