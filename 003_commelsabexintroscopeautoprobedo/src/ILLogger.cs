@@ -334,6 +334,9 @@ namespace com.melsabex.introscope.autoprobe.dotnet {
                     case Op.refanyval:
                     case Op.mkrefany:
                     case Op.ldtoken:
+                    case Op.ldelem:
+                    case Op.stelem:
+                    case Op.unbox_any:
                         // A token is printed with its high byte in parentheses, followed by the
                         // low three bytes. The stored bytes 01 00 00 0A print as (0A)000001.
                         opMsg = String.Format("{0} {1}", op, token(bytes, offset + 1));
@@ -378,6 +381,7 @@ namespace com.melsabex.introscope.autoprobe.dotnet {
                             case TwoByteOp.ldftn:
                             case TwoByteOp.ldvirtftn:
                             case TwoByteOp.initobj:
+                            case TwoByteOp.constrained_:
                                 opMsg = String.Format("{0} {1}", tobOp, token(bytes, offset + 2));
                                 i += 4;
                                 break;
@@ -744,7 +748,10 @@ namespace com.melsabex.introscope.autoprobe.dotnet {
         stelem_r4 = 0xA0,
         stelem_r8 = 0xA1,
         stelem_ref = 0xA2,
-        // UNUSED '0xA3'..'0xB2'
+        ldelem = 0xA3,
+        stelem = 0xA4,
+        unbox_any = 0xA5,
+        // UNUSED '0xA6'..'0xB2'
         conv_ovf_i1 = 0xB3,
         conv_ovf_u1 = 0xB4,
         conv_ovf_i2 = 0xB5,
@@ -821,6 +828,7 @@ namespace com.melsabex.introscope.autoprobe.dotnet {
         volatile_ = 0x13,//VOLATILE
         tail_ = 0x14, //TAIL
         initobj = 0x15,
+        constrained_ = 0x16,
         cpblk = 0x17,
         initblk = 0x18,
         // UNUSED '0x19'
