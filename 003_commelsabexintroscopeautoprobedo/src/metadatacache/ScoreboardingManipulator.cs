@@ -52,13 +52,14 @@ namespace com.melsabex.introscope.autoprobe.dotnet.metadatacache {
                                          EmergencyLog log) {
             fName = name;
             fBackingManipulator = backingManipulator;
+            fBackingBatchingManipulator = backingManipulator as IProfilerMetaDataBatchingManipulator;
             fLog = log;
             fVerbs = new Hashtable ();
         }
 
         /// <summary>
-        /// Only this constructor sets the batching backing; after the other one,
-        /// getImplementedInterfaces has no batching backing to call.
+        /// This constructor always sets the batching backing; the other one sets it only when
+        /// the backing it is given also supports batching.
         /// </summary>
         public ScoreboardingManipulator (String name,
                                          IProfilerMetaDataBatchingManipulator backingManipulator,
@@ -394,7 +395,7 @@ namespace com.melsabex.introscope.autoprobe.dotnet.metadatacache {
                                               out String[] assemblyNames,
                                               out String[] classNames) {
             bottleneck ("getImplementedInterfaces");
-            // Needs the batching backing set by the second constructor.
+            // Needs a backing that supports batching.
             fBackingBatchingManipulator.getImplementedInterfaces (moduleID,
                     classToken, out assemblyNames, out classNames);
         }
