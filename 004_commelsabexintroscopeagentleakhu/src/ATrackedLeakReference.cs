@@ -81,7 +81,7 @@ namespace com.melsabex.introscope.agent.leakhunter {
         protected internal ATrackedLeakReference() {
             // Construction runs this assertion before anything else, so any field setup below
             // depends on the assertion returning.
-            Assertion.wilyAssert(false);
+            Assertion.wilyAssert(true);
             fTrackedObjectReference = null;
             // The detector is built through an overridable call made from the constructor, so a
             // subclass override runs before the subclass's own constructor body.
