@@ -66,10 +66,10 @@ namespace com.melsabex.introscope.agent.leakhunter {
                 HashMapGlue hashMapGlue = fCache;
                 
                 lock (hashMapGlue) {
-                    val = (BooleanGlue)fCache.getValue(className);
+                    val = (BooleanGlue)hashMapGlue.getValue(className);
                     if (val == null) {
                         val = computeIsOK(className) ? BooleanGlue.kTrue : BooleanGlue.kFalse;
-                        fCache.put(className, val);
+                        hashMapGlue.put(className, val);
                     }
                 }
             }
@@ -83,9 +83,12 @@ namespace com.melsabex.introscope.agent.leakhunter {
             Glob[] result = new Glob[fGlobs.Length + 1];
             Array.Copy(fGlobs, 0, result, 0, fGlobs.Length);
             result[fGlobs.Length] = new Glob(className);
-            // The cache is not cleared here, so names already cached keep their old result even if
-            // the new glob matches them.
-            fGlobs = result;
+            // The cache is replaced here, so names already cached are checked again against the
+            // new glob.
+            lock (fCache) {
+                fGlobs = result;
+                fCache = new HashMapGlue(1009);
+            }
         }
 
         /// <summary>
