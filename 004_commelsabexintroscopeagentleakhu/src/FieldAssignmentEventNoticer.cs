@@ -26,10 +26,10 @@ namespace com.melsabex.introscope.agent.leakhunter {
          string eventSpecificData, 
          string eventSpecificData2
         ) {
-            Assertion.wilyAssert(false);
-            Assertion.wilyAssert(false);
-            Assertion.wilyAssert(false);
-            Assertion.wilyAssert(false);
+            Assertion.wilyAssert(KEventTypes_Fields.kInstanceFieldAssignmentEventType != null);
+            Assertion.wilyAssert(KEventTypes_Fields.kStaticFieldAssignmentEventType != null);
+            Assertion.wilyAssert(KEventTypes_Fields.kInstanceFieldAssignmentEventType.Length > 0);
+            Assertion.wilyAssert(KEventTypes_Fields.kStaticFieldAssignmentEventType.Length > 0);
             // The event type is compared by reference, so only the exact shared constant strings
             // are accepted.
             if (ReferenceEquals(eventType, KEventTypes_Fields.kInstanceFieldAssignmentEventType) || ReferenceEquals(eventType, KEventTypes_Fields.kStaticFieldAssignmentEventType)) {
