@@ -19,10 +19,10 @@ namespace WelraLia
 		private static extern uint LsaOpenPolicy(ref LSA_UNICODE_STRING SystemName, ref LSA_OBJECT_ATTRIBUTES ObjectAttributes, int DesiredAccess, out IntPtr PolicyHandle);
 
 		[DllImport("advapi32.dll", SetLastError = true)]
-		private static extern long LsaAddAccountRights(IntPtr PolicyHandle,         // An open policy handle.
+		private static extern uint LsaAddAccountRights(IntPtr PolicyHandle,         // An open policy handle.
 													   IntPtr AccountSid,           // The target SID.
 													   LSA_UNICODE_STRING[] UserRights,  // The rights.
-													   long CountOfRights);         // The number of rights.
+													   uint CountOfRights);         // The number of rights.
 
 		[DllImport("advapi32")]
 		public static extern void FreeSid(IntPtr pSid);
@@ -40,7 +40,7 @@ namespace WelraLia
 		private static extern int GetLastError();
 
 		[DllImport("advapi32.dll")]
-		private static extern long LsaNtStatusToWinError(long status);
+		private static extern uint LsaNtStatusToWinError(uint status);
 
 		private enum LSA_AccessPolicy : long
 		{
@@ -109,7 +109,7 @@ namespace WelraLia
 
 			// Buffers are sized from the first call's output; the second lookup fills them.
 			referencedDomainName = new StringBuilder(cbReferencedDomainName);
-			// Unmanaged memory for the SID; it is released by FreeSid only on the success path
+			// Unmanaged memory for the SID; it is released by Marshal.FreeHGlobal only on the success path
 			// below.
 			SID = Marshal.AllocHGlobal(cbSid);
 
@@ -166,7 +166,7 @@ namespace WelraLia
 				objAttributes.SecurityDescriptor = IntPtr.Zero;
 				objAttributes.SecurityQualityOfService = IntPtr.Zero;
 
-				long status = LsaOpenPolicy(ref lsaPolicyAccessRights, ref objAttributes, access, out policyHandle);
+				uint status = LsaOpenPolicy(ref lsaPolicyAccessRights, ref objAttributes, access, out policyHandle);
 				// The NTSTATUS is turned into a Win32 error so that 0 means success and the value
 				// can be logged next to GetLastError codes.
 				rc = LsaNtStatusToWinError(status);
@@ -187,7 +187,7 @@ namespace WelraLia
  					userRights[0].Length = (UInt16)(privilegeName.Length * 2);
 					userRights[0].MaximumLength = (UInt16)((privilegeName.Length+1)*2);
 
-					long lsaRights = LsaAddAccountRights(policyHandle, SID, userRights, 1);
+					uint lsaRights = LsaAddAccountRights(policyHandle, SID, userRights, 1);
 					rc = LsaNtStatusToWinError(lsaRights);            
 					if (rc != 0)
 					{
@@ -198,7 +198,7 @@ namespace WelraLia
 					// handle to close.
 					LsaClose(policyHandle);                       
 				}
-				FreeSid(SID);
+				Marshal.FreeHGlobal(SID);
 			}
 			return rc;
 		}
