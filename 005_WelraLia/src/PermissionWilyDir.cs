@@ -153,9 +153,12 @@ namespace WelraLia
 			// capture process output
 			p.Start();
 			// Reading stdout fully before stderr can deadlock if cacls fills the stderr pipe
-			// first; both are read before WaitForExit so neither pipe blocks the child.
+			// first; stderr is read on its own thread while stdout is read, so neither pipe blocks the child.
+			string stderr = null;
+			System.Threading.Thread errReader = new System.Threading.Thread(delegate() { stderr = p.StandardError.ReadToEnd(); });
+			errReader.Start();
 			string stdout = p.StandardOutput.ReadToEnd();
-			string stderr = p.StandardError.ReadToEnd();
+			errReader.Join();
 
 			p.WaitForExit();
 
