@@ -36,6 +36,7 @@ namespace com.melsabex.introscope.agent.environment
 			int nextFieldBegin = 0;
 			int sep = separator.Length;
 			bool endFound = false;
+			bool zeroRunFound = false;
 
 			for (int fieldIndex = 0; fieldIndex < nFields && !endFound; ++fieldIndex)
 			{
@@ -45,6 +46,11 @@ namespace com.melsabex.introscope.agent.environment
 				{
 					// Allow an empty field in the middle of the string as a shorthand for a run of zeros.
 					// But allow only one.
+					if (zeroRunFound)
+					{
+						throw new System.ArgumentException();
+					}
+					zeroRunFound = true;
 					int startOfNextField = offset + separator.Length;
 					int end = str.Length;
 					int numZeroFields = 0;
