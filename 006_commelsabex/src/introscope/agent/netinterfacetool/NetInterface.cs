@@ -237,7 +237,7 @@ namespace com.melsabex.introscope.agent.netinterfacetool
 				}
 
 				FileGlue outFile = FileGlue.createTempFile("NetInterfaces", ".html");
-				StreamWriter outWriter = new StreamWriter(outFile.getAbsolutePath(), false, Encoding.Default);
+				StreamWriter outWriter = new StreamWriter(outFile.getAbsolutePath(), false, new UTF8Encoding(false));
 				NetInterface netInterface = new NetInterface(feedback, localizer, outWriter, subNetworksStream);
 				netInterface.showAllNetworkInterfaces(ipFamilyOrder, subNetworksArg);
 
