@@ -79,7 +79,7 @@ namespace com.melsabex.introscope.agent.util
         {
             // A delimiter in the last position also returns the whole string unsplit, so "abc:"
             // stays one element rather than becoming "abc" and an empty string.
-            if (s == null || i < 0 || i >= s.Length)
+            if (s == null || i < 0 || i >= s.Length - 1)
             {
                 return new string[]{s};
             }
