@@ -62,9 +62,8 @@ namespace com.melsabex.util.feedback {
     }
     public override int GetHashCode()
     {
-    // The hash code uses object identity while Equals uses the name, so two equal Modules can have
-    // different hashes in hash-based collections.
-    return base.GetHashCode();
+    // The hash code uses the name, matching Equals, so equal Modules have equal hashes.
+    return fModuleName == null ? 0 : fModuleName.GetHashCode();
     }
     }
 }
