@@ -131,6 +131,7 @@ namespace com.melsabex.introscope.agent.servletheaderdecorator {
                 String security = iagentProps.getProperty(kstAgentProfileProperty_Security, kstDecoratorSecurity_Encrypt1).Trim();
                 if ((security == null) || (security.Length == 0))
                 {
+                    g_iSecurityMode = 2;
                     return;
                 }
                 if (security.Equals(kstDecoratorSecurity_Clear))
