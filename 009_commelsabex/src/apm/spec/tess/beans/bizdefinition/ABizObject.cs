@@ -80,8 +80,8 @@ namespace com.melsabex.apm.spec.tess.beans.bizdefinition
 		}
 		
 		/// <summary>
-		/// The copy is made with BizObjectIDParam.newInstance, so both case-sensitivity flags start
-		/// as false in it. A null array throws.
+		/// The copy is made with BizObjectIDParam.newInstance, so both case-sensitivity flags are
+		/// copied too. A null array throws.
 		/// </summary>
 		public virtual void setIdParamsDeep(BizObjectIDParam[] idParams)
 		{

@@ -37,7 +37,7 @@ namespace com.melsabex.apm.spec.tess.beans.bizdefinition
 		}
 		
 		/// <summary>
-		/// Copies everything except the case-sensitivity flags, which stay false in the copy.
+		/// Copies every field, including both case-sensitivity flags.
 		/// </summary>
 		public static BizObjectIDParam newInstance(BizObjectIDParam idParam)
 		{
@@ -48,6 +48,8 @@ namespace com.melsabex.apm.spec.tess.beans.bizdefinition
 		  param.setOriginalValue(idParam.getOriginalValue());
 		  param.setPattern(idParam.getPattern());
 		  param.setNameType(idParam.getNameType());
+		  param.setNameCaseSensitive(idParam.isNameCaseSensitive());
+		  param.setValueCaseSensitive(idParam.isValueCaseSensitive());
 		  return param;
 		}
 		
