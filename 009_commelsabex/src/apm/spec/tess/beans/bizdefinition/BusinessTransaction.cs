@@ -109,9 +109,9 @@ namespace com.melsabex.apm.spec.tess.beans.bizdefinition
             {
                 return true;
             }
-            // The enabled flags are compared by reference with !=, not by value. The date getters
+            // The enabled flags are compared by value. The date getters
             // unbox the stored value, so both transactions need both dates set.
-            return !areObjectsEqual(other.getBusinessProcessName(), getBusinessProcessName()) || !areObjectsEqual(other.getBusinessTransactionName(), getBusinessTransactionName()) || other.getEnabled() != getEnabled() || other.getIncarnationId().longValue() != getIncarnationId().longValue() || !areObjectsEqual(other.getLastModifiedDate(), getLastModifiedDate()) || !areObjectsEqual(other.getCreationDate(), getCreationDate());
+            return !areObjectsEqual(other.getBusinessProcessName(), getBusinessProcessName()) || !areObjectsEqual(other.getBusinessTransactionName(), getBusinessTransactionName()) || !areObjectsEqual(other.getEnabled(), getEnabled()) || other.getIncarnationId().longValue() != getIncarnationId().longValue() || !areObjectsEqual(other.getLastModifiedDate(), getLastModifiedDate()) || !areObjectsEqual(other.getCreationDate(), getCreationDate());
         }
 
         public override void readExternal(ObjectInputGlue in_Renamed)
