@@ -127,8 +127,8 @@ namespace com.melsabex.dotnetglue.java.lang
                 return 1;
             }
 
-            long thisBits = doubleToLongBits(d1);
-            long anotherBits = doubleToLongBits(d2);
+            long thisBits = Double.IsNaN(d1) ? 0x7ff8000000000000L : doubleToLongBits(d1);
+            long anotherBits = Double.IsNaN(d2) ? 0x7ff8000000000000L : doubleToLongBits(d2);
 
             if (thisBits != anotherBits)
             {
