@@ -118,6 +118,13 @@ namespace com.melsabex.dotnetglue.java.lang
                 return 1;
             }
 
+            bool f1IsNaN = Single.IsNaN(f1);
+            bool f2IsNaN = Single.IsNaN(f2);
+            if (f1IsNaN != f2IsNaN)
+            {
+                return f1IsNaN ? 1 : -1;
+            }
+
             int thisBits = floatToIntBits(f1);
             int anotherBits = floatToIntBits(f2);
 
