@@ -166,9 +166,8 @@ namespace com.melsabex.dotnetglue.java.lang
         public string setProperty(string key, string newValue)
         {
             string old = getProperty(key);
-            // Stores the key as given, without lower-casing. A key with uppercase letters can then
-            // never be found again through getProperty.
-            fProperties.setProperty(key, newValue);
+            // Stores the key lower-cased, matching the lookups in getProperty.
+            fProperties.setProperty(key.ToLower(), newValue);
             auditSet(key, old, newValue);
             return old;
         }
