@@ -84,14 +84,14 @@ namespace com.melsabex.dotnetglue.java.lang
         */
         public void setDaemon(Boolean newvalue)
         {
-            // A target can be collected between the IsAlive check and the cast. Callers should not
-            // assume every listed thread is still reachable.
+            // The target is read once, so a thread collected meanwhile is skipped.
             lock (fThreadList)
             {
                 foreach (WeakReference wr in fThreadList)
                 {
-                    if (wr.IsAlive)
-                        ((ThreadGlue)wr.Target).setDaemon(newvalue);
+                    ThreadGlue t = (ThreadGlue)wr.Target;
+                    if (t != null)
+                        t.setDaemon(newvalue);
                 }
             }
         }
@@ -127,9 +127,12 @@ namespace com.melsabex.dotnetglue.java.lang
             {
                 foreach (WeakReference wr in fThreadList)
                 {
-                    if (wr.IsAlive)
+                    if (found >= threadList.Length)
+                        break;
+                    ThreadGlue t = (ThreadGlue)wr.Target;
+                    if (t != null)
                     {
-                        threadList[found] = (ThreadGlue)wr.Target;
+                        threadList[found] = t;
                         found++;
                     }
                 }
