@@ -176,6 +176,7 @@ namespace com.melsabex.dotnetglue.java.util
 		private System.Collections.Hashtable timers;
 		private System.Object keepAlive;
 		private System.Threading.Thread keepAliveThread;
+		private bool cancelled;
 		
 		public TimerGlue() : this(false)
 		{
@@ -238,11 +239,14 @@ namespace com.melsabex.dotnetglue.java.util
 			System.Threading.TimerCallback timerCallback = new System.Threading.TimerCallback(task.executeOnce);
 			// When the delay expires, the task will start executing; the task cancels
 			// itself after its first execution.
-			System.Threading.Timer timer = new System.Threading.Timer(timerCallback, null, (int) delay, 1000);
+			System.Threading.Timer timer = new System.Threading.Timer(timerCallback, null, (int) delay, System.Threading.Timeout.Infinite);
 			
 			// Hashtable.Add throws ArgumentException if the same task is already scheduled on this
 			// timer.
-			timers.Add(task, timer);
+			lock (timers)
+			{
+				timers.Add(task, timer);
+			}
 		}
 		
 		/// <summary>Schedules the specified task for repeated fixed-delay execution,
@@ -262,7 +266,10 @@ namespace com.melsabex.dotnetglue.java.util
 			// The casts wrap delays or periods above int.MaxValue milliseconds.
 			System.Threading.Timer timer = new System.Threading.Timer(timerCallback, null, (int) delay, (int) period);
 			
-            timers.Add(task, timer);
+            lock (timers)
+            {
+                timers.Add(task, timer);
+            }
 		}
 		
 		/// <summary>Terminates this timer, discarding any currently scheduled tasks.  Pending
@@ -294,6 +301,7 @@ namespace com.melsabex.dotnetglue.java.util
 			// is waiting, and the pulse is lost.
 			lock (keepAlive)
 			{
+				cancelled = true;
 				System.Threading.Monitor.Pulse(keepAlive);
 			}
 		}
@@ -303,11 +311,14 @@ namespace com.melsabex.dotnetglue.java.util
 		protected internal void cancel(TimerTaskGlue task)
 		{
 			// Tasks that are no longer scheduled are ignored, so cancelling twice is harmless.
-			if (timers.Contains(task))
+			lock (timers)
 			{
-				System.Threading.Timer timer = (System.Threading.Timer)timers[task];
-				timers.Remove(task);
-				timer.Dispose();
+				if (timers.Contains(task))
+				{
+					System.Threading.Timer timer = (System.Threading.Timer)timers[task];
+					timers.Remove(task);
+					timer.Dispose();
+				}
 			}
 		}
 		
@@ -340,7 +351,10 @@ namespace com.melsabex.dotnetglue.java.util
 			lock (keepAlive)
 			{
 				// This blocks until cancel() pulses keepAlive; the thread then ends.
-				System.Threading.Monitor.Wait(keepAlive);
+				while (!cancelled)
+				{
+					System.Threading.Monitor.Wait(keepAlive);
+				}
 			}
 		}
 	}
@@ -391,7 +405,7 @@ namespace com.melsabex.dotnetglue.java.util
         public virtual void executeOnce(System.Object stateInfo)
         {
             this.execute(stateInfo);
-            // One-shot tasks use a repeating timer, so this cancel is what stops them after the
+            // One-shot tasks fire only once; this cancel removes them from the timer after the
             // first run.
             cancel();
         }
