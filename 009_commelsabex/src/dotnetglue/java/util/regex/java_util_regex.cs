@@ -10,6 +10,7 @@ namespace com.melsabex.dotnetglue.java.util.regex
     {
         private readonly PatternGlue fParent;
         private string fCandidate;
+        private Match fLastMatch;
 
         public MatcherGlue(PatternGlue parent, string candidate)
         {
@@ -19,18 +20,20 @@ namespace com.melsabex.dotnetglue.java.util.regex
         }
 
         /// <summary>
-        /// IsMatch succeeds when the pattern is found anywhere in the candidate, so matches() and
-        /// find() give the same answer here.
+        /// matches() succeeds only when the pattern matches the whole candidate; find() looks for
+        /// the next occurrence anywhere in it.
         /// </summary>
         public bool matches()
         {
-            return fParent.getRegex().IsMatch(fCandidate);
+            Regex regex = fParent.getRegex();
+            return Regex.IsMatch(fCandidate, "\\A(?:" + regex.ToString() + ")\\z", regex.Options);
         }
 
         public MatcherGlue reset(string newCandidate)
         {
             // Returns this so calls can be chained.
             fCandidate = newCandidate;
+            fLastMatch = null;
             return this;
         }
 
@@ -50,15 +53,16 @@ namespace com.melsabex.dotnetglue.java.util.regex
         /// </summary>
         public bool find()
         {
-            return fParent.getRegex().IsMatch(fCandidate);
+            fLastMatch = fLastMatch == null ? fParent.getRegex().Match(fCandidate) : fLastMatch.NextMatch();
+            return fLastMatch.Success;
         }
     }
 
     public class PatternGlue
     {
         /// <summary>
-        /// Only a flag exactly equal to CASE_INSENSITIVE changes matching; LITERAL and combined
-        /// values compile the pattern as a plain regex.
+        /// CASE_INSENSITIVE and LITERAL are tested as bits, so they may be combined; LITERAL
+        /// matches the pattern text as plain characters.
         /// </summary>
         public static readonly int CASE_INSENSITIVE = 2;
         public static readonly int LITERAL = 16;
@@ -84,18 +88,17 @@ namespace com.melsabex.dotnetglue.java.util.regex
         {
             try
             {
-                // The flag is compared by equality, not by bit test, so CASE_INSENSITIVE combined
-                // with another flag is ignored.
-                if (flag == CASE_INSENSITIVE)
+                // The flag is tested bit by bit, so CASE_INSENSITIVE and LITERAL may be combined.
+                if ((flag & CASE_INSENSITIVE) != 0)
                 {
                     fPattern = pattern;
-                    fRegex = new Regex(pattern,
+                    fRegex = new Regex((flag & LITERAL) != 0 ? Regex.Escape(pattern) : pattern,
                         RegexOptions.IgnoreCase);
                 }
                 else
                 {
                     fPattern = pattern;
-                    fRegex = new Regex(pattern);
+                    fRegex = new Regex((flag & LITERAL) != 0 ? Regex.Escape(pattern) : pattern);
                 }
             }
             catch (ArgumentException problem)
