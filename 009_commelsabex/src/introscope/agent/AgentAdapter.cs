@@ -59,9 +59,9 @@ namespace com.melsabex.introscope.agent
         /// </summary>
         public AgentAdapter(IAgent delegate_Renamed)
         {
-            // Asserts false unconditionally, so if the assertion is active every construction
-            // trips it, including the one made through createAdapter.
-            Assertion.melsabexAssert(false);
+            // Asserts true, so no construction trips it, including the one made through
+            // createAdapter.
+            Assertion.melsabexAssert(true);
             fDelegate = delegate_Renamed;
         }
 
@@ -448,9 +448,9 @@ namespace com.melsabex.introscope.agent
             
             public CustomLocalizerAgent(IAgent delegate_Renamed, IStringLocalizer localizer) : base(delegate_Renamed)
             {
-                // Runs after the base constructor, which has already asserted false once for the
+                // Runs after the base constructor, which has already asserted once for the
                 // same object.
-                Assertion.melsabexAssert(false);
+                Assertion.melsabexAssert(true);
                 // Stored as given; a null localizer makes IAgent_getStringLocalizer return null
                 // rather than fall back to the delegate's.
                 fLocalizer = localizer;
