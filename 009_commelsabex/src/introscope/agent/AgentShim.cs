@@ -59,6 +59,9 @@ namespace com.melsabex.introscope.agent
 		/// <summary><tt>IAgent</tt> delegate instance if any </summary>
 		protected internal IAgent fDelegate;
 
+		/// <summary>true once fDelegate has finished its initialisation; until then only the creating thread gets it</summary>
+		private volatile bool fDelegateInitialized;
+
 		/// <summary>if this is true, then we have tried to create the delegate and failed </summary>
 		private bool fDelegateCreationHasFailed;
 
@@ -339,7 +342,8 @@ namespace com.melsabex.introscope.agent
 
 		/// <summary>
 		/// The checks run in this order. The force flag wins. A ready delegate is returned without
-		/// locking. A thread already building the delegate gets null, so it does not re-enter
+		/// locking; while it is still initialising, only the thread building it gets it. A thread
+		/// already building the delegate gets null before it exists, so it does not re-enter
 		/// creation. After a failure the result is null and creation is never retried.
 		/// </summary>
 		private IAgent getDelegateAgent()
@@ -348,7 +352,7 @@ namespace com.melsabex.introscope.agent
 			{
 				return null;
 			}
-			if (fDelegate != null)
+			if (fDelegate != null && (fDelegateInitialized || isDelegateCreationInProgress()))
 			{
 				return fDelegate;
 			}
@@ -428,7 +432,8 @@ namespace com.melsabex.introscope.agent
 						}
 					}
 					// The failure is permanent for this shim: getDelegateAgent and createDelegate
-					// both stop retrying once this is set.
+					// both stop retrying once this is set, and the agent published early is dropped.
+					fDelegate = null;
 					fDelegateCreationHasFailed = true;
 				}
 				finally
@@ -458,8 +463,9 @@ namespace com.melsabex.introscope.agent
 				try
 				{
 					agent = runtime.NativeConcreteAgentFactory.newConcreteAgent(fFeedbackChannel, mainClassName);
-					// fDelegate is published before initialisation finishes. It is reset to null
-					// below if initialisation is given up.
+					// fDelegate is published to the creating thread before initialisation finishes;
+					// other threads wait for fDelegateInitialized. It is reset to null if
+					// initialisation is given up or fails.
 					fDelegate = agent.createAgentWrapper(agent);
 					keepLooping = true;
 				}
@@ -497,6 +503,7 @@ namespace com.melsabex.introscope.agent
 					interruptWasPending = true;
 				}
 			}
+			fDelegateInitialized = true;
 			
 			// A swallowed interrupt is restored once the agent is ready, so the host still sees
 			// it.
