@@ -127,11 +127,20 @@ namespace com.melsabex.introscope.agent
 					AgentMetric.AgentMetricKey insertKey = new AgentMetric.AgentMetricKey(metricName, metricType);
 					thisMetric = new AgentMetric(metricName, metricType);
 					needTypeCheck = false;
-					// When put replaces an existing entry, the map size does not grow, so the slot
-					// taken by checkMetricClamp is given back.
-					if (this.fMetricMap.put(insertKey, thisMetric) != null)
+					// When an entry already exists, it is used and the map size does not grow, so the
+					// slot taken by checkMetricClamp is given back.
+					lock (this.fMetricMap)
 					{
-						this.fMetricCounter.prev();
+						AgentMetric existing = (AgentMetric) this.fMetricMap.getValue(insertKey);
+						if (existing != null)
+						{
+							thisMetric = existing;
+							this.fMetricCounter.prev();
+						}
+						else if (this.fMetricMap.put(insertKey, thisMetric) != null)
+						{
+							this.fMetricCounter.prev();
+						}
 					}
 					// Logs the creation stack for names that contain the debug property's value,
 					// to find where a metric is made.
