@@ -95,7 +95,7 @@ namespace com.melsabex.introscope.agent.blame
 			catch (AgentNotAvailableException agentNotYetSetException)
 			{
 				AgentShim.handleError("Help, I've fallen and I can't get up!", agentNotYetSetException);
-				// A null return makes the callers' later accumulator calls throw.
+				// Callers skip counting when null is returned.
 				return null;
 			}
 		}
@@ -263,10 +263,9 @@ namespace com.melsabex.introscope.agent.blame
 				
 				if (component.Equals(fHeadNode))
 				{
-					// fHeadNode is cleared before the signal, so the helper always receives null
-					// rather than the popped name.
-					fHeadNode = null;
+					// The helper receives the popped name before fHeadNode is cleared.
 					fHelper.signalFrontendPopped(fHeadNode);
+					fHeadNode = null;
 				}
 				// pop() runs after the boundary bookkeeping even when the component is not the
 				// head or back end.
@@ -296,6 +295,10 @@ namespace com.melsabex.introscope.agent.blame
 							String metricName = fHeadNode + kErrorsMetricSuffix;
 							fHeadErrorAccumulator = getAccumulator(metricName);
 						}
+						if (fHeadErrorAccumulator == null)
+						{
+							return returnValue;
+						}
 						if (increment)
 						{
 							fHeadErrorAccumulator.ILongIntervalCounterDataAccumulator_addSingleIncident();
@@ -319,6 +322,10 @@ namespace com.melsabex.introscope.agent.blame
 								String metricName = componentToPropagate + kErrorsMetricSuffix;
 								propAccumulator = getAccumulator(metricName);
 							}
+							if (propAccumulator == null)
+							{
+								continue;
+							}
 							if (increment)
 							{
 								propAccumulator.ILongIntervalCounterDataAccumulator_addSingleIncident();
@@ -336,6 +343,10 @@ namespace com.melsabex.introscope.agent.blame
 						{
 							String metricName = fBackend + ":Errors Per Interval";
 							fTailErrorAccumulator = getAccumulator(metricName);
+						}
+						if (fTailErrorAccumulator == null)
+						{
+							return returnValue;
 						}
 						if (increment)
 						{
@@ -418,8 +429,8 @@ namespace com.melsabex.introscope.agent.blame
 		{
 			if (component.Equals(fHeadNode))
 			{
-				fHeadNode = null;
 				fHelper.signalFrontendPopped(fHeadNode);
+				fHeadNode = null;
 			}
 		}
 		
