@@ -68,7 +68,7 @@ namespace com.melsabex.introscope.agent.blame
 			}
 			else
 			{
-				fAgent.IAgent_getIndexedProperties().safeGetBooleanProperty("introscope.agent.configuration.old", fAgent.IAgent_getModuleFeedback(), fAgent.IAgent_getStringLocalizer());
+				fAgentOldMode = fAgent.IAgent_getIndexedProperties().safeGetBooleanProperty("introscope.agent.configuration.old", fAgent.IAgent_getModuleFeedback(), fAgent.IAgent_getStringLocalizer());
 			}
 		}
 
