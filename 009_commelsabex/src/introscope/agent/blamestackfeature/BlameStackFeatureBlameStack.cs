@@ -308,7 +308,7 @@ namespace com.melsabex.introscope.agent.blamestackfeature
 		/// </summary>
 		protected internal virtual BlameStackFeatureStackEntry push(string component)
 		{
-			Assertion.melsabexAssert(false);
+			Assertion.melsabexAssert(System.Threading.Monitor.IsEntered(getLock()));
 			BlameStackFeatureStackEntry entry = newStackEntryResizingIfNecessary(component);
 			bool first = IBlameStack_isEmpty();
 			for (int i = 0; i < featuresSize; i++)
