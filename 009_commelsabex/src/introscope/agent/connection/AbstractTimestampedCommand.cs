@@ -170,6 +170,7 @@ namespace com.melsabex.introscope.agent.connection
 
             setBroadcasting(false);
             fHasJustRegistered = false;
+            fRetry = false;
             onUnregister();
         }
 
