@@ -249,6 +249,11 @@ namespace com.melsabex.introscope.agent.connection
 							anAggregatedCommand.add((IConsolidatedAgentCommand) val);
 						}
 					}
+					else
+					{
+						// No key to consolidate on, so execute it right away
+						val.handleAgentCommand();
+					}
 				}
 				else
 				{
