@@ -481,10 +481,10 @@ namespace com.melsabex.introscope.agent.connection
                 // This reads the connected server a second time instead of using server, so a
                 // concurrent teardown between the two reads can see null.
                 getFeedbackChannel().warn(sModule, getStringLocalizer().IStringLocalizer_getFormattedLocalizedString("Agent_Enterprise_Manager_Disconnect_Message", getConnectedServer().getServerLocator().ToString()));
-                // Unless the teardown property is set, a disconnect from an SSL server sets a
+                // When the teardown property is set, a disconnect from an SSL server sets a
                 // process-wide shutdown flag on the HTTP tunneling client.
                 bool shutdownSSLTerminal = AgentShim.getAgent().IAgent_getIndexedProperties().getBooleanProperty("agentManager.https.teardown", false);
-                if (!shutdownSSLTerminal && server.getServerLocator().getSSLContext() != null)
+                if (shutdownSSLTerminal && server.getServerLocator().getSSLContext() != null)
                 {
                     com.melsabex.isengard.postofficehub.link.http.client.CommonsHttpTunnelingClient.sShutdown = true;
                 }
