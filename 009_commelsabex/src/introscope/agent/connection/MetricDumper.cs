@@ -151,12 +151,13 @@ namespace com.melsabex.introscope.agent.connection
 		
 		/// <summary>
 		/// A new dumper is created only on a call where the flag is on and was changed. The changed
-		/// flag is not reset here.
+		/// flag is reset here, so the same dumper is kept until the next change.
 		/// </summary>
 		public IMetricDumper GetMetricDumper()
 		{
 			if(IsMetricDumpEnabled && IsMetricDumpPropertyChanged)
 			{
+				IsMetricDumpPropertyChanged = false;
 				fMetricDumper = new MetricDumper(this.agent, kModule);
 			}
 			return fMetricDumper;
