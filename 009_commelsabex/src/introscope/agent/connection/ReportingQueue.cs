@@ -289,9 +289,8 @@ namespace com.melsabex.introscope.agent.connection
 				{
 					fixMeString = "M";
 					TimesliceAgentCommand tsac = (TimesliceAgentCommand) command;
-					// The metric count is subtracted at peek time, before the command has been
-					// handled.
-					fSizeInMetricValues.addAndGet(-tsac.getSizeInMetrics());
+					// The metric count is subtracted once the command has been handled and
+					// dequeued.
 					
 					if (fFeedback.isDebugEnabled(sModule))
 					{
@@ -334,7 +333,17 @@ namespace com.melsabex.introscope.agent.connection
 			if (command != null)
 			{
 				command.handleAgentCommand();
-				fQueue.dequeue();
+				lock (fQueue)
+				{
+					if (fQueue.size() > 0 && ReferenceEquals(fQueue.peek(), command))
+					{
+						fQueue.dequeue();
+						if (command is TimesliceAgentCommand)
+						{
+							fSizeInMetricValues.addAndGet(-((TimesliceAgentCommand) command).getSizeInMetrics());
+						}
+					}
+				}
 				
 				return true;
 			}
