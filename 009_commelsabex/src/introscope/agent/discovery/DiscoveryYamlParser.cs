@@ -137,10 +137,18 @@ namespace com.melsabex.introscope.agent.discovery
                     {
                         matcherCollection.Matchers.RemoveAt(i);
 
-                        // A name that was never defined makes this dictionary lookup throw
-                        // KeyNotFoundException.
-                        SampledFrameMatcher.IFrameMatcher realMatcher = namedMatchers[placeholder.MatcherName];
-                        matcherCollection.Matchers.Insert(i, realMatcher);
+                        // A name that was never defined is logged as an error and its placeholder
+                        // is dropped.
+                        SampledFrameMatcher.IFrameMatcher realMatcher;
+                        if (namedMatchers.TryGetValue(placeholder.MatcherName, out realMatcher))
+                        {
+                            matcherCollection.Matchers.Insert(i, realMatcher);
+                        }
+                        else
+                        {
+                            LogError("Unknown matcher name " + placeholder.MatcherName);
+                            --i;
+                        }
                     }
                     else
                     {
@@ -428,7 +436,7 @@ namespace com.melsabex.introscope.agent.discovery
                         InitMatcher(childMatcher);
                     }
                 }
-                else if (currentPropertyKey == "Namspace")
+                else if (currentPropertyKey == "Namspace" || currentPropertyKey == "Namespace")
                 {
                     SampledFrameMatcher.AndMatcher matcher = getCurrentAndMatcher();
                     if (matcher != null)
