@@ -302,9 +302,18 @@ namespace com.melsabex.introscope.agent.discovery
                 get
                 {
                     // The interval is the duration divided by the number of samples. With 500 ms
-                    // and 50 frames the result is 10 ms. The frame count is used as the sample
-                    // count.
-                    return DurationMs / (SampleCount + FailedSampleCount);
+                    // and 50 samples the result is 10 ms. The root frame's count is used as the
+                    // sample count.
+                    long rootCount = 0;
+                    foreach (TraceProfileSession.TraceProfileFrame sample in samples)
+                    {
+                        if (sample.stackDepth == 1)
+                        {
+                            rootCount = sample.count;
+                            break;
+                        }
+                    }
+                    return rootCount > 0 ? DurationMs / rootCount : 0;
                 }
             }
 
