@@ -367,7 +367,7 @@ namespace com.melsabex.introscope.agent.discovery
                 // The condition is true when the method is its own base definition, that is, when
                 // it does not override anything. A frame whose method is not a MethodInfo, such as
                 // a constructor, makes the cast yield null.
-                return frame.Method.Equals((frame.Method as MethodInfo).GetBaseDefinition());
+                return frame.Method is MethodInfo && frame.Method.Equals(((MethodInfo)frame.Method).GetBaseDefinition());
             }
 
             public override string ToString()
@@ -476,7 +476,7 @@ namespace com.melsabex.introscope.agent.discovery
             public override bool matches(SampledFrame frame)
             {
                 bool match = false;
-                string nameSpace = frame.Method.DeclaringType.Namespace;
+                string nameSpace = frame.Method.DeclaringType.Namespace ?? "";
                 if (pattern == "SDK")
                 {
                     match = nameSpace.StartsWith("System.") || nameSpace.StartsWith("Microsoft.") || nameSpace.Equals("System");
@@ -547,9 +547,9 @@ namespace com.melsabex.introscope.agent.discovery
 
             private static string GetRoot(string nameSpace)
             {
-                string value = nameSpace;
-                // A null namespace, for a type declared in the global namespace, makes this call
-                // throw.
+                string value = nameSpace ?? "";
+                // A null namespace, for a type declared in the global namespace, gives an empty
+                // root.
                 int pos = value.IndexOf(".");
                 if (pos >= 0)
                 {
@@ -726,9 +726,9 @@ namespace com.melsabex.introscope.agent.discovery
             public override bool matches(SampledFrame frame)
             {
                 SampledFrame parent = frame.Parent;
-                // The inner matcher is called without a trace buffer, so the parent's match adds
+                // The inner matcher is given a separate trace buffer, so the parent's match adds
                 // no trace lines.
-                bool match = parent != null && matcher.matches(parent);
+                bool match = parent != null && matcher.matches(parent, new StringBuilder());
                 return match;
             }
 
@@ -764,7 +764,7 @@ namespace com.melsabex.introscope.agent.discovery
                     var childFrame = frame.Collection[pos];
                     // Only frames whose Parent is this frame count, so deeper frames passed during
                     // the scan and siblings at the same depth never match.
-                    match = childFrame.Parent == frame && matcher.matches(childFrame);
+                    match = childFrame.Parent == frame && matcher.matches(childFrame, new StringBuilder());
                     if (match)
                     {
                         break;
@@ -984,7 +984,7 @@ namespace com.melsabex.introscope.agent.discovery
                         // IsBackend is true only when the stripped Tracer value is exactly
                         // "Backend". For example "BackendMarker" becomes "Backend", and
                         // "FrontendMarker" becomes "Frontend", which gives false.
-                        MatchResult match = new MatchResult(frame, matchTrace, matchTrace == "Backend", matcher.Properties);
+                        MatchResult match = new MatchResult(frame, matchTrace, matchTrace.StartsWith("Backend: "), matcher.Properties);
                         matches.Add(match);
                         sb.Length = 0;
                     }
