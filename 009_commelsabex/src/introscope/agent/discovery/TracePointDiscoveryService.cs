@@ -1545,7 +1545,7 @@ namespace com.melsabex.introscope.agent.discovery
 
         void ITransactionTraceFilterChangeListener.sessionFilterAdd(ITransactionTraceFilter filter)
         {
-            if (this.FeatureEnabled && isCollectStackFilter(filter))
+            if (this.FeatureEnabled && !fSamplingEnabled && isCollectStackFilter(filter))
             {
                 // The sampling interval is pushed and popped, so every start has to be matched by
                 // exactly one StopSampling.
