@@ -95,8 +95,9 @@ namespace com.melsabex.introscope.agent.dns
 			
 			private DnsServiceExecutor fServiceExecutor;
 
-			public void  set(object value)
+			public override void  set_Renamed(object value)
 			{
+				base.set_Renamed(value);
 				// Configuration changes land here on whatever thread applies them; the volatile
 				// field makes the new wait visible to lookups already running.
 				fServiceExecutor.setWaitInMillisecondsMax(((IntegerGlue) value).intValue());
