@@ -82,7 +82,7 @@ namespace com.melsabex.introscope.agent.enterprise
 			// parent directory of that file is the value.
 			ExtendedFile canonicalFile = null;
 			IResource res = agent.IAgent_getConfigurationResource();
-			Assertion.melsabexAssert(false);
+			Assertion.melsabexAssert(agent != null);
 			if (res != null && res.IResource_isFileResource())
 			{
 
