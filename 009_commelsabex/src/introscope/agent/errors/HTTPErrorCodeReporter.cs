@@ -73,7 +73,7 @@ namespace com.melsabex.introscope.agent.errors
 							errString.append(errorCode);
 	                        				
 							//add error message (usually the HttpServletResponse.sendError arg) if it exists
-							if( data.getInvocationParameterCount() >= 2 )
+							if( data.getInvocationParameterCount() >= 2 && data.getInvocationParameterAsObject(1) != null )
 							{
 								errString.append(": ");
 								errString.append( data.getInvocationParameterAsObject(1).ToString() );
