@@ -291,7 +291,7 @@ namespace com.melsabex.introscope.agent.feature
             else
             {
                 // Generic test for soap faults outside of #301
-                if (!ErrorReportingService.shouldIgnoreSoapFault())
+                if (ErrorReportingService.shouldIgnoreSoapFault())
                     shouldTrackSoapFaults = true;
             }
 
@@ -368,7 +368,7 @@ namespace com.melsabex.introscope.agent.feature
             else
             {
                 // Generic test for soap faults outside of #301
-                if (!ErrorReportingService.shouldIgnoreSoapFault())
+                if (ErrorReportingService.shouldIgnoreSoapFault())
                     shouldTrackSoapFaults = true;
             }
 
@@ -438,7 +438,7 @@ namespace com.melsabex.introscope.agent.feature
             else
             {
                 // Generic test for soap faults outside of #301
-                if (!ErrorReportingService.shouldIgnoreSoapFault())
+                if (ErrorReportingService.shouldIgnoreSoapFault())
                     shouldTrackSoapFaults = true;
             }
 
