@@ -82,7 +82,8 @@ namespace com.melsabex.introscope.agent.filter
         {
 
             // Types 3 and 5 are composite filters; their encoding is the OR of the children's
-            // encodings, so a composite matches any transaction that any child could match.
+            // encodings (or 0 if any child encodes as 0), so a composite matches any transaction
+            // that any child could match.
             int filterType = filter.ITransactionTraceFilter_getFilterType();
 
             // if we have a set of filters nested within another filter
@@ -99,6 +100,10 @@ namespace com.melsabex.introscope.agent.filter
                     foreach (ITransactionTraceFilter next in ((ATransactionTraceFilter)filter).getContainedTransactionFilters())
                     {
                         long temp = getFilterEncoding(next);
+                        if (temp == sOtherHeadFilters)
+                        {
+                            return sOtherHeadFilters;
+                        }
                         index = FilterMaskEnablerUtil.addFilterEnablerBitInField(temp, index);
                     }
                 }
