@@ -309,9 +309,9 @@ namespace com.melsabex.introscope.agent.metric.calculator
 		{
 			try
 			{
-				// Size assumes every removed name matches an input binding. A removed name that
-				// matches no input leaves the array too short for the outputs.
-				AgentMetricData[] bindings = new AgentMetricData[this.outputMetrics.Count + inputbindings.Length - this.removedMetrics.size()];
+				// Sized for every input and output; trimmed to the bindings actually kept before
+				// returning.
+				AgentMetricData[] bindings = new AgentMetricData[this.outputMetrics.Count + inputbindings.Length];
 				int i = 0;
 				StringBuilder metricNamesBuilder = new StringBuilder(256);
 				foreach (AgentMetricData binding in inputbindings)
@@ -329,6 +329,7 @@ namespace com.melsabex.introscope.agent.metric.calculator
 					bindings[i] = new AgentMetricData(AgentMetric.getAgentMetric(de.Key, de.Value.getType()), frequency, de.Value);
 					i++;
 				}
+				Array.Resize(ref bindings, i);
 				return bindings;
 			}
 			catch(BadlyFormedNameException e)
