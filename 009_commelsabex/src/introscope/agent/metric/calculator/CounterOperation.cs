@@ -27,7 +27,7 @@ namespace com.melsabex.introscope.agent.metric.calculator
 			{
 				lastValue = (ANumericalTimeslicedValue) this.lastValueMap[lvVar];
 			}
-			ANumericalTimeslicedValue currValue = (ANumericalTimeslicedValue) v;
+			ANumericalTimeslicedValue currValue = v as ANumericalTimeslicedValue;
 			ANumericalTimeslicedValue counterValue = null;
 			int type = v.getType();
 			if (!TypeInquisitor.isIntervalCounter(type))
