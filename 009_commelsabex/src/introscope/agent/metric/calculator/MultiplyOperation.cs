@@ -6,7 +6,7 @@ using com.melsabex.introscope.stat.blame;
 namespace com.melsabex.introscope.agent.metric.calculator
 {
 	/// <summary>
-	/// Multiplies two numeric values. The result is long when either side is long, otherwise int.
+	/// Multiplies two numeric values. The result is long when either side is long or the product exceeds int range, otherwise int.
 	/// </summary>
 	public class MultiplyOperation : BinaryOperation
 	{
@@ -62,19 +62,32 @@ namespace com.melsabex.introscope.agent.metric.calculator
 			}
 			else
 			{
-				// Operands are truncated to int and the product wraps. For example, 50000 * 50000
-				// exceeds int range.
-				int value = (int)v1.getValueAsLong()
-						* (int)v2.getValueAsLong();
-				int min = (int)v1.getMinimumAsLong()
-						* (int)v2.getMinimumAsLong();
-				int max = (int)v1.getMaximumAsLong()
-						* (int)v2.getMaximumAsLong();
-				result = new IntegerTimeslicedValue(type, ts1, ts2,
-						blameStack, dataPointCount, dataIsAbsent,
-						value, min, max);
+				// Products are computed as long; a long value is returned when they exceed int range.
+				long value = v1.getValueAsLong()
+						* v2.getValueAsLong();
+				long min = v1.getMinimumAsLong()
+						* v2.getMinimumAsLong();
+				long max = v1.getMaximumAsLong()
+						* v2.getMaximumAsLong();
+				if (fitsInInt(value) && fitsInInt(min) && fitsInInt(max))
+				{
+					result = new IntegerTimeslicedValue(type, ts1, ts2,
+							blameStack, dataPointCount, dataIsAbsent,
+							(int)value, (int)min, (int)max);
+				}
+				else
+				{
+					result = new LongTimeslicedValue(type, ts1, ts2,
+							blameStack, dataPointCount,
+							dataIsAbsent, value, min, max);
+				}
 			}
 			return result;
+		}
+		
+		private static bool fitsInInt(long x)
+		{
+			return x >= int.MinValue && x <= int.MaxValue;
 		}
 	}
 }
