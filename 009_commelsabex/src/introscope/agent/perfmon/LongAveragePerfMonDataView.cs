@@ -32,9 +32,9 @@ namespace com.melsabex.introscope.agent.perfmon
 			fAccumulator = getAgent().IAgent_getDataAccumulatorFactory().createLongAverageDataAccumulator(fullIntroscopeMetricName);
 			if(fFeedback.isTraceEnabled())
             	fFeedback.trace(sModule, "Created Accumulator for metric name" + fullIntroscopeMetricName);
-			// The reading is truncated to int before recording, so values above int range wrap and
-			// fractions are dropped.
-			int currentValue = (int)PerfMonBehavior.QueryCachedCounter(fAgent, fMetricName, fPerformanceCounter);
+			// The reading is converted to long before recording, as in update(), so fractions are
+			// dropped.
+			long currentValue = (long)PerfMonBehavior.QueryCachedCounter(fAgent, fMetricName, fPerformanceCounter);
 
 			fAccumulator.ILongAggregatingDataAccumulator_recordDataPoint((long)currentValue);
 		}
