@@ -366,8 +366,10 @@ namespace com.melsabex.introscope.agent.perfmon
                         for (int i = 0; i < monitoredApps.Length; i++)
                         {
                             String next = new string(s.ToCharArray());
+                            int exeIndex = monitoredApps[i].IndexOf(@".exe");
+                            String appName = (exeIndex >= 0) ? monitoredApps[i].Substring(0, exeIndex) : monitoredApps[i];
                             next = StringUtils.replace(next, KPerfMonConstants.kOSProcessNamePropertyPlaceholder, 
-                                monitoredApps[i].Substring(0, monitoredApps[i].IndexOf(@".exe")) + "*");
+                                appName + "*");
                             result.Add(next);
                         }
                     }
