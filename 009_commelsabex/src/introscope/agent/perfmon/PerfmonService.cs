@@ -20,7 +20,7 @@ namespace com.melsabex.introscope.agent.perfmon
 		/// Only positive values survive readProps; anything else is replaced by this default.
 		/// </summary>
 		private long fPerfMonMetricLimit = KPerfMonConstants.kDefaultMetricLimitSentinel;
-		private long fCategoryPollIntervalInMs = KPerfMonConstants.kDefaultCategoryPollInterval;
+		private long fCategoryPollIntervalInMs = KPerfMonConstants.kDefaultCategoryPollInterval * 1000;
 		private bool fCategoryPollEnabled = true;
 		private bool fIsEnglishCultureEnabled = false;
 		private IntervalHeartbeat fHeartBeat;
@@ -39,6 +39,7 @@ namespace com.melsabex.introscope.agent.perfmon
 			// The feedback channel is created here, so readProps must not run before this point or
 			// its warnings would hit a null channel.
 			fFeedback = new SimpleModuleFeedbackChannel(fAgent.IAgent_getModuleFeedback(), KPerfMonConstants.kPerfMonServiceName);
+			readProps(agent, parameters);
 		}
 
 		private void readProps(IAgent agent, MapGlue parameters)
