@@ -89,7 +89,7 @@ namespace com.melsabex.introscope.agent.probe.net
         static ManagedSocketMapHelper()
         {
             sAgent = findAgent();
-            kIsTraceEnabled = getAgent().IAgent_getModuleFeedback().isTraceEnabled();
+            kIsTraceEnabled = getAgent() != null && getAgent().IAgent_getModuleFeedback().isTraceEnabled();
         }
 
         /// <summary>
