@@ -287,7 +287,7 @@ namespace com.melsabex.introscope.agent.profiling
             if (CoreCompat.IEqual(this.persistencePolicy, "AppPool"))
             {
                 string pname = System.Diagnostics.Process.GetCurrentProcess().ProcessName;
-                const string w3WpName = "w3wp.exe";
+                const string w3WpName = "w3wp";
                 // Process.ProcessName normally carries no extension, so this comparison decides
                 // whether the app pool is looked up from the arguments.
                 var shouldFindAppPool = pname.Equals(w3WpName);
@@ -298,10 +298,11 @@ namespace com.melsabex.introscope.agent.profiling
                 }
                 else
                 {
-                    // The app pool name is taken as the first quoted token after "-ap". If "-ap"
-                    // is at index 0 or absent, fileName stays null and the mutex name ends with
+                    // The app pool name is taken from this process's command line (the StartInfo
+                    // of a process not started here is empty), as the first quoted token after
+                    // "-ap". If "-ap" is absent, fileName stays null and the mutex name ends with
                     // nothing.
-                    string args = System.Diagnostics.Process.GetCurrentProcess().StartInfo.Arguments;
+                    string args = System.Environment.CommandLine;
                     if (!string.IsNullOrEmpty(args))
                     {
                         int index = args.IndexOf("-ap");
