@@ -19,6 +19,14 @@ namespace com.melsabex.introscope.agent.profiling
         private readonly Module module = TraceProfileUtils.TraceProfilerModule;
         private readonly IModuleFeedbackChannel logger;
 
+        [System.ThreadStatic]
+        private static System.Collections.Generic.Stack<bool> startedTraces;
+
+        private static System.Collections.Generic.Stack<bool> StartedTraces
+        {
+            get { return startedTraces ?? (startedTraces = new System.Collections.Generic.Stack<bool>()); }
+        }
+
         /// <summary>
         /// Constructor.
         /// </summary>
@@ -53,8 +61,8 @@ namespace com.melsabex.introscope.agent.profiling
         public override void ITracer_startTrace(int tracerIndex, InvocationData data)
         {
             ProbeIdentification probe = data.getProbeInformation().getProbeIdentification();
-            // Skipping here means neither base start nor finish runs, so start and finish must use
-            // the same condition to stay paired.
+            // Skipping here means neither base start nor finish runs; the outcome is recorded per
+            // thread so finish stays paired with start.
             if (VirtualStack.getTransactionCache().getStartTransactionElement() != null
                 && TraceProfileProcessService.fHasServiceStarted /*Not applying instrumentation before service started*/)
             {
@@ -63,9 +71,12 @@ namespace com.melsabex.introscope.agent.profiling
                 if (!TraceProfileProcessService.enableTTProfile || !TraceProfileProcessService.skipProbeIdentification.Contains(probe))
                 {
                     data.setParameterCallback(this);
+                    StartedTraces.Push(true);
                     base.ITracer_startTrace(tracerIndex, data);
+                    return;
                 }
             }
+            StartedTraces.Push(false);
         }
 
         /// <summary>
@@ -78,10 +89,9 @@ namespace com.melsabex.introscope.agent.profiling
         public override void ITracer_finishTrace(int tracerIndex, InvocationData data)
         {
             ProbeIdentification probe = data.getProbeInformation().getProbeIdentification();
-            if (VirtualStack.getTransactionCache().getStartTransactionElement() != null
-                && TraceProfileProcessService.fHasServiceStarted /*Not applying instrumentation before service started*/)
+            bool started = StartedTraces.Count > 0 && StartedTraces.Pop();
+            if (started)
             {
-                if (!TraceProfileProcessService.enableTTProfile || !TraceProfileProcessService.skipProbeIdentification.Contains(probe))
                 {
                     // A call that took no wall-clock time is removed from the trace, and the
                     // component count is decremented to match.
