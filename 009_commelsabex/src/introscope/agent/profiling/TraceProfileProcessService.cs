@@ -255,9 +255,9 @@ namespace com.melsabex.introscope.agent.profiling
         {
             if (sustainabilityBehavior != null)
             {
-                // The sustainability behavior is removed from the config heartbeat, although
-                // Initialize added it to the common heartbeat.
-                fAgent.IAgent_getConfigHeartbeat().removeBehavior(sustainabilityBehavior);
+                // The sustainability behavior is removed from the common heartbeat, where
+                // Initialize added it.
+                fAgent.IAgent_getCommonHeartbeat().removeBehavior(sustainabilityBehavior);
                 fAgent.IAgent_getDataAccumulatorFactory().removeMetric(SustainabilityBehavior.TraceSessionCountMetricName);
                 fAgent.IAgent_getDataAccumulatorFactory().removeMetric(SustainabilityBehavior.ProcessedTimeMetricName);
                 fAgent.IAgent_getDataAccumulatorFactory().removeMetric(SustainabilityBehavior.ProcessedTraceCountMetricName);
@@ -268,6 +268,7 @@ namespace com.melsabex.introscope.agent.profiling
             }
             processBehavior = null;
             continueProcess = false;
+            readyToProcess.Set();
             gapMethods = null;
             instrumentedMethods = null;
             skipProbeIdentification = null;
@@ -409,8 +410,8 @@ namespace com.melsabex.introscope.agent.profiling
                 }
                 else
                 {
-                    // Turning traces off sets continueProcess to false. A worker blocked in
-                    // WaitOne only sees this after its next wake-up.
+                    // Turning traces off sets continueProcess to false and signals the event, so
+                    // a worker blocked in WaitOne wakes and sees it.
                     CleanUp();
                 }
             }
