@@ -81,8 +81,12 @@ namespace com.melsabex.introscope.agent.profiling
 
                 Dictionary<String, TransactionComponentData> processedTraceComponents = new Dictionary<String, TransactionComponentData>();
                 // If no depth-1 frame was seen, the default root frame is used. If the root's
-                // method info is unknown, the array can be empty and indexing it fails.
+                // method info is unknown, the array can be empty and nothing is queued.
                 TransactionComponentData[] components = BuildTransactionComponentStructure(root, childComponents, startTimes, startTimesParent, sampleIntervalMs, stackComponents, duration);
+                if (components == null || components.Length == 0)
+                {
+                    return;
+                }
                 TransactionComponentData rootComponent = components[0];
                 // With a known path, the sampled tree is wrapped in a component named after the
                 // path with a "|DeepTracing" suffix, spanning the whole transaction.
