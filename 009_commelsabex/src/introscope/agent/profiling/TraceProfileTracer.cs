@@ -70,7 +70,7 @@ namespace com.melsabex.introscope.agent.profiling
             sessionCount.inc();
             // The count is incremented before this check, so the start and finish calls stay
             // balanced even when nested calls return early.
-            if(sessionCount.getValue()>2) {
+            if(sessionCount.getValue()>1) {
                 return;
             }
 
@@ -111,9 +111,9 @@ namespace com.melsabex.introscope.agent.profiling
         {    
             MutableInteger sessionCount= (MutableInteger) sessionCountLocal.getValue();
             sessionCount.dec();
-            // This mirrors the start check. Because the decrement happens first, only depths 0 and
-            // 1 get past this point.
-            if(sessionCount.getValue()>1) {
+            // This mirrors the start check. Because the decrement happens first, only depth 0
+            // gets past this point.
+            if(sessionCount.getValue()>0) {
                 return;
             }
 
