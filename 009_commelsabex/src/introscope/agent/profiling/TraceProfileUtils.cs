@@ -138,9 +138,8 @@ namespace com.melsabex.introscope.agent.profiling
                 sampleTTData = FilterTraceByComponentCountAndDepth(sampleTTData, 0, ref out_component_count);
                 
                 String deepKey;
-                if (tpData.Path != null)
+                if (!tpData.Parameters.TryGetValue(kRootComponentName, out deepKey) && tpData.Path != null)
                     deepKey = tpData.Path + kDeepTracingWithSeparatorKey;
-                tpData.Parameters.TryGetValue(kRootComponentName, out deepKey);
                 // When a root component name is present, the sampled tree is wrapped in one more
                 // root that spans the whole transaction's start and duration.
                 if (deepKey != null)
