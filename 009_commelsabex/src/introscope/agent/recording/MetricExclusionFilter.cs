@@ -65,6 +65,10 @@ namespace com.melsabex.introscope.agent.recording
 				// Compares the raw filter strings in order, so the same patterns in a different
 				// order count as unequal.
 				System.String[] otherFilters = ((MetricExclusionFilter) obj).getFilter();
+				if (fFilters == null || otherFilters == null)
+				{
+					return fFilters == otherFilters;
+				}
 				if (fFilters.Length != otherFilters.Length)
 				{
 					return false;
