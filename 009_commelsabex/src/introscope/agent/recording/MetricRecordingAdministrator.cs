@@ -175,6 +175,7 @@ namespace com.melsabex.introscope.agent.recording
                         if (tracker != null)
                         {
                             untrackMetric(metric);
+                            this.fDeadMetrics.removeElement(metric);
                         }
 
                         // The new tracker starts from the current global shut-off state. Its
@@ -213,6 +214,7 @@ namespace com.melsabex.introscope.agent.recording
                         if (tracker != null)
                         {
                             untrackMetric(metric);
+                            fDeadMetrics.removeElement(metric);
                         }
 
                         tracker = createRecordingTrackerForMetricOnSharedElement(metric, accumulator);
