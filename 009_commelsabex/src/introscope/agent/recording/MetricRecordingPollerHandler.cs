@@ -160,7 +160,7 @@ namespace com.melsabex.introscope.agent.recording
                 // racing with teardown cannot enable the behavior again.
                 fTornDown = true;
                 bool result = fAgent.IAgent_getCommonHeartbeat().removeBehavior(fBehavior);
-                Assertion.melsabexAssert(false);
+                Assertion.melsabexAssert(result);
             }
         }
 	}
