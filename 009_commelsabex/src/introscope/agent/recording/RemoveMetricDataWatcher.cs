@@ -293,9 +293,8 @@ namespace com.melsabex.introscope.agent.recording{
 			// doing removal notifications.
 			bool callStartBehavior = false;
 			
-			// This locks on the instance, while ITimestampedRunnable_execute locks on the list
-			// itself.
-			lock (this)
+			// This locks on the list itself, as ITimestampedRunnable_execute does.
+			lock (listeners)
 			{
 				if (listeners.size() == 0)
 				{
@@ -319,7 +318,7 @@ namespace com.melsabex.introscope.agent.recording{
 			
 			bool callShutDown = false;
 			
-			lock (this)
+			lock (listeners)
 			{
 				if (listeners.size() > 0)
 				{
