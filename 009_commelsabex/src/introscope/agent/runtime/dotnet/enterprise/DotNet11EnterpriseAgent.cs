@@ -45,17 +45,15 @@ namespace com.melsabex.introscope.agent.runtime.dotnet.enterprise
     }
 
     /// <summary>
-    /// Increments and then re-reads the field, so under concurrency the value returned can include
-    /// other threads' increments; it is not the exact value this call produced.
+    /// Returns the exact value produced by this call's atomic increment.
     /// </summary>
     public int next()
     {
-      Interlocked.Increment(ref this.count);
-      return this.count;
+      return Interlocked.Increment(ref this.count);
     }
 
     /// <summary>
-    /// Same as next(): the returned value is a fresh read after the decrement, not the decrement's
+    /// Unlike next(): the returned value is a fresh read after the decrement, not the decrement's
     /// own result.
     /// </summary>
     public int prev()
