@@ -20,6 +20,7 @@ namespace com.melsabex.introscope.agent.runtime.dotnet.environment
         private string fIntervalSec = kIntervalSecDefault;
         private List<string> fGCKeys;
         private Module fModule;
+        private EventSource fRuntimeSource;
         private const string kMetricPrefix = "GC:";
 
         public MetricEventListener(IAgent agent, string intervalSec)
@@ -33,11 +34,15 @@ namespace com.melsabex.introscope.agent.runtime.dotnet.environment
             "gen-1-gc-count", "gen-2-gc-count", "gc-heap-size",
             "working-set", "gc-committed"};
           fModule = new Module(typeof(MetricEventListener).Name);
+            if (fRuntimeSource != null)
+            {
+                OnEventSourceCreated(fRuntimeSource);
+            }
         }
 
         /// <summary>
-        /// The runtime can call this from the base constructor, before the fields are set. In that
-        /// case fIntervalSec would still be null.
+        /// The runtime can call this from the base constructor, before the constructor body sets
+        /// the configured interval; the constructor then calls it again for the source it kept.
         /// </summary>
         protected override void OnEventSourceCreated(EventSource source)
         {
@@ -45,6 +50,7 @@ namespace com.melsabex.introscope.agent.runtime.dotnet.environment
             {
                 return;
             }
+            fRuntimeSource = source;
 
             var args = new Dictionary<string, string>()
             {
