@@ -251,8 +251,8 @@ namespace com.melsabex.introscope.agent.service
 		{
 			@extension.ExtensionAdministrator ExtensionAdministrator = agent.IAgent_getExtensionAdministrator();
 
-			// Asserts false whenever this method runs.
-			Assertion.melsabexAssert(false);
+			// The agent must supply an extension administrator.
+			Assertion.melsabexAssert(ExtensionAdministrator != null);
 			// first load services that are run synchrously
 			System.String serviceType = kServiceSyncPluginType;
 			// Synchronous plugins are loaded first, so they have started before any asynchronous
