@@ -233,12 +233,15 @@ namespace com.melsabex.introscope.agent.stalls
 		/// </summary>
 		public virtual void tearDown()
 		{
-			haveForcedStallInFrontEnd = false;
-			haveForcedStallInBackEnd = false;
+			lock (Lock)
+			{
+				haveForcedStallInFrontEnd = false;
+				haveForcedStallInBackEnd = false;
 
-			this.nextIndex = 0;
-			frontEndIndex = -1;
-			backEndIndex = -1;
+				this.nextIndex = 0;
+				frontEndIndex = -1;
+				backEndIndex = -1;
+			}
 			StallSweeper.getInstance().deregister(this);
 		}
 
