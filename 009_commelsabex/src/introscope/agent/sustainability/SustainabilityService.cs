@@ -281,9 +281,9 @@ namespace com.melsabex.introscope.agent.sustainability
                         // covers only the time since the previous report.
                         entryReport.setTotal(probeInfo.fGlobalTimeInMethod.getLongAndSet(0));
                         entryReport.setInTracers(probeInfo.fTraceTimeInMethod.getLongAndSet(0));
-                        // A probe with no calls in the interval has a total of 0, which gives NaN
-                        // here; the cast of NaN to int is not defined in C#.
-                        double percentage = 100.0 * ((double)entryReport.getInTracers() / entryReport.getTotal());
+                        // A probe with no calls in the interval has a total of 0, so its percentage
+                        // is reported as 0.
+                        double percentage = entryReport.getTotal() == 0 ? 0.0 : 100.0 * ((double)entryReport.getInTracers() / entryReport.getTotal());
                         entryReport.setPercentage(new IntegerGlue((int) Math.Floor( percentage)));
                         entries.add(entryReport);
                     }
