@@ -101,7 +101,7 @@ namespace com.melsabex.introscope.agent.trace
 				if (blamePtString != null)
 				{
 					blameStack = data.getStack(componentTracer, true);
-					componentTracer.addComponent(blamePtString, data);
+					componentTracer.addComponent(blameStack, blamePtString, data);
 				}
 
 				return snapshot;
