@@ -101,11 +101,11 @@ public abstract class ATracerFactory : ITracerFactory {
     /// Initializes a new instance of the <see cref="com.melsabex.introscope.agent.trace.ATracerFactory"/> class.
     /// </summary>
     public ATracerFactory (IAgent agent, AttributeListing parameters, ProbeIdentification probe, object sampleTracedObject) {
-        Assertion.melsabexAssert(false);
+        Assertion.melsabexAssert(agent != null);
 
-        Assertion.melsabexAssert(false);
+        Assertion.melsabexAssert(parameters != null);
 
-        Assertion.melsabexAssert(false);
+        Assertion.melsabexAssert(probe != null);
 
 
         this.fAgent = agent;
