@@ -91,7 +91,7 @@ namespace com.melsabex.introscope.agent.trace
 		private void loadPluginTypes()
 		{
 			ExtensionAdministrator extAdmin = getAgent().IAgent_getExtensionAdministrator();
-			Assertion.melsabexAssert(false);
+			Assertion.melsabexAssert(extAdmin != null);
 
 			IPlugin[] plugins = extAdmin.getAgentPluginsByType(fPluginType);
 			fFeedback.debug("Found " + plugins.Length + " matching plugins of type " + fPluginType);
