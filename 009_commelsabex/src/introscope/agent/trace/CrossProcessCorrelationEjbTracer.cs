@@ -29,6 +29,7 @@ namespace com.melsabex.introscope.agent.trace
 			// Teardown happens only after start has obtained correlation data.
 			if (fHasAcquiredCorrelationContext)
 			{
+				fHasAcquiredCorrelationContext = false;
 				IPlatformCrossProcessDataHelper ejbCorrelationDataHelper = null;
 				try
 				{
