@@ -190,6 +190,20 @@ namespace com.melsabex.introscope.agent.trace
                 getAgent().IAgent_getModuleFeedback().debug("Misconfigured platform monitor threw an exception when attempting to access per thread CPU usage");
                 getAgent().IAgent_getModuleFeedback().debug(e);
             }
+            catch (ThreadInterruptedException throwQuicklyThreadInterrupt)
+            {
+                throw throwQuicklyThreadInterrupt;
+            }
+            catch (ThreadAbortException throwQuicklyThreadAbort)
+            {
+                throw throwQuicklyThreadAbort;
+            }
+            catch (System.Exception e)
+            {
+                clearCPUUsageReporter();
+                getAgent().IAgent_getModuleFeedback().debug("Platform monitor threw an exception when attempting to access per thread CPU usage");
+                getAgent().IAgent_getModuleFeedback().debug(e);
+            }
             return 0;
         }            
     }
