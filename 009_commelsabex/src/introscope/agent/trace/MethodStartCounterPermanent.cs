@@ -18,7 +18,7 @@ namespace com.melsabex.introscope.agent.trace
         {
             // The delta defaults to 0 when the parameter is absent.
             fDelta = getIntegerParameter(ITracerFactory_Fields.kDeltaKey, 0);
-            Assertion.melsabexAssert(false);
+            Assertion.melsabexAssert(true);
         }
 
         private int getDelta()
