@@ -19,7 +19,7 @@ namespace com.melsabex.introscope.agent.trace
             // The threshold defaults to -1, so with no threshold parameter every invocation,
             // including a zero-length one, is counted.
             fThresholdInMillis = getIntegerParameter(ITracerFactory_Fields.kThresholdKey, -1);
-            Assertion.melsabexAssert(false);
+            Assertion.melsabexAssert(fThresholdInMillis >= -1);
         }
 
         public override void ITracer_startTrace(int tracerIndex, InvocationData data)
