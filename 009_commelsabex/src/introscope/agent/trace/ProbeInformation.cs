@@ -124,7 +124,7 @@ namespace com.melsabex.introscope.agent.trace
 		{
 			for (int i = 0; i < fTracerFactories.Length; i++)
 			{
-				if (desiredReentrancyLevel == fTracerFactories[i].ITracerFactory_getReentrancyLevel())
+				if (fTracerFactories[i] != null && desiredReentrancyLevel == fTracerFactories[i].ITracerFactory_getReentrancyLevel())
 				{
 					return true;
 				}
