@@ -302,13 +302,19 @@ namespace com.melsabex.introscope.agent.trace
 					{
 						fCountedAsStalledMethod = true;
 						fAccumulator = thisTimeAccum;
-						fAccumulator.IIntegerFluctuatingCounterDataAccumulator_increment();
+						if (fAccumulator != null)
+						{
+							fAccumulator.IIntegerFluctuatingCounterDataAccumulator_increment();
+						}
 						// The call finished between the two locks. finishTrace saw it as not
 						// stalled and removed it already, so the increment is undone here.
 						if (fHasFinished)
 						{
 							// very unlikely: the method finished before we got the lock.
-							fAccumulator.IIntegerFluctuatingCounterDataAccumulator_decrement();
+							if (fAccumulator != null)
+							{
+								fAccumulator.IIntegerFluctuatingCounterDataAccumulator_decrement();
+							}
 							Assertion.melsabexAssert(false);
 						}
 						else
@@ -385,7 +391,7 @@ namespace com.melsabex.introscope.agent.trace
             
 			// Threshold in milliseconds; -1 when the parameter is not given.
 			fThresholdInMillis = getIntegerParameter(ITracerFactory_Fields.kThresholdKey, - 1);
-            Assertion.melsabexAssert(false);
+            Assertion.melsabexAssert(fThresholdInMillis >= -1);
             
 		}
 
