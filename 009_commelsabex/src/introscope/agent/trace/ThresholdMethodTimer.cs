@@ -31,7 +31,7 @@ namespace com.melsabex.introscope.agent.trace
 			base(agent, parameters, probe, sampleTracedObject)
 		{
 			fThresholdInMillis = getIntegerParameter(ITracerFactory_Fields.kThresholdKey, - 1);
-            Assertion.melsabexAssert(false);
+            Assertion.melsabexAssert(fThresholdInMillis >= 0);
         }
 		
 		public override ReentrancyLevel ITracerFactory_getReentrancyLevel()
