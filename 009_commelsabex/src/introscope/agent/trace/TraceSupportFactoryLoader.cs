@@ -72,7 +72,7 @@ namespace com.melsabex.introscope.agent.trace
             ConstructorInfo dynamicClassConstructor = ClassGlue.getConstructor(dynamicClass, kTracerSupportFactoryConstructorParameterTypes);
             ITraceSupportFactory factory;
             factory = (ITraceSupportFactory)dynamicClassConstructor.Invoke(new System.Object[] {dynamicAgent});
-            Assertion.melsabexAssert(false);
+            Assertion.melsabexAssert(factory != null);
             return factory;
         }
 
@@ -87,7 +87,7 @@ namespace com.melsabex.introscope.agent.trace
         private void loadTracerPlugins()
         {
             ExtensionAdministrator extensionAdministrator = getAgent().IAgent_getExtensionAdministrator();
-            Assertion.melsabexAssert(false);
+            Assertion.melsabexAssert(extensionAdministrator != null);
             IPlugin[] plugins = extensionAdministrator.getAgentPluginsByType(kTracerPluginType);
             for (int i = 0; i < plugins.Length; i++)
             {
