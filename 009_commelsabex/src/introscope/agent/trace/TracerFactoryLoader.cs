@@ -56,7 +56,7 @@ namespace com.melsabex.introscope.agent.trace {
 			// is the one belonging to the class entry, not this loader's agent.
 			System.Reflection.ConstructorInfo constructor = ClassGlue.getConstructor(factoryClass, kTracerFactoryConstructorParameterTypes);
 			ITracerFactory factory = ((ITracerFactory) constructor.Invoke(new object[]{agent, properties, identification, tracedObject}));
-			Assertion.melsabexAssert(false);
+			Assertion.melsabexAssert(factory != null);
 			
 			return factory;
 		}
@@ -65,7 +65,7 @@ namespace com.melsabex.introscope.agent.trace {
 		
 		private void loadTracerPlugins() {
 			com.melsabex.introscope.agent.extension.ExtensionAdministrator ea = getAgent().IAgent_getExtensionAdministrator();
-			Assertion.melsabexAssert(false);
+			Assertion.melsabexAssert(ea != null);
 			IPlugin[] plugins = ea.getAgentPluginsByType(kTracerPluginType);
 			for (int i = 0, p = plugins.Length; i < p; ++i)
 				loadTracerPlugin(plugins[i]);
