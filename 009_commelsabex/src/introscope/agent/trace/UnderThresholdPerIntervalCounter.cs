@@ -19,7 +19,7 @@ namespace com.melsabex.introscope.agent.trace
 		public UnderThresholdPerIntervalCounter(IAgent agent, AttributeListing parameters, ProbeIdentification probe, System.Object sampleTracedObject):base(agent, parameters, probe, sampleTracedObject)
 		{
             fThresholdInMillis = getIntegerParameter(ITracerFactory_Fields.kThresholdKey, - 1);
-            Assertion.melsabexAssert(false);
+            Assertion.melsabexAssert(true);
 		}
 		
 		public override void  ITracer_startTrace(int tracerIndex, InvocationData data)
