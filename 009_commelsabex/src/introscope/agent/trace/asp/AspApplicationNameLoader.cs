@@ -120,7 +120,8 @@ namespace com.melsabex.introscope.agent.trace.asp
         public static string formatApplicationName(string applicationPath)
         {
             // Properties will override any value we compute
-            string configAppName = AspApplicationNameLoader.GetAgent().IAgent_getIndexedProperties().getProperty(ApplicationNameFormatter.kApplicationNameKey);
+            DotNet11EnterpriseAgent configAgent = AspApplicationNameLoader.GetAgent();
+            string configAppName = configAgent != null ? configAgent.IAgent_getIndexedProperties().getProperty(ApplicationNameFormatter.kApplicationNameKey) : null;
             // A configured name overrides everything below, including the wwwroot handling.
             if (configAppName != null && configAppName.Length > 0)
                 return configAppName;
@@ -183,9 +184,8 @@ namespace com.melsabex.introscope.agent.trace.asp
                     }
                     if (String.IsNullOrEmpty(applicationPath))
                     {
-                        // This relies on agent being non-null. The check above only guards the
-                        // site-name lookup.
-                        string agentName = agent.IAgent_getName();
+                        // Without an agent there is no agent name, so "rootContext" is used.
+                        string agentName = agent != null ? agent.IAgent_getName() : null;
                         // An invalid agent name falls back to "rootContext", so this branch always
                         // ends with a non-empty value.
                         applicationPath = DotNet11EnterpriseAgent.IsGoodAgentName(agentName) ? agentName : "rootContext";  // never return null or ""
