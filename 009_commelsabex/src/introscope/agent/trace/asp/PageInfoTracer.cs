@@ -141,8 +141,7 @@ namespace com.melsabex.introscope.agent.trace.asp
                 this.setSkippedClass();
                 return;
             }
-            // Set before naming starts; it is cleared in the finally of finish, and only on the
-            // naming path.
+            // Set before naming starts; it is cleared in finish whether or not naming is on.
             getComponentTracer().setInURLTracingContext();
 
             //Set the callback to add servlet-specific data
@@ -182,6 +181,10 @@ namespace com.melsabex.introscope.agent.trace.asp
                 {
                     getComponentTracer().clearInURLTracingContext();
                 }
+            }
+            else
+            {
+                getComponentTracer().clearInURLTracingContext();
             }
         }
 
