@@ -119,12 +119,25 @@ namespace com.melsabex.introscope.agent.trace.async
                     };
                     try
                     {
-                        // ValueTask has no ContinueWith, so it is converted with AsTask first; a
+                        // ValueTask has no ContinueWith, so it is converted with AsTask first unless it
+                        // is backed by a pooled source that the caller alone may consume; a
                         // name match also covers the generic ValueTask`1.
                         if (((MemberInfo)launchedTask.GetType()).Name.Contains("ValueTask"))
                         {
-                            MethodInfo mi = launchedTask.GetType().GetMethod("AsTask");
-                            launchedTask = mi.Invoke(launchedTask, new object[] { });
+                            FieldInfo sourceField = launchedTask.GetType().GetField("_obj", BindingFlags.NonPublic | BindingFlags.Instance);
+                            object source = sourceField != null ? sourceField.GetValue(launchedTask) : null;
+                            if (source == null || source is System.Threading.Tasks.Task)
+                            {
+                                MethodInfo mi = launchedTask.GetType().GetMethod("AsTask");
+                                launchedTask = mi.Invoke(launchedTask, new object[] { });
+                            }
+                            else
+                            {
+                                // No continuation can be attached to a pooled source, so the call
+                                // is recorded as ended now.
+                                asyncContinuation(launchedTask);
+                                return;
+                            }
                         }
                         // The ContinueWith method is looked up once by reflection and reused for
                         // later invocations.
