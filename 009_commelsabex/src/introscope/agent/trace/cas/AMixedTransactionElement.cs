@@ -239,10 +239,9 @@ namespace com.melsabex.introscope.agent.trace.cas
 					if (editor.removeElement(element, e1.key))
 					{
 						// Removal on a copy-on-write list leaves the running iterator on its
-						// snapshot. Unlike the map branch, the SetElement wrapper rather than the
-						// element is passed to onPostRemove.
+						// snapshot. As in the map branch, the element is passed to onPostRemove.
 						fChildrenSet.remove(e1);
-						editor.onPostRemove(e1);
+						editor.onPostRemove(element);
 					}
 				}
 			}
