@@ -54,6 +54,32 @@ namespace com.melsabex.dotnetglue.java.util
 		}
 
 		/// <summary>
+		/// Removes the first element equal to o, as java.util.Queue.remove; true when one was there.
+		/// The others go back behind elements offered meanwhile.
+		/// </summary>
+		public virtual bool remove(Object o)
+		{
+			bool removed = false;
+			for (int left = fQueue.Count; left > 0; left--)
+			{
+				Object element;
+				if (!fQueue.TryDequeue(out element))
+				{
+					break;
+				}
+				if (!removed && element.Equals(o))
+				{
+					removed = true;
+				}
+				else
+				{
+					fQueue.Enqueue(element);
+				}
+			}
+			return removed;
+		}
+
+		/// <summary>
 		/// Removes the elements present; elements offered meanwhile may stay.
 		/// </summary>
 		public virtual void clear()

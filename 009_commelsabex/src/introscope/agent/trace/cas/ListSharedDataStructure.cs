@@ -79,6 +79,7 @@ namespace com.melsabex.introscope.agent.trace.cas
             // Swaps in a fresh element in one step so updates offered later go to the new value
             // and none is read twice.
             ISharedElement finalSet = (ISharedElement) sharedValue.getAndSet(kInstancer.getSharedElementInstance());
+            offeredUpdates.remove(finalSet);
             result.merge(finalSet);
             return result;
         }
