@@ -121,8 +121,8 @@ namespace com.melsabex.introscope.agent.trace.cas
 	
 		public virtual ITransactionElement goToChild(System.Object keyToNextStep, IStackElement currentData, ITransactionElementProvider elementProvider)
 		{
-			// Passes this element's own key rather than keyToNextStep to the wrapped node.
-			return element.goToChild(key, currentData, elementProvider);
+			// Passes keyToNextStep to the wrapped node.
+			return element.goToChild(keyToNextStep, currentData, elementProvider);
 		}
 	
 		/// <returns> the registered ErrorSubscriber in this TransactionElement. If none, will return null. *
