@@ -85,7 +85,14 @@ namespace com.melsabex.introscope.agent.trace.cas
 			{
 				current.resetMinMax();
 			}
-			sharedValue.set_Renamed(current);
+			while (!sharedValue.compareAndSet(null, current))
+			{
+				ISharedElement offeredMeanwhile = (ISharedElement) sharedValue.getAndSet(null);
+				if (offeredMeanwhile != null)
+				{
+					current.merge(offeredMeanwhile);
+				}
+			}
 			// Queued overflow elements are merged into the snapshot and then dropped; only the
 			// element in the slot survives.
 			while (true)
@@ -109,7 +116,7 @@ namespace com.melsabex.introscope.agent.trace.cas
 		
 		public virtual IRepository getInstance(ISharedElement instance)
 		{
-			return new SharedDataStructure(instance);
+			return new SharedDataStructure2(instance);
 		}
 		
 		public virtual void update(IUpdater updater, long value_Renamed, long startTime, int hashcode)
