@@ -174,7 +174,7 @@ namespace com.melsabex.introscope.agent.trace.cas
 
         public virtual IRepository getInstance( ISharedElement instance )
         {
-            return new SharedDataStructure( instance );
+            return new SharedDataStructure4( instance, fNumberOfStripes );
         }
 
         public void update( IUpdater updater, long value_Renamed, long startTime, int h )
