@@ -113,6 +113,7 @@ namespace com.melsabex.introscope.agent.trace.cas
 				// Builds a fresh element from the one taken out, to serve as the target that
 				// read(result) merges into.
 				ISharedElement b = val.getSharedElementInstance();
+				offer(val);
 				return read(b);
 			}
 		}
@@ -129,8 +130,8 @@ namespace com.melsabex.introscope.agent.trace.cas
 		{
 			lock (this)
 			{
-				// This takes out whatever the previous call left behind, which is not the element
-				// read() just took out.
+				// This takes out the stored element; when called from read() it is the element
+				// read() has just offered back.
 				ISharedElement val = get_Renamed();
 				// Merging comes before any reset so the caller gets the values gathered up to now.
 				result.merge(val);
@@ -143,8 +144,9 @@ namespace com.melsabex.introscope.agent.trace.cas
 				else
 				{
 					val.resetMinMax();
+					offer(val);
 				}
-				// The element taken out is not offered back here, so sharedValue stays null until
+				// A consumed element is not offered back here, so sharedValue stays null until
 				// the next offer or reset.
 				return result;
 			}
