@@ -114,12 +114,12 @@ namespace com.melsabex.introscope.agent.trace.couchbase
                 // For Cluster.ConnectAsync - extract connection string
                 if (probeMethodName == "ConnectAsync")
                 {
-                    // If the parameter has no ConnectionString string property, the "as" cast
-                    // leaves uri null and not the default.
+                    // If the parameter has no ConnectionString string property, uri keeps the
+                    // default.
                     var paramObj = data.getInvocationParameterAsObject(0);
                     
                     // Try to get connection string property
-                    uri = ReflectionUtil.GetProperty(paramObj, new[] { "ConnectionString" }) as string;
+                    uri = (ReflectionUtil.GetProperty(paramObj, new[] { "ConnectionString" }) as string) ?? "couchbase://Unknown";
                 }
                 // For Bucket probes - extract bucket name
                 else if (probeMethodName == "BucketAsync")
