@@ -154,17 +154,17 @@ namespace com.melsabex.introscope.agent.trace.facade
             }
 
             public string Path {
-                get { return GetProperty("Path") as string; }
+                get { return GetProperty("Path", "Value") as string; }
             }
 
             public string ApplicationPath {
-                get { return GetProperty("PathBase") as string; }
+                get { return GetProperty("PathBase", "Value") as string; }
             }
 
             public string PhysicalApplicationPath {
                 // ASP.NET Core has no physical application path here, so PathBase serves for both
                 // application paths.
-                get { return GetProperty("PathBase") as string; }
+                get { return GetProperty("PathBase", "Value") as string; }
             }
 
             public string Query {
