@@ -14,7 +14,7 @@ namespace com.melsabex.introscope.agent.trace.facade
         /// <summary>
         /// Facade for the current HttpContext
         /// </summary>
-        public SystemWebHttpContextFacade() : this(null)
+        public SystemWebHttpContextFacade() : this(HttpContext.Current)
         {
         }
 
@@ -57,7 +57,7 @@ namespace com.melsabex.introscope.agent.trace.facade
         public string MachineName {
             get {
                 // Throws NullReferenceException when fContext is null, as with the parameterless
-                // constructor.
+                // constructor outside a request.
                 return (fContext.Server != null) ? fContext.Server.MachineName : fContext.Request.Url.Host;
             }
         }
