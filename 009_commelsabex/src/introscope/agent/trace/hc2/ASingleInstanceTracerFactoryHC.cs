@@ -160,7 +160,7 @@ namespace com.melsabex.introscope.agent.trace.hc2
 		{
 			// A cacheable formatter is tried first; a null object key means the result cannot be
 			// cached and is built fresh each time.
-			ICacheableBlameKeyNameFormatter nameFormatter = (ICacheableBlameKeyNameFormatter) input;
+			ICacheableBlameKeyNameFormatter nameFormatter = input as ICacheableBlameKeyNameFormatter;
 			if (nameFormatter != null)
 			{
 				object key = nameFormatter.getObjectKey(feedback, tracerIndex, data);
@@ -191,7 +191,7 @@ namespace com.melsabex.introscope.agent.trace.hc2
 			}
 			else
 			{
-				IBlameKeyNameFormatter formatter = (IBlameKeyNameFormatter) input;
+				IBlameKeyNameFormatter formatter = input as IBlameKeyNameFormatter;
 				if (formatter != null)
 				{
 					return formatter.getKey(feedback, getFormattedName(), data);
