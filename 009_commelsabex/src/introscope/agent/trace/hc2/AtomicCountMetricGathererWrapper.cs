@@ -40,8 +40,8 @@ namespace com.melsabex.introscope.agent.trace.hc2
 		{
 			if (other is AtomicCountMetricGathererWrapper)
 			{
-				long otherResult = ((AtomicCountMetricGathererWrapper) other).getValue();
-				int otherSecond = DoubleIntInLong.getSecond(otherResult);
+				DoubleIntInLong otherResult = new DoubleIntInLong(((AtomicCountMetricGathererWrapper) other).valueAndCount);
+				int otherSecond = otherResult.getSecond();
 				// A zero count means the other side saw no calls; merging would only move min and
 				// max.
 				if (otherSecond == 0)
@@ -49,7 +49,7 @@ namespace com.melsabex.introscope.agent.trace.hc2
 					// do not mess the atomic if nothing to merge
 					return;
 				}
-				int otherFirst = DoubleIntInLong.getFirst(otherResult);
+				int otherFirst = otherResult.getFirst();
 
 				// Plain int sums with no overflow check; e.g. sum 3 count 2 merged with sum 5
 				// count 1 gives sum 8 count 3.
