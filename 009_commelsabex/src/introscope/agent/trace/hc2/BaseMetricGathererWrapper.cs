@@ -199,9 +199,11 @@ namespace com.melsabex.introscope.agent.trace.hc2
             // compare-and-set lets just one of them win; a dirty or already read metric gives
             // false.
             bool result = this.fStatus.compareAndSet(kStandBy, kRead);
-            // The flag follows the result of the latest attempt, so a failed claim sets it back to
-            // false even when the status is still read from an earlier claim.
-            this.fIsRead = result;
+            // The flag is set only by a successful claim, so a failed attempt leaves it as it was.
+            if (result)
+            {
+                this.fIsRead = true;
+            }
             return result;
         }
 
