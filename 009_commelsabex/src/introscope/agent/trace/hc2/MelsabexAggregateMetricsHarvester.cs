@@ -789,7 +789,7 @@ namespace com.melsabex.introscope.agent.trace.hc2
 						list.add (longData);
 						// The shared element is reset after its slice is taken, so the next cycle
 						// starts from zero.
-						element.reset();
+						if (element != null) element.reset();
 					} else {
 						IntegerTimeslicedValue sliced = null;
                         ISharedElement element = metric.element;
@@ -805,7 +805,7 @@ namespace com.melsabex.introscope.agent.trace.hc2
 						}
 						AgentMetricData intData = new AgentMetricData (longMetric, frequency, sliced);
 						list.add (intData);
-						element.reset();
+						if (element != null) element.reset();
 					}
 				}
 			}
