@@ -118,6 +118,8 @@ namespace com.melsabex.introscope.agent.trace.hc2 {
                         if (j < alocal.Length) {
                             alocal[j] = (ICounterRepository)it2.next();
                             j++;
+                        } else {
+                            break;
                         }
                     }
                 } while (sZ != fConcurrentInvocationSet.size());
