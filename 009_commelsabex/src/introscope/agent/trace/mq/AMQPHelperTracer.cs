@@ -49,9 +49,9 @@ namespace com.melsabex.introscope.agent.trace.mq
             object invocationObj = data.getInvocationObject();
             if (invocationObj == null)
             {
-                // Only logs; the code below still dereferences invocationObj and throws if it is
-                // null while more than two parameters exist.
+                // Logs and returns; without the invoking link object no address can be cached.
                 fLogger.debug(sModule, "Invocation data is not available for AMQP tracer.");
+                return;
             }
 
             //in order to find a registered link (in amqp.dll with type openlink of type link)
