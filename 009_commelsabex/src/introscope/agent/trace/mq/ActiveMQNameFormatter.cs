@@ -60,7 +60,7 @@ namespace com.melsabex.introscope.agent.trace.mq
                 if (destination == null || !destination.GetType().Name.Contains("Destination"))
                     destination = ReflectionUtil.GetProperty(producerOrConsumer, new string[] { "ProducerInfo", "Destination" });
             }
-            else if (producerOrConsumer.GetType().Name.Contains("MessageConsumer"))
+            else if (producerOrConsumer != null && producerOrConsumer.GetType().Name.Contains("MessageConsumer"))
             {
                 // A consumer's destination comes from ConsumerInfo first. It comes from the
                 // dispatched message only when that is absent.
