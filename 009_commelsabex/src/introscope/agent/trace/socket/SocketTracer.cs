@@ -27,7 +27,7 @@ namespace com.melsabex.introscope.agent.trace.socket
 	public class SocketTracer : ASingleInstanceTracerFactory, ITracer
 	{
 		/// <summary>
-		/// One shared lock object guards every write to the socket data cache.
+		/// One shared lock object guards every read and write of the socket data cache.
 		/// </summary>
 		private static SocketDataLock sLock = new SocketDataLock();
 		private sealed class SocketDataLock
@@ -90,12 +90,15 @@ namespace com.melsabex.introscope.agent.trace.socket
 		/// @since 2.2 </returns>
 		public static SocketData getSocketData(Socket socket)
 		{
-			// Reads go without the lock; only put and remove take it.
-			if (getAgent().IAgent_getModuleFeedback().isDebugEnabled())
+			// Reads take the same lock as put and remove.
+			lock(getSocketDataLock())
 			{
-				getAgent().IAgent_getModuleFeedback().debug("Getting socket data for " + socket + " - " + sDataCache.get_Renamed(socket));
+				if (getAgent().IAgent_getModuleFeedback().isDebugEnabled())
+				{
+					getAgent().IAgent_getModuleFeedback().debug("Getting socket data for " + socket + " - " + sDataCache.get_Renamed(socket));
+				}
+				return (SocketData) sDataCache.get_Renamed(socket);
 			}
-			return (SocketData) sDataCache.get_Renamed(socket);
 		}
 
 		/// <summary>
