@@ -436,9 +436,10 @@ namespace com.melsabex.introscope.agent.trace.utils
 						if (!string.IsNullOrEmpty (gapTime)) {
 							try {
 								gapTimeFromAgent = Convert.ToInt32 (gapTime);
-								// This break also ends the search for the id cookie, so an id
-								// cookie after the gap-time cookie is not seen.
-								break;
+								// The search stops only once the id cookie has also been seen,
+								// so an id cookie after the gap-time cookie is still found.
+								if (isAjax)
+									break;
 							} catch (Exception e) {
 								agent.IAgent_getModuleFeedback()
 									.debug (sModule, "Gaptime not evaluated.Default to 0" + e.Message);
