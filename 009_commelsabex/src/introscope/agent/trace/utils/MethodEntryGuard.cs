@@ -41,7 +41,7 @@ namespace com.melsabex.introscope.agent.trace.utils
 					: stack.Peek ();
 
 			// Only the top of the stack is checked, so A calling B calling A still pushes A again.
-			if (prev != fTestObject) {
+			if (!(prev is string ? string.Equals (prev as string, fTestObject as string) : prev == fTestObject)) {
 				fAllow = true;
 				stack.Push (fTestObject);
 			}
