@@ -191,21 +191,33 @@ namespace com.melsabex.introscope.agent.transactiontrace
 			  {
 				  //Register for hot property for
 				  //introscope.agent.crossprocess.compression
-				  sCompressCrossProcessDataProperty = new CompressCrossProcessDataProperty(this, ABaseCorrelationId.sAgent);
-				  ABaseCorrelationId.sAgent.IAgent_getConfigurationManager().add(sCompressCrossProcessDataProperty, true);
+				  if (sCompressCrossProcessDataProperty == null)
+				  {
+					  sCompressCrossProcessDataProperty = new CompressCrossProcessDataProperty(this, ABaseCorrelationId.sAgent);
+				  }
 				  
 				  //Register for hot property for
 				  //introscope.agent.crossprocess.compression.minlimit
-				  sCompressMinLimitCrossProcessDataProperty = new CompressMinLimitCrossProcessDataProperty(this, ABaseCorrelationId.sAgent);
-				  ABaseCorrelationId.sAgent.IAgent_getConfigurationManager().add(sCompressMinLimitCrossProcessDataProperty, true);
+				  if (sCompressMinLimitCrossProcessDataProperty == null)
+				  {
+					  sCompressMinLimitCrossProcessDataProperty = new CompressMinLimitCrossProcessDataProperty(this, ABaseCorrelationId.sAgent);
+				  }
 				  
 				  //Register for hot property for
 				  //introscope.agent.crossprocess.correlationid.maxlimit
-				  sCorrelationIdMaxLimitCrossProcessDataProperty = new CorrelationIdMaxLimitCrossProcessDataProperty(this, ABaseCorrelationId.sAgent);
-				  ABaseCorrelationId.sAgent.IAgent_getConfigurationManager().add(sCorrelationIdMaxLimitCrossProcessDataProperty, true);
+				  if (sCorrelationIdMaxLimitCrossProcessDataProperty == null)
+				  {
+					  sCorrelationIdMaxLimitCrossProcessDataProperty = new CorrelationIdMaxLimitCrossProcessDataProperty(this, ABaseCorrelationId.sAgent);
+				  }
 				  
-				  sAgentInitialized = true;
 				  kHashMapLoader = SerializationUtils.GetPreloadedClassLoader(new System.Type[]{typeof(HashMapGlue), typeof(System.String)});
+				  if (ABaseCorrelationId.sAgent.IAgent_getConfigurationManager() != null)
+				  {
+					  ABaseCorrelationId.sAgent.IAgent_getConfigurationManager().add(sCompressCrossProcessDataProperty, true);
+					  ABaseCorrelationId.sAgent.IAgent_getConfigurationManager().add(sCompressMinLimitCrossProcessDataProperty, true);
+					  ABaseCorrelationId.sAgent.IAgent_getConfigurationManager().add(sCorrelationIdMaxLimitCrossProcessDataProperty, true);
+					  sAgentInitialized = true;
+				  }
 			  }
 		      }
 		      fIsDebugEnabled = getAgentLogger().isDebugEnabled(ABaseCorrelationId.kModule);
