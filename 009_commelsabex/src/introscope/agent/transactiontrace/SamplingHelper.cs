@@ -286,12 +286,16 @@ namespace com.melsabex.introscope.agent.transactiontrace
 
             public override void set_Renamed(object newValue)
             {
+                bool wasEnabled = fSamplingPropertyEnabled;
                 fSamplingPropertyEnabled = ((BooleanGlue)newValue).booleanValue();
                 if (!fSamplingPropertyEnabled)
                 {
-                    // Turning sampling back on only stops the early return; a new node is built at
-                    // the next count or interval update.
+                    // Turning sampling back on builds a new node with a full countdown.
                     stopSampling();
+                }
+                else if (!wasEnabled)
+                {
+                    updateSamplesPerIntervalInternal(fSamplesPerInterval);
                 }
             }
         }
