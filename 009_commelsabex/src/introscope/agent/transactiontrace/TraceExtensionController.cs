@@ -288,7 +288,7 @@ namespace com.melsabex.introscope.agent.transactiontrace
 			{
 				ExtensionAdministrator administrator = fAgent.IAgent_getExtensionAdministrator();
 				
-				com.melsabex.wilyassert.Assertion.melsabexAssert(false);
+				com.melsabex.wilyassert.Assertion.melsabexAssert(administrator != null);
 				com.melsabex.util.@extension.IPlugin[] plugins = administrator.getAgentPluginsByType(pluginType);
 				for (int i = 0; i < plugins.Length; i++)
 				{
