@@ -227,14 +227,17 @@ namespace com.melsabex.introscope.agent.transactiontrace
 			{
 				pendingFilterStatus = new object[pendingFilterCount];
 			}
-			if ((pendingFilters != lastPendingFilters) || (pendingFilterStatus != lastPendingStatus))
+			if ((transactionCache != null) && ((pendingFilters != lastPendingFilters) || (pendingFilterStatus != lastPendingStatus)))
 			{
 				transactionCache.setPendingFilterArray(pendingFilters, pendingFilterStatus);
 			}
 			if ((lastPendingTailFilters == null) || (lastPendingTailFilters.Length < pendingFilterCount))
 			{
 				pendingTailFilters = new ITransactionTraceFilter[pendingFilterCount];
-				transactionCache.setfTailFilterArray(pendingTailFilters);
+				if (transactionCache != null)
+				{
+					transactionCache.setfTailFilterArray(pendingTailFilters);
+				}
 			}
 			else
 			{
