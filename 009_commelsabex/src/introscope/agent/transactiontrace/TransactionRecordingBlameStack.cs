@@ -258,7 +258,7 @@ namespace com.melsabex.introscope.agent.transactiontrace
 			/// </summary>
 			private void includeCorParams(HashMapGlue parameters)
 			{
-				SharedCrossProcessData s = Enclosing_Instance.agent.IAgent_getComponentTracer().getCrossProcessDataCache();
+				SharedCrossProcessData s = Enclosing_Instance.agent != null ? Enclosing_Instance.agent.IAgent_getComponentTracer().getCrossProcessDataCache() : null;
 				if (s != null)
 				{
 					string CorID = s.getCorrelationID();
@@ -669,7 +669,7 @@ namespace com.melsabex.introscope.agent.transactiontrace
 			pushResult = push(new TransactionStackElement(this, this, component, callback));
 			// Only for the first element of a transaction. It resets the outgoing identity to this
 			// stack's own ID, replacing any value left there by another trace.
-			if (createdNewLinkedListHead & pushResult)
+			if (createdNewLinkedListHead & pushResult && agent != null)
 			{
 				//set it to the initial GUID that was created with this BlameStack, not just any GUID that happens to be there
 				SharedCrossProcessData s = agent.IAgent_getComponentTracer().getCrossProcessDataCache();
@@ -899,7 +899,7 @@ namespace com.melsabex.introscope.agent.transactiontrace
 
 			bool passesOneFilter = false;
 			bool setPropagationFlag = false;
-			SharedCrossProcessData s = agent.IAgent_getComponentTracer().getCrossProcessDataCache();
+			SharedCrossProcessData s = agent != null ? agent.IAgent_getComponentTracer().getCrossProcessDataCache() : null;
 			for (int i = 0; i < fPendingFilters.Length; i++)
 			{
 				if (fPendingFilters[i] != null)
