@@ -658,9 +658,10 @@ namespace com.melsabex.introscope.agent.transactiontrace
 
             lock (getFilterLock())
             {
-                // Does nothing once the permanent filters are initialized. It only re-pushes
-                // filters the first time.
+                // Initializes the permanent filters if needed, then re-pushes the current
+                // filters to the allocator.
                 initializePermanentFilters();
+                updateAllocator();
             }
         }
 
