@@ -162,7 +162,7 @@ namespace com.melsabex.introscope.agent.transformer
         private void loadTransformerPlugins(IAgent agent)
         {
             ExtensionAdministrator extensionAdmin = agent.IAgent_getExtensionAdministrator();
-            Assertion.melsabexAssert(false);
+            Assertion.melsabexAssert(extensionAdmin != null);
             IPlugin[] plugins = extensionAdmin.getAgentPluginsByType(kTransformerPluginType);
             for (int i = 0; i < plugins.Length; ++i)
             {
@@ -181,7 +181,7 @@ namespace com.melsabex.introscope.agent.transformer
         private void loadAssemblyTransformerPlugins(IAgent agent)
         {
             ExtensionAdministrator extensionAdmin = agent.IAgent_getExtensionAdministrator();
-            Assertion.melsabexAssert(false);
+            Assertion.melsabexAssert(extensionAdmin != null);
             IPlugin[] plugins = extensionAdmin.getAgentPluginsByType(kAssemblyTransformerPluginType);
             for (int i = 0; i < plugins.Length; ++i)
             {
