@@ -274,10 +274,9 @@ namespace com.melsabex.introscope.agent.transformer.dynamic
                     bool isSystemInherit = (type == IDynamicInstrumentationImplementationConstants_Fields.kTracerInheritDirectiveType) || (type == IDynamicInstrumentationImplementationConstants_Fields.kTracerConditionalInheritDirectiveType);
                     MethodInfo enclosingMethodInfo = ((ACodeIntrospectionService)(object)fTransformer.getCodeIntrospectionService()).getMethodInfo(callingClassName, callingMethodName);
                     MethodInfo methodInfo = ((ACodeIntrospectionService)(object)fTransformer.getCodeIntrospectionService()).getMethodInfo(className, methodName);
-                    // getMethodInfo's result is dereferenced without a check, so an unresolvable
-                    // className or methodName throws here, after the delegate has already recorded
-                    // the directive.
-                    isSystemInherit = isSystemInherit || methodInfo.IsVirtual || methodInfo.IsAbstract;
+                    // An unresolvable className or methodName gives a null methodInfo, which is
+                    // treated as neither virtual nor abstract.
+                    isSystemInherit = isSystemInherit || (methodInfo != null && (methodInfo.IsVirtual || methodInfo.IsAbstract));
                     // The thread-local helper passes target and enclosing method to the rewriter.
                     // Redefinition must therefore happen on this same thread, after these
                     // assignments.
