@@ -95,11 +95,11 @@ namespace com.melsabex.introscope.api.instrument
         public bool IClassRedefinitionDelegate_redefineAllAsynchronously(int batchInterval, int batchAmount, IClassRedefinitionCallback callback)
         {
            
-            int batchInt = batchInterval;
+            int batchInt = batchAmount;
             IRedefinedClassRepository classes = getRedefinableClassRepository();
 
-            // The counter receives batchInterval as its batch size. The worker below also sleeps
-            // for that same value between batches.
+            // The counter receives batchAmount as its batch size. The worker below sleeps for
+            // batchInterval between batches.
             LocalRedefinedCounter classCounter = new LocalRedefinedCounter(this, classes, batchInt);
             ThreadGlue redefine_thread = new ThreadGlue(
                                          new LocalRunnableClass1(this, callback, classes, classCounter, batchInterval));
@@ -622,12 +622,23 @@ namespace com.melsabex.introscope.api.instrument
         private void getClassesFromAssembly(Assembly theAssembly)
         {
             fAgent.IAgent_getModuleFeedback().debug(kModule, "Fetching classes from :" + theAssembly.Location);
-            // GetTypes can throw for assemblies whose types cannot all be loaded, and that
-            // exception is not caught here.
-            Type[] classes = theAssembly.GetTypes();
+            // GetTypes can throw for assemblies whose types cannot all be loaded; in that case
+            // the types that did load are kept.
+            Type[] classes;
+            try
+            {
+                classes = theAssembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                classes = e.Types;
+            }
             foreach (Type Class in classes)
             {
-                classesList.add(Class);
+                if (Class != null)
+                {
+                    classesList.add(Class);
+                }
             }
         }
 
@@ -940,7 +951,7 @@ namespace com.melsabex.introscope.api.instrument
                 // The counter takes its bounds from classes, but the types are read from
                 // repository. Both are filtered from the same accumulated classesList, so their
                 // lengths match unless assemblies load between the two getAllClassInVM calls.
-                IRedefinedClassCounter counter = new LocalRedefinedCounter(delegat, classes, batchInt);
+                IRedefinedClassCounter counter = classCounter;
 
                 // Each pass handles one batch, then sleeps batchInt milliseconds, then clears the
                 // per-batch count. It stops once the index has passed the last class, so a later
