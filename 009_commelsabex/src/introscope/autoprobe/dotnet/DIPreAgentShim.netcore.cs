@@ -160,6 +160,7 @@ namespace com.melsabex.introscope.autoprobe.dotnet
                     " Enclosing method:" + enclosing.DeclaringType.FullName + "." + enclosing.Name;
                     fFeedback.debug(kModule, traceMsg2);
                     
+                    Interlocked.Decrement(ref fDynamicInstrumentationState);
                     return false;
                 }
                 id = enclosingDIMI.enclosingMethodInfo;
