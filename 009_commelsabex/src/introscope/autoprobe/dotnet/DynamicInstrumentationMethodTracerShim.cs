@@ -206,7 +206,7 @@ namespace com.melsabex.introscope.autoprobe.dotnet
 							else if(levelTraceBack > dataArray[index].level)
 							{
 								int delta = levelTraceBack - dataArray[index].level;
-								for(int i=0,popCount=0; i < delta; i++)
+								for(int i=0,popCount=0; i <= delta && callee.Count > 0; i++)
 								{
 									DIData prev = (DIData)callee.Pop();
 									if(prev.bSentFlag != DynamicInstrumentationMethodTracerShim.FINISH_TRACER_SENT 
