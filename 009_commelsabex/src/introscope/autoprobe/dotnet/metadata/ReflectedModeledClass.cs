@@ -38,7 +38,7 @@ namespace com.melsabex.introscope.autoprobe.dotnet.metadata
         {
             if (annotationName is ReflectedModeledClass)
             {
-                return fType.GetCustomAttributes(((ReflectedModeledClass)(annotationName)).getReflectedType(), false) != null;
+                return fType.GetCustomAttributes(((ReflectedModeledClass)(annotationName)).getReflectedType(), false).Length > 0;
             }
             else
             {
