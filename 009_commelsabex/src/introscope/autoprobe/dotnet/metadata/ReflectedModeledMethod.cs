@@ -32,7 +32,7 @@ namespace com.melsabex.introscope.autoprobe.dotnet.metadata
         {
             if (annotationName is ReflectedModeledClass)
             {
-                return fMethod.GetCustomAttributes(((ReflectedModeledClass)annotationName).getReflectedType(), false) != null;
+                return fMethod.GetCustomAttributes(((ReflectedModeledClass)annotationName).getReflectedType(), false).Length > 0;
             }
             else
             {
