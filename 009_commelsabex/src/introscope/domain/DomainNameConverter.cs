@@ -37,7 +37,7 @@ namespace com.melsabex.introscope.domain
             // last part, "domain3", is returned.
             String[] domainNameParts = StringUtils.parseList(fullName, KDomainConstants_Fields.kDomainSeparatorString);
 
-            Assertion.melsabexAssert(false);
+            Assertion.melsabexAssert(domainNameParts.Length > 0);
 
             // The last part is the display name.
             String domainName = domainNameParts[domainNameParts.Length - 1];
