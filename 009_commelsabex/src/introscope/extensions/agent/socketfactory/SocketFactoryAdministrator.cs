@@ -70,7 +70,7 @@ namespace com.melsabex.introscope.extensions.agent.socketfactory
         /// </summary>
         private ListGlue/*<Type>*/ loadSocketFactoryPlugins() {
             ExtensionAdministrator extensionAdministrator = getExtensionAdministrator();
-            Assertion.melsabexAssert(false);
+            Assertion.melsabexAssert(extensionAdministrator != null);
             ListGlue/*<Type>*/ classes = new ArrayListGlue/*<Type>*/();
             IPlugin[] plugins = extensionAdministrator.getAgentPluginsByType(kSocketFactoryPluginType);
             if (plugins != null && plugins.Length > 0) {
