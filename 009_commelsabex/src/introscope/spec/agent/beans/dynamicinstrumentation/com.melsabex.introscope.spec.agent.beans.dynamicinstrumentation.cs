@@ -193,13 +193,16 @@ namespace com.melsabex.introscope.spec.agent.beans.dynamicinstrumentation
             {
                 // The subclass hook runs before any connector is closed, so it can still use them.
                 onTeardown();
-                IteratorGlue c = fRemoteNotifications.iterator();
+                ListGlue remotes = new com.melsabex.dotnetglue.java.util.ArrayListGlue();
+                ((CollectionGlue)remotes).addAll(fRemoteNotifications);
+                fRemoteNotifications.clear();
+                IteratorGlue c = remotes.iterator();
                 while (c.hasNext())
                 {
                     CallbackConnector d = (CallbackConnector)c.next();
                     // Closing a connector calls back into its close notification, which calls
                     // teardown again on this same thread; the lock is re-entrant, so that nested
-                    // call proceeds and also walks this list.
+                    // call proceeds but finds the shared list already emptied.
                     d.close();
                 }
                 // The isClosed check keeps a connector that has already closed, for example the
@@ -208,8 +211,6 @@ namespace com.melsabex.introscope.spec.agent.beans.dynamicinstrumentation
                 {
                     fNotificationConnector.close();
                 }
-                // Cleared last, after every connector has been closed, so no connector is dropped
-                // without being closed.
                 fRemoteNotifications.clear();
             }
         }
