@@ -121,6 +121,11 @@ namespace com.melsabex.introscope.spec.metric
 		// the return from getPathString(), since there's no fAttributeName component to a fESEPath.
 		// That is how the pure-virtual AbstractType base class works, and if we are getting
 		// two different things from these guys then we are in big trouble.
+		public override string ToString()
+		{
+			return getPathURL(null);
+		}
+
 		public string ToString(StringBuilder sb = null)
 		{
 			return getPathURL(sb);
