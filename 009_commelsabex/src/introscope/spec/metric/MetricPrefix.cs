@@ -50,7 +50,7 @@ namespace com.melsabex.introscope.spec.metric
 		private static int getHashCode(AgentName process, AgentMetricPrefix path, string suffix)
 		{
 			// The cache is keyed by this int hash alone, so two different prefixes with the same
-			// hash share one entry and the first one stored is returned for both.
+			// hash share one entry; a hit is compared against the full path before it is used.
 			int hash = process.getProcessURLHashCode();
 			hash = HashCodeUtils.appendHashCode(hash, "|");
 			hash = HashCodeUtils.appendHashCode(hash, path.GetHashCode(), path.length());
@@ -70,9 +70,10 @@ namespace com.melsabex.introscope.spec.metric
 			// to addToCache, which searches again.
 			int hashCode = getHashCode(process, path, suffix);
 			MetricPrefix fp = lookupFromCache(new IntegerGlue(hashCode));
-			if (fp == null)
+			string fullPathURL = createFullPath(process, path, suffix);
+			if (fp == null || !fullPathURL.Equals(fp.getFullPathURL()))
 			{ // !found
-				fp = addToCache(createFullPath(process, path, suffix));
+				fp = addToCache(fullPathURL);
 			}
 			return fp;
 		}
@@ -81,7 +82,7 @@ namespace com.melsabex.introscope.spec.metric
 		{
 			int hashCode = process.getProcessURLHashCode();
 			MetricPrefix fp = lookupFromCache(new IntegerGlue(hashCode));
-			if (fp == null)
+			if (fp == null || !process.getProcessURL().Equals(fp.getFullPathURL()))
 			{ // !found
 				// With an empty path the full path is just the process URL, so the string and its
 				// key come straight from the agent name.
@@ -98,7 +99,7 @@ namespace com.melsabex.introscope.spec.metric
 			}
 			int hashCode = fullPathURL.GetHashCode();
 			MetricPrefix fp = lookupFromCache(new IntegerGlue(hashCode));
-			if (fp == null)
+			if (fp == null || !fullPathURL.Equals(fp.getFullPathURL()))
 			{ // !found
 				fp = addToCache(fullPathURL);
 			}
@@ -122,7 +123,7 @@ namespace com.melsabex.introscope.spec.metric
 				// Checked again under the type lock because another thread may have added this key
 				// since the caller's unlocked lookup.
 				MetricPrefix fp = lookupFromCache(cacheKey);
-				if (fp == null)
+				if (fp == null || !fullPathURL.Equals(fp.getFullPathURL()))
 				{ // !found
 					// The prefix is rebuilt by parsing the full string, so the agent name and path
 					// come from the text rather than from the caller's objects.
