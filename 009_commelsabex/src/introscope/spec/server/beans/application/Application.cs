@@ -88,7 +88,7 @@ namespace com.melsabex.introscope.spec.server.beans.application
             if (obj is Application)
             {
                 Application other = (Application)obj;
-                // Equality compares names only. GetHashCode below does not use the name.
+                // Equality compares names only. GetHashCode below also uses only the name.
                 return fApplicationName.Equals(other.fApplicationName);
             }
             return base.Equals(obj);
@@ -107,7 +107,7 @@ namespace com.melsabex.introscope.spec.server.beans.application
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return fApplicationName == null ? 0 : fApplicationName.GetHashCode();
         }
     }
 
