@@ -19,14 +19,14 @@ namespace com.melsabex.introscope.spec.server.beans.dynamicinstrumentationtrace
 		}
 
 		/// <summary>
-		/// This overload registers under IDynamicDirectivesNotification, while the public
-		/// constructor uses IDynamicInstrumentationNotification.
+		/// This overload registers under IDynamicInstrumentationNotification, as does the public
+		/// constructor.
 		/// </summary>
-		private DynamicInstrumentationNotification(PostOffice po, ICallback notification) : base(po, typeof(IDynamicDirectivesNotification), notification)
+		private DynamicInstrumentationNotification(PostOffice po, ICallback notification) : base(po, typeof(IDynamicInstrumentationNotification), notification)
 		{
 		}
 
-		private DynamicInstrumentationNotification(PostOffice po, ABaseDINotification notification) : base(po, typeof(IDynamicDirectivesNotification), notification)
+		private DynamicInstrumentationNotification(PostOffice po, ABaseDINotification notification) : base(po, typeof(IDynamicInstrumentationNotification), notification)
 		{
 		}
 
