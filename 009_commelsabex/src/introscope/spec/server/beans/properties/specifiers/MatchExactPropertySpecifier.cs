@@ -34,9 +34,8 @@ namespace com.melsabex.introscope.spec.server.beans.properties.specifiers
 		
 		public virtual bool matches(CharSequenceGlue propertyName)
 		{
-			// Compares the stored string with the given CharSequenceGlue through string Equals, so
-			// the result depends on how that object compares with a string.
-			return fPropertyName.Equals(propertyName);
+			// Compares the stored string with the text of the given CharSequenceGlue.
+			return propertyName != null && fPropertyName.Equals(propertyName.ToString());
 		}
 		
 		public override System.String ToString()
