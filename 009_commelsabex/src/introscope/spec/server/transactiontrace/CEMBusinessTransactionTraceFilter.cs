@@ -74,9 +74,6 @@ namespace com.melsabex.introscope.spec.server.transactiontrace
 
         private bool shouldCollectTT(Map parameters)
         {
-            // This assert fires whenever the method runs, including through shouldCollect when the
-            // force flag and fFilterPassed are both false.
-            Assertion.wilyAssert(false);
             return ("true".Equals(parameters.getValue("CEM Force Trace")) || fBusinessTransactionName.Equals(parameters.getValue("CEM Business Transaction")));
         }
 
@@ -99,16 +96,19 @@ namespace com.melsabex.introscope.spec.server.transactiontrace
 
         private bool shouldCollectBrta(Map parameters)
         {
-            Assertion.wilyAssert(false);
             string guidKey = (string)(parameters.getValue(kGuidKey));
             if (guidKey != null)
             {
-                // Here the lookup is done without the bucket lock, while adds and removes hold it.
+                // Here the lookup holds the bucket lock, as adds and removes do.
                 int hashCode = getHashCode(guidKey);
                 if (hashCode != kInvalidHashCode)
                 {
                     LinkedList guidSet = brtaGUIDArray[hashCode];
-                    bool contains = guidSet.contains(guidKey);
+                    bool contains;
+                    lock (guidSet)
+                    {
+                        contains = guidSet.contains(guidKey);
+                    }
                     if (contains)
                     {
                         removeGUIDFromMap(guidKey);
