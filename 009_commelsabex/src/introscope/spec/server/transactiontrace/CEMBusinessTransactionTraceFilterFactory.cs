@@ -8,14 +8,17 @@ namespace com.melsabex.introscope.spec.server.transactiontrace
             string reqBusinessTransactionName, int latencyValue)
         {
             ITransactionTraceFilter filter;
-            // When a response name is given, the request filter is built even if the request name
-            // is null. Matching with a null name throws inside shouldCollectTT.
+            // When a response name is given, the request filter is built only if the request name
+            // is not null. Matching with a null name throws inside shouldCollectTT.
             if (respBusinessTransactionName != null)
             {
                 // if one of business transaction not empty,, there is an or filter.
                 ListGlue filterList = new LinkedListGlue();
                 filterList.add(new CEMBusinessTransactionTraceFilter(respBusinessTransactionName));
-                filterList.add(new CEMBusinessTransactionTraceFilter(reqBusinessTransactionName));
+                if (reqBusinessTransactionName != null)
+                {
+                    filterList.add(new CEMBusinessTransactionTraceFilter(reqBusinessTransactionName));
+                }
                 filter = new OrTransactionTraceFilter((ITransactionTraceFilter[])filterList.toArray(new ITransactionTraceFilter[0]));
             }
             else
