@@ -1264,14 +1264,14 @@ namespace com.melsabex.introscope.spec.server.transactiontrace
 
 			int retValue = 0;
 
-			// Combines the hash of each node in stack order. A node that already has a non-zero
-			// cached fHashCode contributes that value, and its subtree is not visited.
+			// Combines the hash of each node in stack order. Every node in the tree is
+			// visited, and cached fHashCode values are not consulted.
 			LinkedListGlue LIFO = new LinkedListGlue();
 			LIFO.addLast(this);
 			while (!LIFO.isEmpty())
 			{
 				TransactionComponentData node = (TransactionComponentData)LIFO.removeLast();
-				int code = node.fHashCode;
+				int code = 0;
 				if (code != 0)
 				{
 					retValue = HashCodeUtils.accumulateHashCode(retValue, code);
