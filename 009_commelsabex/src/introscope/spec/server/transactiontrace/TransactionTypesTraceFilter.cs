@@ -46,9 +46,9 @@ namespace com.melsabex.introscope.spec.server.transactiontrace
 		public override bool shouldCollect(MapGlue parameters)
 		{
 			System.String type = (System.String) parameters.getValue("Trace Type");
-			// Unlike the filter check above, a missing type here defaults to "T", so the set must
-			// hold "T" for untyped traces to be collected.
-			type = (type == null)?"T":type;
+			// As in the filter check above, a missing type here defaults to "Normal", so the set must
+			// hold "Normal" for untyped traces to be collected.
+			type = (type == null)?"Normal":type;
 			return fTypes.contains(type);
 		}
 		
