@@ -303,7 +303,7 @@ namespace com.melsabex.introscope.stat.gatherer
 				}
 				else if (inquisitor.isMonotonicallyIncreasingCounter() || inquisitor.isTimestamp())
 				{
-					return new LongMonotonicallyIncreasingCounterGatherer(typeCookie, when);
+					return new LongSummingGatherer(typeCookie, when);
 				}
 				else
 				{
