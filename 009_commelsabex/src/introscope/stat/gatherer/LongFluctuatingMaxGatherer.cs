@@ -47,7 +47,6 @@ namespace com.melsabex.introscope.stat.gatherer
 			// Starting with fReset true means the first data point replaces the initial 0, so a
 			// first value of -5 is kept instead of being masked by 0.
 			whackInternalState();
-			Assertion.melsabexAssert(false);
 		}
 
 
