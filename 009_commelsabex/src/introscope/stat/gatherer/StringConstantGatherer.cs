@@ -71,7 +71,11 @@ namespace com.melsabex.introscope.stat.gatherer
 		/// </summary>
 		public virtual void  setStringValue(string newValue)
 		{
-			// No lock and no data-present marking; the string is harvested as is.
+			// No lock; the data is marked present and the string is harvested as is.
+			if (isDataAbsent())
+			{
+				noteDataIsPresent();
+			}
 			fValue = newValue;
 		}
 		
