@@ -45,7 +45,7 @@ namespace com.melsabex.introscope.stat.timeslice
 		/// <summary>
 		/// The last argument is true for absent; pass kDataIsAbsent or kDataIsPresent. The
 		/// zero-as-hole flag is derived from the type cookie here. The stream methods never write
-		/// or read it, so instances restored from a stream keep it false.
+		/// or read it; readExternalData derives it again from the type cookie it reads.
 		/// </summary>
 		protected internal ATimeslicedValue(int typeCookie, long startTimestamp, long stopTimestamp, BlameStackSnapshot blameStack, long dataPointCount, bool dataIsAbsent)
 		{
@@ -258,6 +258,7 @@ namespace com.melsabex.introscope.stat.timeslice
 			fDataPointCount = @in.readLong();
 			fDataIsAbsent = @in.readBoolean();
 			fBlameStackSnapshot = blameStack;
+			fTreatZeroAsHole = TypeInquisitor.isTreatZeroCountAsHole(fTypeCookie);
 		}
 
 		public void writeExternal(ObjectOutputGlue @out)
