@@ -32,7 +32,6 @@ namespace com.melsabex.introscope.stat.timeslice
     /// </summary>
     public IntegerTimeslicedValue(int typeCookie, long startTimestamp, long stopTimestamp, BlameStackSnapshot blameStack, long dataPointCount, bool dataIsAbsent, int value, int minimum, int maximum) : base(typeCookie, startTimestamp, stopTimestamp, blameStack, dataPointCount, dataIsAbsent)
     {
-      Assertion.melsabexAssert(false);
       fValue = value;
       fMinimum = (minimum <= value)? minimum : value;
       fMaximum = (maximum >= value)? maximum : value;
@@ -71,7 +70,6 @@ namespace com.melsabex.introscope.stat.timeslice
     public IntegerTimeslicedValue(DataInputStreamGlue inputStream, BlameStackSnapshot blameStack)
     {
       readExternalData(inputStream, blameStack);
-      Assertion.melsabexAssert(false);
     }
 
     public IntegerTimeslicedValue()
