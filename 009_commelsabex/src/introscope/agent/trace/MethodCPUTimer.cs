@@ -13,7 +13,7 @@ namespace com.melsabex.introscope.agent.trace
     /// </summary>
     public sealed class MethodCPUTimer : ASingleMetricTracerFactory
     {
-        // set true to never try to lookup reporter again because it could not be found or reporter has thrown iae
+        // set true to never try to lookup reporter again because it could not be found or reporter has thrown
         private static bool fHopeless = false;
         /// <summary>
         /// Null either before the first lookup or after fHopeless has been set; callers must treat
@@ -23,7 +23,7 @@ namespace com.melsabex.introscope.agent.trace
 
         /// <summary>
         /// Fetches and returns the CPU usage reporter, looking it up via <code>lookupCPUUsageReporter</code> on first use.
-        /// Once the lookup has failed, or the reporter has thrown an <code>InformationNotAvailableException</code>,
+        /// Once the lookup has failed, or the reporter has thrown any exception,
         /// no reporter is returned any more.
         /// </summary>
         private static ICpuUsageReporter getCPUUsageReporter(IAgent agent)
@@ -192,6 +192,23 @@ namespace com.melsabex.introscope.agent.trace
                 getAgent().IAgent_getModuleFeedback().debug(
                         "Misconfigured platform monitor threw an exception when attempting to access per thread CPU usage");
                 getAgent().IAgent_getModuleFeedback().debug(iae);
+            }
+            catch (System.Threading.ThreadInterruptedException ie)
+            {
+                throw ie;
+            }
+            catch (System.Threading.ThreadAbortException te)
+            {
+                throw te;
+            }
+            catch (System.Exception x)
+            {
+                // Any other failure of the reporter turns CPU timing off the same way, so it is
+                // not raised again on every traced call.
+                clearCPUUsageReporter();
+                getAgent().IAgent_getModuleFeedback().debug(
+                        "Platform monitor threw an exception when attempting to access per thread CPU usage");
+                getAgent().IAgent_getModuleFeedback().debug(x);
             }
             return 0;
         }
