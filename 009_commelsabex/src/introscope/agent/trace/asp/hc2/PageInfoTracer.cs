@@ -151,8 +151,8 @@ namespace com.melsabex.introscope.agent.trace.asp.hc2
 				return;
 			}
 
-			// The URL tracing context is entered here but cleared in finishTrace only when app
-			// naming is on.
+			// The URL tracing context is entered here and cleared in finishTrace whether or not
+			// app naming is on.
 			getComponentTracer().setInURLTracingContext();
 			// ASP support must exist before the callback is registered, since the callback reads
 			// the ASP parameter map it creates.
@@ -212,6 +212,10 @@ namespace com.melsabex.introscope.agent.trace.asp.hc2
 				{
 					this.getComponentTracer().clearInURLTracingContext();
 				}
+			}
+			else
+			{
+				this.getComponentTracer().clearInURLTracingContext();
 			}
 		}
 
