@@ -212,7 +212,7 @@ namespace com.melsabex.introscope.agent.trace.cas
                         // Removing while iterating is allowed because the iterator walks a
                         // snapshot of the copy-on-write list.
                         fSet.remove(se);
-                        editor.onPostRemove(se);
+                        editor.onPostRemove(te);
                     }
                 }
         }
