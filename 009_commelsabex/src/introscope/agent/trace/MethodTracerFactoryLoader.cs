@@ -72,7 +72,7 @@ namespace com.melsabex.introscope.agent.trace
         private IMethodTracerFactory loadActiveMethodTracerFromPlugin()
         {
             ExtensionAdministrator extensionAdministrator = getAgent().IAgent_getExtensionAdministrator();
-            Assertion.melsabexAssert(false);
+            Assertion.melsabexAssert(extensionAdministrator != null);
 
             IMethodTracerFactory activeFactory = null;
 
