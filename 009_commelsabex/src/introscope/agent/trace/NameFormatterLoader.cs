@@ -62,7 +62,7 @@ namespace com.melsabex.introscope.agent.trace
         private void loadNameFormatterPlugins()
         {
             ExtensionAdministrator extensionAdministrator = getAgent().IAgent_getExtensionAdministrator();
-            Assertion.melsabexAssert(false);
+            Assertion.melsabexAssert(extensionAdministrator != null);
 
             // Get the 'nameformatter' plugin types registered by any extensions.
             IPlugin[] plugins = extensionAdministrator.getAgentPluginsByType(kNameFormatterPluginType);
