@@ -146,6 +146,34 @@ namespace melsabex.Tracing.Tests
 			Assert.Equal(1, sum);
 		}
 
+		[Fact]
+		public void PageRequestWithAppNamingOffLeavesNoUrlTracingContextOnItsThread()
+		{
+			// a blame type other than boundary turns the page tracer's app naming off
+			string blameType = sAgent.IAgent_getIndexedProperties().getProperty("introscope.agent.blame.type");
+			sAgent.IAgent_getIndexedProperties().setProperty("introscope.agent.blame.type", "standard");
+			IMethodTracer page;
+			try
+			{
+				page = AgentShim.ProbeBuilderEntryPoint_loadTracer(8601, "Shop.Default", "ProcessRequest", kVoid, new object(),
+					"," + typeof(com.melsabex.introscope.agent.trace.asp.PageInfoTracer).FullName + ",name=ASP.NET");
+			}
+			finally
+			{
+				if (blameType == null)
+				{
+					sAgent.IAgent_getIndexedProperties().remove("introscope.agent.blame.type");
+				}
+				else
+				{
+					sAgent.IAgent_getIndexedProperties().setProperty("introscope.agent.blame.type", blameType);
+				}
+			}
+			Assert.True(sAgent.IAgent_getComponentTracer().isURLTracingContext());
+			page.IMethodTracer_finishTrace();
+			Assert.False(sAgent.IAgent_getComponentTracer().isURLTracingContext());
+		}
+
 		private static ATimeslicedValue[] harvest(IDataAccumulator accumulator)
 		{
 			return accumulator.IDataAccumulator_getGatherer().IGatherer_harvest(SystemGlue.currentTimeMillis());
