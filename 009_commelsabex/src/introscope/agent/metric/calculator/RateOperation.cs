@@ -25,7 +25,7 @@ namespace com.melsabex.introscope.agent.metric.calculator
 			{
 				lastValue = (ANumericalTimeslicedValue) this.lastValueMap[lvVar];
 			}
-			ANumericalTimeslicedValue currValue = (ANumericalTimeslicedValue) v;
+			ANumericalTimeslicedValue currValue = v as ANumericalTimeslicedValue;
 			ANumericalTimeslicedValue rateValue = null;
 			int type = v.getType();
 			if (!TypeInquisitor.isCounter(type))
