@@ -65,7 +65,7 @@ namespace melsabex.Agent.Tests.Agent
 		}
 
 		/// <summary>The agent of this process, started by the shim from a profile of its own.</summary>
-		private static IAgent startAgent()
+		internal static IAgent startAgent()
 		{
 			string home = Path.Combine(Path.GetTempPath(), "a1-tracing-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(home);
