@@ -40,6 +40,20 @@ namespace ChangeDetector.Tests
 		}
 
 		[Fact]
+		public void UnversionedConfigWithOldFileSetIsConverted()
+		{
+			string dir = newFolder("a.log", "b.tmp", "keep.tmp");
+			// The old layout: excludes and includes are siblings, as globs; no version attribute.
+			Scan scan = new Scan(dir,
+				"<fileset name='set'><exclude pattern='*.tmp'/><include pattern='keep*'/></fileset>" +
+				"<scan-directory name='" + dir + "' fileset='set'/>", null, null);
+
+			scan.runRounds(50);
+
+			Assert.Equal(new[] { "addition a.log", "addition keep.tmp" }, scan.takeEvents());
+		}
+
+		[Fact]
 		public void ScanReportsEachChangeOnce()
 		{
 			string dir = newFolder("a.txt", "b.txt", "c.txt");
@@ -93,13 +107,14 @@ namespace ChangeDetector.Tests
 			internal TestRaveAgent fAgent;
 			internal string fName;
 
-			/// <summary>A name already used continues that data source from its saved state.</summary>
-			internal Scan(string dir, string children, string name = null)
+			/// <summary>A name already used continues that data source from its saved state; a null
+			/// version leaves the attribute out.</summary>
+			internal Scan(string dir, string children, string name = null, string version = "8.0")
 			{
 				IModuleFeedbackChannel feedback = new SystemOutFeedbackChannel("ChangeDetector.Tests", SeverityLevel.WARN);
 				XmlDocument doc = new XmlDocument();
 				name = fName = name ?? "files" + Guid.NewGuid().ToString("N");
-				doc.LoadXml("<datasource-instance name='" + name + "' type='FSMonitor' version='8.0'>" + children + "</datasource-instance>");
+				doc.LoadXml("<datasource-instance name='" + name + "' type='FSMonitor'" + (version == null ? "" : " version='" + version + "'") + ">" + children + "</datasource-instance>");
 				FileDataSourceConfig config = new FileDataSourceConfig();
 				IPolledDataSource monitor = config.parseConfig(doc.DocumentElement, null, feedback, null);
 				fAgent = new TestRaveAgent(dir + "-state" + Path.DirectorySeparatorChar);
