@@ -6,6 +6,7 @@ using System.Xml;
 using com.melsabex.isengard.hub.transport.support;
 using com.melsabex.isengard.postofficehub.link.v1;
 using com.melsabex.rave.agent;
+using com.melsabex.rave.agent.config.parser;
 using com.melsabex.rave.agent.ds;
 using com.melsabex.rave.agent.ds.file;
 using com.melsabex.rave.agent.task;
@@ -51,6 +52,27 @@ namespace ChangeDetector.Tests
 			scan.runRounds(50);
 
 			Assert.Equal(new[] { "addition a.log", "addition keep.tmp" }, scan.takeEvents());
+		}
+
+		[Fact]
+		public void ProfileWithXmlDeclarationRunsItsDataSources()
+		{
+			string dir = newFolder("a.txt");
+			string profile = "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n<change-detector>" +
+				"<datasource-type name='FSMonitor' class='com.melsabex.rave.agent.ds.file.FileDataSourceConfig'/>" +
+				"<datasource-instance name='files' type='FSMonitor' version='8.0'><fileset name='all'/>" +
+				"<scan-directory name='" + dir + "' fileset='all'/></datasource-instance></change-detector>";
+			IModuleFeedbackChannel feedback = new SystemOutFeedbackChannel("ChangeDetector.Tests", SeverityLevel.WARN);
+			TestRaveAgent agent = new TestRaveAgent(dir + "-state" + Path.DirectorySeparatorChar);
+			ConfigFileParser parser = new ConfigFileParser(new TestListenerContainer(agent, feedback), new DefaultConfiguration(), null, feedback, null);
+
+			parser.parse(new MemoryStream(System.Text.Encoding.UTF8.GetBytes(profile)));
+			for (int round = 0; round < 50; round++)
+			{
+				agent.runRound();
+			}
+
+			Assert.Equal(new[] { "addition a.txt" }, agent.fWatched.fEvents.ToArray());
 		}
 
 		[Fact]
@@ -139,6 +161,33 @@ namespace ChangeDetector.Tests
 				fAgent.fWatched.fEvents.Clear();
 				return events;
 			}
+		}
+
+		/// <summary>Creates each data source's listener on the test agent, as the RaveAgent's own
+		/// container does.</summary>
+		private class TestListenerContainer : IListenerContainer
+		{
+			private readonly TestRaveAgent fAgent;
+			private readonly IModuleFeedbackChannel fFeedback;
+
+			internal TestListenerContainer(TestRaveAgent agent, IModuleFeedbackChannel feedback)
+			{
+				fAgent = agent;
+				fFeedback = feedback;
+			}
+
+			public IDataSourceListener getListener(string dataSourceName, string dataSourceDisplayName, string dataSourceType, bool deletionSupport, int batchSize)
+			{
+				return new DataSourceListener(fAgent, fFeedback, dataSourceName, dataSourceDisplayName, dataSourceType, deletionSupport, batchSize, null, null);
+			}
+		}
+
+		/// <summary>A configuration with no properties set: every lookup gives its default.</summary>
+		private class DefaultConfiguration : IAgentConfiguration
+		{
+			public string getProperty(string propertyName) { return null; }
+			public int getProperty(string propertyName, int defaultValue) { return defaultValue; }
+			public bool getProperty(string propertyName, bool defaultValue) { return defaultValue; }
 		}
 
 		/// <summary>The RaveAgent with its scheduler run by the test and no server connection.</summary>
