@@ -61,8 +61,11 @@ namespace com.melsabex.introscope.agent.transactiontrace
 						sAgent = AgentShim.getAgent();
 						
 						sSequenceIdMaxLimitCrossProcessDataProperty = new SequenceIdMaxLimitCrossProcessDataProperty(this, sAgent);
-						sAgent.IAgent_getConfigurationManager().add(sSequenceIdMaxLimitCrossProcessDataProperty, true);
-						sAgentInitialized = true;
+						if (sAgent.IAgent_getConfigurationManager() != null)
+						{
+							sAgent.IAgent_getConfigurationManager().add(sSequenceIdMaxLimitCrossProcessDataProperty, true);
+							sAgentInitialized = true;
+						}
 					}
 				}
 				componentTracer = sAgent.IAgent_getComponentTracer();
