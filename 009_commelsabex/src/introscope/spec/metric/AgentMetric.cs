@@ -226,6 +226,11 @@ namespace com.melsabex.introscope.spec.metric
 			}
 		}
 
+		public override string ToString()
+		{
+			return ToString(null);
+		}
+
 		/// <summary> Makes this class look as 'the name' anywhere it is used</summary>
 		public string ToString(StringBuilder sb = null)
 		{
