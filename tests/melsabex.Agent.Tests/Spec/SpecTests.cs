@@ -1,6 +1,7 @@
 using com.melsabex.dotnetglue.java.util;
 using com.melsabex.introscope.spec.metric;
 using com.melsabex.introscope.spec.server.transactiontrace;
+using com.melsabex.introscope.stat.blame;
 using com.melsabex.introscope.stat.gatherer;
 using com.melsabex.introscope.stat.timeslice;
 using Xunit;
@@ -93,6 +94,25 @@ namespace melsabex.Agent.Tests.Spec
 			OrTransactionTraceFilter either = new OrTransactionTraceFilter(new ITransactionTraceFilter[] {threshold, url});
 			Assert.True(either.ITransactionTraceFilter_passesFilter(trace(100, "/shop/checkout")));
 			Assert.False(either.ITransactionTraceFilter_passesFilter(trace(100, "/shop/cart")));
+		}
+
+		[Fact]
+		public void LongCountersOfTwoSourcesAddUpWhenAggregatedBySpace()
+		{
+			LongTimeslicedValue first = new LongTimeslicedValue(MetricTypes.kLongMonotonicallyIncreasingCounter, 15000, 30000, BlameStackSnapshot.kEmptyBlameStackSnapshot, 5);
+			LongTimeslicedValue second = new LongTimeslicedValue(MetricTypes.kLongMonotonicallyIncreasingCounter, 15000, 30000, BlameStackSnapshot.kEmptyBlameStackSnapshot, 7);
+			LongTimeslicedValue total = (LongTimeslicedValue) GathererFactory.aggregateBySpace(first, second);
+			Assert.Equal(12L, total.getValue());
+		}
+
+		[Fact]
+		public void EqualTracesHashAlikeAfterAChildWasHashedOnItsOwn()
+		{
+			TransactionComponentData first = trace(700, "/shop/checkout");
+			TransactionComponentData second = trace(700, "/shop/checkout");
+			first.getCalledComponent(0).GetHashCode();
+			Assert.Equal(first, second);
+			Assert.Equal(first.GetHashCode(), second.GetHashCode());
 		}
 
 		/// <summary>A root component of the given duration whose called component has the URL.</summary>
