@@ -68,7 +68,7 @@ namespace com.melsabex.util.feedback
 		
 		override public int GetHashCode()
 		{
-			return base.GetHashCode();
+			return fModuleName == null ? 0 : fModuleName.GetHashCode();
 		}
 	}
 }
