@@ -52,6 +52,8 @@ namespace melsabex.BizDef.Tests
 		[InlineData("QUERY", "it.m", "REGEX_NAME_OPERATION", "SIMPLE_MATCH_VALUE_OPERATION", "42", true)]
 		[InlineData("QUERY", "x.*z", "REGEX_NAME_OPERATION", "SIMPLE_MATCH_VALUE_OPERATION", "42", false)]
 		[InlineData("PATH", "Path", "LITERAL_NAME_OPERATION", "SIMPLE_MATCH_VALUE_OPERATION", "/shop/*", true)]
+		[InlineData("PATH", "Path", "LITERAL_NAME_OPERATION", "SIMPLE_MATCH_VALUE_OPERATION", "/cart*", false)]
+		[InlineData("QUERY", "mode", "LITERAL_NAME_OPERATION", "REGEX_VALUE_OPERATION", "as", false)]
 		public void EachOperationTestsItsPartOfTheRequest(string type, string name, string nameOperation, string valueOperation, string pattern, bool expected)
 		{
 			BizHttpRulePattern rule = new BizHttpRulePattern(name, BizDefType.getInstance(type), pattern, new BizOperationType(valueOperation), new BizOperationType(nameOperation));
