@@ -1271,22 +1271,13 @@ namespace com.melsabex.introscope.spec.server.transactiontrace
 			while (!LIFO.isEmpty())
 			{
 				TransactionComponentData node = (TransactionComponentData)LIFO.removeLast();
-				int code = 0;
-				if (code != 0)
+				// basicHashCode is called on this instance rather than on node, so every node
+				// that is visited contributes the root's fields.
+				retValue = HashCodeUtils.accumulateHashCode(retValue, basicHashCode());
+				for (int i = 0, count = node.getCalledComponentCount(); i < count; ++i)
 				{
-					retValue = HashCodeUtils.accumulateHashCode(retValue, code);
-				}
-				else
-				{
-					// basicHashCode is called on this instance rather than on node, so every node
-					// that is visited contributes the root's fields.
-					code = basicHashCode();
-					retValue = HashCodeUtils.accumulateHashCode(retValue, code);
-					for (int i = 0, count = node.getCalledComponentCount(); i < count; ++i)
-					{
-						TransactionComponentData child = node.getCalledComponent(i);
-						LIFO.addLast(child);
-					}
+					TransactionComponentData child = node.getCalledComponent(i);
+					LIFO.addLast(child);
 				}
 			}
 
