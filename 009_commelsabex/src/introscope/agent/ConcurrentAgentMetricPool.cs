@@ -137,9 +137,9 @@ namespace com.melsabex.introscope.agent
 							thisMetric = existing;
 							this.fMetricCounter.prev();
 						}
-						else if (this.fMetricMap.put(insertKey, thisMetric) != null)
+						else
 						{
-							this.fMetricCounter.prev();
+							this.fMetricMap.put(insertKey, thisMetric);
 						}
 					}
 					// Logs the creation stack for names that contain the debug property's value,
