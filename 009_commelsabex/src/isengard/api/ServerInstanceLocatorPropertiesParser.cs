@@ -99,7 +99,7 @@ namespace com.melsabex.isengard.api
 		private IModuleFeedbackChannel fFeedbackChannel;
 
 		/// <summary>
-		/// This overload leaves the factory class list unset, so every factory class name is loaded
+		/// This overload checks the given factory class list before loading a factory class
 		/// by name.
 		/// </summary>
 		public ServerInstanceLocatorPropertiesParser(IndexedProperties properties, bool useDefaultValues, ListGlue socketFactoryClasses, IModuleFeedbackChannel feedback)
@@ -110,6 +110,7 @@ namespace com.melsabex.isengard.api
 			fFeedbackChannel = feedback;
 			fServerId = kDefaultServerId;
 			fUseDefaultValues = useDefaultValues;
+			fSocketFactoryClasses = socketFactoryClasses;
 			fServerInstanceLocator = initializeServerInstanceLocator(properties);
 		}
 
