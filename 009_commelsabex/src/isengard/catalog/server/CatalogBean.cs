@@ -11,7 +11,7 @@ using com.melsabex.util.feedback;
 namespace com.melsabex.isengard.catalog.server
 {
 	/// <summary>
-	/// Catalog service bean. Every mutating call except removeBean holds the instance lock, so
+	/// Catalog service bean. Every mutating call holds the instance lock, so
 	/// catalog changes made through this bean are serialized.
 	/// </summary>
 	public class CatalogBean : com.melsabex.isengard.container.beans.AIsengardBean, ICatalogService, com.melsabex.isengard.messageprimitives.service.IMessageService, ICatalogServiceLocal
@@ -102,11 +102,13 @@ namespace com.melsabex.isengard.catalog.server
 		}
 
 		/// <summary>
-		/// This call takes no lock, unlike the other mutators, and wraps any failure, including a
+		/// This call takes the instance lock, like the other mutators, and wraps any failure, including a
 		/// missing entry, in CatalogException.
 		/// </summary>
 		public virtual void  removeBean(String bean)
 		{
+			lock (this)
+			{
 			try
 			{
 			  fCatalogCore.removeBeanFromCore(bean);
@@ -114,6 +116,7 @@ namespace com.melsabex.isengard.catalog.server
 			catch (Exception e)
 			{
 			  throw new CatalogException(e);
+			}
 			}
 		}
 
