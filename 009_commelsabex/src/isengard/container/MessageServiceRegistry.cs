@@ -107,10 +107,15 @@ namespace com.melsabex.isengard.container
 		}
 
 		/// <summary>
-		/// Replaces any earlier RegisteredMessageService on the reference without closing it.
+		/// Closes any earlier RegisteredMessageService on the reference before replacing it.
 		/// </summary>
 		private void register(MessageServiceReference @ref)
 		{
+			if (@ref.fRegisteredMessageService != null)
+			{
+				@ref.fRegisteredMessageService.close();
+				@ref.fRegisteredMessageService = null;
+			}
 			RegisteredMessageService registered = new RegisteredMessageService(fPostOffice);
 			registered.registerMessageService(@ref.fRegistration);
 			@ref.fRegisteredMessageService = registered;
