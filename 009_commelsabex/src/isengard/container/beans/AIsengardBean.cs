@@ -377,7 +377,7 @@ namespace com.melsabex.isengard.container.beans
 			}
 			catch (System.Exception x)
 			{
-				return new UnexpectedExceptionError(x);
+				throw new UnexpectedExceptionError(x);
 			}
 		}
 
