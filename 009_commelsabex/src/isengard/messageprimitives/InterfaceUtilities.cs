@@ -24,7 +24,7 @@ namespace com.melsabex.isengard.messageprimitives
 				// DeclaredOnly: a version field that is only inherited is not seen, and the
 				// default is used.
 				FieldInfo f = clazz.GetField(IVersionedInterface_Fields.kVersionNameField,
-					BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+					BindingFlags.DeclaredOnly | BindingFlags.Static | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
                 if (f != null)
 				{
 					// Any failure, such as a field that is not an int, falls through to the
