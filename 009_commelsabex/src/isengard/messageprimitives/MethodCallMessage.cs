@@ -98,7 +98,8 @@ namespace com.melsabex.isengard.messageprimitives
 				}
 			}
 			p += "]";
-			return base.GetType().FullName + ": {" + fMethod.DeclaringType.FullName + "." + fMethod.Name + ", v" + fInterfaceVersion + ", " + p + "}";
+			System.String m = (fMethod == null) ? fMethodName : (fMethod.DeclaringType.FullName + "." + fMethod.Name);
+			return base.GetType().FullName + ": {" + m + ", v" + fInterfaceVersion + ", " + p + "}";
 		}
 		
 		/// <summary> Serialize method/interface information into the output stream.
