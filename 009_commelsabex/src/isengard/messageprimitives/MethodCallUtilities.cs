@@ -108,9 +108,9 @@ namespace com.melsabex.isengard.messageprimitives
             }
             catch (TargetInvocationException tie)
             {
-                // Reflection wraps the target's exception; the innermost exception is rethrown so
+                // Reflection wraps the target's exception; the wrapped exception is rethrown so
                 // callers see what the handler itself threw.
-                throw tie.GetBaseException();
+                throw tie.InnerException;
             }
             catch (ArgumentException)
             {
