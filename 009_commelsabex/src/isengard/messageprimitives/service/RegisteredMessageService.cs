@@ -144,6 +144,7 @@ namespace com.melsabex.isengard.messageprimitives.service
 		{
 			RegistryEntry entry = new RegistryEntry();
 			entry.setAddress(getAddress());
+			entry.setProperties(fProperties);
 			
 			// Records the interface's full name on the entry alongside the address.
 			entry.setProperty(kRegistryInterfaceProperty, getServiceInterface().FullName);
