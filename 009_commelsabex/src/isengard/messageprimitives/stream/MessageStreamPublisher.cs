@@ -59,8 +59,8 @@ namespace com.melsabex.isengard.messageprimitives.stream
     {
         /// <summary> The subscribers that will receive this Publisher's calls.
         /// 
-        /// Note - this member is modified without any locking and is accessed after
-        /// the lock is opened.  Thus it should be copied after its first access
+        /// Note - this member is only replaced, under the lock, and is read without
+        /// it.  Thus it should be copied after its first access
         /// </summary>
         private volatile ArrayListGlue fSubscribers = new ArrayListGlue();
 
@@ -257,8 +257,8 @@ namespace com.melsabex.isengard.messageprimitives.stream
             }
             else
             {
-                // The size is re-read on each pass because undeliverable entries are removed
-                // during the loop.
+                // Undeliverable entries are unsubscribed through the locked copy-and-replace
+                // path, so this local list is not modified during the loop.
                 for (int i = 0; i < list.size(); i++)
                 {
                     Address address = (Address)list.getValue(i);
@@ -268,11 +268,9 @@ namespace com.melsabex.isengard.messageprimitives.stream
                     }
                     catch (MessageUndeliverableException mue)
                     {
-                        // Stepping the index back keeps the next entry from being skipped. With
-                        // [A, B, C], if B fails at i = 1 it is removed, i becomes 0 and then 1,
-                        // which is now C.
-                        list.remove(i);
-                        i--;
+                        // The subscriber is removed from the shared list under the lock, which
+                        // also stops publishing when no subscriber is left.
+                        unsubscribeToStreamInternal(address);
                         continue;
                     }
                 }
