@@ -61,9 +61,25 @@ namespace com.melsabex.isengard.ongoingquery
         {
             // The OngoingQuery constructor assigns the ID and registers the query before its
             // connector exists.
-            AbstractQueryServiceManager.OngoingQuery newOngoingQuery =
-                new AbstractQueryServiceManager.OngoingQuery(this, po, 
+            AbstractQueryServiceManager.OngoingQuery newOngoingQuery = null;
+            try
+            {
+                acquireReadStateLock();
+            }
+            catch (ThreadInterruptedException e)
+            {
+                throw new UnexpectedExceptionError(e);
+            }
+            try
+            {
+                newOngoingQuery =
+                    new AbstractQueryServiceManager.OngoingQuery(this, po, 
                                                           notification, query);
+            }
+            finally
+            {
+                releaseReadStateLock();
+            }
             // Initial matches are taken after registration, so state added meanwhile may be
             // reported twice but not lost.
             CollectionGlue initialMatches = query.matchState();
@@ -80,7 +96,7 @@ namespace com.melsabex.isengard.ongoingquery
 
             try
             {
-                // Unlike addOngoingQuery, this variant holds the read lock while the query is
+                // Like addOngoingQuery, this variant holds the read lock while the query is
                 // created and registered, so no writer runs in between.
                 acquireReadStateLock();
 
