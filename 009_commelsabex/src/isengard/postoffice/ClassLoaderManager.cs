@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.CompilerServices;
 using IKeyedClassLoader = com.melsabex.util.io.IKeyedClassLoader;
 using ClassLoaderGlue = com.melsabex.dotnetglue.java.lang.ClassLoaderGlue;
 using ClassGlue = com.melsabex.dotnetglue.java.lang.ClassGlue;
@@ -114,6 +115,7 @@ namespace com.melsabex.isengard.postoffice
 		}
 		
 		/// <param name="clMap">to be added </param>
+		[MethodImpl(MethodImplOptions.Synchronized)]
 		public void  addKeyedClassLoader(IKeyedClassLoader clMap)
 		{
 			// Copies the current array into a list, appends, then publishes a new array; adding
@@ -137,6 +139,7 @@ namespace com.melsabex.isengard.postoffice
 		}
 		
 		/// <param name="clMap">to be removed </param>
+		[MethodImpl(MethodImplOptions.Synchronized)]
 		public void  removeKeyedClassLoader(IKeyedClassLoader clMap)
 		{
 			ArrayListGlue ls;
