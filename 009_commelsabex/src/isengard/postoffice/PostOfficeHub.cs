@@ -270,7 +270,8 @@ namespace com.melsabex.isengard.postoffice {
 				ackReceived = true;
 			}
 			catch (ThreadInterruptedException) {
-				// Do nothing
+				// Propagate the interruption so the caller does not treat the link as connected
+				throw;
 			}
 			finally {
 				// Closes the connection on timeout, on interruption and on any exception from
@@ -280,8 +281,8 @@ namespace com.melsabex.isengard.postoffice {
 					connection.close();
 				}
 			}
-			// An interrupted wait returns normally, leaving the closed connection stored here even
-			// though no acknowledgement arrived.
+			// Reached only after an acknowledgement arrived, so only an acknowledged connection is
+			// stored here.
 			fOutgoingConnection = connection;
 		}
 		
