@@ -54,6 +54,7 @@ namespace com.melsabex.isengard.postofficehub.link.v1
 				// reports the transport down.
 				if (CoreCompat.IsAppUnloadingStarted())
 				{
+					fVersionLatch.release();
 					return;
 				}
 				objectInput = getObjectInputStream(fKeyedClassLoader);
