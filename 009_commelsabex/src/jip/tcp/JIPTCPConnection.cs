@@ -91,6 +91,14 @@ namespace com.melsabex.jip.tcp
         {
             try
             {
+                if (fWriteStream != null)
+                    fWriteStream.Flush();
+            }
+            catch (IOException)
+            {
+            }
+            try
+            {
                 if (fSocket != null)
                     fSocket.close();
             }
@@ -109,8 +117,8 @@ namespace com.melsabex.jip.tcp
             fReadStream = null;
             try
             {
-                // Closing the buffered stream tries to flush it after the socket is already
-                // closed, so unflushed data is lost and the IOException is swallowed.
+                // The buffered stream was flushed above, before the socket was closed; any
+                // IOException from closing it is swallowed.
                 if (fWriteStream != null)
                     fWriteStream.Close();
             }
