@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 
@@ -23,7 +24,7 @@ namespace com.melsabex.util {
         public JsonUtil Json(string key, double value)
         {
             JsonField(key);
-            sb.Append(value);
+            sb.Append(value.ToString(CultureInfo.InvariantCulture));
             return this;
         }
         public JsonUtil Json(string key, int value)
@@ -35,7 +36,7 @@ namespace com.melsabex.util {
         public JsonUtil Json(string key, bool value)
         {
             JsonField(key);
-            sb.Append(value);
+            sb.Append(value ? "true" : "false");
             return this;
         }
         /// <summary>
