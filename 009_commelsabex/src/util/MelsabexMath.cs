@@ -95,6 +95,7 @@ namespace com.melsabex.util {
 		
 		private static int euclidGCD(int a, int b) 
 		{
+			if (b == 0) return a;
 			int r = a % b;
 			return (r == 0) ? b : euclidGCD(b, r);
 		}
