@@ -49,7 +49,7 @@ public class YamlUtil {
             lineNumber = 0;
             while((line = reader.ReadLine()) != null) {
                 lineNumber++;
-                if (line.TrimStart().StartsWith("#")) { continue; }
+                if (line.Trim().Length == 0 || line.TrimStart().StartsWith("#")) { continue; }
                 int indentation = GetIndentation(line);
                 var isArray = line.TrimStart().StartsWith("- ");
                 // A line at the same depth as an open dictionary is treated as one level deeper,
