@@ -52,7 +52,7 @@ namespace com.melsabex.util.adt
 				// objectRemoved runs for every value before the maps are cleared, so subclasses
 				// see each removal.
 				for (var iterator = fLookup.values().iterator(); iterator.hasNext(); )
-					objectRemoved(iterator.next());
+					objectRemoved(((ValueWrapper) iterator.next()).fValue);
 				
 				fLookup.clear();
 				fReverseLookup.clear();
@@ -118,7 +118,7 @@ namespace com.melsabex.util.adt
 					// Evicts the head, which is the least recently used entry. Going through
 					// remove also drops its reverse mapping and calls objectRemoved. Example: with
 					// maxSize 2 holding A then B, putting C evicts A.
-					ValueWrapper wrapper = removeItem();
+					ValueWrapper wrapper = fFirst;
 					if (wrapper != null)
 					{
 						remove(wrapper.fKey);
@@ -134,6 +134,7 @@ namespace com.melsabex.util.adt
 					// The old node leaves the list, but objectRemoved is not called for the
 					// replaced value.
 					removeItem(wrapper_Renamed);
+					fReverseLookup.remove(wrapper_Renamed.fValue);
 				}
 				
 				wrapper_Renamed = new ValueWrapper(this, key, value_Renamed);
