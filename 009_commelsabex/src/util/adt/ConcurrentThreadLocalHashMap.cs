@@ -28,12 +28,12 @@ namespace com.melsabex.util.adt
 		internal bool fConsolidateThreadLocals;
 		protected internal IModuleFeedbackChannel fFeedback;
 		/// <summary>
-		/// The three thread-local slots are static, so they are shared by every instance of this
-		/// map on the same thread.
+		/// The three thread-local slots belong to each instance, so every instance of this
+		/// map keeps its own local map on the same thread.
 		/// </summary>
-		private static readonly ThreadLocalGlue fLocalMap = new ThreadLocalGlue();
-		private static readonly ThreadLocalGlue fCreationDate = new ThreadLocalGlue();
-		private static readonly ThreadLocalGlue fShouldFlush = new ThreadLocalGlue();
+		private readonly ThreadLocalGlue fLocalMap = new ThreadLocalGlue();
+		private readonly ThreadLocalGlue fCreationDate = new ThreadLocalGlue();
+		private readonly ThreadLocalGlue fShouldFlush = new ThreadLocalGlue();
 		internal int fThreadLocalSize;
 		internal float fLoadFactor;
 		
