@@ -23,10 +23,9 @@ namespace com.melsabex.util.adt
 		public DatedValue(ref DateTime d, System.Object referent)
 		{
 			fObject = referent;
-			// This stores DateTime ticks, in 100 ns units since year 1, while the other
-			// constructors store milliseconds. Dates made by different constructors cannot be
-			// compared directly.
-			fDate = d.Ticks;
+			// This stores milliseconds since 1970-01-01 UTC, the same unit as the other
+			// constructors, so dates made by different constructors can be compared directly.
+			fDate = (d.ToUniversalTime() - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).Ticks / TimeSpan.TicksPerMillisecond;
 		}
 		
 		/// <summary> DatedValue constructor specifying a long created either by System.Date.getTime() or 
