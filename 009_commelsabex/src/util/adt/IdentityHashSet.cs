@@ -170,12 +170,12 @@ namespace com.melsabex.util.adt
 			{
 				// Stops once size() items have been returned, so trailing empty buckets are never
 				// scanned.
-				return visited < Enclosing_Instance.size() && currentPos < Enclosing_Instance.fTable.Length;
+				return visited < Enclosing_Instance.size() && (currentPos < Enclosing_Instance.fTable.Length || (lastEntry != null && lastEntry.fNext != null));
 			}
 			
 			public object next()
 			{
-				if (visited >= Enclosing_Instance.size() || currentPos >= Enclosing_Instance.fTable.Length)
+				if (visited >= Enclosing_Instance.size() || (currentPos >= Enclosing_Instance.fTable.Length && (lastEntry == null || lastEntry.fNext == null)))
 				{
 					throw new System.ArgumentOutOfRangeException();
 				}
