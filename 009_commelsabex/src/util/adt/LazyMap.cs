@@ -200,6 +200,18 @@ namespace com.melsabex.util.adt
 		
 		public virtual void  putAll(MapGlue t)
 		{
+			if (hasStrictKeyCheck)
+			{
+				IteratorGlue keyIterator = t.keySet().iterator();
+				while (keyIterator.hasNext())
+				{
+					System.Object key = keyIterator.next();
+					if (containsVirtualKey(key) && !fMap.containsKey(key))
+					{
+						devirtualizedElementsCount++;
+					}
+				}
+			}
 			fMap.putAll(t);
 		}
 		
