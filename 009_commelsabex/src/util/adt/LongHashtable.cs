@@ -198,8 +198,7 @@ namespace com.melsabex.util.adt
 					Entry e = newTable[bucket];
 					
 					// insert into new ht
-					item.fNext = e;
-					newTable[bucket] = item;
+					newTable[bucket] = new Entry(item.fKey, item.fValue, e);
 				}
 			}
 			
