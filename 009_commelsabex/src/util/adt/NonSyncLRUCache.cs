@@ -64,18 +64,20 @@ namespace com.melsabex.util.adt
         /// </summary>
         virtual public  void clear()
         {
-            // Each stored value is a ValueWrapper, so objectRemoved receives the wrapper here,
-            // whereas remove passes the unwrapped value.
+            // Each stored value is a ValueWrapper, so it is unwrapped before objectRemoved is
+            // called, just as remove passes the unwrapped value.
             IteratorGlue nodes = fLookup.values().iterator();
 
             // iterate the doubly linked list nodes
             while (nodes.hasNext())
             {
-                objectRemoved(nodes.next());
+                objectRemoved(((ValueWrapper) nodes.next()).fValue);
             }
 
             // Clear the peer hash map
             fLookup.clear();
+            fFirst = null;
+            fLast = null;
         }
 
         /// <summary> size - accessor method to get the cache's size
