@@ -7,7 +7,7 @@ namespace com.melsabex.util.adt
 	/// <summary>
 	/// Print writer that records IO failures in a flag instead of throwing.
 	/// </summary>
-	public class NonSyncPrintWriter : PrintWriterGlue
+	public partial class NonSyncPrintWriter : PrintWriterGlue
 	{
 
 		private bool fTrouble = false;
