@@ -8,10 +8,9 @@ namespace com.melsabex.util.adt
 		private int fMaxSize;
 		
 		/// <summary>
-		/// The counter is static, so every QueueWrapper shares one limit even though each instance
-		/// keeps its own maxSize.
+		/// The counter is per instance, so each QueueWrapper enforces its own maxSize.
 		/// </summary>
-		private static int estimateCount = 0;
+		private int estimateCount = 0;
 		internal System.Collections.Queue list = System.Collections.Queue.Synchronized(new System.Collections.Queue());
 
 		public QueueWrapper(int maxSize)
@@ -36,9 +35,10 @@ namespace com.melsabex.util.adt
 		{
 			try
 			{
-				// An empty queue is silently ignored; the estimate counter is not decremented
-				// here.
+				// An empty queue is silently ignored; the estimate counter is decremented
+				// only when an element is removed.
 				list.Dequeue();
+				System.Threading.Interlocked.Decrement(ref estimateCount);
 			}
 			catch (System.InvalidOperationException)
 			{
