@@ -21,9 +21,9 @@ namespace com.melsabex.util.adt
 		/// </param>
 		public WeakDatedValue(ref System.DateTime d, System.Object referent):base(referent)
 		{
-			// Ticks are in 100 ns units since year 1, unlike the millisecond values from the other
-			// constructors, so mixed dates cannot be compared.
-			fDate = d.Ticks;
+			// The date is stored as milliseconds since the epoch, like the values from the other
+			// constructors, so mixed dates can be compared.
+			fDate = (d.ToUniversalTime() - new System.DateTime(1970, 1, 1, 0, 0, 0, System.DateTimeKind.Utc)).Ticks / System.TimeSpan.TicksPerMillisecond;
 		}
 		
 		/// <summary> WeakDatedValue constructor specifying a long created either by System.Date.getTime() or 
