@@ -112,7 +112,7 @@ namespace com.melsabex.util.adt
 
 			// Create the hash table with the desired capacity.
 			fReferenceQueue = new ReferenceQueueGlue[arraySize];
-			// Each stripe's own array is also its lock object, so stripes never block each other.
+			// Each stripe's reference queue is also its lock object, so stripes never block each other.
 			fTable = new Entry[arraySize][];
 			fCount = new int[arraySize];
 
@@ -138,15 +138,16 @@ namespace com.melsabex.util.adt
 		/// </summary>
 		public int size()
 		{
-			// Stripes are read one after another without locks, so the total is not a consistent
-			// snapshot under concurrent puts.
+			// Stripes are read one after another, each under its own lock, so the total is not a
+			// consistent snapshot under concurrent puts.
 			int count = 0;
 			for (int i = 0 ; i < fArraySize; i++)
 			{
-				// This purge runs without the stripe lock, so it can race with a locked put or
-				// remove on the same stripe.
-				purge(i);
-				count = count + fCount[i];
+				lock (fReferenceQueue[i])
+				{
+					purge(i);
+					count = count + fCount[i];
+				}
 			}
 
 			return count;
@@ -194,8 +195,7 @@ namespace com.melsabex.util.adt
 			}
 			else
 			{
-				// Comparison in keyEquals is still by reference, so equal but distinct keys hash
-				// the same yet never match.
+				// Equal keys hash the same, and keyEquals compares them with Equals.
 				return key.GetHashCode();
 			}
 		}
@@ -279,9 +279,8 @@ namespace com.melsabex.util.adt
 		private Object getSync(Object key, int mapIndex, int hashCode)
 		{
 			Object value = null;
-			// Locks the stripe's slot array; a rehash replaces it, so a thread already holding the
-			// old array and one taking the new one are not excluded from each other.
-			lock(fTable[mapIndex])
+			// Locks the stripe's reference queue, which a rehash never replaces.
+			lock(fReferenceQueue[mapIndex])
 			{
 				value = getInternal(key, mapIndex, hashCode);
 			}
@@ -376,8 +375,8 @@ namespace com.melsabex.util.adt
 		{
 			Object prevValue = null;
 
-			// All changes to a stripe happen under the lock of its current slot array.
-			lock (fTable[index])
+			// All changes to a stripe happen under the lock of its reference queue.
+			lock (fReferenceQueue[index])
 			{
 				prevValue = putInternal(key, value, index, hashCode);
 			}
@@ -457,22 +456,25 @@ namespace com.melsabex.util.adt
 			SetGlue newSet = new HashSetGlue();
 			for (int i = 0 ; i < fArraySize; i++)
 			{
-				// Each stripe is purged and read without its lock.
-				purge(i);
-				Entry entry = null;
-				for (int j = 0 ; j < fTable[i].Length ; j++)
+				// Each stripe is purged and read under its lock.
+				lock (fReferenceQueue[i])
 				{
-					entry = fTable[i][j];
-					while (entry != null)
+					purge(i);
+					Entry entry = null;
+					for (int j = 0 ; j < fTable[i].Length ; j++)
 					{
-						// Don't return keys that have been reclaimed.
-					    Object key = entry.getTarget();
-						if (key != null)
+						entry = fTable[i][j];
+						while (entry != null)
 						{
-							newSet.add(key);
-						}
+							// Don't return keys that have been reclaimed.
+						    Object key = entry.getTarget();
+							if (key != null)
+							{
+								newSet.add(key);
+							}
 
-						entry = entry.fNext;
+							entry = entry.fNext;
+						}
 					}
 				}
 			}
@@ -490,15 +492,18 @@ namespace com.melsabex.util.adt
 			ListGlue newList = new ArrayListGlue(fArraySize * 3);
 			for (int i = 0 ; i < fArraySize; i++)
 			{
-				purge(i);
-				Entry entry = null;
-				for (int j = 0 ; j < fTable[i].Length ; j++)
+				lock (fReferenceQueue[i])
 				{
-					entry = fTable[i][j];
-					while (entry != null)
+					purge(i);
+					Entry entry = null;
+					for (int j = 0 ; j < fTable[i].Length ; j++)
 					{
-						newList.add(entry.fValue);
-						entry = entry.fNext;
+						entry = fTable[i][j];
+						while (entry != null)
+						{
+							newList.add(entry.fValue);
+							entry = entry.fNext;
+						}
 					}
 				}
 			}
@@ -602,7 +607,7 @@ namespace com.melsabex.util.adt
 		private Object removeSync(Object key, int mapIndex, int hashCode)
 		{
 			Object value = null;
-			lock (fTable[mapIndex])
+			lock (fReferenceQueue[mapIndex])
 			{
 				value = removeInternal(key, mapIndex, hashCode);
 			}
@@ -812,9 +817,13 @@ namespace com.melsabex.util.adt
 			/// <returns>Whether the targe Tkey and this key are equivalent</returns>
 			internal bool keyEquals(Object key)
 			{
-				// Reference equality even when the map was built without identity; equals is never
-				// called.
-				return getTarget() == key;
+				// Reference equality when the map uses identity; otherwise Equals is called.
+				Object target = getTarget();
+				if (enclosingInstance.fUseIdentity)
+				{
+					return target == key;
+				}
+				return target != null && key.Equals(target);
 			}
 
 			/// <summary>
@@ -853,7 +862,7 @@ namespace com.melsabex.util.adt
 			{
 				// The child has one stripe, so its mask is 0, and it has no thread local of its
 				// own, which prevents endless nesting.
-				return new WeakObjectMapCache(kDefaultInitialCapacity, 1, false);
+				return new WeakObjectMapCache(kDefaultInitialCapacity, 1, enclosingInstance.fUseIdentity);
 			}
 
 			private WeakObjectMapCache enclosingInstance;
