@@ -33,9 +33,10 @@ namespace com.melsabex.util.bit
 		{
 			lock (this)
 			{
-				// Filling with -1 marks every slot free in one pass. m_numAllocs is not reset
+				// Filling with -1 marks every slot free in one pass. m_numAllocs is reset
 				// here.
 				SupportClass.ArraySupport.Fill(m_allocSet, - 1L); // set to all 1s. 0 means allocated
+				m_numAllocs = 0;
 			}
 			// this is an optmization instead of setting each bits
 		}
