@@ -80,7 +80,7 @@ public sealed class SeverableBitStacks : BitStackCollection {
     /// assertion.
     /// </summary>
     public SeverableBitStacks (SeverableBitstackOutOfMemoryHandler handler, int requestedSizeBitsShift, bool retrySmallerSize){
-        requestedSizeBitsShift = Math.Min (requestedSizeBitsShift, kMaxSizeLongArrayShift);
+        requestedSizeBitsShift = Math.Min (requestedSizeBitsShift, kMaxSizeLongArrayShift - 1);
 
         if (requestedSizeBitsShift > kMaxSizeLongArrayShift) {
             // This line is only here to test the GC performance of .net 3.5, since when 
@@ -1040,7 +1040,7 @@ public sealed class SeverableBitStacks : BitStackCollection {
                   int headShift = ((shortBits - 1) & 0x3f) + 1;
                   int numBits = (int)(segCursor & 0x3f);
                   int numBitsAfterShift = headShift - numBits;
-                  long shiftMask = SupportClass.URShift(m_segments[headIndexArray]<<(64 - numBits), (64 - headShift));
+                  long shiftMask = (numBits == 0) ? 0L : SupportClass.URShift(m_segments[headIndexArray]<<(64 - numBits), (64 - headShift));
                   if (numBitsAfterShift > 0){
                       shiftMask |= SupportClass.URShift(m_segments[headIndexArray - 1], 64 - numBitsAfterShift);
                   }
