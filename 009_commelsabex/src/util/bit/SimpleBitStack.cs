@@ -239,11 +239,12 @@ public sealed class SimpleBitStack : com.melsabex.util.bit.BitStackCollection
 	
 	public void  writeObject(com.melsabex.dotnetglue.java.io.ObjectOutputStreamGlue out_Renamed)
 	{
-		// Writes the top relative to the kept bottom word, then words from the upper end down.
+		// Writes the top relative to the kept bottom word, then words from the top's word down,
+		// the words readObject reads back; a top at the very end of the blob gives a zero word.
 		out_Renamed.writeLong(m_stackTop - (m_bottomIdx << 6));
-		for (int i = m_blob.Length - 2; i >= m_bottomIdx; i--)
+		for (int i = (int) (((long) ((ulong) m_stackTop >> 6))); i >= m_bottomIdx; i--)
 		{
-			out_Renamed.writeLong(m_blob[i]);
+			out_Renamed.writeLong(i < m_blob.Length ? m_blob[i] : 0L);
 		}
 	}
 	
@@ -251,7 +252,7 @@ public sealed class SimpleBitStack : com.melsabex.util.bit.BitStackCollection
 	{
 		m_stackTop = in_Renamed.readLong();
 		int blobLength = (int) (((long) ((ulong) m_stackTop >> 6)));
-		m_blob = new long[blobLength];
+		m_blob = new long[blobLength + 1];
 		for (int i = blobLength; i >= 0; i--)
 		{
 			m_blob[i] = in_Renamed.readLong();
