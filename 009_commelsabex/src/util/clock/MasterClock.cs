@@ -17,6 +17,7 @@ namespace com.melsabex.util.clock
 	public class MasterClock
 	{
 		private static long fLastClockTime = 0;
+		private static readonly object fClockLock = new object();
 		
 		public static long LastClock()
 		{
@@ -27,8 +28,11 @@ namespace com.melsabex.util.clock
 		{
 			// Takes the larger of the last returned value and the system time, so a backwards
 			// clock adjustment repeats the old value rather than going back. The read and write
-			// are not under a lock.
-			return fLastClockTime = Math.Max(fLastClockTime, SystemGlue.currentTimeMillis());
+			// are under a lock.
+			lock (fClockLock)
+			{
+				return fLastClockTime = Math.Max(fLastClockTime, SystemGlue.currentTimeMillis());
+			}
 		}
 	}
 }
