@@ -248,7 +248,7 @@ namespace com.melsabex.util.@extension
 
 				IExtension extension = null;
 				fFeedback.debug("Extension Name ### ->" + extensionName);
-				fFeedback.debug("Dependency ->" + SupportClass.CollectionToString((object)ArraysGlue.asList(dependencies)));
+				fFeedback.debug("Dependency ->" + (dependencies == null ? "null" : SupportClass.CollectionToString((object)ArraysGlue.asList(dependencies))));
 				fFeedback.debug("Loaded Extensions ########### ->" + SupportClass.CollectionToString((object)loadedExtensions));
 
 				// With no dependencies, the extension is loaded under the broker's parent class
