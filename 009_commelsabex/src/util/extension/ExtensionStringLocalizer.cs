@@ -20,7 +20,7 @@ namespace com.melsabex.util.@extension
 
 		public ExtensionStringLocalizer(MultipleResourceBundleStringLocalizer extensionLocalizer, com.melsabex.util.text.IStringLocalizer fallbackLocalizer)
 		{
-			Assertion.melsabexAssert(false);
+			Assertion.melsabexAssert(extensionLocalizer != null);
 			this.fExtensionLocalizer = extensionLocalizer;
 			this.fFallbackLocalizer = fallbackLocalizer;
 		}
