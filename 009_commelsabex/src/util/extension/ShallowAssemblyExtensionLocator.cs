@@ -27,10 +27,10 @@ namespace com.melsabex.util.@extension
 
         public ShallowAssemblyExtensionLocator(com.melsabex.util.feedback.IModuleFeedbackChannel feedback, com.melsabex.util.text.IStringLocalizer localizer, com.melsabex.util.io.ExtendedFile directoryWithJars)
         {
-            com.melsabex.wilyassert.Assertion.melsabexAssert(false);
-            com.melsabex.wilyassert.Assertion.melsabexAssert(false);
-            com.melsabex.wilyassert.Assertion.melsabexAssert(false);
-            com.melsabex.wilyassert.Assertion.melsabexAssert(false);
+            com.melsabex.wilyassert.Assertion.melsabexAssert(feedback != null);
+            com.melsabex.wilyassert.Assertion.melsabexAssert(localizer != null);
+            com.melsabex.wilyassert.Assertion.melsabexAssert(directoryWithJars != null);
+            com.melsabex.wilyassert.Assertion.melsabexAssert(directoryWithJars.getFile() != null);
 
             fFeedback = feedback;
             fLocalizer = localizer;
