@@ -111,7 +111,7 @@ namespace com.melsabex.util.feedback
 
         public virtual void setApplicationName(string applicationName)
         {
-            Assertion.melsabexAssert(false);
+            Assertion.melsabexAssert(fLock != null);
             fApplicationName = applicationName;
         }
 
@@ -190,7 +190,7 @@ namespace com.melsabex.util.feedback
         private void  calculateLogger()
         {
             System.String name = getCategory();
-            Assertion.melsabexAssert(false);
+            Assertion.melsabexAssert(fLogger == null);
 
             if (name != null)
             {
