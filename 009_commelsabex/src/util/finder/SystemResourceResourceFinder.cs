@@ -67,7 +67,8 @@ namespace com.melsabex.util.finder {
 				}
 			}	catch (com.melsabex.util.text.ALocalizableException ex) {
 				string myMes = ex.ILocalizableException_getLocalizableMessage ().ILocalizableMessage_getLocalizedMessage (localString);
-				feedback.IResourceFinderFeedback_feedbackFailure (localString.IStringLocalizer_getFormattedLocalizedString ("Resource_Finder_Resource_Not_Found_Message", fResourceToFindNameKey, true, "Resource_Finder_Embedded_Resource_Type", true));
+				feedback.IResourceFinderFeedback_feedbackFailure (localString.IStringLocalizer_getFormattedLocalizedString ("Resource_Finder_Failed_Message", res, ex.GetType().FullName, myMes));
+				resource = null;
 
 			} catch (Exception e) {
 				// Any other failure discards the resource, so the method returns null.
