@@ -29,8 +29,8 @@ namespace com.melsabex.util.properties.hot
         public void remove(ConfigurationProperty cp)
         {
             if (cp == null) return;
-            // The map is keyed by name but removal passes the property object as the key.
-            configurationProperties.remove( cp );
+            // The map is keyed by name, so removal passes the property's name as the key.
+            configurationProperties.remove( cp.getName() );
         }
 
         public ConfigurationProperty getConfigurationProperty(string name)
