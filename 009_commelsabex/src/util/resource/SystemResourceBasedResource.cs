@@ -16,7 +16,7 @@ namespace com.melsabex.util.resource
 		{}
 		public SystemResourceBasedResource(SystemResource source, IStringLocalizer localizer)
 		{
-			com.melsabex.wilyassert.Assertion.melsabexAssert(false);
+			com.melsabex.wilyassert.Assertion.melsabexAssert(source != null);
 			fSource = source;
 			fLocalizer = localizer;
 		}
