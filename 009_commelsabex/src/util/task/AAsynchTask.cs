@@ -185,9 +185,10 @@ namespace com.melsabex.util.task
             {
                 if (pause())
                 {
-                    // Loops because wait returns on any notify or interruption; it exits only once
-                    // the task thread reports it is blocked.
-                    while (!fIsPaused)
+                    // Loops because wait returns on any notify or interruption; it exits once the
+                    // task thread reports it is blocked, or the state leaves paused (finished,
+                    // cancelled or resumed).
+                    while (!fIsPaused && getState() == kPausedState)
                     {
                         try
                         {
