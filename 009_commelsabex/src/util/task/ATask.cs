@@ -528,6 +528,14 @@ namespace com.melsabex.util.task
                 {
 				    Enclosing_Instance.hasException(te);
                 }
+                catch (System.Exception)
+                {
+                    // Any other exception ends the task in the exception state too, and then goes
+                    // on to the thread, which reports it as before.
+                    Enclosing_Instance.hasException(null);
+                    Enclosing_Instance.notifyTaskCompletionHandlers();
+                    throw;
+                }
 
                 // Tell the completion listener that we are done.
                 Enclosing_Instance.notifyTaskCompletionHandlers();
