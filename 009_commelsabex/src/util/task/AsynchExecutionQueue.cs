@@ -75,6 +75,8 @@ namespace com.melsabex.util.task
 
         private System.String fName;
 
+        private readonly System.Object fStopLock = new System.Object();
+
         public AsynchExecutionQueue():
             this(kDefaultName, (IModuleFeedbackChannel) null, (IStringLocalizer) null, (IThreadFactory) null, true)
         {
@@ -177,7 +179,10 @@ namespace com.melsabex.util.task
                 {
                     // Remaining items are aborted and their waiters released before the task
                     // reports cancelled.
-                    clearQueue();
+                    lock (fStopLock)
+                    {
+                        clearQueue();
+                    }
                     IInterruptSource_hasCancelled();
                     return ;
                 }
@@ -231,9 +236,12 @@ namespace com.melsabex.util.task
         {
             // Once the task is complete, the item is aborted and notified at once instead of
             // queued, and false tells callers not to wait.
-            if (!ITask_isCompleted())
+            lock (fStopLock)
             {
-                return fInternalQueue.enqueue(item);
+                if (!ITask_isCompleted())
+                {
+                    return fInternalQueue.enqueue(item);
+                }
             }
             cancelItem(item);
             return false;
