@@ -97,9 +97,8 @@ public class CompoundLocalizableMessage : ILocalizableMessage
 	/// </param>
 	public virtual void  addLocalizableMessagePart(ILocalizableMessage localizableMessagePart)
 	{
-		// Asserts on every call with a constant false argument, so any add reaches whatever that
-		// assertion does before the part is stored.
-		com.melsabex.wilyassert.Assertion.melsabexAssert(false);
+		// Asserts that the given part is not null before the part is stored.
+		com.melsabex.wilyassert.Assertion.melsabexAssert(localizableMessagePart != null);
 		// Parts are appended in call order, and that order is the order of the output text;
 		// duplicates are kept.
 		fLocalizeableMessageParts.add(localizableMessagePart);
