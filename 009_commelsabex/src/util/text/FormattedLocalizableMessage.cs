@@ -56,14 +56,14 @@ namespace com.melsabex.util.text
 		}
 
 		/// <summary>
-		/// This overload asserts false on entry, so every path through it, including the one- to
-		/// four-parameter ILocalizableMessage overloads below, trips the assertion when assertions
-		/// are active. The array is stored without copying, so later changes by the caller show up
+		/// This overload asserts that the parameter array is not null, which also covers the one- to
+		/// four-parameter ILocalizableMessage overloads below when assertions are active. The array
+		/// is stored without copying, so later changes by the caller show up
 		/// in the message.
 		/// </summary>
 		public FormattedLocalizableMessage(string messageKey, ILocalizableMessage[] parameters)
 		{
-			Assertion.melsabexAssert(false);
+			Assertion.melsabexAssert(parameters != null);
 			fKey = messageKey;
 			fParameters = parameters;
 		}
