@@ -87,7 +87,7 @@ namespace com.melsabex.util.validate
 		/// </summary>
 		public static int removeValidationRequiresContentsExistFromConstraints(int validationConstraints)
 		{
-			return (validationConstraints & (KValidationConstants_Fields.kValidationRequiresContents ^ -1));
+			return (validationConstraints & (KValidationConstants_Fields.kValidationRequiresContentsExist ^ -1));
 		}
 	}
 }
