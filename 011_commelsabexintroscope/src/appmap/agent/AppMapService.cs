@@ -138,7 +138,7 @@ public class AppMapService : IAgentService
                 bool hasDependencyMapExtensionServiceEnabled = false;
                 
                 ExtensionAdministrator admin = agent.IAgent_getExtensionAdministrator();
-                Assertion.melsabexAssert(false);
+                Assertion.melsabexAssert(admin != null);
                 // Scans every plugin of this type and stops at the first whose entry point matches
                 // the map tracing service; null entries are skipped.
                 IPlugin[] plugs = admin.getAgentPluginsByType("service synch");
