@@ -72,6 +72,11 @@ namespace com.melsabex.introscope.appmap.agent.trace {
 				return;
 			}
 
+			// A start that found no owner pushed nothing, so there is nothing to pop.
+			if (getOwner(data) == null) {
+				return;
+			}
+
 			SharedCrossProcessData processDataCache = getSharedProcessDataCache();
 
 			getNameHelper().popCurrentOwnerName(processDataCache);
