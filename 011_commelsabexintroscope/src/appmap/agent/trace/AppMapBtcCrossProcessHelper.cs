@@ -81,8 +81,8 @@ namespace com.melsabex.introscope.appmap.agent.trace {
 						cache.addParamOut(kBtcNameKey, owner.getName());
 						cache.addParamOut(kBtcIdKey, string.Concat(owner.getId())); 
 					} else {
-						cache.addParamOut(kBtcNameKey, owner.getName()); 
-						cache.addParamOut(kBtcIdKey, string.Concat(owner.getId())); 
+						cache.removeParamOut(kBtcNameKey);
+						cache.removeParamOut(kBtcIdKey);
 					}
 				} else {
 					cache.removeParamOut(kBtcNameKey);
