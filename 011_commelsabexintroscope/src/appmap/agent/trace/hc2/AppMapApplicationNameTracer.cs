@@ -53,12 +53,12 @@ namespace com.melsabex.introscope.appmap.agent.trace.hc2
 				fOwnerType = getParameter("ownerType");
 				// Any owner type other than "Application" or "BusinessTransactionComponent" shuts
 				// the tracer off.
-				fIsShutoff = (fOwnerType == null || (!"Application".Equals(fOwnerType) && !"BusinessTransactionComponent".Equals(fOwnerType)));
+				bool wrongOwnerType = (fOwnerType == null || (!"Application".Equals(fOwnerType) && !"BusinessTransactionComponent".Equals(fOwnerType)));
 				fEncoding = getAgent().IAgent_getIndexedProperties().getProperty(kCharEncodingPropKey);
 				fNameHelper = AppMapNameHelperFactory.getNameHelper(getAgent(), fOwnerType);
-				// This reset runs only if every step above succeeded, so a failed lookup still
+				// This assignment runs only if every step above succeeded, so a failed lookup still
 				// leaves the tracer shut off through the catch block.
-				fIsShutoff = false;
+				fIsShutoff = wrongOwnerType;
 			} 
 			catch (Exception t) 
 			{
@@ -147,6 +147,9 @@ namespace com.melsabex.introscope.appmap.agent.trace.hc2
 			// name; this may still be null.
 			if (ownerName == null) {
 				ownerName = getParameter("applicationName");
+			}
+			if (ownerName == null) {
+				return;
 			}
 			
 			// The name is stored by index so finishTrace can find the same owner to pop.
@@ -283,6 +286,10 @@ namespace com.melsabex.introscope.appmap.agent.trace.hc2
 			}
 			IAppMapOwner parentOwner = getNameHelper().peekCurrentOwnerName();
 			IAppMapOwner owner = getOwner(data);
+			if (owner == null) 
+			{
+				owner = getOwnerFromParent();
+			}
 			if (owner != null) 
 			{
 				// Flags the invocation with kNewAppMapNameKey when the owner differs from the one
