@@ -213,7 +213,7 @@ namespace com.melsabex.introscope.appmap.agent.trace.hc2
             }
 
 
-            if (fShouldDoCrossInfo)
+            if (fShouldDoCrossInfo && VirtualStack.peekAppMap() == data)
             {
                 // The calling component is restored to the parent provider so that later outgoing
                 // calls from the parent are attributed to it and not to this tracer.
@@ -571,7 +571,7 @@ namespace com.melsabex.introscope.appmap.agent.trace.hc2
             {
                 // The URL is added only for nodes of type "Database" when Catalyst integration is
                 // on. A failure to format it is traced and not raised, so the node is still sent.
-                if (parameters != null && AppMapService.isCatalystIntegrationEnabled() && Enclosing_Instance.fNodeType.Equals("Database"))
+                if (parameters != null && AppMapService.isCatalystIntegrationEnabled() && "Database".Equals(Enclosing_Instance.fNodeType))
                 {
                     try
                     {
