@@ -267,6 +267,7 @@ namespace com.melsabex.introscope.appmap.agent.trace.hc2 {
 							StackGlue reverseStack = getReverseStackOnCursor(data);
 							InvocationData pop = null;
 							AppMapReplayerTracerCallback previousCallback = null;
+							AppMapReplayerTracerCallback lastCallback = null;
 							while (!reverseStack.empty()) {
 								pop = (InvocationData)reverseStack.pop();
 
@@ -285,6 +286,8 @@ namespace com.melsabex.introscope.appmap.agent.trace.hc2 {
 											ret = new AnonymousClassAppMapReplayerTracerCallback1(pt_, j_, previousData, stack);
 											if (previousCallback != null)
 												ret.nextCallback = previousCallback;
+											else
+												previousCallback = lastCallback = ret;
 										}
 									}
 									if (tracersPop[j] != null) {
@@ -301,13 +304,13 @@ namespace com.melsabex.introscope.appmap.agent.trace.hc2 {
 												InvocationData previousData = pop;
 												IAppMapReplayerTracer pt_ = pt_2;
 												if (previousCallback == null) {
-													previousCallback = new AnonymousClassAppMapReplayerTracerCallback2(pt_, j_, previousData, stack);
+													previousCallback = lastCallback = new AnonymousClassAppMapReplayerTracerCallback2(pt_, j_, previousData, stack);
 												}
 												else {
-													// This replaces the chain's second node, so with
-													// three or more name tracers the earlier middle ones
-													// are not shut down.
-													previousCallback.nextCallback = new AnonymousClassAppMapReplayerTracerCallback3(pt_, j_, previousData, stack);
+													// Each new name tracer is appended at the end of
+													// the chain.
+													lastCallback.nextCallback = new AnonymousClassAppMapReplayerTracerCallback3(pt_, j_, previousData, stack);
+													lastCallback = lastCallback.nextCallback;
 												}
 											}
 										}
@@ -420,6 +423,7 @@ namespace com.melsabex.introscope.appmap.agent.trace.hc2 {
 			StackGlue reverseStack = getReverseStackOnCursor(cursor);
 			InvocationData pop = null;
 			AppMapReplayerTracerCallback ret = null;
+			AppMapReplayerTracerCallback last = null;
 			while (!reverseStack.empty()) {
 				pop = (InvocationData)reverseStack.pop();
 
@@ -434,12 +438,13 @@ namespace com.melsabex.introscope.appmap.agent.trace.hc2 {
 							InvocationData previousData = pop;
 							IAppMapReplayerTracer pt_ = pt;
 							if (ret == null) {
-								ret = new AnonymousClassAppMapReplayerTracerCallback4(pt_, j_, previousData, stack);
+								ret = last = new AnonymousClassAppMapReplayerTracerCallback4(pt_, j_, previousData, stack);
 							}
 							else {
-								// As above, only the head and its latest next node are kept in the
+								// As above, each new node is appended at the end of the
 								// chain.
-								ret.nextCallback = new AnonymousClassAppMapReplayerTracerCallback5(pt_, j_, previousData, stack);
+								last.nextCallback = new AnonymousClassAppMapReplayerTracerCallback5(pt_, j_, previousData, stack);
+								last = last.nextCallback;
 							}
 						}
 					}
