@@ -518,8 +518,8 @@ namespace com.melsabex.introscope.spec.server.appmap.impl
             }
 
             IsengardServerConnectionManager connectionManager = getAgent().IAgent_getIsengardServerConnection();
-            // When the child is valid but the parent is null or not an AAppMapVertex, control
-            // falls through to the warning and false without invoking the callback.
+            // When the child is valid but the parent is null or not an AAppMapVertex, the callback
+            // is told of the failure and control falls through to the warning and false.
             if (connectionManager != null && child != null && (child is AAppMapVertex))
             {
                 if (parent != null && (parent is AAppMapVertex))
@@ -539,6 +539,10 @@ namespace com.melsabex.introscope.spec.server.appmap.impl
                     {
                         return true;
                     }
+                }
+                else
+                {
+                    callback.onSent(false);
                 }
             }
             else
