@@ -182,6 +182,26 @@ namespace com.melsabex.introscope.agent.sqlagent
             return getDatabaseName(feedback, connection);
         }
 
+        private static int indexOfKey(String connectionString, String key)
+        {
+            int index = connectionString.IndexOf(key);
+            while (index >= 0)
+            {
+                int after = index + key.Length;
+                while (after < connectionString.Length && Char.IsWhiteSpace(connectionString[after]))
+                {
+                    after++;
+                }
+                bool startOk = index == 0 || !(Char.IsLetterOrDigit(connectionString[index - 1]) || connectionString[index - 1] == '_');
+                if (startOk && after < connectionString.Length && connectionString[after] == '=')
+                {
+                    return index;
+                }
+                index = connectionString.IndexOf(key, index + 1);
+            }
+            return -1;
+        }
+
         private static string formatConnectionString(IModuleFeedbackChannel feedback, String connectionString)
         {
             String name = string.Empty;
@@ -201,16 +221,16 @@ namespace com.melsabex.introscope.agent.sqlagent
             {
                 try
                 {
-                    // These are plain substring searches and are not tied to key boundaries. For
-                    // example, "host" also matches inside "localhost", and "sid" can match inside
-                    // another word.
-                    int index = connectionString.IndexOf(kServiceName);
-                    int indexalt1 = connectionString.IndexOf(kServiceNameAlt1);
+                    // Keys are matched only where they begin a word and are followed by "=". For
+                    // example, "host" does not match inside "localhost", and "sid" does not match
+                    // inside another word.
+                    int index = indexOfKey(connectionString, kServiceName);
+                    int indexalt1 = indexOfKey(connectionString, kServiceNameAlt1);
                     int endIndex;
                     int endHostIndex;
 
-                    int hostIndex = connectionString.IndexOf(kHostName);
-                    int portIndex = connectionString.IndexOf(kPort);
+                    int hostIndex = indexOfKey(connectionString, kHostName);
+                    int portIndex = indexOfKey(connectionString, kPort);
                     int endPortIndex;
 
                     int endDataIndex;
