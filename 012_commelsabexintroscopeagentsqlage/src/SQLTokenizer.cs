@@ -402,10 +402,8 @@ namespace com.melsabex.introscope.agent.sqlagent
                 {                    
                     if (nextChar == '.')
                     {
-                        // Reads two characters past the dot without a length check, so ".." at the
-                        // very end of the input reads past fSrcLen.
-                        char nextOne = getChar(nextIndex + 1);
-                        if (nextOne == '.')
+                        // Looks two characters past the dot only when the input is long enough.
+                        if (nextIndex + 1 < size && getChar(nextIndex + 1) == '.')
                         {
                             // Three dots in a row become one three-character word token.
                             fEndIndex = fStartIndex + 2;
@@ -513,7 +511,7 @@ namespace com.melsabex.introscope.agent.sqlagent
 			// runs to the last character scanned.
 			if (nextChar == ch)
 			{
-				fEndIndex = nextNum;
+				fEndIndex = nextNum - 1;
 			}
 			else
 			{
