@@ -209,6 +209,25 @@ namespace com.melsabex.introscope.agent.sqlagent.hc2
 			return getDatabaseName(feedback, connection);
 		}
 
+		private static int indexOfKey(String s, String key)
+		{
+			int index = s.IndexOf(key);
+			while (index >= 0)
+			{
+				int end = index + key.Length;
+				while (end < s.Length && Char.IsWhiteSpace(s[end]))
+				{
+					end++;
+				}
+				if ((index == 0 || !Char.IsLetterOrDigit(s[index - 1])) && end < s.Length && s[end] == '=')
+				{
+					return index;
+				}
+				index = s.IndexOf(key, index + 1);
+			}
+			return -1;
+		}
+
 		private static String formatConnectionString(IModuleFeedbackChannel feedback, String connectionString)
 		{
 			String serviceName = String.Empty;
@@ -228,7 +247,7 @@ namespace com.melsabex.introscope.agent.sqlagent.hc2
 					int serviceNameIndex = connectionString.IndexOf(kServiceName);
 					// Checked only when service_name is absent, so "sid" never overrides it.
 					int serviceNameIndex1 = connectionString.IndexOf(kServiceNameAlt1);
-					int hostNameIndex = connectionString.IndexOf(kHostName);
+					int hostNameIndex = indexOfKey(connectionString, kHostName);
 					int portNameIndex = connectionString.IndexOf(kPort);
 
 					if (serviceNameIndex >= 0)
