@@ -177,6 +177,27 @@ namespace com.melsabex.introscope.agent.sqlagent.hc2 {
 			IDbConnection conn = getConnection(feedback, data.getInvocationObject());
 			return getDatabaseName(feedback, conn);
 		}
+
+		private static int indexOfKeyword(String s, String keyword)
+		{
+			int i = s.IndexOf(keyword);
+			while (i >= 0)
+			{
+				int end = i + keyword.Length;
+				while (end < s.Length && Char.IsWhiteSpace(s[end]))
+				{
+					end++;
+				}
+				bool before = i == 0 || !(Char.IsLetterOrDigit(s[i - 1]) || s[i - 1] == '_');
+				bool after = end < s.Length && s[end] == '=';
+				if (before && after)
+				{
+					return i;
+				}
+				i = s.IndexOf(keyword, i + 1);
+			}
+			return -1;
+		}
 		
 		/// <summary>
 		/// Builds a short backend name from a connection string that has been lowercased first. If
@@ -201,16 +222,16 @@ namespace com.melsabex.introscope.agent.sqlagent.hc2 {
 				try
 				{
 					// Search for keyword service_name and sid
-					int serviceNameIndex = connectionString.IndexOf(kServiceName);
-					int serviceNameAlt1Index = connectionString.IndexOf(kServiceNameAlt1);
+					int serviceNameIndex = indexOfKeyword(connectionString, kServiceName);
+					int serviceNameAlt1Index = indexOfKeyword(connectionString, kServiceNameAlt1);
 					int serviceNameLen = 0;
 					int serviceNameAlt1Len = 0;
 					// Search for keyword hostName
-					int hostNameIndex = connectionString.IndexOf(kHostName);
+					int hostNameIndex = indexOfKeyword(connectionString, kHostName);
 					int hostNameLen = 0;
 
 					// Search for keyword port
-					int portIndex = connectionString.IndexOf(kPort);
+					int portIndex = indexOfKeyword(connectionString, kPort);
 					int portLen = 0;
 
 					if (serviceNameIndex >= 0)
