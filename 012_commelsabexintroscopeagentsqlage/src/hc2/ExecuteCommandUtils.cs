@@ -142,7 +142,7 @@ namespace com.melsabex.introscope.agent.sqlagent.hc2
 
         /// <summary>
         /// Numeric, date and GUID types are reported by value, strings are truncated, and any other
-        /// type reports only its DbType name. A null Value throws in the first two branches.
+        /// type reports only its DbType name. A null Value is reported as an empty string.
         /// </summary>
         static private string getDBParamValue(IDataParameter cparam)
         {
@@ -166,7 +166,7 @@ namespace com.melsabex.introscope.agent.sqlagent.hc2
                   || cparam.DbType == DbType.UInt32
                   || cparam.DbType == DbType.UInt64)
             {
-                return cparam.Value.ToString();
+                return Convert.ToString(cparam.Value);
             }
             else
             if (cparam.DbType == DbType.String
@@ -176,10 +176,10 @@ namespace com.melsabex.introscope.agent.sqlagent.hc2
             {
                 // With a limit of 10, a 10-character value becomes its first 10 characters plus
                 // "..."; only values shorter than the limit are kept whole.
-                if (cparam.Value.ToString().Length < fConfiguration.getSQLParamsValueMaxLimit())
-                    return cparam.Value.ToString();
+                if (Convert.ToString(cparam.Value).Length < fConfiguration.getSQLParamsValueMaxLimit())
+                    return Convert.ToString(cparam.Value);
                 else
-                    return cparam.Value.ToString().Substring(0, fConfiguration.getSQLParamsValueMaxLimit()) + "...";
+                    return Convert.ToString(cparam.Value).Substring(0, fConfiguration.getSQLParamsValueMaxLimit()) + "...";
             }
             else
             {
