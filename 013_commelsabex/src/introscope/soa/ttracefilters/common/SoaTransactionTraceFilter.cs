@@ -314,7 +314,8 @@ namespace com.melsabex.introscope.soa.ttracefilters.common
             {
                 if (fieldValue == null) return false;
                 // Only all-digit values are compared, so a sign, a decimal point or spaces mean no
-                // match, while an empty value passes the loop.
+                // match; an empty value passes the loop, and it fails the parse below, as a value
+                // too long for an int does: no match either.
                 for (int index = 0; index < fieldValue.Length; index++)
                 {
                     if (!(Char.IsDigit(fieldValue[index])))
@@ -322,7 +323,15 @@ namespace com.melsabex.introscope.soa.ttracefilters.common
                         return false;
                     }
                 }
-                int intFieldValue = ((NumberGlue)new IntegerGlue(fieldValue)).intValue();
+                int intFieldValue;
+                try
+                {
+                    intFieldValue = ((NumberGlue)new IntegerGlue(fieldValue)).intValue();
+                }
+                catch (System.Exception)
+                {
+                    return false;
+                }
                 // The filter value gets no digit check and is parsed as it stands.
                 int intFilterValue = ((NumberGlue)new IntegerGlue(filterValue)).intValue();
                 return (intFieldValue > intFilterValue);
@@ -337,7 +346,15 @@ namespace com.melsabex.introscope.soa.ttracefilters.common
                         return false;
                     }
                 }
-                int intFieldValue = ((NumberGlue)new IntegerGlue(fieldValue)).intValue();
+                int intFieldValue;
+                try
+                {
+                    intFieldValue = ((NumberGlue)new IntegerGlue(fieldValue)).intValue();
+                }
+                catch (System.Exception)
+                {
+                    return false;
+                }
                 int intFilterValue = ((NumberGlue)new IntegerGlue(filterValue)).intValue();
                 return intFieldValue < intFilterValue;
             }
@@ -635,7 +652,15 @@ namespace com.melsabex.introscope.soa.ttracefilters.common
                         return null;
                     }
                 }
-                int intFieldValue = ((NumberGlue)new IntegerGlue(fieldValue)).intValue();
+                int intFieldValue;
+                try
+                {
+                    intFieldValue = ((NumberGlue)new IntegerGlue(fieldValue)).intValue();
+                }
+                catch (System.Exception)
+                {
+                    return null;
+                }
                 int intFilterValue = ((NumberGlue)new IntegerGlue(filterValue)).intValue();
                 if (intFieldValue > intFilterValue)
                     return BooleanGlue.kTrue;
