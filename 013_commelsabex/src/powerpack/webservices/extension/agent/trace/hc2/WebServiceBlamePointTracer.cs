@@ -290,7 +290,7 @@ namespace com.melsabex.powerpack.webservices.extension.agent.trace.hc2
              * in faulted set of implementations.
              */
             return FaultFeature.createFaultedBlameTransactionElement(key, metricName, blameStatus,
-                true, parent, previous, start, map, 
+                isStartTrace, parent, previous, start, map, 
                 timerSharedRepository, perIntervalRepository, concurrentInvocationRepository, errorCollectionRepository, stallCountCollectionRepository,
                 info,faultMetrics, subscribeToDownstreamErrors(), subscribeToDownstreamStalls(), subscribeToDownstreamFaults(), 8L);
         }
