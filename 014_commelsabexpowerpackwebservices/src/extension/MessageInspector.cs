@@ -18,10 +18,31 @@ namespace com.melsabex.powerpack.webservices.extension
     {
         private static Module kModule = new Module("WSM");
         /// <summary>
-        /// Captured once at type initialization, so the agent must be available when this class is
-        /// first used.
+        /// Captured at type initialization if the agent is available, otherwise on a later use once
+        /// it is.
         /// </summary>
-        private static IModuleFeedbackChannel channel = AgentShim.getAgent().IAgent_getModuleFeedback();
+        private static IModuleFeedbackChannel channel = getFeedbackChannel();
+
+        private static IModuleFeedbackChannel getFeedbackChannel()
+        {
+            try
+            {
+                return AgentShim.getAgent().IAgent_getModuleFeedback();
+            }
+            catch (AgentNotAvailableException)
+            {
+                return null;
+            }
+        }
+
+        private static bool isChannelDebugEnabled()
+        {
+            if (channel == null)
+            {
+                channel = getFeedbackChannel();
+            }
+            return channel != null && channel.isDebugEnabled();
+        }
 
         /// <summary>
         /// When false, buffers are left open after the message is rebuilt from them.
@@ -43,7 +64,7 @@ namespace com.melsabex.powerpack.webservices.extension
         object IDispatchMessageInspector.AfterReceiveRequest(ref Message request, IClientChannel channel, InstanceContext instanceContext)
         {
             MessageBuffer buffer = null;
-            bool isDebugEnabled = MessageInspector.channel.isDebugEnabled();
+            bool isDebugEnabled = isChannelDebugEnabled();
             try
             {
                 IAgent agent = AgentShim.getAgent();
@@ -234,7 +255,7 @@ namespace com.melsabex.powerpack.webservices.extension
         object IClientMessageInspector.BeforeSendRequest(ref Message request, IClientChannel channel)
         {
             MessageBuffer buffer = null;
-            bool isDebugEnabled = MessageInspector.channel.isDebugEnabled();
+            bool isDebugEnabled = isChannelDebugEnabled();
             try
             {
                 IAgent agent = AgentShim.getAgent();
@@ -450,7 +471,7 @@ namespace com.melsabex.powerpack.webservices.extension
 
         public void SendClientFault(Exception faultException, String opNS, String opName, String soapmsg, String observationType)
         {
-            if (channel.isDebugEnabled())
+            if (isChannelDebugEnabled())
             {
                 channel.debug(kModule, "WCF Client Side Fault");
             }
@@ -458,7 +479,7 @@ namespace com.melsabex.powerpack.webservices.extension
 
         public void SendServerFault(Exception faultException, String opNS, String opName, String soapmsg, String observationType)
         {
-            if (channel.isDebugEnabled())
+            if (isChannelDebugEnabled())
             {
                 channel.debug(kModule, "WCF Server Side Fault");
             }
