@@ -280,7 +280,7 @@ namespace com.melsabex.powerpack.webservices.extension.agent.trace.hc2
 			getAgent().IAgent_getMetricRecordingAdministrator().addMetricGroup(metricName, metricsList);
 
 			//construct a fault feature object to keep track
-			return FaultFeature.createFaultedBlameTransactionElement(key, metricName, blameStatus, true, parent, previous, start, metricMap,
+			return FaultFeature.createFaultedBlameTransactionElement(key, metricName, blameStatus, isStartTrace, parent, previous, start, metricMap,
 				timerMetricStorage, invocationCountStorage, concurrentInvocationStorage, errorStorage, stallStorage, info, fm, this.subscribeToDownstreamErrors(), 
 				this.subscribeToDownstreamStalls(), this.subscribeToDownstreamFaults(),
 				8L);
