@@ -130,9 +130,9 @@ namespace com.melsabex.powerpack.webservices.extension.agent.trace.nameformatter
                 }
                 else
                 {
-                    // Takes the type of the cached object. An entry stored by this method is a
-                    // Type, so this gives the runtime type of that object, not the type it holds.
-                    cls = data.get_Renamed(className).GetType();
+                    // Takes the cached object as a Type. An entry stored by this method is a
+                    // Type, so this gives the type it holds.
+                    cls = data.get_Renamed(className) as System.Type;
                     if (cls != null)
                     {
                         if (logger.isDebugEnabled())
