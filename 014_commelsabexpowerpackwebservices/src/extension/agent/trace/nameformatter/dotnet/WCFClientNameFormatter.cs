@@ -54,13 +54,17 @@ public class WCFClientNameFormatter : KConstants, INameFormatter {
             name = (String) this.getField(proxyRuntime, "name");
         }
         
-        // Parameter 0 is read with no count check, so a call with no parameters fails here rather
-        // than falling back.
-        if (name == null)
+        // Parameter 0 is read only when present; otherwise the default placeholder is used.
+        if (name == null && data.hasInvocationParametersAvailable() && data.getInvocationParameterCount() > 0)
         {
             System.Runtime.Remoting.Messaging.IMethodCallMessage msg = 
             (System.Runtime.Remoting.Messaging.IMethodCallMessage)data.getInvocationParameterAsObject(0);
-            name = msg.MethodName;            
+            if (msg != null) {
+                name = msg.MethodName;
+            }
+        }
+        if (name == null) {
+            name = KConstants.kDefaultNSplaceholder;
         }
         return name;
         
@@ -74,6 +78,7 @@ public class WCFClientNameFormatter : KConstants, INameFormatter {
     private String getOperationNamespace(InvocationData data) {
         String opNamespace = null;
         Object proxyRuntime = null;
+        bool fromAction = false;
         
         if (data.hasInvocationParametersAvailable() && data.getInvocationParameterCount() > 1) {
             proxyRuntime = data.getInvocationParameterAsObject(1);
@@ -84,6 +89,7 @@ public class WCFClientNameFormatter : KConstants, INameFormatter {
         if (proxyRuntime != null) {
             // the probe has access to the proxy and can read a well-formed WSDL url
             opNamespace = (String) this.getField(proxyRuntime, "action");
+            fromAction = opNamespace != null && opNamespace.Length > 0;
         }
 
         if (opNamespace == null || opNamespace.Length == 0) {
@@ -121,6 +127,9 @@ public class WCFClientNameFormatter : KConstants, INameFormatter {
         }     
          
         if (opNamespace != null && opNamespace.Length > 0) {          
+            if (!fromAction) {
+                return opNamespace;
+            }
             int ind = opNamespace.LastIndexOf('/');
             // A value with no '/' past position 0 is not a usable URL, so the service name is
             // returned instead.
