@@ -56,6 +56,18 @@ namespace com.melsabex.introscope.agent.sqlagent
         public static ThreadLocalGlue sConnectionStringCacheThreadLocal = new AnonymousThreadLocalGlue();
         
         private static WeakIdentityHashMap getConnectionStringCacheThreadLocal() { return (WeakIdentityHashMap)sConnectionStringCacheThreadLocal.getValue(); }
+
+        private static int indexOfKey(String s, String key)
+        {
+            for (int i = s.IndexOf(key); i >= 0; i = s.IndexOf(key, i + 1))
+            {
+                int j = i + key.Length;
+                while (j < s.Length && Char.IsWhiteSpace(s[j])) j++;
+                if ((i == 0 || !Char.IsLetterOrDigit(s[i - 1])) && j < s.Length && s[j] == '=')
+                    return i;
+            }
+            return -1;
+        }
         
         private IndexedProperties fProps;
 
@@ -214,7 +226,7 @@ namespace com.melsabex.introscope.agent.sqlagent
                     int endServiceName;
                     int endServiceNameAlt1;
 
-                    int indexHostName = connectionString.IndexOf(kHostName);
+                    int indexHostName = indexOfKey(connectionString, kHostName);
                     int endHostName;
 
                     int indexPort = connectionString.IndexOf(kPort);
