@@ -200,6 +200,9 @@ namespace com.melsabex.introscope.agent.sqlagent
         public static String getDatabaseConnectionString(IModuleFeedbackChannel feedback, InvocationData data)
         {
             IDbConnection connection = getConnection(feedback, data.getInvocationObject());
+            if (connection == null) {
+                return null;
+            }
             return getDatabaseConnectionString(feedback, connection);
         }
 
@@ -304,6 +307,11 @@ namespace com.melsabex.introscope.agent.sqlagent
                         if ((startPositionHostNameYl = connectionString.IndexOf(kStopMarker, startPositionHostName)) < 0)
                         {
                             startPositionHostNameYl = connectionString.Length;
+                        }
+                        int hostSemiColonPosition = connectionString.IndexOf(kSemiColonChar, startPositionHostName);
+                        if (hostSemiColonPosition >= 0 && hostSemiColonPosition < startPositionHostNameYl)
+                        {
+                            startPositionHostNameYl = hostSemiColonPosition;
                         }
                         hostName = connectionString.Substring(startPositionHostName + kHostName.Length, startPositionHostNameYl - startPositionHostName - kHostName.Length);
                         hostName = hostName.Replace(kEqualsChar, string.Empty).Trim();
