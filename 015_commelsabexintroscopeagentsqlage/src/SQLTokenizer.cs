@@ -392,11 +392,12 @@ namespace com.melsabex.introscope.agent.sqlagent
         index++;
       }
 
-      //	If the last character examined is the quote character, the end index is
-      //	the loop index; otherwise it is the character before it.
+      //	If the last character examined is the quote character, the string runs to
+      //	the last character of the text; otherwise the end index is the character
+      //	before the loop index.
 
       if (chLast == ch)
-        fEndIndex = index;
+        fEndIndex = size - 1;
       else
         fEndIndex = index - 1;
 
