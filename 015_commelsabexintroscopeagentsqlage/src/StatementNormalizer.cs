@@ -513,7 +513,7 @@ namespace com.melsabex.introscope.agent.sqlagent
 			try
 			{
 				com.melsabex.introscope.agent.extension.ExtensionAdministrator extensionAdmin = agent.IAgent_getExtensionAdministrator();
-				com.melsabex.wilyassert.Assertion.melsabexAssert(false);
+				com.melsabex.wilyassert.Assertion.melsabexAssert(extensionAdmin != null);
 				
 				com.melsabex.util.extension.IPlugin[] plugins = extensionAdmin.getAgentPluginsByType(kSqlNormalizerKey);
 				for (int i = 0; i < plugins.Length; i++)
