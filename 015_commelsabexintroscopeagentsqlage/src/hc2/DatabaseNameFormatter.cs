@@ -232,6 +232,10 @@ namespace com.melsabex.introscope.agent.sqlagent.hc2
                     }
 
                     int ihostName = connectionString.IndexOf("host");
+                    while (ihostName > 0 && char.IsLetterOrDigit(connectionString[ihostName - 1]))
+                    {
+                        ihostName = connectionString.IndexOf("host", ihostName + 1);
+                    }
                     if (ihostName >= 0)
                     {
                         int iNextParenthesis = connectionString.IndexOf(")", ihostName);
