@@ -142,20 +142,20 @@ namespace com.melsabex.introscope.agent.sqlagent.hc2
                || cparam.DbType==DbType.UInt16 || cparam.DbType==DbType.UInt32 || cparam.DbType==DbType.UInt64
                )
             {
-                return cparam.Value.ToString();
+                return Convert.ToString(cparam.Value);
             }
             else if (cparam.DbType == DbType.String || cparam.DbType == DbType.AnsiString || cparam.DbType == DbType.AnsiStringFixedLength || cparam.DbType == DbType.StringFixedLength)
             {
                 // Strings shorter than the limit are sent whole; otherwise they are cut to the
                 // limit and "..." is added. With a limit of 10, a 12-character value gives 10
                 // characters plus "...".
-                if (cparam.Value.ToString().Length < fConfiguration.getSQLParamsValueMaxLimit()) //if less than the default allowed limit send the full string
+                if (Convert.ToString(cparam.Value).Length < fConfiguration.getSQLParamsValueMaxLimit()) //if less than the default allowed limit send the full string
                 {
-                    return cparam.Value.ToString();
+                    return Convert.ToString(cparam.Value);
                 }
                 else
                 {
-                    return cparam.Value.ToString().Substring(0, fConfiguration.getSQLParamsValueMaxLimit()) + "...";
+                    return Convert.ToString(cparam.Value).Substring(0, fConfiguration.getSQLParamsValueMaxLimit()) + "...";
                 }
             }
             else
