@@ -915,8 +915,8 @@ public class BizDefAdministrator : com.melsabex.introscope.spec.agent.beans.bizd
                 }
                 else if (action == IBizDefinitionConstants_Fields.kParamActionExist)
                 {
-                    // kParamActionExist maps to the "name not exists" operation type as written.
-                    valueOperationType = KBizConstants.kBizNameNotExistsOperationType;
+                    // The name operation finds the parameter; any value of it then matches.
+                    valueOperationType = KBizConstants.kBizUndefinedOperationType;
                 }
                 else if (action == IBizDefinitionConstants_Fields.kParamActionExpression) // Yval = Expression
                 {

@@ -11,7 +11,7 @@ namespace com.melsabex.stubs.server
 	/// <summary>
 	/// The definitions file: one line per identifying id parameter,
 	/// <c>business process|transaction|component|type|name|action|pattern</c> (type URL, QUERY,
-	/// COOKIE, HTTP, ...; action 1 equals/wildcard pattern, 2 absent, 3 regular expression; the
+	/// COOKIE, HTTP, ...; action 1 equals/wildcard pattern, 2 exists, 3 regular expression; the
 	/// pattern is the rest of the line). Lines of one component are its parameters, all of which
 	/// must match; empty lines and lines starting with # are skipped.
 	/// </summary>
