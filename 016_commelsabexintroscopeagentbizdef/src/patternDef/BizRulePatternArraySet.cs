@@ -34,6 +34,7 @@ namespace com.melsabex.introscope.agent.bizdef.patternDef
 			lock (this)
 			{
 				patternSetList = new ArrayListGlue();
+				this.patternSetAsArray = new BizRulePatternSet[0];
 			}
 		}
 		
