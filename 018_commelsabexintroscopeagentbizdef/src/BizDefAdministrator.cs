@@ -1057,8 +1057,8 @@ namespace com.melsabex.introscope.agent.bizdef
 					}
 					else if (action == IBizDefinitionConstants_Fields.kParamActionExist)
 					{
-						// The Exist action maps to the name-not-exists operation type.
-						actionOperationType = BizDefConstants.kBizNameNotExistsOperationType;
+						// The name operation finds the parameter; any value of it then matches.
+						actionOperationType = BizDefConstants.kBizUndefinedOperationType;
 					}
 					else if (action == IBizDefinitionConstants_Fields.kParamActionExpression)
 					{
