@@ -149,7 +149,11 @@ namespace com.melsabex.introscope.agent.bizdef {
 		
 		public override bool Equals(object b) {
 			// This compares the stored string with the argument, so a pattern equals a plain
-			// string with the same text but not another BizDefEncapsulatedPattern.
+			// string with the same text and another BizDefEncapsulatedPattern with the same text.
+			BizDefEncapsulatedPattern other = b as BizDefEncapsulatedPattern;
+			if (other != null) {
+				return fPattern.Equals(other.fPattern);
+			}
 			return fPattern.Equals(b);
 		}
 		
