@@ -390,6 +390,7 @@ namespace com.melsabex.introscope.agent.external.biz.def {
         StringBuilder sbBtName = new StringBuilder();
         
         string ebtHeader = (string) valueMap.getValue(KExternalBizConstants.kMetricHeaderKey);
+        lock (fBTMetricHeaderMap) {
         if (fBTMetricHeaderMap.containsKey(ebtHeader)) {
         	bt = (string) fBTMetricHeaderMap.getValue(ebtHeader);
         } else {
@@ -428,6 +429,7 @@ namespace com.melsabex.introscope.agent.external.biz.def {
 		// after later cap changes.
 		fBTMetricHeaderMap.put(ebtHeader, bt);
            }
+        }
         return bt;
 	}
 
@@ -445,7 +447,7 @@ namespace com.melsabex.introscope.agent.external.biz.def {
 		}
 		fEbtsMap.clear();
 		fEbtsKeyMap.clear();
-		fBTMetricHeaderMap.clear();
+		lock (fBTMetricHeaderMap) { fBTMetricHeaderMap.clear(); }
 		sExternalBizDefCounter.reset();
 		sExternalBizDefKeyCounter.reset(); 
 		sExternalIgnoredBizRequestCounter = 0;
