@@ -47,11 +47,11 @@ namespace com.melsabex.introscope.agent.bizdef.operations
 			{
 				System.String regexPattern = name.getReplacedPattern();
 				
-				// Without case sensitivity the lower-case escaped form is compiled, so the map
+				// Without case sensitivity the lower-case form is compiled, so the map
 				// lookup receives a lower-case pattern.
 				if (!caseSensitivity)
 				{
-					regexPattern = name.getLowerCaseReplacedEscapedPattern();
+					regexPattern = regexPattern.ToLowerInvariant();
 				}
 				var regex = (PatternGlue)AbstractRegexOperation.getPattern(regexPattern);
 				if (regex == null)
