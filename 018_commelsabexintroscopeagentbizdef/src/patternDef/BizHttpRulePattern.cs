@@ -44,9 +44,8 @@ namespace com.melsabex.introscope.agent.bizdef.patternDef
 			fType = type;
 			fPattern = new BizDefEncapsulatedPattern(pattern);
 			fAction = action;
-			// The operation objects are resolved once here, from the constructor arguments; the
-			// setters below change the type fields but leave these resolved operations as they
-			// were.
+			// The operation objects are resolved here from the constructor arguments, and again by
+			// the setters below when a type field changes.
 			fActionOperation = getActionOperation(fAction);
 			// Cached so matches() can answer for a missing parameter without a type check on each
 			// request.
@@ -107,6 +106,8 @@ namespace com.melsabex.introscope.agent.bizdef.patternDef
 		public void setAction(IBizOperationType action)
 		{
 			fAction = action;
+			fActionOperation = getActionOperation(fAction);
+			fIsNotExistNameOperation = (fActionOperation is BizNameNotExistsOperation);
 			cachedStringValue = this.ToString();
 		}
 		
@@ -118,6 +119,8 @@ namespace com.melsabex.introscope.agent.bizdef.patternDef
 		public void setNameType(IBizOperationType nameType)
 		{
 			fNameType = nameType;
+			fNameTypeOperation = getNameTypeOperation(fNameType);
+			fIsBizRegexNameMatchOperation = (fNameTypeOperation is BizRegexNameMatchOperation);
 			cachedStringValue = this.ToString();
 		}
 		
@@ -137,6 +140,10 @@ namespace com.melsabex.introscope.agent.bizdef.patternDef
 		/// </summary>
 		public IBizAction getActionOperation(IBizOperationType type)
 		{
+			if (type == null)
+			{
+				return new BizSimpleMatchValueOperation(type);
+			}
 			if (type.Equals("SIMPLE_MATCH_VALUE_OPERATION"))
 			{
 				return new BizSimpleMatchValueOperation(type);
@@ -166,6 +173,10 @@ namespace com.melsabex.introscope.agent.bizdef.patternDef
 		/// </summary>
 		public IBizNameType getNameTypeOperation(IBizOperationType type)
 		{
+			if (type == null)
+			{
+				return new BizNameExistsOperation(type);
+			}
 			if (type.Equals("LITERAL_NAME_OPERATION"))
 			{
 				return new BizNameExistsOperation(type);
@@ -340,7 +351,8 @@ namespace com.melsabex.introscope.agent.bizdef.patternDef
 						
 		public override bool Equals(object arg0)
 		{
-			return cachedStringValue.Equals(arg0);
+			BizHttpRulePattern other = arg0 as BizHttpRulePattern;
+			return other != null && cachedStringValue.Equals(other.cachedStringValue);
 		}
 	}
 }
