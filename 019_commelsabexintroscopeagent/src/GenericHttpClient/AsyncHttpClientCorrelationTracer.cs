@@ -86,6 +86,10 @@ namespace com.melsabex.introscope.agent.GenericHttpClient
             {
                 cadenceCacheData.addParamOut("TxnTraceId", txnTraceId);                    
             }
+            else
+            {
+                cadenceCacheData.removeParamOut("TxnTraceId");
+            }
             if (frontEndTxnTraceId != null)
             {
                 cadenceCacheData.addParamOut("FrontendTxnTraceId", frontEndTxnTraceId);
