@@ -24,8 +24,8 @@ namespace com.melsabex.introscope.agent.GenericHttpClient
             base(agent, parameters, probe, sampleTracedObject)
         {            
             logger = agent.IAgent_getModuleFeedback();
-            // With no formatter configured or loadable, kDefaultFormatter stays in place only when
-            // the key is absent. A failed load leaves nameFormatter null.
+            // With no formatter configured or loadable, kDefaultFormatter is used, both when
+            // the key is absent and when the load fails.
             String className = getParameter(ITracerFactory_Fields.kNameFormatterKey);
             if (className != null)
             {
@@ -33,6 +33,7 @@ namespace com.melsabex.introscope.agent.GenericHttpClient
                 if (nameFormatter == null)
                 {
                     logger.warn(module, "Could not load name formatter " + className);
+                    nameFormatter = ATracerFactory.kDefaultFormatter;
                 }
                 else
                 {
