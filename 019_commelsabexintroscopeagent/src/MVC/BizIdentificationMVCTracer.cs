@@ -255,7 +255,7 @@ namespace com.melsabex.introscope.agent.MVC
 
             getAgent().IAgent_getMetricRecordingAdministrator().addMetricGroup(metricName, metricGroup);
 
-            MelsabexTransactionElement result = new MelsabexTransactionElement(key, metricName, getBlameStatus(), isStartTrace, parent, previous, start,
+            MelsabexTransactionElement result = new MelsabexTransactionElement(key, metricName, blameStatus, isStartTrace, parent, previous, start,
                 spectator, globalTimerMetricDataStructureShareRepository, globalPerIntervalMetricDataStructureShareRepository,
                 globalConcurrentInvocationDataStructureShareRepository, globalErrorsMetricDataStructureShareRepository,
                 globalStallsMetricDataStructureShareRepository, probeInformation, subscribeToDownstreamErrors(), subscribeToDownstreamStalls(),
