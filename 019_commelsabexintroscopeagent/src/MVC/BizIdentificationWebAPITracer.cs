@@ -315,7 +315,7 @@ namespace com.melsabex.introscope.agent.MVC
 
       base.getAgent().IAgent_getMetricRecordingAdministrator().addMetricGroup(metricName, list);
 
-      MelsabexTransactionElement wte = new MelsabexTransactionElement(key, metricName, getBlameStatus(), isStartTrace, parent, previous, start,
+      MelsabexTransactionElement wte = new MelsabexTransactionElement(key, metricName, blameStatus, isStartTrace, parent, previous, start,
                                          map, timerRep, perIntervalRep, concurrInvocRep, errorsRep, stallsRep, probeInformation,
                                          subscribeToDownstreamErrors(), subscribeToDownstreamStalls(), getFilterEnablerBit()
                                          );
