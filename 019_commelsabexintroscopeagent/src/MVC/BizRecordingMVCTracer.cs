@@ -199,8 +199,19 @@ namespace com.melsabex.introscope.agent.MVC
                         // component is still built.
                         if (session.getConnector() != null)
                         {
-                            IEMBizRecordingServiceCallback sessionCaller = (IEMBizRecordingServiceCallback)session.getConnector().getInterface();
-                            sessionCaller.recordComponent(session.getSessionId(), bizTransactionRecordedComponent);
+                            try
+                            {
+                                IEMBizRecordingServiceCallback sessionCaller = (IEMBizRecordingServiceCallback)session.getConnector().getInterface();
+                                sessionCaller.recordComponent(session.getSessionId(), bizTransactionRecordedComponent);
+                            }
+                            catch (ConnectionException ce)
+                            {
+                                feedback.debug(module, "ConnectionException in ProcessBizDefRecording", ce);
+                            }
+                            catch (ServiceException se)
+                            {
+                                feedback.debug(module, "ServiceException in ProcessBizDefRecording", se);
+                            }
                         }
                     }
                     else if (feedback.isDebugEnabled())
