@@ -95,10 +95,10 @@ namespace com.melsabex.introscope.agent.WebAPI
 
             foreach (KeyValuePair<string, IEnumerable<string>> header in messageHeaders)
             {
-                // Header names are compared with case-sensitive string equality. Only the first
+                // Header names are compared with case-insensitive string equality. Only the first
                 // value of a matching header is used, and an empty first value counts as not
                 // found.
-                if(header.Key == SharedResources.CorrelationHeaderName)
+                if(string.Equals(header.Key, SharedResources.CorrelationHeaderName, StringComparison.OrdinalIgnoreCase))
                 {
                     string headerValue = string.Empty;
                     using (IEnumerator<string> itr = header.Value.GetEnumerator())
