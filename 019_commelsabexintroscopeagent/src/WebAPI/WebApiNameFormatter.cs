@@ -358,7 +358,7 @@ namespace com.melsabex.introscope.agent.WebAPI
                 attributes.put("URL Query" as Object, query);
             }
             // urlGrouping can be null if initialisation failed in the constructor.
-            String normalisedUrl = urlGrouping.GetNormalizedURL(uri.Scheme, uri.Host, uri.Port, uri.LocalPath, attributes);
+            String normalisedUrl = urlGrouping == null ? null : urlGrouping.GetNormalizedURL(uri.Scheme, uri.Host, uri.Port, uri.LocalPath, attributes);
 
             if (string.IsNullOrEmpty(normalisedUrl))
             {
