@@ -92,8 +92,8 @@ namespace com.melsabex.introscope.agent.trace.@async.hc2
 			calculateNameFormatters(agent);
 			try
 			{
-				// A failure here leaves fBizDefSupport null; LoadBusinessTxnDetails uses it only
-				// when IsBTRole is set.
+				// A failure here leaves fBizDefSupport null, and business transaction details are
+				// then not loaded.
 				this.fBizDefSupport = (com.melsabex.introscope.spec.agent.beans.bizdef.IBizDefSupportBean)getAgent().IAgent_getTracerAdministrator()
 						.loadTraceSupport("com.melsabex.introscope.agent.bizdef.BizDefAdministratorFactory", "").getTraceSupportInstance();
 			}
@@ -179,14 +179,13 @@ namespace com.melsabex.introscope.agent.trace.@async.hc2
                 if (!probePersistenceService.isInstrumentationAdded(directiveEntry) &&
                     ReJITUtils.SupportsReJIT())
                 {
-                    // MoveNext is looked up on the state machine type, so this relies on
-                    // getCompilerGeneratedStateMachineClassName having resolved a concrete type;
-                    // in wildcard or fallback mode the type stays null.
-                    MethodInfo moveNextMethod = type.GetMethod("MoveNext", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
                     var ditf = getAgent().IAgent_getTransformerAdministrator().getDynamicInstrumentationTransformer();
                     bool result = ditf.addDynamicDirective(directiveEntry);
-                    if (result)
+                    // MoveNext is re-JITted only when the state machine type was resolved; in
+                    // wildcard or fallback mode the type is null and only the directive is added.
+                    if (result && type != null)
                     {
+                        MethodInfo moveNextMethod = type.GetMethod("MoveNext", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
                         // If MoveNext already has tracer shims, they and the agent's tracer lookup
                         // are cleared so the ReJIT below rebuilds them with the newly added
                         // directive instead of reusing stale ones.
@@ -368,7 +367,7 @@ namespace com.melsabex.introscope.agent.trace.@async.hc2
 				}
 				// Business transaction details are loaded only for tracers configured with
 				// IsBTRole.
-				if(IsBTRole)
+				if(IsBTRole && this.fBizDefSupport != null)
 				{
 					LoadBusinessTxnDetails(cache, data);
 				}
