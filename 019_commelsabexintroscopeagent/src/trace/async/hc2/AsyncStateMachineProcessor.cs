@@ -161,7 +161,7 @@ namespace com.melsabex.introscope.agent.trace.async.hc2
             {
                 builderObject = builderGetter(invoctionObject);
             }
-            else
+            else if (builderField != null)
             {
                 builderObject = builderField.GetValue(invoctionObject);
             }
