@@ -110,12 +110,10 @@ namespace com.melsabex.introscope.agent.trace.async.hc2
                     base.doOnEndTrace(tracerIndex, elementData, element);
                     return;
                 }
-                if (outGoingCache == null)
-                {
-                    // Cached on first use and shared by every later call of this tracer, so all
-                    // trace commands get the same outgoing correlation object.
-                    outGoingCache = new com.melsabex.introscope.agent.transactiontrace.ThreadCorrelationId().getOutgoingNonSerializedCrossProcessData();
-                }
+                // Read for every call, so each trace command gets the outgoing correlation
+                // object of its own request; the field keeps the most recent one.
+                SharedCrossProcessData currentOutGoing = new com.melsabex.introscope.agent.transactiontrace.ThreadCorrelationId().getOutgoingNonSerializedCrossProcessData();
+                outGoingCache = currentOutGoing;
                 string resourceName = getComponentName(data);
                 com.melsabex.introscope.agent.trace.hc2.MelsabexTransactionElement element1 = data.getStartCursorAt(tracerIndex) as com.melsabex.introscope.agent.trace.hc2.MelsabexTransactionElement;
                 if (element1 != null)
@@ -141,7 +139,7 @@ namespace com.melsabex.introscope.agent.trace.async.hc2
                                             .ClassName(pIdentification.getRuntimeFullClassName())
                                             .MethodName(pIdentification.getProbeMethodName())
                                             .FilterStatus(isCurrentTraceQualified)
-                                            .CorID(outGoingCache)
+                                            .CorID(currentOutGoing)
                                             .ResourceName(resourceName)
                                             .Agent(fAgent)
                                             .Module(module)
