@@ -361,7 +361,10 @@ public class SharePointTransactionTraceFilter : ACustomTransactionTraceFilter
 					return false;
 				}
 			}
-			int num2 = Convert.ToInt32(text);
+			if (!int.TryParse(text, out int num2))
+			{
+				return false;
+			}
 			int num3 = Convert.ToInt32(value);
 			return num2 > num3;
 		}
@@ -378,7 +381,10 @@ public class SharePointTransactionTraceFilter : ACustomTransactionTraceFilter
 					return false;
 				}
 			}
-			int num4 = Convert.ToInt32(text);
+			if (!int.TryParse(text, out int num4))
+			{
+				return false;
+			}
 			int num5 = Convert.ToInt32(value);
 			return num4 < num5;
 		}
@@ -701,7 +707,10 @@ public class SharePointTransactionTraceFilter : ACustomTransactionTraceFilter
 					return null;
 				}
 			}
-			int num2 = ((NumberGlue)new IntegerGlue(text)).intValue();
+			if (!int.TryParse(text, out int num2))
+			{
+				return null;
+			}
 			int num3 = ((NumberGlue)new IntegerGlue(value)).intValue();
 			if (num2 > num3)
 			{
@@ -718,7 +727,10 @@ public class SharePointTransactionTraceFilter : ACustomTransactionTraceFilter
 					return null;
 				}
 			}
-			int num4 = ((NumberGlue)new IntegerGlue(text)).intValue();
+			if (!int.TryParse(text, out int num4))
+			{
+				return null;
+			}
 			int num5 = ((NumberGlue)new IntegerGlue(value)).intValue();
 			if (num4 < num5)
 			{
