@@ -81,21 +81,21 @@ namespace com.melsabex.powerpack.SharePoint.agent.extensions.nameformatter.utils
 							components.Add(placeHldrInterned);
 							int idx = components.IndexOf(placeHldrInterned);
 							componentPlacesHoldersIndex.Add(placeHldrInterned, idx);
-							// Steps past the '}'; together with the outer increment this also
-							// counts the first character after it, which is why compEnd becomes 1
-							// and not 0.
+							// Steps past the '}' so the outer loop examines the next character
+							// and compEnd stays 0.
 							i++;
 							break;
 						}
 						placeHldrEndPos++;
 					}
+					continue;
 				}
 				i++;
 				compEnd++;
 			}
 
 			//Add last component if it exists and is not a place holder
-			if (compEnd > 1) {
+			if (compEnd > 0) {
 				String compString = metricTemplateStr.Substring(compStart, compEnd);
 				String internedStr = String.Intern(compString);
 				components.Add(internedStr);
