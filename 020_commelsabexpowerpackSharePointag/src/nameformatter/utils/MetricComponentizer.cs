@@ -17,9 +17,12 @@ namespace com.melsabex.powerpack.SharePoint.agent.extensions.nameformatter.utils
 			ComponentizedMetric retVal = null;
 			if (!string.IsNullOrEmpty(metricTemplateStr)) {
 				//Check in the metric template, is it already stored
-				if (metricTemplates.ContainsKey(metricTemplateStr)) { // maintain pool
-					retVal = metricTemplates[metricTemplateStr];
-				} else {
+				lock (METRICTEMPLATELOCK) {
+					if (metricTemplates.ContainsKey(metricTemplateStr)) { // maintain pool
+						retVal = metricTemplates[metricTemplateStr];
+					}
+				}
+				if (retVal == null) {
 					//Lock and Add it to the metric template and return it,.
 					lock (METRICTEMPLATELOCK) {
 						// Checked again under the lock so two threads missing the cache together
