@@ -14,8 +14,8 @@ namespace com.melsabex.powerpack.SharePoint.agent.extensions.nameformatter.utils
     public sealed class SPPUtils {
         
         /// <summary>
-        /// Keys are "&lt;type full name&gt;_&lt;member name&gt;". Reads take no lock while writes
-        /// hold one, so a read can overlap an Add on another thread.
+        /// Keys are "&lt;type full name&gt;_&lt;member name&gt;". Reads and writes both hold the
+        /// matching lock, so a read cannot overlap an Add on another thread.
         /// </summary>
         private static Dictionary<string, PropertyInfo> properties = new Dictionary<string, PropertyInfo>();
         private static Dictionary<string, FieldInfo> fields = new Dictionary<string, FieldInfo>();
@@ -24,7 +24,7 @@ namespace com.melsabex.powerpack.SharePoint.agent.extensions.nameformatter.utils
 
         /// <summary>
         /// Returns null when obj is null or fieldName is empty. When the field is not found, a
-        /// warning is logged and the GetValue call then throws on the null FieldInfo.
+        /// warning is logged and null is returned.
         /// </summary>
         public static Object getFieldValue(Object obj, String fieldName , bool isPublic) {
             if (obj != null && !String.IsNullOrEmpty(fieldName)) {
@@ -34,9 +34,10 @@ namespace com.melsabex.powerpack.SharePoint.agent.extensions.nameformatter.utils
                 // Keying on the concrete runtime type keeps a member found on one subclass from
                 // being reused for another type with the same member name.
                 String key = new StringBuilder(typeName).Append("_").Append(fieldName).ToString();
-                if (fields.ContainsKey(key)) {
-                    fieldInfo = fields[key];
-                } else {
+                lock (FIELDSLOCK) {
+                    fields.TryGetValue(key, out fieldInfo);
+                }
+                if (fieldInfo == null) {
                     // The isPublic flag is not part of the key, so the first lookup for a type and
                     // name decides which visibility is cached.
                     if (isPublic) {
@@ -48,7 +49,7 @@ namespace com.melsabex.powerpack.SharePoint.agent.extensions.nameformatter.utils
                     try {
                        lock (FIELDSLOCK) {
                            // Checked again under the lock because another thread may have added
-                           // the key after the unlocked check, and Add throws on a duplicate key.
+                           // the key after the earlier check, and Add throws on a duplicate key.
                            if (!fields.ContainsKey(key)) {
                                fields.Add(key, fieldInfo);
                                if (SPLogger.Logger.isDebugEnabled()) {
@@ -63,14 +64,14 @@ namespace com.melsabex.powerpack.SharePoint.agent.extensions.nameformatter.utils
                        SPLogger.Logger.warn(SPLogger.Module, "SPPUtils: Not found field: " + fieldName + " in class " + typeName);
                     }
                 }	
-                return fieldInfo.GetValue(obj);
+                return fieldInfo != null ? fieldInfo.GetValue(obj) : null;
             }	
             return null;	
         }	
 
         /// <summary>
         /// Works like getFieldValue for properties, and reads them with no index arguments. A
-        /// property that is not found also ends in a throw on the null PropertyInfo.
+        /// property that is not found also returns null.
         /// </summary>
         public static Object getPropertyValue(Object obj, String propName, bool isPublic) {	
             if(obj != null && ! String.IsNullOrEmpty(propName)) {
@@ -79,9 +80,10 @@ namespace com.melsabex.powerpack.SharePoint.agent.extensions.nameformatter.utils
                 String typeName = type.FullName;
                 String key = new StringBuilder(typeName).Append("_").Append(propName).ToString();
                 
-                if (properties.ContainsKey(key)) {
-                    propertyInfo = properties[key];
-                } else {
+                lock (PROPERTIESLOCK) {
+                    properties.TryGetValue(key, out propertyInfo);
+                }
+                if (propertyInfo == null) {
                     if (isPublic) {
                         propertyInfo = type.GetProperty(propName, BindingFlags.Public | BindingFlags.Instance);
                     } else {
@@ -104,7 +106,7 @@ namespace com.melsabex.powerpack.SharePoint.agent.extensions.nameformatter.utils
                         SPLogger.Logger.warn(SPLogger.Module, "SPPUtils: Not found property: " + propName + " in class " + typeName);
                     }
                 }
-                return propertyInfo.GetValue(obj, null);
+                return propertyInfo != null ? propertyInfo.GetValue(obj, null) : null;
             }
             return null;
         }
