@@ -115,7 +115,7 @@ namespace com.melsabex.powerpack.SharePoint.agent.extensions.tracer.hc2
                     (SPLogger.Module, "SPReportARTTracer::component name: " + data.getComponentNameAt(tracerIndex));
             }
             AgentMetric arrivalRateMetric = createTimerMetric(data.getComponentNameAt(tracerIndex)
-                        + responseTimeAttrSuffix);
+                        + (renamedResponseTimeAttrSuffix != null ? renamedResponseTimeAttrSuffix : responseTimeAttrSuffix));
             
             IRepository arrivalRateRepository = BlamePointTracer.getAverageMetricRepository();
             // If the metric is already registered the existing repository is returned and used, so
