@@ -100,7 +100,7 @@ namespace com.melsabex.powerpack.SharePoint.agent.extensions.tracer.hc2
             // Unlike the response time tracer, start and finish times are not subtracted here;
             // only a count is recorded.
             AgentMetric requestPerIntervalMetric = createPerIntervalMetric(data.getComponentNameAt(tracerIndex)
-                        + perIntervalAttrSuffix);
+                        + (renamedPerIntervalAttrSuffix ?? perIntervalAttrSuffix));
             
             IRepository requestPerIntervalRepository = BlamePointTracer.getCountQueuedRepository(true);
             // If another caller already registered this metric, its repository is reused so every
