@@ -40,11 +40,11 @@ namespace com.melsabex.powerpack.SharePoint.agent.monitor.discovery
         {
             if ((null != addedServers && addedServers.Count > 0) || (null != removedServers && removedServers.Count > 0))
             {
-                // Only the latest pair of lists is kept. If a second change arrives before the
-                // queued work runs, the earlier lists are replaced.
+                // Each queued work item receives its own pair of lists, so a second change
+                // arriving before the queued work runs does not replace the earlier lists.
                 this.addedServers = addedServers;
                 this.removedServers = removedServers;
-                ThreadPool.QueueUserWorkItem(new WaitCallback(MonitorFarm));
+                ThreadPool.QueueUserWorkItem(new WaitCallback(MonitorFarm), new List<string>[] { addedServers, removedServers });
             }
         }
 
@@ -54,15 +54,18 @@ namespace com.melsabex.powerpack.SharePoint.agent.monitor.discovery
             // changing the listener dictionary at the same time.
             lock (lok)
             {
+                List<string>[] lists = (List<string>[])obj;
+                List<string> addedServers = lists[0];
+                List<string> removedServers = lists[1];
                 if (null != removedServers && removedServers.Count > 0)
                 {
                     foreach (string removedServer in removedServers)
                     {
                         if (IntroscopeLog.Logger.isDebugEnabled())
                             IntroscopeLog.Logger.debug(module, "Removing event monitoring for server " + removedServer);
-                        // The dictionary indexer throws KeyNotFoundException for a server with no
-                        // listener, and this runs on a pool thread with no catch.
-                        LogEventsListener eventListener = logEventListners[removedServer];
+                        // A server with no listener yields null here and is skipped.
+                        LogEventsListener eventListener = null;
+                        logEventListners.TryGetValue(removedServer, out eventListener);
                         if (null != eventListener)
                         {
                             eventListener.DoDeRegisteration();                            
@@ -76,6 +79,8 @@ namespace com.melsabex.powerpack.SharePoint.agent.monitor.discovery
                     {
                         if (IntroscopeLog.Logger.isDebugEnabled())
                             IntroscopeLog.Logger.debug(module, "Adding event monitoring for server " + addedServer);
+                        if (logEventListners.ContainsKey(addedServer))
+                            continue;
                         LogEventsListener eventListener = new LogEventsListener(addedServer);
                         // Add throws if a listener for this address already exists.
                         logEventListners.Add(addedServer, eventListener);
