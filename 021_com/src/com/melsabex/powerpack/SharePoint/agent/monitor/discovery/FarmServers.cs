@@ -153,7 +153,7 @@ namespace com.melsabex.powerpack.SharePoint.agent.monitor.discovery
         {   
             lock (lok)
             {
-                removedServerNames.Clear();
+                removedServerNames = new List<string>();
             }
         }
 
