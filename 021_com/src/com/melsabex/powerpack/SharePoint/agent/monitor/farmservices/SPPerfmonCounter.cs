@@ -171,9 +171,9 @@ namespace com.melsabex.powerpack.SharePoint.agent.monitor.farmservices
                         IntroscopeLog.Logger.debug(module, "Perfmon counter for server " + machineName + ", category " + categoryName + ", counter: " + counterName + " is null. ");
                     }
 
-                    // Re-creation always uses an empty instance name, even for a counter that
-                    // originally had an instance.
-                    counter = new PerformanceCounter(categoryName, counterName, string.Empty, machineName);
+                    // Re-creation uses the stored instance name, which is empty for a counter
+                    // without an instance.
+                    counter = new PerformanceCounter(categoryName, counterName, instanceName, machineName);
 
 
                     if (IntroscopeLog.Logger.isDebugEnabled())
