@@ -31,7 +31,8 @@ namespace com.melsabex.powerpack.SharePoint.agent.monitor.farmservices
         {
 
             SPService service = SPService.CreateSPService(serverName, serviceName);
-            AddService(service);
+            if (service != null)
+                AddService(service);
         }
 
         public SPService GetService(String serviceName)
