@@ -42,18 +42,19 @@ namespace com.melsabex.powerpack.SharePoint.agent.monitor.perfmon
                 {
                     if (monitorLevelManager == null)
                     {
-                        monitorLevelManager = new SPMonitorLevelManager();
-                        // A failed load clears the instance so the next call tries the file again
+                        SPMonitorLevelManager manager = new SPMonitorLevelManager();
+                        // A failed load leaves the instance unset so the next call tries the file again
                         // instead of keeping a half-filled map; callers must handle null.
-                        bool isInitalized = monitorLevelManager.Initialize();
+                        bool isInitalized = manager.Initialize();
                         if (!isInitalized)
                         {
-                            monitorLevelManager = null;
+                            manager = null;
                         }
                         else
                         {
                             if (IntroscopeLog.Logger.isDebugEnabled())
-                                monitorLevelManager.DumpSPMonitorLevelDetails();
+                                manager.DumpSPMonitorLevelDetails();
+                            monitorLevelManager = manager;
                         }
                     }
                 }
@@ -396,7 +397,7 @@ namespace com.melsabex.powerpack.SharePoint.agent.monitor.perfmon
         }
 
         private static object lok = new object();
-        private static SPMonitorLevelManager monitorLevelManager = null;
+        private static volatile SPMonitorLevelManager monitorLevelManager = null;
         private static Module module = new Module("SPMonitorLevelManager");
     }
 
