@@ -85,6 +85,14 @@ namespace com.melsabex.powerpack.SharePoint.agent.monitor.windowsevent
 		{
 			IntroscopeLog.Logger.error(module, "File not found - "+SPProperties.GetInstance().LOCATION_EVENT_SOURCES_LIST);
 			return false;
+		} catch(System.IO.IOException x)
+		{
+			IntroscopeLog.Logger.error(module, "Unable to read file - "+SPProperties.GetInstance().LOCATION_EVENT_SOURCES_LIST);
+			return false;
+		} catch(System.UnauthorizedAccessException x)
+		{
+			IntroscopeLog.Logger.error(module, "Unable to read file - "+SPProperties.GetInstance().LOCATION_EVENT_SOURCES_LIST);
+			return false;
 		}
 	}
 	
