@@ -15,7 +15,8 @@ namespace com.melsabex.compat
 
 		public T Value {
 			get {
-				return (T)CallContext.LogicalGetData(fVarId);
+				object data = CallContext.LogicalGetData(fVarId);
+				return data == null ? default(T) : (T)data;
 			}
 			set {
 				// Null frees the slot.
