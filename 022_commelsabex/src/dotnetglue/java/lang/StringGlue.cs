@@ -30,7 +30,7 @@ namespace com.melsabex.dotnetglue.java.lang
         {
             // The target matches literally, and the replacement is quoted so $ and \ are copied as
             // typed.
-            return PatternGlue.compile(target, PatternGlue.LITERAL).matcher(source).replaceAll(quoteReplacement(replacement));
+            return PatternGlue.compile(Regex.Escape(target)).matcher(source).replaceAll(quoteReplacement(replacement));
         }
 
         /**
