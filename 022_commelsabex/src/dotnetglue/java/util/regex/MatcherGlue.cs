@@ -16,12 +16,14 @@ namespace com.melsabex.dotnetglue.java.util.regex
 		}
 		
 		/// <summary>
-		/// IsMatch succeeds on a match anywhere in the candidate, so this gives the same result as
-		/// find().
+		/// The pattern is anchored at both ends, so this succeeds only when the whole candidate
+		/// matches.
 		/// </summary>
 		public bool matches()
 		{
-			return fParent.getRegex().IsMatch(fCandidate);
+			System.Text.RegularExpressions.Regex regex = fParent.getRegex();
+			return new System.Text.RegularExpressions.Regex(
+					"\\A(?:" + regex.ToString() + ")\\z", regex.Options).IsMatch(fCandidate);
 		}
 		
 		/// <summary>
