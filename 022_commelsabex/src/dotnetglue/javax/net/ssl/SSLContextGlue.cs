@@ -58,9 +58,10 @@ namespace com.melsabex.dotnetglue.javax.net.ssl
 
         public bool isTlsVersionEnabled(String version)
         {
-            // This is a substring test on the configured string, so "TLSv1" is reported enabled
-            // whenever "TLSv1.2" is listed.
-            return fEnabledTlsVersions != null && fEnabledTlsVersions.Contains(version);
+            // Each configured entry is matched exactly, so "TLSv1" is not reported enabled
+            // when only "TLSv1.2" is listed.
+            return fEnabledTlsVersions != null
+                && Array.IndexOf(fEnabledTlsVersions.Split(new char[] { ',', ';', ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries), version) >= 0;
         }
 
         public bool isTlsVersionsConfigured()
