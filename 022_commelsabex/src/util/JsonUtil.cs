@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 
 namespace com.melsabex.util
@@ -48,9 +49,8 @@ namespace com.melsabex.util
         public JsonUtil Json(string key, double value)
         {
             JsonField(key);
-            // Appended with the current culture, so a culture using a decimal comma would emit 1,5
-            // instead of 1.5.
-            sb.Append(value);
+            // Appended with the invariant culture, so the decimal separator is always a dot.
+            sb.Append(value.ToString(CultureInfo.InvariantCulture));
             return this;
         }
 
@@ -76,8 +76,8 @@ namespace com.melsabex.util
         public JsonUtil Json(string key, bool value)
         {
             JsonField(key);
-            // Boolean.ToString gives "True"/"False", which is not lowercase JSON.
-            sb.Append(value);
+            // Written as lowercase JSON literals.
+            sb.Append(value ? "true" : "false");
             return this;
         }
 
@@ -201,11 +201,15 @@ namespace com.melsabex.util
         /// </summary>
         public void JsonEnd()
         {
-            // Scans the raw text, so braces or brackets inside string values are counted as
-            // structure too.
+            // Scans the raw text, skipping braces or brackets inside quoted strings.
             List<char> braces = new List<char>();
+            bool inStr = false, esc = false;
             foreach (char c in sb.ToString())
             {
+                if (esc) { esc = false; continue; }
+                if (c == '\\') { esc = true; continue; }
+                if (c == '"') { inStr = !inStr; continue; }
+                if (inStr) continue;
                 if (c == '{')
                     braces.Add('}');
                 if (c == '[')
