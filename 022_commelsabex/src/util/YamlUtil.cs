@@ -78,8 +78,8 @@ namespace com.melsabex.util
                 {
                     lineNumber++;
 
-                    // Skip comment lines
-                    if (line.TrimStart().StartsWith("#"))
+                    // Skip comment lines and blank lines
+                    if (line.TrimStart().StartsWith("#") || line.Trim().Length == 0)
                     {
                         continue;
                     }
@@ -94,7 +94,7 @@ namespace com.melsabex.util
                     // at the same indent level as the current begin/end state
                     // without switching to beginning a new document
                     // begin state is pushed and the indentation adjusted
-                    if (indentCount == modeStack.Count && modeStack.Count > 0 && !modeStack.Peek())
+                    if (isListItem && indentCount == modeStack.Count && modeStack.Count > 0 && !modeStack.Peek())
                     {
                         indentCount++;
                     }
@@ -124,8 +124,8 @@ namespace com.melsabex.util
                         }
                     }
 
-                    // Blank lines still take part in the depth handling above, since
-                    // GetIndentation returns 0 and closes every open level.
+                    // Blank lines are skipped before the depth handling above, so they
+                    // never close open levels.
                     if (line.Trim().Length != 0)
                     {
                         // Remove list notation, if any, before processing the line
