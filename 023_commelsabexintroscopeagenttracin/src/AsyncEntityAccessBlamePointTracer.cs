@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 
 using com.melsabex.util.feedback;
 using com.melsabex.util.properties;
@@ -21,7 +22,7 @@ namespace com.melsabex.introscope.agent.tracing.ef
     /// </summary>
     public class AsyncEntityAccessBlamePointTracer : AsyncTaskBlamePointTracer
     {
-        private bool fIgnoreCall = false;
+        private readonly ThreadLocal<bool> fIgnoreCall = new ThreadLocal<bool>(() => false);
 
         public AsyncEntityAccessBlamePointTracer(IAgent agent, AttributeListing parameters, ProbeIdentification probe, Object sampleTracedObject)
             : base(agent, parameters, probe, sampleTracedObject)
@@ -31,15 +32,15 @@ namespace com.melsabex.introscope.agent.tracing.ef
         public override void ITracer_startTrace(int index, InvocationData data)
         {
             // Reset on every call, because the flag carries over between calls on the same tracer
-            // instance.
-            fIgnoreCall = false;
+            // instance and thread.
+            fIgnoreCall.Value = false;
             Object invocationObject = data.getInvocationObject();
             Object reader = ReflectionUtil.GetFieldCached(invocationObject, "_dataReader");
             if (reader != null)
             {
                 // A data reader already exists, so the query was already run and this call is not
                 // timed again.
-                fIgnoreCall = true;
+                fIgnoreCall.Value = true;
             }
             else
             {
@@ -53,12 +54,12 @@ namespace com.melsabex.introscope.agent.tracing.ef
                     if (state != "Allocated")
                     { 
                         // this is not the initial call, so ignore this call
-                        fIgnoreCall = true;
+                        fIgnoreCall.Value = true;
                     }
                 }
             }
 
-            if (!fIgnoreCall)
+            if (!fIgnoreCall.Value)
             {
                 base.ITracer_startTrace(index, data);
             }
@@ -67,7 +68,7 @@ namespace com.melsabex.introscope.agent.tracing.ef
         public override void ITracer_finishTrace(int index, InvocationData data) 
         {
             // Skips finish whenever start was skipped, so base start and finish stay paired.
-            if (!fIgnoreCall)
+            if (!fIgnoreCall.Value)
             {
                 base.ITracer_finishTrace(index, data);
             }
