@@ -239,8 +239,11 @@ namespace com.melsabex.introscope.agent.tracer.arf {
             }
             else
             {
-                // Any other type is only logged, but the separator was already added, so the
-                // output can end up with a dangling comma.
+                // Any other type is only logged, and the separator added above is taken back.
+                if (sb[sb.Length - 1] == ',')
+                {
+                    sb.Length--;
+                }
                 AgentShim.getAgent().IAgent_getModuleFeedback().error("Unable to encode type " + value.GetType().Name);
             }
         }
@@ -278,7 +281,7 @@ namespace com.melsabex.introscope.agent.tracer.arf {
                     }
                     else
                     {
-                        sb.Append(ArfJson.encode(kv.Value.Key, kv.Value.Value.ToString()));
+                        sb.Append(ArfJson.encode(kv.Value.Key, kv.Value.Value == null ? null : kv.Value.Value.ToString()));
                     }
                 }
             }
