@@ -310,9 +310,9 @@ namespace com.melsabex.introscope.agent.tracer.arf
         public void IParameterizedMethodTracer_setParameter(int index, Object value) {
             if (index < fParams.Length) {
                 fParams[index] = value;
-                // This counts stores rather than taking the highest index, so parameters set out
-                // of order or twice change what GetParam reports as present.
-                fParamCount++;
+                // This takes the highest index stored, so primitive parameters before an object
+                // parameter, which are not stored, still leave it reachable through GetParam.
+                fParamCount = Math.Max(fParamCount, index + 1);
             }
             if (fDebug.Enabled()) {
                 fFeedback.debug("Remote Method Tracer: set param " + index + " " + value);
