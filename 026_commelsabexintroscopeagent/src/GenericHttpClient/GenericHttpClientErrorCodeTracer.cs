@@ -32,15 +32,15 @@ namespace com.melsabex.introscope.agent.GenericHttpClient
             string nameFormatterClass = getParameter(ITracerFactory_Fields.kNameFormatterKey);
             if (nameFormatterClass != null)
             {
-                // When loading fails this leaves the field null, so getErrorsMetricName would
-                // throw on that path.
-                nameFormatter = getAgent().IAgent_getTracerAdministrator().loadNameFormatter(nameFormatterClass);
-                if (nameFormatter == null)
+                // When loading fails the default formatter is kept.
+                INameFormatter loadedFormatter = getAgent().IAgent_getTracerAdministrator().loadNameFormatter(nameFormatterClass);
+                if (loadedFormatter == null)
                 {
                     logger.warn(module, "Could not load name formatter " + nameFormatterClass);
                 }
                 else
                 {
+                    nameFormatter = loadedFormatter;
                     if (logger.isDebugEnabled(module))
                         logger.debug(module, "Successfully loaded nameformatter: " + nameFormatterClass);
                 }
