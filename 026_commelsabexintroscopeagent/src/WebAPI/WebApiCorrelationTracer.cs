@@ -99,8 +99,8 @@ namespace com.melsabex.introscope.agent.WebAPI
 
             foreach( KeyValuePair<string,IEnumerable<string>> header in headers )
             {
-                // Ordinal, case-sensitive comparison: a header sent as "corid" is not matched.
-                if( header.Key == SharedResources.CorrelationHeaderName )
+                // Ordinal, case-insensitive comparison: a header sent as "corid" is also matched.
+                if( String.Equals(header.Key, SharedResources.CorrelationHeaderName, StringComparison.OrdinalIgnoreCase) )
                 {
                     string xCorrelationValue = String.Empty;
                     using (IEnumerator<string> enumerator = header.Value.GetEnumerator())
