@@ -215,6 +215,7 @@ namespace com.melsabex.introscope.agent.trace.async.hc2 {
 				this.fBizDefSupport = (IBizDefSupportBean)base.getAgent().IAgent_getTracerAdministrator().loadTraceSupport("com.melsabex.introscope.agent.bizdef.BizDefAdministratorFactory", "").getTraceSupportInstance();
 				
 			} catch(Exception) {
+				IsBTRole = false;
 				logger.debug(kModule, "Failed to get the BizDef instance");
 			}
 		}
@@ -259,9 +260,11 @@ namespace com.melsabex.introscope.agent.trace.async.hc2 {
 				// A live ReJIT is only attempted when the directive is not already persisted and
 				// the runtime supports ReJIT; otherwise only the persistence step below runs.
 				if(!probePersistenceService.isInstrumentationAdded(directive) && ReJITUtils.SupportsReJIT()) {
-					MethodInfo method = stateMachineType.GetMethod("MoveNext", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance | BindingFlags.NonPublic);
 					IDynamicInstrumentationTransformer dynamicInstrumentationTransformer = base.getAgent().IAgent_getTransformerAdministrator().getDynamicInstrumentationTransformer();
-					if(dynamicInstrumentationTransformer.addDynamicDirective(directive)) {
+					// MoveNext is re-JITted only when the state machine type is known; without it
+					// only the directive is added.
+					if(dynamicInstrumentationTransformer.addDynamicDirective(directive) && stateMachineType != null) {
+						MethodInfo method = stateMachineType.GetMethod("MoveNext", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance | BindingFlags.NonPublic);
 						// If MoveNext already has a tracer shim, the cached shims and tracer
 						// lookup are cleared so the re-JITted method picks up the new directive
 						// rather than stale tracers.
