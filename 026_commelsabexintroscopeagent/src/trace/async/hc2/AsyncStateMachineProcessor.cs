@@ -175,7 +175,7 @@ namespace com.melsabex.introscope.agent.trace.async.hc2
             {
                 builderObject = getBuilder(invocationObject);
             }
-            else
+            else if (builderField != null)
             {
                 builderObject = builderField.GetValue(invocationObject);
             }
