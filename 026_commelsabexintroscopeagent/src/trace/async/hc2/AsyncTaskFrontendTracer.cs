@@ -115,11 +115,10 @@ namespace com.melsabex.introscope.agent.trace.@async.hc2
                     return;
                 }
 
-                // Created once per tracer instance on the first Task-returning end and then reused
-                // for all later invocations. Its contents come from the thread that first created
-                // it.
-                if(outGoingCache == null)
-                    outGoingCache = new ThreadCorrelationId().getOutgoingNonSerializedCrossProcessData();
+                // Created for each Task-returning end from the current thread's correlation data.
+                // The field keeps the most recent one.
+                SharedCrossProcessData invocationOutGoingCache = new ThreadCorrelationId().getOutgoingNonSerializedCrossProcessData();
+                outGoingCache = invocationOutGoingCache;
 
                 var resource = getComponentName(realData);
 
@@ -166,14 +165,13 @@ namespace com.melsabex.introscope.agent.trace.@async.hc2
                     var filterStatus = FilterController.isCurrentTransactionMarkedForCollection();
                     if(shouldDoTT)
                     {
-                        // The correlation id comes from the shared outGoingCache, not from this
-                        // invocation's own cache.
+                        // The correlation id comes from this invocation's own outgoing cache.
                         ttCommand = new TransactionTraceCommand.Builder()
                             .StartTime(realData.getWallClockStartTime())
                             .ClassName(className)
                             .MethodName(methodName)
                             .FilterStatus(filterStatus)
-                            .CorID(outGoingCache)
+                            .CorID(invocationOutGoingCache)
                             .ResourceName(resource)
                             .Agent(fAgent)
                             .Module(module)
