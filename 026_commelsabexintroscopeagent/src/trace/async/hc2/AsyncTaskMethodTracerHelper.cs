@@ -45,8 +45,8 @@ namespace com.melsabex.introscope.agent.trace.async.hc2
             catch (Exception e)
             {
                 // Exceptions are swallowed so that tracing never breaks the traced call. Note that
-                // logger is not null-checked here.
-                logger.error($"Exception in SetOrGetCorrelationID, error: {e.Message}");
+                // logger may be null here.
+                logger?.error($"Exception in SetOrGetCorrelationID, error: {e.Message}");
             }
 
             return ret;
