@@ -178,10 +178,12 @@ namespace com.melsabex.introscope.agent.trace.ba.utils
                 var headers = response.Headers;
 
                 // A non-empty Origin is stored per thread so that AddAdditionalHeaders can echo it
-                // back as Access-Control-Allow-Origin.
-                if (headers != null && headers.ContainsKey("Origin"))
+                // back as Access-Control-Allow-Origin; one an earlier request of the thread left is
+                // dropped first.
+                BTThreadLocalAdministrator.getInstance().remove("Origin");
+                if (request.Headers != null && request.Headers.ContainsKey("Origin"))
                 {
-                    String strOrigin = (String)headers["Origin"];
+                    String strOrigin = (String)request.Headers["Origin"];
                     if (!String.IsNullOrEmpty(strOrigin))
                     {
                         BTThreadLocalAdministrator.getInstance().insert("Origin", strOrigin);
