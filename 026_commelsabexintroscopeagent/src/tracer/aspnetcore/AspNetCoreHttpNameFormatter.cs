@@ -65,9 +65,9 @@ namespace com.melsabex.introscope.agent.tracer.aspnetcore
                 {
                     var scheme = request.Scheme;
                     var host = request.Host.Host; // "localhost"
-                    // A missing port falls back to 80 whatever the scheme; an empty path becomes
+                    // A missing port falls back to 443 for HTTPS and 80 otherwise; an empty path becomes
                     // "/".
-                    var port = request.Host.Port ?? 80;
+                    var port = request.Host.Port ?? (request.IsHttps ? 443 : 80);
 
                     string path = request.Path.Value; // "/foo/bar"
                     if (path == null || path.Length == 0)
