@@ -53,7 +53,7 @@ namespace com.melsabex.diagnos.cmp.classmatcher
 		
 		public override bool Equals(System.Object obj)
 		{
-			if (obj is DGExactClassMatcher)
+			if (obj is DGExactClassMatcher && obj.GetType() == GetType())
 			{
 				DGExactClassMatcher matcher = (DGExactClassMatcher) obj;
 				return fClassName.Equals(matcher.fClassName);
