@@ -181,7 +181,7 @@ namespace com.melsabex.diagnos.cmp.directives.parser
 			// parser instance, so the parser is shared across all its aliases.
 			System.String[] keywords = parser.ISingleDirectiveParser_getDirectiveKeywords();
 			
-			com.melsabex.wilyassert.Assertion.melsabexAssert(false);
+			com.melsabex.wilyassert.Assertion.melsabexAssert(keywords != null);
 			
 			for (int i = 0; i < keywords.Length; i++)
 			{
@@ -190,7 +190,7 @@ namespace com.melsabex.diagnos.cmp.directives.parser
 				// find the same parser.
 				System.String currentKeyword = keywords[i].ToLower();
 				
-				com.melsabex.wilyassert.Assertion.melsabexAssert(false);
+				com.melsabex.wilyassert.Assertion.melsabexAssert(currentKeyword.Length > 0);
 				
 				// A put on a keyword already in the map replaces the earlier parser without any
 				// error.
