@@ -1110,7 +1110,7 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.lib {
                 
                     // These opcodes read a one-byte signed offset; all other branches read four
                     // bytes.
-                    if (op < (uint) SpecialOp.brFalseLong || op == (uint) SpecialOp.leaveLong) 
+                    if (op < (uint) SpecialOp.brFalseLong || op == 0xDE) // 0xDE is leave.s
                     {
                         i = new BranchInstr(op, ReadSByte());
                         pos += 1;
