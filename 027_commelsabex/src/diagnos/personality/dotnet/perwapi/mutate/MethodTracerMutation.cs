@@ -220,8 +220,8 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.mutate
 				//Store the exception in a local
 				Local exceptionLocal = new Local("comwilyexception", getAmmunition().getSystemExceptionClass());
 				addLocal(exceptionLocal);
-				// The exception is duplicated so one copy stays on the stack for the rethrow
-				// below.
+				// The exception is duplicated so one copy stays on the stack, as the handler
+				// entered with it.
 				instructions.Inst(Op.dup);
 				instructions.StoreLocal(exceptionLocal.GetIndex());
 				stack.useStack(1);
@@ -237,8 +237,9 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.mutate
 			builder.pushLocal(tracerLocal);
 			builder.callVirtual();
 
-			//Rethrow the exception
-			instructions.Inst(Op.throwOp);
+			//Rethrow the exception: the caught one is popped, rethrow keeps its stack trace
+			instructions.Inst(Op.pop);
+			instructions.Inst(Op.rethrow);
 
 			instructions.EndCatchBlock(getAmmunition().getSystemExceptionClass(),  tryBlock);
 		}
@@ -323,9 +324,9 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.mutate
 					}
 				}
 
-				// Only reference-type constructors report 'this' at exit. By then the object is
+				// With parameters, only reference-type constructors report 'this' at exit. By then the object is
 				// constructed, unlike at entry, where null was passed.
-				if (fMutation.getTargetMethod().isInstanceConstructor() && (!fMutation.getTargetMethod().getModeledClass().isValueType())) {
+				if (fMutation.tracingWithParameters() && fMutation.getTargetMethod().isInstanceConstructor() && (!fMutation.getTargetMethod().getModeledClass().isValueType())) {
 					MethodCallBuilder mcb2 = new MethodCallBuilder(getStack(), instructions, fMutation.getAmmunition().getIParameterizedMethodTracerSetInvocationObjectMethod());
 					mcb2.pushLocal(fTracerLocal);
 					mcb2.pushArgumentByIndex(0);	//'this' passed as nominal argument to constructor
