@@ -77,9 +77,9 @@ namespace com.melsabex.introscope.api.instrument.dynamic
 			try
 			{
 				@out = new System.IO.MemoryStream();
-				sbyte[] byteBuf = new sbyte[2048];
+				byte[] byteBuf = new byte[2048];
 				int totalBytesRead = 0;
-				int i = 0;
+				int i = is_Renamed.Read(byteBuf, 0, byteBuf.Length);
 				while (i > 0)
 				{
 					if (totalBytesRead > classFileSizeLimit)
@@ -89,8 +89,9 @@ namespace com.melsabex.introscope.api.instrument.dynamic
 						// callers must check for null.
 						return null;
 					}
-					@out.Write(SupportClass.ToByteArray(byteBuf), 0, i);
+					@out.Write(byteBuf, 0, i);
 					totalBytesRead++;
+					i = is_Renamed.Read(byteBuf, 0, byteBuf.Length);
 				}
 			}
 			finally
