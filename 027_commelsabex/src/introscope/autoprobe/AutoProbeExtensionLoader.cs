@@ -42,8 +42,8 @@ namespace com.melsabex.introscope.autoprobe
 			ArrayListGlue plugins = new ArrayListGlue();
 			ExtensionAdministrator eAdmin = fAgent.IAgent_getExtensionAdministrator();
 			
-			// Fails the assertion on every call, before any plug-in loads.
-			Assertion.melsabexAssert(false);
+			// Checks that an extension administrator is present before any plug-in loads.
+			Assertion.melsabexAssert(eAdmin != null);
 			IPlugin[] instrumentPlugins = eAdmin.getAgentPluginsByType(kInstrumentPluginType);
 			for (int i = 0; i < instrumentPlugins.Length; i++)
 			{
