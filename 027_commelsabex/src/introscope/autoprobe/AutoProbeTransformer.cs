@@ -251,6 +251,9 @@ public class AutoProbeTransformer : IAutoProbeConfig, IInstrumentationAcceptor, 
       if (loader != null) {
 
          fLoader = chooseLoader(loader);
+         if (fLoader == null) {
+            throw new ClassFileTransformerShouldNotRunException("No valid directives loader extension found");
+         }
 
          try {
             // A successful load re-reads the indexed properties from the agent.
@@ -306,6 +309,9 @@ public class AutoProbeTransformer : IAutoProbeConfig, IInstrumentationAcceptor, 
       // an empty array yields null.
       int loaderPrecedence = Int32.MaxValue;
       for (int i = 0; i < loaders.Length; i++) {
+         if (loaders[i] == null) {
+            continue;
+         }
          int precedence = loaders[i].getPrecedence();
          if (precedence < loaderPrecedence) {
             loader = loaders[i];
@@ -356,11 +362,11 @@ public class AutoProbeTransformer : IAutoProbeConfig, IInstrumentationAcceptor, 
          }
       }
       else if (extensions != null && extensions.Length > 0) {
-         // If any extension throws while being created, the remaining slots stay null.
-         // chooseLoader would then fail on a null element.
+         // If an extension throws while being created, its slot stays null.
+         // chooseLoader skips null elements.
          loaders = new IDirectiveLoader[extensions.Length];
-         try {
-            for (int i = 0; i < extensions.Length; i++) {
+         for (int i = 0; i < extensions.Length; i++) {
+            try {
               IStringLocalizer localizer = extensions[i].IPlugin_getOwningExtension().IExtension_getStringLocalizer(getLocalizer());
                String path = extensions[i].IPlugin_getOwningExtension().IExtension_getSource();
 
@@ -371,10 +377,10 @@ public class AutoProbeTransformer : IAutoProbeConfig, IInstrumentationAcceptor, 
                      typeof(IDirectiveLoader), kParameterTypeList, initargs);
                loaders[i] = loader;
             }
-         }
-         catch (Exception e) {
-            agent.IAgent_getModuleFeedback().error("Exception creating directive loader");
-            agent.IAgent_getModuleFeedback().verbose(e);
+            catch (Exception e) {
+               agent.IAgent_getModuleFeedback().error("Exception creating directive loader");
+               agent.IAgent_getModuleFeedback().verbose(e);
+            }
          }
       }
       else {
@@ -1106,8 +1112,7 @@ public class AutoProbeTransformer : IAutoProbeConfig, IInstrumentationAcceptor, 
          // again from the current settings.
          if (oldSettings == fCompilerSettings) {
             // directives have not been re-loaded by an agent thread via loadDirectives(true)
-            setCompilerSettings(newSettings, true);
-            success = true;
+            success = setCompilerSettings(newSettings, true);
          }
          else {
             // illegal state
@@ -1228,10 +1233,9 @@ public class AutoProbeTransformer : IAutoProbeConfig, IInstrumentationAcceptor, 
          ThreadLocalClassHelper.setInstrumentationHelper(fClassRedefinitionDelegate);
 
          try {
-            // success is set to true before the redefine attempt, so the redefine result is always
-            // overwritten by the result of loadDirectives below. A NotSupportedException from the
-            // delegate is also treated as success.
-            success = true;
+            // Directives are reloaded first, and the redefine runs only if that load succeeds. A
+            // NotSupportedException from the delegate is treated as success.
+            success = loadDirectives( fLoader );
 
             if (success) {
                try {
@@ -1253,9 +1257,6 @@ public class AutoProbeTransformer : IAutoProbeConfig, IInstrumentationAcceptor, 
                }
             }
 
-            // Directives are reloaded after the redefinition, so the value returned reflects only
-            // whether that reload worked.
-            success = loadDirectives( fLoader );
          }
          catch (FileNotFoundException e) {
             getFeedback().error(
@@ -1899,9 +1900,12 @@ public class AutoProbeTransformer : IAutoProbeConfig, IInstrumentationAcceptor, 
          }
 
          // The directive is passed to ReJITUtils only when validation of the new settings
-         // succeeds. On failure this method still returns true.
+         // succeeds. On failure this method returns false.
          if (setCompilerSettings(settings, false)) {
             ReJITUtils.AddDynamicDirective(directive);
+         }
+         else {
+            return false;
          }
       }
       catch (Exception e) {
