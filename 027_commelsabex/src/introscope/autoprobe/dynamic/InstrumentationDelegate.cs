@@ -144,6 +144,7 @@ namespace com.melsabex.introscope.autoprobe.@dynamic
 			// this lock from the heartbeat thread.
 			lock (fInstrumentSet)
 			{
+				fInstrumentSet.clear();
 				if (!fFilterValue.Equals(""))
 				{
 					SupportClass.Tokenizer tokenizer = new SupportClass.Tokenizer(fFilterValue, ",");
@@ -375,6 +376,10 @@ namespace com.melsabex.introscope.autoprobe.@dynamic
 			try
 			{
 				@out = new MemoryStream();
+				byte[] buffer = new byte[4096];
+				int n;
+				while ((n = is_Renamed.Read(buffer, 0, buffer.Length)) > 0)
+					@out.Write(buffer, 0, n);
 			}
 			finally
 			{
