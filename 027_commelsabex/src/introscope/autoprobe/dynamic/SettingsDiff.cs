@@ -43,15 +43,15 @@ namespace com.melsabex.introscope.autoprobe.dynamic
 		{
 			SetGlue prevExtraKeys = Util.getClonedKeySet(previousFlagMatcherMap);
 			SetGlue currExtraKeys = Util.getClonedKeySet(currentFlagMatcherMap);
-			currExtraKeys.remove(previousFlagMatcherMap.keySet());
-			prevExtraKeys.remove(currentFlagMatcherMap.keySet());
+			currExtraKeys.removeAll(previousFlagMatcherMap.keySet());
+			prevExtraKeys.removeAll(currentFlagMatcherMap.keySet());
 
 			// Flags present in only one of the two settings count as changed at class level.
 			fChangedClassLevelFlags.addAll(currExtraKeys);
 			fChangedClassLevelFlags.addAll(prevExtraKeys);
 
 			SetGlue intersectingKeys = Util.getClonedKeySet(previousFlagMatcherMap);
-			intersectingKeys.remove(currentFlagMatcherMap.keySet());
+			intersectingKeys.retainAll(currentFlagMatcherMap.keySet());
 
 			IteratorGlue iterator = intersectingKeys.iterator();
 			while (iterator.hasNext())
