@@ -142,14 +142,14 @@ namespace com.melsabex.introscope.autoprobe.dynamic
 			SetGlue currMethodMatchers = currentFlagMatcher.getClonedMethodMatcherSet();
 
 
-			prevMethodMatchers.remove(currentFlagMatcher.getClonedMethodMatcherSet());
+			prevMethodMatchers.removeAll(currentFlagMatcher.getClonedMethodMatcherSet());
 			IteratorGlue iter = prevMethodMatchers.iterator();
 			while (iter.hasNext())
 			{
 				changedMethodMatchers.add(((MethodMatcherInfo) iter.next()).getMethodMatcher());
 			}
 
-			currMethodMatchers.remove(previousFlagMatcher.getClonedMethodMatcherSet());
+			currMethodMatchers.removeAll(previousFlagMatcher.getClonedMethodMatcherSet());
 			iter = currMethodMatchers.iterator();
 			while (iter.hasNext())
 			{
