@@ -144,6 +144,8 @@ namespace com.melsabex.diagnos.cmp.batch
 		/// </summary>
 		internal virtual BitArray retrieveCachedCopyIfExists(BitArray bits)
 		{
+		  lock (fBitSetCache)
+		  {
 		  for (int i = 0; i < ((AbstractCollectionGlue) fBitSetCache).size(); i++)
 		  {
 			BitArray cachedCopy = (BitArray) ((AbstractListGlue) fBitSetCache).getValue(i);
@@ -154,6 +156,7 @@ namespace com.melsabex.diagnos.cmp.batch
 		  }
 		  ((AbstractCollectionGlue) fBitSetCache).add(bits);
 		  return bits;
+		  }
 		}
 		public virtual bool doesTracerMatchClass(MethodTracer t, int tracerIndex)
 		{
