@@ -92,11 +92,11 @@ namespace com.melsabex.diagnos.cmp.directives {
         }
 
         /// <summary>
-        /// Unlike the exact-class variant, the calling class and method are exported as null, so
-        /// the export does not carry the caller condition.
+        /// The calling class and method are exported as well, so the export carries the caller
+        /// condition.
         /// </summary>
         public /* :IExportableDirective */ void IExportableDirective_export(IExportDirectiveCallback callback) {
-            callback.export(getSource(), fTracerFlag, getClassName(), getMethodName(), getTracerName(), getNameParameter(), getLabel(), true, null, null);
+            callback.export(getSource(), fTracerFlag, getClassName(), getMethodName(), getTracerName(), getNameParameter(), getLabel(), true, getCallingClassName(), getCallingMethodName());
         }
     }
 }
