@@ -299,16 +299,16 @@ namespace com.melsabex.diagnos.cmp.directives
         }
 
         /// <summary>
-        /// The tracer group's class matcher selects the classes, but tgBuilder itself is not passed
-        /// to MethodTracerBuilder here. The flagged threshold directives for all methods and for
-        /// one method do pass it.
+        /// The tracer group's class matcher selects the classes, and tgBuilder itself is also passed
+        /// to MethodTracerBuilder here, as the flagged threshold directives for all methods and for
+        /// one method do.
         /// </summary>
         protected internal override void applyToSettings(com.melsabex.diagnos.cmp.directives.builder.CompilerSettingsBuilder builder)
         {
             com.melsabex.diagnos.cmp.directives.builder.TracerGroupBuilder tgBuilder = builder.getTracerGroupBuilder(getFlagName());
 
             // The threshold is passed as its decimal text form. For example, 1000 becomes "1000".
-            builder.addTracer(new com.melsabex.diagnos.cmp.tracer.builder.MethodTracerBuilder(getSource(), getLineNumber(), tgBuilder.getClassMatcher(), new com.melsabex.diagnos.cmp.methodmatcher.ComplexMethodMatcher(), getTracerName(), getNameParameter(), Convert.ToString(getThreshold())));
+            builder.addTracer(new com.melsabex.diagnos.cmp.tracer.builder.MethodTracerBuilder(getSource(), getLineNumber(), tgBuilder.getClassMatcher(), new com.melsabex.diagnos.cmp.methodmatcher.ComplexMethodMatcher(), getTracerName(), getNameParameter(), Convert.ToString(getThreshold()), tgBuilder));
         }
     }
 
