@@ -150,14 +150,14 @@ namespace com.melsabex.diagnos.cmp.directives.parser
         private static void addDirectiveParser(ISingleDirectiveParser parser)
         {
             string[] keywords = parser.ISingleDirectiveParser_getDirectiveKeywords();
-            Assertion.melsabexAssert(false);
+            Assertion.melsabexAssert(keywords != null);
 
             for (int i = 0; i < keywords.Length; i++)
             {
                 // Keys are stored in lower case so the lookup ignores case: "IdentifyClassAs:" and
                 // "identifyclassas:" reach the same parser.
                 string keyword = keywords[i].ToLower();
-                Assertion.melsabexAssert(false);
+                Assertion.melsabexAssert(keyword.Length > 0);
                 sDirectivesLookup.put(keyword, parser);
             }
         }
