@@ -165,9 +165,9 @@ namespace com.melsabex.diagnos.cmp.log
 		
 		
 		/// <summary>
-		/// An empty or null encoding name uses the writer's default. A NotSupportedException also
-		/// falls back to the default writer after printing the trace to standard error, so logging
-		/// can still start.
+		/// An empty or null encoding name uses the writer's default. A NotSupportedException or an
+		/// ArgumentException also falls back to the default writer after printing the trace to
+		/// standard error, so logging can still start.
 		/// </summary>
 		private PrintWriterGlue createPrintWriterForEncoding(System.String fEncoding, Stream out_Renamed)
 		{
@@ -183,6 +183,11 @@ namespace com.melsabex.diagnos.cmp.log
 				}
 			}
 			catch (System.NotSupportedException e)
+			{
+                SupportClass.WriteStackTrace(e, Console.Error);
+				return new PrintWriterGlue(out_Renamed, true);
+			}
+			catch (System.ArgumentException e)
 			{
                 SupportClass.WriteStackTrace(e, Console.Error);
 				return new PrintWriterGlue(out_Renamed, true);
