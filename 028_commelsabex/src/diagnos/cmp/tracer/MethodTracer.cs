@@ -239,6 +239,9 @@ namespace com.melsabex.diagnos.cmp.tracer {
             int aggregatorIndex = fTracerParameters.IndexOf(kAggregator);
             if (aggregatorIndex >= 0) {
                 aggregatorIndex = fTracerParameters.IndexOf("=", aggregatorIndex);
+                if (aggregatorIndex < 0) {
+                    return null;
+                }
                 int endOfAttribute = fTracerParameters.IndexOf("&", aggregatorIndex);
                 if (endOfAttribute < 0) {
                     return fTracerParameters.Substring(aggregatorIndex + 1);
