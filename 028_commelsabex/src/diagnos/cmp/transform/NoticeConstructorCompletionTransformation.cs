@@ -85,11 +85,12 @@ namespace com.melsabex.diagnos.cmp.transform
 		protected internal override bool doShouldProcessClass(DGCompilerSettings settings,
 			IModeledClass targetClass)
 		{
-			// The tracer group is dereferenced after the skip check, so this form needs a non-null
-			// group even though the shorter constructor passes null.
+			// The tracer group's class matcher is consulted after the skip check only when a
+			// group was provided; the shorter constructor passes null.
 			return !ClassSettingsApplier.shouldSkipClassForTracerGroup(getLog(), targetClass, 
 					getTracerGroup()) && 
-					getTracerGroup().getClassMatcher().IClassMatcher_matches(targetClass);
+					(getTracerGroup() == null ||
+					getTracerGroup().getClassMatcher().IClassMatcher_matches(targetClass));
 		}
 
 		protected internal override bool doShouldMutateMethod(DGCompilerSettings settings,
