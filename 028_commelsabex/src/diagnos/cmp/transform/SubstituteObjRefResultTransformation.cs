@@ -54,9 +54,9 @@ namespace com.melsabex.diagnos.cmp.transform
 
 		protected internal override bool doShouldProcessClass(DGCompilerSettings settings, IModeledClass targetClass)
 		{
-			// The group's class matcher is dereferenced, so the shorter constructor's null group
-			// cannot be used here.
-			return !ClassSettingsApplier.shouldSkipClassForTracerGroup(getLog(), targetClass, getTracerGroup()) && getTracerGroup().getClassMatcher().IClassMatcher_matches(targetClass);
+			// The group's class matcher is consulted only when a group was given; the shorter
+			// constructor's null group places no class restriction here.
+			return !ClassSettingsApplier.shouldSkipClassForTracerGroup(getLog(), targetClass, getTracerGroup()) && (getTracerGroup() == null || getTracerGroup().getClassMatcher().IClassMatcher_matches(targetClass));
 		}
 
 		protected internal override bool doShouldMutateMethod(DGCompilerSettings settings, IModeledMethod targetMethod)
