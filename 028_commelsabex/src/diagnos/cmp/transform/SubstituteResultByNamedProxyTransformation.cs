@@ -73,9 +73,9 @@ namespace com.melsabex.diagnos.cmp.transform
 
 		protected internal override bool doShouldProcessClass(DGCompilerSettings settings, IModeledClass targetClass)
 		{
-			// The group's class matcher is dereferenced, so a null tracer group passed by the
-			// shorter constructor cannot be used here.
-			return !ClassSettingsApplier.shouldSkipClassForTracerGroup(getLog(), targetClass, getTracerGroup()) && getTracerGroup().getClassMatcher().IClassMatcher_matches(targetClass);
+			// The group's class matcher applies only when a tracer group is set; the
+			// shorter constructor passes none.
+			return !ClassSettingsApplier.shouldSkipClassForTracerGroup(getLog(), targetClass, getTracerGroup()) && (getTracerGroup() == null || getTracerGroup().getClassMatcher().IClassMatcher_matches(targetClass));
 		}
 	}
 }
