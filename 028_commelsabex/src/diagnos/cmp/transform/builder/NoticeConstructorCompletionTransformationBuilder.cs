@@ -45,7 +45,7 @@ namespace com.melsabex.diagnos.cmp.transform.builder
 			// The group is looked up in the supplied map each time, so changes to the map show in
 			// new transformations; the instrumentation class is not used.
 			return new NoticeConstructorCompletionTransformation(log,
-				getTracerGroupBuilder().lookupTracerGroup(tracerGroups), getNotificationMethod());
+				getTracerGroupBuilder() == null ? null : getTracerGroupBuilder().lookupTracerGroup(tracerGroups), getNotificationMethod());
 		}
 	}
 }
