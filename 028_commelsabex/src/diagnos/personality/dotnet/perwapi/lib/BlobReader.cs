@@ -266,7 +266,7 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.lib
 			// row 3.
 			uint iTable = (uint) MetaData.CIxTables[(short)code][ (short)(ix & mask) ];
 			ix >>= MetaData.CIxShiftMap[(int) code];
-			com.melsabex.wilyassert.Assertion.melsabexAssert(false);
+			com.melsabex.wilyassert.Assertion.melsabexAssert(fILReader != null);
 			// Row 0 after the shift stands for a null reference, so no lookup is made.
 			if( ix == 0 )
 			{	return null;
