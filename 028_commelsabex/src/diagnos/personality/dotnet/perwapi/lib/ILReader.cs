@@ -938,7 +938,7 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.lib
                 int leftOver = (int)(BaseStream.Length - BaseStream.Position);
                 fBuffer = new byte[leftOver];
                 int bytesRead = BaseStream.Read(fBuffer, 0, leftOver);
-                com.melsabex.wilyassert.Assertion.melsabexAssert(false);
+                com.melsabex.wilyassert.Assertion.melsabexAssert(bytesRead == leftOver);
             }
         }
 
