@@ -27,7 +27,10 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.lib
 
         public static void log(String logMessage)
         {
-            fLog.log(logMessage);
+            if (fLog != null)
+            {
+                fLog.log(logMessage);
+            }
         }
 
         
