@@ -40,9 +40,8 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.mutate
         }
 
         /// <summary>
-        /// Marks the method itself with the marker attribute, whereas throwIfAlreadyInstrumented
-        /// checks the method's class. A marked method alone therefore does not make that check
-        /// throw.
+        /// Marks the method itself with the marker attribute, which is what
+        /// throwIfAlreadyInstrumented checks.
         /// </summary>
         public virtual void markInstrumented(DGCompilerSettings settings, IModeledMethod untypedTargetMethod)
         {
@@ -53,13 +52,13 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.mutate
         }
 
         /// <summary>
-        /// The check looks at the owning class, so every method of an already marked class is
-        /// refused.
+        /// The check looks at the method's own marker, and at its class's, which ClassMutator sets
+        /// on a class instrumented as a whole, so a method is not instrumented twice.
         /// </summary>
         public virtual void throwIfAlreadyInstrumented(IModeledMethod targetMethod)
         {
             IClassName markerClassName = fCommonAmmunition.getInstrumentationMarkerClassName();
-            if (targetMethod.getModeledClass().containsAnnotation(markerClassName))
+            if (targetMethod.containsAnnotation(markerClassName) || targetMethod.getModeledClass().containsAnnotation(markerClassName))
             {
                 throw new DGClassAlreadyInstrumentedException();
             }
