@@ -301,7 +301,7 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.mutate
 				}
 
                 // Invoke trace.setInvocationObject(this);
-                if (fMutation.getTargetMethod().isInstanceConstructor() && !fMutation.getTargetMethod().getModeledClass().isValueType())
+                if (fMutation.tracingWithParameters() && fMutation.getTargetMethod().isInstanceConstructor() && !fMutation.getTargetMethod().getModeledClass().isValueType())
                 {
                     MethodCallBuilder setInvocationObjectMethodCallBuilder = new MethodCallBuilder (getStack(), instructions, fMutation.getAmmunition().getIParameterizedMethodTracerSetInvocationObjectMethod());
                     setInvocationObjectMethodCallBuilder.pushLocal(fTracerLocal);
