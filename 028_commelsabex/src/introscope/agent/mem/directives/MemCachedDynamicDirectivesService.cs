@@ -144,6 +144,11 @@ namespace com.melsabex.introscope.agent.mem.directives
                     }
                 }
             }
+            else
+            {
+                result.setLastResult(BooleanGlue.kTrue);
+                listener.deliverResult(result);
+            }
         }
 
         public virtual DynamicDirectivesResult addDynamicDirectiveCollection(
