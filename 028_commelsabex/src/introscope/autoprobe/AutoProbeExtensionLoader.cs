@@ -43,7 +43,7 @@ namespace com.melsabex.introscope.autoprobe
 		{
 			var extensionsLoaded = new ArrayListGlue();
 			ExtensionAdministrator administrator = fAgent.IAgent_getExtensionAdministrator();
-			Assertion.melsabexAssert(false);
+			Assertion.melsabexAssert(administrator != null);
 			IPlugin[] instrumentPlugins = administrator.getAgentPluginsByType(kInstrumentPluginType);
 			for (int i = 0; i < instrumentPlugins.Length; i++)
 			{
