@@ -321,7 +321,7 @@ namespace com.melsabex.introscope.agent.tracer.arf {
                 }
                 else
                 {
-                    sb.Append(ArfJson.encode(kvKey, kvValue.ToString()));
+                    sb.Append(ArfJson.encode(kvKey, kvValue == null ? null : kvValue.ToString()));
                 }
             }
             sb.Append('}');
