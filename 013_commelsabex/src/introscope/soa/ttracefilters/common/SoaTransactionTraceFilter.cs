@@ -676,7 +676,15 @@ namespace com.melsabex.introscope.soa.ttracefilters.common
                         return null;
                     }
                 }
-                int intFieldValue = ((NumberGlue)new IntegerGlue(fieldValue)).intValue();
+                int intFieldValue;
+                try
+                {
+                    intFieldValue = ((NumberGlue)new IntegerGlue(fieldValue)).intValue();
+                }
+                catch (System.Exception)
+                {
+                    return null;
+                }
                 int intFilterValue = ((NumberGlue)new IntegerGlue(filterValue)).intValue();
                 if (intFieldValue < intFilterValue)
                     return BooleanGlue.kTrue;
