@@ -101,6 +101,15 @@ namespace com.melsabex.tests.transports
 			}
 		}
 
+		[Fact]
+		public void NullParameterIsWrittenAsJsonNull()
+		{
+			ArfMessage call = new ArfMessage(ArfMessage.kOpFunctionCall);
+			call.SetParam("user", null);
+			JObject written = JObject.Parse(call.WriteMessage());
+			Assert.Equal(JTokenType.Null, written["prms"]["user"].Type);
+		}
+
 		/// <summary>One accepted link of the collector, read and written in lines.</summary>
 		private sealed class Link : IDisposable
 		{
