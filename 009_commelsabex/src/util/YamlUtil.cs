@@ -52,10 +52,9 @@ public class YamlUtil {
                 if (line.Trim().Length == 0 || line.TrimStart().StartsWith("#")) { continue; }
                 int indentation = GetIndentation(line);
                 var isArray = line.TrimStart().StartsWith("- ");
-                // A line at the same depth as an open dictionary is treated as one level deeper,
-                // so a key line under a key-only line opens a nested dictionary instead of staying
-                // a sibling.
-                if (indentation == modeStack.Count && modeStack.Count > 0 && !modeStack.Peek()) {
+                // A list item at the same depth as an open dictionary is treated as one level
+                // deeper, so it opens the array of the key above it; a key line stays a sibling.
+                if (isArray && indentation == modeStack.Count && modeStack.Count > 0 && !modeStack.Peek()) {
                     indentation = indentation + 1;
                 }
                 // Only one level is pushed per line, however far the indentation jumps.
