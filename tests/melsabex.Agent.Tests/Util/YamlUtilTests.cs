@@ -7,8 +7,9 @@ using Xunit;
 namespace melsabex.Agent.Tests.Util
 {
 	/// <summary>
-	/// The discovery configuration is read by YamlUtil as nesting events; a blank line between
-	/// the items of a nested array does not change the nesting.
+	/// The discovery configuration is read by YamlUtil as nesting events; neither a blank line
+	/// between the items of a nested array nor a second key of a nested dictionary changes the
+	/// nesting.
 	/// </summary>
 	public class YamlUtilTests
 	{
@@ -31,6 +32,15 @@ namespace melsabex.Agent.Tests.Util
 			EventRecorder recorder = new EventRecorder();
 			new YamlUtil(recorder).parse(new MemoryStream(Encoding.UTF8.GetBytes(yaml)));
 			Assert.Equal(new[] { "key frontends", "[", "scalar Shop", "scalar Cart", "scalar Till", "]", "key backends", "scalar Sockets" }, recorder.fEvents);
+		}
+
+		[Fact]
+		public void SecondKeyOfANestedDictionaryStaysItsSibling()
+		{
+			string yaml = "Shop:\n    class: ShopController\n    method: Index\nbackends: Sockets\n";
+			EventRecorder recorder = new EventRecorder();
+			new YamlUtil(recorder).parse(new MemoryStream(Encoding.UTF8.GetBytes(yaml)));
+			Assert.Equal(new[] { "key Shop", "{", "key class", "scalar ShopController", "key method", "scalar Index", "}", "key backends", "scalar Sockets" }, recorder.fEvents);
 		}
 	}
 }
