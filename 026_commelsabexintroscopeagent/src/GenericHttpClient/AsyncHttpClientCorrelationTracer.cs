@@ -82,6 +82,10 @@ namespace com.melsabex.introscope.agent.GenericHttpClient
             {
                 crossProcessData.addParamOut("TxnTraceId", originalTxnTraceId); //replace back the original TxnTraceId
             }
+            else
+            {
+                crossProcessData.removeParamOut("TxnTraceId");
+            }
             if(originalFrontendTxnTraceId != null)
             {
                 crossProcessData.addParamOut("FrontendTxnTraceId", originalFrontendTxnTraceId); //restore removed original FrontendTraceIdKey
