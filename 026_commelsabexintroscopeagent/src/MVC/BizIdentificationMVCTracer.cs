@@ -277,7 +277,7 @@ namespace com.melsabex.introscope.agent.MVC
             MelsabexTransactionElement wte = new MelsabexTransactionElement(
                 key,
                 metricName,
-                getBlameStatus(),
+                blameStatus,
                 isStartTrace,
                 parent,
                 previous,
