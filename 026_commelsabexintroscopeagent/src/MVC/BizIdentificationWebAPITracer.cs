@@ -273,7 +273,7 @@ namespace com.melsabex.introscope.agent.MVC {
 			getAgent().IAgent_getMetricRecordingAdministrator().addMetricGroup(metricName, metricCollection);
 
 			MelsabexTransactionElement created = (
-				new MelsabexTransactionElement(key, metricName, getBlameStatus(), isStartTrace, parent, previous, start, map, timerMetricGatherer, perIntervalGatherer, concurrentMetricGatherer, errorSet, stallMetricGatherer, probeInformation, subscribeToDownstreamErrors(), subscribeToDownstreamStalls(), getFilterEnablerBit()));
+				new MelsabexTransactionElement(key, metricName, blameStatus, isStartTrace, parent, previous, start, map, timerMetricGatherer, perIntervalGatherer, concurrentMetricGatherer, errorSet, stallMetricGatherer, probeInformation, subscribeToDownstreamErrors(), subscribeToDownstreamStalls(), getFilterEnablerBit()));
 			return created;
 		}
 
