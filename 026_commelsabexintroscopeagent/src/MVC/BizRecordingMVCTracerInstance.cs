@@ -7,6 +7,8 @@ using com.melsabex.introscope.agent.trace;
 using com.melsabex.util.feedback;
 using com.melsabex.introscope.spec.common.bizrecording;
 using com.melsabex.introscope.spec.server.beans.bizrecording;
+using com.melsabex.isengard.messageprimitives;
+using com.melsabex.isengard.messageprimitives.service;
 using com.melsabex.dotnetglue.java.lang;
 using com.melsabex.dotnetglue.java.util;
 using System.Web;
@@ -129,9 +131,21 @@ namespace com.melsabex.introscope.agent.MVC
             // nothing is sent for it.
             if (session.getConnector() != null)
             {
-              IEMBizRecordingServiceCallback callback =
-                (IEMBizRecordingServiceCallback) session.getConnector().getInterface();
-              callback.recordComponent(session.getSessionId(), component);
+              // A failing session is logged and the next ones still get the component.
+              try
+              {
+                IEMBizRecordingServiceCallback callback =
+                  (IEMBizRecordingServiceCallback) session.getConnector().getInterface();
+                callback.recordComponent(session.getSessionId(), component);
+              }
+              catch (ConnectionException e)
+              {
+                feedback.debug(module, "Failed to record in ProcessBizDefRecording", e);
+              }
+              catch (ServiceException e)
+              {
+                feedback.debug(module, "Failed to record in ProcessBizDefRecording", e);
+              }
             }
           }
           else if (feedback.isDebugEnabled())
