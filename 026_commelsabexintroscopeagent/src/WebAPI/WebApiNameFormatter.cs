@@ -367,7 +367,9 @@ namespace com.melsabex.introscope.agent.WebAPI
 
             // The final false is passed through unchanged; the normalised result replaces {url},
             // and an empty result becomes "Unknown".
-            string normalisedUrl = urlGrouping.GetNormalizedURL(uri.Scheme,
+            // urlGrouping is null when its initialisation failed in the constructor; the URL is
+            // then "Unknown".
+            string normalisedUrl = urlGrouping == null ? null : urlGrouping.GetNormalizedURL(uri.Scheme,
                                                                 uri.Host,
                                                                 uri.Port,
                                                                 uri.LocalPath,
