@@ -58,9 +58,12 @@ namespace com.melsabex.introscope.agent.trace.async.hc2
                 }
                 catch (Exception e)
                 {
-                    // Failures are logged and reported as false so tracing never breaks the
-                    // instrumented call; a null logger here would throw out of the catch.
-                    logger.error(string.Format("Exception in SetOrGetCorrelationID, error: {0}", e.Message));
+                    // Failures are logged, when there is a logger, and reported as false so tracing
+                    // never breaks the instrumented call.
+                    if (logger != null)
+                    {
+                        logger.error(string.Format("Exception in SetOrGetCorrelationID, error: {0}", e.Message));
+                    }
                 }
                 return corrIDSet;
             }
