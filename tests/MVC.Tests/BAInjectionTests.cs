@@ -150,6 +150,38 @@ namespace MVC.Tests
 		}
 
 		/// <summary>
+		/// With the browser agent on, a controller action's page of a cross-origin request (its
+		/// Origin header) echoes that origin in Access-Control-Allow-Origin beside the
+		/// x-apm-ba-response-bt header, so the other origin's script can read it; the page of the
+		/// next request of the thread, from its own origin (no Origin header), echoes none.
+		/// </summary>
+		[Fact]
+		public void ACrossOriginRequestGetsItsOriginEchoedAndTheNextRequestOfItsThreadDoesNot()
+		{
+			startWithBrowserAgent();
+			Func<string, IHeaderDictionary> page = origin =>
+			{
+				DefaultHttpContext context = new DefaultHttpContext();
+				context.Request.Path = "/shop/page";
+				if (origin != null)
+				{
+					context.Request.Headers["Origin"] = origin;
+				}
+				context.Response.Body = new MemoryStream();
+				new ShopController { ControllerContext = new ControllerContext { HttpContext = context } }.Page().ExecuteResultAsync(new ActionContext { HttpContext = context }).Wait();
+				return context.Response.Headers;
+			};
+
+			IHeaderDictionary crossOrigin = page("http://shop.example");
+			IHeaderDictionary sameOrigin = page(null);
+
+			Assert.True(crossOrigin.ContainsKey("x-apm-ba-response-bt"));
+			Assert.Equal("http://shop.example", (string) crossOrigin["Access-Control-Allow-Origin"]);
+			Assert.True(sameOrigin.ContainsKey("x-apm-ba-response-bt"));
+			Assert.False(sameOrigin.ContainsKey("Access-Control-Allow-Origin"));
+		}
+
+		/// <summary>
 		/// With the browser agent on, default.pbd's lines on IHttpAsyncHandler.BeginProcessRequest, the
 		/// method the host calls on Web API's HttpControllerHandler (Mono's System.Web.Http.WebHost):
 		/// the handler's Web API branch sets the injection filter on the response of its HttpContext

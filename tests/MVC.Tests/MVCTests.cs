@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 using com.melsabex.dotnetglue.java.lang;
@@ -8,12 +9,15 @@ using com.melsabex.introscope.agent.MVC;
 using com.melsabex.introscope.agent.trace;
 using com.melsabex.introscope.agent.trace.asp;
 using com.melsabex.introscope.agent.trace.async.hc2;
+using com.melsabex.introscope.agent.transactiontrace;
 using com.melsabex.introscope.install;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Controllers;
 using Microsoft.AspNetCore.Routing;
+using System.Web.Http.Controllers;
 using Xunit;
+using ComponentTracer = com.melsabex.introscope.agent.blame.ComponentTracer;
 
 namespace MVC.Tests
 {
@@ -97,6 +101,51 @@ namespace MVC.Tests
 
 			Assert.Equal(new string[] { "cor-1", "cor-1" }, first.Result);
 			Assert.Equal(new string[] { "cor-2", "cor-2" }, second.Result);
+		}
+
+		/// <summary>
+		/// A Web API request takes up the correlation of the CorID header it was sent with, also
+		/// when the caller sent the header name in lower case, as HTTP/2 clients do: the action
+		/// descriptor's WebApiCorrelationTracer continues the caller's correlation on its own thread.
+		/// </summary>
+		[Fact]
+		public void WebApiRequestTakesUpTheCorrelationOfALowerCaseHeader()
+		{
+			AgentProcess.start();
+			string sent = Task.Run(() =>
+			{
+				string header = new CorrelationId().getOutgoingCorrelationIdStrippedForHeader();
+				new CorrelationId().decrementCorrelationCount();
+				return header;
+			}).Result;
+
+			string taken = null;
+			Exception failure = null;
+			Thread server = new Thread(() =>
+			{
+				try
+				{
+					HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, "http://127.0.0.1:5000/api/stock/get/42");
+					request.Headers.Add("corid", sent);
+					HttpControllerContext context = new HttpControllerContext { Request = request };
+					IParameterizedMethodTracer tracer = AgentShim.ProbeBuilderEntryPoint_loadParameterizedTracer(9201, "System.Web.Http.Controllers.ReflectedHttpActionDescriptor", "ExecuteAsync",
+						"[mscorlib]System.Threading.Tasks.Task`1<[mscorlib]System.Object>([System.Web.Http]System.Web.Http.Controllers.HttpControllerContext)", null,
+						",com.melsabex.introscope.agent.WebAPI.WebApiCorrelationTracer,name=WebAPI Correlation");
+					tracer.IParameterizedMethodTracer_setParameter(0, (object) context);
+					tracer.IMethodTracer_startTrace();
+					taken = ComponentTracer.staticGetCrossProcessDataCache().getCorrelationID();
+					tracer.IMethodTracer_finishTrace();
+				}
+				catch (Exception e)
+				{
+					failure = e;
+				}
+			});
+			server.Start();
+			server.Join();
+
+			Assert.Null(failure);
+			Assert.Equal(sent.Split(',')[0], taken);
 		}
 	}
 
