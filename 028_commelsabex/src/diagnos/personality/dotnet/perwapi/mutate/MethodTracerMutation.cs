@@ -203,8 +203,8 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.mutate
 			{
 				Local exceptionLocal = new Local("comwilyexception", getAmmunition().getSystemExceptionClass());
 				addLocal(exceptionLocal);
-				// The caught exception is duplicated so that one copy stays on the stack for the
-				// throw at the end.
+				// The caught exception is duplicated so that one copy stays on the stack, as the
+				// handler entered with it.
 				instructions.Inst(Op.dup);
 				instructions.StoreLocal(exceptionLocal.GetIndex());
 				stack.useStack(1);
@@ -216,7 +216,9 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.mutate
 			MethodCallBuilder finishTraceBuilder = new MethodCallBuilder(stack, instructions, getAmmunition().getIMethodTracerFinishTraceMethod());
 			finishTraceBuilder.pushLocal(tracerLocal);
 			finishTraceBuilder.callVirtual();
-			instructions.Inst(Op.throwOp);
+			// The caught exception is popped and rethrown, so it keeps its stack trace.
+			instructions.Inst(Op.pop);
+			instructions.Inst(Op.rethrow);
 			instructions.EndCatchBlock(getAmmunition().getSystemExceptionClass(), tryBlock);
 		}
 
