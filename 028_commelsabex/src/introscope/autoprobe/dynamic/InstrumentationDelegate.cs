@@ -178,6 +178,7 @@ namespace com.melsabex.introscope.autoprobe.dynamic
 			// heartbeat thread.
 			lock (fInstrumentSet)
 			{
+				fInstrumentSet.clear();
 				if (!fFilterValue.Equals(""))
 				{
 					SupportClass.Tokenizer tokenizer = new SupportClass.Tokenizer(fFilterValue, ",");
@@ -406,6 +407,10 @@ namespace com.melsabex.introscope.autoprobe.dynamic
 			try
 			{
 				bos = new MemoryStream();
+				byte[] buffer = new byte[4096];
+				int n;
+				while ((n = @is.Read(buffer, 0, buffer.Length)) > 0)
+					bos.Write(buffer, 0, n);
 			}
 			finally
 			{
