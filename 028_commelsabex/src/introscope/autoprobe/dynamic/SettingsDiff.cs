@@ -81,13 +81,13 @@ namespace com.melsabex.introscope.autoprobe.@dynamic
 			//all of the flags added and removed are suspect
 			SetGlue addedSuspicious = Util.getClonedKeySet(previousFlagMatcherMap);
 			SetGlue removedSuspicious = Util.getClonedKeySet(currentFlagMatcherMap);
-			removedSuspicious.remove(previousFlagMatcherMap.keySet());
-			addedSuspicious.remove(currentFlagMatcherMap.keySet());
+			removedSuspicious.removeAll(previousFlagMatcherMap.keySet());
+			addedSuspicious.removeAll(currentFlagMatcherMap.keySet());
 			((CollectionGlue) fChangedClassLevelFlags).addAll((CollectionGlue) removedSuspicious);
 			((CollectionGlue) fChangedClassLevelFlags).addAll((CollectionGlue) addedSuspicious);
 			//any flags that have the same name in two sets, must be examined.
 			SetGlue continuousSuspicious = Util.getClonedKeySet(previousFlagMatcherMap);
-			continuousSuspicious.remove(currentFlagMatcherMap.keySet());
+			continuousSuspicious.retainAll(currentFlagMatcherMap.keySet());
 			IteratorGlue iter = continuousSuspicious.iterator();
 			while (iter.hasNext())
 			{
