@@ -191,13 +191,13 @@ namespace com.melsabex.introscope.autoprobe.@dynamic
 			// Cloned sets are used so removal leaves the matchers' own sets untouched.
 			SetGlue previousClonedSet = previousFlagMatcher.getClonedMethodMatcherSet();
 			SetGlue currentClonedSet = currentFlagMatcher.getClonedMethodMatcherSet();
-			previousClonedSet.remove(currentFlagMatcher.getClonedMethodMatcherSet());
+			previousClonedSet.removeAll(currentFlagMatcher.getClonedMethodMatcherSet());
 			IteratorGlue iter = previousClonedSet.iterator();
 			while (iter.hasNext())
 			{
 				result.add(((MethodMatcherInfo) iter.next()).getMethodMatcher());
 			}
-			currentClonedSet.remove(previousFlagMatcher.getClonedMethodMatcherSet());
+			currentClonedSet.removeAll(previousFlagMatcher.getClonedMethodMatcherSet());
 			iter = currentClonedSet.iterator();
 			while (iter.hasNext())
 			{
