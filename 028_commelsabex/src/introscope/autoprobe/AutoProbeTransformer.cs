@@ -402,6 +402,10 @@ namespace com.melsabex.introscope.autoprobe
 			if (loaders != null)
 			{
 				fLoader = chooseLoader(loaders);
+				if (fLoader == null)
+				{
+					throw new ClassFileTransformerShouldNotRunException("No valid directives loader extension found");
+				}
 				try
 				{
 					if (loadDirectives(fLoader))
@@ -455,6 +459,10 @@ namespace com.melsabex.introscope.autoprobe
 			int priority = System.Int32.MaxValue;
 			for (int i = 0; i < loaders.Length; i++)
 			{
+				if (loaders[i] == null)
+				{
+					continue;
+				}
 				int curPrecedence = loaders[i].getPrecedence();
 				if (curPrecedence < priority)
 				{
@@ -508,13 +516,13 @@ namespace com.melsabex.introscope.autoprobe
 			}
 			else if (dirLoaderPlugins != null && dirLoaderPlugins.Length != 0)
 			{
-				// If any plugin fails to build, the loop stops there. The remaining slots stay
-				// null, and the partly filled array is still returned.
+				// A plugin that fails to build leaves its slot null; chooseLoader skips null
+				// slots.
 				loaderArray = new IDirectiveLoader[dirLoaderPlugins.Length];
 				
-				try
+				for (int i = 0; i < dirLoaderPlugins.Length; i++)
 				{
-					for (int i = 0; i < dirLoaderPlugins.Length; i++)
+					try
 					{
 						IStringLocalizer localizer = dirLoaderPlugins[i].IPlugin_getOwningExtension().IExtension_getStringLocalizer(getLocalizer());
 						System.String source = dirLoaderPlugins[i].IPlugin_getOwningExtension().IExtension_getSource();
@@ -527,11 +535,11 @@ namespace com.melsabex.introscope.autoprobe
 						                                                                                      initParams);
 						loaderArray[i] = loader;
 					}
-				}
-				catch (System.Exception all)
-				{
-					agent.IAgent_getModuleFeedback().error("Exception creating directive loader");
-					agent.IAgent_getModuleFeedback().verbose(all);
+					catch (System.Exception all)
+					{
+						agent.IAgent_getModuleFeedback().error("Exception creating directive loader");
+						agent.IAgent_getModuleFeedback().verbose(all);
+					}
 				}
 			}
 			else
@@ -1447,8 +1455,7 @@ namespace com.melsabex.introscope.autoprobe
 			{
 				if (oldSettings == fCompilerSettings)
 				{
-					setCompilerSettings(newSettings, true);
-					return true;
+					return setCompilerSettings(newSettings, true);
 				}
 				else
 				{
@@ -1584,11 +1591,10 @@ namespace com.melsabex.introscope.autoprobe
 		}
 		
 		/// <summary>
-		/// Redefines one class, or with isTree set the class and its subtypes, through the
-		/// redefinition delegate, then reloads directives through fLoader. The value returned is
-		/// the result of that reload, so a delegate failure logged inside the inner try is not what
-		/// the caller sees. When no delegate is set, nothing is redefined and the call returns
-		/// false.
+		/// Reloads directives through fLoader, then, if that worked, redefines one class, or with
+		/// isTree set the class and its subtypes, through the redefinition delegate. The value
+		/// returned is that of the redefinition. When no delegate is set, nothing is redefined and
+		/// the call returns false.
 		/// </summary>
 		private bool redefineClass(IClassName className, IClassRedefinitionCallback callback, bool isTree)
 		{
@@ -1602,7 +1608,7 @@ namespace com.melsabex.introscope.autoprobe
 				ThreadLocalClassHelper.setInstrumentationHelper (fClassRedefinitionDelegate);
 				try
 				{
-					result = true;
+					result = loadDirectives(fLoader);
 					if (result)
 					{
 						// we need to operate on ALL related "redefinable" classes when re-applying tracers
@@ -1632,11 +1638,6 @@ namespace com.melsabex.introscope.autoprobe
 							result = false;
 						}
 					}
-					// The directives are reloaded after the redefinition, whatever the delegate
-					// returned. This call takes the lock on this instance and may throw
-					// FileNotFoundException or ClassFileTransformerShouldNotRunException, which
-					// are caught below.
-					result = loadDirectives(fLoader);
 				}
 				catch (System.IO.FileNotFoundException fnfe)
 				{
@@ -2448,6 +2449,10 @@ namespace com.melsabex.introscope.autoprobe
 				if (setCompilerSettings(batchSettings, false))
 				{
 					ReJITUtils.AddDynamicDirective(directive);
+				}
+				else
+				{
+					return false;
 				}
 			}
 			catch (System.Exception e)
