@@ -159,8 +159,9 @@ namespace com.melsabex.diagnos.cmp.log{
 		}
 		/// <summary>
 		/// An empty or null encoding uses the writer's default. An encoding the runtime rejects
-		/// with NotSupportedException also uses the default: the stack trace goes to stderr instead
-		/// of failing construction. The parameter shadows the field of the same name.
+		/// with NotSupportedException or ArgumentException also uses the default: the stack trace
+		/// goes to stderr instead of failing construction. The parameter shadows the field of the
+		/// same name.
 		/// </summary>
 		private PrintWriterGlue createPrintWriterForEncoding(System.String fEncoding, System.IO.Stream out_Renamed)
 		{
@@ -176,6 +177,11 @@ namespace com.melsabex.diagnos.cmp.log{
 				}
 			}
 			catch (System.NotSupportedException e)
+			{
+				SupportClass.WriteStackTrace(e, System.Console.Error);
+				return new PrintWriterGlue(out_Renamed, true);
+			}
+			catch (System.ArgumentException e)
 			{
 				SupportClass.WriteStackTrace(e, System.Console.Error);
 				return new PrintWriterGlue(out_Renamed, true);
