@@ -179,6 +179,36 @@ namespace ProbeBuilder.Tests.Compiler
 			Assert.Equal(new KeyValuePair<int, int>(7, 14), traced.Invoke(null, new object[] { 7 }));
 		}
 
+		/// <summary>
+		/// Sample.Relay.Call(int x) { return Fail(x); }, Fail throwing: the traced Call's handler
+		/// rethrows what it caught, so the exception still names Fail, where it was thrown.
+		/// </summary>
+		[Fact]
+		public void TracedMethodRethrowsWithTheOriginalStackTrace()
+		{
+			TypeDefinition relay = NewSampleType("Relay");
+			ModuleDefinition module = relay.Module;
+			MethodDefinition call = new MethodDefinition("Call", Mono.Cecil.MethodAttributes.Public | Mono.Cecil.MethodAttributes.Static, module.TypeSystem.Int32);
+			call.Parameters.Add(new ParameterDefinition("x", Mono.Cecil.ParameterAttributes.None, module.TypeSystem.Int32));
+			MethodDefinition fail = new MethodDefinition("Fail", Mono.Cecil.MethodAttributes.Public | Mono.Cecil.MethodAttributes.Static, module.TypeSystem.Int32);
+			fail.ImplAttributes = Mono.Cecil.MethodImplAttributes.NoInlining;
+			fail.Parameters.Add(new ParameterDefinition("x", Mono.Cecil.ParameterAttributes.None, module.TypeSystem.Int32));
+			relay.Methods.Add(call);
+			relay.Methods.Add(fail);
+			ILProcessor il = call.Body.GetILProcessor();
+			il.Emit(OpCodes.Ldarg_0);
+			il.Emit(OpCodes.Call, fail);
+			il.Emit(OpCodes.Ret);
+			il = fail.Body.GetILProcessor();
+			il.Emit(OpCodes.Ldstr, "fail");
+			il.Emit(OpCodes.Newobj, module.ImportReference(typeof(InvalidOperationException).GetConstructor(new[] { typeof(string) })));
+			il.Emit(OpCodes.Throw);
+
+			MethodInfo traced = InstrumentAndStartAgent(relay, "TraceOneMethodOfClass: Sample.Relay Call BlamePointTracer \"Sample|Relay\"", "ProbeBuilderEntryPoint_loadTracer");
+			TargetInvocationException thrown = Assert.Throws<TargetInvocationException>(() => traced.Invoke(null, new object[] { 1 }));
+			Assert.Contains("Fail", Assert.IsType<InvalidOperationException>(thrown.InnerException).StackTrace);
+		}
+
 		/// <summary>A public class Sample.&lt;name&gt; alone in an assembly of its own.</summary>
 		private static TypeDefinition NewSampleType(string name)
 		{
