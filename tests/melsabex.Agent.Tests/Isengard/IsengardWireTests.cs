@@ -3,6 +3,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Threading;
 using System.Threading.Tasks;
 using com.melsabex.dotnetglue.java.io;
 using com.melsabex.dotnetglue.java.lang;
@@ -157,6 +158,69 @@ namespace melsabex.Agent.Tests.Isengard
 			}
 		}
 
+		[Fact]
+		public void AnInterruptedWaitForTheServersAcknowledgementFailsTheConnect()
+		{
+			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			PostOfficeHub serverHub = new PostOfficeHub("Server", null, new TransportConfiguration(), sFeedback, ClassGlue.getClassLoader(typeof(PostOfficeHub)), new DefaultThreadFactory(true), new IndexedProperties());
+			TransportConfiguration clientConfig = new TransportConfiguration();
+			clientConfig.setSerializationMode(KHandshakeOpcodes.kOp_ExplicitSerializeMode);
+			PostOfficeHub clientHub = new PostOfficeHub(clientConfig, sFeedback, new DefaultThreadFactory(true), new IndexedProperties());
+			try
+			{
+				int port = ((IPEndPoint) listener.LocalEndpoint).Port;
+				Exception thrown = null;
+				Thread client = new Thread(() =>
+				{
+					try
+					{
+						clientHub.connectToServerHub(30000, "Agent", "secret", new ServerInstanceLocator("127.0.0.1", port, sFeedback));
+					}
+					catch (Exception e)
+					{
+						thrown = e;
+					}
+				});
+				client.IsBackground = true;
+				client.Start();
+
+				// the server completes the handshake but never acknowledges the connection
+				ServerSocketTransport transport = new ServerSocketTransport(listener.AcceptTcpClient());
+				transport.setThreadFactory(new DefaultThreadFactory(true));
+				transport.initialize(serverHub);
+				transport.accept("Server", "Client1", false);
+				Thread.Sleep(500);
+				client.Interrupt();
+				Assert.True(client.Join(10000));
+				Assert.IsType<ThreadInterruptedException>(thrown);
+			}
+			finally
+			{
+				clientHub.close();
+				serverHub.close();
+				listener.Stop();
+			}
+		}
+
+		[Fact]
+		public void AHandlersExceptionReachesTheCallerAsThrownNotItsCause()
+		{
+			MethodInfo method = typeof(IEchoService).GetMethod("echo");
+			InvalidOperationException thrown = Assert.Throws<InvalidOperationException>(() => MethodCallUtilities.callInterface(new FailingEchoService(), method, method.Name, 1, new object[] { "hi" }));
+			Assert.Equal("echo failed", thrown.Message);
+			Assert.IsType<IOException>(thrown.InnerException);
+		}
+
+		/// <summary>Fails each call with an exception that wraps its cause.</summary>
+		private sealed class FailingEchoService : IEchoService
+		{
+			public string echo(string text)
+			{
+				throw new InvalidOperationException("echo failed", new IOException("no answer"));
+			}
+		}
+
 		/// <summary>Answers with the text and the post office the call came from.</summary>
 		private sealed class EchoService : MessageService, IEchoService
 		{
@@ -181,6 +245,7 @@ namespace melsabex.Agent.Tests.Isengard
 		{
 			private TcpClient fClient;
 			private Stream fStream;
+			private bool fAcknowledge = true;
 
 			public ServerSocketTransport(TcpClient client) : base(KIsengardConstants.kIsengardProtocolVersion)
 			{
@@ -188,9 +253,13 @@ namespace melsabex.Agent.Tests.Isengard
 				fStream = client.GetStream();
 			}
 
-			/// <summary>Runs the handshake; returns the group the client named.</summary>
-			public string accept(string nodeName, string clientHubName)
+			/// <summary>
+			/// Runs the handshake; returns the group the client named. Without acknowledge, the
+			/// hub's acknowledgement of the link is not sent.
+			/// </summary>
+			public string accept(string nodeName, string clientHubName, bool acknowledge = true)
 			{
+				fAcknowledge = acknowledge;
 				DataOutputStreamGlue rawOutput = new DataOutputStreamGlue(fStream);
 				DataInputStreamGlue rawInput = new DataInputStreamGlue(fStream);
 				rawOutput.writeByte(KHandshakeOpcodes.kOp_hello);
@@ -212,6 +281,14 @@ namespace melsabex.Agent.Tests.Isengard
 				setSerializationHandler(input.readByte());
 				completeConnection(streams, new SessionBasedMessageDeliveryStrategy(this), false);
 				return group;
+			}
+
+			public override void sendMessage(AMessage message, Address address)
+			{
+				if (fAcknowledge || !(message is com.melsabex.isengard.postofficehub.AckMessage))
+				{
+					base.sendMessage(message, address);
+				}
 			}
 
 			protected override bool isTrafficObfuscated()
