@@ -265,11 +265,9 @@ namespace com.melsabex.introscope.agent.sqlagent
           if (chNext == '.')
           {
             //  See if its an SQL Server range
-            char chNext2 = getChar(index + 1);
-
             //  We already know ch is a '.'.  I'm not sure
             //  we can have something like '.#'.
-            if (chNext2 == '.')
+            if (index + 1 < size && getChar(index + 1) == '.')
             {
               // Three dots become a single three-character word token.
               fEndIndex = fStartIndex + 2;
