@@ -41,8 +41,8 @@ namespace com.melsabex.introscope.agent.bizdef.operations
 		}
 		
 		/// <summary>
-		/// Compiles the name pattern, using the lowercase escaped form when names are
-		/// case-insensitive, then lets the map collect the entries whose names match.
+		/// Compiles the name pattern, using its lowercase form when names are case-insensitive,
+		/// then lets the map collect the entries whose names match.
 		/// </summary>
 		public virtual ListGlue matches(BizDefEncapsulatedPattern name, CaseSensitiveMap parameterMap, bool caseSensitivity, bool caseSensitivityValue)
 		{
@@ -51,7 +51,7 @@ namespace com.melsabex.introscope.agent.bizdef.operations
 				System.String regexPattern = name.getReplacedPattern();
 				
 				if (!caseSensitivity)
-					regexPattern = name.getLowerCaseReplacedEscapedPattern();
+					regexPattern = name.getLowercaseReplacedPattern();
 				
 				PatternGlue p = AbstractRegexOperation.getPattern(regexPattern);
 				
