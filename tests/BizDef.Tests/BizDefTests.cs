@@ -96,6 +96,16 @@ namespace melsabex.BizDef.Tests
 		}
 
 		[Fact]
+		public void AnExistRuleIdentifiesTheRequestsThatCarryTheParameter()
+		{
+			((ITransactionComponentUpdatesCallback) field(sSupport, "fTrxComponentCallbackHandler")).transactionComponentResetAll(new TransactionComponent[] {
+				component(31, "Buy", param("QUERY", "item", IBizDefinitionConstants_Fields.kParamNameTypeLiteral, IBizDefinitionConstants_Fields.kParamActionExist, "")) });
+
+			Assert.Equal("Buy", identify(kUrl, kQuery, "gold").getBizTrxName());
+			Assert.Null(identify(kUrl, "mode=fast", "gold"));
+		}
+
+		[Fact]
 		public void ASystemWebRequestGivenToTheTracedMethodIsIdentified()
 		{
 			((ITransactionComponentUpdatesCallback) field(sSupport, "fTrxComponentCallbackHandler")).transactionComponentResetAll(new TransactionComponent[] {
