@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Data.SqlClient;
 using System.IO;
 using System.Threading;
 using com.melsabex.dotnetglue.java.lang;
@@ -76,6 +77,18 @@ namespace SQLAgent.Tests
 			IDataAccumulator accumulator = agent.IAgent_getDataAccumulatorFactory().safeGetIntegerAverageDataAccumulator("Backends|main|SQL|Dynamic|SELECT ITEM FROM ORDERS WHERE ID = ?:Average Response Time (ms)");
 			ATimeslicedValue[] values = accumulator.IDataAccumulator_getGatherer().IGatherer_harvest(SystemGlue.currentTimeMillis());
 			Assert.Equal(1, Assert.Single(values).getDataPointCount());
+		}
+
+		[Fact]
+		public void APlainConnectionStringIsNamedByItsDataSource()
+		{
+			startAgent();
+			// no Initial Catalog, so the name comes from the connection string
+			using (SqlConnection connection = new SqlConnection("Data Source=localhost;User ID=shop;Password=secret"))
+			{
+				Assert.Equal("localhost", DatabaseNameFormatter.getDatabaseName(sAgent.IAgent_getModuleFeedback(), connection));
+				Assert.Equal("localhost", CancelableDatabaseNameFormatter.getDatabaseName(sAgent.IAgent_getModuleFeedback(), connection));
+			}
 		}
 
 		/// <summary>The tracer encoding of the extension's command tracer, as the probe builder writes it.</summary>
