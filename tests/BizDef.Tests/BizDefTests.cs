@@ -62,6 +62,14 @@ namespace melsabex.BizDef.Tests
 		}
 
 		[Fact]
+		public void ARegularExpressionNameMatchesWithoutCaseSensitivity()
+		{
+			BizHttpRulePattern rule = new BizHttpRulePattern("MO.E", BizDefType.getInstance("QUERY"), "fast", KBizConstants.kBizSimpleMatchOperationType, KBizConstants.kBizRegexNameOperationType, false, true);
+
+			Assert.True(rule.matches(parameterSet(kUrl, kQuery)));
+		}
+
+		[Fact]
 		public void ADefinitionWithAnInvalidRegularExpressionIsReportedAndTheOthersStillApply()
 		{
 			BizRulePatternArraySet sets = new BizRulePatternArraySet();
