@@ -29,6 +29,7 @@ namespace com.melsabex.introscope.agent.bizdef.patternDef
 			lock (this)
 			{
 				patternSetList = new ArrayListGlue();
+				patternSetAsArray = new BizRulePatternSet[0];
 			}
 		}
 		
