@@ -3,6 +3,7 @@ using System.IO;
 using System.Reflection;
 using System.Web;
 using com.melsabex.dotnetglue.java.lang;
+using com.melsabex.dotnetglue.java.util;
 using com.melsabex.introscope.agent;
 using com.melsabex.introscope.agent.stat;
 using com.melsabex.introscope.agent.trace;
@@ -11,6 +12,8 @@ using com.melsabex.introscope.install;
 using com.melsabex.introscope.stat.timeslice;
 using com.melsabex.introscope.spec.metric;
 using com.melsabex.powerpack.SharePoint.agent.extensions.nameformatter.trace;
+using com.melsabex.powerpack.SharePoint.agent.extensions.nameformatter.utils;
+using com.melsabex.powerpack.sharepoint.common.ext.tracefilter;
 using com.melsabex.stubs.profiler.sharepoint;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.WebPartPages;
@@ -89,6 +92,39 @@ namespace SharePoint.Tests
 			string page = "SharePoint|http_//127.0.0.1_8080|/sites/team|/projects|/default.aspx:";
 			Assert.Equal(3L, (long) Assert.Single(harvested, d => d.getAgentMetric().ToString(null) == page + "Responses Per Interval").getTimeslicedValue().getValueAsDouble(-1));
 			Assert.InRange(Assert.Single(harvested, d => d.getAgentMetric().ToString(null) == page + "Average Response Time (ms)").getTimeslicedValue().getValueAsDouble(-1), 110, 1000);
+		}
+
+		[Fact]
+		public void AFieldOrPropertyThatTheObjectLacksReadsAsNull()
+		{
+			// the name formatter reads SharePoint's own members by name, and falls back where a version lacks one
+			SPWeb web = new SPWeb(new SPSite("http://127.0.0.1:8080", "/sites/Team"), "/sites/Team/Projects", "http://127.0.0.1:8080/sites/Team/Projects/Default.aspx");
+			Assert.Null(SPPUtils.getFieldValue(web, "m_strNoSuchField", false));
+			Assert.Null(SPPUtils.getPropertyValue(web, "NoSuchProperty", true));
+		}
+
+		[Fact]
+		public void GreaterAndLessThanFiltersPassNoFieldThatIsNoIntNumber()
+		{
+			// a trace filter of the server: "Response Size" greater than 100, then less than 100
+			foreach (string operation in new[] { "8", "9" })
+			{
+				HashMapGlue settings = new HashMapGlue();
+				settings.put(SharePointTransactionTraceFilter.kFieldName, "Response Size");
+				settings.put(SharePointTransactionTraceFilter.kOperation, operation);
+				settings.put(SharePointTransactionTraceFilter.kValue, "100");
+				settings.put(SharePointTransactionTraceFilter.kCaseSensitive, "1");
+				SharePointTransactionTraceFilter filter = new SharePointTransactionTraceFilter(settings);
+
+				// an empty value and one too large for an int match neither way, and leave the head undecided
+				foreach (string value in new[] { "", "99999999999" })
+				{
+					HashMapGlue component = new HashMapGlue();
+					component.put("Response Size", value);
+					Assert.False(filter.shouldCollect(component));
+					Assert.Null(filter.shouldCollectHead(component));
+				}
+			}
 		}
 
 		[Fact]
