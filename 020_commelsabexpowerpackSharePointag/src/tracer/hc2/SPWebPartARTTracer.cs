@@ -174,9 +174,9 @@ namespace com.melsabex.powerpack.SharePoint.agent.extensions.tracer.hc2
 			TotalElapsedDurationTimestampObject totalElapsedDurationTimestampObject = (TotalElapsedDurationTimestampObject)webPartARTAwareMap.getValue(key);
 			long wallClockStartTime = data.getWallClockStartTime();
 			long wallClockFinishTime = data.getWallClockFinishTime();
-			// The metric name is the component name plus the response-time suffix; the renamed
-			// suffix set in the constructor is not used here.
-			AgentMetric agentMetric = createTimerMetric(component + responseTimeAttrSuffix);
+			// The metric name is the component name plus the response-time suffix, or the renamed
+			// suffix when the constructor set one.
+			AgentMetric agentMetric = createTimerMetric(component + (renamedResponseTimeAttrSuffix != null ? renamedResponseTimeAttrSuffix : responseTimeAttrSuffix));
 			IRepository repository = BlamePointTracer.getAverageMetricRepository();
 			// A repository already registered for this metric takes precedence over the shared
 			// average repository.
