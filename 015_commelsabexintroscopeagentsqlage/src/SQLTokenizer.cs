@@ -265,11 +265,9 @@ namespace com.melsabex.introscope.agent.sqlagent
           if (chNext == '.')
           {
             //  See if its an SQL Server range
-            char chNext2 = getChar(index + 1);
-
             //  We already know ch is a '.'.  I'm not sure
             //  we can have something like '.#'.
-            if (chNext2 == '.')
+            if (index + 1 < size && getChar(index + 1) == '.')
             {
               // Three dots become a single three-character word token.
               fEndIndex = fStartIndex + 2;
@@ -392,11 +390,12 @@ namespace com.melsabex.introscope.agent.sqlagent
         index++;
       }
 
-      //	If the last character examined is the quote character, the end index is
-      //	the loop index; otherwise it is the character before it.
+      //	If the last character examined is the quote character, the string runs to
+      //	the last character of the text; otherwise the end index is the character
+      //	before the loop index.
 
       if (chLast == ch)
-        fEndIndex = index;
+        fEndIndex = size - 1;
       else
         fEndIndex = index - 1;
 

@@ -62,6 +62,14 @@ namespace melsabex.BizDef.Tests
 		}
 
 		[Fact]
+		public void ARegularExpressionNameMatchesWithoutCaseSensitivity()
+		{
+			BizHttpRulePattern rule = new BizHttpRulePattern("MO.E", BizDefType.getInstance("QUERY"), "fast", KBizConstants.kBizSimpleMatchOperationType, KBizConstants.kBizRegexNameOperationType, false, true);
+
+			Assert.True(rule.matches(parameterSet(kUrl, kQuery)));
+		}
+
+		[Fact]
 		public void ADefinitionWithAnInvalidRegularExpressionIsReportedAndTheOthersStillApply()
 		{
 			BizRulePatternArraySet sets = new BizRulePatternArraySet();
@@ -93,6 +101,16 @@ namespace melsabex.BizDef.Tests
 			Assert.Equal("Gold Buy", identify(kUrl, kQuery, "gold").getBizTrxName());
 			Assert.Equal("Browse", identify(kUrl, kQuery, "silver").getBizTrxName());
 			Assert.Null(identify("http://127.0.0.1/help/index.aspx", kQuery, "gold"));
+		}
+
+		[Fact]
+		public void AnExistRuleIdentifiesTheRequestsThatCarryTheParameter()
+		{
+			((ITransactionComponentUpdatesCallback) field(sSupport, "fTrxComponentCallbackHandler")).transactionComponentResetAll(new TransactionComponent[] {
+				component(31, "Buy", param("QUERY", "item", IBizDefinitionConstants_Fields.kParamNameTypeLiteral, IBizDefinitionConstants_Fields.kParamActionExist, "")) });
+
+			Assert.Equal("Buy", identify(kUrl, kQuery, "gold").getBizTrxName());
+			Assert.Null(identify(kUrl, "mode=fast", "gold"));
 		}
 
 		[Fact]
