@@ -60,32 +60,8 @@ namespace com.melsabex.isengard.ongoingquery
                                                AQueryNotification notification)
         {
             // The OngoingQuery constructor assigns the ID and registers the query before its
-            // connector exists.
-            AbstractQueryServiceManager.OngoingQuery newOngoingQuery = null;
-            try
-            {
-                acquireReadStateLock();
-            }
-            catch (ThreadInterruptedException e)
-            {
-                throw new UnexpectedExceptionError(e);
-            }
-            try
-            {
-                newOngoingQuery =
-                    new AbstractQueryServiceManager.OngoingQuery(this, po, 
-                                                          notification, query);
-            }
-            finally
-            {
-                releaseReadStateLock();
-            }
-            // Initial matches are taken after registration, so state added meanwhile may be
-            // reported twice but not lost.
-            CollectionGlue initialMatches = query.matchState();
-            runNotification(new AbstractQueryServiceManager.NotifyAdded
-                         (this, newOngoingQuery, initialMatches, true));
-            return newOngoingQuery.getQueryID();
+            // connector exists; addOngoingQuery2 holds the read lock meanwhile.
+            return addOngoingQuery2(query, notification);
         }
 
         public virtual QueryID addOngoingQuery2(IQueriable query, 
@@ -96,8 +72,8 @@ namespace com.melsabex.isengard.ongoingquery
 
             try
             {
-                // Like addOngoingQuery, this variant holds the read lock while the query is
-                // created and registered, so no writer runs in between.
+                // The read lock is held while the query is created and registered, so no writer
+                // runs in between.
                 acquireReadStateLock();
 
             }
@@ -119,6 +95,8 @@ namespace com.melsabex.isengard.ongoingquery
                 releaseReadStateLock();
             }
 
+            // Initial matches are taken after registration, so state added meanwhile may be
+            // reported twice but not lost.
             initialMatches = query.matchState();
             runNotification(new AbstractQueryServiceManager.NotifyAdded
                  (this, newOngoingQuery, initialMatches, true));
