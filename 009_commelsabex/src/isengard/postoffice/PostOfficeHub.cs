@@ -269,10 +269,6 @@ namespace com.melsabex.isengard.postoffice {
 					throw new System.IO.IOException("Connection failed since client did not receive timely ACK from server when connecting to remote hub: " + hubName);
 				ackReceived = true;
 			}
-			catch (ThreadInterruptedException) {
-				// Propagate the interruption so the caller does not treat the link as connected
-				throw;
-			}
 			finally {
 				// Closes the connection on timeout, on interruption and on any exception from
 				// connect(), so a half-open link is never kept; only an acknowledged connection is
