@@ -25,7 +25,7 @@ namespace com.melsabex.util.adt
 			fObject = referent;
 			// This stores milliseconds since 1970-01-01 UTC, the same unit as the other
 			// constructors, so dates made by different constructors can be compared directly.
-			fDate = (d.ToUniversalTime() - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).Ticks / TimeSpan.TicksPerMillisecond;
+			fDate = SystemGlue.convertToUnixTimebaseMillis(d.ToUniversalTime());
 		}
 		
 		/// <summary> DatedValue constructor specifying a long created either by System.Date.getTime() or 

@@ -23,7 +23,7 @@ namespace com.melsabex.util.adt
 		{
 			// The date is stored as milliseconds since the epoch, like the values from the other
 			// constructors, so mixed dates can be compared.
-			fDate = (d.ToUniversalTime() - new System.DateTime(1970, 1, 1, 0, 0, 0, System.DateTimeKind.Utc)).Ticks / System.TimeSpan.TicksPerMillisecond;
+			fDate = SystemGlue.convertToUnixTimebaseMillis(d.ToUniversalTime());
 		}
 		
 		/// <summary> WeakDatedValue constructor specifying a long created either by System.Date.getTime() or 
