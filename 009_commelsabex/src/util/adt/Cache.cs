@@ -220,14 +220,6 @@ namespace com.melsabex.util.adt
 			addItem(wrapper);
 		}
 		
-		private ValueWrapper removeItem()
-		{
-			var result = fFirst;
-			if (result != null)
-				removeItem(result);
-			return result;
-		}
-		
 		private void  removeItem(ValueWrapper wrapper)
 		{
 			if (wrapper.fPrev == null)
