@@ -175,7 +175,7 @@ namespace com.melsabex.util.adt
 			
 			public object next()
 			{
-				if (visited >= Enclosing_Instance.size() || (currentPos >= Enclosing_Instance.fTable.Length && (lastEntry == null || lastEntry.fNext == null)))
+				if (!hasNext())
 				{
 					throw new System.ArgumentOutOfRangeException();
 				}
