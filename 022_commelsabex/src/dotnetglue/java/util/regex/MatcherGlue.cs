@@ -22,8 +22,7 @@ namespace com.melsabex.dotnetglue.java.util.regex
 		public bool matches()
 		{
 			System.Text.RegularExpressions.Regex regex = fParent.getRegex();
-			return new System.Text.RegularExpressions.Regex(
-					"\\A(?:" + regex.ToString() + ")\\z", regex.Options).IsMatch(fCandidate);
+			return System.Text.RegularExpressions.Regex.IsMatch(fCandidate, "\\A(?:" + regex.ToString() + ")\\z", regex.Options);
 		}
 		
 		/// <summary>
