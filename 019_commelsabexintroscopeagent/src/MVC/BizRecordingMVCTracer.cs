@@ -248,14 +248,6 @@ namespace com.melsabex.introscope.agent.MVC
             {
                 throw e;
             }
-            catch (ConnectionException ce)
-            {
-                feedback.debug(module, "ConnectionException in ProcessBizDefRecording", ce);
-            }
-            catch (ServiceException se)
-            {
-                feedback.debug(module, "ServiceException in ProcessBizDefRecording", se);
-            }
             catch (Exception e)
             {
                 feedback.debug(module, "Failed to record in ProcessBizDefRecording", e);
