@@ -249,7 +249,7 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.lib
             uint mask = MetaData.CIxBitMasks[MetaData.CIxShiftMap[(uint)code]];
             uint srcTableIndex = (uint)MetaData.CIxTables[(int)code][ix & mask];
             ix = ix >> MetaData.CIxShiftMap[(uint)code];
-	    com.melsabex.wilyassert.Assertion.melsabexAssert(true);
+	    com.melsabex.wilyassert.Assertion.melsabexAssert(fILReader != null);
             if (ix == 0)
                 return null;
             else
