@@ -57,7 +57,7 @@ namespace com.melsabex.introscope.agent.sqlagent
         
         private static WeakIdentityHashMap getConnectionStringCacheThreadLocal() { return (WeakIdentityHashMap)sConnectionStringCacheThreadLocal.getValue(); }
 
-        private static int indexOfKey(String s, String key)
+        internal static int indexOfKey(String s, String key)
         {
             for (int i = s.IndexOf(key); i >= 0; i = s.IndexOf(key, i + 1))
             {

@@ -244,18 +244,6 @@ namespace com.melsabex.introscope.agent.sqlagent
             return connectionString;
         }
 
-        private static int indexOfKey(String s, String key)
-        {
-            for (int i = s.IndexOf(key); i >= 0; i = s.IndexOf(key, i + 1))
-            {
-                int j = i + key.Length;
-                while (j < s.Length && Char.IsWhiteSpace(s[j])) j++;
-                if ((i == 0 || !Char.IsLetterOrDigit(s[i - 1])) && j < s.Length && s[j] == '=')
-                    return i;
-            }
-            return -1;
-        }
-
         /// <summary>
         /// Lowercases the whole string before matching, so keys are found in any case, but the
         /// returned name is lowercase too. "host" counts only as a key followed by "="; the other
@@ -282,7 +270,7 @@ namespace com.melsabex.introscope.agent.sqlagent
                     */
                     int startPositionServiceName = connectionString.IndexOf(kServiceName);
                     int startPositionServiceNameAlt1 = connectionString.IndexOf(kServiceNameAlt1);
-                    int startPositionHostName = indexOfKey(connectionString, kHostName);
+                    int startPositionHostName = CancelableDatabaseNameFormatter.indexOfKey(connectionString, kHostName);
                     int startPositionPort = connectionString.IndexOf(kPort);
                     int subStringEndPosition;
 

@@ -194,26 +194,6 @@ namespace com.melsabex.introscope.agent.sqlagent.hc2
 						return getDatabaseName(feedback, connection);
 				}
 
-				private static int indexOfKeyword(String text, String keyword)
-				{
-						int index = text.IndexOf(keyword);
-						while (index >= 0)
-						{
-								int after = index + keyword.Length;
-								while (after < text.Length && Char.IsWhiteSpace(text[after]))
-								{
-										after++;
-								}
-								bool startsWord = (index == 0) || !Char.IsLetterOrDigit(text[index - 1]);
-								if (startsWord && after < text.Length && text[after] == '=')
-								{
-										return index;
-								}
-								index = text.IndexOf(keyword, index + 1);
-						}
-						return -1;
-				}
-
 				private static String formatConnectionString(IModuleFeedbackChannel feedback, String connectionString)
 				{
 						String serviceName = String.Empty;
@@ -246,7 +226,7 @@ namespace com.melsabex.introscope.agent.sqlagent.hc2
 
 										int stop;
 										int stop1;
-										int start2 = indexOfKeyword(connectionString, kHostName);
+										int start2 = com.melsabex.introscope.agent.sqlagent.CancelableDatabaseNameFormatter.indexOfKey(connectionString, kHostName);
 										int stop2;
 										int start3 = connectionString.IndexOf(kPort);
 
