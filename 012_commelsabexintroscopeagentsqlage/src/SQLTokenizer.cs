@@ -509,14 +509,7 @@ namespace com.melsabex.introscope.agent.sqlagent
 			
 			// The end index lands on the closing quote when one was found; otherwise the token
 			// runs to the last character scanned.
-			if (nextChar == ch)
-			{
-				fEndIndex = nextNum - 1;
-			}
-			else
-			{
-				fEndIndex = nextNum - 1;
-			}
+			fEndIndex = nextNum - 1;
 			
 			return kTokenType_QuotedString;
 		}

@@ -390,14 +390,10 @@ namespace com.melsabex.introscope.agent.sqlagent
         index++;
       }
 
-      //	If the last character examined is the quote character, the string runs to
-      //	the last character of the text; otherwise the end index is the character
-      //	before the loop index.
+      //	The token ends at the character before the loop index: the closing quote, or
+      //	the last character of the text.
 
-      if (chLast == ch)
-        fEndIndex = size - 1;
-      else
-        fEndIndex = index - 1;
+      fEndIndex = index - 1;
 
       return SQLTokenizer.kTokenType_QuotedString;
     }
