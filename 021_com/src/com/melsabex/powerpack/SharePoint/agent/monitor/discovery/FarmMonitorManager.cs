@@ -13,8 +13,6 @@ namespace com.melsabex.powerpack.SharePoint.agent.monitor.discovery
         private static FarmMonitorManager farmMonitorManager = null;
         private static object lok = new object();
         private Dictionary<String,LogEventsListener> logEventListners = null;
-        private List<string> addedServers = null;
-        private List<string> removedServers = null;
 
         private FarmMonitorManager()
         {
@@ -42,8 +40,6 @@ namespace com.melsabex.powerpack.SharePoint.agent.monitor.discovery
             {
                 // Each queued work item receives its own pair of lists, so a second change
                 // arriving before the queued work runs does not replace the earlier lists.
-                this.addedServers = addedServers;
-                this.removedServers = removedServers;
                 ThreadPool.QueueUserWorkItem(new WaitCallback(MonitorFarm), new List<string>[] { addedServers, removedServers });
             }
         }
@@ -82,7 +78,6 @@ namespace com.melsabex.powerpack.SharePoint.agent.monitor.discovery
                         if (logEventListners.ContainsKey(addedServer))
                             continue;
                         LogEventsListener eventListener = new LogEventsListener(addedServer);
-                        // Add throws if a listener for this address already exists.
                         logEventListners.Add(addedServer, eventListener);
                         try
                         {
