@@ -46,11 +46,7 @@ namespace com.melsabex.powerpack.SharePoint.agent.monitor.perfmon
                         // A failed load leaves the instance unset so the next call tries the file again
                         // instead of keeping a half-filled map; callers must handle null.
                         bool isInitalized = manager.Initialize();
-                        if (!isInitalized)
-                        {
-                            manager = null;
-                        }
-                        else
+                        if (isInitalized)
                         {
                             if (IntroscopeLog.Logger.isDebugEnabled())
                                 manager.DumpSPMonitorLevelDetails();
