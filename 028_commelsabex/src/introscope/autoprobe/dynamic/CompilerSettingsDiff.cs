@@ -83,13 +83,13 @@ namespace com.melsabex.introscope.autoprobe.dynamic
 				while (currentTransformsIter.hasNext())
 				{
 					ITransformation otherTransformation = (ITransformation) currentTransformsIter.next();
-					// After a match the inner loop keeps going, so one previous entry can meet a
-					// second equal current entry and the already-removed outer element is removed
-					// again. Duplicate entries are therefore the delicate case for this loop.
+					// After a match the inner loop stops, so one previous entry cancels only one
+					// equal current entry and the outer element is removed once.
 					if (isTransformationEqual(myTransformation, otherTransformation))
 					{
 						prevTransformsIter.remove();
 						currentTransformsIter.remove();
+						break;
 					}
 				}
 			}
@@ -116,6 +116,7 @@ namespace com.melsabex.introscope.autoprobe.dynamic
 					{
 						currentTracersIter.remove();
 						prevTracersIter.remove();
+						break;
 					}
 				}
 			}
