@@ -47,8 +47,8 @@ namespace com.melsabex.introscope.autoprobe.dynamic
 						MethodInfo otherMethod = ClassGlue.getMethod(other.GetType(), myMethod.Name, MethodGlue.getParameterTypes(myMethod));
 						object myResult = MethodGlue.invoke(myMethod, delegate_Renamed, kEmptyObjArray);
 						object otherResult = MethodGlue.invoke(otherMethod, other, kEmptyObjArray);
-						// Method matchers are compared only by concrete type, so two matchers of
-						// the same class with different patterns count as equal.
+						// Method matchers are compared by concrete type and by their own Equals,
+						// which compares their patterns.
 						if (myResult is IMethodMatcher)
 						{
 							if (!isMethodMatcherEqual((IMethodMatcher) myResult, (IMethodMatcher) otherResult))
@@ -56,7 +56,7 @@ namespace com.melsabex.introscope.autoprobe.dynamic
 								return false;
 							}
 						}
-						else if (!myResult.Equals(otherResult))
+						else if (!object.Equals(myResult, otherResult))
 						{
 							return false;
 						}
@@ -74,7 +74,7 @@ namespace com.melsabex.introscope.autoprobe.dynamic
 		{
 			if (myMethodMatcher.GetType().FullName.Equals(otherMethodMatcher.GetType().FullName))
 			{
-				return true;
+				return myMethodMatcher.Equals(otherMethodMatcher);
 			}
 			return false;
 		}
