@@ -354,15 +354,39 @@ namespace com.melsabex.introscope.autoprobe.dynamic
 		private void setupForRedefinition()
 		{
 			fFeedback.debug("Setting up for re-definition");
-			// fAllClassesInVM is read here, so it must be set before a walk starts; wrap-up sets
-			// it back to null.
+			// A walk takes the types loaded when it starts; wrap-up sets fAllClassesInVM back to
+			// null.
 			if (fSettingsDiff == null)
 			{
 				fSettingsDiff = new SettingsDiff(fCompilerSettings, fAutoProbeConfig.getCompilerSettings(), fFeedback);
+				fAllClassesInVM = getAllLoadedTypes();
 				fRedefinitionInProgress = true;
 				fCurrentClassesIndex = 0;
 				fFeedback.debug("total classes in the VM->" + fAllClassesInVM.Length.ToString());
 			}
+		}
+
+		private static Type[] getAllLoadedTypes()
+		{
+			System.Collections.ArrayList types = new System.Collections.ArrayList();
+			foreach (System.Reflection.Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+			{
+				try
+				{
+					types.AddRange(assembly.GetTypes());
+				}
+				catch (System.Reflection.ReflectionTypeLoadException e)
+				{
+					foreach (Type type in e.Types)
+					{
+						if (type != null)
+						{
+							types.Add(type);
+						}
+					}
+				}
+			}
+			return (Type[]) types.ToArray(typeof(Type));
 		}
 
 		private void wrapUpRedefinition()
