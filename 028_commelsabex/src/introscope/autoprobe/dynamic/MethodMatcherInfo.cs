@@ -71,7 +71,7 @@ namespace com.melsabex.introscope.autoprobe.dynamic
 			}
 
 			// check for difference in params
-			if (getTracerParams() != null && !getTracerParams().Equals(mmi.getTracerParams()))
+			if (!string.Equals(getTracerParams(), mmi.getTracerParams()))
 			{
 				return false;
 			}
