@@ -431,7 +431,7 @@ namespace com.melsabex.introscope.autoprobe.@dynamic
 			{
 				// Temporary requests go through executeTemporary instead of the direct check path
 				// used by the permanent overloads.
-				return (InstrumentationInfoResult) new AnonymousClassExecuteTemporary(methodPattern, classPattern, resourceName, this).executeTemporary(this);
+				return getInstrumentationInfoResult(new AnonymousClassExecuteTemporary(methodPattern, classPattern, resourceName, this).executeTemporary(this));
 			}
 		
 		/// <summary> Add a new instrumentation (default behavior)</summary>
