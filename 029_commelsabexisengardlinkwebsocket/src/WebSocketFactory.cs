@@ -31,10 +31,7 @@ namespace com.melsabex.isengard.link.websocket {
             fLocalizer = AgentShim.getAgent().IAgent_getStringLocalizer();
 
             ServicePointManager.Expect100Continue = false;
-            ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3
-                | SecurityProtocolType.Tls       // TLSv1.0
-                | SecurityProtocolType.Tls11     // TLSv1.1
-                | SecurityProtocolType.Tls12;    // TLSv1.2
+            ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;    // TLSv1.2
 
             ServicePointManager.ServerCertificateValidationCallback += new RemoteCertificateValidationCallback(AlwaysGoodCertificate);
 
@@ -162,7 +159,13 @@ namespace com.melsabex.isengard.link.websocket {
         private SSLContextGlue fContext = null;
 
         public SSLWebSocketFactory(IndexedProperties props, IModuleFeedbackChannel feedback) :
-            base(props, feedback) { }
+            base(props, feedback) {
+            // the versions of agentManager.tls.versions, where set, replace TLSv1.2
+            SSLContextGlue context = getSSLContext();
+            if (context.isTlsVersionsConfigured()) {
+                ServicePointManager.SecurityProtocol = (SecurityProtocolType) SSLSocket.getProtocols(context);
+            }
+        }
 
         protected override void configureSocket(WebSocketAdapter socket) {
             base.configureSocket(socket);

@@ -113,7 +113,7 @@ namespace com.melsabex.isengard.postofficehub.link.net
 			fSslStream.AuthenticateAsClient(host, clientCertificates, getProtocols(context), false);
 		}
 
-		private static SslProtocols getProtocols(SSLContextGlue context)
+		public static SslProtocols getProtocols(SSLContextGlue context)
 		{
 			if (!context.isTlsVersionsConfigured())
 			{
