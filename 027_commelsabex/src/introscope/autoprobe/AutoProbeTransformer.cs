@@ -639,7 +639,11 @@ public class AutoProbeTransformer : IAutoProbeConfig, IInstrumentationAcceptor, 
 
               DGCompilerSettings result = b.generateSettings(log);
 
-              fSettingsBuilder = b;
+              // a static-only load leaves the dynamic directives out, so it keeps no builder
+              if (!onlyStatic)
+              {
+                 fSettingsBuilder = b;
+              }
               return result;
            }
            catch (InvalidResourceException e) {

@@ -890,8 +890,12 @@ namespace com.melsabex.introscope.autoprobe
 						DGCompilerSettings settings = settingsBuilder.generateSettings(log);
 						
 						// The builder is kept so that addDynamicDirective can layer single
-						// directives onto the same state later without reparsing any files.
-						fSettingsBuilder = settingsBuilder;
+						// directives onto the same state later without reparsing any files. A
+						// static-only load leaves out the dynamic directives, so it keeps none.
+						if (!onlyStatic)
+						{
+							fSettingsBuilder = settingsBuilder;
+						}
 						
 						return settings;
 					}
