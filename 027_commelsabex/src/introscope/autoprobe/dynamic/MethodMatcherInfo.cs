@@ -87,14 +87,9 @@ namespace com.melsabex.introscope.autoprobe.@dynamic
 				return false;
 			}
 			
-			// When this side's params are null, the params are not compared at all. A null here
-			// equals any params on the other side.
-			if (getTracerParams() != null)
+			if (!System.String.Equals(getTracerParams(), methodInfo.getTracerParams()))
 			{
-				if (!(getTracerParams().Equals(methodInfo.getTracerParams())))
-				{
-					return false;
-				}
+				return false;
 			}
 			if (!((System.Object) getTracerClass()).Equals((System.Object) methodInfo.getTracerClass()))
 			{
