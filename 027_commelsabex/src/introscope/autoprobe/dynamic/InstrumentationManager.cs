@@ -287,8 +287,6 @@ namespace com.melsabex.introscope.autoprobe.dynamic
             }
             try
             {
-                // fAllClassesInVM is never assigned in this class. A null array throws here, and
-                // the catch then ends the pass.
                 for (int i = fCurrentClassesIndex; i < fAllClassesInVM.Length; i++)
                 {
                     Type classToRedefine = fAllClassesInVM[i];
@@ -343,10 +341,34 @@ namespace com.melsabex.introscope.autoprobe.dynamic
             if (fSettingsDiff == null)
             {
                 fSettingsDiff = new SettingsDiff(fCompilerSettings, fAutoProbeConfig.getCompilerSettings(), fFeedback);
+                fAllClassesInVM = getAllLoadedTypes();
                 fRedefinitionInProgress = true;
                 fCurrentClassesIndex = 0;
                 fFeedback.debug("total classes in the VM->" + fAllClassesInVM.Length);
             }
+        }
+
+        private static Type[] getAllLoadedTypes()
+        {
+            System.Collections.ArrayList types = new System.Collections.ArrayList();
+            foreach (System.Reflection.Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                try
+                {
+                    types.AddRange(assembly.GetTypes());
+                }
+                catch (System.Reflection.ReflectionTypeLoadException e)
+                {
+                    foreach (Type type in e.Types)
+                    {
+                        if (type != null)
+                        {
+                            types.Add(type);
+                        }
+                    }
+                }
+            }
+            return (Type[]) types.ToArray(typeof(Type));
         }
         
         /// <summary>
