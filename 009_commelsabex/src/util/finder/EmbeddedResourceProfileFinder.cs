@@ -46,10 +46,10 @@ namespace com.melsabex.util.finder {
 		/// </summary>
 		public virtual IndexedProperties IIndexedPropertiesFinder_findProperties(IIndexedPropertiesFinderFeedback feedback) {
 				IndexedProperties props = null;
-				string surl = "";
+				string message = "";
 				try {
-					surl = fLocalizer.IStringLocalizer_getLocalizedString ("Profile_Search_Resource_Loader_Attempt_Message");
-					feedback.IIndexedPropertiesFinderFeedback_feedbackStatus(surl);
+					message = fLocalizer.IStringLocalizer_getLocalizedString ("Profile_Search_Resource_Loader_Attempt_Message");
+					feedback.IIndexedPropertiesFinderFeedback_feedbackStatus(message);
 					// A system property, when set, names the resource path directly. Otherwise the
 					// path is built from the loader type's name.
 					string res = SystemGlue.getProperty (fProfileResourceLocationKey);
@@ -71,21 +71,21 @@ namespace com.melsabex.util.finder {
 							// the stream is not closed.
 							props.load (input);
 							input.Close();
-							surl = fLocalizer.IStringLocalizer_getFormattedLocalizedString ("Profile_Search_Resource_Loader_Succeeded_Message", res);
-							feedback.IIndexedPropertiesFinderFeedback_feedbackSuccess(surl);
+							message = fLocalizer.IStringLocalizer_getFormattedLocalizedString ("Profile_Search_Resource_Loader_Succeeded_Message", res);
+							feedback.IIndexedPropertiesFinderFeedback_feedbackSuccess(message);
 						} else {
-							surl = fLocalizer.IStringLocalizer_getFormattedLocalizedString ("Profile_Search_Resource_Loader_Resource_Not_Found_Message", res);
-							feedback.IIndexedPropertiesFinderFeedback_feedbackFailure(surl);
+							message = fLocalizer.IStringLocalizer_getFormattedLocalizedString ("Profile_Search_Resource_Loader_Resource_Not_Found_Message", res);
+							feedback.IIndexedPropertiesFinderFeedback_feedbackFailure(message);
 							props = null;
 						}
 					}catch (Exception e) {
-						surl = fLocalizer.IStringLocalizer_getFormattedLocalizedString ("Profile_Search_Resource_Loader_Failed_With_Name_Message", res, e.GetType().FullName, e.Message);
-						feedback.IIndexedPropertiesFinderFeedback_feedbackFailure(surl);
+						message = fLocalizer.IStringLocalizer_getFormattedLocalizedString ("Profile_Search_Resource_Loader_Failed_With_Name_Message", res, e.GetType().FullName, e.Message);
+						feedback.IIndexedPropertiesFinderFeedback_feedbackFailure(message);
 						props = null;
 					}
 				}catch (Exception ex) {
-					surl = fLocalizer.IStringLocalizer_getFormattedLocalizedString ("Profile_Search_Resource_Loader_Failed_No_Name_Message",  ex.GetType().FullName, ex.Message);
-					feedback.IIndexedPropertiesFinderFeedback_feedbackFailure(surl);
+					message = fLocalizer.IStringLocalizer_getFormattedLocalizedString ("Profile_Search_Resource_Loader_Failed_No_Name_Message",  ex.GetType().FullName, ex.Message);
+					feedback.IIndexedPropertiesFinderFeedback_feedbackFailure(message);
 					props = null;
 				}
 				return props;

@@ -45,34 +45,34 @@ namespace com.melsabex.util.finder {
 			IResource resource = null;
 			
 			System.IO.Stream is_Renamed = null;
-			string surl = "";
+			string message = "";
 			string fileName = null;
-			IStringLocalizer localString = feedback.IResourceFinderFeedback_getStringLocalizer ();
+			IStringLocalizer localizer = feedback.IResourceFinderFeedback_getStringLocalizer ();
 			try {
 				// Announces the system property before it is read, so the feedback shows what was
 				// looked up even when it is unset.
-				surl = localString.IStringLocalizer_getFormattedLocalizedString ("Resource_Finder_Loader_System_Property_Attempt_Message", fResourceToFindNameKey, true, fSystemProperty, false);
-				feedback.IResourceFinderFeedback_feedbackStatus (surl);
+				message = localizer.IStringLocalizer_getFormattedLocalizedString ("Resource_Finder_Loader_System_Property_Attempt_Message", fResourceToFindNameKey, true, fSystemProperty, false);
+				feedback.IResourceFinderFeedback_feedbackStatus (message);
 				fileName = SystemGlue.getProperty (fSystemProperty);
 				if (fileName != null) {
-					surl = localString.IStringLocalizer_getFormattedLocalizedString ("Resource_Finder_Loader_Attempt_Message", "Resource_Finder_File_Type", true, fileName, false);
-					feedback.IResourceFinderFeedback_feedbackStatus (surl);
+					message = localizer.IStringLocalizer_getFormattedLocalizedString ("Resource_Finder_Loader_Attempt_Message", "Resource_Finder_File_Type", true, fileName, false);
+					feedback.IResourceFinderFeedback_feedbackStatus (message);
 					resource = new FileBasedResource (fileName);
 					//this will force the file system resource to test the file name.
 
 					is_Renamed = resource.IResource_getContents ();
 					
-					surl = localString.IStringLocalizer_getFormattedLocalizedString ("Resource_Finder_Succeeded_Message", "Resource_Finder_File_Type", true, fileName, false);
-					feedback.IResourceFinderFeedback_feedbackSuccess (surl);
+					message = localizer.IStringLocalizer_getFormattedLocalizedString ("Resource_Finder_Succeeded_Message", "Resource_Finder_File_Type", true, fileName, false);
+					feedback.IResourceFinderFeedback_feedbackSuccess (message);
 				}else {
-					surl = localString.IStringLocalizer_getFormattedLocalizedString ("Resource_Finder_Resource_Not_Found_Message", fResourceToFindNameKey, true, "Resource_Finder_System_Property_Type", true);
-					feedback.IResourceFinderFeedback_feedbackFailure (surl);
+					message = localizer.IStringLocalizer_getFormattedLocalizedString ("Resource_Finder_Resource_Not_Found_Message", fResourceToFindNameKey, true, "Resource_Finder_System_Property_Type", true);
+					feedback.IResourceFinderFeedback_feedbackFailure (message);
 				}
 			}	catch (Exception e) {
 				// fileName is null in this message if the failure happened before the property was
 				// read or when it was unset.
-				surl = localString.IStringLocalizer_getFormattedLocalizedString ("Resource_Finder_Failed_Message", fileName, e.GetType().FullName, e.Message);
-				feedback.IResourceFinderFeedback_feedbackFailure (surl);
+				message = localizer.IStringLocalizer_getFormattedLocalizedString ("Resource_Finder_Failed_Message", fileName, e.GetType().FullName, e.Message);
+				feedback.IResourceFinderFeedback_feedbackFailure (message);
 				resource = null;
 			}finally {
 				// The stream was opened only as a check. It is always closed here, and any

@@ -40,27 +40,27 @@ namespace com.melsabex.util.finder {
 		/// </summary>
 		public virtual IResource IResourceFinder_findResource(IResourceFinderFeedback feedback) {
 			IResource file = null;
-			string surl = "";
+			string message = "";
 			System.IO.Stream is_Renamed = null;
 			ExtendedFile topDirFile = new ExtendedFile (fDirectoryName);
 			// The path is resolved before the try block, so an exception while building it is not
 			// turned into failure feedback and escapes to the caller.
 			string fullPath = (new ExtendedFile(topDirFile, fFileName)).safeGetCanonicalPath();
-			IStringLocalizer localString = feedback.IResourceFinderFeedback_getStringLocalizer ();
+			IStringLocalizer localizer = feedback.IResourceFinderFeedback_getStringLocalizer ();
 			try {
-				surl = localString.IStringLocalizer_getFormattedLocalizedString ("Resource_Finder_Working_Directory_Attempt_Message",  fResourceToFindNameKey, true, fullPath, false);
-				feedback.IResourceFinderFeedback_feedbackStatus (surl);
+				message = localizer.IStringLocalizer_getFormattedLocalizedString ("Resource_Finder_Working_Directory_Attempt_Message",  fResourceToFindNameKey, true, fullPath, false);
+				feedback.IResourceFinderFeedback_feedbackStatus (message);
 				file = new FileBasedResource (fullPath);
 				
 				//this will force the file system resource to test the file name.
 				is_Renamed = file.IResource_getContents ();
 				//at this point, we've found it, and its still there after having been
 				//looked at.
-				surl = localString.IStringLocalizer_getFormattedLocalizedString ("Resource_Finder_Succeeded_Message", fFileName, fullPath);
-				feedback.IResourceFinderFeedback_feedbackSuccess(surl);
+				message = localizer.IStringLocalizer_getFormattedLocalizedString ("Resource_Finder_Succeeded_Message", fFileName, fullPath);
+				feedback.IResourceFinderFeedback_feedbackSuccess(message);
 			}catch (Exception e) {
-				surl = localString.IStringLocalizer_getFormattedLocalizedString ("Resource_Finder_Failed_Message",  fResourceToFindNameKey, true, e.GetType().FullName, false, e.Message, false);
-				feedback.IResourceFinderFeedback_feedbackFailure (surl);
+				message = localizer.IStringLocalizer_getFormattedLocalizedString ("Resource_Finder_Failed_Message",  fResourceToFindNameKey, true, e.GetType().FullName, false, e.Message, false);
+				feedback.IResourceFinderFeedback_feedbackFailure (message);
 				file = null;
 			}finally {
 				// The stream was opened only as a check. It is always closed, and any IOException

@@ -42,32 +42,32 @@ namespace com.melsabex.util.finder {
 		/// </summary>
 		public virtual IndexedProperties IIndexedPropertiesFinder_findProperties(IIndexedPropertiesFinderFeedback feedback) {
 			IndexedProperties props = null;
-			string surl = "";
+			string message = "";
 			string res = null;
 			try {
-				surl = fLocalizer.IStringLocalizer_getFormattedLocalizedString ("Profile_Search_System_Property_Attempt_Message", fProfilePathKey);
-				feedback.IIndexedPropertiesFinderFeedback_feedbackStatus(surl);
+				message = fLocalizer.IStringLocalizer_getFormattedLocalizedString ("Profile_Search_System_Property_Attempt_Message", fProfilePathKey);
+				feedback.IIndexedPropertiesFinderFeedback_feedbackStatus(message);
 				// An unset property is reported as not found and returns null without throwing.
 				res = SystemGlue.getProperty (fProfilePathKey);
 				if (res != null) {
-					surl = fLocalizer.IStringLocalizer_getFormattedLocalizedString ("Profile_Search_System_Property_Attempt_With_Value_Message", res);
-					feedback.IIndexedPropertiesFinderFeedback_feedbackStatus(surl);
+					message = fLocalizer.IStringLocalizer_getFormattedLocalizedString ("Profile_Search_System_Property_Attempt_With_Value_Message", res);
+					feedback.IIndexedPropertiesFinderFeedback_feedbackStatus(message);
 					
 
 					props = new IndexedProperties ();
 					// The FileStream passed to load is not closed in this method.
 					props.load (new FileStream (res, FileMode.Open, FileAccess.Read));
-					surl = fLocalizer.IStringLocalizer_getFormattedLocalizedString ("Profile_Search_System_Property_Succeeded_Message", res);
-					feedback.IIndexedPropertiesFinderFeedback_feedbackSuccess(surl);
+					message = fLocalizer.IStringLocalizer_getFormattedLocalizedString ("Profile_Search_System_Property_Succeeded_Message", res);
+					feedback.IIndexedPropertiesFinderFeedback_feedbackSuccess(message);
 				} else {
-					surl = fLocalizer.IStringLocalizer_getFormattedLocalizedString ("Profile_Search_System_Property_Not_Found_Message", fProfilePathKey);
-					feedback.IIndexedPropertiesFinderFeedback_feedbackFailure(surl);
+					message = fLocalizer.IStringLocalizer_getFormattedLocalizedString ("Profile_Search_System_Property_Not_Found_Message", fProfilePathKey);
+					feedback.IIndexedPropertiesFinderFeedback_feedbackFailure(message);
 				}
 			} catch (Exception ex) {
 				// res is null in this message if the failure happened before the property was
 				// read.
-				surl = fLocalizer.IStringLocalizer_getFormattedLocalizedString ("Profile_Search_System_Property_Failed_Message", res, ex.GetType().FullName, ex.Message);
-				feedback.IIndexedPropertiesFinderFeedback_feedbackFailure(surl);
+				message = fLocalizer.IStringLocalizer_getFormattedLocalizedString ("Profile_Search_System_Property_Failed_Message", res, ex.GetType().FullName, ex.Message);
+				feedback.IIndexedPropertiesFinderFeedback_feedbackFailure(message);
 				//hope for the best because our parent may not have a file.
 				props = null;
 			}

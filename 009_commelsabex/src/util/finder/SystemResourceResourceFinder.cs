@@ -41,39 +41,39 @@ namespace com.melsabex.util.finder {
 		/// </summary>
 		public virtual IResource IResourceFinder_findResource(IResourceFinderFeedback feedback) {
 			IResource resource = null;
-			string surl = "";
+			string message = "";
 			string res = null;
-			IStringLocalizer localString = feedback.IResourceFinderFeedback_getStringLocalizer ();
+			IStringLocalizer localizer = feedback.IResourceFinderFeedback_getStringLocalizer ();
 			try {
-				surl = localString.IStringLocalizer_getFormattedLocalizedString ("Resource_Finder_System_Property_Attempt_Message", fResourceToFindNameKey, true, "Resource_Finder_Embedded_Resource_Type", true, fSystemProperty, false);
-				feedback.IResourceFinderFeedback_feedbackStatus (surl);
+				message = localizer.IStringLocalizer_getFormattedLocalizedString ("Resource_Finder_System_Property_Attempt_Message", fResourceToFindNameKey, true, "Resource_Finder_Embedded_Resource_Type", true, fSystemProperty, false);
+				feedback.IResourceFinderFeedback_feedbackStatus (message);
 				res = SystemGlue.getProperty (fSystemProperty);
 				if (res != null) {
-					surl = localString.IStringLocalizer_getFormattedLocalizedString ("Resource_Finder_Loader_Attempt_Message", "Resource_Finder_Embedded_Resource_Type", true, res, false);
-					feedback.IResourceFinderFeedback_feedbackStatus (surl);
+					message = localizer.IStringLocalizer_getFormattedLocalizedString ("Resource_Finder_Loader_Attempt_Message", "Resource_Finder_Embedded_Resource_Type", true, res, false);
+					feedback.IResourceFinderFeedback_feedbackStatus (message);
 					
 
 					// The contents are loaded as properties only to prove that the resource exists
 					// and parses. The loaded values are thrown away.
-					resource = new SystemResourceBasedResource (res, localString);
+					resource = new SystemResourceBasedResource (res, localizer);
 					//now check for failure here.
 					(new PropertiesGlue ()).load (resource.IResource_getContents ());
 					
-					surl = localString.IStringLocalizer_getFormattedLocalizedString ("Resource_Finder_Succeeded_Message", "Resource_Finder_Embedded_Resource_Type", true, res, false);
-					feedback.IResourceFinderFeedback_feedbackSuccess (surl);
+					message = localizer.IStringLocalizer_getFormattedLocalizedString ("Resource_Finder_Succeeded_Message", "Resource_Finder_Embedded_Resource_Type", true, res, false);
+					feedback.IResourceFinderFeedback_feedbackSuccess (message);
 				}else {
-					surl = localString.IStringLocalizer_getFormattedLocalizedString ("Resource_Finder_Resource_Not_Found_Message", fResourceToFindNameKey, true, "Resource_Finder_System_Property_Type", true);
-					feedback.IResourceFinderFeedback_feedbackFailure (surl);
+					message = localizer.IStringLocalizer_getFormattedLocalizedString ("Resource_Finder_Resource_Not_Found_Message", fResourceToFindNameKey, true, "Resource_Finder_System_Property_Type", true);
+					feedback.IResourceFinderFeedback_feedbackFailure (message);
 				}
 			}	catch (com.melsabex.util.text.ALocalizableException ex) {
-				string myMes = ex.ILocalizableException_getLocalizableMessage ().ILocalizableMessage_getLocalizedMessage (localString);
-				feedback.IResourceFinderFeedback_feedbackFailure (localString.IStringLocalizer_getFormattedLocalizedString ("Resource_Finder_Failed_Message", res, ex.GetType().FullName, myMes));
+				string myMes = ex.ILocalizableException_getLocalizableMessage ().ILocalizableMessage_getLocalizedMessage (localizer);
+				feedback.IResourceFinderFeedback_feedbackFailure (localizer.IStringLocalizer_getFormattedLocalizedString ("Resource_Finder_Failed_Message", res, ex.GetType().FullName, myMes));
 				resource = null;
 
 			} catch (Exception e) {
 				// Any other failure discards the resource, so the method returns null.
-				surl = localString.IStringLocalizer_getFormattedLocalizedString ("Resource_Finder_Failed_Message", res, e.GetType().FullName, e.Message);
-				feedback.IResourceFinderFeedback_feedbackFailure (surl);
+				message = localizer.IStringLocalizer_getFormattedLocalizedString ("Resource_Finder_Failed_Message", res, e.GetType().FullName, e.Message);
+				feedback.IResourceFinderFeedback_feedbackFailure (message);
 				resource = null;
 			}
 			return resource;

@@ -35,24 +35,24 @@ namespace com.melsabex.util.finder {
 		/// </summary>
 		public virtual IndexedProperties IIndexedPropertiesFinder_findProperties(IIndexedPropertiesFinderFeedback feedback) {
 			IndexedProperties props = null;
-			string surl = "";
+			string message = "";
 			
 			// The canonical path is used only in messages. The file is opened with the name as
 			// given, relative to the working directory.
 			string fileName = new ExtendedFile (fProfileFileName).safeGetCanonicalPath();
 			
 			try {
-				surl = fLocalizer.IStringLocalizer_getFormattedLocalizedString ("Profile_Search_Working_Directory_Attempt_Message", fileName);
-				feedback.IIndexedPropertiesFinderFeedback_feedbackStatus(surl);
+				message = fLocalizer.IStringLocalizer_getFormattedLocalizedString ("Profile_Search_Working_Directory_Attempt_Message", fileName);
+				feedback.IIndexedPropertiesFinderFeedback_feedbackStatus(message);
 				// The FileStream is not closed in this method.
 				props = new IndexedProperties ();
 				props.load (new FileStream (fProfileFileName, FileMode.Open, FileAccess.Read));
-				surl = fLocalizer.IStringLocalizer_getFormattedLocalizedString ("Profile_Search_Working_Directory_Succeeded_Message", fileName);
+				message = fLocalizer.IStringLocalizer_getFormattedLocalizedString ("Profile_Search_Working_Directory_Succeeded_Message", fileName);
 				// Success is reported through the status channel, not the success channel.
-				feedback.IIndexedPropertiesFinderFeedback_feedbackStatus(surl);
+				feedback.IIndexedPropertiesFinderFeedback_feedbackStatus(message);
 			}catch (Exception ex) {
-				surl = fLocalizer.IStringLocalizer_getFormattedLocalizedString ("Profile_Search_Working_Directory_Failed_Message", fileName, ex.GetType().FullName, ex.Message);
-				feedback.IIndexedPropertiesFinderFeedback_feedbackFailure(surl);
+				message = fLocalizer.IStringLocalizer_getFormattedLocalizedString ("Profile_Search_Working_Directory_Failed_Message", fileName, ex.GetType().FullName, ex.Message);
+				feedback.IIndexedPropertiesFinderFeedback_feedbackFailure(message);
 				//hope for the best because our parent may not have a file.
 				props = null;
 			}
