@@ -66,8 +66,8 @@ namespace com.melsabex.util.finder {
 					feedback.IResourceFinderFeedback_feedbackFailure (message);
 				}
 			}	catch (com.melsabex.util.text.ALocalizableException ex) {
-				string myMes = ex.ILocalizableException_getLocalizableMessage ().ILocalizableMessage_getLocalizedMessage (localizer);
-				feedback.IResourceFinderFeedback_feedbackFailure (localizer.IStringLocalizer_getFormattedLocalizedString ("Resource_Finder_Failed_Message", res, ex.GetType().FullName, myMes));
+				string failureMessage = ex.ILocalizableException_getLocalizableMessage ().ILocalizableMessage_getLocalizedMessage (localizer);
+				feedback.IResourceFinderFeedback_feedbackFailure (localizer.IStringLocalizer_getFormattedLocalizedString ("Resource_Finder_Failed_Message", res, ex.GetType().FullName, failureMessage));
 				resource = null;
 
 			} catch (Exception e) {
