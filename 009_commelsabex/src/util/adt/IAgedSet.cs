@@ -10,6 +10,6 @@ namespace com.melsabex.util.adt
 
         bool containsAged(object value_Renamed);
 
-        void startAging(IntervalHeartbeat agent_getConfigHeartbeat, long edgeAgingValue, long check);
+        void startAging(IntervalHeartbeat beat, long agingTime, long updateAgingFrequency);
     }
 }
