@@ -380,7 +380,7 @@ namespace com.melsabex.util.task
 		/// </summary>
 		/// <param name="te">the exception that the task encountered
 		/// </param>
-		protected internal virtual void  hasException(TaskException te)
+		protected internal virtual void  recordException(TaskException te)
 		{
 			// The exception is stored before the state changes, so a thread woken by the state
 			// change can read it.
@@ -526,13 +526,13 @@ namespace com.melsabex.util.task
                 }
                 catch (TaskException te)
                 {
-				    Enclosing_Instance.hasException(te);
+				    Enclosing_Instance.recordException(te);
                 }
                 catch (System.Exception)
                 {
                     // Any other exception ends the task in the exception state too, and then goes
                     // on to the thread, which reports it as before.
-                    Enclosing_Instance.hasException(null);
+                    Enclosing_Instance.recordException(null);
                     Enclosing_Instance.notifyTaskCompletionHandlers();
                     throw;
                 }
