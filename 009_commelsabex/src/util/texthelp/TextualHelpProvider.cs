@@ -114,7 +114,7 @@ namespace com.melsabex.util.texthelp
 		
 		private int printCommands(PrintWriterGlue outputChannel, ISingleCommandHelpProvider provider)
 		{
-			System.String strArray = provider.ISingleCommandHelpProvider_getArgumentPrompt();
+			System.String argumentPrompt = provider.ISingleCommandHelpProvider_getArgumentPrompt();
 			
 			// print tab
 			outputChannel.Write(kIndentationString);
@@ -126,13 +126,13 @@ namespace com.melsabex.util.texthelp
 			totalStrLen += printList(outputChannel, provider.ISingleCommandHelpProvider_getCommands());
 			
 			// intermediate token " "
-			if (strArray != null)
+			if (argumentPrompt != null)
 			{
 				outputChannel.Write(" ");
 				totalStrLen++;
 				
-				outputChannel.Write(strArray);
-				totalStrLen += strArray.Length;
+				outputChannel.Write(argumentPrompt);
+				totalStrLen += argumentPrompt.Length;
 			}
 			
 			return totalStrLen;
