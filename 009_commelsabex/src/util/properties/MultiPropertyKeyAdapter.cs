@@ -129,9 +129,9 @@ namespace com.melsabex.util.properties
 		{
 
 			// Rename properties keys for list of mappings
-            IteratorGlue mappingList = fUpdatedPropertyKeys.entrySet().iterator();
-			while (mappingList.hasNext()) {
-                MapEntryGlue entry = (MapEntryGlue) mappingList.next();
+            IteratorGlue mappingIter = fUpdatedPropertyKeys.entrySet().iterator();
+			while (mappingIter.hasNext()) {
+                MapEntryGlue entry = (MapEntryGlue) mappingIter.next();
                 String mainKey = (String) entry.getKey(); // aka prefferd property key value
                 List<Object> mappedKeys = (List<Object>) entry.getValue();
 
