@@ -1084,20 +1084,20 @@ public sealed class SeverableBitStacks : BitStackCollection {
     /// m_allocSet. It prints "Oops" on a mismatch instead of throwing.
     /// </summary>
     public void verifyCacheIntegrety(){
-      AllocationSet spawn = new AllocationSet (1<<(m_blobSizeBits - kBitsPerSegment - 6));
+      AllocationSet reachable = new AllocationSet (1<<(m_blobSizeBits - kBitsPerSegment - 6));
       int cardinality = m_allocSet.cardinality ();
       
       for (int i = 0; i < m_startStacks.Length; i++){
           long chainCursor = m_startStacks[i];
         while (chainCursor < 0){
           int segIndex = (int) (SupportClass.URShift((chainCursor<<1), m_segBitShift));
-          spawn.setBit (segIndex);
+          reachable.setBit (segIndex);
           chainCursor = m_segments[((segIndex+1)<<3)-1];
         }
       }
       
-      if (cardinality != spawn.cardinality ()
-                  || !m_allocSet.debugBitsAreEqual (spawn)){
+      if (cardinality != reachable.cardinality ()
+                  || !m_allocSet.debugBitsAreEqual (reachable)){
         System.Console.Out.WriteLine ("Oops");
       }
     }
@@ -1107,7 +1107,7 @@ public sealed class SeverableBitStacks : BitStackCollection {
     /// Stack 0 is reported separately.
     /// </summary>
     public void printCacheHeuristics(){
-      int[] cardinarity = new int[10];
+      int[] chainLengthCounts = new int[10];
       
       int metricChainListSize = 0;
       for (int i = 0; i < m_startStacks.Length; i++){
@@ -1121,11 +1121,11 @@ public sealed class SeverableBitStacks : BitStackCollection {
         if (i == 0){
           metricChainListSize = segCount;
         } else {
-         cardinarity[(segCount < 9) ? segCount : 9]++;
+         chainLengthCounts[(segCount < 9) ? segCount : 9]++;
         }
       }
       
-      System.Console.Out.WriteLine ("Heursitics: Metric stack=" + metricChainListSize + " segments. Stacks: ["  + cardinarity[0] + '/' + cardinarity[1] + '/' + cardinarity[2] + '/' + cardinarity[3] + '/' + cardinarity[4] + '/' + cardinarity[5] + '/' + cardinarity[6] + '/' + cardinarity[7] + '/' + cardinarity[8] + '/' + cardinarity[9] + ']');
+      System.Console.Out.WriteLine ("Heursitics: Metric stack=" + metricChainListSize + " segments. Stacks: ["  + chainLengthCounts[0] + '/' + chainLengthCounts[1] + '/' + chainLengthCounts[2] + '/' + chainLengthCounts[3] + '/' + chainLengthCounts[4] + '/' + chainLengthCounts[5] + '/' + chainLengthCounts[6] + '/' + chainLengthCounts[7] + '/' + chainLengthCounts[8] + '/' + chainLengthCounts[9] + ']');
       
     }
 
