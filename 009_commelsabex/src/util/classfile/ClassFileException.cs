@@ -271,11 +271,11 @@ namespace com.melsabex.util.classfile
         {
             if (obj is FullyQualifiedFieldName)
             {
-                FullyQualifiedFieldName ofmn = (FullyQualifiedFieldName)obj;
+                FullyQualifiedFieldName other = (FullyQualifiedFieldName)obj;
 
                 // Equality compares rendered strings, so two differently built names that print
                 // the same are equal.
-                return getFullyQualifiedNameString().Equals(ofmn
+                return getFullyQualifiedNameString().Equals(other
                         .getFullyQualifiedNameString());
             }
             else
