@@ -94,21 +94,21 @@ namespace com.melsabex.util {
 			if (start > length_Renamed_Field)
 				throw new System.ArgumentOutOfRangeException(string.Empty, "start > length()");
 			
-			int tmpCount = str.Length;
+			int replacementLength = str.Length;
 			
-			int tmp = (length_Renamed_Field < end) ? length_Renamed_Field : end;
-			int temp1 = -(tmp - start) + tmpCount;
-			int newCount = length_Renamed_Field + temp1;
+			int effectiveEnd = (length_Renamed_Field < end) ? length_Renamed_Field : end;
+			int lengthDelta = -(effectiveEnd - start) + replacementLength;
+			int newCount = length_Renamed_Field + lengthDelta;
 			ensureCapacity(newCount);
-			if (temp1 != 0)
+			if (lengthDelta != 0)
 			{
-				int temp = length_Renamed_Field - tmp;
-				if (temp > 0)
+				int tailLength = length_Renamed_Field - effectiveEnd;
+				if (tailLength > 0)
 				{
-					System.Array.Copy(contents, tmp, contents, start + tmpCount, temp);
+					System.Array.Copy(contents, effectiveEnd, contents, start + replacementLength, tailLength);
 				}
 			}
-			SupportClass.GetCharsFromString(str, 0, tmpCount, contents, start);
+			SupportClass.GetCharsFromString(str, 0, replacementLength, contents, start);
 			length_Renamed_Field = newCount;
 			return this;
 		}
