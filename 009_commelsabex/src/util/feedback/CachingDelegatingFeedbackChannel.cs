@@ -16,32 +16,32 @@ namespace com.melsabex.util.feedback
 		{
 		}
 		
-		public bool isDebugEnabled1(Module module)
+		public bool baseIsDebugEnabled(Module module)
 		{
 			return base.isDebugEnabled(module);
 		}
 		
-		public bool isErrorEnabled1(Module module)
+		public bool baseIsErrorEnabled(Module module)
 		{
 			return base.isErrorEnabled(module);
 		}
 		
-		public bool isInfoEnabled1(Module module)
+		public bool baseIsInfoEnabled(Module module)
 		{
 			return base.isInfoEnabled(module);
 		}
 		
-		public bool isTraceEnabled1(Module module)
+		public bool baseIsTraceEnabled(Module module)
 		{
 			return base.isTraceEnabled(module);
 		}
 		
-		public bool isVerboseEnabled1(Module module)
+		public bool baseIsVerboseEnabled(Module module)
 		{
 			return base.isVerboseEnabled(module);
 		}
 		
-		public bool isWarningEnabled1(Module module)
+		public bool baseIsWarningEnabled(Module module)
 		{
 			return base.isWarningEnabled(module);
 		}
@@ -90,7 +90,7 @@ namespace com.melsabex.util.feedback
 			}
 			public override bool getLevelFromUnderlyingLayer(Module module)
 			{
-				return Enclosing_Instance.isDebugEnabled1(module);
+				return Enclosing_Instance.baseIsDebugEnabled(module);
 			}
 		}
 		private class TraceCheckLevel:CheckLevel
@@ -114,7 +114,7 @@ namespace com.melsabex.util.feedback
 			}
 			public override bool getLevelFromUnderlyingLayer(Module module)
 			{
-				return Enclosing_Instance.isTraceEnabled1(module);
+				return Enclosing_Instance.baseIsTraceEnabled(module);
 			}
 		}
 		private class VerboseCheckLevel:CheckLevel
@@ -138,7 +138,7 @@ namespace com.melsabex.util.feedback
 			}
 			public override bool getLevelFromUnderlyingLayer(Module module)
 			{
-				return Enclosing_Instance.isVerboseEnabled1(module);
+				return Enclosing_Instance.baseIsVerboseEnabled(module);
 			}
 		}
 		private class WarningCheckLevel:CheckLevel
@@ -162,7 +162,7 @@ namespace com.melsabex.util.feedback
 			}
 			public override bool getLevelFromUnderlyingLayer(Module module)
 			{
-				return Enclosing_Instance.isWarningEnabled1(module);
+				return Enclosing_Instance.baseIsWarningEnabled(module);
 			}
 		}
 		private class InfoCheckLevel:CheckLevel
@@ -186,7 +186,7 @@ namespace com.melsabex.util.feedback
 			}
 			public override bool getLevelFromUnderlyingLayer(Module module)
 			{
-				return Enclosing_Instance.isInfoEnabled1(module);
+				return Enclosing_Instance.baseIsInfoEnabled(module);
 			}
 		}
 		private class ErrorCheckLevel:CheckLevel
@@ -210,7 +210,7 @@ namespace com.melsabex.util.feedback
 			}
 			public override bool getLevelFromUnderlyingLayer(Module module)
 			{
-				return Enclosing_Instance.isErrorEnabled1(module);
+				return Enclosing_Instance.baseIsErrorEnabled(module);
 			}
 		}
 
