@@ -104,7 +104,7 @@ namespace com.melsabex.util.@extension
 				IExtension ext = (IExtension)extIter.next();
 				// Exact, case-sensitive match. An extension whose type is null throws here instead
 				// of being skipped.
-				if (((string)ext.IExtension_getType()).Equals((string)extensionTypeFilter))
+				if (ext.IExtension_getType().Equals(extensionTypeFilter))
 				{
 					filteredList.add(ext);
 				}
@@ -140,7 +140,7 @@ namespace com.melsabex.util.@extension
 				{
 					IPlugin plugin = (IPlugin)pluginIter.next();
 
-					if (((string)plugin.IPlugin_getType()).Equals((string)pluginTypeFilter))
+					if (plugin.IPlugin_getType().Equals(pluginTypeFilter))
 					{
 						filteredList.add(plugin);
 					}
@@ -274,7 +274,7 @@ namespace com.melsabex.util.@extension
 						}
 						else
 						{
-							fFeedback.error(fLocalizer.IStringLocalizer_getFormattedLocalizedString("Extension_Invalid_Dependency_Message", new string[] {extensionName, (string)dependencies[j]}));
+							fFeedback.error(fLocalizer.IStringLocalizer_getFormattedLocalizedString("Extension_Invalid_Dependency_Message", new string[] {extensionName, dependencies[j]}));
 						}
 					}
 

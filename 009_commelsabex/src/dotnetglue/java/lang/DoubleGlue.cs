@@ -22,7 +22,7 @@ namespace com.melsabex.dotnetglue.java.lang
 
         public override double doubleValue()
         {
-            return ((double)fValue);
+            return fValue;
         }
 
         public override float floatValue()

@@ -27,7 +27,7 @@ namespace com.melsabex.dotnetglue.java.lang
 
         public override float floatValue()
         {
-            return ((float)fValue);
+            return fValue;
         }
 
         public override int intValue()

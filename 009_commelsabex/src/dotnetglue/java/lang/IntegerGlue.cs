@@ -40,7 +40,7 @@ namespace com.melsabex.dotnetglue.java.lang
 
         public override int intValue()
         {
-            return ((int)fValue);
+            return fValue;
         }
 
         public override long longValue()

@@ -45,7 +45,7 @@ namespace com.melsabex.dotnetglue.java.lang
 
         public override long longValue()
         {
-            return ((long)fValue);
+            return fValue;
         }
 
         public override short shortValue()

@@ -46,7 +46,7 @@ namespace com.melsabex.dotnetglue.java.lang
 
         public override short shortValue()
         {
-            return ((short)fValue);
+            return fValue;
         }
 
         public static String toString(short x)

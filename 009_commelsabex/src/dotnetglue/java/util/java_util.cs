@@ -336,7 +336,7 @@ namespace com.melsabex.dotnetglue.java.util
 			long delay = scheduledTime - currentTime;
 			
 			// normalize to milliseconds
-			delay = (delay > 0)?(long) (delay / TimeSpan.TicksPerMillisecond):0;
+			delay = (delay > 0)?(delay / TimeSpan.TicksPerMillisecond):0;
 			
 			return delay;
 		}
