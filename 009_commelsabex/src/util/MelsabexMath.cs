@@ -56,10 +56,7 @@ namespace com.melsabex.util {
 				Renamed_result = (int)Math.Floor(Renamed_result);
 			}
 			
-			double resul;
-			
-			resul = Renamed_result * divisor;
-			return resul;
+			return Renamed_result * divisor;
 		}
 		
 		public static double log10(double Renamed_value)

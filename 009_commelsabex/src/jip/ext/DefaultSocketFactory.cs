@@ -30,29 +30,25 @@ namespace com.melsabex.jip.ext
 		public virtual SocketGlue createSocket(string host, int port)
 		{
 			// Host won't be null
-			SocketGlue socket = new SocketGlue(host, port);
-			return socket;
+			return new SocketGlue(host, port);
 		}
 
 		public virtual SocketGlue createSocket(string host, int port, IPAddress localHost, int localPort)
 		{
 			// Host and localhost won't be null
-			SocketGlue socket = new SocketGlue(host, port, localHost, localPort);
-			return socket;
+			return new SocketGlue(host, port, localHost, localPort);
 		}
 
 		public virtual SocketGlue createSocket(IPAddress host, int port)
 		{
 			// Host won't be null
-			SocketGlue socket = new SocketGlue(host, port);
-			return socket;
+			return new SocketGlue(host, port);
 		}
 
 		public virtual SocketGlue createSocket(IPAddress address, int port, IPAddress localAddress, int localPort)
 		{
 			// Host and localhost won't be null
-			SocketGlue socket = new SocketGlue(address, port, localAddress, localPort);
-			return socket;
+			return new SocketGlue(address, port, localAddress, localPort);
 		}
 
 		public int getPort()

@@ -112,8 +112,7 @@ public sealed class SeverableBitStacks : BitStackCollection {
             m_allocSet = new AllocationSet ((1<<(requestedSizeBitsShift - kBitsPerSegment - 6)));
             // This is 2^(shift-6) longs holding 2^shift bits. For a shift of 30 it is 2^24 longs,
             // which is 128 MB.
-            long[] segs = new long[1<<(requestedSizeBitsShift - 6)]; 
-            m_segments = segs;
+            m_segments = new long[1<<(requestedSizeBitsShift - 6)];
            }catch (OutOfMemoryException oom){
               if (! retrySmallerSize){
                 throw oom;
@@ -609,9 +608,7 @@ public sealed class SeverableBitStacks : BitStackCollection {
 
       m_startStacks[stackID] = (chainCursor & ((1L << (63 - m_blobSizeBits)) - 1))  | (wordCursorPos << (63 - m_blobSizeBits)) | Int64.MinValue;
 
-      int localcursor = (int) SupportClass.URShift(wordCursorPos, 6);
-
-			int shiftCount = localcursor;
+      int shiftCount = (int) SupportClass.URShift(wordCursorPos, 6);
 
       // This mask keeps the sign and link field of the boundary long and clears its data bits.
       // When the cursor sits in that tail long, the bits below the cursor are also kept.

@@ -80,8 +80,7 @@ namespace com.melsabex.util.@extension
 			// contains() never matches on an empty list.
 			if (extensionTypeMask != null)
 			{
-				object[] maskTypes = extensionTypeMask;
-				typeFilter = ArraysGlue.asList(maskTypes);
+				typeFilter = ArraysGlue.asList(extensionTypeMask);
 			}
 
 			// Each call replaces the whole list. Reloading with a different mask drops extensions

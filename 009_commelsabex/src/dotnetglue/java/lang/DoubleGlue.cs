@@ -62,14 +62,12 @@ namespace com.melsabex.dotnetglue.java.lang
 
         public static long doubleToLongBits(double d)
         {
-            long l = BitConverter.DoubleToInt64Bits(d);
-            return l;
+            return BitConverter.DoubleToInt64Bits(d);
         }
 
         public static double longBitsToDouble(long l)
         {
-            double d = BitConverter.Int64BitsToDouble(l);
-            return d;
+            return BitConverter.Int64BitsToDouble(l);
         }
 
         public override object generateDotNetAutoBoxedObject()

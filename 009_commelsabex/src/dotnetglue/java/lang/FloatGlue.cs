@@ -62,15 +62,13 @@ namespace com.melsabex.dotnetglue.java.lang
         public static int floatToIntBits(float f)
         {
             byte[] farray = BitConverter.GetBytes(f);
-            int i = BitConverter.ToInt32(farray, 0);
-            return i;
+            return BitConverter.ToInt32(farray, 0);
         }
 
         public static float intBitsToFloat(int i)
         {
             byte[] farray = BitConverter.GetBytes(i);
-            float f = BitConverter.ToSingle(farray, 0);
-            return f;
+            return BitConverter.ToSingle(farray, 0);
         }
 
         public override object generateDotNetAutoBoxedObject()

@@ -156,8 +156,7 @@ namespace com.melsabex.dotnetglue.java.util
 				throw new System.Resources.MissingManifestResourceException("can't find " + resourceName);
 			}
 			
-			ResourceBundleGlue result = new ResourceBundleGlue(inputStream);
-			return result;
+			return new ResourceBundleGlue(inputStream);
 		}
 		
 		public static ResourceBundleGlue getBundle(System.String resourceName, System.Globalization.CultureInfo culture)
