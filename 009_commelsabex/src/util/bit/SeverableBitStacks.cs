@@ -413,7 +413,7 @@ public sealed class SeverableBitStacks : BitStackCollection {
       segment[segLength] = bitCount;
       bitCount--;
       
-      int segmentCursor = (int) SupportClass.URShift(topPosition, 6);
+      int segmentCursor = (int) SupportClass.URShift(topPosition, kBitsPerLongShift);
 
       while (true){
         // At a word boundary the read steps down one long. At a segment's first long it follows
@@ -435,7 +435,7 @@ public sealed class SeverableBitStacks : BitStackCollection {
               // carries a link.
               segmentCursor = (int)((SupportClass.URShift((val<<1), m_segBitShift)+1) << 3) - 1;
 
-              topPosition = ((segmentCursor + 1L) << 6) - 1;
+              topPosition = ((segmentCursor + 1L) << kBitsPerLongShift) - 1;
               if (bigStack[segmentCursor] < 0){
                topPosition -= m_numSegBits;
               }
@@ -445,7 +445,7 @@ public sealed class SeverableBitStacks : BitStackCollection {
         
         int wordBitFill = (((int) (topPosition - 1)) & 0x3f) + 1;
         int segBitFill = (bitCount & 0x3f) + 1;
-        int segmentSegCursor = (int) SupportClass.URShift(bitCount, 6);
+        int segmentSegCursor = (int) SupportClass.URShift(bitCount, kBitsPerLongShift);
         
         segment[segmentSegCursor] |= SupportClass.URShift(bigStack[segmentCursor] << (64 - wordBitFill), (64 - segBitFill));
         
@@ -481,7 +481,7 @@ public sealed class SeverableBitStacks : BitStackCollection {
       } else {
         currentSegment = m_segments;
         wordCursor = SupportClass.URShift((chainCursor << 1), 64 - m_blobSizeBits);
-        segmentIndex = (int) SupportClass.URShift(wordCursor, 6);
+        segmentIndex = (int) SupportClass.URShift(wordCursor, kBitsPerLongShift);
       }
 
       while (true){
@@ -564,7 +564,7 @@ public sealed class SeverableBitStacks : BitStackCollection {
             wordCursor += offsetShift;
           }
         } // End of chain tail append
-        segmentIndex = (int) SupportClass.URShift(wordCursor, 6);
+        segmentIndex = (int) SupportClass.URShift(wordCursor, kBitsPerLongShift);
       } // End of word overflow loop
     }
 
@@ -608,7 +608,7 @@ public sealed class SeverableBitStacks : BitStackCollection {
 
       m_startStacks[stackID] = (chainCursor & ((1L << (63 - m_blobSizeBits)) - 1))  | (wordCursorPos << (63 - m_blobSizeBits)) | Int64.MinValue;
 
-      int shiftCount = (int) SupportClass.URShift(wordCursorPos, 6);
+      int shiftCount = (int) SupportClass.URShift(wordCursorPos, kBitsPerLongShift);
 
       // This mask keeps the sign and link field of the boundary long and clears its data bits.
       // When the cursor sits in that tail long, the bits below the cursor are also kept.
@@ -645,7 +645,7 @@ public sealed class SeverableBitStacks : BitStackCollection {
             segmentIndex = stackID;
         } else {
             currentSegment = m_segments;
-            segmentIndex = (int) SupportClass.URShift(wordCursorPos, 6);
+            segmentIndex = (int) SupportClass.URShift(wordCursorPos, kBitsPerLongShift);
         }
 
         int cursorOffset = ((int) wordCursorPos)&0x3f;
@@ -699,7 +699,7 @@ public sealed class SeverableBitStacks : BitStackCollection {
                         cursorOffset -= m_numSegBits;
                     }
         
-                    wordCursorPos = ((((long) segmentIndex) << 6) + cursorOffset);
+                    wordCursorPos = ((((long) segmentIndex) << kBitsPerLongShift) + cursorOffset);
                 }
 
             }
@@ -722,7 +722,7 @@ public sealed class SeverableBitStacks : BitStackCollection {
           segmentIndex = stackID;
       } else {
           currentSegment = m_segments;
-          segmentIndex = (int) SupportClass.URShift(wordCursorPos, 6);
+          segmentIndex = (int) SupportClass.URShift(wordCursorPos, kBitsPerLongShift);
       }
 
       int cursorOffset = ((int) wordCursorPos)&0x3f;
@@ -836,14 +836,14 @@ public sealed class SeverableBitStacks : BitStackCollection {
           if (wordCursor >= 0){
             cursor[0] = (((long) stackID)<<m_blobSizeBits) | cursorOffset;
             if (currentSegment == m_segments){
-              cursor[0] |= Int64.MinValue | (((long) segmentIndex)<<6);
+              cursor[0] |= Int64.MinValue | (((long) segmentIndex)<<kBitsPerLongShift);
             }
             return 0;
           }
         }
         cursor[0] = (((long) stackID)<<m_blobSizeBits) | cursorOffset;
         if (currentSegment == m_segments){
-          cursor[0] |= Int64.MinValue | (((long) segmentIndex)<<6);
+          cursor[0] |= Int64.MinValue | (((long) segmentIndex)<<kBitsPerLongShift);
         }
         return 1;
       }
@@ -966,7 +966,7 @@ public sealed class SeverableBitStacks : BitStackCollection {
       }
       cursor[0] = (((long) stackID)<<m_blobSizeBits) | cursorOffset;
       if (currentSegment == m_segments){
-          cursor[0] |= Int64.MinValue | (((long) segmentIndex)<<6);
+          cursor[0] |= Int64.MinValue | (((long) segmentIndex)<<kBitsPerLongShift);
       }
     
       return retVal;
@@ -1033,7 +1033,7 @@ public sealed class SeverableBitStacks : BitStackCollection {
               if ((shortBits == 0)){
                   m_startStacks[stackID] = 0;
               } else {
-                  int headIndexArray = (int)(SupportClass.URShift(segCursor, 6));
+                  int headIndexArray = (int)(SupportClass.URShift(segCursor, kBitsPerLongShift));
                   int headShift = ((shortBits - 1) & 0x3f) + 1;
                   int numBits = (int)(segCursor & 0x3f);
                   int numBitsAfterShift = headShift - numBits;

@@ -44,7 +44,7 @@ public sealed class SimpleBitStack : com.melsabex.util.bit.BitStackCollection
 		m_stackTop = newTop;
 		// newStackBottom is a bit position; only its word index is kept, e.g. bit 200 gives word
 		// 3.
-		m_bottomIdx = (int) (((long) ((ulong) newStackBottom >> 6)));
+		m_bottomIdx = (int) (((long) ((ulong) newStackBottom >> kBitsPerLongShift)));
 	}
 	
 	public override long[] getCursor()
@@ -63,7 +63,7 @@ public sealed class SimpleBitStack : com.melsabex.util.bit.BitStackCollection
 	{
 		// Precondition: value must have no bits set above numBits, since it is OR-ed in and never
 		// masked.
-		int curArrayIdx = (int) (((long) ((ulong) m_stackTop >> 6)));
+		int curArrayIdx = (int) (((long) ((ulong) m_stackTop >> kBitsPerLongShift)));
 		int offset = (int) (m_stackTop & 0x3F);
 		m_blob [curArrayIdx] |= value_Renamed << offset;
 		
@@ -88,7 +88,7 @@ public sealed class SimpleBitStack : com.melsabex.util.bit.BitStackCollection
 		if (cursorPos < numBits)
 			throw new System.IndexOutOfRangeException(); 
 
-		int curArrayIdx = (int) (((long) ((ulong) (cursorPos - 1) >> 6)));
+		int curArrayIdx = (int) (((long) ((ulong) (cursorPos - 1) >> kBitsPerLongShift)));
 		// offset1 is 1..64, so a cursor on a word boundary reads the previous word in full instead
 		// of shifting by 64.
 		int offset1 = (int) ((cursorPos - 1) & 0x3F) + 1;
@@ -112,7 +112,7 @@ public sealed class SimpleBitStack : com.melsabex.util.bit.BitStackCollection
 	public long unpackEliasDelta(bool decodeZero, long[] cursor)
 	{
 		int cursorIdx = (int) (cursor[0] & 0x3F);
-		int arrayIdx = (int) (((long) ((ulong) cursor[0] >> 6)));
+		int arrayIdx = (int) (((long) ((ulong) cursor[0] >> kBitsPerLongShift)));
 		// A cursor at bit 0 of a word means the bits to decode end at the top of the word below.
 		if (cursorIdx == 0)
 		{
@@ -162,13 +162,13 @@ public sealed class SimpleBitStack : com.melsabex.util.bit.BitStackCollection
 				cursorIdx--;
 				if (val >= 0)
 				{
-					cursor[0] = ((long) arrayIdx << 6) | (long) cursorIdx;
+					cursor[0] = ((long) arrayIdx << kBitsPerLongShift) | (long) cursorIdx;
 					return 0;
 				}
 			}
             // else either the decode zero bit wasn't 1 or it wasn't on,
             // so the value is a single in either case.
-			cursor[0] = ((long) arrayIdx << 6) | (long) cursorIdx;
+			cursor[0] = ((long) arrayIdx << kBitsPerLongShift) | (long) cursorIdx;
 			return 1;
 		}
 		else
@@ -219,7 +219,7 @@ public sealed class SimpleBitStack : com.melsabex.util.bit.BitStackCollection
 			// so get last bits from high order bits of next word
 				valTail |= (long) (((ulong) m_blob[--arrayIdx] >> valStackBottomIdx));
 			}
-			cursor[0] = ((long) arrayIdx << 6) | (long) valStackBottomIdx;
+			cursor[0] = ((long) arrayIdx << kBitsPerLongShift) | (long) valStackBottomIdx;
 			
 			// Restores the implicit leading one, e.g. length 4 with tail 101 gives 1101, which is
 			// 13.
@@ -241,8 +241,8 @@ public sealed class SimpleBitStack : com.melsabex.util.bit.BitStackCollection
 	{
 		// Writes the top relative to the kept bottom word, then words from the top's word down,
 		// the words readObject reads back; a top at the very end of the blob gives a zero word.
-		out_Renamed.writeLong(m_stackTop - (m_bottomIdx << 6));
-		for (int i = (int) (((long) ((ulong) m_stackTop >> 6))); i >= m_bottomIdx; i--)
+		out_Renamed.writeLong(m_stackTop - (m_bottomIdx << kBitsPerLongShift));
+		for (int i = (int) (((long) ((ulong) m_stackTop >> kBitsPerLongShift))); i >= m_bottomIdx; i--)
 		{
 			out_Renamed.writeLong(i < m_blob.Length ? m_blob[i] : 0L);
 		}
@@ -251,7 +251,7 @@ public sealed class SimpleBitStack : com.melsabex.util.bit.BitStackCollection
 	public void  readObject(com.melsabex.dotnetglue.java.io.ObjectInputStreamGlue in_Renamed)
 	{
 		m_stackTop = in_Renamed.readLong();
-		int blobLength = (int) (((long) ((ulong) m_stackTop >> 6)));
+		int blobLength = (int) (((long) ((ulong) m_stackTop >> kBitsPerLongShift)));
 		m_blob = new long[blobLength + 1];
 		for (int i = blobLength; i >= 0; i--)
 		{
