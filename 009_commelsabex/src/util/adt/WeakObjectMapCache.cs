@@ -24,14 +24,14 @@ namespace com.melsabex.util.adt
 		/// <summary>
 		/// Constructs a new, empty identity hash map with a default capacity.
 		/// </summary>
-		public WeakObjectMapCache() : this(kDefaultInitialCapacity, 32, false, true)
+		public WeakObjectMapCache() : this(kDefaultInitialCapacity, kMedium, false, true)
 		{
 		}
 
 		/// <summary>
 		/// Constructs a new, empty identity hash map with a default capacity.
 		/// </summary>
-		public WeakObjectMapCache(bool useIdentity) : this(kDefaultInitialCapacity, 32, useIdentity, true)
+		public WeakObjectMapCache(bool useIdentity) : this(kDefaultInitialCapacity, kMedium, useIdentity, true)
 		{
 		}
 
