@@ -29,14 +29,14 @@ namespace com.melsabex.dotnetglue.java.lang
         {
             // Converts milliseconds to ticks. For example, 5 ms gives 5 * 10 * 1000 = 50,000
             // ticks.
-            wait(o, new System.TimeSpan(time * 10/*ticks per microsecond*/ * 1000));
+            wait(o, new System.TimeSpan(time * TimeSpan.TicksPerMillisecond));
         }
 
         public static void wait(object o, long time, int nano)
         {
             // Nanoseconds below one 100 ns tick are dropped. For example, nano 150 adds only 1
             // tick.
-            wait(o, new System.TimeSpan(time * 10/*ticks per microsecond*/ * 1000 +
+            wait(o, new System.TimeSpan(time * TimeSpan.TicksPerMillisecond +
                                         nano / 100/*nanoseconds per tick*/));
         }
 

@@ -72,13 +72,13 @@ namespace com.melsabex.dotnetglue.java.lang
         public static long convertElapsedMillisToTicks(long elapsedMillis)
         {
             // Converts milliseconds to ticks. For example, 2 ms gives 20,000 ticks.
-            return elapsedMillis * 10 /*ticks per microsecond*/ * 1000;
+            return elapsedMillis * TimeSpan.TicksPerMillisecond;
         }
 
         public static long convertTicksToUnixTimebaseMillis(long ticks)
         {
             // convert .NET epoch to UNIX epoch, convert ticks to millis (.NET: 10,000 ticks per ms, UNIX: in ms)
-            return (ticks - 621355968000000000) / 10000;
+            return (ticks - 621355968000000000) / TimeSpan.TicksPerMillisecond;
         }
 
         /// <summary>
