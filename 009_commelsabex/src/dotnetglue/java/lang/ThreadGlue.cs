@@ -302,7 +302,7 @@ namespace com.melsabex.dotnetglue.java.lang
 				p = ThreadPriority.Lowest;
 			else if (newPriority <= 4)
 				p = ThreadPriority.BelowNormal;
-			else if (newPriority == 5)
+			else if (newPriority == NORM_PRIORITY)
 				p = ThreadPriority.Normal;
 			else if (newPriority <= 7)
 				p = ThreadPriority.AboveNormal;
