@@ -185,7 +185,7 @@ namespace com.melsabex.util.adt
 			}
 			else if (isRehashToReduceAllowed && (fCount < rehashReductionSize))
 			{
-				// Defect 42693: We only want to shrink down to the defaults since they are a good size.
+				// We only want to shrink down to the defaults since they are a good size.
 				if (rehashReductionSize > kDefaultInitialCapacity)
 				{
 					// Shrinks to a quarter of the current length, e.g. a 95-slot table holding
