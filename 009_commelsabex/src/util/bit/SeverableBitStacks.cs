@@ -112,8 +112,7 @@ public sealed class SeverableBitStacks : BitStackCollection {
             m_allocSet = new AllocationSet ((1<<(requestedSizeBitsShift - kBitsPerSegment - 6)));
             // This is 2^(shift-6) longs holding 2^shift bits. For a shift of 30 it is 2^24 longs,
             // which is 128 MB.
-            long[] segs = new long[1<<(requestedSizeBitsShift - 6)]; 
-            m_segments = segs;
+            m_segments = new long[1<<(requestedSizeBitsShift - 6)];
            }catch (OutOfMemoryException oom){
               if (! retrySmallerSize){
                 throw oom;
@@ -414,7 +413,7 @@ public sealed class SeverableBitStacks : BitStackCollection {
       segment[segLength] = bitCount;
       bitCount--;
       
-      int segmentCursor = (int) SupportClass.URShift(topPosition, 6);
+      int segmentCursor = (int) SupportClass.URShift(topPosition, kBitsPerLongShift);
 
       while (true){
         // At a word boundary the read steps down one long. At a segment's first long it follows
@@ -436,7 +435,7 @@ public sealed class SeverableBitStacks : BitStackCollection {
               // carries a link.
               segmentCursor = (int)((SupportClass.URShift((val<<1), m_segBitShift)+1) << 3) - 1;
 
-              topPosition = ((segmentCursor + 1L) << 6) - 1;
+              topPosition = ((segmentCursor + 1L) << kBitsPerLongShift) - 1;
               if (bigStack[segmentCursor] < 0){
                topPosition -= m_numSegBits;
               }
@@ -446,7 +445,7 @@ public sealed class SeverableBitStacks : BitStackCollection {
         
         int wordBitFill = (((int) (topPosition - 1)) & 0x3f) + 1;
         int segBitFill = (bitCount & 0x3f) + 1;
-        int segmentSegCursor = (int) SupportClass.URShift(bitCount, 6);
+        int segmentSegCursor = (int) SupportClass.URShift(bitCount, kBitsPerLongShift);
         
         segment[segmentSegCursor] |= SupportClass.URShift(bigStack[segmentCursor] << (64 - wordBitFill), (64 - segBitFill));
         
@@ -482,7 +481,7 @@ public sealed class SeverableBitStacks : BitStackCollection {
       } else {
         currentSegment = m_segments;
         wordCursor = SupportClass.URShift((chainCursor << 1), 64 - m_blobSizeBits);
-        segmentIndex = (int) SupportClass.URShift(wordCursor, 6);
+        segmentIndex = (int) SupportClass.URShift(wordCursor, kBitsPerLongShift);
       }
 
       while (true){
@@ -565,7 +564,7 @@ public sealed class SeverableBitStacks : BitStackCollection {
             wordCursor += offsetShift;
           }
         } // End of chain tail append
-        segmentIndex = (int) SupportClass.URShift(wordCursor, 6);
+        segmentIndex = (int) SupportClass.URShift(wordCursor, kBitsPerLongShift);
       } // End of word overflow loop
     }
 
@@ -609,9 +608,7 @@ public sealed class SeverableBitStacks : BitStackCollection {
 
       m_startStacks[stackID] = (chainCursor & ((1L << (63 - m_blobSizeBits)) - 1))  | (wordCursorPos << (63 - m_blobSizeBits)) | Int64.MinValue;
 
-      int localcursor = (int) SupportClass.URShift(wordCursorPos, 6);
-
-			int shiftCount = localcursor;
+      int shiftCount = (int) SupportClass.URShift(wordCursorPos, kBitsPerLongShift);
 
       // This mask keeps the sign and link field of the boundary long and clears its data bits.
       // When the cursor sits in that tail long, the bits below the cursor are also kept.
@@ -648,7 +645,7 @@ public sealed class SeverableBitStacks : BitStackCollection {
             segmentIndex = stackID;
         } else {
             currentSegment = m_segments;
-            segmentIndex = (int) SupportClass.URShift(wordCursorPos, 6);
+            segmentIndex = (int) SupportClass.URShift(wordCursorPos, kBitsPerLongShift);
         }
 
         int cursorOffset = ((int) wordCursorPos)&0x3f;
@@ -702,7 +699,7 @@ public sealed class SeverableBitStacks : BitStackCollection {
                         cursorOffset -= m_numSegBits;
                     }
         
-                    wordCursorPos = ((((long) segmentIndex) << 6) + cursorOffset);
+                    wordCursorPos = ((((long) segmentIndex) << kBitsPerLongShift) + cursorOffset);
                 }
 
             }
@@ -725,7 +722,7 @@ public sealed class SeverableBitStacks : BitStackCollection {
           segmentIndex = stackID;
       } else {
           currentSegment = m_segments;
-          segmentIndex = (int) SupportClass.URShift(wordCursorPos, 6);
+          segmentIndex = (int) SupportClass.URShift(wordCursorPos, kBitsPerLongShift);
       }
 
       int cursorOffset = ((int) wordCursorPos)&0x3f;
@@ -839,14 +836,14 @@ public sealed class SeverableBitStacks : BitStackCollection {
           if (wordCursor >= 0){
             cursor[0] = (((long) stackID)<<m_blobSizeBits) | cursorOffset;
             if (currentSegment == m_segments){
-              cursor[0] |= Int64.MinValue | (((long) segmentIndex)<<6);
+              cursor[0] |= Int64.MinValue | (((long) segmentIndex)<<kBitsPerLongShift);
             }
             return 0;
           }
         }
         cursor[0] = (((long) stackID)<<m_blobSizeBits) | cursorOffset;
         if (currentSegment == m_segments){
-          cursor[0] |= Int64.MinValue | (((long) segmentIndex)<<6);
+          cursor[0] |= Int64.MinValue | (((long) segmentIndex)<<kBitsPerLongShift);
         }
         return 1;
       }
@@ -969,7 +966,7 @@ public sealed class SeverableBitStacks : BitStackCollection {
       }
       cursor[0] = (((long) stackID)<<m_blobSizeBits) | cursorOffset;
       if (currentSegment == m_segments){
-          cursor[0] |= Int64.MinValue | (((long) segmentIndex)<<6);
+          cursor[0] |= Int64.MinValue | (((long) segmentIndex)<<kBitsPerLongShift);
       }
     
       return retVal;
@@ -1036,7 +1033,7 @@ public sealed class SeverableBitStacks : BitStackCollection {
               if ((shortBits == 0)){
                   m_startStacks[stackID] = 0;
               } else {
-                  int headIndexArray = (int)(SupportClass.URShift(segCursor, 6));
+                  int headIndexArray = (int)(SupportClass.URShift(segCursor, kBitsPerLongShift));
                   int headShift = ((shortBits - 1) & 0x3f) + 1;
                   int numBits = (int)(segCursor & 0x3f);
                   int numBitsAfterShift = headShift - numBits;
@@ -1084,20 +1081,20 @@ public sealed class SeverableBitStacks : BitStackCollection {
     /// m_allocSet. It prints "Oops" on a mismatch instead of throwing.
     /// </summary>
     public void verifyCacheIntegrety(){
-      AllocationSet spawn = new AllocationSet (1<<(m_blobSizeBits - kBitsPerSegment - 6));
+      AllocationSet reachable = new AllocationSet (1<<(m_blobSizeBits - kBitsPerSegment - 6));
       int cardinality = m_allocSet.cardinality ();
       
       for (int i = 0; i < m_startStacks.Length; i++){
           long chainCursor = m_startStacks[i];
         while (chainCursor < 0){
           int segIndex = (int) (SupportClass.URShift((chainCursor<<1), m_segBitShift));
-          spawn.setBit (segIndex);
+          reachable.setBit (segIndex);
           chainCursor = m_segments[((segIndex+1)<<3)-1];
         }
       }
       
-      if (cardinality != spawn.cardinality ()
-                  || !m_allocSet.debugBitsAreEqual (spawn)){
+      if (cardinality != reachable.cardinality ()
+                  || !m_allocSet.debugBitsAreEqual (reachable)){
         System.Console.Out.WriteLine ("Oops");
       }
     }
@@ -1107,7 +1104,7 @@ public sealed class SeverableBitStacks : BitStackCollection {
     /// Stack 0 is reported separately.
     /// </summary>
     public void printCacheHeuristics(){
-      int[] cardinarity = new int[10];
+      int[] chainLengthCounts = new int[10];
       
       int metricChainListSize = 0;
       for (int i = 0; i < m_startStacks.Length; i++){
@@ -1121,11 +1118,11 @@ public sealed class SeverableBitStacks : BitStackCollection {
         if (i == 0){
           metricChainListSize = segCount;
         } else {
-         cardinarity[(segCount < 9) ? segCount : 9]++;
+         chainLengthCounts[(segCount < 9) ? segCount : 9]++;
         }
       }
       
-      System.Console.Out.WriteLine ("Heursitics: Metric stack=" + metricChainListSize + " segments. Stacks: ["  + cardinarity[0] + '/' + cardinarity[1] + '/' + cardinarity[2] + '/' + cardinarity[3] + '/' + cardinarity[4] + '/' + cardinarity[5] + '/' + cardinarity[6] + '/' + cardinarity[7] + '/' + cardinarity[8] + '/' + cardinarity[9] + ']');
+      System.Console.Out.WriteLine ("Heursitics: Metric stack=" + metricChainListSize + " segments. Stacks: ["  + chainLengthCounts[0] + '/' + chainLengthCounts[1] + '/' + chainLengthCounts[2] + '/' + chainLengthCounts[3] + '/' + chainLengthCounts[4] + '/' + chainLengthCounts[5] + '/' + chainLengthCounts[6] + '/' + chainLengthCounts[7] + '/' + chainLengthCounts[8] + '/' + chainLengthCounts[9] + ']');
       
     }
 

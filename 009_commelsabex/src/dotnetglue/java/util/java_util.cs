@@ -156,8 +156,7 @@ namespace com.melsabex.dotnetglue.java.util
 				throw new System.Resources.MissingManifestResourceException("can't find " + resourceName);
 			}
 			
-			ResourceBundleGlue result = new ResourceBundleGlue(inputStream);
-			return result;
+			return new ResourceBundleGlue(inputStream);
 		}
 		
 		public static ResourceBundleGlue getBundle(System.String resourceName, System.Globalization.CultureInfo culture)
@@ -336,7 +335,7 @@ namespace com.melsabex.dotnetglue.java.util
 			long delay = scheduledTime - currentTime;
 			
 			// normalize to milliseconds
-			delay = (delay > 0)?(long) (delay / TimeSpan.TicksPerMillisecond):0;
+			delay = (delay > 0)?(delay / TimeSpan.TicksPerMillisecond):0;
 			
 			return delay;
 		}
