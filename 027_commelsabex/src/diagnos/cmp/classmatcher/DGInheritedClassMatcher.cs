@@ -80,7 +80,7 @@ namespace com.melsabex.diagnos.cmp.classmatcher
 				{
 					CompilerLogDetails details = CompilerLogDetailsSession.getCurrent();
 					details.setInheritedClassName(fClassName);
-					details.setSkipCause(4096);
+					details.setSkipCause(CompilerLogDetails.kSkipInheritedClassMatcher);
 				}
 
 			return result;

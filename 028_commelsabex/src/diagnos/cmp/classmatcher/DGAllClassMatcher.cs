@@ -16,7 +16,7 @@ namespace com.melsabex.diagnos.cmp.classmatcher {
 
 		public override bool IClassMatcher_matches(IModeledClass cls) {
 			CompilerLogDetails curLogDetails = CompilerLogDetailsSession.getCurrent();
-			curLogDetails.setSkipCause(128);
+			curLogDetails.setSkipCause(CompilerLogDetails.kSkipAllClassMatcher);
 			return true;
 		}
 		public override bool IClassMatcher_supportsNameMatching() {
@@ -25,7 +25,7 @@ namespace com.melsabex.diagnos.cmp.classmatcher {
 
 		public override bool IClassMatcher_matches( IClassName className ) {
 			CompilerLogDetails curLogDetails = CompilerLogDetailsSession.getCurrent();
-			curLogDetails.setSkipCause( 128 );
+			curLogDetails.setSkipCause( CompilerLogDetails.kSkipAllClassMatcher );
 			return true;
 		}
 		

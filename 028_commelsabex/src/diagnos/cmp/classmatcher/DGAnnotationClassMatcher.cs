@@ -24,7 +24,7 @@ namespace com.melsabex.diagnos.cmp.classmatcher {
 				// Records the annotation and skip cause 256 only when the annotation is present.
 				curLogDetails.setAnnotationName( fClassName.getContainerAndPackageAndNameString() );
 				curLogDetails.setComment( "DGAnnotationClassMatcher detected the annotation name as annotation in the modelled class" );
-				curLogDetails.setSkipCause( 256 );
+				curLogDetails.setSkipCause( CompilerLogDetails.kSkipAnnotationClassMatcher );
 			}
 			return containsAnn;
 		}

@@ -33,7 +33,7 @@ namespace com.melsabex.diagnos.cmp.classmatcher {
 			if ( result ) {
 				CompilerLogDetails curLogDetails = CompilerLogDetailsSession.getCurrent();
 				curLogDetails.setCorbaName( name );
-				curLogDetails.setSkipCause( 512 );
+				curLogDetails.setSkipCause( CompilerLogDetails.kSkipCorbaClassMatcher );
 			}
 			return result;
 		}

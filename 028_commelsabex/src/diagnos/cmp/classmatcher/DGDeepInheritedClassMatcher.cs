@@ -88,7 +88,7 @@ namespace com.melsabex.diagnos.cmp.classmatcher {
 				CompilerLogDetails curLogDetails = CompilerLogDetailsSession.getCurrent();
 				curLogDetails.setInheritedClassName( fClassName );
 				// Records the inherited class name and skip cause 4096 only on a match.
-				curLogDetails.setSkipCause( 4096 );
+				curLogDetails.setSkipCause( CompilerLogDetails.kSkipInheritedClassMatcher );
 			}
 			return result;
 		}

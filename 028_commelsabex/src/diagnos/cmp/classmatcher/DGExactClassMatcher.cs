@@ -29,7 +29,7 @@ namespace com.melsabex.diagnos.cmp.classmatcher {
 			bool result = ClassFileUtilities.looselyMatches( fClassName, className );
 			if ( result ) {
 				CompilerLogDetails curLogDetails = CompilerLogDetailsSession.getCurrent();
-				curLogDetails.setSkipCause( 1024 );
+				curLogDetails.setSkipCause( CompilerLogDetails.kSkipExactClassMatcher );
 				curLogDetails.setExactClassMatcherPattern( fClassName );
 			}
 			return result;

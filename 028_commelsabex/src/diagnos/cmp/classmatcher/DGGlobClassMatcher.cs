@@ -38,7 +38,7 @@ namespace com.melsabex.diagnos.cmp.classmatcher {
 			bool result = matches( className.getContainerAndPackageAndNameString() );
 			if ( result ) {
 				CompilerLogDetails curLogDetails = CompilerLogDetailsSession.getCurrent();
-				curLogDetails.setSkipCause( 2048 );
+				curLogDetails.setSkipCause( CompilerLogDetails.kSkipGlobClassMatcher );
 			}
 			return result;
 		}

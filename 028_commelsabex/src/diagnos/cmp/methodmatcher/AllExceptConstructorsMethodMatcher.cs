@@ -15,7 +15,7 @@ namespace com.melsabex.diagnos.cmp.methodmatcher {
             bool success = (!method.isInstanceConstructor() && !method.isClassConstructor());
             if (success) {
                 CompilerLogDetails logDetails = CompilerLogDetailsSession.getCurrent();
-                logDetails.setSkipCause(8192);
+                logDetails.setSkipCause(CompilerLogDetails.kSkipMethodAllExceptContructorMatches);
             }
             return success;
         }

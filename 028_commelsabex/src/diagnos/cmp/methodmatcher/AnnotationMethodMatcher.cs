@@ -28,7 +28,7 @@ namespace com.melsabex.diagnos.cmp.methodmatcher {
             bool success = method.containsAnnotation(fClassName);
             if (success) {
                 CompilerLogDetails logDetails = CompilerLogDetailsSession.getCurrent();
-                logDetails.setSkipCause(16384);
+                logDetails.setSkipCause(CompilerLogDetails.kSkipAnnotationMethosMatcher);
                 logDetails.setAnnotationName(fClassName.getContainerAndPackageAndNameString());
             }
             return success;

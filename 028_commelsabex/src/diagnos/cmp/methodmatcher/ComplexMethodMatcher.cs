@@ -19,7 +19,7 @@ namespace com.melsabex.diagnos.cmp.methodmatcher {
             bool success = input.isComplex(fConsiderRestricted);
             if (success) {
                 CompilerLogDetails logDetails = CompilerLogDetailsSession.getCurrent();
-                logDetails.setSkipCause(32768);
+                logDetails.setSkipCause(CompilerLogDetails.kSkipComplexMethodMatcher);
             }
             return success;
         }

@@ -23,7 +23,7 @@ namespace com.melsabex.diagnos.cmp.methodmatcher
 				CompilerLogDetails currentInfo = CompilerLogDetailsSession.getCurrent();
 				// Nothing but the skip cause is logged, because this rule matches by kind and has
 				// no name to record.
-				currentInfo.setSkipCause(65536);
+				currentInfo.setSkipCause(CompilerLogDetails.kSkipInstanceContructorMatcher);
 			}
 			return isMatch;
 		}

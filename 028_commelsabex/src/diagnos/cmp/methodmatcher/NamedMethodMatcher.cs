@@ -34,7 +34,7 @@ namespace com.melsabex.diagnos.cmp.methodmatcher
 			if (isMatch)
 			{
 				CompilerLogDetails currentInfo = CompilerLogDetailsSession.getCurrent();
-				currentInfo.setSkipCause(131072);
+				currentInfo.setSkipCause(CompilerLogDetails.kSkipNamedMethodMatcher);
 				// The configured name is logged, not the method's own name.
 				currentInfo.setMethodMatchName(fName);
 			}

@@ -21,7 +21,7 @@ namespace com.melsabex.diagnos.cmp.methodmatcher
 			if (isMatch)
 			{
                 CompilerLogDetails currentInfo = CompilerLogDetailsSession.getCurrent();
-				currentInfo.setSkipCause(262144);
+				currentInfo.setSkipCause(CompilerLogDetails.kSkipRemoteMethodMatcher);
             }
 			return isMatch;
 		}

@@ -23,7 +23,7 @@ namespace com.melsabex.diagnos.cmp.methodmatcher
 			if (isMatch)
 			{
 				CompilerLogDetails currentInfo = CompilerLogDetailsSession.getCurrent();
-				currentInfo.setSkipCause(1048576);
+				currentInfo.setSkipCause(CompilerLogDetails.kSkipStaticMethodMatcher);
 			}
 			return isMatch;
 		}
