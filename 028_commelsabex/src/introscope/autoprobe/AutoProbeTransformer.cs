@@ -1310,7 +1310,7 @@ namespace com.melsabex.introscope.autoprobe
 				if ((loader == null) || ((fAgentClassLoader != null) && System.Object.ReferenceEquals(fAgentClassLoader, loader)))
 				{
 					if (fLog.ICompilerLog_isLogDynamicInstrEnabled())
-						CompilerLogDetails.logImmediately(fLog, className, null, "Skipping bootstrap class", 524488);
+						CompilerLogDetails.logImmediately(fLog, className, null, "Skipping bootstrap class", CompilerLogDetails.kSkipBootstrapClass);
 						
 					return true;
 				}
