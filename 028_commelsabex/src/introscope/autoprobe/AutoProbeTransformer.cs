@@ -2069,7 +2069,7 @@ namespace com.melsabex.introscope.autoprobe
 			}
 			else
 			{
-				DynamicDirectivesResult result = new DynamicDirectivesResult(106);
+				DynamicDirectivesResult result = new DynamicDirectivesResult(DynamicInstrumentationResult.kServiceNotAvailable);
 				result.setException(new System.Exception("Cannot load directives; unable to check dynamic instrumentation"));
 				listener.deliverResult(result);
 			}

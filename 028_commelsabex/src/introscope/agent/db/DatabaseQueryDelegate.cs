@@ -503,7 +503,7 @@ namespace com.melsabex.introscope.agent.db
             {
                 // A failed directive lookup is reported with status 100, and the error details are
                 // copied over from the lookup result.
-                iir = new InstrumentationInfoResult(100);
+                iir = new InstrumentationInfoResult(DynamicInstrumentationResult.kGenericErrorStatus);
                 iir.importAll(ddr);
             }
             return iir;
@@ -880,7 +880,7 @@ namespace com.melsabex.introscope.agent.db
             }
             else
             {
-                result.setStatus(106);
+                result.setStatus(DynamicInstrumentationResult.kServiceNotAvailable);
             }
             return result;
         }

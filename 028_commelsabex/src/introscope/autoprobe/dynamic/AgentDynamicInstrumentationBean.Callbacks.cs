@@ -295,7 +295,7 @@ namespace com.melsabex.introscope.autoprobe.@dynamic
    /// </summary>
    public virtual System.Object invoke(System.Object arg0, MethodInfo arg1, System.Object[] arg2)
    {
-    return new DynamicInstrumentationResult(106).setVerboseCause(AGENT_INSTRUMENTATION_TRANSFORMER_OR_ITS_SERVICER_ARE_NOT_SET);
+    return new DynamicInstrumentationResult(DynamicInstrumentationResult.kServiceNotAvailable).setVerboseCause(AGENT_INSTRUMENTATION_TRANSFORMER_OR_ITS_SERVICER_ARE_NOT_SET);
    }
   }
 

@@ -158,7 +158,7 @@ namespace com.melsabex.introscope.autoprobe.@dynamic
 					try {
 						synchronizePermanent(input);
 					} catch (System.IO.IOException e) {
-						result = new InstrumentationInfoResult(100);
+						result = new InstrumentationInfoResult(DynamicInstrumentationResult.kGenericErrorStatus);
 						result.setException(e);
 					}
 				}
@@ -173,7 +173,7 @@ namespace com.melsabex.introscope.autoprobe.@dynamic
 					try {
 						synchronizePermanent(input);
 					} catch (System.IO.IOException e) {
-						result = new GroupInstrumentationInfoResult(100);
+						result = new GroupInstrumentationInfoResult(DynamicInstrumentationResult.kGenericErrorStatus);
 						result.setException(e);
 					}
 				}
@@ -209,7 +209,7 @@ namespace com.melsabex.introscope.autoprobe.@dynamic
                     }
                     else
                     {
-                        return new DynamicInstrumentationResult(115)
+                        return new DynamicInstrumentationResult(DynamicInstrumentationResult.kAgentBusy)
                             .setVerboseCause(AGENT_IS_BUSY);
                     }
                 }
@@ -223,12 +223,12 @@ namespace com.melsabex.introscope.autoprobe.@dynamic
                     } 
                     else 
                     {
-                        return new DynamicInstrumentationResult(112).setVerboseCause(AGENT_DYNAMIC_INSTRUMENTATION_PROPERTY_IS_NOT_SET_OR_IS_SET_TO_FALSE);
+                        return new DynamicInstrumentationResult(DynamicInstrumentationResult.kServiceDisabled).setVerboseCause(AGENT_DYNAMIC_INSTRUMENTATION_PROPERTY_IS_NOT_SET_OR_IS_SET_TO_FALSE);
                     }
                 } 
                 else 
                 {
-                    return new DynamicInstrumentationResult(112).setVerboseCause(DYNAMIC_INSTRUMENTATION_NOT_AVAIILABLE_JAVA_14);
+                    return new DynamicInstrumentationResult(DynamicInstrumentationResult.kServiceDisabled).setVerboseCause(DYNAMIC_INSTRUMENTATION_NOT_AVAIILABLE_JAVA_14);
             	}
 			}
 			
@@ -244,13 +244,13 @@ namespace com.melsabex.introscope.autoprobe.@dynamic
 				// label never touches the busy counter.
 				if (label == null)
 				{
-					DynamicInstrumentationResult result = new DynamicInstrumentationResult(114);
+					DynamicInstrumentationResult result = new DynamicInstrumentationResult(DynamicInstrumentationResult.kInvalidArgument);
 					result.setVerboseCause("Label is null");
 					return result;
 				}
 				else if (label.Equals(""))
 				{
-					DynamicInstrumentationResult result = new DynamicInstrumentationResult(114);
+					DynamicInstrumentationResult result = new DynamicInstrumentationResult(DynamicInstrumentationResult.kInvalidArgument);
 					result.setVerboseCause("Label is empty");
 					return result;
 				}
@@ -285,14 +285,14 @@ namespace com.melsabex.introscope.autoprobe.@dynamic
 								// not run.
 								ClassMethodName classMethods = getCodeIntrospectionService().getClassMethodName(classRepo, classPattern, methodPattern);
 								if (classMethods.isError()) {
-									DynamicInstrumentationResult result = new DynamicInstrumentationResult(108);
+									DynamicInstrumentationResult result = new DynamicInstrumentationResult(DynamicInstrumentationResult.kInvalidName);
 									result.setException(classMethods.getException()).setVerboseCause(classMethods.getVerbose());
 									return result;
 								} 
 
 								ClassMethodName callingClassMethods = getCodeIntrospectionService().getClassMethodName(classRepo, callingClassPattern, callingMethodPattern);
 								if (callingClassMethods.isError()) {
-									DynamicInstrumentationResult result = new DynamicInstrumentationResult(108);
+									DynamicInstrumentationResult result = new DynamicInstrumentationResult(DynamicInstrumentationResult.kInvalidName);
 									result.setException(callingClassMethods.getException()).setVerboseCause(callingClassMethods.getVerbose());
 									return result;
 								}
@@ -301,13 +301,13 @@ namespace com.melsabex.introscope.autoprobe.@dynamic
 								// patterns were null.
 								return execute.execute(classMethods, callingClassMethods);
 							} else {
-								return new DynamicInstrumentationResult(114)
+								return new DynamicInstrumentationResult(DynamicInstrumentationResult.kInvalidArgument)
 										.setVerboseCause(TRACER_TYPE_PARAMETER_IS_NOT_VALID);
 							}
 						}
 						else
 						{
-							return new DynamicInstrumentationResult(115)
+							return new DynamicInstrumentationResult(DynamicInstrumentationResult.kAgentBusy)
 									.setVerboseCause(AGENT_IS_BUSY);
 						}
 					}
@@ -318,11 +318,11 @@ namespace com.melsabex.introscope.autoprobe.@dynamic
 				}
 				else
 				{
-					return new DynamicInstrumentationResult(112)
+					return new DynamicInstrumentationResult(DynamicInstrumentationResult.kServiceDisabled)
 							.setVerboseCause(AGENT_DYNAMIC_INSTRUMENTATION_PROPERTY_IS_NOT_SET_OR_IS_SET_TO_FALSE);
 				}
 				} else {
-					return new DynamicInstrumentationResult(112)
+					return new DynamicInstrumentationResult(DynamicInstrumentationResult.kServiceDisabled)
 							.setVerboseCause(DYNAMIC_INSTRUMENTATION_NOT_AVAIILABLE_JAVA_14);
 				}
 			}
@@ -338,13 +338,13 @@ namespace com.melsabex.introscope.autoprobe.@dynamic
 				// tracer and busy checks.
 				if (label == null)
 				{
-					DynamicInstrumentationResult result = new DynamicInstrumentationResult(114);
+					DynamicInstrumentationResult result = new DynamicInstrumentationResult(DynamicInstrumentationResult.kInvalidArgument);
 					result.setVerboseCause("Label is null");
 					return result;
 				}
 				else if (label.Equals(""))
 				{
-					DynamicInstrumentationResult result = new DynamicInstrumentationResult(114);
+					DynamicInstrumentationResult result = new DynamicInstrumentationResult(DynamicInstrumentationResult.kInvalidArgument);
 					result.setVerboseCause("Label is empty");
 					return result;
 				}
