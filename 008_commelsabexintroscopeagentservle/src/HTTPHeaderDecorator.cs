@@ -54,7 +54,7 @@ namespace com.melsabex.introscope.agent.servletheaderdecorator {
         // This is not a static context, but we save some memory by assuming a single context
         private static bool g_bInitialized = false;
         private static bool g_bEnabled = false;
-        private static int g_iSecurityMode = 2;
+        private static int g_iSecurityMode = TranInfoPayload.kEncodingEncrypted;
         private static int g_iGetAgentNameState = 0;
         private static ThreadLocalGlue stackDepthLocal = new AnonymousClassThreadLocal();
 
@@ -73,7 +73,7 @@ namespace com.melsabex.introscope.agent.servletheaderdecorator {
         {
             // Starts in clear mode (0); init_security replaces this with the configured mode,
             // defaulting to encrypted (2) when the property is absent.
-            g_iSecurityMode = 0;
+            g_iSecurityMode = TranInfoPayload.kEncodingClear;
             // The method cache is static and indexed by the kiMethod_* constants, so methodNames
             // and overrideClassName must stay in the same order as those constants.
             PPAbstractTracer.m_methodCache = new SimpleMethodCache(methodNames.Length, methodNames, overrideClassName);
@@ -131,24 +131,24 @@ namespace com.melsabex.introscope.agent.servletheaderdecorator {
                 String security = iagentProps.getProperty(kstAgentProfileProperty_Security, kstDecoratorSecurity_Encrypt1).Trim();
                 if ((security == null) || (security.Length == 0))
                 {
-                    g_iSecurityMode = 2;
+                    g_iSecurityMode = TranInfoPayload.kEncodingEncrypted;
                     return;
                 }
                 if (security.Equals(kstDecoratorSecurity_Clear))
                 {
-                    g_iSecurityMode = 0;
+                    g_iSecurityMode = TranInfoPayload.kEncodingClear;
                 }
                 else if (security.Equals(kstDecoratorSecurity_Obfuscated))
                 {
-                    g_iSecurityMode = 1;
+                    g_iSecurityMode = TranInfoPayload.kEncodingObfuscated;
                 }
                 else if (security.Equals(kstDecoratorSecurity_Base64))
                 {
-                    g_iSecurityMode = 3;
+                    g_iSecurityMode = TranInfoPayload.kEncodingBase64;
                 }
                 else if (security.Equals(kstDecoratorSecurity_Encrypt1))
                 {
-                    g_iSecurityMode = 2;
+                    g_iSecurityMode = TranInfoPayload.kEncodingEncrypted;
                 }
                 else
                 {
