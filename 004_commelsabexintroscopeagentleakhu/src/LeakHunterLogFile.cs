@@ -223,7 +223,7 @@ namespace com.melsabex.introscope.agent.leakhunter
 					// The current writer is closed before the rename so the file is no longer held
 					// open while it is moved or copied.
 					tearDown();
-					Boolean success = LogFileUtilities.renameLogFile(fFullFilename, newFilename, isAppendMode(), 256*1024);
+					Boolean success = LogFileUtilities.renameLogFile(fFullFilename, newFilename, isAppendMode(), LogFileUtilities.kMaxRenameAppendFileLengthInBytes);
 					FileStream fileOutputStream = null;
 					if (success)
 					{

@@ -805,7 +805,7 @@ namespace com.melsabex.diagnos.cmp.log{
 					// The writer has to be closed before the rename, so the file is not held open
 					// while it is moved.
 					fLog.Close();
-					bool renameSuccess = LogFileUtilities.renameLogFile(fFullName, newFullName, false, 262144);
+					bool renameSuccess = LogFileUtilities.renameLogFile(fFullName, newFullName, false, LogFileUtilities.kMaxRenameAppendFileLengthInBytes);
 					System.IO.FileStream outStream = null;
 					if (renameSuccess)
 					{

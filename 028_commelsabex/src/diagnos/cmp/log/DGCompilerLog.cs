@@ -851,7 +851,7 @@ namespace com.melsabex.diagnos.cmp.log
 					// The writer is closed before renaming so the file is no longer held open
 					// while it is moved.
 					fLog.Close();
-					bool logRenamed = LogFileUtilities.renameLogFile(fFullName, newFullName, false, 0x40000);
+					bool logRenamed = LogFileUtilities.renameLogFile(fFullName, newFullName, false, LogFileUtilities.kMaxRenameAppendFileLengthInBytes);
 
 					FileStream out_Renamed = null;
 					if (logRenamed)
