@@ -984,24 +984,24 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.lib
                     }
                     switch (opcode) 
                     {
-                        case 0x21 : // ldc.i8
+                        case (uint)SpecialOp.ldc_i8 : // ldc.i8
                             ins = new LongInstr((SpecialOp)opcode, ReadInt64());
                             count += 4;
                             break;
-                        case 0x22 : // ldc.r4
+                        case (uint)SpecialOp.ldc_r4 : // ldc.r4
                             ins = new FloatInstr((SpecialOp)opcode, ReadSingle());
                             break;
-                        case 0x23 : // ldc.r8
+                        case (uint)SpecialOp.ldc_r8 : // ldc.r8
                             ins = new DoubleInstr((SpecialOp)opcode, ReadDouble());
                             count += 4;
                             break;
-                        case 0x29 : // calli
+                        case (uint)SpecialOp.calli : // calli
                         {
                             MetaDataElement elem = GetTokenElement(ReadUInt32());
                             ins = new SigInstr((SpecialOp)opcode, (CalliSig)elem);
                             break;
                         }
-                        case 0x45 : // switch
+                        case (uint)SpecialOp.Switch : // switch
                         {
                             uint numLabels = ReadUInt32();
                             int[] targets = new int[numLabels];
@@ -1013,7 +1013,7 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.lib
                             ins = new SwitchInstr(targets);
                             break;
                         }
-                        case 0x72 : // ldstr
+                        case (uint)SpecialOp.ldstr : // ldstr
                         {
                             uint strIx = ReadUInt32();
                             // The high byte marks the user string table, and the remaining bits
