@@ -161,7 +161,7 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.mutate
   			uint opcode = PERWAPIGlue.getOpcodeOrThrow(matchedInstruction);
   			// 0x80 is treated as stsfld; every other matched opcode counts as an instance
   			// assignment.
-  			string assignmentWordDesc = (opcode == 0x80) ? "Static_Field_Assignment" : "Instance_Field_Assignment";
+  			string assignmentWordDesc = (opcode == (uint)FieldOp.stsfld) ? "Static_Field_Assignment" : "Instance_Field_Assignment";
 
   			//Get details of the field assignment
   			FieldInstr finstr = ((FieldInstr) matchedInstruction);

@@ -125,7 +125,7 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.mutate
 			{
 				uint opcode = com.melsabex.diagnos.personality.dotnet.perwapi.ext.PERWAPIGlue.getOpcodeOrThrow(matchedInstruction);
 				// 0x80 is the stsfld opcode, so any other match is an instance stfld.
-				string eventName = (opcode == 0x80) ? "Static_Field_Assignment" : "Instance_Field_Assignment";
+				string eventName = (opcode == (uint)FieldOp.stsfld) ? "Static_Field_Assignment" : "Instance_Field_Assignment";
 				FieldInstr fieldInstr = (FieldInstr)matchedInstruction;
 				string fieldName = fieldInstr.GetField().Name();
 				Class parentClass = fieldInstr.GetField().GetParentClass();
