@@ -15,6 +15,7 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.model {
 	using MethodDef = com.melsabex.diagnos.personality.dotnet.perwapi.lib.MethodDef;
 	using PEFile = com.melsabex.diagnos.personality.dotnet.perwapi.lib.PEFile;
 	using TypeAttr = com.melsabex.diagnos.personality.dotnet.perwapi.lib.TypeAttr;
+	using ElementType = com.melsabex.diagnos.personality.dotnet.perwapi.lib.ElementType;
 	
 	using ClassName = com.melsabex.util.classfile.dotnet.ClassName;
 	using IClassName = com.melsabex.util.classfile.IClassName;
@@ -43,7 +44,7 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.model {
 				// System.ValueType itself. The assertion requires this to agree with type index
 				// 17.
 				this.fIsValueType = ClassFileUtilities.looselyMatches(ClassName.kSystemValueTypeClassName, fSuperClassName) || ClassFileUtilities.looselyMatches(ClassName.kSystemValueTypeClassName, fTargetTypeName);
-				Assertion.melsabexAssert(fIsValueType == (targetClass.GetTypeIndex() == 17));
+				Assertion.melsabexAssert(fIsValueType == (targetClass.GetTypeIndex() == (byte)ElementType.ValueType));
 			}
 			// Without a supertype the super name stays null, so hasSuperClass is false and the
 			// type is not a value type.
