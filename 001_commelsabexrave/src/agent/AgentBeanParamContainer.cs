@@ -6,11 +6,11 @@ namespace com.melsabex.isengard.container
 	/// </summary>
 	public class AgentBeanParamContainer
 	{
-		public com.melsabex.rave.agent.RaveAgent rageAgent;
+		public com.melsabex.rave.agent.RaveAgent raveAgent;
 
 		public AgentBeanParamContainer(com.melsabex.rave.agent.RaveAgent agent)
 		{
-			rageAgent = agent;
+			raveAgent = agent;
 		}
 	}
 }

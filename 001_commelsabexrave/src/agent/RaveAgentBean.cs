@@ -27,7 +27,7 @@ namespace com.melsabex.rave.agent
 			{
 				// The RaveAgent is handed over through the bean descriptor's instance data; the
 				// service name is derived from its agent ID.
-				fRaveAgent = ((AgentBeanParamContainer) getBeanDescriptor().getInstanceData()).rageAgent;
+				fRaveAgent = ((AgentBeanParamContainer) getBeanDescriptor().getInstanceData()).raveAgent;
 				fFeedback = fRaveAgent.getFeedback();
 
 				getFeedback().info(getModule(), "Initializing ChangeDetector Agent Service");
