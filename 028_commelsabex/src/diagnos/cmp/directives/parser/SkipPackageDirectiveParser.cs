@@ -26,7 +26,7 @@ public sealed class SkipPackageDirectiveParser : AAliasedDirectiveParser {
   /// getArgumentCount first.
   /// </summary>
   public override IDirective parseDirective(IClassSchemaPolicy schemaPolicy, string keyword, string[] arguments, string source, int lineNumber) {
-    IPackageName val = schemaPolicy.getPackageName(arguments[0]);
-    return new SkipPackageDirective(source, lineNumber, val);
+    IPackageName packageName = schemaPolicy.getPackageName(arguments[0]);
+    return new SkipPackageDirective(source, lineNumber, packageName);
   }
 }

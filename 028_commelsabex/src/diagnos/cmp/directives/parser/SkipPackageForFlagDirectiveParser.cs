@@ -24,8 +24,8 @@ public sealed class SkipPackageForFlagDirectiveParser : AAliasedDirectiveParser 
   /// The argument order is package, then flag, which must match the syntax key in the help text.
   /// </summary>
   public override IDirective parseDirective(IClassSchemaPolicy schemaPolicy, string keyword, string[] arguments, string source, int lineNumber) {
-    IPackageName val = schemaPolicy.getPackageName(arguments[0]);
-    FlagName val2 = FlagName.getFlagName(arguments[1]);
-    return new SkipPackageForFlagDirective(source, lineNumber, val, val2);
+    IPackageName packageName = schemaPolicy.getPackageName(arguments[0]);
+    FlagName flagName = FlagName.getFlagName(arguments[1]);
+    return new SkipPackageForFlagDirective(source, lineNumber, packageName, flagName);
   }
 }

@@ -26,7 +26,7 @@ public sealed class SkipPackagePrefixDirectiveParser : AAliasedDirectiveParser {
   /// parses.
   /// </summary>
   public override IDirective parseDirective(IClassSchemaPolicy schemaPolicy, string keyword, string[] arguments, string source, int lineNumber) {
-    IPackagePrefix val = schemaPolicy.getPackagePrefix(arguments[0]);
-    return new SkipPackagePrefixDirective(source, lineNumber, val);
+    IPackagePrefix packagePrefix = schemaPolicy.getPackagePrefix(arguments[0]);
+    return new SkipPackagePrefixDirective(source, lineNumber, packagePrefix);
   }
 }

@@ -25,8 +25,8 @@ public sealed class SkipPackagePrefixForFlagDirectiveParser : ASingleDirectivePa
   /// configuration lines.
   /// </summary>
   public override IDirective parseDirective(IClassSchemaPolicy schemaPolicy, string keyword, string[] arguments, string source, int lineNumber) {
-    IPackagePrefix val = schemaPolicy.getPackagePrefix(arguments[0]);
-    FlagName val2 = FlagName.getFlagName(arguments[1]);
-    return new SkipPackagePrefixForFlagDirective(source, lineNumber, val, val2);
+    IPackagePrefix packagePrefix = schemaPolicy.getPackagePrefix(arguments[0]);
+    FlagName flagName = FlagName.getFlagName(arguments[1]);
+    return new SkipPackagePrefixForFlagDirective(source, lineNumber, packagePrefix, flagName);
   }
 }

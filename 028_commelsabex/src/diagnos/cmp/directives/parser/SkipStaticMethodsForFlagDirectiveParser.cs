@@ -26,7 +26,7 @@ public sealed class SkipStaticMethodsForFlagDirectiveParser : ASingleDirectivePa
   }
 
   public override IDirective parseDirective(IClassSchemaPolicy schemaPolicy, string keyword, string[] arguments, string source, int lineNumber) {
-    FlagName val = FlagName.getFlagName(arguments[0]);
-    return new SkipStaticMethodsForFlagDirective(source, lineNumber, val);
+    FlagName flagName = FlagName.getFlagName(arguments[0]);
+    return new SkipStaticMethodsForFlagDirective(source, lineNumber, flagName);
   }
 }

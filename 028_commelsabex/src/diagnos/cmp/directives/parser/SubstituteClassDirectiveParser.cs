@@ -19,8 +19,8 @@ public sealed class SubstituteClassDirectiveParser : AInternalDirectiveParser {
   /// arguments[0] is the class to replace and arguments[1] is its replacement.
   /// </summary>
   public override IDirective parseDirective(IClassSchemaPolicy schemaPolicy, string keyword, string[] arguments, string source, int lineNumber) {
-    IClassName val = schemaPolicy.getClassName(arguments[0]);
-    IClassName val2 = schemaPolicy.getClassName(arguments[1]);
-    return new SubstituteClassDirective(source, lineNumber, val, val2);
+    IClassName sourceClass = schemaPolicy.getClassName(arguments[0]);
+    IClassName replacementClass = schemaPolicy.getClassName(arguments[1]);
+    return new SubstituteClassDirective(source, lineNumber, sourceClass, replacementClass);
   }
 }

@@ -19,9 +19,9 @@ public sealed class SubstituteClassIfFlaggedDirectiveParser : AInternalDirective
   /// The argument order is flag, original class, then replacement class.
   /// </summary>
   public override IDirective parseDirective(IClassSchemaPolicy schemaPolicy, string keyword, string[] arguments, string source, int lineNumber) {
-    FlagName val = FlagName.getFlagName(arguments[0]);
-    IClassName val2 = schemaPolicy.getClassName(arguments[1]);
-    IClassName val3 = schemaPolicy.getClassName(arguments[2]);
-    return new SubstituteClassIfFlaggedDirective(source, lineNumber, val, val2, val3);
+    FlagName flagName = FlagName.getFlagName(arguments[0]);
+    IClassName sourceClass = schemaPolicy.getClassName(arguments[1]);
+    IClassName replacementClass = schemaPolicy.getClassName(arguments[2]);
+    return new SubstituteClassIfFlaggedDirective(source, lineNumber, flagName, sourceClass, replacementClass);
   }
 }

@@ -20,9 +20,9 @@ public sealed class SubstituteResultIfFlaggedDirectiveParser : AInternalDirectiv
   /// descriptor, and the policy parses them differently.
   /// </summary>
   public override IDirective parseDirective(IClassSchemaPolicy schemaPolicy, string keyword, string[] arguments, string source, int lineNumber) {
-    FlagName val = FlagName.getFlagName(arguments[0]);
-    IMethodName val2 = schemaPolicy.getMethodNameWithDescriptor(arguments[1]);
-    FullyQualifiedMethodName val3 = schemaPolicy.getFullyQualifiedMethodNameWithDescriptor(arguments[2]);
-    return new SubstituteResultIfFlaggedDirective(source, lineNumber, val, val2, val3);
+    FlagName flagName = FlagName.getFlagName(arguments[0]);
+    IMethodName sourceMethod = schemaPolicy.getMethodNameWithDescriptor(arguments[1]);
+    FullyQualifiedMethodName substitutionMethod = schemaPolicy.getFullyQualifiedMethodNameWithDescriptor(arguments[2]);
+    return new SubstituteResultIfFlaggedDirective(source, lineNumber, flagName, sourceMethod, substitutionMethod);
   }
 }

@@ -20,9 +20,9 @@ public sealed class SubstituteStaticFieldDirectiveParser : AInternalDirectivePar
   /// The signature in arguments[2] is parsed first because both field names need it to be resolved.
   /// </summary>
   public override IDirective parseDirective(IClassSchemaPolicy schemaPolicy, string keyword, string[] arguments, string source, int lineNumber) {
-    ISlotSignature val = schemaPolicy.getSlotSignature(arguments[2]);
-    FullyQualifiedFieldName val2 = schemaPolicy.getFullyQualifiedFieldNameWithDescriptor(arguments[0], val);
-    FullyQualifiedFieldName val3 = schemaPolicy.getFullyQualifiedFieldNameWithDescriptor(arguments[1], val);
-    return new SubstituteStaticFieldDirective(source, lineNumber, val2, val3);
+    ISlotSignature signature = schemaPolicy.getSlotSignature(arguments[2]);
+    FullyQualifiedFieldName sourceField = schemaPolicy.getFullyQualifiedFieldNameWithDescriptor(arguments[0], signature);
+    FullyQualifiedFieldName replacementField = schemaPolicy.getFullyQualifiedFieldNameWithDescriptor(arguments[1], signature);
+    return new SubstituteStaticFieldDirective(source, lineNumber, sourceField, replacementField);
   }
 }

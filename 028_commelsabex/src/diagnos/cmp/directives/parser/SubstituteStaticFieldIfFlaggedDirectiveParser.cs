@@ -20,10 +20,10 @@ public sealed class SubstituteStaticFieldIfFlaggedDirectiveParser : AInternalDir
   /// The signature in arguments[3] is resolved before the two field names that depend on it.
   /// </summary>
   public override IDirective parseDirective(IClassSchemaPolicy schemaPolicy, string keyword, string[] arguments, string source, int lineNumber) {
-    FlagName val = FlagName.getFlagName(arguments[0]);
-    ISlotSignature val2 = schemaPolicy.getSlotSignature(arguments[3]);
-    FullyQualifiedFieldName val3 = schemaPolicy.getFullyQualifiedFieldNameWithDescriptor(arguments[1], val2);
-    FullyQualifiedFieldName val4 = schemaPolicy.getFullyQualifiedFieldNameWithDescriptor(arguments[2], val2);
-    return new SubstituteStaticFieldIfFlaggedDirective(source, lineNumber, val, val3, val4);
+    FlagName flagName = FlagName.getFlagName(arguments[0]);
+    ISlotSignature signature = schemaPolicy.getSlotSignature(arguments[3]);
+    FullyQualifiedFieldName sourceField = schemaPolicy.getFullyQualifiedFieldNameWithDescriptor(arguments[1], signature);
+    FullyQualifiedFieldName replacementField = schemaPolicy.getFullyQualifiedFieldNameWithDescriptor(arguments[2], signature);
+    return new SubstituteStaticFieldIfFlaggedDirective(source, lineNumber, flagName, sourceField, replacementField);
   }
 }

@@ -20,8 +20,8 @@ public sealed class SubstituteStaticMethodDirectiveParser : AInternalDirectivePa
   /// arguments[0] is the method to replace and arguments[1] is its replacement.
   /// </summary>
   public override IDirective parseDirective(IClassSchemaPolicy schemaPolicy, string keyword, string[] arguments, string source, int lineNumber) {
-    FullyQualifiedMethodName val = schemaPolicy.getFullyQualifiedMethodNameWithDescriptor(arguments[0]);
-    FullyQualifiedMethodName val2 = schemaPolicy.getFullyQualifiedMethodNameWithDescriptor(arguments[1]);
-    return new SubstituteStaticMethodDirective(source, lineNumber, val, val2);
+    FullyQualifiedMethodName sourceMethod = schemaPolicy.getFullyQualifiedMethodNameWithDescriptor(arguments[0]);
+    FullyQualifiedMethodName replacementMethod = schemaPolicy.getFullyQualifiedMethodNameWithDescriptor(arguments[1]);
+    return new SubstituteStaticMethodDirective(source, lineNumber, sourceMethod, replacementMethod);
   }
 }

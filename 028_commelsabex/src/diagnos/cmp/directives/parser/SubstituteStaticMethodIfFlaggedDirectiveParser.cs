@@ -20,9 +20,9 @@ public sealed class SubstituteStaticMethodIfFlaggedDirectiveParser : AInternalDi
   /// descriptor.
   /// </summary>
   public override IDirective parseDirective(IClassSchemaPolicy schemaPolicy, string keyword, string[] arguments, string source, int lineNumber) {
-    FlagName val = FlagName.getFlagName(arguments[0]);
-    FullyQualifiedMethodName val2 = schemaPolicy.getFullyQualifiedMethodNameWithDescriptor(arguments[1]);
-    FullyQualifiedMethodName val3 = schemaPolicy.getFullyQualifiedMethodNameWithDescriptor(arguments[2]);
-    return new SubstituteStaticMethodIfFlaggedDirective(source, lineNumber, val, val2, val3);
+    FlagName flagName = FlagName.getFlagName(arguments[0]);
+    FullyQualifiedMethodName sourceMethod = schemaPolicy.getFullyQualifiedMethodNameWithDescriptor(arguments[1]);
+    FullyQualifiedMethodName replacementMethod = schemaPolicy.getFullyQualifiedMethodNameWithDescriptor(arguments[2]);
+    return new SubstituteStaticMethodIfFlaggedDirective(source, lineNumber, flagName, sourceMethod, replacementMethod);
   }
 }

@@ -32,11 +32,11 @@ public sealed class TraceAllComplexMethodsWithThresholdIfFlaggedDirectiveParser 
   /// other threshold parsers.
   /// </summary>
   public override IDirective parseDirective(IClassSchemaPolicy schemaPolicy, string keyword, string[] arguments, string source, int lineNumber) {
-    FlagName val = FlagName.getFlagName(arguments[0]);
-    TracerName val2 = TracerName.getTracerName(arguments[1]);
+    FlagName flagName = FlagName.getFlagName(arguments[0]);
+    TracerName tracerName = TracerName.getTracerName(arguments[1]);
     string message = arguments[2];
     // Passed through nonNegativeIntegerArgument, so zero is allowed as a threshold.
     int ccnThreshold = nonNegativeIntegerArgument(arguments[3]);
-    return new TraceAllComplexMethodsWithThresholdIfFlaggedDirective(source, lineNumber, val, val2, message, ccnThreshold);
+    return new TraceAllComplexMethodsWithThresholdIfFlaggedDirective(source, lineNumber, flagName, tracerName, message, ccnThreshold);
   }
 }

@@ -26,8 +26,8 @@ public sealed class TraceAllMethodsExactClassDirectiveParser : ASingleDirectiveP
   /// </summary>
   public override IDirective parseDirective(IClassSchemaPolicy schemaPolicy, string keyword, string[] arguments, string source, int lineNumber) {
     IClassName className = schemaPolicy.getClassName(arguments[0]);
-    TracerName val = TracerName.getTracerName(arguments[1]);
+    TracerName tracerName = TracerName.getTracerName(arguments[1]);
     string message = arguments[2];
-    return new TraceAllMethodsExactClassDirective(source, lineNumber, className, val, message);
+    return new TraceAllMethodsExactClassDirective(source, lineNumber, className, tracerName, message);
   }
 }

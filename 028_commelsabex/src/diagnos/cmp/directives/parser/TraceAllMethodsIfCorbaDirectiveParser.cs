@@ -24,8 +24,8 @@ public sealed class TraceAllMethodsIfCorbaDirectiveParser : ASingleDirectivePars
   /// The tracer name is arguments[0], because this rule has no leading flag or class argument.
   /// </summary>
   public override IDirective parseDirective(IClassSchemaPolicy schemaPolicy, string keyword, string[] arguments, string source, int lineNumber) {
-    TracerName val = TracerName.getTracerName(arguments[0]);
+    TracerName tracerName = TracerName.getTracerName(arguments[0]);
     string message = arguments[1];
-    return new TraceAllMethodsIfCorbaDirective(source, lineNumber, val, message);
+    return new TraceAllMethodsIfCorbaDirective(source, lineNumber, tracerName, message);
   }
 }

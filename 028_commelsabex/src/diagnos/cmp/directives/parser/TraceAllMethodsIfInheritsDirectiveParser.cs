@@ -25,8 +25,8 @@ public sealed class TraceAllMethodsIfInheritsDirectiveParser : ASingleDirectiveP
   /// </summary>
   public override IDirective parseDirective(IClassSchemaPolicy schemaPolicy, string keyword, string[] arguments, string source, int lineNumber) {
     IClassName className = schemaPolicy.getClassName(arguments[0]);
-    TracerName val = TracerName.getTracerName(arguments[1]);
+    TracerName tracerName = TracerName.getTracerName(arguments[1]);
     string message = arguments[2];
-    return new TraceAllMethodsIfInheritsDirective(source, lineNumber, className, val, message);
+    return new TraceAllMethodsIfInheritsDirective(source, lineNumber, className, tracerName, message);
   }
 }

@@ -27,9 +27,9 @@ public class TraceAllMethodsWithParametersIfFlaggedDirectiveParser : AAliasedDir
   /// Reads a flag, a tracer and a message, three arguments in total.
   /// </summary>
   public override IDirective parseDirective(IClassSchemaPolicy schemaPolicy, string keyword, string[] arguments, string source, int lineNumber) {
-    FlagName val = FlagName.getFlagName(arguments[0]);
-    TracerName val2 = TracerName.getTracerName(arguments[1]);
+    FlagName flagName = FlagName.getFlagName(arguments[0]);
+    TracerName tracerName = TracerName.getTracerName(arguments[1]);
     string message = arguments[2];
-    return new TraceAllMethodsWithParametersIfFlaggedDirective(source, lineNumber, val, val2, message);
+    return new TraceAllMethodsWithParametersIfFlaggedDirective(source, lineNumber, flagName, tracerName, message);
   }
 }

@@ -26,10 +26,10 @@ public sealed class TraceAllMethodsWithThresholdExactClassDirectiveParser : ASin
   /// </summary>
   public override IDirective parseDirective(IClassSchemaPolicy schemaPolicy, string keyword, string[] arguments, string source, int lineNumber) {
     IClassName className = schemaPolicy.getClassName(arguments[0]);
-    TracerName val = TracerName.getTracerName(arguments[1]);
+    TracerName tracerName = TracerName.getTracerName(arguments[1]);
     string message = arguments[2];
     // Must be a non-negative integer; zero is accepted.
     int ccnThreshold = nonNegativeIntegerArgument(arguments[3]);
-    return new TraceAllMethodsWithThresholdExactClassDirective(source, lineNumber, className, val, message, ccnThreshold);
+    return new TraceAllMethodsWithThresholdExactClassDirective(source, lineNumber, className, tracerName, message, ccnThreshold);
   }
 }

@@ -24,10 +24,10 @@ public sealed class TraceAllMethodsWithThresholdIfFlaggedDirectiveParser : ASing
   /// The threshold is the last argument and must not be negative.
   /// </summary>
   public override IDirective parseDirective(IClassSchemaPolicy schemaPolicy, string keyword, string[] arguments, string source, int lineNumber) {
-    FlagName val = FlagName.getFlagName(arguments[0]);
-    TracerName val2 = TracerName.getTracerName(arguments[1]);
+    FlagName flagName = FlagName.getFlagName(arguments[0]);
+    TracerName tracerName = TracerName.getTracerName(arguments[1]);
     string message = arguments[2];
     int ccnThreshold = nonNegativeIntegerArgument(arguments[3]);
-    return new TraceAllMethodsWithThresholdIfFlaggedDirective(source, lineNumber, val, val2, message, ccnThreshold);
+    return new TraceAllMethodsWithThresholdIfFlaggedDirective(source, lineNumber, flagName, tracerName, message, ccnThreshold);
   }
 }

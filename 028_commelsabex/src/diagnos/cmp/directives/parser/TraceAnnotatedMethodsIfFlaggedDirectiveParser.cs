@@ -24,10 +24,10 @@ public sealed class TraceAnnotatedMethodsIfFlaggedDirectiveParser : AAliasedDire
   /// arguments[1] is the annotation class, placed between the flag and the tracer.
   /// </summary>
   public override IDirective parseDirective(IClassSchemaPolicy schemaPolicy, string keyword, string[] arguments, string source, int lineNumber) {
-    FlagName val = FlagName.getFlagName(arguments[0]);
+    FlagName flagName = FlagName.getFlagName(arguments[0]);
     IClassName className = schemaPolicy.getClassName(arguments[1]);
-    TracerName val2 = TracerName.getTracerName(arguments[2]);
+    TracerName tracerName = TracerName.getTracerName(arguments[2]);
     string message = arguments[3];
-    return new TraceAnnotatedMethodsIfFlaggedDirective(source, lineNumber, val, className, val2, message);
+    return new TraceAnnotatedMethodsIfFlaggedDirective(source, lineNumber, flagName, className, tracerName, message);
   }
 }

@@ -25,10 +25,10 @@ public sealed class TraceAnnotatedMethodsWithParametersIfFlaggedDirectiveParser 
   /// The order is flag, annotation class, tracer, then message.
   /// </summary>
   public override IDirective parseDirective(IClassSchemaPolicy schemaPolicy, string keyword, string[] arguments, string source, int lineNumber) {
-    FlagName val = FlagName.getFlagName(arguments[0]);
+    FlagName flagName = FlagName.getFlagName(arguments[0]);
     IClassName className = schemaPolicy.getClassName(arguments[1]);
-    TracerName val2 = TracerName.getTracerName(arguments[2]);
+    TracerName tracerName = TracerName.getTracerName(arguments[2]);
     string message = arguments[3];
-    return new TraceAnnotatedMethodsWithParametersIfFlaggedDirective(source, lineNumber, val, className, val2, message);
+    return new TraceAnnotatedMethodsWithParametersIfFlaggedDirective(source, lineNumber, flagName, className, tracerName, message);
   }
 }

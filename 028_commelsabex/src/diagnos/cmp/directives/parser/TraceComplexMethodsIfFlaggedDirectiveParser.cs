@@ -24,9 +24,9 @@ public sealed class TraceComplexMethodsIfFlaggedDirectiveParser : ASingleDirecti
   /// The message in arguments[2] is passed on unparsed.
   /// </summary>
   public override IDirective parseDirective(IClassSchemaPolicy schemaPolicy, string keyword, string[] arguments, string source, int lineNumber) {
-    FlagName val = FlagName.getFlagName(arguments[0]);
-    TracerName val2 = TracerName.getTracerName(arguments[1]);
+    FlagName flagName = FlagName.getFlagName(arguments[0]);
+    TracerName tracerName = TracerName.getTracerName(arguments[1]);
     string message = arguments[2];
-    return new TraceComplexMethodsIfFlaggedDirective(source, lineNumber, val, val2, message);
+    return new TraceComplexMethodsIfFlaggedDirective(source, lineNumber, flagName, tracerName, message);
   }
 }

@@ -24,9 +24,9 @@ public class TraceComplexMethodsWithParametersIfFlaggedDirectiveParser : ASingle
   /// It has the same three-argument order as the non-parameter form.
   /// </summary>
   public override IDirective parseDirective(IClassSchemaPolicy schemaPolicy, string keyword, string[] arguments, string source, int lineNumber) {
-    FlagName val = FlagName.getFlagName(arguments[0]);
-    TracerName val2 = TracerName.getTracerName(arguments[1]);
+    FlagName flagName = FlagName.getFlagName(arguments[0]);
+    TracerName tracerName = TracerName.getTracerName(arguments[1]);
     string message = arguments[2];
-    return new TraceComplexMethodsWithParametersIfFlaggedDirective(source, lineNumber, val, val2, message);
+    return new TraceComplexMethodsWithParametersIfFlaggedDirective(source, lineNumber, flagName, tracerName, message);
   }
 }

@@ -25,10 +25,10 @@ public sealed class TraceComplexMethodsWithThresholdIfFlaggedDirectiveParser : A
   /// own types.
   /// </summary>
   public override IDirective parseDirective(IClassSchemaPolicy schemaPolicy, string keyword, string[] arguments, string source, int lineNumber) {
-    FlagName val = FlagName.getFlagName(arguments[0]);
-    TracerName val2 = TracerName.getTracerName(arguments[1]);
+    FlagName flagName = FlagName.getFlagName(arguments[0]);
+    TracerName tracerName = TracerName.getTracerName(arguments[1]);
     string message = arguments[2];
     int ccnThreshold = nonNegativeIntegerArgument(arguments[3]);
-    return new TraceComplexMethodsWithThresholdIfFlaggedDirective(source, lineNumber, val, val2, message, ccnThreshold);
+    return new TraceComplexMethodsWithThresholdIfFlaggedDirective(source, lineNumber, flagName, tracerName, message, ccnThreshold);
   }
 }

@@ -25,10 +25,10 @@ public sealed class TraceMatchingMethodsWithParametersIfFlaggedDirectiveParser :
   /// checked elsewhere, if at all.
   /// </summary>
   public override IDirective parseDirective(IClassSchemaPolicy schemaPolicy, string keyword, string[] arguments, string source, int lineNumber) {
-    FlagName val = FlagName.getFlagName(arguments[0]);
+    FlagName flagName = FlagName.getFlagName(arguments[0]);
     string methodNameString = arguments[1];
-    TracerName val2 = TracerName.getTracerName(arguments[2]);
+    TracerName tracerName = TracerName.getTracerName(arguments[2]);
     string message = arguments[3];
-    return new TraceMatchingMethodsWithParametersIfFlaggedDirective(source, lineNumber, val, methodNameString, val2, message);
+    return new TraceMatchingMethodsWithParametersIfFlaggedDirective(source, lineNumber, flagName, methodNameString, tracerName, message);
   }
 }
