@@ -44,11 +44,11 @@ namespace com.melsabex.introscope.autoprobe.dynamic
 			{
 				// True only when a calling class name was supplied, meaning the instrumentation is
 				// limited to calls from that caller.
-				bool dttFlag = !(callingNames.getClassName() == null);
+				bool hasCallingClass = !(callingNames.getClassName() == null);
 				bool isInterfaceOrAbstract = names.isInterface() || names.isAbstractMethod();
 				// Both flags feed the directive type, so changing how either one is computed
 				// changes the directive the service records.
-				int directiveType = Enclosing_Instance.getDirectiveType(dttFlag, isInterfaceOrAbstract);
+				int directiveType = Enclosing_Instance.getDirectiveType(hasCallingClass, isInterfaceOrAbstract);
 				
 				// The calling class and method are passed through even when they are null, which
 				// is the case where no caller scoping was requested.
