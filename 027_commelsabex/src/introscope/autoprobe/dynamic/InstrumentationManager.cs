@@ -241,14 +241,14 @@ namespace com.melsabex.introscope.autoprobe.dynamic
             {
                 fFeedback.info(fLocalizer.IStringLocalizer_getFormattedLocalizedString("Dynamic_Instrumentation_Enabled", ""));
             }
-            DirectivesSyncBehavior myDisbehavior = new DirectivesSyncBehavior(this);
+            DirectivesSyncBehavior directivesSyncBehavior = new DirectivesSyncBehavior(this);
 			
             // The sync behavior starts enabled. The batch behavior is added disabled and is only
             // switched on by processAllClasses when a pass hits the batch limit.
-            fHeartbeat.addBehavior(myDisbehavior, kDynamicInstrumentBehaviorName, true, sBehaviorInterval, false);
+            fHeartbeat.addBehavior(directivesSyncBehavior, kDynamicInstrumentBehaviorName, true, sBehaviorInterval, false);
 			
-            BatchBehavior myBatchbehavior = new BatchBehavior(this);
-            fBatchBehavior = fHeartbeat.addBehavior(myBatchbehavior, kDynamicInstrumentationBatchBehaviorName, false, sBatchInterval, false);
+            BatchBehavior batchBehavior = new BatchBehavior(this);
+            fBatchBehavior = fHeartbeat.addBehavior(batchBehavior, kDynamicInstrumentationBatchBehaviorName, false, sBatchInterval, false);
         }
 		
         private bool syncDirectives()
