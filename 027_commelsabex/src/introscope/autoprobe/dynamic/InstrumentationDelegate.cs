@@ -345,7 +345,7 @@ namespace com.melsabex.introscope.autoprobe.@dynamic
 			
 			System.IO.Stream is_Renamed = null;
 
-			ClassLoaderGlue c1 = ClassGlue.getClassLoader(cls);
+			ClassLoaderGlue cLoader = ClassGlue.getClassLoader(cls);
 			// compute the full name of the resource to load
 			String resName = cls.FullName.Replace('.', kJarSeparator) + kClassExtension;
 			
@@ -353,7 +353,7 @@ namespace com.melsabex.introscope.autoprobe.@dynamic
 			
 			try
 			{
-				is_Renamed = c1.getResourceAsStream(resName);
+				is_Renamed = cLoader.getResourceAsStream(resName);
 				
 				if (is_Renamed == null)
 				{
