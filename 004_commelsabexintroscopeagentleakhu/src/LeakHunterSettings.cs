@@ -79,13 +79,13 @@ namespace com.melsabex.introscope.agent.leakhunter
 			/// </summary>
 			public void  onChange(com.melsabex.util.properties.IndexedProperties props)
 			{
-					Boolean cscasv = props.safeGetBooleanProperty(kCollectAllocationStackTracesPropertyKey,
+					Boolean collectAllocationStackTraces = props.safeGetBooleanProperty(kCollectAllocationStackTracesPropertyKey,
 						kCollectAllocationStackTracesDefaultValue,
 						this.Enclosing_Instance.getModuleFeedback(),
 						this.Enclosing_Instance.getStringLocalizer());
-					if (this.Enclosing_Instance.fCollectAllocationStackTraces != cscasv)
+					if (this.Enclosing_Instance.fCollectAllocationStackTraces != collectAllocationStackTraces)
 					{
-						this.Enclosing_Instance.fCollectAllocationStackTraces = cscasv;
+						this.Enclosing_Instance.fCollectAllocationStackTraces = collectAllocationStackTraces;
 						this.Enclosing_Instance.fAgent.IAgent_getModuleFeedback().info("Leakhunter CollectAllocationStackTraces property has been updated to " + this.Enclosing_Instance.fCollectAllocationStackTraces);
 					}
 			}
