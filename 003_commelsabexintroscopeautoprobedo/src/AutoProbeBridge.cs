@@ -42,7 +42,7 @@ namespace com.melsabex.introscope.autoprobe.dotnet {
 			
 			// Runtimes whose version string starts with "1." get a handler that only logs. Every
 			// later runtime also calls fManipulator.shutdown at process exit.
-			if (envVersion.StartsWith(kv1)) {
+			if (envVersion.StartsWith(kCLRv1VersionPrefix)) {
 				AppDomain.CurrentDomain.ProcessExit += new EventHandler(OnShutdownCLRv1);
 			} else {
 				AppDomain.CurrentDomain.ProcessExit += new EventHandler(OnShutdown);
@@ -293,7 +293,7 @@ namespace com.melsabex.introscope.autoprobe.dotnet {
 			fManipulator.shutdown();
 		}
 
-		private static readonly String kv1 = "1.";
+		private static readonly String kCLRv1VersionPrefix = "1.";
 
 		private readonly IProfilerMetaDataManipulator fManipulator;
 		private readonly ModuleCache fModuleCache;
