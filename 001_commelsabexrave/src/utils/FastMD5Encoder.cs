@@ -61,8 +61,8 @@ namespace com.melsabex.rave.utils
                 ASCIIEncoding encoder = new ASCIIEncoding();
                 // The hash arrives as a string, and the ASCII bytes of that text are returned
                 // rather than raw digest bytes.
-                byte[] blub = encoder.GetBytes(md5hash);
-                hashForUsage = SupportClass.ToSByteArray(blub);
+                byte[] asciiBytes = encoder.GetBytes(md5hash);
+                hashForUsage = SupportClass.ToSByteArray(asciiBytes);
 
                 return hashForUsage;
             }
