@@ -80,17 +80,17 @@ namespace com.melsabex.rave.spec.ds.filemonitor {
     public virtual void readExternal(ObjectInputGlue oi) {
         fFileName = string.Intern(oi.readUTF());
       object versionObject = null;
-      object oo1 = oi.readObject();
+      object firstObject = oi.readObject();
       // In the older layout there is no owner; it reads back as the empty string and the object
       // that was read is taken as the data source instance.
-      if (oo1 is System.String) {
+      if (firstObject is System.String) {
         fFileOwner = (System.String) oi.readObject();
         long serialVersion = oi.readLong();
         versionObject = new LongGlue(serialVersion);
       }
       else {
         fFileOwner = "";
-        versionObject = oo1;
+        versionObject = firstObject;
       }
       if (versionObject is LongGlue) {
         long serialVersion2 = ((LongGlue) versionObject).longValue();
