@@ -34,13 +34,13 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.lib
 		{	
 			uint columnNumber = fColumnNumber++;
 			uint cellWidth = fCols[ columnNumber ];
-			uint ix2 = 0;
+			uint index = 0;
 			if(cellWidth == 2){
-				ix2 = ReadUInt16();
+				index = ReadUInt16();
 			}else{
-				ix2 = ReadUInt32();
+				index = ReadUInt32();
 			}
-			return ix2;
+			return index;
 		}
 
 	}

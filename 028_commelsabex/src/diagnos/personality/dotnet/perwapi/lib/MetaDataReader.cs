@@ -107,17 +107,17 @@ internal byte[] GetBlob()
 internal uint GetIx()
 {	uint columnNumber = fColumnNumber++;
 	uint cellWidth = 0;
-	uint ix2 = 0;
-	PERWAPILog.log("index="+ix2.ToString()+", doing native call for col "+columnNumber.ToString()+" table number "+fTableIx.ToString());
+	uint index = 0;
+	PERWAPILog.log("index="+index.ToString()+", doing native call for col "+columnNumber.ToString()+" table number "+fTableIx.ToString());
 	cellWidth = fCols[ columnNumber ];
 	if(cellWidth == 4){
-		ix2 = base.ReadUInt32();
+		index = base.ReadUInt32();
 	}else{
-		ix2 = base.ReadUInt16();
+		index = base.ReadUInt16();
 	}
-	PERWAPILog.log("----- returning index="+ix2.ToString()+" width -"+cellWidth.ToString()
+	PERWAPILog.log("----- returning index="+index.ToString()+" width -"+cellWidth.ToString()
 					+"-  for col "+columnNumber.ToString()+" table number "+fTableIx.ToString());
-	return ix2;
+	return index;
 }
 ///<summary> same as GetIndex() for clarity in code ...</summary>
 ///<returns> An offset into MetaDataHeap (maybe same as GetIx())</returns>
@@ -147,14 +147,14 @@ internal uint GetIndex( MDTable tableIx )
 internal uint GetCodedIndex( uint srcTableIndex, uint colIndex )
 {	uint columnNumber = fColumnNumber++;
 	uint cellWidth = fCols[ columnNumber ];
-	uint ix2 = 0;
+	uint index = 0;
 	if(cellWidth == 4){
-		ix2 = base.ReadUInt32();
+		index = base.ReadUInt32();
 	}else if(cellWidth == 2){
-		ix2 = base.ReadUInt16();
+		index = base.ReadUInt16();
 	}
-	PERWAPILog.log("!!!!!!!!!! returning index "+ix2.ToString()+" for width="+cellWidth.ToString());
-	return ix2;
+	PERWAPILog.log("!!!!!!!!!! returning index "+index.ToString()+" for width="+cellWidth.ToString());
+	return index;
 }
 ///<summary>delegate the resolution of a coded index back to the reader</summary>
 ///<returns>a MetaDataElement</returns>
