@@ -1025,8 +1025,8 @@ public class AutoProbeTransformer : IAutoProbeConfig, IInstrumentationAcceptor, 
                getLocalizer().IStringLocalizer_getFormattedLocalizedString("Auto_Probe_Exception_While_Instrumenting_Error", className, reason));
          dumpClassFile(className, classBytes);
       }
-      catch (ThreadInterruptedException iofle) {
-          throw iofle;
+      catch (ThreadInterruptedException tie) {
+          throw tie;
       }
       catch (ThreadAbortException ex) {
           throw ex;
