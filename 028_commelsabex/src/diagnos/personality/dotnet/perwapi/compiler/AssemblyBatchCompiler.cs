@@ -118,9 +118,9 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.compiler
 
                     throw new DGCompilationFailedException(DGCompilationFailedException.COPY);
                 }
-                catch (DGCompilationFailedException dfpuce)
+                catch (DGCompilationFailedException dgcfe)
                 {
-                    switch (dfpuce.getOption())
+                    switch (dgcfe.getOption())
                     {
                         case DGCompilationFailedException.COPY:
                             this.fileCopy(new com.melsabex.dotnetglue.java.io.FileGlue(source.FullName), new com.melsabex.dotnetglue.java.io.FileGlue(dest.FullName));
@@ -129,7 +129,7 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.compiler
                             this.skipFile(source.FullName);
                             break;
                         default:
-                            throw dfpuce;
+                            throw dgcfe;
                     }
                 }
 
