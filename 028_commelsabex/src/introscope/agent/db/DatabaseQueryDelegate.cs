@@ -1254,9 +1254,9 @@ namespace com.melsabex.introscope.agent.db
             // The list is cleared after the first pass, so the grouping pass that follows starts
             // from an empty list.
             resultMemCached.clear();
-            InstrumentationInfoResult resulta = new InstrumentationInfoResult();
-            resulta.setStatus(DynamicInstrumentationResult.sOK);
-            if (!resulta.isError())
+            InstrumentationInfoResult groupedResult = new InstrumentationInfoResult();
+            groupedResult.setStatus(DynamicInstrumentationResult.sOK);
+            if (!groupedResult.isError())
             {
                 MapGlue tracers = new HashMapGlue();
                 iter = resultMemCached.iterator();
