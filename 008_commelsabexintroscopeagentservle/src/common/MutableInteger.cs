@@ -7,40 +7,40 @@ namespace com.melsabex.introscope.agent.servletheaderdecorator.common
 	public class MutableInteger
 	{
 		// saving memory by using primitive
-		private int i;
+		private int fValue;
 		
 		// empty constructor
 		public MutableInteger()
 		{
-			this.i = 0;
+			this.fValue = 0;
 		}
 		// save memory by not creating an Integer instance
 		public MutableInteger(int initVal)
 		{
-			this.i = initVal;
+			this.fValue = initVal;
 		}
 
 		public virtual void  inc()
 		{
 			// There is no overflow check. Under default unchecked arithmetic, int.MaxValue wraps
 			// to int.MinValue.
-			i++;
+			fValue++;
 		}
 
 		public virtual void  dec()
 		{
-			i--;
+			fValue--;
 		}
 
 		public virtual int  getValue()
 		{
-			return i;
+			return fValue;
 		}
 
 		public virtual void  clear()
 		{
 			// Gives the same state as the empty constructor.
-			i = 0;
+			fValue = 0;
 		}
 	}
 }
