@@ -326,10 +326,10 @@ namespace com.melsabex.rave.agent.ds.file
                         {
                             for (int j = 0; j < includePatterns.Length; j++)
                             {
-                                XmlElement del = element.OwnerDocument.CreateElement("include");
-                                del.SetAttribute("pattern", GlobToRegularExpression.convertGlobPattern(includePatterns[j]));
+                                XmlElement includeElement = element.OwnerDocument.CreateElement("include");
+                                includeElement.SetAttribute("pattern", GlobToRegularExpression.convertGlobPattern(includePatterns[j]));
                                 el.AppendChild(element.OwnerDocument.CreateTextNode(newLineAndTab + "\t\t\t\t"));
-                                el.AppendChild(del);
+                                el.AppendChild(includeElement);
 
                             }
                         }
