@@ -21,7 +21,7 @@ namespace com.melsabex.rave.agent.ds.sysprop
 			fExcludePatterns = new com.melsabex.dotnetglue.java.util.LinkedListGlue();
 			doParse(dataSourceRoot, feedback);
 			// Each call to parseConfig parses into a fresh list, so only the latest patterns are used.
-			fDataSource = new SystemPropertyMonitor((ExcludePattern[]) (ExcludePattern[]) fExcludePatterns.toArray(new ExcludePattern[fExcludePatterns.size()]));
+			fDataSource = new SystemPropertyMonitor((ExcludePattern[]) fExcludePatterns.toArray(new ExcludePattern[fExcludePatterns.size()]));
 			return fDataSource;
 		}
 		
@@ -77,7 +77,7 @@ namespace com.melsabex.rave.agent.ds.sysprop
 			if (childName.Equals("exclude"))
 			{
 				System.String patternStr = ElementParserHelper.getRequiredAttribute(child, "pattern", false);
-				ExcludePattern exclude = new ExcludePattern((System.String) patternStr);
+				ExcludePattern exclude = new ExcludePattern(patternStr);
 				fExcludePatterns.add(exclude);
 				for (System.Xml.XmlNode node = child.FirstChild; node != null; node = node.NextSibling)
 				{
@@ -88,7 +88,7 @@ namespace com.melsabex.rave.agent.ds.sysprop
 							throw new ConfigException("Unexpected or invalid node: " + node.Name);
 						}
 						System.String includeStr = ElementParserHelper.getRequiredAttribute((System.Xml.XmlElement) node, "pattern");
-						exclude.addIncludePattern((System.String) includeStr);
+						exclude.addIncludePattern(includeStr);
 					}
 					else
 					{
