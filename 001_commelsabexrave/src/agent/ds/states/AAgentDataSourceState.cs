@@ -48,7 +48,7 @@ namespace com.melsabex.rave.agent.ds.states
 			{
 				// The network layer dropped us: we need to stop the scan, clear the state on the server, and start over
 				dsCtx.notifyConnectionDeath();
-				dsCtx.getFeedback().info("Restarting collection for data source " + dsCtx.getDSInstance() + " due to: " + ((System.Exception)ex).Message);
+				dsCtx.getFeedback().info("Restarting collection for data source " + dsCtx.getDSInstance() + " due to: " + ex.Message);
 				dsCtx.getFeedback().verbose(ex);
 				dsCtx.forceScanRestart();
 			}
@@ -57,7 +57,7 @@ namespace com.melsabex.rave.agent.ds.states
 			if (ex is UnknownDataSourceException || ex is InvalidMessageInStateException)
 			{
 				// Server's name table was cleared, so we have to perform a complete rescan
-				dsCtx.getFeedback().info("Restarting collection for data source " + dsCtx.getDSInstance() + " due to: " + ((System.Exception)ex).Message);
+				dsCtx.getFeedback().info("Restarting collection for data source " + dsCtx.getDSInstance() + " due to: " + ex.Message);
 				dsCtx.getFeedback().verbose(ex);
 				dsCtx.forceCleanStart();
 			}
@@ -66,7 +66,7 @@ namespace com.melsabex.rave.agent.ds.states
 				// Worst case: internal server error: raise a stop collection so other data sources can continue!
 				dsCtx.getFeedback().error("Server internal error for collection " + dsCtx.getDSInstance(), ex);
 				// Stopping only this collection lets the other data sources continue.
-				throw new StopCollectionException("Server internal error: " + ((System.Exception)ex).Message);
+				throw new StopCollectionException("Server internal error: " + ex.Message);
 			}
 			
 			// Invalid exception
