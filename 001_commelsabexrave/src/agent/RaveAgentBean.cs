@@ -118,7 +118,7 @@ namespace com.melsabex.rave.agent
 					// a failed write leaves the old profile in place.
 					os = new System.IO.BufferedStream(new System.IO.FileStream(tmpFile.getAbsolutePath(), System.IO.FileMode.Create));
 					
-					sbyte[] data = (sbyte[]) newContent;
+					sbyte[] data = newContent;
 					os.Write(SupportClass.ToByteArray(data), 0, data.Length);
 					// Closed before renaming so the file is flushed and not held open; the finally
 					// block closes it again.

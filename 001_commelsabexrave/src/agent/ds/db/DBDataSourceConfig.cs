@@ -315,7 +315,7 @@ namespace com.melsabex.rave.agent.ds.db
 			if (name.Equals("schedule"))
 			{
 				
-				fSchedule = com.melsabex.rave.agent.config.parser.ScheduleParser.getSchedule((System.Xml.XmlElement) child);
+				fSchedule = com.melsabex.rave.agent.config.parser.ScheduleParser.getSchedule(child);
 				return ;
 			}
 			

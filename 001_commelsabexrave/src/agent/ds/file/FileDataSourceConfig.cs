@@ -320,7 +320,7 @@ namespace com.melsabex.rave.agent.ds.file
                     //we can convert this fine...wrap the includeFilter as it is
                     for (int i = 0; i < excludePatterns.Length; i++)
                     {
-                        XmlElement el = (XmlElement)element.OwnerDocument.CreateElement("exclude");
+                        XmlElement el = element.OwnerDocument.CreateElement("exclude");
                         el.SetAttribute("pattern", GlobToRegularExpression.convertGlobPattern(excludePatterns[i]));
                         if (includePatterns.Length > 0)
                         {

@@ -221,7 +221,7 @@ namespace com.melsabex.util {
 			}
 			
 			public LinkedHashSet.Node getNext() {
-				return (LinkedHashSet.Node) fNext;
+				return fNext;
 			}
 			
 			public void  setNext(LinkedHashSet.Node next) {
@@ -229,7 +229,7 @@ namespace com.melsabex.util {
 			}
 			
 			public System.Object getObject() {
-				return (System.Object) fData;
+				return fData;
 			}
 			
 			public override int GetHashCode() {

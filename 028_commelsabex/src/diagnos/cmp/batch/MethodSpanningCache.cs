@@ -66,7 +66,7 @@ namespace com.melsabex.diagnos.cmp.batch
 		{
 		  Assertion.melsabexAssert(false);
 		  Assertion.melsabexAssert(false);
-		  BooleanGlue shouldSkip = (BooleanGlue) ((HashMapGlue) fMap).getValue(group);
+		  BooleanGlue shouldSkip = (BooleanGlue) fMap.getValue(group);
 		  if (shouldSkip == null)
 		  {
 			bool doSkip = applier.shouldSkipClassForTracerGroup(group);
@@ -78,7 +78,7 @@ namespace com.melsabex.diagnos.cmp.batch
 			{
 			  shouldSkip = BooleanGlue.kFalse;
 			}
-			((HashMapGlue) fMap).put(group, shouldSkip);
+			fMap.put(group, shouldSkip);
 		  }
 		  bool result = shouldSkip == BooleanGlue.kTrue;
 		  if (result)
