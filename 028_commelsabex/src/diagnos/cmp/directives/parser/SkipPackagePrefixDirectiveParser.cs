@@ -18,7 +18,7 @@ public sealed class SkipPackagePrefixDirectiveParser : AAliasedDirectiveParser {
   }
 
   public override ILocalizableMessage getHelpMessage(string keyword) {
-    return new FormattedLocalizableMessage("Diagnos_Parsing_Expected_Syntax_Help_Message", (ILocalizableMessage)new FormattedLocalizableMessage("Diagnos_Parsing_PackagePrefix_Argument_Syntax_Key", keyword));
+    return new FormattedLocalizableMessage("Diagnos_Parsing_Expected_Syntax_Help_Message", new FormattedLocalizableMessage("Diagnos_Parsing_PackagePrefix_Argument_Syntax_Key", keyword));
   }
 
   /// <summary>

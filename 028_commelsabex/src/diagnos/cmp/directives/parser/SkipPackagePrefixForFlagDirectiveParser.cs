@@ -17,7 +17,7 @@ public sealed class SkipPackagePrefixForFlagDirectiveParser : ASingleDirectivePa
   }
 
   public override ILocalizableMessage getHelpMessage(string keyword) {
-    return new FormattedLocalizableMessage("Diagnos_Parsing_Expected_Syntax_Help_Message", (ILocalizableMessage)new FormattedLocalizableMessage("Diagnos_Parsing_PackagePrefix_Flag_Arguments_Syntax_Key", keyword));
+    return new FormattedLocalizableMessage("Diagnos_Parsing_Expected_Syntax_Help_Message", new FormattedLocalizableMessage("Diagnos_Parsing_PackagePrefix_Flag_Arguments_Syntax_Key", keyword));
   }
 
   /// <summary>

@@ -17,7 +17,7 @@ public sealed class TraceComplexMethodsWithThresholdIfFlaggedDirectiveParser : A
   }
 
   public override ILocalizableMessage getHelpMessage(string keyword) {
-    return new FormattedLocalizableMessage("Diagnos_Parsing_Expected_Syntax_Help_Message", (ILocalizableMessage)new FormattedLocalizableMessage("Diagnos_Parsing_Flag_Tracer_Name_Threshold_Arguments_Syntax_Key", getDirectiveKeyword()));
+    return new FormattedLocalizableMessage("Diagnos_Parsing_Expected_Syntax_Help_Message", new FormattedLocalizableMessage("Diagnos_Parsing_Flag_Tracer_Name_Threshold_Arguments_Syntax_Key", getDirectiveKeyword()));
   }
 
   /// <summary>
