@@ -222,8 +222,7 @@ namespace com.melsabex.introscope.agent.leakhunter {
     /// object is not being tracked.
     /// </summary>
     public ITrackedLeakReference findLeakReference(object trackedObject) {
-      ITrackedLeakReference trackedLeakReference = fTrackedReferences.get_Renamed(trackedObject);
-      return trackedLeakReference;
+      return fTrackedReferences.get_Renamed(trackedObject);
     }
 
     /// <summary>

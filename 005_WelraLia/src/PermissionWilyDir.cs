@@ -45,8 +45,7 @@ namespace WelraLia
 			{
 				string msg = "No active instances of the process " + procname + " were detected. " +
 					"Access the application to reactivate the process, then rerun this.";
-				NoActiveInstanceException e = new NoActiveInstanceException(msg);
-				throw e;
+				throw new NoActiveInstanceException(msg);
 			}
 			return results;
 		}
@@ -90,8 +89,7 @@ namespace WelraLia
 							break;
 					}
 					string errstr = "Win32_Process GetOwner result: " + result + " " + reserr;
-					Exception e = new Exception(errstr);
-					throw e;
+					throw new Exception(errstr);
 				}
 				string username = o[1] + "\\" + o[0];
 				logger.WriteLine(proc["Name"] + "\t" + proc["ProcessId"] + "\t\t" + username);

@@ -79,8 +79,7 @@ namespace com.melsabex.introscope.agent.servletheaderdecorator.common
 						case '&': 
 							// The double cast reinterprets the sbyte array as bytes without
 							// copying. Only the first ix decoded bytes become text.
-							string tmp = Encoding.GetEncoding(encoding).GetString((byte[])(Array)data, 0, ix);
-							value_Renamed = tmp;
+							value_Renamed = Encoding.GetEncoding(encoding).GetString((byte[])(Array)data, 0, ix);
 							// A segment with no '=' is dropped, so "flag&x=1" adds only x.
 							if (key != null)
 							{
@@ -93,8 +92,7 @@ namespace com.melsabex.introscope.agent.servletheaderdecorator.common
 						case '=': 
 							if (key == null)
 							{
-								string tmp1 = Encoding.GetEncoding(encoding).GetString((byte[])(Array)data, 0, ix);
-								key = tmp1;
+								key = Encoding.GetEncoding(encoding).GetString((byte[])(Array)data, 0, ix);
 								ix = 0;
 							}
 							else
@@ -131,8 +129,7 @@ namespace com.melsabex.introscope.agent.servletheaderdecorator.common
 				// The last pair has no trailing '&', so it is flushed here.
 				if (key != null)
 				{
-					string tmp2 = Encoding.GetEncoding(encoding).GetString((byte[])(Array)data, 0, ix);
-					value_Renamed = tmp2;
+					value_Renamed = Encoding.GetEncoding(encoding).GetString((byte[])(Array)data, 0, ix);
 					putMapEntry(map, key, value_Renamed);
 				}
 			}

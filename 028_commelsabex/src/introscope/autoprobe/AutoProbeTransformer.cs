@@ -1972,8 +1972,7 @@ namespace com.melsabex.introscope.autoprobe
 		
 		public virtual System.Type[] getInstrumentedClasses()
 		{
-			System.Type[] classes = new System.Type [0];
-			return classes;
+			return new System.Type [0];
 		}
 
 		/// <summary>

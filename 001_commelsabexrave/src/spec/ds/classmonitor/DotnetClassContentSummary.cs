@@ -64,8 +64,7 @@ namespace com.melsabex.rave.spec.ds.classmonitor
 
     public override System.String getResourceName()
     {
-      string name = className;
-      return name;
+      return className;
     }
 
 

@@ -33,8 +33,7 @@ namespace com.melsabex.diagnos.cmp.classmatcher {
 		/// All instances are equal, so they share one constant hash.
 		/// </summary>
 		public override int GetHashCode() {
-			int result = 17;
-			return result;
+			return 17;
 		}
 		
 		public override bool Equals(Object obj) {

@@ -39,8 +39,7 @@ namespace com.melsabex.diagnos.cmp.classmatcher {
 		}
 		
 		public override int GetHashCode() {
-			int result = 17;
-			return result;
+			return 17;
 		}
 		
 		public override bool Equals(Object obj) {

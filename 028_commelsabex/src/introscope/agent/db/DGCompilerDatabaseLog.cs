@@ -151,9 +151,6 @@ namespace com.melsabex.introscope.agent.db {
 		}
 
 		private IConnectionManager getManager() {
-			// The field is read once into a local, so the caller works with a single reference
-			// even if setManager runs concurrently.
-			IConnectionManager manager = this.manager;
 			return manager;
 		}
 

@@ -360,13 +360,11 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.lib
 
         internal ClassDef getClassDef(uint rowIx) {
             MetaDataReader reader = new MetaDataReader(this, (uint)MDTable.TypeDef,rowIx);
-            ClassDef result = ClassDef.Read(reader, getCurrentAssemblyRef(), rowIx);
-            return result;
+            return ClassDef.Read(reader, getCurrentAssemblyRef(), rowIx);
         }
         
         internal NestedClassDef makeNestedClassDef(ClassDef nested, ClassDef parent ) {
-            NestedClassDef result = nested.MakeNestedClass(parent);
-            return result;
+            return nested.MakeNestedClass(parent);
         }
         
         /// <summary>
