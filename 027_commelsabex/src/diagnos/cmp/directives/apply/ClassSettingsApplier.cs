@@ -51,7 +51,7 @@ namespace com.melsabex.diagnos.cmp.directives.apply
         /// </summary>
         private int debug_consideredTracers;
 
-        /// <summary>bug 40665, a lock option to allow user to artificially set where intelligent config is disabled 
+        /// <summary>A lock option to allow user to artificially set where intelligent config is disabled 
         /// programmatically
         /// 
         /// Backdoor lock for testing so we can determine is threshold was crossed and count the number of

@@ -280,7 +280,7 @@ namespace com.melsabex.diagnos.cmp.directives.apply
 			{
 				if(tracerGroup.isEnabled())
 				{
-					// 21 jul 2006 - removing this call for PBD-2038 fix, because we don't want to skip when we might instrument
+					// Removing this call, because we don't want to skip when we might instrument
 					// methods not specifically named in the tracer group.
 					if(checkClass && tracerGroup.shouldSkipInstrumentationInClass(theClass))
 					{
