@@ -292,40 +292,40 @@ namespace com.melsabex.introscope.agent.sqlagent
                     }
                     else if (startPositionServiceNameAlt1 >= 0)
                     {
-                        int startPositionServiceNameAlt1YlNew;
-                        if ((startPositionServiceNameAlt1YlNew = connectionString.IndexOf(kStopMarker, startPositionServiceNameAlt1)) < 0)
+                        int serviceNameAlt1EndPosition;
+                        if ((serviceNameAlt1EndPosition = connectionString.IndexOf(kStopMarker, startPositionServiceNameAlt1)) < 0)
                         {
-                            startPositionServiceNameAlt1YlNew = connectionString.Length;
+                            serviceNameAlt1EndPosition = connectionString.Length;
                         }
                         serviceName = connectionString.Substring(startPositionServiceNameAlt1 + kServiceNameAlt1.Length,
-                            startPositionServiceNameAlt1YlNew - startPositionServiceNameAlt1 - kServiceNameAlt1.Length);
+                            serviceNameAlt1EndPosition - startPositionServiceNameAlt1 - kServiceNameAlt1.Length);
                         serviceName = serviceName.Replace(kEqualsChar, string.Empty).Trim();
                         searchSubString = true;
                     }
                     if (startPositionHostName >= 0)
                     {
-                        int startPositionHostNameYl;
-                        if ((startPositionHostNameYl = connectionString.IndexOf(kStopMarker, startPositionHostName)) < 0)
+                        int hostNameEndPosition;
+                        if ((hostNameEndPosition = connectionString.IndexOf(kStopMarker, startPositionHostName)) < 0)
                         {
-                            startPositionHostNameYl = connectionString.Length;
+                            hostNameEndPosition = connectionString.Length;
                         }
                         int hostSemiColonPosition = connectionString.IndexOf(kSemiColonChar, startPositionHostName);
-                        if (hostSemiColonPosition >= 0 && hostSemiColonPosition < startPositionHostNameYl)
+                        if (hostSemiColonPosition >= 0 && hostSemiColonPosition < hostNameEndPosition)
                         {
-                            startPositionHostNameYl = hostSemiColonPosition;
+                            hostNameEndPosition = hostSemiColonPosition;
                         }
-                        hostName = connectionString.Substring(startPositionHostName + kHostName.Length, startPositionHostNameYl - startPositionHostName - kHostName.Length);
+                        hostName = connectionString.Substring(startPositionHostName + kHostName.Length, hostNameEndPosition - startPositionHostName - kHostName.Length);
                         hostName = hostName.Replace(kEqualsChar, string.Empty).Trim();
                         searchSubString = true;
                     }
                     if (startPositionPort >= 0)
                     {
-                        int startPositionPortYl;
-                        if ((startPositionPortYl = connectionString.IndexOf(kStopMarker, startPositionPort)) < 0)
+                        int portEndPosition;
+                        if ((portEndPosition = connectionString.IndexOf(kStopMarker, startPositionPort)) < 0)
                         {
-                            startPositionPortYl = connectionString.Length;
+                            portEndPosition = connectionString.Length;
                         }
-                        port = connectionString.Substring(startPositionPort + kPort.Length, startPositionPortYl - startPositionPort - kPort.Length);
+                        port = connectionString.Substring(startPositionPort + kPort.Length, portEndPosition - startPositionPort - kPort.Length);
                         port = port.Replace(kEqualsChar, string.Empty).Trim();
                         searchSubString = true;
                     }
