@@ -176,10 +176,10 @@ namespace com.melsabex.introscope.agent.MVC
         {
             MelsabexTransactionStructure structureInstance = base.getMelsabexTransactionStructureInstance();
             bool hasContextualMetrics = computeHasContextualMetrics();
-            MapGlue spectator = null;
+            MapGlue metricsWithContextualMetrics = null;
             if (hasContextualMetrics)
             {
-                spectator = new HashMapGlue(4);
+                metricsWithContextualMetrics = new HashMapGlue(4);
             }
             ListGlue metricGroup = new ArrayListGlue(4);
 
@@ -200,7 +200,7 @@ namespace com.melsabex.introscope.agent.MVC
                 globalTimerMetricDataStructureShareRepository = getSharedRepository(AverageMetricGathererWrapper.getFactory(true), fNumberOfStripes);
                 if (hasContextualMetrics)
                 {
-                    spectator.put(globalTimerMetricDataStructureShareRepository, timerMetric);
+                    metricsWithContextualMetrics.put(globalTimerMetricDataStructureShareRepository, timerMetric);
                 }
                 else
                 {
@@ -212,7 +212,7 @@ namespace com.melsabex.introscope.agent.MVC
                 globalPerIntervalMetricDataStructureShareRepository = getSharedRepository(true, fNumberOfStripes);
                 if (hasContextualMetrics)
                 {
-                    spectator.put(globalPerIntervalMetricDataStructureShareRepository, perIntervalMetric);
+                    metricsWithContextualMetrics.put(globalPerIntervalMetricDataStructureShareRepository, perIntervalMetric);
                 }
                 else
                 {
@@ -226,7 +226,7 @@ namespace com.melsabex.introscope.agent.MVC
                     globalStallsMetricDataStructureShareRepository = getSharedRepositoryNoSharedStructure(false);
                     if (hasContextualMetrics)
                     {
-                        spectator.put(globalStallsMetricDataStructureShareRepository, stallsMetric);
+                        metricsWithContextualMetrics.put(globalStallsMetricDataStructureShareRepository, stallsMetric);
                     }
                     else
                     {
@@ -238,7 +238,7 @@ namespace com.melsabex.introscope.agent.MVC
                     globalErrorsMetricDataStructureShareRepository = getSharedRepository(true, fNumberOfStripes);
                     if (hasContextualMetrics)
                     {
-                        spectator.put(globalErrorsMetricDataStructureShareRepository, errorsMetric);
+                        metricsWithContextualMetrics.put(globalErrorsMetricDataStructureShareRepository, errorsMetric);
                     }
                     else
                     {
@@ -256,7 +256,7 @@ namespace com.melsabex.introscope.agent.MVC
             getAgent().IAgent_getMetricRecordingAdministrator().addMetricGroup(metricName, metricGroup);
 
             MelsabexTransactionElement result = new MelsabexTransactionElement(key, metricName, blameStatus, isStartTrace, parent, previous, start,
-                spectator, globalTimerMetricDataStructureShareRepository, globalPerIntervalMetricDataStructureShareRepository,
+                metricsWithContextualMetrics, globalTimerMetricDataStructureShareRepository, globalPerIntervalMetricDataStructureShareRepository,
                 globalConcurrentInvocationDataStructureShareRepository, globalErrorsMetricDataStructureShareRepository,
                 globalStallsMetricDataStructureShareRepository, probeInformation, subscribeToDownstreamErrors(), subscribeToDownstreamStalls(),
                 getFilterEnablerBit());

@@ -102,7 +102,7 @@ namespace com.melsabex.introscope.agent.trace.async.hc2
 
         /// <summary>
         /// Builds the concurrency, timer, per interval, stall and error metrics for one element.
-        /// With contextual metrics on, every repository except concurrency is kept in the spectator
+        /// With contextual metrics on, every repository except concurrency is kept in the metricsWithContextualMetrics
         /// map rather than put into the global gatherer. Because hasContextualMetrics() below
         /// always returns true, that is the normal path, unless computeHasContextualMetrics decides
         /// otherwise.
@@ -112,10 +112,10 @@ namespace com.melsabex.introscope.agent.trace.async.hc2
         {
             MelsabexTransactionStructure structureInstance = getMelsabexTransactionStructureInstance();
             bool hasContextualMetrics = computeHasContextualMetrics();
-            MapGlue spectator = null;
+            MapGlue metricsWithContextualMetrics = null;
             if (hasContextualMetrics)
             {
-                spectator = new HashMapGlue(4);
+                metricsWithContextualMetrics = new HashMapGlue(4);
             }
             ListGlue metricGroup = new ArrayListGlue(4);
 
@@ -138,7 +138,7 @@ namespace com.melsabex.introscope.agent.trace.async.hc2
                 globalTimerMetricDataStructureShareRepository = getSharedRepository(AverageMetricGathererWrapper.getFactory(true), fNumberOfStripes);
                 if (hasContextualMetrics)
                 {
-                    spectator.put(globalTimerMetricDataStructureShareRepository, timerMetric);
+                    metricsWithContextualMetrics.put(globalTimerMetricDataStructureShareRepository, timerMetric);
                 }
                 else
                 {
@@ -150,7 +150,7 @@ namespace com.melsabex.introscope.agent.trace.async.hc2
                 globalPerIntervalMetricDataStructureShareRepository = getSharedRepository(true, fNumberOfStripes);
                 if (hasContextualMetrics)
                 {
-                    spectator.put(globalPerIntervalMetricDataStructureShareRepository, perIntervalMetric);
+                    metricsWithContextualMetrics.put(globalPerIntervalMetricDataStructureShareRepository, perIntervalMetric);
                 }
                 else
                 {
@@ -167,7 +167,7 @@ namespace com.melsabex.introscope.agent.trace.async.hc2
                     globalStallsMetricDataStructureShareRepository = getSharedRepositoryNoSharedStructure(false);
                     if (hasContextualMetrics)
                     {
-                        spectator.put(globalStallsMetricDataStructureShareRepository, stallsMetric);
+                        metricsWithContextualMetrics.put(globalStallsMetricDataStructureShareRepository, stallsMetric);
                     }
                     else
                     {
@@ -179,7 +179,7 @@ namespace com.melsabex.introscope.agent.trace.async.hc2
                     globalErrorsMetricDataStructureShareRepository = getSharedRepository(true, fNumberOfStripes);
                     if (hasContextualMetrics)
                     {
-                        spectator.put(globalErrorsMetricDataStructureShareRepository, errorsMetric);
+                        metricsWithContextualMetrics.put(globalErrorsMetricDataStructureShareRepository, errorsMetric);
                     }
                     else
                     {
@@ -199,7 +199,7 @@ namespace com.melsabex.introscope.agent.trace.async.hc2
             getAgent().IAgent_getMetricRecordingAdministrator().addMetricGroup(metricName, metricGroup);
 
             MelsabexTransactionElement result = new MelsabexTransactionElement(key, metricName, getBlameStatus(), isStartTrace, parent, previous, start,
-                spectator, globalTimerMetricDataStructureShareRepository, globalPerIntervalMetricDataStructureShareRepository,
+                metricsWithContextualMetrics, globalTimerMetricDataStructureShareRepository, globalPerIntervalMetricDataStructureShareRepository,
                 globalConcurrentInvocationDataStructureShareRepository, globalErrorsMetricDataStructureShareRepository,
                 globalStallsMetricDataStructureShareRepository, probeInformation, subscribeToDownstreamErrors(), subscribeToDownstreamStalls(),
                 getFilterEnablerBit());
