@@ -208,9 +208,9 @@ namespace com.melsabex.introscope.agent.sqlagent.hc2
 
                 // Always need a performance metric for each BE instrumented.
                 AgentMetric[] timerMetrics = createTimerMetric(getTimerMetricName(metricName));
-                AverageMetricGathererWrapper ventile = AverageMetricGathererWrapper.getFactory(true);
+                AverageMetricGathererWrapper sharedAverageWrapper = AverageMetricGathererWrapper.getFactory(true);
 
-                itemMetricRepository = getSharedRepository(ventile, fNumberOfStripes);
+                itemMetricRepository = getSharedRepository(sharedAverageWrapper, fNumberOfStripes);
                 if (computeContextualMetrics)
                 {
                     contextualMap.put(itemMetricRepository, timerMetrics);

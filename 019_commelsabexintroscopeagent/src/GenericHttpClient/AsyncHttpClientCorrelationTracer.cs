@@ -52,31 +52,31 @@ namespace com.melsabex.introscope.agent.GenericHttpClient
                 AddMethod = httpRequestHeadersObject.GetType().GetMethod("Add", new Type[2] {typeof(string), typeof(string)});
             }
 
-            SharedCrossProcessData cadenceCacheData = data.getSharedCrossProcessData();
-            if(cadenceCacheData == null)
+            SharedCrossProcessData crossProcessData = data.getSharedCrossProcessData();
+            if(crossProcessData == null)
             {
                 // With no shared data on the invocation, falls back to the process-wide
                 // correlation cache.
-                cadenceCacheData = CrossProcessCorrelationAdmin.getCrossProcessCorrelationCache();
+                crossProcessData = CrossProcessCorrelationAdmin.getCrossProcessCorrelationCache();
             }
-            string asynTxnId = cadenceCacheData.getStringParamOut("AsyncTxnTraceId");
+            string asynTxnId = crossProcessData.getStringParamOut("AsyncTxnTraceId");
             if(asynTxnId == null)
             {
                 // Creates the async transaction id on first use so every outgoing call from this
                 // transaction carries the same id.
-                cadenceCacheData.SetAsyncTxnTraceId();
+                crossProcessData.SetAsyncTxnTraceId();
                 
-                asynTxnId = cadenceCacheData.getStringParamOut("AsyncTxnTraceId");
+                asynTxnId = crossProcessData.getStringParamOut("AsyncTxnTraceId");
             }
 
             // The thread's TxnTraceId and FrontendTxnTraceId are saved, swapped for the async id
             // while the correlation id is built, then restored below. Without the restore, later
             // instrumentation on this thread would see the async id.
-            string txnTraceId = cadenceCacheData.getStringParamOut("TxnTraceId");
+            string txnTraceId = crossProcessData.getStringParamOut("TxnTraceId");
             //overwrite TraceCache value of TxnTraceId from AsyncTxnTraceId
-            cadenceCacheData.addParamOut("TxnTraceId", asynTxnId);
-            string frontEndTxnTraceId = cadenceCacheData.getStringParamOut("FrontendTxnTraceId");
-            cadenceCacheData.removeParamOut("FrontendTxnTraceId");
+            crossProcessData.addParamOut("TxnTraceId", asynTxnId);
+            string frontEndTxnTraceId = crossProcessData.getStringParamOut("FrontendTxnTraceId");
+            crossProcessData.removeParamOut("FrontendTxnTraceId");
             // Must run after the swap and before the restore, because the header value is built
             // from the cache as it stands at this moment.
             String correlationId = new CorrelationId().getOutgoingCorrelationIdStrippedForHeader();
@@ -84,15 +84,15 @@ namespace com.melsabex.introscope.agent.GenericHttpClient
             //Restore TraceCache TxnTraceId and FrontendTxnTraceId written back for usage by the rest of the instrumentation on this thread
             if (txnTraceId != null)
             {
-                cadenceCacheData.addParamOut("TxnTraceId", txnTraceId);                    
+                crossProcessData.addParamOut("TxnTraceId", txnTraceId);                    
             }
             else
             {
-                cadenceCacheData.removeParamOut("TxnTraceId");
+                crossProcessData.removeParamOut("TxnTraceId");
             }
             if (frontEndTxnTraceId != null)
             {
-                cadenceCacheData.addParamOut("FrontendTxnTraceId", frontEndTxnTraceId);
+                crossProcessData.addParamOut("FrontendTxnTraceId", frontEndTxnTraceId);
             }
 
             AddMethod.Invoke(httpRequestHeadersObject, new object[] {SharedResources.CorrelationHeaderName, correlationId});
