@@ -117,10 +117,10 @@ namespace com.melsabex.introscope.agent.MVC
 
                 data.put(BIZ_IDENTIFICATION_MVC_TRACER, false);  // Assume the base class start trace isn't called
 
-                BooleanGlue obTrxBeforeComp = (BooleanGlue)data.get_Renamed("introscope.agent.bizDefIdentified");
+                BooleanGlue bizDefAlreadyIdentified = (BooleanGlue)data.get_Renamed("introscope.agent.bizDefIdentified");
                 // Identification runs only if no earlier component has identified the transaction
                 // already.
-                if (obTrxBeforeComp == null || obTrxBeforeComp.Equals(BooleanGlue.kFalse))
+                if (bizDefAlreadyIdentified == null || bizDefAlreadyIdentified.Equals(BooleanGlue.kFalse))
                 {
                     // Perform the business transaction identification.
                     HttpContext context = HttpContext.Current;

@@ -89,10 +89,10 @@ namespace com.melsabex.introscope.agent.MVC
         
         // The last tracer that identified the BusinessTransactionComponent will stay.
         // Check if it was identified already
-        BooleanGlue bizTraxrIdentified = (BooleanGlue)data.get_Renamed("introscope.agent.bizDefIdentified");
+        BooleanGlue bizDefIdentified = (BooleanGlue)data.get_Renamed("introscope.agent.bizDefIdentified");
         // Skips identification when an earlier tracer already set bizDefIdentified to true; a
         // missing flag counts as not identified.
-        if (bizTraxrIdentified == null || (bizTraxrIdentified != null && bizTraxrIdentified.Equals(BooleanGlue.kFalse)))
+        if (bizDefIdentified == null || (bizDefIdentified != null && bizDefIdentified.Equals(BooleanGlue.kFalse)))
         {
           // The HTTP context comes from System.Web.HttpContext.Current, so identification depends
           // on the classic ASP.NET request context being present on this thread.

@@ -111,8 +111,8 @@ namespace com.melsabex.introscope.appmap.agent.trace
 					return BizDef.getInstance(rbc);
 				}
 
-				BooleanGlue bizDefNotIdentified = (BooleanGlue) data.get_Renamed("introscope.agent.bizDefIdentified");
-				if (bizDefNotIdentified != null && bizDefNotIdentified.Equals(BooleanGlue.kFalse))
+				BooleanGlue bizDefIdentified = (BooleanGlue) data.get_Renamed("introscope.agent.bizDefIdentified");
+				if (bizDefIdentified != null && bizDefIdentified.Equals(BooleanGlue.kFalse))
 				{
 					return BizDef.getDelayedInstance();
 				}

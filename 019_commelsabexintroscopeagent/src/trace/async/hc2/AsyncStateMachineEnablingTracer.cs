@@ -380,13 +380,13 @@ namespace com.melsabex.introscope.agent.trace.@async.hc2
 
 		private void LoadBusinessTxnDetails(HashMapGlue cache, InvocationData data)
 		{
-			BooleanGlue bol = (BooleanGlue)data.get_Renamed("introscope.agent.bizDefIdentified");
+			BooleanGlue identifiedAlready = (BooleanGlue)data.get_Renamed("introscope.agent.bizDefIdentified");
 			bool isDebug = logger.isDebugEnabled();
 			com.melsabex.introscope.spec.agent.bizdef.IBizTrx bizTrxData = null;
 			// A business transaction is looked up only if none was identified yet for this
 			// invocation; when one was already identified, bizTrxData stays null and nothing is
 			// added to the cache.
-			if (bol == null || (bol != null && bol.Equals(BooleanGlue.kFalse)))
+			if (identifiedAlready == null || (identifiedAlready != null && identifiedAlready.Equals(BooleanGlue.kFalse)))
 			{
 				var httpContext = HttpContext.Current;
 				// HttpContext.Current may be null off the request thread; it is passed through as
