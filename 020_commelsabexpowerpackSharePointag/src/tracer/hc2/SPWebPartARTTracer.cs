@@ -25,10 +25,10 @@ namespace com.melsabex.powerpack.SharePoint.agent.extensions.tracer.hc2
 			renamedResponseTimeAttrSuffix = null;
 			fReentrancyLevel = calculateReentrancyLevel(ReentrancyLevel.kNone);
 			responseTimeAttrSuffix = ":" + Kconstants_Feilds.kResponseTimeAttr;
-			string text = getParameter("responsetimemetric");
-			if (text != null)
+			string responseTimeMetric = getParameter("responsetimemetric");
+			if (responseTimeMetric != null)
 			{
-				renamedResponseTimeAttrSuffix = ":" + text;
+				renamedResponseTimeAttrSuffix = ":" + responseTimeMetric;
 			}
 			structure = MelsabexTransactionStructure.getInstance();
 		}
@@ -40,8 +40,8 @@ namespace com.melsabex.powerpack.SharePoint.agent.extensions.tracer.hc2
 		{
 			try
 			{
-				bool flag = (bool)data.get_Renamed(Kconstants_Feilds.kTracerInvalidFlag);
-				if (flag)
+				bool tracerInvalid = (bool)data.get_Renamed(Kconstants_Feilds.kTracerInvalidFlag);
+				if (tracerInvalid)
 				{
 					if (SPLogger.Logger.isDebugEnabled())
 					{
@@ -59,8 +59,8 @@ namespace com.melsabex.powerpack.SharePoint.agent.extensions.tracer.hc2
 				TotalElapsedDurationTimestampObject totalElapsedDurationTimestampObject = null;
 				// Entries are keyed by the invocation object's hash code as a string, so two live
 				// objects with equal hash codes share one accumulated total.
-				int num = data.getInvocationObject().GetHashCode();
-				string key = num.ToString();
+				int hashCode = data.getInvocationObject().GetHashCode();
+				string key = hashCode.ToString();
 				string probeMethodName = data.getProbeInformation().getProbeIdentification().getProbeMethodName();
 				// Any probe other than Render only adds to the total and returns; nothing is
 				// reported until Render finishes.
@@ -144,17 +144,17 @@ namespace com.melsabex.powerpack.SharePoint.agent.extensions.tracer.hc2
 				// The flag is always written first so finishTrace can cast it to bool without a
 				// missing-key check.
 				data.put(Kconstants_Feilds.kTracerInvalidFlag, Kconstants_Feilds.kFALSE);
-				string text = getComponentName(data);
+				string componentName = getComponentName(data);
 				// Names that are empty or contain a double pipe, an opening brace, a colon or a
 				// pipe-colon mark the invocation invalid, and finishTrace then exits early.
-				if (string.IsNullOrEmpty(text) || text.Contains(Kconstants_Feilds.kDoublePipe) || text.Contains(Kconstants_Feilds.kFOpenBrace) || text.Contains(Kconstants_Feilds.kColon) || text.Contains(Kconstants_Feilds.kPipeColon))
+				if (string.IsNullOrEmpty(componentName) || componentName.Contains(Kconstants_Feilds.kDoublePipe) || componentName.Contains(Kconstants_Feilds.kFOpenBrace) || componentName.Contains(Kconstants_Feilds.kColon) || componentName.Contains(Kconstants_Feilds.kPipeColon))
 				{
 					data.put(Kconstants_Feilds.kTracerInvalidFlag, Kconstants_Feilds.kTRUE);
 				}
 				else
 				{
-					data.setComponentNameAt(text, tracerIndex);
-					doStartBlamePointTrace(tracerIndex, data, text);
+					data.setComponentNameAt(componentName, tracerIndex);
+					doStartBlamePointTrace(tracerIndex, data, componentName);
 				}
 			}
 			catch (global::System.Exception ex)
@@ -164,8 +164,8 @@ namespace com.melsabex.powerpack.SharePoint.agent.extensions.tracer.hc2
 		}
 		protected internal virtual void doFinishBlamePointTrace(int tracerIndex, InvocationData data, string component)
 		{
-			int num = data.getInvocationObject().GetHashCode();
-			string key = num.ToString();
+			int hashCode = data.getInvocationObject().GetHashCode();
+			string key = hashCode.ToString();
 			// Without an entry there is nothing to report; the lookup is done outside the lock.
 			if (webPartARTAwareMap.getValue(key) == null)
 			{
@@ -180,10 +180,10 @@ namespace com.melsabex.powerpack.SharePoint.agent.extensions.tracer.hc2
 			IRepository repository = BlamePointTracer.getAverageMetricRepository();
 			// A repository already registered for this metric takes precedence over the shared
 			// average repository.
-			IRepository repository2 = MelsabexTransactionStructure.putIntoGlobalGathererIfAbsent(agentMetric, repository);
-			if (repository2 != null)
+			IRepository registeredRepository = MelsabexTransactionStructure.putIntoGlobalGathererIfAbsent(agentMetric, repository);
+			if (registeredRepository != null)
 			{
-				repository = repository2;
+				repository = registeredRepository;
 			}
 			// The summed time, not this call's own duration, is recorded against Render's start
 			// and finish times.

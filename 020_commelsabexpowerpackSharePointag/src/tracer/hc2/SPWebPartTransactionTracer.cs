@@ -60,61 +60,61 @@ namespace com.melsabex.powerpack.SharePoint.agent.extensions.tracer.hc2
 		}
 		public void IInvocationDataParameterCallback_addParameters(InvocationData data, MapGlue parameters)
 		{
-			string text = (string)data.get_Renamed(Kconstants_Feilds.kSiteCollectionNameKey);
-			string text2 = (string)data.get_Renamed(Kconstants_Feilds.kSiteNameKey);
-			string text3 = (string)data.get_Renamed(Kconstants_Feilds.kPageNameKey);
-			string text4 = (string)data.get_Renamed(Kconstants_Feilds.kWebPartClassNameKey);
-			string text5 = (string)data.get_Renamed(Kconstants_Feilds.kWebPartNameKey);
-			string text6 = (string)data.get_Renamed(Kconstants_Feilds.kListNameKey);
+			string siteCollectionName = (string)data.get_Renamed(Kconstants_Feilds.kSiteCollectionNameKey);
+			string siteName = (string)data.get_Renamed(Kconstants_Feilds.kSiteNameKey);
+			string pageName = (string)data.get_Renamed(Kconstants_Feilds.kPageNameKey);
+			string webPartClassName = (string)data.get_Renamed(Kconstants_Feilds.kWebPartClassNameKey);
+			string webPartName = (string)data.get_Renamed(Kconstants_Feilds.kWebPartNameKey);
+			string listName = (string)data.get_Renamed(Kconstants_Feilds.kListNameKey);
 			// Empty or null values become empty strings so every one of these five parameters is
 			// always present.
-			if (string.IsNullOrEmpty(text))
+			if (string.IsNullOrEmpty(siteCollectionName))
 			{
-				text = string.Empty;
+				siteCollectionName = string.Empty;
 			}
-			if (string.IsNullOrEmpty(text2))
+			if (string.IsNullOrEmpty(siteName))
 			{
-				text2 = string.Empty;
+				siteName = string.Empty;
 			}
-			if (string.IsNullOrEmpty(text3))
+			if (string.IsNullOrEmpty(pageName))
 			{
-				text3 = string.Empty;
+				pageName = string.Empty;
 			}
-			if (string.IsNullOrEmpty(text4))
+			if (string.IsNullOrEmpty(webPartClassName))
 			{
-				text4 = string.Empty;
+				webPartClassName = string.Empty;
 			}
-			if (string.IsNullOrEmpty(text5))
+			if (string.IsNullOrEmpty(webPartName))
 			{
-				text5 = string.Empty;
+				webPartName = string.Empty;
 			}
-			parameters.put(Kconstants_Feilds.kSiteCollectionName, text);
-			parameters.put(Kconstants_Feilds.kSiteName, text2);
-			parameters.put(Kconstants_Feilds.kPageName, text3);
-			parameters.put(Kconstants_Feilds.kWebPartClassName, text4);
-			parameters.put(Kconstants_Feilds.kWebPartName, text5);
+			parameters.put(Kconstants_Feilds.kSiteCollectionName, siteCollectionName);
+			parameters.put(Kconstants_Feilds.kSiteName, siteName);
+			parameters.put(Kconstants_Feilds.kPageName, pageName);
+			parameters.put(Kconstants_Feilds.kWebPartClassName, webPartClassName);
+			parameters.put(Kconstants_Feilds.kWebPartName, webPartName);
 			// The list name is added only when present, unlike the other parameters.
-			if (!string.IsNullOrEmpty(text6))
+			if (!string.IsNullOrEmpty(listName))
 			{
-				parameters.put(Kconstants_Feilds.kListName, text6);
+				parameters.put(Kconstants_Feilds.kListName, listName);
 			}
 		}
 		protected override MelsabexTransactionElement constructTransactionElement(global::System.Object key, string metricName, int blameStatus, bool isStartTrace, ITransactionElement parent, IBlameTransactionElement previous, IBlameTransactionElement start, ProbeInformation probeInformation)
 		{
-			bool flag = hasContextualMetrics();
+			bool contextualMetrics = hasContextualMetrics();
 			MapGlue parameters = null;
-			if (flag)
+			if (contextualMetrics)
 			{
 				// The parameter map exists only when contextual metrics are enabled; otherwise
 				// null is passed.
 				parameters = new HashMapGlue();
 			}
-			IRepository contextRepository = null;
-			IRepository correlationRepository = null;
-			IRepository adaptiveTransactionStatusRepository = null;
-			IRepository adaptiveTransactionTtolRepository = null;
-			IRepository user = null;
-			return new MelsabexTransactionElement(key, metricName, getBlameStatus(), isStartTrace, parent, previous, start, parameters, correlationRepository, user, contextRepository, adaptiveTransactionTtolRepository, adaptiveTransactionStatusRepository, probeInformation, subscribeToDownstreamErrors(), subscribeToDownstreamStalls(), getFilterEnablerBit());
+			IRepository concurrentInvocationRepository = null;
+			IRepository timerRepository = null;
+			IRepository stallsRepository = null;
+			IRepository errorsRepository = null;
+			IRepository perIntervalRepository = null;
+			return new MelsabexTransactionElement(key, metricName, getBlameStatus(), isStartTrace, parent, previous, start, parameters, timerRepository, perIntervalRepository, concurrentInvocationRepository, errorsRepository, stallsRepository, probeInformation, subscribeToDownstreamErrors(), subscribeToDownstreamStalls(), getFilterEnablerBit());
 		}
 		protected override long getFilterEnablerBit()
 		{
