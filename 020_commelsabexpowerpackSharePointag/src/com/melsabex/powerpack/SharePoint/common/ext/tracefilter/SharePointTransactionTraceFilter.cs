@@ -171,20 +171,20 @@ public class SharePointTransactionTraceFilter : ACustomTransactionTraceFilter
 	{
 		string fieldName = getFieldName();
 		string localizedOperationName = getLocalizedOperationName(localizer, getOperationType());
-		string text = ((getValue() == null) ? "" : getValue());
+		string value = ((getValue() == null) ? "" : getValue());
 		// The ignore-case marker is shown only when a comparison value exists. Existence tests,
 		// which have an empty value, never show it.
-		string text2 = ((getCaseSensitive() != 0 || text.Length <= 0) ? "" : "[ignore case]");
-		return fieldName + " that " + localizedOperationName + " " + text + " " + text2;
+		string casingString = ((getCaseSensitive() != 0 || value.Length <= 0) ? "" : "[ignore case]");
+		return fieldName + " that " + localizedOperationName + " " + value + " " + casingString;
 	}
 
 	public override string ITransactionTraceFilter_getLocalizedStatusMessage(IStringLocalizer localizer, CultureInfo locale)
 	{
 		string fieldName = getFieldName();
 		string localizedOperationName = getLocalizedOperationName(localizer, getOperationType(), locale);
-		string text = ((getValue() == null) ? "" : getValue());
-		string text2 = ((getCaseSensitive() != 0 || text.Length <= 0) ? "" : "[ignore case]");
-		return fieldName + " that " + localizedOperationName + " " + text + " " + text2;
+		string value = ((getValue() == null) ? "" : getValue());
+		string casingString = ((getCaseSensitive() != 0 || value.Length <= 0) ? "" : "[ignore case]");
+		return fieldName + " that " + localizedOperationName + " " + value + " " + casingString;
 	}
 
 	/// <summary>
@@ -208,21 +208,21 @@ public class SharePointTransactionTraceFilter : ACustomTransactionTraceFilter
 	/// </summary>
 	private bool ITransactionTraceFilter_passesFilterInternalRecursive(IEventDataNode data)
 	{
-		bool flag = ITransactionTraceFilter_passesFilterInternal(data);
-		if (!flag)
+		bool result = ITransactionTraceFilter_passesFilterInternal(data);
+		if (!result)
 		{
 			int subNodeCount = data.getSubNodeCount();
 			for (int i = 0; i < subNodeCount; i++)
 			{
 				IEventDataNode subNode = data.getSubNode(i);
-				flag = ITransactionTraceFilter_passesFilterInternalRecursive(subNode);
-				if (flag)
+				result = ITransactionTraceFilter_passesFilterInternalRecursive(subNode);
+				if (result)
 				{
 					break;
 				}
 			}
 		}
-		return flag;
+		return result;
 	}
 
 	private bool ITransactionTraceFilter_passesFilterInternal(IEventDataNode data)
@@ -235,158 +235,158 @@ public class SharePointTransactionTraceFilter : ACustomTransactionTraceFilter
 	{
 		// The value of the configured field in the transaction component's parameters. It is null
 		// when the component lacks that field.
-		string text = (string)(object)txComponentParams.getValue((object)getFieldName());
-		string value = getValue();
+		string fieldValue = (string)(object)txComponentParams.getValue((object)getFieldName());
+		string filterValue = getValue();
 		// A case sensitivity of 0 means ignore case. Any other value keeps the operation exactly
 		// as configured.
-		int num = computeActualOperation(getOperationType(), getCaseSensitive());
-		if (num == kEqualsMatchType)
+		int operation = computeActualOperation(getOperationType(), getCaseSensitive());
+		if (operation == kEqualsMatchType)
 		{
-			if (text == null)
+			if (fieldValue == null)
 			{
 				return false;
 			}
-			return value.Equals(text);
+			return filterValue.Equals(fieldValue);
 		}
-		if (num == kEqualsIgnoreCaseMatchType)
+		if (operation == kEqualsIgnoreCaseMatchType)
 		{
-			if (text == null)
+			if (fieldValue == null)
 			{
 				return false;
 			}
-			return value.ToLower().Equals(text.ToLower());
+			return filterValue.ToLower().Equals(fieldValue.ToLower());
 		}
-		if (num == kDoesNotEqualMatchType)
+		if (operation == kDoesNotEqualMatchType)
 		{
-			if (text == null)
+			if (fieldValue == null)
 			{
 				return false;
 			}
-			return !value.Equals(text);
+			return !filterValue.Equals(fieldValue);
 		}
-		if (num == kDoesNotEqualIgnoreCaseMatchType)
+		if (operation == kDoesNotEqualIgnoreCaseMatchType)
 		{
-			if (text == null)
+			if (fieldValue == null)
 			{
 				return false;
 			}
-			return !value.ToLower().Equals(text.ToLower());
+			return !filterValue.ToLower().Equals(fieldValue.ToLower());
 		}
-		if (num == kContainsMatchType)
+		if (operation == kContainsMatchType)
 		{
-			if (text == null)
+			if (fieldValue == null)
 			{
 				return false;
 			}
-			return text.IndexOf(value) > -1;
+			return fieldValue.IndexOf(filterValue) > -1;
 		}
-		if (num == kContainsIgnoreCaseMatchType)
+		if (operation == kContainsIgnoreCaseMatchType)
 		{
-			if (text == null)
+			if (fieldValue == null)
 			{
 				return false;
 			}
-			return text.ToLower().IndexOf(value.ToLower()) > -1;
+			return fieldValue.ToLower().IndexOf(filterValue.ToLower()) > -1;
 		}
-		if (num == kDoesNotContainMatchType)
+		if (operation == kDoesNotContainMatchType)
 		{
 			// A missing field counts as not containing the value. Equality tests, by contrast,
 			// reject a missing field even for DoesNotEqual.
-			if (text == null)
+			if (fieldValue == null)
 			{
 				return true;
 			}
-			return text.IndexOf(value) <= -1;
+			return fieldValue.IndexOf(filterValue) <= -1;
 		}
-		if (num == kDoesNotContainIgnoreCaseMatchType)
+		if (operation == kDoesNotContainIgnoreCaseMatchType)
 		{
-			if (text == null)
+			if (fieldValue == null)
 			{
 				return true;
 			}
-			return text.ToLower().IndexOf(value.ToLower()) <= -1;
+			return fieldValue.ToLower().IndexOf(filterValue.ToLower()) <= -1;
 		}
-		if (num == kStartsWithMatchType)
+		if (operation == kStartsWithMatchType)
 		{
-			if (text == null)
+			if (fieldValue == null)
 			{
 				return false;
 			}
-			return text.StartsWith(value);
+			return fieldValue.StartsWith(filterValue);
 		}
-		if (num == kStartsWithIgnoreCaseMatchType)
+		if (operation == kStartsWithIgnoreCaseMatchType)
 		{
-			if (text == null)
+			if (fieldValue == null)
 			{
 				return false;
 			}
-			return text.ToLower().StartsWith(value.ToLower());
+			return fieldValue.ToLower().StartsWith(filterValue.ToLower());
 		}
-		if (num == kEndsWithMatchType)
+		if (operation == kEndsWithMatchType)
 		{
-			if (text == null)
+			if (fieldValue == null)
 			{
 				return false;
 			}
-			return text.EndsWith(value);
+			return fieldValue.EndsWith(filterValue);
 		}
-		if (num == kEndsWithIgnoreCaseMatchType)
+		if (operation == kEndsWithIgnoreCaseMatchType)
 		{
-			if (text == null)
+			if (fieldValue == null)
 			{
 				return false;
 			}
-			return text.ToLower().EndsWith(value.ToLower());
+			return fieldValue.ToLower().EndsWith(filterValue.ToLower());
 		}
-		if (num == kExistsMatchType)
+		if (operation == kExistsMatchType)
 		{
-			return text != null;
+			return fieldValue != null;
 		}
 		if (getOperationType() == kDoesNotExistMatchType)
 		{
-			return text == null;
+			return fieldValue == null;
 		}
-		if (num == kGreaterThanMatchType)
+		if (operation == kGreaterThanMatchType)
 		{
-			if (text == null)
+			if (fieldValue == null)
 			{
 				return false;
 			}
 			// The field must consist only of digits before it is converted. A sign or decimal
 			// point makes the test fail rather than parse, so "-5" never compares.
-			for (int i = 0; i < text.Length; i++)
+			for (int i = 0; i < fieldValue.Length; i++)
 			{
-				if (!char.IsDigit(text[i]))
+				if (!char.IsDigit(fieldValue[i]))
 				{
 					return false;
 				}
 			}
-			if (!int.TryParse(text, out int num2))
+			if (!int.TryParse(fieldValue, out int intFieldValue))
 			{
 				return false;
 			}
-			int num3 = Convert.ToInt32(value);
-			return num2 > num3;
+			int intFilterValue = Convert.ToInt32(filterValue);
+			return intFieldValue > intFilterValue;
 		}
-		if (num == kLessThanMatchType)
+		if (operation == kLessThanMatchType)
 		{
-			if (text == null)
+			if (fieldValue == null)
 			{
 				return false;
 			}
-			for (int j = 0; j < text.Length; j++)
+			for (int j = 0; j < fieldValue.Length; j++)
 			{
-				if (!char.IsDigit(text[j]))
+				if (!char.IsDigit(fieldValue[j]))
 				{
 					return false;
 				}
 			}
-			if (!int.TryParse(text, out int num4))
+			if (!int.TryParse(fieldValue, out int intFieldValue))
 			{
 				return false;
 			}
-			int num5 = Convert.ToInt32(value);
-			return num4 < num5;
+			int intFilterValue = Convert.ToInt32(filterValue);
+			return intFieldValue < intFilterValue;
 		}
 		// Unknown operation codes never pass.
 		return false;
@@ -456,14 +456,14 @@ public class SharePointTransactionTraceFilter : ACustomTransactionTraceFilter
 
 	public string toDisplayString(IStringLocalizer localizer)
 	{
-		string text = getFieldName() + " " + getLocalizedOperationName(localizer, getOperationType()) + " " + getValue();
+		string display = getFieldName() + " " + getLocalizedOperationName(localizer, getOperationType()) + " " + getValue();
 		// Unlike the status message, this marker is appended even for existence tests, whenever
 		// case sensitivity is 0.
 		if (getCaseSensitive() == 0)
 		{
-			text += " [ignore case]";
+			display += " [ignore case]";
 		}
-		return text;
+		return display;
 	}
 
 	/// <summary>
@@ -566,31 +566,31 @@ public class SharePointTransactionTraceFilter : ACustomTransactionTraceFilter
 	/// </summary>
 	private BooleanGlue evaluateParameterNameValueOperationPartial(MapGlue txComponentParams)
 	{
-		string text = (string)(object)txComponentParams.getValue((object)getFieldName());
-		string value = getValue();
-		bool flag = text != null;
+		string fieldValue = (string)(object)txComponentParams.getValue((object)getFieldName());
+		string filterValue = getValue();
+		bool fieldValueExists = fieldValue != null;
 		// Case folding happens here, so every branch below sees the IgnoreCase code when case
 		// sensitivity is 0. For example, Contains (3) with case sensitivity 0 is tested as
 		// ContainsIgnoreCase (13).
-		int num = computeActualOperation(getOperationType(), getCaseSensitive());
+		int operation = computeActualOperation(getOperationType(), getCaseSensitive());
 		// If the field is missing, the head pass gives no verdict (null) for every operation
 		// except the two existence tests. This keeps later branches from dereferencing a null
-		// text.
-		if (!flag && num != kExistsMatchType && num != kDoesNotExistMatchType)
+		// fieldValue.
+		if (!fieldValueExists && operation != kExistsMatchType && operation != kDoesNotExistMatchType)
 		{
 			return null;
 		}
-		if (num == kEqualsMatchType)
+		if (operation == kEqualsMatchType)
 		{
-			if (value.Equals(text))
+			if (filterValue.Equals(fieldValue))
 			{
 				return BooleanGlue.kTrue;
 			}
 			return null;
 		}
-		if (num == kEqualsIgnoreCaseMatchType)
+		if (operation == kEqualsIgnoreCaseMatchType)
 		{
-			if (value.ToLower().Equals(text.ToLower()))
+			if (filterValue.ToLower().Equals(fieldValue.ToLower()))
 			{
 				return BooleanGlue.kTrue;
 			}
@@ -598,141 +598,141 @@ public class SharePointTransactionTraceFilter : ACustomTransactionTraceFilter
 		}
 		// Negated operations can only return kFalse here, and only on a match. A non-match is left
 		// undecided so that shouldCollectFinal can supply the true result.
-		if (num == kDoesNotEqualMatchType)
+		if (operation == kDoesNotEqualMatchType)
 		{
-			if (value.Equals(text))
+			if (filterValue.Equals(fieldValue))
 			{
 				return BooleanGlue.kFalse;
 			}
 			return null;
 		}
-		if (num == kDoesNotEqualIgnoreCaseMatchType)
+		if (operation == kDoesNotEqualIgnoreCaseMatchType)
 		{
-			if (value.ToLower().Equals(text.ToLower()))
+			if (filterValue.ToLower().Equals(fieldValue.ToLower()))
 			{
 				return BooleanGlue.kFalse;
 			}
 			return null;
 		}
-		if (num == kContainsMatchType)
+		if (operation == kContainsMatchType)
 		{
-			if (text.IndexOf(value) > -1)
+			if (fieldValue.IndexOf(filterValue) > -1)
 			{
 				return BooleanGlue.kTrue;
 			}
 			return null;
 		}
-		if (num == kContainsIgnoreCaseMatchType)
+		if (operation == kContainsIgnoreCaseMatchType)
 		{
-			if (text.ToLower().IndexOf(value.ToLower()) > -1)
+			if (fieldValue.ToLower().IndexOf(filterValue.ToLower()) > -1)
 			{
 				return BooleanGlue.kTrue;
 			}
 			return null;
 		}
-		if (num == kDoesNotContainMatchType)
+		if (operation == kDoesNotContainMatchType)
 		{
-			if (text.IndexOf(value) > -1)
+			if (fieldValue.IndexOf(filterValue) > -1)
 			{
 				return BooleanGlue.kFalse;
 			}
 			return null;
 		}
-		if (num == kDoesNotContainIgnoreCaseMatchType)
+		if (operation == kDoesNotContainIgnoreCaseMatchType)
 		{
-			if (text.ToLower().IndexOf(value.ToLower()) > -1)
+			if (fieldValue.ToLower().IndexOf(filterValue.ToLower()) > -1)
 			{
 				return BooleanGlue.kFalse;
 			}
 			return null;
 		}
-		if (num == kStartsWithMatchType)
+		if (operation == kStartsWithMatchType)
 		{
-			if (text.StartsWith(value))
+			if (fieldValue.StartsWith(filterValue))
 			{
 				return BooleanGlue.kTrue;
 			}
 			return null;
 		}
-		if (num == kStartsWithIgnoreCaseMatchType)
+		if (operation == kStartsWithIgnoreCaseMatchType)
 		{
-			if (text.ToLower().StartsWith(value.ToLower()))
+			if (fieldValue.ToLower().StartsWith(filterValue.ToLower()))
 			{
 				return BooleanGlue.kTrue;
 			}
 			return null;
 		}
-		if (num == kEndsWithMatchType)
+		if (operation == kEndsWithMatchType)
 		{
-			if (text.EndsWith(value))
+			if (fieldValue.EndsWith(filterValue))
 			{
 				return BooleanGlue.kTrue;
 			}
 			return null;
 		}
-		if (num == kEndsWithIgnoreCaseMatchType)
+		if (operation == kEndsWithIgnoreCaseMatchType)
 		{
-			if (text.ToLower().EndsWith(value.ToLower()))
+			if (fieldValue.ToLower().EndsWith(filterValue.ToLower()))
 			{
 				return BooleanGlue.kTrue;
 			}
 			return null;
 		}
-		if (num == kExistsMatchType)
+		if (operation == kExistsMatchType)
 		{
-			if (flag)
+			if (fieldValueExists)
 			{
 				return BooleanGlue.kTrue;
 			}
 			return null;
 		}
-		// Comparing the raw operation type gives the same result as comparing num, because
+		// Comparing the raw operation type gives the same result as comparing operation, because
 		// computeActualOperation never remaps DoesNotExist.
 		if (getOperationType() == kDoesNotExistMatchType)
 		{
-			if (flag)
+			if (fieldValueExists)
 			{
 				return BooleanGlue.kFalse;
 			}
 			return null;
 		}
-		if (num == kGreaterThanMatchType)
+		if (operation == kGreaterThanMatchType)
 		{
 			// Same digit-only rule as in the boolean path. A non-numeric field leaves the result
 			// undecided instead of false.
-			for (int i = 0; i < text.Length; i++)
+			for (int i = 0; i < fieldValue.Length; i++)
 			{
-				if (!char.IsDigit(text[i]))
+				if (!char.IsDigit(fieldValue[i]))
 				{
 					return null;
 				}
 			}
-			if (!int.TryParse(text, out int num2))
+			if (!int.TryParse(fieldValue, out int intFieldValue))
 			{
 				return null;
 			}
-			int num3 = ((NumberGlue)new IntegerGlue(value)).intValue();
-			if (num2 > num3)
+			int intFilterValue = ((NumberGlue)new IntegerGlue(filterValue)).intValue();
+			if (intFieldValue > intFilterValue)
 			{
 				return BooleanGlue.kTrue;
 			}
 			return null;
 		}
-		if (num == kLessThanMatchType)
+		if (operation == kLessThanMatchType)
 		{
-			for (int j = 0; j < text.Length; j++)
+			for (int j = 0; j < fieldValue.Length; j++)
 			{
-				if (!char.IsDigit(text[j]))
+				if (!char.IsDigit(fieldValue[j]))
 				{
 					return null;
 				}
 			}
-			if (!int.TryParse(text, out int num4))
+			if (!int.TryParse(fieldValue, out int intFieldValue))
 			{
 				return null;
 			}
-			int num5 = ((NumberGlue)new IntegerGlue(value)).intValue();
-			if (num4 < num5)
+			int intFilterValue = ((NumberGlue)new IntegerGlue(filterValue)).intValue();
+			if (intFieldValue < intFilterValue)
 			{
 				return BooleanGlue.kTrue;
 			}
