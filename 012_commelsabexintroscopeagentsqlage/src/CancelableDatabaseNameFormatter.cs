@@ -215,7 +215,7 @@ namespace com.melsabex.introscope.agent.sqlagent
 
             // Becomes true once any service name, sid, host or port key is found. The "data
             // source" value is used only when none of them were found.
-            bool cType = false; //to distinguish DataSource or Name values
+            bool oracle = false; //to distinguish DataSource or Name values
 
             if (connectionString != null)
             {
@@ -249,7 +249,7 @@ namespace com.melsabex.introscope.agent.sqlagent
                         }
                         name = connectionString.Substring(index + kServiceName.Length, endIndex - index - kServiceName.Length);
                         name = name.Replace(kEqualsChar, string.Empty).Trim();
-                        cType = true;
+                        oracle = true;
                     }
                     else if (indexalt1 >= 0)
                     {
@@ -261,7 +261,7 @@ namespace com.melsabex.introscope.agent.sqlagent
                         }
                         name = connectionString.Substring(indexalt1 + kServiceNameAlt1.Length, endIndex - indexalt1 - kServiceNameAlt1.Length);
                         name = name.Replace(kEqualsChar, string.Empty).Trim();
-                        cType = true;
+                        oracle = true;
                     }
 
                     if (hostIndex >= 0)
@@ -273,7 +273,7 @@ namespace com.melsabex.introscope.agent.sqlagent
                         }
                         host = connectionString.Substring(hostIndex + kHostName.Length, endHostIndex - hostIndex - kHostName.Length);
                         host = host.Replace(kEqualsChar, string.Empty).Trim();
-                        cType = true;
+                        oracle = true;
                     }
 
                     if (portIndex >= 0)
@@ -285,12 +285,12 @@ namespace com.melsabex.introscope.agent.sqlagent
                         }
                         port = connectionString.Substring(portIndex + kPort.Length, endPortIndex - portIndex - kPort.Length);
                         port = port.Replace(kEqualsChar, string.Empty).Trim();
-                        cType = true;
+                        oracle = true;
                     }
 
                     // "data source" values end at ";" rather than ")". For example, "data
                     // source=db1;user id=x" gives "db1".
-                    if (!cType)
+                    if (!oracle)
                     {
                         if (dataIndex >= 0)
                         {

@@ -51,9 +51,9 @@ namespace com.melsabex.introscope.agent.sqlagent
             if (fConfiguration.shouldParticipateInBlame())
             {
                 String ttKey = getTTKey(data);
-                String callerId = CancelableDatabaseNameFormatter.getNormalizedSQL(getModuleFeedback(),
+                String sql = CancelableDatabaseNameFormatter.getNormalizedSQL(getModuleFeedback(),
                                                                                    data, fConfiguration.getNormalizedMaxSQLLength());
-                base.getComponentTracer().addComponent(component, ttKey, callerId);
+                base.getComponentTracer().addComponent(component, ttKey, sql);
             }
         }
 

@@ -285,10 +285,10 @@ namespace com.melsabex.introscope.agent.bizdef
 
 		public virtual void  registerServices()
 		{
-			WaitForConnectionRunnable IRegisteredBehaviorMonitor = new AnonymousClassWaitForConnectionRunnable(this);
+			WaitForConnectionRunnable runnable = new AnonymousClassWaitForConnectionRunnable(this);
 			
-			IRegisteredBehavior registeredBehavior = fAgent.IAgent_getCommonHeartbeat().addBehavior(IRegisteredBehaviorMonitor, "Waiting for Business Defintion Updates", true, kBizDefRegistrationInitialRetry, com.melsabex.dotnetglue.java.lang.SystemGlue.currentTimeMillis() + kBizDefRegistrationInitialDelay);
-			IRegisteredBehaviorMonitor.behaviorHandle = registeredBehavior;
+			IRegisteredBehavior registeredBehavior = fAgent.IAgent_getCommonHeartbeat().addBehavior(runnable, "Waiting for Business Defintion Updates", true, kBizDefRegistrationInitialRetry, com.melsabex.dotnetglue.java.lang.SystemGlue.currentTimeMillis() + kBizDefRegistrationInitialDelay);
+			runnable.behaviorHandle = registeredBehavior;
 		}
 		
 		public virtual bool registerAgentToEM()

@@ -61,15 +61,15 @@ namespace com.melsabex.introscope.agent.sqlagent.hc2
 			String metricName = formatParameterizedName(data);
 			if (metricName != null)
 			{
-				IRepository FTimer = SQLTracerUtil.createTimerRespository(metricName, getDataAccumulatorFactory());
-				if (FTimer != null)
+				IRepository repository = SQLTracerUtil.createTimerRespository(metricName, getDataAccumulatorFactory());
+				if (repository != null)
 				{
 					long finishTime = data.getWallClockFinishTime();
 					IDataReader reader = (IDataReader) data.getInvocationObject();
 					// The elapsed time runs from the wall-clock finish of the Execute call that
 					// produced the reader to the finish of this Close call.
 					long generatedTime = DataReaderToSQLMappingTracer.getGeneratedTime(reader);
-					SQLTracerUtil.updateTimerRepository(FTimer, generatedTime, finishTime);
+					SQLTracerUtil.updateTimerRepository(repository, generatedTime, finishTime);
 				}
 			}
 		}

@@ -212,7 +212,7 @@ namespace com.melsabex.introscope.appmap.agent
 
 			if(!(fComponentStack.isEmpty()))
 			{
-				bool survey = AppMapService.areMetricsEnabled();
+				bool metricsEnabled = AppMapService.areMetricsEnabled();
 
 				TransactionStackElement element = pop();
 
@@ -268,7 +268,7 @@ namespace com.melsabex.introscope.appmap.agent
 				MapGlue uniqueMetrics = null;
 				// Metrics are evaluated only when the service enables them and only for the
 				// class-method stack type. Otherwise uniqueMetrics stays null.
-				if(survey && getStackType() == AppMapService.kStackTypeClassMethodApp)
+				if(metricsEnabled && getStackType() == AppMapService.kStackTypeClassMethodApp)
                     uniqueMetrics = getUniqueMetrics(element);
 				
 				String eTypeString = fTypeString;

@@ -337,8 +337,8 @@ namespace com.melsabex.introscope.agent.trace.async.hc2 {
 						}
 					}
 				}
-			} catch (Exception mayBeLast) {
-				logger.debug(kModule, String.Format("Couldn't get state machine class name. Exception Message = {0}, InnerException = {1}, StackTrace = {2} ", mayBeLast.Message, mayBeLast.InnerException, mayBeLast.StackTrace));
+			} catch (Exception e) {
+				logger.debug(kModule, String.Format("Couldn't get state machine class name. Exception Message = {0}, InnerException = {1}, StackTrace = {2} ", e.Message, e.InnerException, e.StackTrace));
 			}
 			
 			return defaultValue;

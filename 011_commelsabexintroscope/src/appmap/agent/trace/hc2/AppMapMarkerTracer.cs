@@ -507,22 +507,22 @@ namespace com.melsabex.introscope.appmap.agent.trace.hc2
             }
 
             //Collect tracers, to allow for parameterized names
-            ITracer[] friends = data.getTracersByType(typeof(com.melsabex.introscope.agent.trace.BlamePointTracer));
-            for (int i = 0; i < friends.Length; i++)
+            ITracer[] blamePointTracers = data.getTracersByType(typeof(com.melsabex.introscope.agent.trace.BlamePointTracer));
+            for (int i = 0; i < blamePointTracers.Length; i++)
             {
-                if (friends[i] != null)
+                if (blamePointTracers[i] != null)
                 {
-                    ((ATracerFactory)friends[i]).exportParameterNameAndRuntimeFormat(this, i, data);
+                    ((ATracerFactory)blamePointTracers[i]).exportParameterNameAndRuntimeFormat(this, i, data);
                 }
             }
 
-            ITracer[] friendsHc2 = data.getTracersByType(typeof(com.melsabex.introscope.agent.trace.hc2.BlamePointTracer));
+            ITracer[] hc2BlamePointTracers = data.getTracersByType(typeof(com.melsabex.introscope.agent.trace.hc2.BlamePointTracer));
 
-            for (int i = 0; i < friendsHc2.Length; i++)
+            for (int i = 0; i < hc2BlamePointTracers.Length; i++)
             {
-                if (friendsHc2[i] != null)
+                if (hc2BlamePointTracers[i] != null)
                 {
-                    ((ATracerFactory)friendsHc2[i]).exportParameterNameAndRuntimeFormat(this, i, data);
+                    ((ATracerFactory)hc2BlamePointTracers[i]).exportParameterNameAndRuntimeFormat(this, i, data);
                 }
             }
 

@@ -299,10 +299,10 @@ namespace com.melsabex.powerpack.webservices.extension.agent.trace.nameformatter
                     nameSpace = (String)WSMUtils.getField(clientType, "serviceNamespace");
                 }
             }
-            catch (Exception orsee)
+            catch (Exception e)
             {
                 this.getAgent().IAgent_getModuleFeedback().info(WSMUtils.getModule(), "[ClientNameFormatter::getNamespace] Unable to determine operation namespace.");
-                this.getAgent().IAgent_getModuleFeedback().debug(WSMUtils.getModule(), orsee.StackTrace);
+                this.getAgent().IAgent_getModuleFeedback().debug(WSMUtils.getModule(), e.StackTrace);
             }
             if (nameSpace == null)
             {

@@ -38,15 +38,15 @@ namespace com.melsabex.powerpack.webservices.@extension.agent.trace.fault.dotnet
         Exception thrownException = data.getInvocationThrownException();
         string metricName = getFormattedResource();
 
-        string evgPath = formatParameterizedResource(data) + ": " + thrownException.GetType().FullName + ": " + thrownException.Message;
+        string errorSignature = formatParameterizedResource(data) + ": " + thrownException.GetType().FullName + ": " + thrownException.Message;
 
         // A qualified error is reported upstream, snapshotted and tied to the transaction; an
         // error that does not qualify only reaches the self metric below.
-        if (ErrorFeature.evalErrorQualificationForCurrTxn(getAgent(), thrownException, evgPath))
+        if (ErrorFeature.evalErrorQualificationForCurrTxn(getAgent(), thrownException, errorSignature))
         {
           ErrorFeature.incrementUpstreamErrorMetric(data);
-          ErrorFeature.constructAndSendErrorSnapshotToServer(data, evgPath, getAgent());
-          ErrorFeature.decorateTransactionsWithError(data, evgPath);
+          ErrorFeature.constructAndSendErrorSnapshotToServer(data, errorSignature, getAgent());
+          ErrorFeature.decorateTransactionsWithError(data, errorSignature);
         }
 
         ErrorFeature.incrementSelfErrorMetric(data);
