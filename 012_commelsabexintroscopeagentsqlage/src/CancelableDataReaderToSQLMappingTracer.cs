@@ -175,7 +175,7 @@ namespace com.melsabex.introscope.agent.sqlagent
         {
             DataReaderCreationRecord record = new DataReaderCreationRecord(databaseName, commandType, sql, generatedTime);
             putInStaticMap(dataReader, record);
-            WeakIdentityHashMap map = (WeakIdentityHashMap)(object) threadLocalMap.getValue();
+            WeakIdentityHashMap map = (WeakIdentityHashMap)threadLocalMap.getValue();
             map.put(dataReader, record);
         }
 
@@ -208,7 +208,7 @@ namespace com.melsabex.introscope.agent.sqlagent
         {
             // Checks this thread's map first. A hit found in the shared map is copied locally so
             // that later lookups on this thread skip the lock.
-            WeakIdentityHashMap map = (WeakIdentityHashMap)(object) threadLocalMap.getValue();
+            WeakIdentityHashMap map = (WeakIdentityHashMap)threadLocalMap.getValue();
             DataReaderCreationRecord obj = (DataReaderCreationRecord)map.get_Renamed(key);
             if (obj == null)
             {
@@ -218,7 +218,7 @@ namespace com.melsabex.introscope.agent.sqlagent
                     map.put(key, obj);
                 }
             }
-            return (DataReaderCreationRecord)obj;
+            return obj;
         }
 
         private static DataReaderCreationRecord getRecord(System.Data.IDataReader reader)

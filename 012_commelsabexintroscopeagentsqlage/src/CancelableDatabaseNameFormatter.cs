@@ -64,7 +64,7 @@ namespace com.melsabex.introscope.agent.sqlagent
 
         private static WeakIdentityHashMap getConnectionStringCacheThreadLocal()
         {
-            return (WeakIdentityHashMap)(object)sConnectionStringCacheThreadLocal.getValue();
+            return (WeakIdentityHashMap)sConnectionStringCacheThreadLocal.getValue();
         }
 
         private IndexedProperties fProps;
@@ -359,13 +359,13 @@ namespace com.melsabex.introscope.agent.sqlagent
                     // First the thread-local cache is checked without a lock. Next the shared
                     // cache is checked under its lock, and a hit there is copied into the
                     // thread-local map so later lookups on this thread need no lock.
-                    String connectionString = (String)(object) getConnectionStringCacheThreadLocal().get_Renamed(connection);
+                    String connectionString = (String)getConnectionStringCacheThreadLocal().get_Renamed(connection);
 
                     if (connectionString == null)
                     {
                         lock (sConnectionStringCache)
                         {
-                            connectionString = (String)(object) sConnectionStringCache.get_Renamed(connection);
+                            connectionString = (String)sConnectionStringCache.get_Renamed(connection);
                             if (connectionString != null)
                             {
                                 getConnectionStringCacheThreadLocal().put(connection, connectionString);
@@ -569,7 +569,7 @@ namespace com.melsabex.introscope.agent.sqlagent
                     // kind of value.
                     lock (fCacheLock)
                     {
-                        normalizedSQL = (String)(object) fSqlToNormalizedSqlCache.get_Renamed(sql);
+                        normalizedSQL = (String)fSqlToNormalizedSqlCache.get_Renamed(sql);
                     }
 
                     if (normalizedSQL == null)
@@ -633,7 +633,7 @@ namespace com.melsabex.introscope.agent.sqlagent
 
                 while (e.hasMoreElements())
                 {
-                    String key = (String)(object) e.nextElement();
+                    String key = (String)e.nextElement();
 
                     // Only keys containing the normalizer prefix are compared. A difference
                     // replaces the normalized-SQL cache, because cached results may follow the old

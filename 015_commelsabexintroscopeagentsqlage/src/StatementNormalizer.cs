@@ -454,20 +454,20 @@ namespace com.melsabex.introscope.agent.sqlagent
 				// A blank or whitespace-only value is treated as disabling the extension.
 				if (osqlnormalizer != null && osqlnormalizer.Trim().Length > 0)
 				{
-					osqlnormalizer = ((System.String) osqlnormalizer).Trim();
+					osqlnormalizer = osqlnormalizer.Trim();
 					if (sSqlNormalizerName == null)
 					{
 						fSqlNormalizerErrorCount = 0;
 						fSqlNormalizerNullCount = 0;
-						sSqlNormalizerName = (System.String) osqlnormalizer;
+						sSqlNormalizerName = osqlnormalizer;
 						safeRegisterSqlNormalizerExtension();
 						clearSqlCache = true;
 					}
-					else if (!com.melsabex.dotnetglue.java.lang.StringGlue.equalsIgnoreCase((System.String) osqlnormalizer, sSqlNormalizerName))
+					else if (!com.melsabex.dotnetglue.java.lang.StringGlue.equalsIgnoreCase(osqlnormalizer, sSqlNormalizerName))
 					{
 						fSqlNormalizerErrorCount = 0;
 						fSqlNormalizerNullCount = 0;
-						sSqlNormalizerName = (System.String) osqlnormalizer;
+						sSqlNormalizerName = osqlnormalizer;
 						safeRegisterSqlNormalizerExtension();
 						clearSqlCache = true;
 					}

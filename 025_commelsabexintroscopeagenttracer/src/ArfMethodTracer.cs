@@ -260,7 +260,7 @@ namespace com.melsabex.introscope.agent.tracer.arf
             rmessage.Ts = SystemGlue.currentTimeMillis();
             rmessage.Tid = fThreadId;
             if (fException != null && fException is Exception) {
-                Exception throwable = (Exception)fException;
+                Exception throwable = fException;
                 rmessage.Exc = new Dictionary<String,Object>();
                 Type exceptionType = throwable.GetType();
                 rmessage.Exc["class"] = exceptionType.Namespace + "." + exceptionType.Name;

@@ -142,7 +142,7 @@ namespace com.melsabex.isengard.link.websocket {
         }
 
         public override SocketGlue createSocket(System.Net.IPAddress addr, int port, System.Net.IPAddress localAddr, int localPort) {
-            return createSocket((System.Net.IPAddress)addr, port);
+            return createSocket(addr, port);
         }
 
         public virtual int getPort() {

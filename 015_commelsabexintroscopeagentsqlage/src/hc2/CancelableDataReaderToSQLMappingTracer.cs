@@ -167,7 +167,7 @@ namespace com.melsabex.introscope.agent.sqlagent.hc2
 		{
 			DataReaderCreationRecord record = new DataReaderCreationRecord(databaseName, commandType, sql, generatedTime);
 			putInStaticMap(dataReader, record);
-			WeakIdentityHashMapForDotnet map = (WeakIdentityHashMapForDotnet)(Object)threadLocalMap.getValue();
+			WeakIdentityHashMapForDotnet map = (WeakIdentityHashMapForDotnet)threadLocalMap.getValue();
 			map.put(dataReader, record);
 		}
 
@@ -185,7 +185,7 @@ namespace com.melsabex.introscope.agent.sqlagent.hc2
 		{
 			WeakIdentityHashMapForDotnet dataReaderMap = sDataReaderMaps[getIndex(key)];
 
-			lock ((WeakIdentityHashMapForDotnet)dataReaderMap)
+			lock (dataReaderMap)
 			{
 				dataReaderMap.put(key, value);
 			}
@@ -195,7 +195,7 @@ namespace com.melsabex.introscope.agent.sqlagent.hc2
 		{
 			WeakIdentityHashMapForDotnet map = sDataReaderMaps[getIndex(key)];
 
-			lock ((WeakIdentityHashMapForDotnet)map)
+			lock (map)
 			{
 				return map.get_Renamed(key);
 			}
@@ -207,7 +207,7 @@ namespace com.melsabex.introscope.agent.sqlagent.hc2
 		/// </summary>
 		private static DataReaderCreationRecord getFromMaps(Object key)
 		{
-			WeakIdentityHashMapForDotnet localThreadMap = (WeakIdentityHashMapForDotnet)(Object)threadLocalMap.getValue();
+			WeakIdentityHashMapForDotnet localThreadMap = (WeakIdentityHashMapForDotnet)threadLocalMap.getValue();
 			Object result = localThreadMap.get_Renamed(key);
 			if (result == null)
 			{

@@ -294,7 +294,7 @@ namespace com.melsabex.introscope.agent.sqlagent.hc2
 														}
 														String tempDataSource = connectionString.Substring(start4 + kDatasource.Length, stop4 - start4 - kDatasource.Length);
 														tempDataSource = (tempDataSource.Replace(kEqualsChar, String.Empty)).Trim();
-														dataSource = (String)tempDataSource;
+														dataSource = tempDataSource;
 												}
 										}
 										else

@@ -58,7 +58,7 @@ namespace com.melsabex.introscope.agent.sqlagent.hc2
 
         private static WeakIdentityHashMapForDotnet getConnectionStringCacheThreadLocal()
         {
-            return (WeakIdentityHashMapForDotnet)(Object)sConnectionStringCacheThreadLocal.getValue();
+            return (WeakIdentityHashMapForDotnet)sConnectionStringCacheThreadLocal.getValue();
         }
 
         internal class AnonymousThreadLocalGlue : ThreadLocalGlue

@@ -133,7 +133,7 @@ namespace com.melsabex.introscope.agent.MVC
                 }
                 //MVC 3 beta workaround: ITracer_finishTrace is called even if ITracer_startTrace exited early from this exception
                 //If false, then finishTrace will exit early as the startTrace has aborted
-                data.put(BIZ_IDENTIFICATION_MVC_TRACER, (bool)false);
+                data.put(BIZ_IDENTIFICATION_MVC_TRACER, false);
                 BooleanGlue bizDefAlreadyIdentified = (BooleanGlue)data.get_Renamed("introscope.agent.bizDefIdentified");
                 // Identification is skipped when an earlier tracer already marked this request as
                 // identified.
@@ -169,7 +169,7 @@ namespace com.melsabex.introscope.agent.MVC
                     data.setParameterCallback(this);
                     // Set to true only just before the base start, pairing it with the base
                     // finish.
-                    data.put(BIZ_IDENTIFICATION_MVC_TRACER, (bool)true);
+                    data.put(BIZ_IDENTIFICATION_MVC_TRACER, true);
 
                     base.ITracer_startTrace(tracerIndex, data);
                 }

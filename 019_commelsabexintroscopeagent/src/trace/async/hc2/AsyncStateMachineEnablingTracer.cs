@@ -706,7 +706,7 @@ namespace com.melsabex.introscope.agent.trace.@async.hc2
 			// this tracer, so no end instance is added.
 			if (startPosition < resultList.size())
 			{
-				MelsabexStartTransactionInstance startInstance = (MelsabexStartTransactionInstance) resultList.getValue((int) startPosition);
+				MelsabexStartTransactionInstance startInstance = (MelsabexStartTransactionInstance) resultList.getValue(startPosition);
 				if (startInstance != null)
 				{
 					MelsabexEndTransactionInstance endInstance = null;

@@ -80,7 +80,7 @@ namespace com.melsabex.introscope.agent.trace.@async.hc2
 
             if (context == null)
             {
-                String originalFullName = ((InvocationData)inData).getInvocationObject().GetType().FullName;
+                String originalFullName = inData.getInvocationObject().GetType().FullName;
 
                 AsyncStateMachineEnablingTracer.EnableAsyncStateMachine(originalFullName);
 

@@ -155,7 +155,7 @@ namespace com.melsabex.introscope.agent.trace.webservices
 			{
 				// Errors are logged and swallowed so tracing never breaks the SOAP call.
 				base.getAgent().IAgent_getModuleFeedback().error("WebServicesCorIdTracer: Exception Thrown while processing the message. "+e.Message);
-				base.getAgent().IAgent_getModuleFeedback().debug((Exception)e);
+				base.getAgent().IAgent_getModuleFeedback().debug(e);
 			}
 		}
 

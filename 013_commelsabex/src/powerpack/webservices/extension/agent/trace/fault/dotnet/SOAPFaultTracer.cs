@@ -101,7 +101,7 @@ namespace com.melsabex.powerpack.webservices.@extension.agent.trace.fault.dotnet
 			catch (Exception e)
 			{
 				base.getAgent().IAgent_getModuleFeedback().error("SOAPFaultTracer: Exception Thrown while processing the message. "+e.Message);
-				base.getAgent().IAgent_getModuleFeedback().debug((Exception)e);
+				base.getAgent().IAgent_getModuleFeedback().debug(e);
 			}
 		}
 
@@ -126,7 +126,7 @@ namespace com.melsabex.powerpack.webservices.@extension.agent.trace.fault.dotnet
 			catch (Exception e)
 			{
 				base.getAgent().IAgent_getModuleFeedback().error("SOAPFaultTracer: Exception Thrown while sending SOAP Fault. "+e.Message);
-				base.getAgent().IAgent_getModuleFeedback().debug((Exception)e);
+				base.getAgent().IAgent_getModuleFeedback().debug(e);
 			}
 		}
 	}

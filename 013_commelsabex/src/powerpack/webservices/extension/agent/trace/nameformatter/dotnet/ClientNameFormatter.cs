@@ -228,7 +228,7 @@ namespace com.melsabex.powerpack.webservices.extension.agent.trace.nameformatter
 			}
 			if (myType != null)
 			{
-                data.put(className, (System.Type)myType);
+                data.put(className, myType);
             }
             else
             {

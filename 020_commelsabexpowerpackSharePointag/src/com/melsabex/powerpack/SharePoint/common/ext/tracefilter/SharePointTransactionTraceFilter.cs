@@ -94,7 +94,7 @@ public class SharePointTransactionTraceFilter : ACustomTransactionTraceFilter
 
 	public string getFieldName()
 	{
-		return (string)(object)getParameters().getValue((object)kFieldName);
+		return (string)getParameters().getValue((object)kFieldName);
 	}
 
 	/// <summary>
@@ -114,7 +114,7 @@ public class SharePointTransactionTraceFilter : ACustomTransactionTraceFilter
 	{
 		// The stored operation and case sensitivity are strings and are converted to integers on
 		// every call.
-		return Convert.ToInt32((string)(object)getParameters().getValue((object)kOperation));
+		return Convert.ToInt32((string)getParameters().getValue((object)kOperation));
 	}
 
 	public string getValue()
@@ -126,12 +126,12 @@ public class SharePointTransactionTraceFilter : ACustomTransactionTraceFilter
 		{
 			return "";
 		}
-		return (string)(object)getParameters().getValue((object)kValue);
+		return (string)getParameters().getValue((object)kValue);
 	}
 
 	public int getCaseSensitive()
 	{
-		return Convert.ToInt32((string)(object)getParameters().getValue((object)kCaseSensitive));
+		return Convert.ToInt32((string)getParameters().getValue((object)kCaseSensitive));
 	}
 
 	public bool equals(object obj)
@@ -235,7 +235,7 @@ public class SharePointTransactionTraceFilter : ACustomTransactionTraceFilter
 	{
 		// The value of the configured field in the transaction component's parameters. It is null
 		// when the component lacks that field.
-		string fieldValue = (string)(object)txComponentParams.getValue((object)getFieldName());
+		string fieldValue = (string)txComponentParams.getValue((object)getFieldName());
 		string filterValue = getValue();
 		// A case sensitivity of 0 means ignore case. Any other value keeps the operation exactly
 		// as configured.
@@ -566,7 +566,7 @@ public class SharePointTransactionTraceFilter : ACustomTransactionTraceFilter
 	/// </summary>
 	private BooleanGlue evaluateParameterNameValueOperationPartial(MapGlue txComponentParams)
 	{
-		string fieldValue = (string)(object)txComponentParams.getValue((object)getFieldName());
+		string fieldValue = (string)txComponentParams.getValue((object)getFieldName());
 		string filterValue = getValue();
 		bool fieldValueExists = fieldValue != null;
 		// Case folding happens here, so every branch below sees the IgnoreCase code when case

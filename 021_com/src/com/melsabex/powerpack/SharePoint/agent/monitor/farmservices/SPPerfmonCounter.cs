@@ -294,7 +294,7 @@ namespace com.melsabex.powerpack.SharePoint.agent.monitor.farmservices
             // A metric shut off in the agent keeps its accumulator but stops receiving values.
             if (!AgentShim.getAgent().IAgent_isMetricShutOff(((IDataAccumulator)fAccumulator).IDataAccumulator_getMetric()))
             {
-                ((ILongCounterDataAccumulator)fAccumulator).ILongCounterDataAccumulator_setValue((long)value);
+                ((ILongCounterDataAccumulator)fAccumulator).ILongCounterDataAccumulator_setValue(value);
             }
             else
             {
