@@ -131,8 +131,7 @@ namespace com.melsabex.introscope.agent.sqlagent
                         var value = fld.GetValue(tracedObject);
                         var cls2 = value.GetType();
                         var fld2 = cls2.GetField("_activeConnection", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-                        var activeConnection = (System.Data.IDbConnection)fld2.GetValue(value);
-                        return activeConnection;
+                        return (System.Data.IDbConnection)fld2.GetValue(value);
                     }
                     catch (System.Reflection.TargetException)
                     {

@@ -141,8 +141,7 @@ namespace com.melsabex.introscope.agent.sqlagent
                         object command = commandProperty.GetValue(tracedObject);
                         System.Type activeConnectionType = command.GetType();
                         System.Reflection.FieldInfo fieldProperty = activeConnectionType.GetField("_activeConnection", BindingFlags.NonPublic | BindingFlags.Instance);
-                        IDbConnection com = (IDbConnection)fieldProperty.GetValue(command);
-                        return com;
+                        return (IDbConnection)fieldProperty.GetValue(command);
                     }
                     catch(System.Reflection.TargetException e)
                     {

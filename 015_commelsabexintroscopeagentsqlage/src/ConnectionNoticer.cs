@@ -36,8 +36,7 @@ namespace com.melsabex.introscope.agent.sqlagent
       {
         // A one-element array is used so the depth can be changed in place through the reference
         // that getValue returns.
-        int[] i = new int[1];
-        return i;
+        return new int[1];
       }
       public AnonymousClassThreadLocal()
       {

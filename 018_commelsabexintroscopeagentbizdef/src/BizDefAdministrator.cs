@@ -830,8 +830,7 @@ namespace com.melsabex.introscope.agent.bizdef
 		{
 			int index = getIndex(bizRulePatternSet);
 			com.melsabex.dotnetglue.java.util.MapGlue map = bizRulePatternSet.isIdentifying()?sRulePatternSetToIdentifyingBizTrxsMap[index]:sRulePatternSetToNonIdentifyingBizTrxsMap[index];
-			IBizTrx bitTrx = removeBizTrx(bizRulePatternSet, map);
-			return bitTrx;
+			return removeBizTrx(bizRulePatternSet, map);
 		}
 		
 		private IBizTrx  removeBizTrx(BizRulePatternSet bizRulePatternSet, com.melsabex.dotnetglue.java.util.MapGlue map)
@@ -1282,8 +1281,7 @@ namespace com.melsabex.introscope.agent.bizdef
 			IsengardServerConnectionManager conn = fAgent.IAgent_getIsengardServerConnection();
 			PostOffice po = conn.getPostOffice();
 			System.Type c = typeof(IBizDefinitionLibrary);
-			IBizDefinitionLibrary library = (IBizDefinitionLibrary) com.melsabex.isengard.messageprimitives.service.MessageServiceFactory.getService(po, c, kBizDefServiceTimeout);
-			return library;
+			return (IBizDefinitionLibrary) com.melsabex.isengard.messageprimitives.service.MessageServiceFactory.getService(po, c, kBizDefServiceTimeout);
 		}
 		
 		private IBizTrx getBizTrxDef(IBizParameterSet bizParameterSet, int postFlag, bool isVerbose, InvocationData invocationData)

@@ -169,8 +169,7 @@ namespace com.melsabex.introscope.agent.sqlagent.hc2
 						tInvocationObject_m_cmd_value = tInvocationObject_m_cmd_fieldInfo.GetValue(tracedObject);
 						Type tInvocationObject_m_cmd__value_type = tInvocationObject_m_cmd_value.GetType();
 						FieldInfo tInvocationObject_m_cmd__value_activeConnection_fieldInfo = tInvocationObject_m_cmd__value_type.GetField("_activeConnection", BindingFlags.NonPublic | BindingFlags.Instance);
-						IDbConnection tInvocationObject_m_cmd__value_activeConnection_value = (IDbConnection)tInvocationObject_m_cmd__value_activeConnection_fieldInfo.GetValue(tInvocationObject_m_cmd_value);
-						return tInvocationObject_m_cmd__value_activeConnection_value;
+						return (IDbConnection)tInvocationObject_m_cmd__value_activeConnection_fieldInfo.GetValue(tInvocationObject_m_cmd_value);
 					}
 					catch (TargetException) 
 					{

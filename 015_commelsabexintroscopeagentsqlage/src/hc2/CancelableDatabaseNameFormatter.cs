@@ -146,8 +146,7 @@ namespace com.melsabex.introscope.agent.sqlagent.hc2
 												System.Object cmdImplV = cmdRef.GetValue(tracedObject);
 												Type cmdImplType = cmdImplV.GetType();
 												FieldInfo connectionRef = cmdImplType.GetField("_activeConnection", BindingFlags.NonPublic | BindingFlags.Instance);
-												IDbConnection conn = (IDbConnection)connectionRef.GetValue(cmdImplV);
-												return conn;
+												return (IDbConnection)connectionRef.GetValue(cmdImplV);
 										}
 										catch (TargetException)
 										{

@@ -29,8 +29,7 @@ namespace com.melsabex.introscope.agent.sqlagent.hc2
 		{
 			int avgType = MetricTypes.kIntegerDuration;
 			AgentMetric metric = dataAccumulatorFactory.safeGetMetricOfType(formattedMetricName, avgType, KMetricNameConstants.kPlaceHolderIntegerAverageName);
-            AgentMetric[] mArr = new AgentMetric[] { metric };
-            return mArr;
+            return new AgentMetric[] { metric };
         }
 		/// <summary>
 		/// Duration is endTime minus startTime in whatever unit the caller uses, e.g. 1000 to 1250

@@ -72,8 +72,7 @@ namespace com.melsabex.introscope.agent.bizdef.operations
                 }
                 sb.Append(c);
             }
-            string retVal = sb.ToString();
-            return retVal;
+            return sb.ToString();
         }
 
         internal protected static bool requiresUnsupportedEscape(char inputCharacter)

@@ -203,8 +203,7 @@ namespace com.melsabex.introscope.agent.bizdef.operations
                 }
                 sb.Append(c);
             }
-            string retVal = sb.ToString();
-            return retVal;
+            return sb.ToString();
         }
 
         private static bool requiresUnsupportedEscape(char inputCharacter)

@@ -30,8 +30,7 @@ namespace com.melsabex.introscope.agent.bizdef.operations
         protected internal static MatcherGlue getMatcher(System.String patternValue, System.String inputValue)
 		{
 			PatternGlue pattern = getPattern(patternValue);
-			MatcherGlue matcher = pattern.matcher(inputValue);
-			return matcher;
+			return pattern.matcher(inputValue);
 		}
 		
 		// getPattern obviously gets the Java Pattern from the cache (or computes it), 

@@ -60,8 +60,7 @@ namespace com.melsabex.introscope.agent.bizdef.operations
 				}
 				// The map returns the values whose names match, or whatever it yields when none
 				// do.
-				var attributeNameMatches = parameterMap.get_Renamed(name, caseSensitivity, caseSensitivityValue, regex);
-				return attributeNameMatches;
+				return parameterMap.get_Renamed(name, caseSensitivity, caseSensitivityValue, regex);
 			}
 			return null;
 		}

@@ -84,8 +84,7 @@ namespace com.melsabex.introscope.agent.GenericHttpClient
 
         if (requestUri == null)
         {
-          var baseUri = GetBaseURI(data);
-          return baseUri;
+          return GetBaseURI(data);
         }
 
         if (requestUri.IsAbsoluteUri)
@@ -94,8 +93,7 @@ namespace com.melsabex.introscope.agent.GenericHttpClient
         }
 
         var baseUrl = GetBaseURI(data);
-        Uri completeUri = new Uri(baseUrl, requestUri);
-        return completeUri;
+        return new Uri(baseUrl, requestUri);
       }
    }
 }

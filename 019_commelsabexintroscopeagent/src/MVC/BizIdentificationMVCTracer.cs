@@ -255,13 +255,11 @@ namespace com.melsabex.introscope.agent.MVC
 
             getAgent().IAgent_getMetricRecordingAdministrator().addMetricGroup(metricName, metricGroup);
 
-            MelsabexTransactionElement result = new MelsabexTransactionElement(key, metricName, blameStatus, isStartTrace, parent, previous, start,
+            return new MelsabexTransactionElement(key, metricName, blameStatus, isStartTrace, parent, previous, start,
                 metricsWithContextualMetrics, globalTimerMetricDataStructureShareRepository, globalPerIntervalMetricDataStructureShareRepository,
                 globalConcurrentInvocationDataStructureShareRepository, globalErrorsMetricDataStructureShareRepository,
                 globalStallsMetricDataStructureShareRepository, probeInformation, subscribeToDownstreamErrors(), subscribeToDownstreamStalls(),
                 getFilterEnablerBit());
-
-            return result;
         }
 
         

@@ -315,12 +315,10 @@ namespace com.melsabex.introscope.agent.MVC
 
       base.getAgent().IAgent_getMetricRecordingAdministrator().addMetricGroup(metricName, list);
 
-      MelsabexTransactionElement wte = new MelsabexTransactionElement(key, metricName, blameStatus, isStartTrace, parent, previous, start,
+      return new MelsabexTransactionElement(key, metricName, blameStatus, isStartTrace, parent, previous, start,
                                          map, timerRep, perIntervalRep, concurrInvocRep, errorsRep, stallsRep, probeInformation,
                                          subscribeToDownstreamErrors(), subscribeToDownstreamStalls(), getFilterEnablerBit()
                                          );
-
-      return wte;
     }
 
 

@@ -274,7 +274,7 @@ namespace com.melsabex.introscope.agent.MVC
             // Called even when ShouldCreateMetrics is false, which registers an empty group under
             // the metric name.
             getAgent().IAgent_getMetricRecordingAdministrator().addMetricGroup(metricName, list);
-            MelsabexTransactionElement wte = new MelsabexTransactionElement(
+            return new MelsabexTransactionElement(
                 key,
                 metricName,
                 blameStatus,
@@ -293,8 +293,6 @@ namespace com.melsabex.introscope.agent.MVC
                 subscribeToDownstreamStalls(),
                 getFilterEnablerBit()
                 );
-
-            return wte;
         }
 
         public override void ITracer_finishTrace(int tracerIndex, InvocationData data)

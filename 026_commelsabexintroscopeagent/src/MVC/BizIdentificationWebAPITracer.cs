@@ -272,9 +272,8 @@ namespace com.melsabex.introscope.agent.MVC {
 			// empty.
 			getAgent().IAgent_getMetricRecordingAdministrator().addMetricGroup(metricName, metricCollection);
 
-			MelsabexTransactionElement created = (
+			return (
 				new MelsabexTransactionElement(key, metricName, blameStatus, isStartTrace, parent, previous, start, map, timerMetricGatherer, perIntervalGatherer, concurrentMetricGatherer, errorSet, stallMetricGatherer, probeInformation, subscribeToDownstreamErrors(), subscribeToDownstreamStalls(), getFilterEnablerBit()));
-			return created;
 		}
 
 		public void IInvocationDataParameterCallback_addParameters(InvocationData data, MapGlue parameters) {

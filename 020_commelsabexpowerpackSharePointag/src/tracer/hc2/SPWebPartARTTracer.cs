@@ -214,8 +214,7 @@ namespace com.melsabex.powerpack.SharePoint.agent.extensions.tracer.hc2
 			{
 				SPLogger.Logger.debug(SPLogger.Module, "SPWebPartARTTracer::formattedMetricName:" + formattedMetricName);
 			}
-			AgentMetric agentMetric = base.getDataAccumulatorFactory().safeGetMetricOfType(formattedMetricName, kIntegerDuration, KMetricNameConstants.kPlaceHolderIntegerAverageName);
-			return agentMetric;
+			return base.getDataAccumulatorFactory().safeGetMetricOfType(formattedMetricName, kIntegerDuration, KMetricNameConstants.kPlaceHolderIntegerAverageName);
 		}
 		public override ReentrancyLevel ITracerFactory_getReentrancyLevel()
 		{

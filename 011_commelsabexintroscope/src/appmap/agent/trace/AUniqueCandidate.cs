@@ -42,47 +42,41 @@ namespace com.melsabex.introscope.appmap.agent.trace
 		/// </summary>
 		public static AUniqueCandidate getInstance(object[] array)
 		{
-			AUniqueCandidate instance = new AUniqueCandidate(array, false);
-			return instance;
+			return new AUniqueCandidate(array, false);
 		}
 
 
 		public static AUniqueCandidate getInstance(object o)
 		{
 			object[] value = new object[]{o};
-			AUniqueCandidate instance = new AUniqueCandidate(value, false);
-			return instance;
+			return new AUniqueCandidate(value, false);
 		}
 
 		public static AUniqueCandidate getInstance(object o, object o2)
 		{
 			object[] value = new object[]{o, o2};
-			AUniqueCandidate instance = new AUniqueCandidate(value, false);
-			return instance;
+			return new AUniqueCandidate(value, false);
 		}
 
 
 		public static AUniqueCandidate getInstance(object o, object o2, object o3)
 		{
 			object[] value = new object[] {o, o2, o3};
-			AUniqueCandidate instance = new AUniqueCandidate(value, false);
-			return instance;
+			return new AUniqueCandidate(value, false);
 		}
 
 
 		public static AUniqueCandidate getInstance(object o, object o2, object o3, object o4)
 		{
 			object[] value = new object[] {o, o2, o3, o4};
-			AUniqueCandidate instance = new AUniqueCandidate(value, false);
-			return instance;
+			return new AUniqueCandidate(value, false);
 		}
 
 
 		public static AUniqueCandidate getInstance(object o, object o2, object o3, object o4, object o5, object o6)
 		{
 			object[] value = new object[] {o, o2, o3, o4, o5, o6};
-			AUniqueCandidate instance = new AUniqueCandidate(value, false);
-			return instance;
+			return new AUniqueCandidate(value, false);
 		}
 
 

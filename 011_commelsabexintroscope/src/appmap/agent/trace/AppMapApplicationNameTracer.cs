@@ -153,8 +153,7 @@ namespace com.melsabex.introscope.appmap.agent.trace {
 			if (name != null) {
 				// at this point don't know if this is an externally incoming app or
 				// the intermediate level of BTs within the app
-				IAppMapOwner owner = getNameHelper().getOwnerFromData(name, data, true);
-				return owner;
+				return getNameHelper().getOwnerFromData(name, data, true);
 			}
 
 			return getNameHelper().getNullOwner();
@@ -163,16 +162,13 @@ namespace com.melsabex.introscope.appmap.agent.trace {
 		protected internal virtual IAppMapOwner getOwnerFromConfiguration() {
 			System.String name = base.getParameter("applicationName");
 			if (name != null) {
-				IAppMapOwner owner = getNameHelper().getOwnerFromData(name, null, true);
-				return owner;
+				return getNameHelper().getOwnerFromData(name, null, true);
 			}
 			return getNameHelper().getNullOwner();
 		}
 
 		protected internal virtual IAppMapOwner getOwnerFromParent() {
-			IAppMapOwner owner = getNameHelper().peekCurrentOwnerName();
-
-			return owner;
+			return getNameHelper().peekCurrentOwnerName();
 		}
 
 		public override ReentrancyLevel ITracerFactory_getReentrancyLevel() {

@@ -25,13 +25,11 @@ namespace com.melsabex.introscope.appmap.agent.trace
 		{
 			if (ownerType == null || "Application".Equals(ownerType))
 			{
-				ApplicationNameHelper appNameHelper = ApplicationNameHelper.getInstance();
-				return appNameHelper;
+				return ApplicationNameHelper.getInstance();
 			}
 			else if ("BusinessTransactionComponent".Equals(ownerType))
 			{
-				BtcNameHelper btcNameHelper = BtcNameHelper.getInstance(agent);
-				return btcNameHelper;
+				return BtcNameHelper.getInstance(agent);
 			}
 			else
 			{

@@ -47,8 +47,7 @@ public class ApplicationNameHelper : AbstractStackBasedNameHelper
 
     protected internal override StackGlue getThreadLocalOwnerNameStack()
     {
-        StackGlue stackGlue = (StackGlue)fApplicationNameStack.getValue();
-        return stackGlue;
+        return (StackGlue)fApplicationNameStack.getValue();
     }
 
     /// <summary>

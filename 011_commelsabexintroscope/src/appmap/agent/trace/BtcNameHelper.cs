@@ -63,8 +63,7 @@ namespace com.melsabex.introscope.appmap.agent.trace
 
 		protected internal override StackGlue getThreadLocalOwnerNameStack()
 		{
-			StackGlue stack = (StackGlue) fStack.getValue();
-			return stack;
+			return (StackGlue) fStack.getValue();
 		}
 
 		protected internal override void setOwnerNameInCrossProcess(SharedCrossProcessData cache, IAppMapOwner owner)

@@ -280,8 +280,7 @@ namespace com.melsabex.introscope.agent.trace.async.hc2
         public static string getCalledPrefix(IBlameTransactionElement frontend)
         {
             String frontendKey = ((MelsabexTransactionElement)frontend).getBlameName();
-            string result = getCalledPrefix(frontendKey);
-            return result;
+            return getCalledPrefix(frontendKey);
         }
 
         public static string getCalledPrefix(string frontendKey)
@@ -292,16 +291,14 @@ namespace com.melsabex.introscope.agent.trace.async.hc2
             }
             // Example: a frontend key K gives K, followed by the resource separator, followed by
             // "Called ".
-            string result = frontendKey + KESESpecifierConstants.kResourceSeparatorString + kCalledBackendsMetricPrefix;
-            return result;
+            return frontendKey + KESESpecifierConstants.kResourceSeparatorString + kCalledBackendsMetricPrefix;
         }
 
         public override ITransactionElement getElementOnStartTrace(Object key, int tracerIndex, IStackElement dataElement, ITransactionElement parent)
         {
             //does not need transaction cache optimization when done, since the expectation is that it is one call per transaction at most
             InvocationData invData = (InvocationData)dataElement;
-            MelsabexTransactionElement result = (MelsabexTransactionElement)base.getElementOnStartTrace(key, tracerIndex, invData, parent);
-            return result;
+            return (MelsabexTransactionElement)base.getElementOnStartTrace(key, tracerIndex, invData, parent);
         }
 
         /// <summary>

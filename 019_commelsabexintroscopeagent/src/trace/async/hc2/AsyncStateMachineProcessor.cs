@@ -95,8 +95,7 @@ namespace com.melsabex.introscope.agent.trace.async.hc2
             // else branch then throws NullReferenceException.
             if (stateGetter != null)
             {
-                int val = stateGetter(invoctionObject);
-                return val;
+                return stateGetter(invoctionObject);
             }
             else
             {

@@ -105,8 +105,7 @@ namespace com.melsabex.introscope.agent.trace.async.hc2
 
             if (getState != null)
             {
-                Int32 theState = getState(invocationObject);
-                return theState;
+                return getState(invocationObject);
             }
             else
             {

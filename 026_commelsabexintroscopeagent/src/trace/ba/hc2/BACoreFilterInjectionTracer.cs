@@ -187,14 +187,12 @@ namespace com.melsabex.introscope.agent.trace.ba.hc2
         public bool IsRedirected(HttpResponse response)
         {
             HttpStatusCode statusCode = (HttpStatusCode)response.StatusCode;
-            bool isRedirect = (statusCode == HttpStatusCode.Moved || statusCode == HttpStatusCode.Found);
-            return isRedirect;
+            return (statusCode == HttpStatusCode.Moved || statusCode == HttpStatusCode.Found);
         }
 
         private bool isAjaxRequest(HttpRequest request)
         {
-            bool isA = request.Cookies.ContainsKey("x-apm-brtm-response-bt-id");
-            return isA;
+            return request.Cookies.ContainsKey("x-apm-brtm-response-bt-id");
         }
 
         public override void ITracer_finishTrace(int tracerIndex, InvocationData data)

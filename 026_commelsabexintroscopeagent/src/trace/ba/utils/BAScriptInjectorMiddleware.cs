@@ -123,8 +123,7 @@ namespace com.melsabex.introscope.agent.trace.ba.utils
 		private static bool IsAjaxRequest(HttpRequest request)
 		{
 			// Modified to verify the cookie exist instead of checking for "X-Requested-With" header
-			bool isAjaxRequest = request.Cookies.ContainsKey("x-apm-brtm-response-bt-id");
-			return isAjaxRequest;
+			return request.Cookies.ContainsKey("x-apm-brtm-response-bt-id");
 		}
 
 		/// <summary>Function uses the base implementation from .Net agent(full URL and encoding) and adds check for AJAX Request</summary>

@@ -202,8 +202,7 @@ namespace com.melsabex.introscope.appmap.agent.trace.hc2
 			string ownerName = formatParameterizedName(data);
 			if (ownerName != null)
 			{
-				IAppMapOwner owner = getNameHelper().getOwnerFromData(ownerName, data, true);
-				return owner;
+				return getNameHelper().getOwnerFromData(ownerName, data, true);
 			}
 			return getNameHelper().getNullOwner();
 		}
@@ -214,16 +213,14 @@ namespace com.melsabex.introscope.appmap.agent.trace.hc2
 			if (ownerName != null)
 			{
 				// No invocation data is passed, since this owner comes from configuration alone.
-				IAppMapOwner owner = getNameHelper().getOwnerFromData(ownerName, null, true);
-				return owner;
+				return getNameHelper().getOwnerFromData(ownerName, null, true);
 			}
 			return getNameHelper().getNullOwner();
 		}
 
 		protected internal virtual IAppMapOwner getOwnerFromParent()
 		{
-			IAppMapOwner owner = getNameHelper().peekCurrentOwnerName();
-			return owner;
+			return getNameHelper().peekCurrentOwnerName();
 		}
 
 		public override ReentrancyLevel ITracerFactory_getReentrancyLevel()

@@ -651,8 +651,7 @@ namespace com.melsabex.powerpack.SharePoint.agent.monitor.farmservices
                     // return an earlier answer and a service that has gone offline still looks
                     // online.
                     ClearPerformanceCounterCategoryCache();
-                    bool hasIt = PerformanceCounterCategory.Exists(perfmonCategory, serverName);
-                    return hasIt;
+                    return PerformanceCounterCategory.Exists(perfmonCategory, serverName);
                 }
                 catch (Exception ex)
                 {
