@@ -347,7 +347,7 @@ namespace com.melsabex.powerpack.SharePoint.agent.monitor
          private int PollValue(string pollval)
         {
             //300 seconds is the default time for polling perfmon metrics.
-            int pollvalue = 300;
+            int pollvalue = SPMonitorConstants.PERFMON_POLL_INTERVAL_DEFAULT;
             if (null != pollval)
             {
                 try
@@ -355,9 +355,9 @@ namespace com.melsabex.powerpack.SharePoint.agent.monitor
                     pollvalue = Convert.ToInt32(pollval);
                     // An in-range number from 15 to 3600 seconds is accepted. Anything outside it
                     // goes silently to 300, and only the else branch logs.
-                    if (pollvalue < 15 || pollvalue > 3600)
+                    if (pollvalue < SPMonitorConstants.PERFMON_POLL_INTERVAL_MIN || pollvalue > SPMonitorConstants.PERFMON_POLL_INTERVAL_MAX)
                     {
-                        pollvalue = 300;
+                        pollvalue = SPMonitorConstants.PERFMON_POLL_INTERVAL_DEFAULT;
                     }
                     else
                     {
@@ -367,17 +367,17 @@ namespace com.melsabex.powerpack.SharePoint.agent.monitor
                 catch (FormatException e)                
                 {
                     IntroscopeLog.Logger.warn(module, "sharepoint.perfmon.metric.pollIntervalInSeconds property value: " + pollval + " is not valid. Taking default value "
-                        + 300);
-                    pollvalue = 300;                     
+                        + SPMonitorConstants.PERFMON_POLL_INTERVAL_DEFAULT);
+                    pollvalue = SPMonitorConstants.PERFMON_POLL_INTERVAL_DEFAULT;                     
                 }
                 catch (OverflowException e)
                 {
                     // Convert.ToInt32 throws OverflowException only for values beyond Int32. A
                     // plain out-of-range number is handled above without this warning.
                     IntroscopeLog.Logger.warn(module, "sharepoint.perfmon.metric.pollIntervalInSeconds property value: " + pollval + " is not in valid range >= " + 
-                        15 + " and <= " + 3600 + ". Taking default value " + 
-                        300);
-                    pollvalue = 300;
+                        SPMonitorConstants.PERFMON_POLL_INTERVAL_MIN + " and <= " + SPMonitorConstants.PERFMON_POLL_INTERVAL_MAX + ". Taking default value " + 
+                        SPMonitorConstants.PERFMON_POLL_INTERVAL_DEFAULT);
+                    pollvalue = SPMonitorConstants.PERFMON_POLL_INTERVAL_DEFAULT;
                 }
             }
             // The range caps the result well below Int32. For example, 3600 gives 3600000, so the
@@ -389,7 +389,7 @@ namespace com.melsabex.powerpack.SharePoint.agent.monitor
          private int PerfmonInstanceRefreshPollValue(string pollval)
          {
              //600 seconds is the default time for refreshing perfmon instances.
-             int pollvalue = 600;
+             int pollvalue = SPMonitorConstants.PERFMON_INTANCE_REFRESH_POLL_INTERVAL_DEFAULT;
              if (null != pollval)
              {
                  try
@@ -397,9 +397,9 @@ namespace com.melsabex.powerpack.SharePoint.agent.monitor
                      pollvalue = Convert.ToInt32(pollval);
                      // Instance refresh accepts 300 to 86400 seconds; anything else becomes 600.
                      // Even 86400 times 1000 is 86400000, which fits in an int.
-                     if (pollvalue < 300 || pollvalue > 86400)
+                     if (pollvalue < SPMonitorConstants.PERFMON_INTANCE_REFRESH_POLL_INTERVAL_MIN || pollvalue > SPMonitorConstants.PERFMON_INTANCE_REFRESH_POLL_INTERVAL_MAX)
                      {
-                        pollvalue = 600;
+                        pollvalue = SPMonitorConstants.PERFMON_INTANCE_REFRESH_POLL_INTERVAL_DEFAULT;
                      }
                      else
                      {
@@ -411,15 +411,15 @@ namespace com.melsabex.powerpack.SharePoint.agent.monitor
                  catch (FormatException e)
                  {
                      IntroscopeLog.Logger.warn(module, "sharepoint.perfmon.metric.pollIntervalInSeconds property value: " + pollval + " is not valid. Taking default value "
-                         + 600);
-                     pollvalue = 600;
+                         + SPMonitorConstants.PERFMON_INTANCE_REFRESH_POLL_INTERVAL_DEFAULT);
+                     pollvalue = SPMonitorConstants.PERFMON_INTANCE_REFRESH_POLL_INTERVAL_DEFAULT;
                  }
                  catch (OverflowException e)
                  {
                      IntroscopeLog.Logger.warn(module, "sharepoint.perfmon.metric.pollIntervalInSeconds property value: " + pollval + " is not in valid range >= " +
-                         300 + " and <= " + 86400 + ". Taking default value " +
-                         600);
-                     pollvalue = 600;
+                         SPMonitorConstants.PERFMON_INTANCE_REFRESH_POLL_INTERVAL_MIN + " and <= " + SPMonitorConstants.PERFMON_INTANCE_REFRESH_POLL_INTERVAL_MAX + ". Taking default value " +
+                         SPMonitorConstants.PERFMON_INTANCE_REFRESH_POLL_INTERVAL_DEFAULT);
+                     pollvalue = SPMonitorConstants.PERFMON_INTANCE_REFRESH_POLL_INTERVAL_DEFAULT;
                  }
              }
              return (pollvalue * 1000);

@@ -86,11 +86,11 @@ namespace com.melsabex.powerpack.SharePoint.agent.monitor.discovery
                 }
                 catch (Exception e)
                 {
-                    IntroscopeLog.Logger.error(module, "Problem in getting farm details. Going to sleep for: " + 60000 + " ms.", e);
+                    IntroscopeLog.Logger.error(module, "Problem in getting farm details. Going to sleep for: " + SPMonitorConstants.FARM_DISCOVERY_POLL_INTERVAL_IN_EXCEPTION + " ms.", e);
                     loaded = false;
                     // After an error the loop waits a fixed 60 seconds, whatever interval is
                     // configured, and then tries again.
-                    Thread.Sleep(60000);
+                    Thread.Sleep(SPMonitorConstants.FARM_DISCOVERY_POLL_INTERVAL_IN_EXCEPTION);
                 }
             }
         }

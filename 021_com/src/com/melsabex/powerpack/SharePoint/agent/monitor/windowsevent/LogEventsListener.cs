@@ -106,8 +106,8 @@ namespace com.melsabex.powerpack.SharePoint.agent.monitor.windowsevent
 					// Logs the first nine failures and then every thirtieth (31, 61, ...), about
 					// once every two and a half hours at the five-minute retry interval.
 					if(eventRegisterationCounter < 10 || eventRegisterationCounter % 30 ==1)
-						IntroscopeLog.Logger.error(module, eventRegisterationCounter + ". Application windows event listener got error for server " + server + ". Will try to register for Events to server " + server + " in " + 300000 + " ms.");
-					Thread.Sleep(300000);
+						IntroscopeLog.Logger.error(module, eventRegisterationCounter + ". Application windows event listener got error for server " + server + ". Will try to register for Events to server " + server + " in " + SPMonitorConstants.EVENTS_REGISTER_POLL_INTERVAL_IN_EXCEPTION + " ms.");
+					Thread.Sleep(SPMonitorConstants.EVENTS_REGISTER_POLL_INTERVAL_IN_EXCEPTION);
 				}
 			}
 			return done;
@@ -133,9 +133,9 @@ namespace com.melsabex.powerpack.SharePoint.agent.monitor.windowsevent
 			if(!deRegistrationFlag)
 			{
 				if(IntroscopeLog.Logger.isDebugEnabled())
-					IntroscopeLog.Logger.debug(module, "Onstop (i.e. deregisteration) for " + server + " is not done by some other process. So try registering again after " + 300000 + " ms.");
+					IntroscopeLog.Logger.debug(module, "Onstop (i.e. deregisteration) for " + server + " is not done by some other process. So try registering again after " + SPMonitorConstants.EVENTS_REGISTER_POLL_INTERVAL_IN_EXCEPTION + " ms.");
 				// Blocks the WMI callback thread for five minutes before re-registering.
-				Thread.Sleep(300000);
+				Thread.Sleep(SPMonitorConstants.EVENTS_REGISTER_POLL_INTERVAL_IN_EXCEPTION);
 				try {
 					ThreadPool.QueueUserWorkItem(new WaitCallback(DoRegisterationInThread));
 				}catch(Exception)
