@@ -61,7 +61,7 @@ namespace com.melsabex.introscope.agent.sqlagent
 		private SQLAgentConfiguration(IAgent agent)
 		{
 			// Read the configuration
-			fNormalizedMaxSQLLength = agent.IAgent_getIndexedProperties().safeGetIntProperty("introscope.agent.sqlagent.sql.maxlength", 990, agent.IAgent_getModuleFeedback(), agent.IAgent_getStringLocalizer());
+			fNormalizedMaxSQLLength = agent.IAgent_getIndexedProperties().safeGetIntProperty("introscope.agent.sqlagent.sql.maxlength", KIntroscopeConfigConstants.kSQLAgentDefaultNormalizedMaxSQLLength, agent.IAgent_getModuleFeedback(), agent.IAgent_getStringLocalizer());
 			// Read once at construction with a default of 990; unlike the properties registered
 			// with the configuration manager, later changes to this key are not picked up.
 			agent.IAgent_getModuleFeedback().debug(agent.IAgent_getStringLocalizer().IStringLocalizer_getFormattedLocalizedString("SQLAgent_Configured_Max_SQL_Length", System.Convert.ToString(fNormalizedMaxSQLLength)));

@@ -54,7 +54,7 @@ namespace com.melsabex.introscope.agent.sqlagent
     {
     	// This value and the blame, normalizer and lowercase settings are read only here, so
     	// changing them needs a restart.
-    	this.fNormalizedMaxSQLLength = agent.IAgent_getIndexedProperties().safeGetIntProperty("introscope.agent.sqlagent.sql.maxlength", 990, agent.IAgent_getModuleFeedback(), agent.IAgent_getStringLocalizer());
+    	this.fNormalizedMaxSQLLength = agent.IAgent_getIndexedProperties().safeGetIntProperty("introscope.agent.sqlagent.sql.maxlength", KIntroscopeConfigConstants.kSQLAgentDefaultNormalizedMaxSQLLength, agent.IAgent_getModuleFeedback(), agent.IAgent_getStringLocalizer());
 			agent.IAgent_getModuleFeedback().debug(agent.IAgent_getStringLocalizer().IStringLocalizer_getFormattedLocalizedString("SQLAgent_Configured_Max_SQL_Length", System.Convert.ToString(0 + fNormalizedMaxSQLLength)));
 
 			this.fParticipateInBlame = agent.IAgent_getIndexedProperties().safeGetBooleanProperty("introscope.agent.sqlagent.useblame", true, agent.IAgent_getModuleFeedback(), agent.IAgent_getStringLocalizer());

@@ -59,7 +59,7 @@ namespace com.melsabex.introscope.agent.GenericHttpClient
 
             // Status codes under 400, and requests with no response, produce no error. For
             // example, 404 NotFound gives "404 - NotFound".
-            if (!statusCode.HasValue || (int)statusCode.Value < 400)
+            if (!statusCode.HasValue || (int)statusCode.Value < FirstRealHttpError)
             {
                 return null;
             }

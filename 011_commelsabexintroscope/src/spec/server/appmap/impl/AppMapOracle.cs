@@ -32,9 +32,8 @@ namespace com.melsabex.introscope.spec.server.appmap.impl
     private const int kSendEnvironmentCycleTime = 30000;
     private const string kAppMapEdgeAgingProperty = "introscope.agent.appmap.aging.agingTime";
     /// <summary>
-    /// 2592000000 ms is 30 days (2,592,000,000 / 86,400,000). This is the default aging time; the
-    /// same literal is repeated in the EdgeAgingConfigurationProperty constructor, so the two must
-    /// be changed together.
+    /// 2592000000 ms is 30 days (2,592,000,000 / 86,400,000). This is the default aging time, which
+    /// the EdgeAgingConfigurationProperty constructor also gives as the property's default.
     /// </summary>
     private const long kDefaultAgingTime = 2592000000;
     private volatile IAgent fAgent;
@@ -357,7 +356,7 @@ namespace com.melsabex.introscope.spec.server.appmap.impl
 
       // Every 30000 ms this calls reportEnvironmentInformation(false), so a flagged change is sent
       // at most one cycle later.
-      new AnonymousClassWaitAndExecuteBehavior1(this, this.fAgent.IAgent_getCommonHeartbeat(), 30000, "Send Environment App Map Edge");
+      new AnonymousClassWaitAndExecuteBehavior1(this, this.fAgent.IAgent_getCommonHeartbeat(), kSendEnvironmentCycleTime, "Send Environment App Map Edge");
 
     }
 
@@ -704,7 +703,7 @@ namespace com.melsabex.introscope.spec.server.appmap.impl
       }
 
       internal EdgeAgingConfigurationProperty(AppMapOracle enclosingInstance, IAgent agent)
-        : base("introscope.agent.appmap.aging.agingTime", new com.melsabex.dotnetglue.java.lang.LongGlue(2592000000), agent.IAgent_getModuleFeedback(), AppMapOracle.kModule, agent.IAgent_getStringLocalizer())
+        : base("introscope.agent.appmap.aging.agingTime", new com.melsabex.dotnetglue.java.lang.LongGlue(AppMapOracle.kDefaultAgingTime), agent.IAgent_getModuleFeedback(), AppMapOracle.kModule, agent.IAgent_getStringLocalizer())
       {
         InitBlock(enclosingInstance);
       }
