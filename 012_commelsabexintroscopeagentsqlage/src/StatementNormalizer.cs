@@ -75,7 +75,6 @@ namespace com.melsabex.introscope.agent.sqlagent
         /// <summary>
         /// When this is set, only the cache should be cleared out. We cannot directly 
         /// clear the cache here since the actual sql normalization will not be complete.
-        /// This is a bug fix for WEM-112689
         /// </summary>
         private static volatile bool clearSqlCache = false;
 

@@ -247,7 +247,7 @@ public class BizDefAdministrator : com.melsabex.introscope.spec.agent.beans.bizd
         return true;
     }
 
-    //fixed issue where the agent couldn't wait for connection to EM. - PMORG00510132
+    //fixed issue where the agent couldn't wait for connection to EM.
     public virtual void registerServices()
     {
         // Starts a heartbeat task that first runs kBizDefRegistrationInitialDelay (5000 ms) from
@@ -257,13 +257,13 @@ public class BizDefAdministrator : com.melsabex.introscope.spec.agent.beans.bizd
         // The handle is stored after registration so the task can later change its own period.
         runnable.behaviorHandle = behavior;
     }
-    //Class added for fixing bug PMORG00510132.
+    //Class added so the agent can wait for the connection to EM.
     internal abstract class WaitForConnectionRunnable : ITimestampedRunnable
     {
         internal IRegisteredBehavior behaviorHandle;
         public abstract void ITimestampedRunnable_execute(long nowInMillis);
     }
-    //Class added for fixing bug PMORG00510132.
+    //Class added so the agent can wait for the connection to EM.
     private class AnonymousClassWaitForConnectionRunnable : WaitForConnectionRunnable
     {
         public AnonymousClassWaitForConnectionRunnable(BizDefAdministrator enclosingInstance)
@@ -927,7 +927,7 @@ public class BizDefAdministrator : com.melsabex.introscope.spec.agent.beans.bizd
                     valueOperationType = KBizConstants.kBizUndefinedOperationType;
                 }
                 IBizOperationType nameOperationType;
-                if (nameType == IBizDefinitionConstants_Fields.kParamNameTypeLiteral) // PMORG00521020
+                if (nameType == IBizDefinitionConstants_Fields.kParamNameTypeLiteral)
                 {
                     nameOperationType = KBizConstants.kBizLiteralNameOperationType;
                 }
@@ -1049,7 +1049,6 @@ public class BizDefAdministrator : com.melsabex.introscope.spec.agent.beans.bizd
                     {
                         fFeedback.verbose(KBizConstants.kBizDefModule, "Updating Business Rule Set and Business Transaction to matching set");
                     }
-                    // PMORG00623231
                     // Remove old value when the new value has response based, twice rules should not be needed for response based anymore
                     BizRulePatternSet bizRulePatternToBeRemoved = getBizRulePatternSet(bizTrxDef);
 
@@ -1098,8 +1097,6 @@ public class BizDefAdministrator : com.melsabex.introscope.spec.agent.beans.bizd
 
 
 
-                    // PMORG00616371
-                    // ticket id 9, PMORG00616371
                     MelsabexTransactionStructure.getInstance().ageBizTrxDataImmediately(bizTrxDef.getId());
                 }
                 else if (fFeedback.isVerboseEnabled(KBizConstants.kBizDefModule))
@@ -1175,8 +1172,6 @@ public class BizDefAdministrator : com.melsabex.introscope.spec.agent.beans.bizd
                         removeBizTrx(bizRulePattern);
                         removeBizRulePatternSet(bizTrxDef);
 
-                        // PMORG00616371
-                        // ticket id 9, PMORG00616371
                         MelsabexTransactionStructure.getInstance().ageBizTrxDataImmediately(bizTrxDef.getId());
                     }
                 }
@@ -1385,7 +1380,6 @@ public class BizDefAdministrator : com.melsabex.introscope.spec.agent.beans.bizd
                             // The query string is split into name/value pairs before decoding, as
                             // US-ASCII.
                             MapGlue urlQueryMap = new HashMapGlue();
-                            // PMORG00623891
                             // Decode should AFTER the Parameters are parsed.... 
                             // May not work for different encodings other than US-ASCII, but .. this is what Java servers get.
                             TomcatUtil.parseParameters(urlQueryMap, (string)kv.getValue(), "US-ASCII");
@@ -1424,7 +1418,7 @@ public class BizDefAdministrator : com.melsabex.introscope.spec.agent.beans.bizd
                             fFeedback.verbose(KBizConstants.kBizDefModule, bizCookie.ToString());
                         }
                     }
-                    // EPAGENT-475 Adding passing Header values to HTTP Parameter Set
+                    // Adding passing Header values to HTTP Parameter Set
                     if (((System.Object)kv.getKey()).Equals("introscope.agent.HttpServletTracer.headerParameters"))
                     {
                         IBizParameterType httpType = BizDefType.getInstance("HTTP");
@@ -1436,7 +1430,7 @@ public class BizDefAdministrator : com.melsabex.introscope.spec.agent.beans.bizd
                             fFeedback.verbose(KBizConstants.kBizDefModule, bizHttp.ToString());
                         }
                     }
-                    // PMORG00521913 XWTGInfo Header values are passed to HTTP Parameter Set
+                    // XWTGInfo Header values are passed to HTTP Parameter Set
                     if (((System.Object)kv.getKey()).Equals("XWTG"))
                     {
                         IBizParameterType xwtgType = BizDefType.getInstance("XWTG");
@@ -1524,7 +1518,6 @@ public class BizDefAdministrator : com.melsabex.introscope.spec.agent.beans.bizd
                         if (kv.getValue() != null)
                         {
                             MapGlue urlQueryMap = new HashMapGlue();
-                            // PMORG00623891
                             // Decode should AFTER the Parameters are parsed.... 
                             // May not work for different encodings other than US-ASCII, but .. this is what Java servers get.
                             TomcatUtil.parseParameters(urlQueryMap, (string)kv.getValue(), "US-ASCII");
@@ -1563,7 +1556,7 @@ public class BizDefAdministrator : com.melsabex.introscope.spec.agent.beans.bizd
                             fFeedback.verbose(KBizConstants.kBizDefModule, bizCookie.ToString());
                         }
                     }
-                    // EPAGENT-475 Adding passing Header values to HTTP Parameter Set
+                    // Adding passing Header values to HTTP Parameter Set
                     if (((System.Object)kv.getKey()).Equals("introscope.agent.HttpServletTracer.headerParameters"))
                     {
                         IBizParameterType httpType = BizDefType.getInstance("HTTP");
@@ -1575,7 +1568,7 @@ public class BizDefAdministrator : com.melsabex.introscope.spec.agent.beans.bizd
                             fFeedback.verbose(KBizConstants.kBizDefModule, bizHttp.ToString());
                         }
                     }
-                    // PMORG00521913 XWTGInfo Header values are passed to HTTP Parameter Set
+                    // XWTGInfo Header values are passed to HTTP Parameter Set
                     if (((System.Object)kv.getKey()).Equals("XWTG"))
                     {
                         IBizParameterType xwtgType = BizDefType.getInstance("XWTG");
@@ -1779,7 +1772,6 @@ public class BizDefAdministrator : com.melsabex.introscope.spec.agent.beans.bizd
 
                 // External Biz Def Support code to read the header and discover the business txn
                 // If nothing found, try the BizDef Config file settings
-                // PMORG00623983, PMORG00616589, PMORG00633772
                 // Fix the code to *Not match the external BR FIRST*
                 // Otherwise both this and HTTPParametersTracer.set_biz_metrics() can write the trace data, Messing up the order
                 bool ebizDefFound = false;
@@ -1857,7 +1849,6 @@ public class BizDefAdministrator : com.melsabex.introscope.spec.agent.beans.bizd
                     }
                     else
                     {
-                        // PMORG00521596 , PMORG00534516
                         // This callback could produce a null BizTrx if the toggle is off
                         // in this case, we need to setup an Matched flag
                         invocationData_castedObj.put("introscope.agent.bizDefIdentified", com.melsabex.dotnetglue.java.lang.BooleanGlue.kTrue);
@@ -2011,7 +2002,6 @@ public class BizDefAdministrator : com.melsabex.introscope.spec.agent.beans.bizd
 
                 // External Biz Def Support code to read the header and discover the business txn
                 // If nothing found, try the BizDef Config file settings
-                // PMORG00623983, PMORG00616589, PMORG00633772
                 // Fix the code to *Not match the external BR FIRST*
                 // Otherwise both this and HTTPParametersTracer.set_biz_metrics() can write the trace data, Messing up the order
                 bool ebizDefFound = false;
@@ -2091,7 +2081,6 @@ public class BizDefAdministrator : com.melsabex.introscope.spec.agent.beans.bizd
                     }
                     else
                     {
-                        // PMORG00521596 , PMORG00534516
                         // This callback could produce a null BizTrx if the toggle is off
                         // in this case, we need to setup an Matched flag
                         invocationData_castedObj.put("introscope.agent.bizDefIdentified", com.melsabex.dotnetglue.java.lang.BooleanGlue.kTrue);
@@ -2260,8 +2249,6 @@ public class BizDefAdministrator : com.melsabex.introscope.spec.agent.beans.bizd
         }
     }
 
-    // Ticket ID: PMORG00617918
-    // Ticket ID 4 , PMORG00620744
     /// <summary>
     /// Internal class that functions as a configurable property for the logging warning metric after a vetoedURI is found.
     /// Generated metrics can be uplifted via agent admin.
@@ -2290,8 +2277,6 @@ public class BizDefAdministrator : com.melsabex.introscope.spec.agent.beans.bizd
         }
     }
 
-    // Ticket ID: PMORG00617918
-    // Ticket ID 4 , PMORG00620744
     /// <summary>
     /// Internal class that functions as a configurable property for the introscope.agent.bizdef.matchPost.vetoedURI.max property.
     /// </summary>
@@ -2323,8 +2308,6 @@ public class BizDefAdministrator : com.melsabex.introscope.spec.agent.beans.bizd
         }
     }
 
-    // Ticket ID: PMORG00633653
-    // Ticket ID 5 , PMORG00620744
     /// <summary>
     /// Internal class that functions as a configurable property to turn off matching of non-identifying transactions.
     /// </summary>

@@ -232,7 +232,7 @@ namespace com.melsabex.introscope.agent.bizdef.operations
             }
         }
 
-        // WINTEST-4161: This is a more robust version that doesn't
+        // This is a more robust version that doesn't
         // add extra unnecessary slashes when replacing.
         private static string replace(String source, String pattern, String replace)
         {
@@ -261,7 +261,7 @@ namespace com.melsabex.introscope.agent.bizdef.operations
 
         // "Fortify out" super large parameter values to REGEX methods, 
         // since that creates a major performance problem
-        // WINTEST-4774: 8/31/07: Increased the size allowed for param vals, due to Form and URI data.
+        // 8/31/07: Increased the size allowed for param vals, due to Form and URI data.
         private static bool paramValueExceedSize(string value)
         {
             if (value != null && value.Length > 10000)

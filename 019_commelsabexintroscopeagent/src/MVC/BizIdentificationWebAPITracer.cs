@@ -59,7 +59,7 @@ namespace com.melsabex.introscope.agent.MVC
       catch (System.Exception t)
       {
         getAgent().IAgent_getModuleFeedback().warn(module, "Tracer failed initialization");
-        getAgent().IAgent_getModuleFeedback().verbose(module, "Tracer failed initialization", t); //INTRACE-416: just verbose
+        getAgent().IAgent_getModuleFeedback().verbose(module, "Tracer failed initialization", t); //just verbose
         fShutoff = true;
       }
     }

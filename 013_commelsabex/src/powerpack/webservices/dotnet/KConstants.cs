@@ -63,7 +63,7 @@ namespace com.melsabex.powerpack.webservices.dotnet
 		public static readonly String kTTParamNameSpace = "namespace";
 		public static readonly String kTTParamOperation = "operationname";
 		public static readonly String kSkipMethod = "get_RemoteAddress";
-        public static readonly string kSkipNamespace = "System.ServiceModel"; //defect: 135081
+        public static readonly string kSkipNamespace = "System.ServiceModel";
         public static readonly string kShouldTrace = "SHOULD_TRACE";
 
         //Soap Faults

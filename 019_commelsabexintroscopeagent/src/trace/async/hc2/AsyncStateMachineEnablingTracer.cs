@@ -45,7 +45,7 @@ namespace com.melsabex.introscope.agent.trace.@async.hc2
 		private static AsyncLocal<HashMapGlue> formatterCache = new AsyncLocal<HashMapGlue>();
 		private static readonly com.melsabex.util.feedback.Module kModule = new com.melsabex.util.feedback.Module("AsyncStateMachineEnablingTracer");
 		private const string dirIdentifyClassAsWithSpaceAndColon = "IdentifyClassAs: ";
-		// PBD-2232, this directive appears this format when name contain * in it
+		// this directive appears this format when name contain * in it
 		private const string dirMatchingClassWithSpaceAndColon = "IdentifyMatchingClassesAs: ";
 		public const string AsyncBTParams = "Async.BT.Params";
 		private AtomicInteger loggingCounter = new AtomicInteger(0);

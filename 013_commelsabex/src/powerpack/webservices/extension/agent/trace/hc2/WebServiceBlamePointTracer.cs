@@ -47,7 +47,6 @@ namespace com.melsabex.powerpack.webservices.extension.agent.trace.hc2
             if (isServiceContext())
             {
                 // Add error bubble up only to if context is service, WCF and Web service posses special case
-                // (defects: 135081)
                 return true;
             }
 
@@ -113,7 +112,7 @@ namespace com.melsabex.powerpack.webservices.extension.agent.trace.hc2
 				{
 					this.logger.debug("WebServiceBlamePointTracer:ITracer_startTrace : operationname is null, using method name");
 				}
-				//Bug # 161902 [WebServices] Trace associated to processes says '{operationname};
+				//[WebServices] Trace associated to processes says '{operationname};
                 // It seems that post processing hook have not subtituted the actual operation name, 
                 // so reading the probe method name as fallback option. 
 				operationName = data.getProbeInformation().getProbeIdentification().getProbeMethodName();

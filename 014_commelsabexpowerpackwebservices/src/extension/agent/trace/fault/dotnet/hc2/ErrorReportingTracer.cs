@@ -67,7 +67,7 @@ namespace com.melsabex.powerpack.webservices.extension.agent.trace.fault.dotnet.
                     ErrorFeature.incrementUpstreamErrorMetric(data);
                     ErrorFeature.constructAndSendErrorSnapshotToServer(data, errorSignature, getAgent());
 
-                    //CR-25962 decorateTransactionsWithError 
+                    //decorateTransactionsWithError 
                     ErrorFeature.decorateTransactionsWithError(data, errorSignature);                
 
                 }

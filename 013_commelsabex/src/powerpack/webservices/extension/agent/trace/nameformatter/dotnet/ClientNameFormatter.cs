@@ -98,7 +98,6 @@ namespace com.melsabex.powerpack.webservices.extension.agent.trace.nameformatter
 					name = StringUtils.replace(name, KConstants.kOperationNamePlaceholder, operationName);
 				}
 
-                //Defect 162169
                 if (data != null && data.getInvocationObject() != null)
                 {
                     String instanceName = null;

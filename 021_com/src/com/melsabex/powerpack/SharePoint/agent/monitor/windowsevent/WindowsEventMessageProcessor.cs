@@ -179,7 +179,7 @@ namespace com.melsabex.powerpack.SharePoint.agent.monitor.windowsevent
 		{
 			try
 			{
-				//Introscope Bug-76131 - Windows Event Listner failing due to PropertyData object returned is null
+				//Windows Event Listner failing due to PropertyData object returned is null
 				PropertyData targetInstance;
 				if((targetInstance = e.NewEvent.Properties["TargetInstance"]) != null)
 				{
@@ -222,7 +222,7 @@ namespace com.melsabex.powerpack.SharePoint.agent.monitor.windowsevent
 						String eventId = evt.Properties["EventCode"].Value.ToString();
 						
 						/*
-						 *Event Counter fix for Defect #57049
+						 *Event Counter fix
 						 */
 						String eventCounterMetricName = null;
 						// Audit success and failure types match none of these branches and are
