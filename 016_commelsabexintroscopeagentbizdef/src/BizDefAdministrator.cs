@@ -1726,7 +1726,7 @@ public class BizDefAdministrator : com.melsabex.introscope.spec.agent.beans.bizd
                 {
                     if (isStartTrace)
                     {
-                        // EPAGENT-72 - getting post params when delayed and before in start trace
+                        // Getting post params when delayed and before in start trace
                         if (postMatchPolicy == kBizDefMatchPostAfter)
                         {
                             postFlag = KBizConstants.PostMatchFlag_Fields.kBizDefDelayPostParams;
@@ -1956,7 +1956,7 @@ public class BizDefAdministrator : com.melsabex.introscope.spec.agent.beans.bizd
                 {
                     if (isStartTrace)
                     {
-                        // EPAGENT-72 - getting post params when delayed and before in start trace
+                        // Getting post params when delayed and before in start trace
                         if (postMatchPolicy == kBizDefMatchPostAfter)
                         {
                             postFlag = KBizConstants.PostMatchFlag_Fields.kBizDefDelayPostParams;
