@@ -116,8 +116,7 @@ namespace com.melsabex.introscope.agent
 		/// <summary>this is just the oldinstance method converted to static </summary>
 		public static IAgentShim getAgentShim(System.String mainClassName)
 		{
-			AgentShim abracadabra = internalGetAgentShim(mainClassName);
-			return abracadabra;
+			return internalGetAgentShim(mainClassName);
 		}
 
 		/// <summary>work like getAgentShim, but also return the agent </summary>
