@@ -261,15 +261,15 @@ namespace com.melsabex.introscope.agent.runtime.dotnet.environment
 			factory.safeGetIntegerConstantDataAccumulator("Agent Stats|Sustainability|Compute Unit Metrics:Cores", coreCount);
 			factory.safeGetLongConstantDataAccumulator("Agent Stats|Sustainability|Compute Unit Metrics:Memory", memory);
 			
-			string mememe = GetContainerId(agent);
-			if(mememe != null)
+			string containerId = GetContainerId(agent);
+			if(containerId != null)
 			{
-				mememe = mememe.Trim();
+				containerId = containerId.Trim();
 			}
 			// The container id metric is published only when an id was found.
-			if(!string.IsNullOrEmpty(mememe))
+			if(!string.IsNullOrEmpty(containerId))
 			{
-				factory.safeGetStringConstantDataAccumulator(PCFConstants.kContainerIdMetricName, mememe);
+				factory.safeGetStringConstantDataAccumulator(PCFConstants.kContainerIdMetricName, containerId);
 			}
 			// Cloud metrics are published only on Azure, where both values are set together.
 			if (servicePlan != null && serviceProvider != null)
