@@ -123,9 +123,9 @@ namespace com.melsabex.introscope.agent.runtime.dotnet.environment
 		{
 			string containerId = null;
 	
-			var dockernRegex = "docker-";
-			var dockerRegex = ".scope";
-			var crioRegex = "crio-";
+			var dockerPrefix = "docker-";
+			var scopeSuffix = ".scope";
+			var crioPrefix = "crio-";
 
 			// This may run before doStartService has set the logger, so the agent's channel is
 			// taken here instead.
@@ -153,7 +153,7 @@ namespace com.melsabex.introscope.agent.runtime.dotnet.environment
 								if (index != -1 && index != line.Length)
 								{
 									containerId = line.Substring(index);
-									containerId = containerId.Replace(dockernRegex, "").Replace(dockerRegex, "").Replace(crioRegex, "");
+									containerId = containerId.Replace(dockerPrefix, "").Replace(scopeSuffix, "").Replace(crioPrefix, "");
 
 									if (containerId.Length == 64)
 									{
