@@ -274,31 +274,31 @@ namespace com.melsabex.introscope.agent.feature
 
             // Temporarily turn off the SOAP filters for WCF.
             // Currently this covers both ASMX and WCF
-            bool shouldTrackSoapFaults = false;
+            bool shouldIgnoreSoapFaults = false;
 
             // Only the first loaded stack is checked, so WCF takes precedence when both service
-            // libraries are present. The flag set here is read inverted below.
+            // libraries are present. The flag is set when the matching setting ignores SOAP faults.
             if (ProcessLoadingDllCheck.IsWcfServiceDllLoaded)
             {
                 if (ErrorReportingService.shouldIgnoreWCFServcieSoapFault())
-                    shouldTrackSoapFaults = true;
+                    shouldIgnoreSoapFaults = true;
             }
             else if (ProcessLoadingDllCheck.IsWebServiceDllLoaded)
             {
                 if (ErrorReportingService.shouldIgnoreWebServiceSoapFault())
-                    shouldTrackSoapFaults = true;
+                    shouldIgnoreSoapFaults = true;
             }
             else
             {
                 // Generic test for soap faults outside of #301
                 if (ErrorReportingService.shouldIgnoreSoapFault())
-                    shouldTrackSoapFaults = true;
+                    shouldIgnoreSoapFaults = true;
             }
 
             // The interval repository is registered in agentMetrics only when the flag is false.
             // In every case it is still handed to the element, so it can be updated without being
             // reported.
-            if (!shouldTrackSoapFaults)
+            if (!shouldIgnoreSoapFaults)
             {
                 // This writes into the caller's map, so the caller sees the added entry after
                 // return.
@@ -351,28 +351,28 @@ namespace com.melsabex.introscope.agent.feature
 
             // Temporarily turn off the SOAP filters for WCF.
             // Currently this covers both ASMX and WCF
-            bool shouldTrackSoapFaults = false;
+            bool shouldIgnoreSoapFaults = false;
 
             // This is the same flag logic as the other overloads. Keep all three in step when
             // changing which fault types are ignored.
             if (ProcessLoadingDllCheck.IsWcfServiceDllLoaded)
             {
                 if (ErrorReportingService.shouldIgnoreWCFServcieSoapFault())
-                    shouldTrackSoapFaults = true;
+                    shouldIgnoreSoapFaults = true;
             }
             else if (ProcessLoadingDllCheck.IsWebServiceDllLoaded)
             {
                 if (ErrorReportingService.shouldIgnoreWebServiceSoapFault())
-                    shouldTrackSoapFaults = true;
+                    shouldIgnoreSoapFaults = true;
             }
             else
             {
                 // Generic test for soap faults outside of #301
                 if (ErrorReportingService.shouldIgnoreSoapFault())
-                    shouldTrackSoapFaults = true;
+                    shouldIgnoreSoapFaults = true;
             }
 
-            if (!shouldTrackSoapFaults)
+            if (!shouldIgnoreSoapFaults)
             {
                 agentMetrics.put(faultPerInterval, faultMetric);
             }
@@ -423,26 +423,26 @@ namespace com.melsabex.introscope.agent.feature
 
             // Temporarily turn off the SOAP filters for WCF.
             // Currently this covers both ASMX and WCF
-            bool shouldTrackSoapFaults = false;
+            bool shouldIgnoreSoapFaults = false;
 
             if (ProcessLoadingDllCheck.IsWcfServiceDllLoaded)
             {
                 if (ErrorReportingService.shouldIgnoreWCFServcieSoapFault())
-                    shouldTrackSoapFaults = true;
+                    shouldIgnoreSoapFaults = true;
             }
             else if (ProcessLoadingDllCheck.IsWebServiceDllLoaded)
             {
                 if (ErrorReportingService.shouldIgnoreWebServiceSoapFault())
-                    shouldTrackSoapFaults = true;
+                    shouldIgnoreSoapFaults = true;
             }
             else
             {
                 // Generic test for soap faults outside of #301
                 if (ErrorReportingService.shouldIgnoreSoapFault())
-                    shouldTrackSoapFaults = true;
+                    shouldIgnoreSoapFaults = true;
             }
 
-            if (!shouldTrackSoapFaults)
+            if (!shouldIgnoreSoapFaults)
             {
                 agentMetrics.put(faultPerInterval, faultMetric);
             }
