@@ -290,7 +290,7 @@ namespace com.melsabex.introscope.agent.feature
             }
             else
             {
-                // Generic test for soap faults outside of #301
+                // Neither the WCF nor the ASMX service library is loaded, so the general setting decides
                 if (ErrorReportingService.shouldIgnoreSoapFault())
                     shouldIgnoreSoapFaults = true;
             }
@@ -367,7 +367,7 @@ namespace com.melsabex.introscope.agent.feature
             }
             else
             {
-                // Generic test for soap faults outside of #301
+                // Neither the WCF nor the ASMX service library is loaded, so the general setting decides
                 if (ErrorReportingService.shouldIgnoreSoapFault())
                     shouldIgnoreSoapFaults = true;
             }
@@ -437,7 +437,7 @@ namespace com.melsabex.introscope.agent.feature
             }
             else
             {
-                // Generic test for soap faults outside of #301
+                // Neither the WCF nor the ASMX service library is loaded, so the general setting decides
                 if (ErrorReportingService.shouldIgnoreSoapFault())
                     shouldIgnoreSoapFaults = true;
             }
