@@ -853,9 +853,9 @@ namespace com.melsabex.introscope.agent.recording
                             CollectionGlue tableMap = getMetricGroup(prefix);
                             if (tableMap != null)
                             {
-                                bool hasCrossFoo = false;
+                                bool groupMustStay = false;
 
-                                // see if any of the metrics is crossing the designated foo line
+                                // the group stays if any member is not a candidate for aging or still has data
                                 IteratorGlue tableIter = tableMap.iterator();
                                 while (tableIter.hasNext())
                                 {
@@ -867,7 +867,7 @@ namespace com.melsabex.introscope.agent.recording
                                     // check if the metric follows the exclusion pattern
                                     if (!metricExclusionFilter.isOK(tableMetric.getAttributeURL(null)))
                                     {
-                                        hasCrossFoo = true;
+                                        groupMustStay = true;
                                     }
 
                                     MetricRecordingTracker tableMetricTracker =
@@ -880,7 +880,7 @@ namespace com.melsabex.introscope.agent.recording
                                             if (tableAccumulator.IDataAccumulator_hasNewData(timeslices))
                                             {
                                                 // There is data.
-                                                hasCrossFoo = true;
+                                                groupMustStay = true;
                                             }
                                         }
                                     }
@@ -893,7 +893,7 @@ namespace com.melsabex.introscope.agent.recording
                                     }
                                 }
                                 // see if any of the metrics require us to remove all the metrics from the table.
-                                if ((!hasCrossFoo) && (foundInSpecialMap))
+                                if ((!groupMustStay) && (foundInSpecialMap))
                                 {
                                     // The removal path follows the current metric's tracker. Every
                                     // member of the group is removed the same way.
