@@ -314,12 +314,12 @@ namespace com.melsabex.introscope.agent.@extension
                     var scannedPluginsPath = getExtensionDirectories(agent);
                     foreach (var extension in scannedPluginsPath)
                     {
-                        FileGlue andvanceddir = new FileGlue(extension);
-                        FileGlue libdir = new FileGlue(andvanceddir, "lib");
+                        FileGlue extensionDir = new FileGlue(extension);
+                        FileGlue libdir = new FileGlue(extensionDir, "lib");
 
                         if (libdir.isDirectory())
                         {
-                            ExtendedFile fileToAdd = new ExtendedFile(andvanceddir, "lib");
+                            ExtendedFile fileToAdd = new ExtendedFile(extensionDir, "lib");
                             determinedDirectories.Add(fileToAdd);
                             getModuleFeedback().info("Added lib folder" + fileToAdd.getAbsolutePath());
 
