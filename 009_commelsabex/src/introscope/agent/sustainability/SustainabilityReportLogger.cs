@@ -11,7 +11,7 @@ namespace com.melsabex.introscope.agent.sustainability
 {
     public class SustainabilityReportLogger : IConfigurationListener, ISustainabilityReportLogger
     {
-        internal const String kSustainabiliyMetricsPropertyReportsBasename = "com.melsabex.introscope.agent.sustainabilitymetrics.report.basedir";
+        internal const String kSustainabilityMetricsPropertyReportsBaseDir = "com.melsabex.introscope.agent.sustainabilitymetrics.report.basedir";
         /// <summary>
         /// Each report is written to a new file named with the current time in milliseconds
         /// followed by this base name.
@@ -38,11 +38,11 @@ namespace com.melsabex.introscope.agent.sustainability
         {
             if (fAgent != null && fResource != null)
             {
-                String path = newProps.getTrimmedProperty(kSustainabiliyMetricsPropertyReportsBasename);
+                String path = newProps.getTrimmedProperty(kSustainabilityMetricsPropertyReportsBaseDir);
                 if (path == null)
                 {
                     fAgent.IAgent_getModuleFeedback().debug(SustainabilityService.kModule,
-                            "The property " + kSustainabiliyMetricsPropertyReportsBasename +
+                            "The property " + kSustainabilityMetricsPropertyReportsBaseDir +
                             " is not specified. Reports will not be written for sustainability metrics");
                     // A null directory turns off report writing; log then fails and only logs a
                     // debug message.

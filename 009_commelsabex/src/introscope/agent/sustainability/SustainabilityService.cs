@@ -36,7 +36,7 @@ namespace com.melsabex.introscope.agent.sustainability
         private const string kSustainabiliyMetricsPropertyEnabled = "com.melsabex.introscope.agent.sustainabilitymetrics.enabled";
         private const string kSustainabiliyMetricsPropertyMetricsEnabled = "com.melsabex.introscope.agent.sustainabilitymetrics.metrics.enabled";
         private const string kSustainabiliyMetricsPropertyReportsEnabled = "com.melsabex.introscope.agent.sustainabilitymetrics.report.enabled";
-        private const string kSustainabiliyMetricsPropertyReportFrequencyEnabled = "com.melsabex.introscope.agent.sustainabilitymetrics.report.frequency";
+        private const string kSustainabilityMetricsPropertyReportFrequency = "com.melsabex.introscope.agent.sustainabilitymetrics.report.frequency";
 
         internal static readonly Module kModule = new Module("SustainabilityService");
         /// <summary>
@@ -124,7 +124,7 @@ namespace com.melsabex.introscope.agent.sustainability
             fAgentSustainabilityMetricsProperty = createAgentSustainabilityConfigurationParameter(kModule, agent.IAgent_getModuleFeedback(), agent.IAgent_getStringLocalizer());
             fAgentSustainabilityMetricsEnabledProperty = new AnonymousClassBooleanConfigurationProperty(this, kSustainabiliyMetricsPropertyMetricsEnabled, BooleanGlue.kFalse, "Agent_Sustainability_Metric_Enabled_Property_Name", agent.IAgent_getModuleFeedback(), kModule, agent.IAgent_getStringLocalizer());
             fAgentSustainabilityReportEnabledProperty = new AnonymousClassBooleanConfigurationProperty1(this, kSustainabiliyMetricsPropertyReportsEnabled, BooleanGlue.kFalse, "Agent_Sustainability_Report_Enabled_Property_Name", agent.IAgent_getModuleFeedback(), kModule, agent.IAgent_getStringLocalizer());
-            fAgentSustainabilityReportFrequencyProperty = new AnonymousClassPositiveIntegerConfigurationProperty(this, kSustainabiliyMetricsPropertyReportFrequencyEnabled, new IntegerGlue(kReportFrequency), "Agent_Sustainability_Report_Frequency_Property_Name", agent.IAgent_getModuleFeedback(), kModule, agent.IAgent_getStringLocalizer());
+            fAgentSustainabilityReportFrequencyProperty = new AnonymousClassPositiveIntegerConfigurationProperty(this, kSustainabilityMetricsPropertyReportFrequency, new IntegerGlue(kReportFrequency), "Agent_Sustainability_Report_Frequency_Property_Name", agent.IAgent_getModuleFeedback(), kModule, agent.IAgent_getStringLocalizer());
             agent.IAgent_getConfigurationManager().add((ConfigurationProperty)fAgentSustainabilityMetricsProperty, true);
             agent.IAgent_getConfigurationManager().add((ConfigurationProperty)fAgentSustainabilityMetricsEnabledProperty, true);
             agent.IAgent_getConfigurationManager().add((ConfigurationProperty)fAgentSustainabilityReportEnabledProperty, true);
