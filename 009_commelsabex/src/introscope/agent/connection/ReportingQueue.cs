@@ -202,10 +202,10 @@ namespace com.melsabex.introscope.agent.connection
 						handleQueueFull("Reporting Queue has reached time limit " + fTimeLimit);
 					}
 					
-					System.String fixMeString = "";
+					System.String commandKind = "";
 					if ((command is TimesliceAgentCommand))
 					{
-						fixMeString = "M";
+						commandKind = "M";
 						TimesliceAgentCommand tsac = (TimesliceAgentCommand) command;
 						
 						System.Int64 newSize = fSizeInMetricValues.addAndGet(tsac.getSizeInMetrics()); 
@@ -225,7 +225,7 @@ namespace com.melsabex.introscope.agent.connection
 					}
 					else if ((command is TransactionAgentCommand))
 					{
-						fixMeString = "T";
+						commandKind = "T";
 						
 						TransactionAgentCommand tpac = (TransactionAgentCommand) command;
 						fSizeInTraces.addAndGet(tpac.getSize());
@@ -233,7 +233,7 @@ namespace com.melsabex.introscope.agent.connection
 					
 					if (fFeedback.isDebugEnabled(sModule))
 					{
-						fFeedback.debug(sModule, fixMeString + " -> Reporting Queue length is " + fQueue.size() +
+						fFeedback.debug(sModule, commandKind + " -> Reporting Queue length is " + fQueue.size() +
 						                ", and size is " + fSizeInMetricValues + " metrics or " + fSizeInBytes + 
 						                " bytes and " + fSizeInTraces + " traces.");
 					}
@@ -284,10 +284,10 @@ namespace com.melsabex.introscope.agent.connection
 					return null;
 				}
 				
-				System.String fixMeString = "";
+				System.String commandKind = "";
 				if (command is TimesliceAgentCommand)
 				{
-					fixMeString = "M";
+					commandKind = "M";
 					TimesliceAgentCommand tsac = (TimesliceAgentCommand) command;
 					// The metric count is subtracted once the command has been handled and
 					// dequeued.
@@ -306,7 +306,7 @@ namespace com.melsabex.introscope.agent.connection
 				}
 				else if (command is TransactionAgentCommand)
 				{
-					fixMeString = "T";
+					commandKind = "T";
 					
 					TransactionAgentCommand tpac = (TransactionAgentCommand) command;
 					fSizeInTraces.addAndGet(-tpac.getSize());
@@ -314,7 +314,7 @@ namespace com.melsabex.introscope.agent.connection
 				
 				if (fFeedback.isDebugEnabled(sModule))
 				{
-					fFeedback.debug(sModule, fixMeString + " <- Reporting Queue length is " + fQueue.size() +
+					fFeedback.debug(sModule, commandKind + " <- Reporting Queue length is " + fQueue.size() +
 					                ", and size is " + fSizeInMetricValues + " metrics or " + fSizeInBytes + 
 					                " bytes and " + fSizeInTraces + " traces.");
 				}
