@@ -198,12 +198,12 @@ namespace com.melsabex.introscope.agent.profiling
                 sw.Stop();
                 // Stopwatch ticks are converted to microseconds. At a Frequency of 10,000,000
                 // there are 10 ticks per µs, so 2,500 ticks are recorded as 250 µs.
-                long totalprofix = sw.ElapsedTicks / (Stopwatch.Frequency / (1000L * 1000L));
-                SustainabilityMetrics(totalprofix);
+                long totalTimeMicros = sw.ElapsedTicks / (Stopwatch.Frequency / (1000L * 1000L));
+                SustainabilityMetrics(totalTimeMicros);
                 if (logger.isDebugEnabled(TraceProfilerModule))
                 {
                     logger.debug(TraceProfilerModule, "method [" + method.Module?.ToString() + ":" + method.Name + "], Successful sample count =" + successfulSampleCount + ", Failed sample count =" + failedSampleCount + ", Successful Sample Rate =" + successfulSampleRate + "%, Sample frame count =" + sList.Count + ", Depth =" + maxDepth + 
-                                                 ", totolTime(us) =" + totalprofix +
+                                                 ", totolTime(us) =" + totalTimeMicros +
                                                  ", Sample Duration =" + data.DurationMs + " ms, Method Duration =" + sampleTTData.getDuration() + " ms, Total Deep Component Count =" + out_component_count + ", Temp Created Component Count =" + count);
                 }
             }
