@@ -239,9 +239,9 @@ namespace com.melsabex.introscope.agent.trace.hc2
 					}
 				}
 				if (isHarvestingMetrics) {
-					long st2 = (com.melsabex.dotnetglue.java.lang.SystemGlue.nanoTime () - st) / 1000000L;
-					if (counter [maxHarvestingNodeTime] < st2) {
-						counter [maxHarvestingNodeTime] = st2;
+					long nodeHarvestMillis = (com.melsabex.dotnetglue.java.lang.SystemGlue.nanoTime () - st) / 1000000L;
+					if (counter [maxHarvestingNodeTime] < nodeHarvestMillis) {
+						counter [maxHarvestingNodeTime] = nodeHarvestMillis;
 						longerCursor.set_Renamed (cursor);
 					}
 				}
