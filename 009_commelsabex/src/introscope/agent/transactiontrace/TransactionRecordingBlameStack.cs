@@ -734,7 +734,7 @@ namespace com.melsabex.introscope.agent.transactiontrace
 			}
 			if (fKeepChecking && fPendingFailFastHeadFilterCount == 0)//shortcut if there are no more head filters left, leftover filters will be stored in the final array
 			{
-				//BUG 535, 561 if no filters pass, then the traces fail to get collected
+				//if no filters pass, then the traces fail to get collected
 				fKeepChecking = false;	// nothing matched and we're at the bottom of the stack
 				if (!fTailFilter)
 				{
