@@ -37,7 +37,7 @@ namespace com.melsabex.isengard.messageprimitives
             {
             }
 			// Default version is 1 when the field is absent or unreadable.
-			return (int) 1;
+			return 1;
 		}
 	}
 }

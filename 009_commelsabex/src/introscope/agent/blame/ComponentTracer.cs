@@ -569,7 +569,7 @@ namespace com.melsabex.introscope.agent.blame
 			lock (fFeatureChangeListeners)
 			{
 				IteratorGlue listeners = fFeatureChangeListeners.iterator();
-				while (((IteratorGlue) listeners).hasNext())
+				while (listeners.hasNext())
 				{
 					IFeatureChangeListener listener = (IFeatureChangeListener) listeners.next();
 					listener.featureListChanged(this);
@@ -586,7 +586,7 @@ namespace com.melsabex.introscope.agent.blame
 			lock (fFeatureChangeListeners)
 			{
 				IteratorGlue listeners = fFeatureChangeListeners.iterator();
-				while (((IteratorGlue) listeners).hasNext())
+				while (listeners.hasNext())
 				{
 					IFeatureChangeListener listener = (IFeatureChangeListener) listeners.next();
 					listener.featureListChanged(this);
@@ -1003,7 +1003,7 @@ namespace com.melsabex.introscope.agent.blame
 							System.Int32 numAllocators = timestampedAllocatorList.size();
 							for (System.Int32 i = 0; i < numAllocators; i++)
 							{
-								AllocatorListElement candidate = (AllocatorListElement) timestampedAllocatorList.getElementAt(i);
+								AllocatorListElement candidate = timestampedAllocatorList.getElementAt(i);
 								if (timestamp < candidate.timestamp)
 								{
 									IBlameStack newlyAllocatedStack = timestampedAllocatorList.allocateStackAt(i, policy);
@@ -1076,7 +1076,7 @@ namespace com.melsabex.introscope.agent.blame
 					{
 						IBlameStack newlyAllocatedStack = timestampedAllocatorList.allocateStackAt(i, policy);
 						compoundStack.addDelegate(newlyAllocatedStack);
-						AllocatorListElement candidate = (AllocatorListElement) timestampedAllocatorList.getElementAt(i);
+						AllocatorListElement candidate = timestampedAllocatorList.getElementAt(i);
 						if (candidate.allocator.Equals(defaultAllocator))
 						{
 							//note not using a CompareAndSwap.  This function gets

@@ -36,7 +36,7 @@ namespace com.melsabex.introscope.agent.perfmon
 			// dropped.
 			long currentValue = (long)PerfMonBehavior.QueryCachedCounter(fAgent, fMetricName, fPerformanceCounter);
 
-			fAccumulator.ILongAggregatingDataAccumulator_recordDataPoint((long)currentValue);
+			fAccumulator.ILongAggregatingDataAccumulator_recordDataPoint(currentValue);
 		}
 		
 		public void  update()

@@ -664,7 +664,7 @@ namespace com.melsabex.introscope.agent.profiling
                 // While the timer runs, the duration reads 0, so an interval is never derived from
                 // a partial duration.
                 if (fSessionTimer.IsRunning) { return 0; }
-                return (long)fSessionTimer.ElapsedMilliseconds;
+                return fSessionTimer.ElapsedMilliseconds;
             }
         }
 

@@ -45,7 +45,7 @@ namespace com.melsabex.introscope.agent.recording
             // Registered disabled. The poller only starts once the first of its metrics reports
             // being turned on. The first run is scheduled initialPollingDelay milliseconds after
             // now.
-            fBehavior = fAgent.IAgent_getCommonHeartbeat().addBehavior((ITimestampedRunnable) fPoller, "Data Poller", false, (long) KIntroscopeConstants_Fields.kAgentDefaultPollingPeriodInMillis, SystemGlue.currentTimeMillis() + initialPollingDelay);
+            fBehavior = fAgent.IAgent_getCommonHeartbeat().addBehavior(fPoller, "Data Poller", false, KIntroscopeConstants_Fields.kAgentDefaultPollingPeriodInMillis, SystemGlue.currentTimeMillis() + initialPollingDelay);
             addRecordingListeners();
         }
 

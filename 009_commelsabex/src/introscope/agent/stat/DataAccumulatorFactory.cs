@@ -1149,7 +1149,7 @@ namespace com.melsabex.introscope.agent.stat
 				// AccumulatorAlreadyExistsException to the caller. A value mismatch cannot usually
 				// follow, because the duplicate check throws first.
 				AgentMetric metric = getMetricOfType(metricName, metricType);
-				return (IIntegerConstantDataAccumulator) this.getIntegerConstantDataAccumulator(metric, value_Renamed, false);
+				return this.getIntegerConstantDataAccumulator(metric, value_Renamed, false);
 			}
 			catch (ConstantValueCannotChangeException rtte)
 			{
@@ -1166,7 +1166,7 @@ namespace com.melsabex.introscope.agent.stat
 			try
 			{
 				AgentMetric metric = getMetricOfType(metricName, metricType);
-				return (ILongConstantDataAccumulator) this.getLongConstantDataAccumulator(metric, value_Renamed, false);
+				return this.getLongConstantDataAccumulator(metric, value_Renamed, false);
 			}
 			catch (ConstantValueCannotChangeException rtte)
 			{
@@ -1183,7 +1183,7 @@ namespace com.melsabex.introscope.agent.stat
 			try
 			{
 				AgentMetric metric = getMetricOfType(metricName, metricType);
-				return (IStringConstantDataAccumulator) this.getStringConstantDataAccumulator(metric, value_Renamed, false);
+				return this.getStringConstantDataAccumulator(metric, value_Renamed, false);
 			}
 			catch (ConstantValueCannotChangeException rtte)
 			{

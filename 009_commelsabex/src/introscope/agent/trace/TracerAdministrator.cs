@@ -420,7 +420,7 @@ namespace com.melsabex.introscope.agent.trace{
 
 				Assertion.melsabexAssert((numTracerFactories & 1) == 0);
 				// As in the legacy path, a trailing unpaired token is dropped by integer division.
-				int actualNumTracerFactories = (int) numTracerFactories / 2;
+				int actualNumTracerFactories = numTracerFactories / 2;
 				System.Collections.Generic.List<ICommonTracerFactory> allFactories = new System.Collections.Generic.List<ICommonTracerFactory>();
 				
 				// initialize each tracer in order of appearance of token

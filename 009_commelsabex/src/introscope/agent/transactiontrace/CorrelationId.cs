@@ -350,7 +350,7 @@ namespace com.melsabex.introscope.agent.transactiontrace
 		  
 		  try
 		  {
-			  SharedCrossProcessData.SerializableSharedCrossProcessData outgoingData = (SharedCrossProcessData.SerializableSharedCrossProcessData) cache.getOutgoingSerializableInstance();
+			  SharedCrossProcessData.SerializableSharedCrossProcessData outgoingData = cache.getOutgoingSerializableInstance();
 			  
 			  if (outgoingData.optionalParams.size() == 0)
 			  {

@@ -66,14 +66,14 @@ namespace com.melsabex.introscope.agent.transactiontrace
 		public const int kBundledTraceSizeDefaultValue = 1000;
 		public const int kBundledTraceClampDefaultValue = 10000;
 		public const long kBundledTraceCacheFlushDefaultValue = 30L;
-		private const long kNumberOfMillisecsInOneDay = (long) (24 * 60 * 60 * 1000L);
+		private const long kNumberOfMillisecsInOneDay = 24 * 60 * 60 * 1000L;
 		
 		private void  checkAndUpdate(IndexedProperties props)
 		{
 			//Guard against the unlikely minor race condition where some of the properties haven't hit yet
 			int newTraceClamp = props.getIntProperty(kBundledTraceClampProperty, kBundledTraceClampDefaultValue);
 			bool newTraceEnabled = props.getBooleanProperty(kBundledTraceEnablingProperty, true);
-			long newCacheFlushFrequency = (long) (props.getLongProperty(kBundledTraceCacheFlushFrequency, kBundledTraceCacheFlushDefaultValue) * kNumberOfMillisecsInOneDay); //days
+			long newCacheFlushFrequency = props.getLongProperty(kBundledTraceCacheFlushFrequency, kBundledTraceCacheFlushDefaultValue) * kNumberOfMillisecsInOneDay; //days
 			if ((newTraceClamp != fTraceClamp) || (newTraceEnabled != fTraceEnabled) || (fCacheFlushFrequency != newCacheFlushFrequency))
 			{
 				fTraceClamp = newTraceClamp;

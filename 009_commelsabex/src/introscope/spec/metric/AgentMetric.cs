@@ -95,7 +95,7 @@ namespace com.melsabex.introscope.spec.metric
 			// The path length is cached for charAt and length; readExternal must set it again or
 			// character access breaks after deserialization.
 			fPathLen = fESEPath.length();
-			fAttributeName = (string)CanonicalObjectPool.getCanonicalString(attrName);
+			fAttributeName = CanonicalObjectPool.getCanonicalString(attrName);
 			AgentMetric.verifyValidName(fAttributeName);
 			// The stored type goes through getNonTransientTypeCookie, the same step AgentMetricKey
 			// applies, so stored and key types compare alike.
@@ -297,7 +297,7 @@ namespace com.melsabex.introscope.spec.metric
 			fESEPath = (AgentMetricPrefix)in_Renamed.readObject();
 			fPathLen = fESEPath.length();
 			fAttributeName = (string)in_Renamed.readObject();
-			fAttributeType = (int)in_Renamed.readInt();
+			fAttributeType = in_Renamed.readInt();
 		}
 
 		/// <summary>

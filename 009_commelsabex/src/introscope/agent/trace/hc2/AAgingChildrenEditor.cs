@@ -23,8 +23,7 @@ namespace com.melsabex.introscope.agent.trace.hc2
 		/// </summary>
 		public virtual bool removeElement(com.melsabex.introscope.agent.trace.cas.ITransactionElement e, object key)
 		{
-			com.melsabex.introscope.agent.trace.cas.ITransactionElement eCast = (com.melsabex.introscope.agent.trace.cas.ITransactionElement) e;
-			if (meetsAgingCriterion(eCast, key))
+			if (meetsAgingCriterion(e, key))
 			{
 				feedback.debug(MelsabexTransactionStructure.kMelsabexHarvestingModule, e.ToString() + " is aged out.");
 				return true;

@@ -376,7 +376,7 @@ namespace com.melsabex.introscope.agent.trace.hc2
 			SharedCrossProcessData crossProcessCache = CrossProcessCorrelationAdmin.getCrossProcessCorrelationCache();
 			if (crossProcessCache != null)
 			{
-				string componentId = (string) crossProcessCache.getStringParamOut("Caller Component ID");
+				string componentId = crossProcessCache.getStringParamOut("Caller Component ID");
 				if (componentId != null)
 				{
 					crossProcessCache.allowedIncreaseComponentId();

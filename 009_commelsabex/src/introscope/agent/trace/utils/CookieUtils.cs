@@ -133,7 +133,7 @@ namespace com.melsabex.introscope.agent.trace.utils
 					// The flag is cleared before the delay is added, so only one request after
 					// startup gets the extra 60 seconds.
 					BlameTransactionElement.clearFirstRequestFlag ();
-					gapTimeFromAgent += (int)AGENT_STARTUP_BUBBLE_DELAY;
+					gapTimeFromAgent += AGENT_STARTUP_BUBBLE_DELAY;
 				}
 				StringBuilder sb = new StringBuilder ();
 						sb.Append("x-apm-brtm-response-bt");
@@ -452,7 +452,7 @@ namespace com.melsabex.introscope.agent.trace.utils
 				// This delay will not affect our current system behaviour as cookie expired time needs to consider
 				if (BlameTransactionElement.isFirstRequestAfterAgentStartup ()) {
 					BlameTransactionElement.clearFirstRequestFlag ();
-					gapTimeFromAgent += (int)AGENT_STARTUP_BUBBLE_DELAY;
+					gapTimeFromAgent += AGENT_STARTUP_BUBBLE_DELAY;
 				}
 				// This check comes after request cookies were already read through reflection, so
 				// a null request would have thrown before reaching it.

@@ -41,7 +41,7 @@ namespace com.melsabex.introscope.agent.trace.webservices
                 // The message has the form "resource: exception type: message", for example
                 // "svc/Op: System.TimeoutException: timed out". This text is what the
                 // error-snapshot filter decides on.
-                System.String errorMessage = resource + (System.String) ": " + exception.GetType().FullName + (System.String) ": " + exception.Message;
+                System.String errorMessage = resource + ": " + exception.GetType().FullName + ": " + exception.Message;
 
                 // Nothing is counted unless the snapshot feature accepts the message.
                 if (ErrorSnapshotFeatureFactory.flagErrorInManagedApplication(errorMessage))

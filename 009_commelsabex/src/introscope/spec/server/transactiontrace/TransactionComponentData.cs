@@ -576,7 +576,7 @@ namespace com.melsabex.introscope.spec.server.transactiontrace
 			}
 			else if (fDataCreationGranularity == kNanosecData)
 			{
-				return fStartTime / (long)((long)1000);
+				return fStartTime / (long)1000;
 			}
 
 			// We'll fallback to microsecs

@@ -38,7 +38,7 @@ namespace com.melsabex.introscope.agent.trace.webservices.hc2
                 System.String resource = formatParameterizedResource(data);
                 // The message uses the same "resource: type: message" form as the other error
                 // tracer, so ignore rules match the text in both.
-                System.String errorMessage = resource + (System.String) ": " + exception.GetType().FullName + (System.String) ": " + exception.Message;
+                System.String errorMessage = resource + ": " + exception.GetType().FullName + ": " + exception.Message;
 
                 // A message that is not ignored is counted, sent as a snapshot and attached to the
                 // transaction, in that order.

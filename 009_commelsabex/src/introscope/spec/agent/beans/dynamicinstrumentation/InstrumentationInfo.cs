@@ -30,8 +30,8 @@ namespace com.melsabex.introscope.spec.agent.beans.dynamicinstrumentation
 		    methodName = (string)in_Renamed.readObject();
 		    resourceName = (string)in_Renamed.readObject();
 		    tracerType = (string)in_Renamed.readObject();
-		    isInherited_Renamed_Field = (bool)in_Renamed.readBoolean();
-		    isAffectingClassTree_Renamed_Field = (bool)in_Renamed.readBoolean();
+		    isInherited_Renamed_Field = in_Renamed.readBoolean();
+		    isAffectingClassTree_Renamed_Field = in_Renamed.readBoolean();
 			return;
 		}
 

@@ -194,7 +194,7 @@ namespace com.melsabex.introscope.spec.agent.beans.dynamicinstrumentation
                 // The subclass hook runs before any connector is closed, so it can still use them.
                 onTeardown();
                 ListGlue remotes = new com.melsabex.dotnetglue.java.util.ArrayListGlue();
-                ((CollectionGlue)remotes).addAll(fRemoteNotifications);
+                remotes.addAll(fRemoteNotifications);
                 fRemoteNotifications.clear();
                 IteratorGlue c = remotes.iterator();
                 while (c.hasNext())
