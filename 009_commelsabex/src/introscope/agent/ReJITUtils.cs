@@ -35,8 +35,7 @@ namespace com.melsabex.introscope.agent
 	    {
 			string moduleName = method.Module.FullyQualifiedName;
 			string assemblyName = method.Module.Assembly.GetName().Name;
-			int metadataToken = method.MetadataToken;
-			return Native_RequestReJIT(moduleName, assemblyName, metadataToken);	
+			return Native_RequestReJIT(moduleName, assemblyName, method.MetadataToken);	
 	    }
 	    public static int GetReJITStatus(int batchId)
 	    {

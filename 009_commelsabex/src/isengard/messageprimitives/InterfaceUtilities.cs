@@ -29,8 +29,7 @@ namespace com.melsabex.isengard.messageprimitives
 				{
 					// Any failure, such as a field that is not an int, falls through to the
 					// default.
-					int i = (int) f.GetValue(clazz);
-					return i;
+					return (int) f.GetValue(clazz);
 				}
 			}
             catch (Exception)

@@ -728,8 +728,7 @@ namespace com.melsabex.introscope.agent.discovery
                 SampledFrame parent = frame.Parent;
                 // The inner matcher is given a separate trace buffer, so the parent's match adds
                 // no trace lines.
-                bool match = parent != null && matcher.matches(parent, new StringBuilder());
-                return match;
+                return parent != null && matcher.matches(parent, new StringBuilder());
             }
 
             public override string ToString()

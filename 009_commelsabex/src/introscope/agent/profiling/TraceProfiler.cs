@@ -79,8 +79,7 @@ namespace com.melsabex.introscope.agent.profiling
         public static int StartProfilingForMethod(MethodBase method, int sampleLimit = 0)
         {
             String moduleName = method.Module.FullyQualifiedName;
-            int token = method.MetadataToken;
-            return Native_StartProfilingForMethod(moduleName, token, sampleLimit);
+            return Native_StartProfilingForMethod(moduleName, method.MetadataToken, sampleLimit);
         }
 
         public static int StartProfilingForThread(int nativeThreadId, int sampleLimit = 0)

@@ -51,9 +51,7 @@ namespace com.melsabex.introscope.agent.trace
             }
 
             // CPU time is kernel plus user time, in the same units the thread times call returns.
-            long totalTime = kernelTime + userTime;
-
-            return totalTime;
+            return kernelTime + userTime;
         }
 
         [System.Runtime.InteropServices.DllImport("kernel32.dll")]

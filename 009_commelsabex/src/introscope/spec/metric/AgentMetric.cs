@@ -607,8 +607,7 @@ namespace com.melsabex.introscope.spec.metric
 		{
 			// Clone != Clone2, so important side effects may happen if we clone, esp. type is not cloned,
 			// so what you're getting here is getAgentMetric for an agentMetric with same name, and whatever type was being applied from the server
-			AgentMetric metric = attributeToClone;
-			return metric;
+			return attributeToClone;
 		}
 
 		public static AgentMetric getAgentMetric(AgentMetric attributeToClone, int typeCookie)
@@ -693,14 +692,12 @@ namespace com.melsabex.introscope.spec.metric
 
 		public char charAt(int index)
 		{
-			char returnChar = getCharAt(index);
-			return returnChar;
+			return getCharAt(index);
 		}
 
 		public int length()
 		{
-			int returnInt = getLength();
-			return returnInt;
+			return getLength();
 		}
 
 		public CharSequenceGlue subSequence(int start, int end)

@@ -91,8 +91,7 @@ namespace com.melsabex.introscope.agent.common.util
 			if (isAsync == null)
 			{
 				MethodInfo method = data.getCalledMethod() as MethodInfo;
-				bool async = method != null && typeof(Task).IsAssignableFrom(method.ReturnType);
-				isAsync = async.ToString();
+				isAsync = (method != null && typeof(Task).IsAssignableFrom(method.ReturnType)).ToString();
 				data.put(KAgentConstants.MVCActionAsyncKey, isAsync);
 				if (isDebugEnabled)
 				{

@@ -155,8 +155,7 @@ namespace com.melsabex.introscope.agent.trace.cas
 		/// </summary>
 		public virtual object[] getMetrics()
 		{
-			System.Object[] result = fArray;
-			return result;
+			return fArray;
 		}
 		
 		public override int GetHashCode()

@@ -667,8 +667,7 @@ namespace com.melsabex.introscope.agent.transformer.dynamic
 	    /// Returns the field and ignores its argument. A null repository name is returned as null.
 	    /// </summary>
 	    private String safeName(String databaseName) {
-		    String retVal = fDatabaseName;
-		    return retVal;
+		    return fDatabaseName;
 	    }
 
         public virtual IDeepInheritanceHelper getDeepInheritanceHelper() {
