@@ -41,7 +41,7 @@ using IModuleFeedbackChannel = com.melsabex.util.feedback.IModuleFeedbackChannel
     
     public virtual void getDynamicInstrumentationPBD(IDynamicInstrumentationListener listener, string label, bool permanentOnly, IDynamicInstrumentationService dynamicInstrumentationService, IClassSchemaPolicy policy, IModuleFeedbackChannel feedback)
     {
-      listener.deliverResult(new DynamicDirectivesResult(102));
+      listener.deliverResult(new DynamicDirectivesResult(DynamicDirectivesResult.kDatabaseNotAvailableErrorStatus));
     }
 
     
@@ -62,7 +62,7 @@ using IModuleFeedbackChannel = com.melsabex.util.feedback.IModuleFeedbackChannel
     /// </summary>
     public virtual DynamicDirectivesResult addDynamicInstrumentationDirective(int id, IDynamicInstrumentationService dynamicInstrumentationService, IClassSchemaPolicy policy, IDynamicDirectivesServiceCallback collectionCallback, IModuleFeedbackChannel feedback)
     {
-      return new DynamicDirectivesResult(102);
+      return new DynamicDirectivesResult(DynamicDirectivesResult.kDatabaseNotAvailableErrorStatus);
     }
   }
 }

@@ -141,7 +141,7 @@ namespace com.melsabex.introscope.agent.transformer.dynamic
 
 	    private DynamicDirectivesResult getNotAvailableDynamicDirectivesResult() {
 		    DynamicDirectivesResult result = new DynamicDirectivesResult();
-		    result.setStatus(106);
+		    result.setStatus(DynamicInstrumentationResult.kServiceNotAvailable);
 		    result.setVerboseCause(kDefaultVerboseCause);
 		    return result;
 	    }
@@ -219,11 +219,11 @@ namespace com.melsabex.introscope.agent.transformer.dynamic
 	    }
 
 	    private DynamicInstrumentationResult getNotAvailableDynamicInstrumentationResult() {
-		    return new DynamicInstrumentationResult(106).setVerboseCause(kDefaultVerboseCause);
+		    return new DynamicInstrumentationResult(DynamicInstrumentationResult.kServiceNotAvailable).setVerboseCause(kDefaultVerboseCause);
         }
 
 	    private MethodCallsResult getNotAvailableMethodCallsResult() {
-		    MethodCallsResult result = new MethodCallsResult(106);
+		    MethodCallsResult result = new MethodCallsResult(DynamicInstrumentationResult.kServiceNotAvailable);
 		    result.setVerboseCause(kDefaultVerboseCause);
 		    return result;
 	    }
@@ -300,7 +300,7 @@ namespace com.melsabex.introscope.agent.transformer.dynamic
         }
 
 	    private InstrumentationInfoResult getNotAvailableInstrumentationInfoResult() {
-            InstrumentationInfoResult result = new InstrumentationInfoResult(106);
+            InstrumentationInfoResult result = new InstrumentationInfoResult(DynamicInstrumentationResult.kServiceNotAvailable);
             result.setVerboseCause(kDefaultVerboseCause);
             return result;
         }
@@ -403,8 +403,8 @@ namespace com.melsabex.introscope.agent.transformer.dynamic
                         int status = result.getStatus();
                         // Status 117, set by a callback for an unsupported operation, is kept
                         // because it is more specific than the general 104.
-                        if (status != 117) {
-                            result.setStatus(104);
+                        if (status != DynamicInstrumentationResult.kUnsupportedClassRedefinition) {
+                            result.setStatus(DynamicInstrumentationResult.kUnableToRedefineClassStatus);
                         }
                         if (info != null) {
                             try {
@@ -493,7 +493,7 @@ namespace com.melsabex.introscope.agent.transformer.dynamic
                         redefine(className, methodName, result, (IClassRedefinitionCallback)fServiceDelegate, currentInfo.isAffectingClassTree());
                     }
                     else {
-                        result.setStatus(108);
+                        result.setStatus(DynamicInstrumentationResult.kInvalidName);
                         result.setVerboseCause(currentInfo.getClassName());
                     }
                     if (result.isError()) {
@@ -523,7 +523,7 @@ namespace com.melsabex.introscope.agent.transformer.dynamic
                                 redefine(name, method, result, (IClassRedefinitionCallback)fServiceDelegate, currentInfo.isAffectingClassTree());
                             }
                             else {
-                                result.setStatus(108);
+                                result.setStatus(DynamicInstrumentationResult.kInvalidName);
                                 result.setVerboseCause(currentInfo.getClassName());
                             }
                             if (result.isError()) {
@@ -585,7 +585,7 @@ namespace com.melsabex.introscope.agent.transformer.dynamic
 
         private GroupInstrumentationInfoResult getNotAvailableGroupInstrumentationInfoResult() {
 	        GroupInstrumentationInfoResult result = new GroupInstrumentationInfoResult();
-            result.setStatus(106);
+            result.setStatus(DynamicInstrumentationResult.kServiceNotAvailable);
             result.setVerboseCause(kDefaultVerboseCause);
             return result;
         }
@@ -628,7 +628,7 @@ namespace com.melsabex.introscope.agent.transformer.dynamic
                     // rolled back here.
                     if (!redefineGroup(groupName)) {
                         result.setException(new Exception("Could not reinstrument group"));
-                        result.setStatus(104);
+                        result.setStatus(DynamicInstrumentationResult.kUnableToRedefineClassStatus);
                     }
                 }
             }
@@ -741,7 +741,7 @@ namespace com.melsabex.introscope.agent.transformer.dynamic
 		    public virtual void executeOnUnsupportedOperation(UnsupportedDIOperationException exception, Type candidate, MemoryStream stream) {
 
                 this.enclosingInstance.fLog.debug(this.enclosingInstance.kModule, "Unable to added conditional anchor in class "+callingClassName+" and method "+callingMethodName);
-		        result.setStatus(117);
+		        result.setStatus(DynamicInstrumentationResult.kUnsupportedClassRedefinition);
                 result.setException(exception);
 		    }
 	    }
@@ -807,7 +807,7 @@ namespace com.melsabex.introscope.agent.transformer.dynamic
 		    /// the success path.
 		    /// </summary>
 		    public virtual void executeOnUnsupportedOperation(UnsupportedDIOperationException exception, Type candidate, MemoryStream stream) {
-		        result.setStatus(117);
+		        result.setStatus(DynamicInstrumentationResult.kUnsupportedClassRedefinition);
                 result.setException(exception);
 		    }
 	    }

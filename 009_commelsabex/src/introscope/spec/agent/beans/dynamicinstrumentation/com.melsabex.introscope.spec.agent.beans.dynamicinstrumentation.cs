@@ -443,7 +443,7 @@ namespace com.melsabex.introscope.spec.agent.beans.dynamicinstrumentation
         /// Status 100 is kGenericErrorStatus, so a result built from an exception is an error even
         /// if the exception is later cleared.
         /// </summary>
-        public DynamicInstrumentationResult(System.Exception t) : this(100)
+        public DynamicInstrumentationResult(System.Exception t) : this(kGenericErrorStatus)
         {
             setException(t);
         }
