@@ -357,7 +357,7 @@ namespace com.melsabex.introscope.spec.metric
 			// The limit is kMetricNameLengthLimit. Only the first 1000 characters are echoed in
 			// the message, which is safe because any name reaching this check is at least 21845
 			// long.
-			if (name.Length >= 21845)
+			if (name.Length >= kMetricNameLengthLimit)
 			{
 				string shortenedMetricName = name.Substring(0, 1000);
 				ILocalizableMessage message = new FormattedLocalizableMessage("Metric_Name_Is_Too_Long", shortenedMetricName, "" + name.Length, "" + kMetricNameLengthLimit);
