@@ -635,9 +635,9 @@ namespace com.melsabex.introscope.agent.feature
             sThrottle = new Throttle(agent.IAgent_getCommonHeartbeat(), agent.IAgent_getModuleFeedback(), DefaultThrottle);
             IStringLocalizer localizer = agent.IAgent_getStringLocalizer();
             cm = agent.IAgent_getConfigurationManager();
-            // The property defaults to 10, matching DefaultThrottle, which is given to the
-            // Throttle before the property is read.
-            throttleValue = new PositiveIntegerConfigurationProperty(kThrottleKey, new IntegerGlue(10), "Hot_Property_Configuration_Property", null, true, true, feedback, kModule, localizer);
+            // The property defaults to DefaultThrottle, the value the Throttle is given before
+            // the property is read.
+            throttleValue = new PositiveIntegerConfigurationProperty(kThrottleKey, new IntegerGlue(DefaultThrottle), "Hot_Property_Configuration_Property", null, true, true, feedback, kModule, localizer);
             cm.add(throttleValue);
             throttleInitialized = true;
         }
