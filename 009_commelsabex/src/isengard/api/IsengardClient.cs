@@ -14,6 +14,7 @@ using com.melsabex.util.feedback;
 using com.melsabex.util.properties;
 using com.melsabex.util.thread;
 using com.melsabex.wilyassert;
+using KHandshakeOpcodes = com.melsabex.isengard.postofficehub.link.KHandshakeOpcodes;
 
 namespace com.melsabex.isengard.api
 {
@@ -70,7 +71,7 @@ namespace com.melsabex.isengard.api
 
 		public virtual void  setUseExplicitSerialization()
 		{
-			fTransportConfig.setSerializationMode(49);
+			fTransportConfig.setSerializationMode(KHandshakeOpcodes.kOp_ExplicitSerializeMode);
 		}
 
     public virtual void  connect()

@@ -4,6 +4,7 @@ namespace com.melsabex.isengard.api
 {
 	
 	using CheckParameter = com.melsabex.isengard.util.parameter.CheckParameter;
+	using KHandshakeOpcodes = com.melsabex.isengard.postofficehub.link.KHandshakeOpcodes;
 
 	/// <summary>
 	/// Transport settings, with factory methods for client and server defaults. The
@@ -69,7 +70,7 @@ namespace com.melsabex.isengard.api
 
 			fIsHttpTunnelingServerEnabled = isHttpTunnelingServerEnabled;
 			// Always starts at 48 whatever the arguments. Only setSerializationMode changes it.
-			fSerializationMode = 48;
+			fSerializationMode = KHandshakeOpcodes.kOp_ImplicitJavaSerializeMode;
 
 			fIsHighConcurrencyTransportEnabled = isHighConcurrencyTransportEnabled;
 			fUseOswegoConcurrencyLibrary = isUseOswegoConcurrencyLibrary;

@@ -16,6 +16,7 @@ using com.melsabex.introscope.stat.timeslice;
 using com.melsabex.util;
 using com.melsabex.util.feedback;
 using com.melsabex.util.properties;
+using KHandshakeOpcodes = com.melsabex.isengard.postofficehub.link.KHandshakeOpcodes;
 
 namespace com.melsabex.introscope.agent.enterprise
 {
@@ -155,7 +156,7 @@ namespace com.melsabex.introscope.agent.enterprise
 		/// <summary>The isengard serialization mode the agent asks for (48: the default one).</summary>
 		protected internal virtual int getPreferredSerializationMode()
 		{
-			return 48;
+			return KHandshakeOpcodes.kOp_ImplicitJavaSerializeMode;
 		}
 
 		/// <summary>The agent's remote configuration service is offered on every new connection.</summary>

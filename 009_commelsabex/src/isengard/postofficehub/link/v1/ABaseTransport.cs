@@ -539,11 +539,11 @@ namespace com.melsabex.isengard.postofficehub.link.v1
         protected internal virtual void setSerializationHandler(int mode)
         {
             ISerializationHandler handler = null;
-            if (mode == 48)
+            if (mode == KHandshakeOpcodes.kOp_ImplicitJavaSerializeMode)
             {
                 handler = new DefaultSerializationHandler();
             }
-            else if (mode == 49)
+            else if (mode == KHandshakeOpcodes.kOp_ExplicitSerializeMode)
             {
                 handler = new ThrowableOnlySerializationHandler(getFeedbackChannel(), sModule);
             }

@@ -29,6 +29,7 @@ using com.melsabex.introscope.agent.correlation;
 using com.melsabex.introscope.api;
 using com.melsabex.util.adt;
 using com.melsabex.dotnetglue;
+using KHandshakeOpcodes = com.melsabex.isengard.postofficehub.link.KHandshakeOpcodes;
 
 namespace com.melsabex.introscope.agent.runtime.dotnet.enterprise
 {
@@ -671,7 +672,7 @@ namespace com.melsabex.introscope.agent.runtime.dotnet.enterprise
     protected internal override int getPreferredSerializationMode()
     {
       // Serialization mode code passed on as-is to the base agent.
-      return 49;
+      return KHandshakeOpcodes.kOp_ExplicitSerializeMode;
     }
   }
 
