@@ -2,6 +2,7 @@ using System;
 using com.melsabex.dotnetglue.java.lang;
 using com.melsabex.dotnetglue.java.util;
 using com.melsabex.util.properties;
+using com.melsabex.introscope.install;
 
 namespace com.melsabex.introscope.agent
 {
@@ -35,7 +36,7 @@ namespace com.melsabex.introscope.agent
 			// so both keys must end with the same name.
 			this.put("introscope.agent.enterprisemanager.connectionorder", "DEFAULT");
 			this.put(hostProp, "localhost");
-			this.put(portProp, IntegerGlue.toString(5001));
+			this.put(portProp, IntegerGlue.toString(KIntroscopeConfigConstants.kDefaultAgentServerTCPPort));
 		}
 	}
 }

@@ -4,6 +4,7 @@ namespace com.melsabex.isengard.postofficehub.link.net
     using com.melsabex.dotnetglue.java.net;
     using com.melsabex.util.feedback;
     using com.melsabex.util.properties;
+    using ServerInstanceLocatorPropertiesParser = com.melsabex.isengard.api.ServerInstanceLocatorPropertiesParser;
 
     /// <summary>
     /// Creates the plain, unencrypted sockets used by this application.
@@ -16,7 +17,7 @@ namespace com.melsabex.isengard.postofficehub.link.net
 
         public int getPort()
         {
-            return 5001;
+            return ServerInstanceLocatorPropertiesParser.kDefaultServerPort;
         }
 
         public string getScheme()

@@ -10,6 +10,7 @@ namespace com.melsabex.isengard.postofficehub.link.net
 	using com.melsabex.dotnetglue.javax.net.ssl;
 	using com.melsabex.util.feedback;
 	using com.melsabex.util.properties;
+	using ServerInstanceLocatorPropertiesParser = com.melsabex.isengard.api.ServerInstanceLocatorPropertiesParser;
 
 	/// <summary>
 	/// Creates TLS client sockets (scheme "ssl"), set up from the factory's SSL context.
@@ -24,7 +25,7 @@ namespace com.melsabex.isengard.postofficehub.link.net
 
 		public int getPort()
 		{
-			return 5001;
+			return ServerInstanceLocatorPropertiesParser.kDefaultServerPort;
 		}
 
 		public string getScheme()
