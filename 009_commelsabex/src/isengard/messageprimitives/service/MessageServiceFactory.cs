@@ -96,7 +96,7 @@ namespace com.melsabex.isengard.messageprimitives.service
 		public static System.Object getService(PostOffice po, System.Type interfaceClass, Address address)
 		{
 			// Uses a fixed timeout of 600000 when the caller gives none.
-			return getService(po, interfaceClass, address, 600000);
+			return getService(po, interfaceClass, address, MessageServiceClient.kDefaultTimeoutValue);
 		}
 		
 		public static System.Object getService(PostOffice po, System.Type interfaceClass, Address address, long timeout)
