@@ -30,6 +30,7 @@ using IStringLocalizer = com.melsabex.util.text.IStringLocalizer;
 using ConfigurationManager = com.melsabex.util.properties.hot.ConfigurationManager;
 using BooleanConfigurationProperty = com.melsabex.util.properties.hot.BooleanConfigurationProperty;
 using PositiveIntegerConfigurationProperty = com.melsabex.util.properties.hot.PositiveIntegerConfigurationProperty;
+using KIntroscopeConfigConstants = com.melsabex.introscope.install.KIntroscopeConfigConstants;
 
 
 
@@ -964,9 +965,9 @@ public class FilterController
 
         // Default of 5000 components per traced transaction; the positive-integer property is
         // expected to refuse zero and negatives.
-        configManager.add(new AnonymousClassPositiveIntegerConfigurationProperty("introscope.agent.transactiontrace.componentCountClamp", new IntegerGlue(5000), "TT_Component_Count_Limit", feedback, module, localizer));
+        configManager.add(new AnonymousClassPositiveIntegerConfigurationProperty("introscope.agent.transactiontrace.componentCountClamp", new IntegerGlue(KIntroscopeConfigConstants.kTransactionTraceComponentCountDefaultLimit), "TT_Component_Count_Limit", feedback, module, localizer));
 
-        configManager.add(new AnonymousClassPositiveIntegerConfigurationProperty1("introscope.agent.transactiontrace.headFilterClamp", new IntegerGlue(30), "TT_Head_Filter_Limit", feedback, module, localizer));
+        configManager.add(new AnonymousClassPositiveIntegerConfigurationProperty1("introscope.agent.transactiontrace.headFilterClamp", new IntegerGlue(KIntroscopeConfigConstants.kTransactionTraceHeadFilterDefaultLimit), "TT_Head_Filter_Limit", feedback, module, localizer));
 
 
         // The setters below write straight into the static volatile fields, so changes take effect

@@ -12,6 +12,7 @@ using com.melsabex.wilyassert;
 using com.melsabex.dotnetglue.java.lang;
 using com.melsabex.dotnetglue.java.util;
 using com.melsabex.introscope.stat.blame;
+using com.melsabex.introscope.install;
 
 namespace com.melsabex.introscope.agent.transactiontrace
 {
@@ -383,7 +384,7 @@ namespace com.melsabex.introscope.agent.transactiontrace
 
 		public TransactionRecordingBlameStack(IModuleFeedbackChannel feedback, IStringLocalizer localizer, ITransactionTraceListener listener, ITransactionTraceFilter[] filters
 			, ITransactionEnvironment transactionenv)
-			: this(feedback, localizer, listener, filters, 5000, 30, transactionenv)
+			: this(feedback, localizer, listener, filters, KIntroscopeConfigConstants.kTransactionTraceComponentCountDefaultLimit, KIntroscopeConfigConstants.kTransactionTraceHeadFilterDefaultLimit, transactionenv)
 		{
 		}
 

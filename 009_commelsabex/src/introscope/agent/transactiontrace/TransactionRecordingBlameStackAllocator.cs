@@ -15,6 +15,7 @@ using IStringLocalizer = com.melsabex.util.text.IStringLocalizer;
 using BooleanGlue = com.melsabex.dotnetglue.java.lang.BooleanGlue;
 using IntegerGlue = com.melsabex.dotnetglue.java.lang.IntegerGlue;
 using FilterController = com.melsabex.introscope.agent.filter.FilterController;
+using KIntroscopeConfigConstants = com.melsabex.introscope.install.KIntroscopeConfigConstants;
 namespace com.melsabex.introscope.agent.transactiontrace
 {
 	
@@ -78,8 +79,8 @@ namespace com.melsabex.introscope.agent.transactiontrace
             fOldConfiguration = typeof(ACommonAgent).IsAssignableFrom(fAgent.GetType()) && ((BooleanGlue) (((ACommonAgent) fAgent).fAgentBlameConfigurationOldProperty.getValue())).booleanValue();
             if (fOldConfiguration)
             {
-                configManager.add(new AnonymousClassPositiveIntegerConfigurationProperty(this, "introscope.agent.transactiontrace.componentCountClamp", new IntegerGlue(5000), "TT_Component_Count_Limit", feedback, module, localizer));
-                configManager.add(new AnonymousClassPositiveIntegerConfigurationProperty1(this, "introscope.agent.transactiontrace.headFilterClamp", new IntegerGlue(30), "TT_Head_Filter_Limit", feedback, module, localizer));
+                configManager.add(new AnonymousClassPositiveIntegerConfigurationProperty(this, "introscope.agent.transactiontrace.componentCountClamp", new IntegerGlue(KIntroscopeConfigConstants.kTransactionTraceComponentCountDefaultLimit), "TT_Component_Count_Limit", feedback, module, localizer));
+                configManager.add(new AnonymousClassPositiveIntegerConfigurationProperty1(this, "introscope.agent.transactiontrace.headFilterClamp", new IntegerGlue(KIntroscopeConfigConstants.kTransactionTraceHeadFilterDefaultLimit), "TT_Head_Filter_Limit", feedback, module, localizer));
             }
             else
             {
