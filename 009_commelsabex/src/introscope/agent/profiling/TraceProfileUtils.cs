@@ -394,7 +394,7 @@ namespace com.melsabex.introscope.agent.profiling
                         remainlist.Add(child);
                         continue;
                     }
-					else if ((remainChildCount - childCount) < 0) //CNSTR-13083, CNSTR-14856
+					else if ((remainChildCount - childCount) < 0)
 					{
 						if (logger.isTraceEnabled()) logger.trace(TraceProfilerModule, "Build trace: before separate,  parent count =" + parentChildCount.ToString() + "; coming child count=" + child.count.ToString() + "; totalChildsCount=" + totalChildsCount.ToString());
 						// The overflow is split off. For example, parent count 10 with 7 already
@@ -527,7 +527,7 @@ namespace com.melsabex.introscope.agent.profiling
                                 // Non-public System and Microsoft methods are kept only when they
                                 // would be the first component created at depth 1. Everywhere else
                                 // they are hidden.
-                                if (count > 0 || sample.stackDepth > 1) //CNSTR-15138
+                                if (count > 0 || sample.stackDepth > 1)
                                 {
                                     createData = false;
                                     if (logger.isTraceEnabled()) { logger.trace(TraceProfilerModule, "Ignore component, system or microsoft private method, " + (methodInfo.GetMethodBase() == null ? "methodbase is null" : "method is public=" + methodInfo.GetMethodBase().IsPublic) + ", n = " + name); }

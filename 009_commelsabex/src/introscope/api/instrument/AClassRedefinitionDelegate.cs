@@ -655,7 +655,7 @@ namespace com.melsabex.introscope.api.instrument
                 {
                     String location = appDomainAssemblies[i].Location;
                    
-                    // On RHEL .Location for ALL assemblies is null (PI-3521)
+                    // On RHEL .Location for ALL assemblies is null
                     if (location != null && location.Length > 1 && (!assemblyMasterList.contains(location)))
                     {
                         fAgent.IAgent_getModuleFeedback().debug(kModule, "Assembly loaded :" + location);
