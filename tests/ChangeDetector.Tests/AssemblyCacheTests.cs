@@ -8,7 +8,7 @@ namespace ChangeDetector.Tests
 {
 	/// <summary>
 	/// The assemblies data source's cache (RaveCache, saved by PersistentState): class specs mapped
-	/// to their entries. Each spec writes the shared map of all specs, itself among them.
+	/// to their entries. Reading them back leaves the process's interned specs as they were.
 	/// </summary>
 	public class AssemblyCacheTests
 	{
@@ -23,6 +23,20 @@ namespace ChangeDetector.Tests
 			cache.writeAndCommit();
 
 			Assert.IsType<ClassCacheEntry>(RaveCache.deSerialize(dir, "cache.dat").get_Renamed(spec));
+		}
+
+		[Fact]
+		public void ReadingACacheKeepsTheSpecsAlreadyInterned()
+		{
+			string dir = Path.Combine(Path.GetTempPath(), "cd-test-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(dir);
+			ClassSpec interned = ClassSpec.getClassSpec("/lib/b.dll", "1.0", "B.C", null);
+			RaveCache cache = new RaveCache(dir, "cache.dat");
+			cache.set_Renamed(ClassSpec.getClassSpec("/lib/a.dll", "1.0", "A.D", null), new ClassCacheEntry());
+			cache.writeAndCommit();
+
+			RaveCache.deSerialize(dir, "cache.dat");
+			Assert.Same(interned, ClassSpec.getClassSpec("/lib/b.dll", "1.0", "B.C", null));
 		}
 	}
 }

@@ -201,9 +201,9 @@ namespace com.melsabex.rave.agent.ds.classmonitor
             assemblyVersion = (String)oi.readUTF();
 			packageName = (String) oi.readUTF();
 			className = (String) oi.readUTF();
-			// Reading the object replaces the shared static map of every spec with the serialized
-			// one.
-			classSpecs = (HashMapGlue) oi.readObject();
+			// The slot that once held the shared map of every spec is read and dropped, so saved
+			// caches still read and the specs interned so far stay.
+			oi.readObject();
 			classloaderSpec = (ClassSpec) oi.readObject();
 		}
 		
@@ -214,7 +214,7 @@ namespace com.melsabex.rave.agent.ds.classmonitor
             oo.writeUTF(assemblyVersion);
             oo.writeUTF(packageName);
             oo.writeUTF(className);
-            oo.writeObject(classSpecs);
+            oo.writeObject(null);
             oo.writeObject(classloaderSpec);
 		}
 
