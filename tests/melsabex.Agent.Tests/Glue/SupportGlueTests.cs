@@ -105,5 +105,12 @@ namespace melsabex.Agent.Tests.Glue
 			counter.reset();
 			Assert.Equal(0, handler.fTotal);
 		}
+
+		[Fact]
+		public void NewInstanceConstructsFromTheArguments()
+		{
+			ConstructorInfo constructor = typeof(System.Text.StringBuilder).GetConstructor(new[] { typeof(string) });
+			Assert.Equal("shop", ConstructorGlue.newInstance(constructor, new object[] { "shop" }).ToString());
+		}
 	}
 }

@@ -59,7 +59,8 @@ namespace com.melsabex.dotnetglue.java.lang.reflect
                 realParameters[i] = manualUnboxIfNecessary(parameterTypes[i], fixedParameters[i]);
             }
 
-            Object result = method.Invoke(target, realParameters);
+            // A constructor given no target builds a new object, as Java's newInstance does.
+            Object result = (target == null && method is ConstructorInfo) ? ((ConstructorInfo) method).Invoke(realParameters) : method.Invoke(target, realParameters);
 
             // If t is a valuetype, MethodGlue::invoke will get a boxed type, which is not what we need, when we're in the java.lang.reflect realm
             result = manualBoxIfNecessary(returnType, result);
