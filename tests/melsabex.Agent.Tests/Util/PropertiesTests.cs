@@ -81,6 +81,21 @@ namespace melsabex.Agent.Tests.Util
 		}
 
 		[Fact]
+		public void AdaptedPropertiesCarryTheMainKeyInPlaceOfTheAlternative()
+		{
+			PropertiesGlue profile = new PropertiesGlue();
+			profile.setProperty("agentManager.localPort", "6000");
+			MultiPropertyKeyAdapter adapter = new MultiPropertyKeyAdapter(profile);
+			adapter.setKeyMapping("agentManager.localPort", "transport.tcp.local.port");
+
+			PropertiesGlue first = adapter.getAdaptedProperties();
+			Assert.Equal("6000", first.getProperty("transport.tcp.local.port"));
+			Assert.Null(first.getProperty("agentManager.localPort"));
+			Assert.Equal("6000", adapter.getMappedPropertyValue("transport.tcp.local.port"));
+			Assert.Equal("6000", adapter.getAdaptedProperties().getProperty("transport.tcp.local.port"));
+		}
+
+		[Fact]
 		public void TracerParametersSurviveTheTracerEncoding()
 		{
 			AttributeListing parameters = new AttributeListing();

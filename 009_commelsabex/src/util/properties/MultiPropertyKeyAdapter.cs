@@ -25,7 +25,7 @@ namespace com.melsabex.util.properties
             {
                 propertyCopy.putAll(propertiesToAdapt);
             }
-            // Only this private copy is read or changed later, never the object passed in.
+            // Only this private copy is read later, never the object passed in.
             fProperties = propertyCopy;
         }
 
@@ -108,7 +108,8 @@ namespace com.melsabex.util.properties
             }
             // The main name must have been mapped with setKeyMapping first.
             List<Object> keysInPrecendenceOrder = (List<Object>)this.fUpdatedPropertyKeys.getValue(mainKey);
-            String value = getValueAsPerPrecedence(keysInPrecendenceOrder, fProperties);
+            // A copy is searched, so the alternatives found stay in the private settings.
+            String value = getValueAsPerPrecedence(keysInPrecendenceOrder, (PropertiesGlue) fProperties.Clone());
             return value;
         }
 
@@ -135,9 +136,9 @@ namespace com.melsabex.util.properties
                 String mainKey = (String) entry.getKey(); // aka prefferd property key value
                 List<Object> mappedKeys = (List<Object>) entry.getValue();
 
-                // Lookups and removals go to the private copy, not to the fresh copy being filled,
-                // so they change fProperties for later calls too.
-                String value = getValueAsPerPrecedence(mappedKeys, fProperties);
+                // Lookups and removals go to the fresh copy being filled, so fProperties keeps
+                // every alternative for later calls.
+                String value = getValueAsPerPrecedence(mappedKeys, properties);
                 // A main name with no value anywhere is left unset, so any value already stored
                 // under that name stays.
                 if (value != null)
@@ -193,8 +194,8 @@ namespace com.melsabex.util.properties
 					{
 	                    String key = (String) objKey; // Is a string based property key
 						// Removing each alternative found here means the main name replaces it, so
-						// getAdaptedProperties returns only the main name, and later lookups no
-						// longer see that alternative in the private copy.
+						// getAdaptedProperties returns only the main name; the private settings are
+						// never passed here, so later lookups still see that alternative.
 						value = (String) properties.remove(key);
 					}
                     if (value != null && value.Length > 0)
