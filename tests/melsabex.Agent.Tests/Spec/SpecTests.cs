@@ -1,5 +1,6 @@
 using com.melsabex.dotnetglue.java.util;
 using com.melsabex.introscope.spec.metric;
+using com.melsabex.introscope.spec.server.beans.application;
 using com.melsabex.introscope.spec.server.transactiontrace;
 using com.melsabex.introscope.stat.blame;
 using com.melsabex.introscope.stat.gatherer;
@@ -34,6 +35,22 @@ namespace melsabex.Agent.Tests.Spec
 			Assert.Throws<BadlyFormedNameException>(() => new AgentMetric("Front:ends|Shop:Count", MetricTypes.kIntegerDuration));
 			Assert.Throws<BadlyFormedNameException>(() => new AgentMetric("Frontends|Shop:", MetricTypes.kIntegerDuration));
 			Assert.Throws<BadlyFormedNameException>(() => AgentName.getAgentName("host1|IIS|Shop Agent"));
+		}
+
+		[Fact]
+		public void BindLaterMetricTypeIsTheUnknownType()
+		{
+			Assert.Equal(15, MetricTypes.kBindLaterType);
+		}
+
+		[Fact]
+		public void AgentApplicationIsFoundByTheAgentsName()
+		{
+			Application application = new Application("Shop");
+			AgentName agent = AgentName.getAgentName("SuperDomain|host1|IIS|Shop Agent");
+			AgentApplication agentApplication = new AgentApplication(agent, "Shop", "/shop", "");
+			application.addAgentApplication(agentApplication);
+			Assert.Same(agentApplication, application.getAgentApplication("SuperDomain|host1|IIS|Shop Agent"));
 		}
 
 		[Fact]

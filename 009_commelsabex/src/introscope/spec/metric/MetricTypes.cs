@@ -13,11 +13,11 @@ namespace com.melsabex.introscope.spec.metric
 	public abstract class MetricTypes
 	{
 		/// <summary>
-		/// Defined by referring to kUnknownType, which is declared after it. Static initializers
-		/// run in text order, so this reads the field before it is set and holds 0, not 15.
+		/// Defined by referring to kUnknownType, which is declared after it; kUnknownType is a
+		/// constant, so this holds 15 whatever the order of the static initializers.
 		/// </summary>
 		public static readonly int kBindLaterType = MetricTypes.kUnknownType;
-		public static readonly int kUnknownType = 15;
+		public const int kUnknownType = 15;
 		public static readonly int kIntegerConstant = 17;
 		// an Integer that has the property to fluctuate up and down,
 		// like # of current connections

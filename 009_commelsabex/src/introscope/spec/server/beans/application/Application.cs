@@ -65,11 +65,12 @@ namespace com.melsabex.introscope.spec.server.beans.application
         }
 
         /// <summary>
-        /// The lookup uses a string, while entries are stored under AgentName keys.
+        /// The string is the agent's full name (its process URL); entries are stored under
+        /// AgentName keys.
         /// </summary>
         public virtual AgentApplication getAgentApplication(string agentName)
         {
-            return (AgentApplication)fAgentApplications.getValue(agentName);
+            return (AgentApplication)fAgentApplications.getValue(AgentName.getAgentName(agentName));
         }
 
         public virtual AgentApplication[] getAgentApplications()
