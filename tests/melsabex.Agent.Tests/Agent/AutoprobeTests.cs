@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using com.melsabex.dotnetglue.java.util;
 using com.melsabex.introscope.agent.transformer.dynamic;
+using com.melsabex.introscope.autoprobe.dotnet.metadata;
 using com.melsabex.util.resource;
 using Xunit;
 
@@ -30,6 +32,19 @@ namespace melsabex.Agent.Tests.Agent
 			List<string> names = calls.ConvertAll(m => m.DeclaringType.Name + "." + m.Name);
 			Assert.Equal(new[] { "Object.ToString", "Math.Abs", "Int32.ToString", "Object.GetHashCode", "Int32.ToString", "String.Concat" }, names);
 			Assert.Empty(new MethodBodyParser(typeof(IDisposable).GetMethod("Dispose")).GetMethodCalls());
+		}
+
+		[Fact]
+		public void ModeledClassListsItsInstanceMethodsWithItsStaticOnes()
+		{
+			List<string> names = new List<string>();
+			IteratorGlue methods = ReflectedModeledClass.getModeledClass(typeof(AutoprobeTests)).getAllDeclaredMethods();
+			while (methods.hasNext())
+			{
+				names.Add(((MethodInfo) methods.next()).Name);
+			}
+			Assert.Contains("CallsThreeMethods", names);
+			Assert.Contains("MethodBodyParserListsCalledMethodsInOrderWithoutConstructors", names);
 		}
 
 		[Fact]

@@ -16,10 +16,9 @@ namespace com.melsabex.introscope.autoprobe.dotnet.metadata
     public class ReflectedModeledClass : IModeledClass
     {
         /// <summary>
-        /// DeclaredOnly leaves out inherited members. Because Instance is not set, GetMethods
-        /// returns only static methods with these flags.
+        /// DeclaredOnly leaves out inherited members; both static and instance methods are listed.
         /// </summary>
-        private static readonly BindingFlags kImplementedMethodBindingFlags = BindingFlags.DeclaredOnly | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
+        private static readonly BindingFlags kImplementedMethodBindingFlags = BindingFlags.DeclaredOnly | BindingFlags.Static | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
         private readonly Type fType;
         private readonly IClassName fName;
 
