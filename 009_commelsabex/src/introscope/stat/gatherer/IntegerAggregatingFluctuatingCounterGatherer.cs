@@ -1,6 +1,7 @@
 #nullable disable
 using com.melsabex.wilyassert;
 using com.melsabex.dotnetglue.java.io;
+using com.melsabex.introscope.spec.metric;
 namespace com.melsabex.introscope.stat.gatherer
 {
 	public class IntegerAggregatingFluctuatingCounterGatherer:IntegerFluctuatingCounterGatherer
@@ -8,8 +9,8 @@ namespace com.melsabex.introscope.stat.gatherer
 		
 		public IntegerAggregatingFluctuatingCounterGatherer(int typeCookie, long startTimestamp):base(typeCookie, startTimestamp)
 		{
-			// This runs before the body but after the base constructor.
-			Assertion.melsabexAssert(false);
+			// This runs after the base constructor; only additive fluctuating counters come here.
+			Assertion.melsabexAssert(TypeInquisitor.isAdditiveAggregator(typeCookie));
 		}
 	}
 }

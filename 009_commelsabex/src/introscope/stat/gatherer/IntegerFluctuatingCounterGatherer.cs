@@ -23,9 +23,8 @@ namespace com.melsabex.introscope.stat.gatherer
 		/// </summary>
 		public IntegerFluctuatingCounterGatherer(int typeCookie, long startTimestamp) : base(typeCookie, startTimestamp)
 		{
-			// Asserts on every construction, so the type is not meant to be created through this
-			// path.
-			Assertion.melsabexAssert(false);
+			// Only integer fluctuating counter types are meant for this gatherer.
+			Assertion.melsabexAssert(TypeInquisitor.isInteger(typeCookie) && TypeInquisitor.isFluctuatingCounter(typeCookie));
 		}
 
 		// Getters and setters for statistics
