@@ -68,6 +68,18 @@ namespace melsabex.Agent.Tests.Agent
 		}
 
 		[Fact]
+		public void CompoundBlameStackReinitializesAfterItsDelegatesOutgrewTheFirstArray()
+		{
+			CompoundBlameStack stack = new CompoundBlameStack(NullBlameStack.getInstance());
+			for (int i = 0; i < 3; i++)
+			{
+				stack.addDelegate(NullBlameStack.getInstance());
+			}
+			stack.reinitialize();
+			Assert.Equal(" ", stack.ToString());
+		}
+
+		[Fact]
 		public void EachThreadHasItsOwnCorrelationCacheUntilInvalidated()
 		{
 			SharedCrossProcessData mine = CrossProcessCorrelationAdmin.getCrossProcessCorrelationCache();

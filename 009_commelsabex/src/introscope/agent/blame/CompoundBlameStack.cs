@@ -52,8 +52,8 @@ namespace com.melsabex.introscope.agent.blame
         /// </summary>
         public void reinitialize()
         {
-            fDelegates = new IBlameStack[3];
             clearDelegates();
+            fDelegates = new IBlameStack[3];
 
             fSamplingkSkipFlag = false;
         }
