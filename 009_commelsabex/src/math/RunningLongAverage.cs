@@ -72,6 +72,13 @@ namespace com.melsabex.math
 			return fMaximum;
 		}
 
+		/// <summary>Restarts the minimum and maximum from the average; the values stay counted.</summary>
+		public virtual void resetMinMax()
+		{
+			fMinimum = getAverage();
+			fMaximum = fMinimum;
+		}
+
 		/// <summary>Forgets every value.</summary>
 		public virtual void reset()
 		{

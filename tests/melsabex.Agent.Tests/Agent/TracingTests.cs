@@ -6,6 +6,8 @@ using com.melsabex.dotnetglue.java.util;
 using com.melsabex.introscope.agent;
 using com.melsabex.introscope.agent.stat;
 using com.melsabex.introscope.agent.trace;
+using com.melsabex.introscope.agent.trace.cas;
+using com.melsabex.introscope.agent.trace.hc2;
 using com.melsabex.introscope.install;
 using com.melsabex.introscope.stat.timeslice;
 using com.melsabex.util.properties;
@@ -47,6 +49,39 @@ namespace melsabex.Agent.Tests.Agent
 			parameterized.IMethodTracer_finishTrace();
 
 			Assert.Equal(1, harvest(agent, "TracingTests|Orders|Books:Average Response Time (ms)").getDataPointCount());
+		}
+
+		[Fact]
+		public void GatheredValuesSurviveTheReadsAndResetsOfTheirStores()
+		{
+			// a read of the single-element store returns what the writers gathered, and consumes it
+			SharedDataStructureCAS2 store = new SharedDataStructureCAS2(new AtomicCountMetricGathererWrapper(true, new DoubleIntInLong(), new DoubleIntInLong()));
+			store.update(UpdaterFactory.getIncreasingUpdater(), 0, 0, 0);
+			store.update(UpdaterFactory.getIncreasingUpdater(), 0, 0, 0);
+			ISharedElement read = store.read();
+			Assert.Equal(2, read.getValue());
+			Assert.Equal(2, read.getCount());
+			Assert.Equal(0, store.read().getCount());
+
+			// a merge adds the merged element's data points, not one
+			SharedDataStructure5.SynchronizedCounter counter = new SharedDataStructure5.SynchronizedCounter(true);
+			counter.add(5);
+			counter.add(3);
+			SharedDataStructure5.SynchronizedStateCounter merged = new SharedDataStructure5.SynchronizedStateCounter(true);
+			merged.merge(counter);
+			Assert.Equal(8, merged.getValue());
+			Assert.Equal(2, merged.getCount());
+
+			// a running average restarts only its bounds, from the average
+			AverageMetricGathererWrapper average = (AverageMetricGathererWrapper) AverageMetricGathererWrapper.getFactory(false).getSharedElementInstance();
+			average.combineValue(10);
+			average.combineValue(20);
+			average.resetMinMax();
+			average.combineValue(30);
+			Assert.Equal(20, average.getValue());
+			Assert.Equal(3, average.getCount());
+			Assert.Equal(15, average.getMinimum());
+			Assert.Equal(30, average.getMaximum());
 		}
 
 		private static string encoding(string metricName)

@@ -192,9 +192,8 @@ namespace com.melsabex.introscope.agent.trace.cas
                     {
                         fMaximum = otherMaximum;
                     }
+                    fCount += count;
                 }
-                // The count is added after the lock has been released.
-                fCount += count;
             }
 
             public virtual void reset()
@@ -544,10 +543,8 @@ namespace com.melsabex.introscope.agent.trace.cas
                     {
                         fMaximum = otherMaximum;
                     }
+                    state.getAndAdd( (int)count );
                 }
-                // The count always grows by one per merge, whatever count the merged element
-                // carried.
-                state.incrementAndGet();
             }
 
             public virtual void reset()

@@ -56,6 +56,7 @@ namespace com.melsabex.introscope.agent.trace.cas
         public virtual ISharedElement read( ISharedElement result )
         {
             bool shouldBeConsumed = kInstancer.shouldBeConsumendOnRead();
+            result.merge( sharedValue );
             if( shouldBeConsumed )
             {
                 sharedValue.reset();

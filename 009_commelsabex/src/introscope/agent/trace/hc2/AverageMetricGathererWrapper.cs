@@ -116,8 +116,7 @@ namespace com.melsabex.introscope.agent.trace.hc2
 
 		public override void resetMinMax()
 		{
-			// Clears the whole engine, average and count too, not only min and max.
-			engine.reset();
+			engine.resetMinMax();
 		}
 
 		public override void setValue(long value_Renamed)
