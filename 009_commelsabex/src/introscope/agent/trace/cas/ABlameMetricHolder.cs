@@ -98,11 +98,10 @@ namespace com.melsabex.introscope.agent.trace.cas
 					object value = new MyEntry(structure, new AgentMetric[]{addedMetric});
 					changing.add(value);
 				}
+				// Trimmed before publishing, so no reader sees the list change.
+				changing.trimToSize();
 	        }
 	        while (!metrics.compareAndSet(temp, changing));
-	        // This runs after publishing, so it trims a list that other threads may already be
-	        // reading.
-	        changing.trimToSize();
 		}
 
         /// <summary>
@@ -158,9 +157,9 @@ namespace com.melsabex.introscope.agent.trace.cas
 					object value = new MyEntry(structure, addedMetric);
 					changing.add(value);
 				}
+				changing.trimToSize();
 	        } 
 	        while (!metrics.compareAndSet(temp, changing));
-	        changing.trimToSize();
         }
 
         /// <summary> Returns the important metrics and their repository. An entry is kept for each
