@@ -123,13 +123,11 @@ namespace com.melsabex.introscope.agent.trace.facade
         {
             FacadeInfo info;
 
-            // The unlocked read can race with a locked write on the Dictionary. Two threads may
-            // build info for the same type, and the last write wins.
-            if (!kFacadeInfoMap.TryGetValue(facadeType, out info))
+            // The Dictionary is not safe for a read during a write, so reads take the lock too.
+            lock (kFacadeInfoMap)
             {
-                lock (kFacadeInfoMap)
+                if (!kFacadeInfoMap.TryGetValue(facadeType, out info))
                 {
-                    // in case of race
                     info = new FacadeInfo(facadeType);
                     kFacadeInfoMap[facadeType] = info;
                 }
