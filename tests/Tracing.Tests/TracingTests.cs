@@ -3,6 +3,7 @@ using System.IO;
 using System.Threading;
 using com.melsabex.dotnetglue.java.lang;
 using com.melsabex.introscope.agent;
+using com.melsabex.introscope.agent.blame;
 using com.melsabex.introscope.agent.stat;
 using com.melsabex.introscope.agent.trace;
 using com.melsabex.introscope.install;
@@ -144,6 +145,17 @@ namespace melsabex.Tracing.Tests
 				sum += value.getValueAsDouble(0);
 			}
 			Assert.Equal(1, sum);
+		}
+
+		[Fact]
+		public void WebServiceErrorTracerLeavesTheBlameStackAsItFoundIt()
+		{
+			IBlameStack stack = sAgent.IAgent_getComponentTracer().getCurrentThreadStack(true);
+			Assert.True(stack.IBlameStack_isEmpty());
+			IMethodTracer call = AgentShim.ProbeBuilderEntryPoint_loadTracer(8701, "Shop.Svc", "Quote", kVoid, null,
+				"," + typeof(com.melsabex.introscope.agent.trace.webservices.ErrorReportingTracer).FullName + ",name=Web Service|Quote:Errors Per Interval&useblame=true");
+			call.IMethodTracer_finishTrace();
+			Assert.True(stack.IBlameStack_isEmpty());
 		}
 
 		[Fact]

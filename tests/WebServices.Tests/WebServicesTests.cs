@@ -11,6 +11,7 @@ using System.Web.Services.Protocols;
 using System.Xml;
 using com.melsabex.dotnetglue.java.lang;
 using com.melsabex.introscope.agent;
+using com.melsabex.introscope.agent.blame;
 using com.melsabex.introscope.agent.correlation;
 using com.melsabex.introscope.agent.stat;
 using com.melsabex.introscope.agent.trace;
@@ -94,6 +95,19 @@ namespace WebServices.Tests
 			{
 				factory.Close();
 			}
+		}
+
+		[Fact]
+		public void ErrorReportingTracerLeavesTheBlameStackAsItFoundIt()
+		{
+			IAgent agent = start();
+			IBlameStack stack = agent.IAgent_getComponentTracer().getCurrentThreadStack(true);
+			Assert.True(stack.IBlameStack_isEmpty());
+			AttributeListing parameters = new AttributeListing();
+			parameters.put(ITracerFactory_Fields.kNameKey, "Web Service|Client|Calc:Errors Per Interval");
+			parameters.put(ITracerFactory_Fields.kUseBlameKey, "true");
+			AgentShim.ProbeBuilderEntryPoint_loadTracer(9106, typeof(SoapHttpClientProtocol).FullName, "Invoke", kVoid, null, typeof(com.melsabex.powerpack.webservices.@extension.agent.trace.fault.dotnet.ErrorReportingTracer).FullName + "," + parameters.save()).IMethodTracer_finishTrace();
+			Assert.True(stack.IBlameStack_isEmpty());
 		}
 
 		/// <summary>Runs a tracer of the extension on the current call, as a probe on it does.</summary>

@@ -21,7 +21,7 @@ namespace com.melsabex.introscope.agent.trace.webservices
     
         public override void  ITracer_startTrace(int tracerIndex, InvocationData data)
         {
-            // startTrace only touches the blame stack, and finishTrace never removes that entry.
+            // startTrace only touches the blame stack; finishTrace removes that entry again.
             addToBlameStackIfEnabled(data);
         }
         
@@ -58,6 +58,7 @@ namespace com.melsabex.introscope.agent.trace.webservices
                     }
                 }
             }
+            removeFromBlameStackIfEnabled(data);
         }
 }
 }

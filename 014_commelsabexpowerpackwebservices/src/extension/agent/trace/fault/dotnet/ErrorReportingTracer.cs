@@ -67,6 +67,7 @@ namespace com.melsabex.powerpack.webservices.@extension.agent.trace.fault.dotnet
                 }
 
             }
+            base.removeFromBlameStackIfEnabled(data);
         }
         #endregion 
     }

@@ -55,6 +55,7 @@ namespace com.melsabex.powerpack.webservices.@extension.agent.trace.fault.dotnet
 					com.melsabex.wilyassert.Assertion.melsabexFail("Metric type conflict");
 				}
 			}
+			removeFromBlameStackIfEnabled(data);
 		}
 	}
 
