@@ -9,8 +9,12 @@ using com.melsabex.introscope.agent.MVC;
 using com.melsabex.introscope.agent.trace;
 using com.melsabex.introscope.agent.trace.asp;
 using com.melsabex.introscope.agent.trace.async.hc2;
+using com.melsabex.introscope.agent.trace.common;
+using com.melsabex.introscope.agent.trace.facade;
+using com.melsabex.introscope.agent.tracer.aspnetcore;
 using com.melsabex.introscope.agent.transactiontrace;
 using com.melsabex.introscope.install;
+using com.melsabex.util.properties;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Controllers;
@@ -147,6 +151,31 @@ namespace MVC.Tests
 			Assert.Null(failure);
 			Assert.Equal(sent.Split(',')[0], taken);
 		}
+
+		/// <summary>
+		/// The ASP.NET Core frontend tracer, on the common tracer path, lets a call whose first
+		/// argument is no HttpContext run on, as its own ITracer path does.
+		/// </summary>
+		[Fact]
+		public void AspNetCoreFrontendTracerLetsACallWithoutHttpContextRun()
+		{
+			AttributeListing parameters = new AttributeListing();
+			parameters.put(ITracerFactory_Fields.kNameKey, "Apps|Core");
+			AspNetCoreHttpFrontendTracer tracer = new AspNetCoreHttpFrontendTracer(AgentProcess.start(), parameters, new ProbeIdentification("Shop.Startup", "Invoke", "", "Shop.Startup"), null);
+			NullArgumentsCall call = new NullArgumentsCall();
+			tracer.ICommonTracer_startTrace(call, call);
+		}
+	}
+
+	/// <summary>A traced call whose arguments are all null, and a trace message that keeps nothing.</summary>
+	internal sealed class NullArgumentsCall : ICallData, ITraceMessage
+	{
+		public object InvocationObject { get { return null; } }
+		public object GetParam(int index) { return null; }
+		public object Result { get { return null; } }
+		public Exception Thrown { get { return null; } }
+		public void SetParam(string key, object value) { }
+		public void SetFacade(IFrameworkFacade facade) { }
 	}
 
 	/// <summary>

@@ -26,7 +26,11 @@ namespace com.melsabex.introscope.agent.tracer.aspnetcore
             var p = callData.GetParam(0);
             var httpContext = p as HttpContext;
 
-            // No null check here: a first parameter that is not an HttpContext throws.
+            // A first parameter that is not an HttpContext leaves the message without request data.
+            if (httpContext == null)
+            {
+                return;
+            }
             var request = httpContext.Request;
             var httpMethod = request.Method;
             var host = request.Host;
