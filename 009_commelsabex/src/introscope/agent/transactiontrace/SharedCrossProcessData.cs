@@ -474,9 +474,8 @@ namespace com.melsabex.introscope.agent.transactiontrace {
 		 * @param flag
 		 */
 		public virtual void setPropagationFlag(int flag) {
-			// This asserts on every call. The value is still stored afterwards, including a change
-			// from 1 to 0.
-			Assertion.melsabexAssert(false);
+			// Only a change from 1 to 0 asserts. The value is still stored afterwards, including
+			// that change.
 			if(fPropagationFlag == 1 && flag == 0) {
 			    Assertion.melsabexAssert(false);
 			}
