@@ -268,7 +268,8 @@ namespace ProbeBuilder.Tests.Compiler
 
 		/// <summary>
 		/// Each class of the assembly counts once in the summary, and each changed class once as
-		/// modified: four classes (and the module's own type), three traced, one skipped.
+		/// modified: four classes (and the module's own type), three traced, one skipped. Each
+		/// method of a class that is not skipped counts once as analyzed.
 		/// </summary>
 		[Fact]
 		public void SummaryCountsEveryClass()
@@ -292,10 +293,12 @@ namespace ProbeBuilder.Tests.Compiler
 			asm.Write(source);
 			File.WriteAllText(Path.Combine(dir, "shop.pbd"), pbd);
 
+			int analyzedBefore = ClassSettingsApplier.getTotalNumberOfAnalyzedMethods();
 			ISummaryInfo summary = Compile(source, Path.Combine(dir, "out", name + ".dll"), Path.Combine(dir, "shop.pbd"), Path.Combine(dir, "ProbeBuilder.log"));
 			Assert.Equal(5, summary.ISummaryInfo_getNumClasses());
 			Assert.Equal(3, summary.ISummaryInfo_getNumModifiedClasses());
 			Assert.Equal(1, summary.ISummaryInfo_getNumSkippedClasses());
+			Assert.Equal(3, ClassSettingsApplier.getTotalNumberOfAnalyzedMethods() - analyzedBefore);
 		}
 
 		/// <summary>

@@ -219,8 +219,7 @@ namespace com.melsabex.diagnos.cmp.directives.apply
             // single mutation.
             IteratorGlue iterator = fTargetClass.getAllDeclaredMethods();
             bool iiEnabled = fSettings.isIntelligentInstrumentationEnabled();
-            // This is never incremented here, so the shared counter only ever gets 0 added from
-            // this method.
+            // Each method with bytecode counts once, whether or not a tracer matches it.
             int numberOfMethodsApplied = 0;
 
             while (iterator.hasNext())
@@ -229,6 +228,7 @@ namespace com.melsabex.diagnos.cmp.directives.apply
 
                 if (method.hasBytecode())
                 {
+                    numberOfMethodsApplied++;
                     CollectionGlue setOfTracers = (CollectionGlue)massagedTracers.getValue(method);
 
                     if (setOfTracers != null)

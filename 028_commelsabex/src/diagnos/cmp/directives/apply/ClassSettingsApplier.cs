@@ -217,7 +217,7 @@ namespace com.melsabex.diagnos.cmp.directives.apply
             MapGlue tracers = extractTracers(duplicate);
             IteratorGlue allMethodsIter = fTargetClass.getAllDeclaredMethods();
             bool skipTracerMatchingMethods = !fSettings.isIntelligentInstrumentationEnabled();
-            // Never incremented, so the shared counter always receives zero from this method.
+            // Each method with bytecode counts once, whether or not a tracer matches it.
             int analyzedMethodsCount = 0;
             while (allMethodsIter.hasNext())
             {
@@ -225,6 +225,7 @@ namespace com.melsabex.diagnos.cmp.directives.apply
 
                 if (theMethod.hasBytecode())
                 {
+                    analyzedMethodsCount++;
                     CollectionGlue interestingTracers = (CollectionGlue)tracers.getValue(theMethod);
                     if (interestingTracers != null)
                     {
