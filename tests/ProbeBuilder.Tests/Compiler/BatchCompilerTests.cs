@@ -6,6 +6,7 @@ using System.Linq;
 using System.Reflection;
 using com.melsabex.diagnos.cmp.batch;
 using com.melsabex.diagnos.cmp.directives;
+using com.melsabex.diagnos.cmp.directives.apply;
 using com.melsabex.diagnos.cmp.directives.builder;
 using com.melsabex.diagnos.cmp.directives.parser;
 using com.melsabex.diagnos.cmp.log;
@@ -207,6 +208,31 @@ namespace ProbeBuilder.Tests.Compiler
 			MethodInfo traced = InstrumentAndStartAgent(relay, "TraceOneMethodOfClass: Sample.Relay Call BlamePointTracer \"Sample|Relay\"", "ProbeBuilderEntryPoint_loadTracer");
 			TargetInvocationException thrown = Assert.Throws<TargetInvocationException>(() => traced.Invoke(null, new object[] { 1 }));
 			Assert.Contains("Fail", Assert.IsType<InvalidOperationException>(thrown.InnerException).StackTrace);
+		}
+
+		/// <summary>
+		/// Sample.Holder.Keep(int x) { sCount = x; return sCount; }, with the assignments to fields
+		/// of every class noticed (as LeakHunter.pbd asks): the int is handed to the noticer boxed,
+		/// and the written method runs and keeps what it stored.
+		/// </summary>
+		[Fact]
+		public void AssignmentToAnIntFieldIsNoticed()
+		{
+			TypeDefinition holder = NewSampleType("Holder");
+			ModuleDefinition module = holder.Module;
+			MethodDefinition keep = new MethodDefinition("Keep", Mono.Cecil.MethodAttributes.Public | Mono.Cecil.MethodAttributes.Static, module.TypeSystem.Int32);
+			keep.Parameters.Add(new ParameterDefinition("x", Mono.Cecil.ParameterAttributes.None, module.TypeSystem.Int32));
+			holder.Methods.Add(keep);
+			FieldDefinition count = new FieldDefinition("sCount", Mono.Cecil.FieldAttributes.Public | Mono.Cecil.FieldAttributes.Static, module.TypeSystem.Int32);
+			holder.Fields.Add(count);
+			ILProcessor il = keep.Body.GetILProcessor();
+			il.Emit(OpCodes.Ldarg_0);
+			il.Emit(OpCodes.Stsfld, count);
+			il.Emit(OpCodes.Ldsfld, count);
+			il.Emit(OpCodes.Ret);
+
+			MethodInfo noticed = InstrumentAndStartAgent(holder, "SetFlag: Held\nIdentifyAllClassesAs: Held\nTurnOn: Held\nNoticeFieldAssignmentIfFlagged: Held Sample.Noticer", "ProbeBuilderEntryPoint_noticeEvent");
+			Assert.Equal(9, noticed.Invoke(null, new object[] { 9 }));
 		}
 
 		/// <summary>A public class Sample.&lt;name&gt; alone in an assembly of its own.</summary>

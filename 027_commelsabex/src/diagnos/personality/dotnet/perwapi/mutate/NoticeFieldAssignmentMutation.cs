@@ -110,6 +110,17 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.mutate
 				return (fTempLocal);
 			}
 	
+			/// <summary>
+			/// A primitive value type, a struct or a type parameter, whose value the object-typed
+			/// local can only hold boxed.
+			/// </summary>
+			private static bool needsBox(Type type)
+			{
+				byte typeIndex = type.GetTypeIndex();
+				return (typeIndex >= (byte)ElementType.Boolean && typeIndex <= (byte)ElementType.R8) || typeIndex == (byte)ElementType.ValueType
+					|| typeIndex == (byte)ElementType.I || typeIndex == (byte)ElementType.U || typeIndex == (byte)ElementType.Var || typeIndex == (byte)ElementType.MVar;
+			}
+
 			public override int insertPrefix(Instructions instructions, CILInstruction matchedInstruction)
 			{
 				//The normal field assignment pattern:
@@ -119,15 +130,22 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.mutate
 				//becomes:
 				//ldarg.0
 				//dup
+				//box        int32   (a value is boxed for the object local)
 				//stloc.0     comwilyfieldassignment
 				//ldarg.0
     		//stfld      x.class::'y' int32
+				Type fieldType = ((FieldInstr)matchedInstruction).GetField().GetFieldType();
+				bool boxed = needsBox(fieldType);
  				instructions.Inst(Op.dup);
+				if (boxed) {
+					instructions.Box(fieldType);
+				}
 				instructions.StoreLocal(getTempLocal().GetIndex());
-				// The prefix adds two instructions and briefly needs one extra stack slot.
+				// The prefix adds two instructions (three with the box) and briefly needs one
+				// extra stack slot.
 				getStack().useStack(1);
 				//Not exactly right, as the stack still has the normal values on it, but it limits the stack footprint
-				return (2);
+				return boxed ? 3 : 2;
 			}
 	
 			public override int insertSuffix(Instructions instructions, CILInstruction matchedInstruction)

@@ -111,14 +111,32 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.mutate
 				return fTempLocal;
 			}
 
+			/// <summary>
+			/// A primitive value type, a struct or a type parameter, whose value the object-typed
+			/// local can only hold boxed.
+			/// </summary>
+			private static bool needsBox (Type type)
+			{
+				byte typeIndex = type.GetTypeIndex();
+				return (typeIndex >= (byte)ElementType.Boolean && typeIndex <= (byte)ElementType.R8) || typeIndex == (byte)ElementType.ValueType
+					|| typeIndex == (byte)ElementType.I || typeIndex == (byte)ElementType.U || typeIndex == (byte)ElementType.Var || typeIndex == (byte)ElementType.MVar;
+			}
+
 			public override int insertPrefix (Instructions instructions, CILInstruction matchedInstruction)
 			{
 				// The value being stored sits on top of the stack. A copy is saved before the
-				// store consumes it. The returned 2 counts the dup and the stloc.
+				// store consumes it, boxed first if it is a value. The returned count covers the
+				// dup, the box and the stloc.
+				Type fieldType = ((FieldInstr)matchedInstruction).GetField().GetFieldType();
+				bool boxed = needsBox(fieldType);
 				instructions.Inst(Op.dup);
+				if (boxed)
+				{
+					instructions.Box(fieldType);
+				}
 				instructions.StoreLocal(getTempLocal().GetIndex());
 				getStack().useStack(1);
-				return 2;
+				return boxed ? 3 : 2;
 			}
 
 			public override int insertSuffix (Instructions instructions, CILInstruction matchedInstruction)
