@@ -148,7 +148,12 @@ namespace com.melsabex.introscope.agent.tracer.arf
             StreamReader inStream = fInStream;
             if (inStream != null) {
                 String line = inStream.ReadLine();
-                // ReadLine returns null at end of stream, and this dereference would then throw.
+                // ReadLine returns null at end of stream: the collector has closed the link, so it
+                // is closed here too and IsOpen turns false, which makes the harvest thread reconnect.
+                if (line == null) {
+                    Close();
+                    return null;
+                }
                 if (line.Length > 0) {
                     fLastRead = SystemGlue.currentTimeMillis();
                     if (fDebug.Enabled()) {

@@ -102,6 +102,30 @@ namespace com.melsabex.tests.transports
 		}
 
 		[Fact]
+		public void ReadGivesNullAndClosesTheLinkWhenTheCollectorClosesIt()
+		{
+			TcpListener collector = new TcpListener(IPAddress.Loopback, 0);
+			collector.Start();
+			try
+			{
+				ArfSocketMessageTransport transport = new ArfSocketMessageTransport("127.0.0.1", ((IPEndPoint) collector.LocalEndpoint).Port,
+					AgentProcess.start().IAgent_getModuleFeedback(), new ArfMessage(ArfMessage.kOpCommandConn));
+				using (Link link = Link.accept(collector))
+				{
+					Assert.Equal("commandConn", (string) link.readJson()["op"]);
+				}
+
+				// end of stream: no line, and the link reads as closed, so the harvest thread reconnects it
+				Assert.Null(transport.Read());
+				Assert.False(transport.IsOpen);
+			}
+			finally
+			{
+				collector.Stop();
+			}
+		}
+
+		[Fact]
 		public void NullParameterIsWrittenAsJsonNull()
 		{
 			ArfMessage call = new ArfMessage(ArfMessage.kOpFunctionCall);
