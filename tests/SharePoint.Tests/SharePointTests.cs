@@ -1,6 +1,9 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Web;
 using com.melsabex.dotnetglue.java.lang;
 using com.melsabex.dotnetglue.java.util;
@@ -158,6 +161,42 @@ namespace SharePoint.Tests
 			Assert.Equal(1L, (long) harvest(agent, "SharePoint Monitor|Farm01|web1|Services|Web Application:Status Value", false).getValueAsDouble(-1));
 			Assert.Equal("Disabled", harvest(agent, "SharePoint Monitor|Farm01|app1|Services|Excel:Status", true).getValueAsString());
 			Assert.Equal(0L, (long) harvest(agent, "SharePoint Monitor|Farm01|app1|Services|Excel:Status Value", false).getValueAsDouble(-1));
+		}
+
+		[Fact]
+		public void MonitorPropertiesAreNotHandedOutBeforeTheyAreRead()
+		{
+			start();
+			Type type = typeof(SPWindowsService.SPMonitor).Assembly.GetType("com.melsabex.powerpack.SharePoint.agent.monitor.SPProperties");
+			FieldInfo instance = type.GetField("spProperties", BindingFlags.Static | BindingFlags.NonPublic);
+			FieldInfo root = type.GetField("LOCATION_ROOT");
+			object shippedRoot = root.GetValue(null), shipped = instance.GetValue(null);
+			// the properties file is a pipe, so the first caller stays inside GetInstance until the test writes it
+			string home = Path.Combine(Path.GetTempPath(), "sharepoint-tests-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(Path.Combine(home, "properties"));
+			string properties = Path.Combine(home, "properties", "SPMonitor.properties");
+			Process.Start("mkfifo", properties).WaitForExit();
+			root.SetValue(null, home);
+			instance.SetValue(null, null);
+			try
+			{
+				Func<int> pollInterval = () => (int) type.GetField("PERFMON_POLL_INTERVAL_VALUE").GetValue(type.GetMethod("GetInstance").Invoke(null, null));
+				Task<int> first = Task.Run(pollInterval);
+				Assert.True(SpinWait.SpinUntil(() => Environment.GetEnvironmentVariable("com.melsabex.introscope.agentProfile") == Path.Combine(home, "IntroscopeAgent.profile"), 10000));
+				Task<int> second = Task.Run(pollInterval);
+				second.Wait(1000);
+				// written by another process: Mono's own file-sharing check would refuse this one
+				Process.Start("sh", "-c 'echo sharepoint.perfmon.metric.pollIntervalInSeconds=60 > " + properties + "'").WaitForExit();
+				Assert.True(Task.WaitAll(new Task[] { first, second }, 10000));
+				// both callers get the interval of the file (in ms), not the default taken before it was read
+				Assert.Equal(60000, first.Result);
+				Assert.Equal(60000, second.Result);
+			}
+			finally
+			{
+				root.SetValue(null, shippedRoot);
+				instance.SetValue(null, shipped);
+			}
 		}
 
 		private static object call(object target, string method, params object[] arguments)

@@ -80,7 +80,7 @@ namespace com.melsabex.powerpack.SharePoint.agent.monitor
         public string LOCATION_EVENT_SOURCES_LIST = null;
 
         //singleton object for moniotor properties.
-        private static SPProperties spProperties = null;
+        private static volatile SPProperties spProperties = null;
 
         //var for synchronizing to give same instance of properties for multiple thread
         private static object lok = new object();
@@ -102,26 +102,27 @@ namespace com.melsabex.powerpack.SharePoint.agent.monitor
                 {
                     if (null == spProperties)
                     {
-                        // The instance is published to the static field before it is prepared, so
-                        // a thread reading it outside the lock can see the defaults until Prepare
-                        // has finished.
-                        spProperties = new SPProperties();
+                        // The instance is built in a local and published to the static field
+                        // only once it is prepared, so a thread reading the field outside the
+                        // lock never sees the defaults.
+                        SPProperties instance = new SPProperties();
                         // PrepareFileLocations must run first, because it fills
                         // LOCATION_PROPERTIES, which Prepare reads, and
                         // LOCATION_INTROSCOPEAGENT_PROFILE, which the next line publishes.
-                        bool isFileLocationSetCorrectly = spProperties.PrepareFileLocations();
-                        // GetInstance re-enters the lock it already holds, which Monitor allows,
-                        // and returns the instance being built because spProperties is already
-                        // set.
-                        Environment.SetEnvironmentVariable("com.melsabex.introscope.agentProfile", GetInstance().LOCATION_INTROSCOPEAGENT_PROFILE);
+                        bool isFileLocationSetCorrectly = instance.PrepareFileLocations();
+                        Environment.SetEnvironmentVariable("com.melsabex.introscope.agentProfile", instance.LOCATION_INTROSCOPEAGENT_PROFILE);
                         if (isFileLocationSetCorrectly)
                         {
-                            bool isSuccess = spProperties.Prepare();
+                            bool isSuccess = instance.Prepare();
                             if (!isSuccess)
                             {//Prepare() fails
                                 // A failed load leaves no instance, so callers get null and the
                                 // next call retries the whole setup.
                                 spProperties = null;
+                            }
+                            else
+                            {
+                                spProperties = instance;
                             }
                         }
                         else
