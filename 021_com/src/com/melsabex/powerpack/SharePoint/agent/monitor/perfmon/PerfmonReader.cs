@@ -46,6 +46,12 @@ namespace com.melsabex.powerpack.SharePoint.agent.monitor.perfmon
         private Boolean alreadyStarted =  false;
 
         /// <summary>
+        /// The counter first read for each metric, kept across polls: NextValue computes a rate or
+        /// an average from the sample the same counter took on the previous poll.
+        /// </summary>
+        private Dictionary<String, PerformanceCounter> sampledCounters = new Dictionary<String, PerformanceCounter>();
+
+        /// <summary>
         /// The map and the object list are built here, once per process, before any reader exists.
         /// </summary>
         static PerfmonReader()
@@ -155,9 +161,9 @@ namespace com.melsabex.powerpack.SharePoint.agent.monitor.perfmon
                                 // appended.
                                 String metric = new StringBuilder("SharePoint Monitor|").Append(fd.GetFarmName() ).Append("|").Append (serverName).Append(serviceType_serviceMetric_Map [serviceName]).Append (MetricUtil.Replace( perfmonObjectName)).Append (":" ).Append(MetricUtil.Replace( counter.CounterName)).ToString();
                                 // NextValue returns a float, and the cast truncates its fractional
-                                // part. For rate counters the first sample read through a new
-                                // counter instance may be 0.
-                                Int64 counterValue = (Int64)counter.NextValue();
+                                // part. A rate counter gives 0 on its first poll only; later polls
+                                // read the counter kept for the metric.
+                                Int64 counterValue = (Int64)NextValue(metric, counter);
                                 IntroscopeLog.Logger.debug(module, metric + ": " + counterValue);
 
                                 // A send failure skips only this counter; the other counters in
@@ -199,7 +205,7 @@ namespace com.melsabex.powerpack.SharePoint.agent.monitor.perfmon
                                     // instance name inserted after the object name, for example
                                     // "...|O|_Total:C".
                                     String metric = new StringBuilder("SharePoint Monitor|").Append(fd.GetFarmName() ).Append("|").Append (serverName).Append(serviceType_serviceMetric_Map [serviceName]).Append (MetricUtil.Replace( perfmonObjectName)).Append ("|").Append( MetricUtil.Replace( instanceName)).Append(":" ).Append(MetricUtil.Replace( counter.CounterName)).ToString();
-                                    Int64 counterValue = (Int64)counter.NextValue();
+                                    Int64 counterValue = (Int64)NextValue(metric, counter);
                                     IntroscopeLog.Logger.debug(module, metric + "   " + counterValue);
 
                                     try
@@ -234,6 +240,16 @@ namespace com.melsabex.powerpack.SharePoint.agent.monitor.perfmon
             }
         }
 
+        private float NextValue(String metric, PerformanceCounter counter)
+        {
+            PerformanceCounter sampled;
+            if (!sampledCounters.TryGetValue(metric, out sampled))
+            {
+                sampled = counter;
+                sampledCounters[metric] = sampled;
+            }
+            return sampled.NextValue();
+        }
 
         /// <summary>
         /// Flattens the perfmon objects of every service known to the monitor level manager into
