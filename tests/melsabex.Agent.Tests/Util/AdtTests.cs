@@ -1,4 +1,5 @@
 using System.Threading;
+using com.melsabex.dotnetglue.java.util;
 using com.melsabex.util.adt;
 using Xunit;
 
@@ -11,6 +12,26 @@ namespace melsabex.Agent.Tests.Util
 	/// </summary>
 	public class AdtTests
 	{
+		private sealed class SameValueProvider : LazyMap.ILazyMapProvider
+		{
+			public void warn(string string_Renamed)
+			{
+			}
+
+			public SetGlue getKeySet()
+			{
+				SetGlue keys = new HashSetGlue();
+				keys.add("a");
+				keys.add("b");
+				return keys;
+			}
+
+			public object get_Renamed(object key)
+			{
+				return "same";
+			}
+		}
+
 		[Fact]
 		public void BlockingQueueKeepsOrderRefusesOverLimitAndTimesOut()
 		{
@@ -33,6 +54,13 @@ namespace melsabex.Agent.Tests.Util
 			Assert.True(queue.enqueue("late"));
 			Assert.True(consumer.Join(5000));
 			Assert.Equal("late", taken);
+		}
+
+		[Fact]
+		public void LazyMapValuesHoldOneValuePerKey()
+		{
+			LazyMap map = new LazyMap(new SameValueProvider());
+			Assert.Equal(new object[] { "same", "same" }, map.values().toArray());
 		}
 	}
 }

@@ -245,19 +245,18 @@ namespace com.melsabex.util.adt
 		
 		public virtual CollectionGlue values()
 		{
-			return deVirtualize(createValue);
+			return deVirtualize(createValue, new ArrayListGlue());
 		}
 		
 		/// <summary>
 		/// Fetches every virtual key through getValue, which caches each value in fMap, then adds
 		/// the entries that were only in fMap.
 		/// </summary>
-		private SetGlue deVirtualize(DoWithKeyValue createValue)
+		private CollectionGlue deVirtualize(DoWithKeyValue createValue, CollectionGlue returnValue)
 		{
 			// Set first, so size() now reports fMap alone, which should hold every key after this
 			// pass.
 			this.hasBeenDevirtualized = true;
-			SetGlue returnValue = new HashSetGlue();
 			SetGlue handledKeys = new HashSetGlue();
 			IteratorGlue keyIterator;
 			object key;
@@ -304,7 +303,7 @@ namespace com.melsabex.util.adt
 		
 		public virtual SetGlue entrySet()
 		{
-			return deVirtualize(createEntry);
+			return (SetGlue) deVirtualize(createEntry, new HashSetGlue());
 		}
 		
 		/// <summary> this call has to be made with extreme care. All the keys put into this map</summary>
