@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using com.melsabex.dotnetglue.java.lang.reference;
 using com.melsabex.dotnetglue.java.util;
 using com.melsabex.util.adt;
@@ -16,6 +17,20 @@ namespace melsabex.Agent.Tests.Agent
 	/// </summary>
 	public class CoreGapTests
 	{
+		private sealed class SwitchedChannel : ADefaultModuleFeedbackChannel
+		{
+			public bool fEnabled;
+
+			public SwitchedChannel() : base("CoreGapFlags")
+			{
+			}
+
+			public override bool isLogEnabled(SeverityLevel severity, Module module)
+			{
+				return fEnabled;
+			}
+		}
+
 		[Fact]
 		public void MapFactoryLoadsByNameAndItsMapsKeepTheirContracts()
 		{
@@ -63,6 +78,20 @@ namespace melsabex.Agent.Tests.Agent
 			Assert.False(profile.containsKey("introscope.agent.log.config.path"));
 			IFeedbackBackend backend = NativeFeedbackBackend.getNativeFeedbackBackend();
 			Assert.Same(SeverityLevel.DEBUG, backend.getLevel(backend.getLoggerByName("CoreGapTests")));
+		}
+
+		[Fact]
+		public void Log4jProfileReloadRefreshesTheCachedLevelFlags()
+		{
+			SwitchedChannel channel = new SwitchedChannel();
+			FeedbackLevelFlag debug = new FeedbackLevelFlag(channel, new Module("CoreGapFlags"), SeverityLevel.DEBUG);
+			Assert.False(debug.Enabled());
+
+			channel.fEnabled = true;
+			// The flags compare stamps in milliseconds.
+			Thread.Sleep(5);
+			new MelsabexLog4JConfigureAndWatchHelper(null).onChange(new IndexedProperties());
+			Assert.True(debug.Enabled());
 		}
 	}
 }

@@ -50,6 +50,7 @@ namespace com.melsabex.util.feedback
 
             //No need to be lazy, update that file NOW!!!
             NativeFeedbackBackend.getNativeFeedbackBackend().configureFromProperties(newProps);
+            FeedbackLevelFlag.LogConfigurationChanged();
         }
     }
 }
