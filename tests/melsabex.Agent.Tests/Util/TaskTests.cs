@@ -96,5 +96,23 @@ namespace melsabex.Agent.Tests.Util
 			Assert.True(pauser.Join(5000));
 			Assert.True(task.ITask_wasSuccessful());
 		}
+
+		[Fact]
+		public void ResetOfARunningTaskWaitsForItsThreadToEnd()
+		{
+			TestTask task = new TestTask();
+			task.ITask_startTask(true);
+			Assert.True(task.fEntered.WaitOne(5000));
+
+			// The reset cancels synchronously: it returns once doTask has returned, not before.
+			Thread resetter = new Thread(() => task.ITask_resetTask());
+			resetter.IsBackground = true;
+			resetter.Start();
+			Assert.False(resetter.Join(300));
+			task.fRelease.Set();
+
+			Assert.True(resetter.Join(5000));
+			Assert.False(task.ITask_isStarted());
+		}
 	}
 }

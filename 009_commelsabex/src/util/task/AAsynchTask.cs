@@ -75,6 +75,12 @@ namespace com.melsabex.util.task
         private bool fIsPaused;
 
         /// <summary>
+        /// Set by the task thread once doTask has returned; IInterruptableTask_cancelSynch waits
+        /// for it, as a cancelled task already counts as completed.
+        /// </summary>
+        private bool fHasEnded;
+
+        /// <summary>
         /// status information about progress percentages
         /// </summary>
         private double fPercentage;
@@ -105,6 +111,7 @@ namespace com.melsabex.util.task
             fPercentage = -1;
             fTotalCount = -1;
             fCurrentCount = -1;
+            fHasEnded = false;
         }
 
         /// <summary>
@@ -135,6 +142,8 @@ namespace com.melsabex.util.task
                 {
                     setState(kFinishedState);
                 }
+                fHasEnded = true;
+                ObjectSyncUtilities.notifyAll(getStateLock());
             }
         }
 
@@ -244,9 +253,9 @@ namespace com.melsabex.util.task
         {
             lock (getStateLock())
             {
-                if (cancel())
+                if (cancel() || IInterruptableTask_wasCancelled())
                 {
-                    while (!ITask_isCompleted())
+                    while (ITask_isStarted() && !fHasEnded && IInterruptableTask_wasCancelled())
                     {
                         // wait for completion
                         try
