@@ -82,6 +82,12 @@ namespace melsabex.Agent.Tests.Agent
 			Assert.Equal(3, average.getCount());
 			Assert.Equal(15, average.getMinimum());
 			Assert.Equal(30, average.getMaximum());
+
+			// a list store made without an instancer holds only the elements offered to it
+			ListSharedDataStructure list = new ListSharedDataStructure();
+			list.offer(counter);
+			Assert.Same(counter, list.get_Renamed());
+			Assert.Null(list.get_Renamed());
 		}
 
 		private static string encoding(string metricName)

@@ -22,9 +22,8 @@ namespace com.melsabex.introscope.agent.trace.cas
         private AtomicReference sharedValue = new AtomicReference();
 
         /// <summary>
-        /// The instancer supplies fresh empty elements; the constructor calls reset, which uses it,
-        /// so passing null fails in the constructor call, including through the parameterless
-        /// constructor.
+        /// The instancer supplies fresh empty elements; without one (the parameterless
+        /// constructor) the structure holds only the elements offered to it.
         /// </summary>
         public ListSharedDataStructure(ISharedElement instance)
         {
@@ -62,14 +61,14 @@ namespace com.melsabex.introscope.agent.trace.cas
 
         /// <summary>
         /// Takes the queued element out so the caller owns it, or hands out a fresh empty one when
-        /// nothing is queued.
+        /// nothing is queued (null without an instancer).
         /// </summary>
         public virtual ISharedElement get_Renamed()
         {
             ISharedElement existing = (ISharedElement) offeredUpdates.poll();
             if (existing == null)
             {
-                return kInstancer.getSharedElementInstance();
+                return kInstancer?.getSharedElementInstance();
             }
             return existing;
         }
@@ -93,7 +92,7 @@ namespace com.melsabex.introscope.agent.trace.cas
 
         public virtual void reset()
         {
-            sharedValue.set_Renamed(kInstancer.getSharedElementInstance());
+            sharedValue.set_Renamed(kInstancer?.getSharedElementInstance());
         }
 
         public virtual void update(IUpdater updater, long value, long startTime, int hashcode)
