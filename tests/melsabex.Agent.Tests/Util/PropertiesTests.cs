@@ -1,5 +1,6 @@
 using System.IO;
 using System.Text;
+using com.melsabex.dotnetglue.java.lang;
 using com.melsabex.dotnetglue.java.util;
 using com.melsabex.util;
 using com.melsabex.util.feedback;
@@ -93,6 +94,18 @@ namespace melsabex.Agent.Tests.Util
 			Assert.Null(first.getProperty("agentManager.localPort"));
 			Assert.Equal("6000", adapter.getMappedPropertyValue("transport.tcp.local.port"));
 			Assert.Equal("6000", adapter.getAdaptedProperties().getProperty("transport.tcp.local.port"));
+		}
+
+		[Fact]
+		public void AnEmptySystemPropertyLeavesTheProfileValueToTheMainKey()
+		{
+			SystemGlue.setProperty("propertiestests.localport", "");
+			PropertiesGlue profile = new PropertiesGlue();
+			profile.setProperty("propertiestests.localport", "6000");
+			MultiPropertyKeyAdapter adapter = new MultiPropertyKeyAdapter(profile);
+			adapter.setKeyMapping("propertiestests.localport", "transport.tcp.local.port");
+
+			Assert.Equal("6000", adapter.getMappedPropertyValue("transport.tcp.local.port"));
 		}
 
 		[Fact]

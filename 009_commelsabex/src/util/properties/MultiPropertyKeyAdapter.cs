@@ -182,7 +182,7 @@ namespace com.melsabex.util.properties
             }
 
             // Didn't find system property, hence not breaking out of the loop, keep checking in the properies object through the list of keys
-            if (value == null) {
+            if (value == null || value.Length == 0) {
                 for (int index = 0; index < keysInPrecendenceOrder.Count; index++) {
                     Object objKey = keysInPrecendenceOrder[index];
                     if(objKey is IDerivedProperty)
