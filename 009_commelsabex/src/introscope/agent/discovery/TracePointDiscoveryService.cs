@@ -361,11 +361,11 @@ namespace com.melsabex.introscope.agent.discovery
                 hotUtil.DefineHotProperty(new BooleanConfigurationProperty.Setter((bool val) => { this.fEnableAutoStart = val; }), kEnableAutoStartKey, true, "");
                 hotUtil.DefineHotProperty(new DoubleConfigurationProperty.Setter((double val) => { this.fCPUThreshold = val; }), kCPUThresholdKey, 15d, "");
                 // The configured value is in seconds and is stored in milliseconds. A configured
-                // 120000 becomes 120,000,000 ms.
-                hotUtil.DefineHotProperty(new IntegerConfigurationProperty.Setter((int val) => { this.fSessionDuration = (val * 1000); }), kSessionDurationKey, 120000, "");
+                // 120 becomes 120,000 ms.
+                hotUtil.DefineHotProperty(new IntegerConfigurationProperty.Setter((int val) => { this.fSessionDuration = (val * 1000); }), kSessionDurationKey, 120, "");
                 // The configured value is in minutes and is stored in milliseconds. Int32
                 // overflows above roughly 35791 minutes.
-                hotUtil.DefineHotProperty(new IntegerConfigurationProperty.Setter((int val) => { this.fSessionInterval = (val * 60 * 1000); }), kSessionIntervalKey, 600000, "");
+                hotUtil.DefineHotProperty(new IntegerConfigurationProperty.Setter((int val) => { this.fSessionInterval = (val * 60 * 1000); }), kSessionIntervalKey, 10, "");
                 hotUtil.DefineHotProperty(new IntegerConfigurationProperty.Setter((int val) => { this.fSaturationCount = val; }), kSaturationCountKey, 5, "");
             }
 
