@@ -114,6 +114,15 @@ namespace melsabex.Agent.Tests.Spec
 		}
 
 		[Fact]
+		public void ACemFilterThatPassedATraceLeavesAnotherCemFilterToItsOwnTransaction()
+		{
+			MapGlue parameters = new HashMapGlue();
+			parameters.put("CEM Business Transaction", "Checkout");
+			Assert.True(new CEMBusinessTransactionTraceFilter("Checkout").ITransactionTraceFilter_passesFilter(new TransactionComponentData("Frontends|Apps|Shop", 1000, 10, parameters)));
+			Assert.False(new CEMBusinessTransactionTraceFilter("Login").shouldCollect(parameters));
+		}
+
+		[Fact]
 		public void LongCountersOfTwoSourcesAddUpWhenAggregatedBySpace()
 		{
 			LongTimeslicedValue first = new LongTimeslicedValue(MetricTypes.kLongMonotonicallyIncreasingCounter, 15000, 30000, BlameStackSnapshot.kEmptyBlameStackSnapshot, 5);

@@ -37,10 +37,10 @@ namespace com.melsabex.introscope.spec.server.transactiontrace
         private const int kInvalidHashCode = -1;
         private string fBusinessTransactionName;
         /// <summary>
-        /// This flag is static, so once any instance passes a trace, shouldCollect returns true for
-        /// every instance in the process. It is never reset in this class.
+        /// Once this filter passes a trace, its shouldCollect returns true. It is never reset in
+        /// this class.
         /// </summary>
-        private static volatile bool fFilterPassed = false;
+        private volatile bool fFilterPassed = false;
 
         /// <summary>
         /// These are shared GUID buckets filled by matched CEM traces. A later leaf trace carrying
