@@ -12,6 +12,7 @@ using com.melsabex.isengard.api;
 using com.melsabex.isengard.hub.transport.support;
 using com.melsabex.isengard.message;
 using com.melsabex.isengard.messageprimitives;
+using com.melsabex.isengard.messageprimitives.pipe;
 using com.melsabex.isengard.messageprimitives.service;
 using com.melsabex.isengard.postoffice;
 using com.melsabex.isengard.postofficehub.link;
@@ -30,6 +31,12 @@ namespace melsabex.Agent.Tests.Isengard
 	public interface IEchoService : IMessageService
 	{
 		string echo(string text);
+	}
+
+	/// <summary>A one-way pipe interface.</summary>
+	public interface IShapePipe : IMessagePipeData
+	{
+		void shape(string text);
 	}
 
 	/// <summary>
@@ -200,6 +207,38 @@ namespace melsabex.Agent.Tests.Isengard
 				clientHub.close();
 				serverHub.close();
 				listener.Stop();
+			}
+		}
+
+		[Fact]
+		public void AReaderWaitingOnAPipeGetsEndOfStreamWhenThisEndCloses()
+		{
+			PostOfficeHub hub = new PostOfficeHub("Server", null, new TransportConfiguration(), sFeedback, ClassGlue.getClassLoader(typeof(PostOfficeHub)), new DefaultThreadFactory(true), new IndexedProperties());
+			try
+			{
+				MessagePipeEndpoint endpoint = new MessagePipeEndpoint(new PostOffice(hub, "server_main"), typeof(IShapePipe));
+				Exception thrown = null;
+				Thread reader = new Thread(() =>
+				{
+					try
+					{
+						endpoint.nextPipeData();
+					}
+					catch (Exception e)
+					{
+						thrown = e;
+					}
+				});
+				reader.IsBackground = true;
+				reader.Start();
+				Thread.Sleep(200);
+				endpoint.close();
+				Assert.True(reader.Join(10000));
+				Assert.IsType<EndOfStreamException>(thrown);
+			}
+			finally
+			{
+				hub.close();
 			}
 		}
 

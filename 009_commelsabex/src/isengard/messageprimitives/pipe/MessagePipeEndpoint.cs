@@ -8,10 +8,10 @@ namespace com.melsabex.isengard.messageprimitives.pipe
 {
     /// <summary>
     /// Pull-style endpoint. Incoming calls are queued for nextPipeData instead of being dispatched.
-    /// Every received message, including a close, releases the semaphore once, so a blocked reader
-    /// wakes.
+    /// Every received message releases the semaphore once, and so does every close, so a blocked
+    /// reader wakes.
     /// </summary>
-    public class MessagePipeEndpoint:AAsyncMessagePipeEndpoint, IRawMessagePipeData, IRawMethodHandler
+    public class MessagePipeEndpoint:AAsyncMessagePipeEndpoint, IMessagePipeData, IRawMessagePipeData, IRawMethodHandler
 	{
 		public MessagePipeEndpoint()
 		{
@@ -114,6 +114,12 @@ namespace com.melsabex.isengard.messageprimitives.pipe
                 fBlockingHelper.release();
             }
 
+        }
+
+        protected internal override void onPipeClosed()
+        {
+            base.onPipeClosed();
+            fBlockingHelper.release();
         }
 
         /// <summary>
