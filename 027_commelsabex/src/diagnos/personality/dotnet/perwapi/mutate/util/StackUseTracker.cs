@@ -55,11 +55,11 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.mutate.util
 		public void  close()
 		{
 			Assertion.melsabexAssert(fOpen);
+			fOpen = false;
 			// The summed tally of the window counts as one use, so it only raises the maximum if
 			// it exceeds it.
 			useStack(fRunningTally);
 			fRunningTally = 0;
-			fOpen = false;
 		}
 	}
 }

@@ -50,9 +50,9 @@ namespace com.melsabex.diagnos.personality.dotnet.perwapi.mutate.util {
 		
 		public void  close() {
 			Assertion.melsabexAssert(fOpen == true);
+			fOpen = false;
 			useStack(fRunningTally);
 			fRunningTally = 0;
-			fOpen = false;
 		}
 	}
 }
