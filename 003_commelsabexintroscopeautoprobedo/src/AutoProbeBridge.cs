@@ -118,9 +118,9 @@ namespace com.melsabex.introscope.autoprobe.dotnet {
 		public void assemblyLoaded(IntPtr assemblyID, String assemblyName) {
 			if (assemblyName != null && assemblyName.Length != 0 && !assemblyName.EndsWith("melsabex.agent.dll") && !assemblyName.EndsWith("system.web.dll") && !assemblyName.EndsWith("mscorlib.dll")) {
 				try {
-					// ToInt32 throws OverflowException on a 64-bit process if the ID does not fit
-					// in 32 bits. That exception is caught and logged below.
-					AgentShim.ProbeBuilderEntryPoint_transformAssembly(assemblyID.ToInt32(), assemblyName);
+					// The agent takes the ID as an int and only names it in messages, so on a 64-bit
+					// process it is cut to its low 32 bits rather than refused.
+					AgentShim.ProbeBuilderEntryPoint_transformAssembly(unchecked((int) assemblyID.ToInt64()), assemblyName);
 				} catch (Exception e) {
 					fLog.log("Caught error: " + e.Message);
 					fLog.log(e);
