@@ -38,5 +38,12 @@ namespace ChangeDetector.Tests
 			RaveCache.deSerialize(dir, "cache.dat");
 			Assert.Same(interned, ClassSpec.getClassSpec("/lib/b.dll", "1.0", "B.C", null));
 		}
+
+		[Fact]
+		public void SpecWithoutPathFindsTheEqualSpecInterned()
+		{
+			ClassSpec interned = ClassSpec.getClassSpec("/lib/c.dll", "1.0", "C.D", null);
+			Assert.Same(interned, ClassSpec.getClassSpec("C.D", null));
+		}
 	}
 }

@@ -119,22 +119,13 @@ namespace com.melsabex.rave.agent.ds.classmonitor
             return buffer;
         }
         /// <summary>
-        /// The assembly path is hashed only when it is known, while Equals treats an unknown path
-        /// as a match. A spec without a path and an equal spec with one can therefore hash
-        /// differently, and a lookup in the shared map may miss.
+        /// The assembly path is left out of the hash, as Equals treats an unknown path as a match,
+        /// so a spec without a path hashes as an equal spec with one.
         /// </summary>
         public override int GetHashCode()
         {
             int hashcode = HashCodeUtils.accumulateHashCode(packageName.GetHashCode(), className);
 
-            //include the assembly path when it is known.
-            if (this.assemblyPath != null)
-            {
-                //this piece should never  be null, but we have to put a check because of the
-                //weird way in which logic prop specs might be created at the server..
-                hashcode = HashCodeUtils.accumulateHashCode(hashcode, assemblyPath.GetHashCode());
-
-            }
             if (classloaderSpec != null)
             {
                 hashcode = HashCodeUtils.accumulateHashCode(hashcode, classloaderSpec.GetHashCode());
