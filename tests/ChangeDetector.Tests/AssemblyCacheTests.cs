@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using com.melsabex.rave.agent.cache;
 using com.melsabex.rave.agent.ds.classmonitor;
+using com.melsabex.rave.spec;
+using com.melsabex.rave.spec.ds.classmonitor;
 using Xunit;
 
 namespace ChangeDetector.Tests
@@ -44,6 +46,17 @@ namespace ChangeDetector.Tests
 		{
 			ClassSpec interned = ClassSpec.getClassSpec("/lib/c.dll", "1.0", "C.D", null);
 			Assert.Same(interned, ClassSpec.getClassSpec("C.D", null));
+		}
+
+		[Fact]
+		public void SummaryWithoutPathHashesAsTheEqualSummaryWithOne()
+		{
+			IDataSourceInstance ds = DataSourceInstance.get_Renamed("assemblies", "assemblies", "RuntimeAssemblyMonitor", "agent", false);
+			DotnetClassContentSummary withoutPath = new DotnetClassContentSummary("C.D", 3, new sbyte[] { 1, 2 }, ds);
+			DotnetClassContentSummary withPath = new DotnetClassContentSummary("/lib/c.dll", "1.0", "C.D", 3, new sbyte[] { 1, 2 }, ds);
+
+			Assert.True(withoutPath.Equals(withPath));
+			Assert.Equal(withPath.GetHashCode(), withoutPath.GetHashCode());
 		}
 	}
 }

@@ -170,13 +170,13 @@ namespace com.melsabex.rave.spec.ds.classmonitor
     }
 
     /// <summary>
-    /// The assembly path is folded into the hash, but the version is not.
+    /// The assembly path and version are left out of the hash, as a summary without a path can
+    /// equal one with a path.
     /// </summary>
     public override int GetHashCode()
     {
       int res = HashCodeUtils.accumulateHashCode(dsInstance.GetHashCode(), className);
       res = HashCodeUtils.accumulateHashCode(res, size);
-      res = HashCodeUtils.accumulateHashCode(res, assemblyPath);
       return res;
     }
 
