@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Xml;
 using com.melsabex.rave.agent.cache;
+using com.melsabex.rave.agent.config;
 using com.melsabex.rave.agent.ds.classmonitor;
 using com.melsabex.rave.spec;
 using com.melsabex.rave.spec.ds.classmonitor;
@@ -11,6 +13,7 @@ namespace ChangeDetector.Tests
 	/// <summary>
 	/// The assemblies data source's cache (RaveCache, saved by PersistentState): class specs mapped
 	/// to their entries. Reading them back leaves the process's interned specs as they were.
+	/// Also how equal specs and content summaries hash, and the class monitors' config.
 	/// </summary>
 	public class AssemblyCacheTests
 	{
@@ -57,6 +60,18 @@ namespace ChangeDetector.Tests
 
 			Assert.True(withoutPath.Equals(withPath));
 			Assert.Equal(withPath.GetHashCode(), withoutPath.GetHashCode());
+		}
+
+		[Fact]
+		public void MonitorConfigThatFailsToParseLeavesClassMonitoringOff()
+		{
+			XmlDocument doc = new XmlDocument();
+			doc.LoadXml("<datasource-instance name='assemblies' version='7.0'/>");
+
+			Assert.Throws<ConfigException>(() => new RuntimeAssemblyMonitorConfig().parseConfig(doc.DocumentElement, null, null, null));
+			Assert.Throws<ConfigException>(() => new RuntimeClassMonitorConfig().parseConfig(doc.DocumentElement, null, null, null));
+			Assert.False(RuntimeAssemblyMonitorConfig.classMonitoringEnabled());
+			Assert.False(RuntimeClassMonitorConfig.classMonitoringEnabled());
 		}
 	}
 }

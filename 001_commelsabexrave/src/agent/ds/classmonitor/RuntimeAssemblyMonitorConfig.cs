@@ -43,7 +43,7 @@ namespace com.melsabex.rave.agent.ds.classmonitor
 
 		/// <summary>
 		/// This flag is static and is never cleared here, so only one assembly monitor can be
-		/// created per process, and that includes after a failed parse.
+		/// created per process; a config that fails to parse does not set it.
 		/// </summary>
 		protected internal static bool dataSourceCreated = false;
 		
@@ -59,13 +59,10 @@ namespace com.melsabex.rave.agent.ds.classmonitor
 			{
 				throw new com.melsabex.rave.agent.config.ConfigException("Multiple data source instances of assembly monitor are not currently supported!");
 			}
-			// The flag is set before parsing, so a config error below still blocks any later
-			// attempt.
-			dataSourceCreated = true;
-			
 			configProps = new AssemblyMonitorDataSourceProps();
 			
 			doParse(dataSourceRoot, feedback);
+			dataSourceCreated = true;
 			
 			fDataSource = new RuntimeAssemblyMonitor(agent, (com.melsabex.util.ExcludePattern[]) ((com.melsabex.dotnetglue.java.util.CollectionGlue)this.fExcludePatterns).toArray(new com.melsabex.util.ExcludePattern[((com.melsabex.dotnetglue.java.util.CollectionGlue)fExcludePatterns).size()]), configProps, (com.melsabex.util.ExcludePattern[]) ((com.melsabex.dotnetglue.java.util.CollectionGlue)this.fAssemblyExcludePatterns).toArray(new com.melsabex.util.ExcludePattern[((com.melsabex.dotnetglue.java.util.CollectionGlue)fAssemblyExcludePatterns).size()]));
 			

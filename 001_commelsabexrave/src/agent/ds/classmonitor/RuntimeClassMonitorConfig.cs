@@ -51,11 +51,10 @@ namespace com.melsabex.rave.agent.ds.classmonitor
 			{
 				throw new com.melsabex.rave.agent.config.ConfigException("Multiple data source instances of class monitor are not currently supported!");
 			}
-			dataSourceCreated = true;
-			
 			configProps = new ClassMonitorDataSourceProps();
 			
 			doParse(dataSourceRoot, feedback);
+			dataSourceCreated = true;
 			
 			try
 			{
