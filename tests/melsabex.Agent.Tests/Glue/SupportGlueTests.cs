@@ -48,6 +48,12 @@ namespace melsabex.Agent.Tests.Glue
 		}
 
 		[Fact]
+		public void StringGlueReplaceCopiesBackslashAndDollarAsTyped()
+		{
+			Assert.Equal(@"C:\tmp\$1", StringGlue.replace("C:{dir}", "{dir}", @"\tmp\$1"));
+		}
+
+		[Fact]
 		public void AssertionsAreOffButUnimplementedThrows()
 		{
 			// Start-up code calls melsabexAssert(false) in constructors: it must pass.

@@ -34,7 +34,7 @@ namespace com.melsabex.dotnetglue.java.lang
 
         /// <summary>
         /// Returns the input instance unchanged when it has nothing to escape. For example, "a$b"
-        /// becomes "a\$b".
+        /// becomes "a$$b", the form Regex.Replace copies as "a$b".
         /// </summary>
         public static string quoteReplacement(string s)
         {
@@ -47,11 +47,10 @@ namespace com.melsabex.dotnetglue.java.lang
                 if (c == '\\')
                 {
                     sb.Append('\\');
-                    sb.Append('\\');
                 }
                 else if (c == '$')
                 {
-                    sb.Append('\\');
+                    sb.Append('$');
                     sb.Append('$');
                 }
                 else

@@ -56,15 +56,15 @@ namespace com.melsabex.dotnetglue.java.lang
             for (int i = 0; i < s.Length; i++)
             {
                 char c = s[i];
-                // Each \ becomes \\ and each $ becomes \$, so a$b turns into a\$b.
+                // Regex.Replace reads only $ as special: each $ becomes $$, and \ is copied as it is,
+                // so a$b turns into a$$b.
                 if (c == '\\')
                 {
-                    sb.Append('\\');
                     sb.Append('\\');
                 }
                 else if (c == '$')
                 {
-                    sb.Append('\\');
+                    sb.Append('$');
                     sb.Append('$');
                 }
                 else
