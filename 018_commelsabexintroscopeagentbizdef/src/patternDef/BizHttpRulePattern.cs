@@ -37,9 +37,6 @@ namespace com.melsabex.introscope.agent.bizdef.patternDef
 		
 		public BizHttpRulePattern(string name, IBizParameterType type, string pattern, IBizOperationType action, IBizOperationType nameType, bool caseSensitiveName, bool caseSensitiveValue)
 		{
-			// This runs before any field is set, so the id is the hash of the string built from
-			// the two case flags alone and is the same for every instance.
-			fId = this.ToString().GetHashCode();
 			fName = new BizDefEncapsulatedPattern(name);
 			fType = type;
 			fPattern = new BizDefEncapsulatedPattern(pattern);
@@ -58,6 +55,7 @@ namespace com.melsabex.introscope.agent.bizdef.patternDef
 			// Equals and GetHashCode read this cached string, so each setter rebuilds it after
 			// changing a field.
 			cachedStringValue = this.ToString();
+			fId = this.ToString().GetHashCode();
 		}
 		
 		public long getId()
