@@ -9,10 +9,12 @@ using com.melsabex.dotnetglue.java.util;
 using com.melsabex.introscope.agent;
 using com.melsabex.introscope.agent.bizdef;
 using com.melsabex.introscope.agent.bizdef.constants;
+using com.melsabex.introscope.agent.bizdef.definition;
 using com.melsabex.introscope.agent.bizdef.patternDef;
 using com.melsabex.introscope.agent.bizdef.types;
 using com.melsabex.introscope.agent.biztrxhttp.trace;
 using com.melsabex.introscope.agent.trace;
+using com.melsabex.introscope.agent.trace.asp.hc2;
 using com.melsabex.introscope.agent.trace.servlet;
 using com.melsabex.introscope.install;
 using com.melsabex.introscope.spec.agent.beans.bizdef;
@@ -141,6 +143,23 @@ namespace melsabex.BizDef.Tests
 			BizTrxHttpTracer bizTracer = Assert.IsType<BizTrxHttpTracer>(Assert.Single(((InvocationData) tracer).getProbeInformation().getTracerFactories()));
 			Assert.False((bool) field(bizTracer, "fShutoff"));
 			Assert.IsAssignableFrom<IBizDefSupportBean>(field(bizTracer, "fBizDefSupport"));
+		}
+
+		[Fact]
+		public void RepeatedRequestsForOnePageShareOneDecoratedDefinition()
+		{
+			object external = field(sSupport, "fExternalBizDefAdm");
+			MethodInfo decorate = external.GetType().GetMethod("getBRTMTrxDef");
+			BTThreadLocalAdministrator.getInstance().insert("BrowserAgentExcludeURL", false);
+			MapGlue page = new HashMapGlue();
+			page.put("p", "Home");
+			IBizTrx buy = new BizTrxDef(41, "Shop", "Buy", "Buy", true, false);
+
+			IBizTrx first = (IBizTrx) decorate.Invoke(external, new object[] { buy, page });
+			IBizTrx again = (IBizTrx) decorate.Invoke(external, new object[] { buy, page });
+
+			Assert.Equal("Buy via Home", first.getBizTrxName());
+			Assert.Equal(first.getId(), again.getId());
 		}
 
 		private static object field(object owner, string name)

@@ -271,14 +271,21 @@ namespace com.melsabex.introscope.agent.external.biz.def {
 		string bt = bizTrx.getBizTrxName();
 		string otherBtName = bizTrx.getBizTrxComponentName();
 		string tb = (string) valueMap.getValue("p");
-		// Decoration creates a new definition with a fresh id each call, taken from the same
-		// counter as external transactions but never checked against the cap.
+		// Decoration makes one definition per transaction and page, kept with the external
+		// transactions: its id comes from their counter, and at their cap the transaction stays
+		// undecorated.
 		if (tb != null && !tb.Equals("-1") && !skipDecoratingBT())
 		{
-			bt = bt + " via " + tb;
-			int index = sExternalBizDefCounter.next();
-			id = new LongGlue(sExternalBizDefIdBase + index);
-			return new BizTrxDef(id.longValue(), bpName, bt, otherBtName, true, false);
+			string key = bizTrx.getId() + " via " + tb;
+			if (!this.fEbtsMap.containsKey(key)) {
+				if (sExternalBizDefCounter.peek() >= fMaxEbtLimit)
+					return bizTrx;
+				bt = bt + " via " + tb;
+				int index = sExternalBizDefCounter.next();
+				id = new LongGlue(sExternalBizDefIdBase + index);
+				this.fEbtsMap.putIfAbsent(key, new BizTrxDef(id.longValue(), bpName, bt, otherBtName, true, false));
+			}
+			return (com.melsabex.introscope.spec.agent.bizdef.IBizTrx) this.fEbtsMap.getValue(key);
 		}
 		return bizTrx;
 	}
