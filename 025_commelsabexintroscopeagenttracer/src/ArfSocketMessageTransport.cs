@@ -55,11 +55,12 @@ namespace com.melsabex.introscope.agent.tracer.arf
         private bool CheckConnection() {
             lock (this) {
                 // A secondary transport first makes sure the primary is connected, then waits in
-                // 500 ms steps until the primary has read a line. If the primary stays open and
-                // silent, this loop does not end, and it runs while holding this lock.
+                // 500 ms steps until the primary has read a line, for at most one retry interval,
+                // so a primary that stays open and silent does not hold this lock for ever.
                 if (fPrimary != null && !fPrimary.IsOpen) {
                     fPrimary.CheckConnection();
-                    while (fPrimary.IsOpen && fPrimary.LastRead == 0) {
+                    long waitEnd = SystemGlue.currentTimeMillis() + fRetryInterval;
+                    while (fPrimary.IsOpen && fPrimary.LastRead == 0 && SystemGlue.currentTimeMillis() < waitEnd) {
                         // We have connected to the primary collector but we haven't received
                         // a response yet. 
                         ThreadGlue.sleep(500); 

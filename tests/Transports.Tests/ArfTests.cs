@@ -12,6 +12,7 @@ using com.melsabex.diagnos.cmp.tracer;
 using com.melsabex.introscope.agent;
 using com.melsabex.introscope.agent.trace;
 using com.melsabex.introscope.agent.tracer.arf;
+using com.melsabex.util.feedback;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -118,6 +119,34 @@ namespace com.melsabex.tests.transports
 				// end of stream: no line, and the link reads as closed, so the harvest thread reconnects it
 				Assert.Null(transport.Read());
 				Assert.False(transport.IsOpen);
+			}
+			finally
+			{
+				collector.Stop();
+			}
+		}
+
+		[Fact]
+		public void DataLinkOpensThoughTheCollectorStaysSilentOnTheReopenedCommandLink()
+		{
+			TcpListener collector = new TcpListener(IPAddress.Loopback, 0);
+			collector.Start();
+			try
+			{
+				int port = ((IPEndPoint) collector.LocalEndpoint).Port;
+				IModuleFeedbackChannel feedback = AgentProcess.start().IAgent_getModuleFeedback();
+				ArfSocketMessageTransport command = new ArfSocketMessageTransport("127.0.0.1", port, feedback, new ArfMessage(ArfMessage.kOpCommandConn));
+				Link.accept(collector).Dispose();
+				command.Close();
+				// past the 5 s between two connect attempts, so the data link reopens the command link
+				Thread.Sleep(5500);
+				Task.Run(() => new ArfSocketMessageTransport("127.0.0.1", port, feedback, new ArfMessage(ArfMessage.kOpDataConn), command));
+				using (Link silent = Link.accept(collector))
+				using (Link data = Link.accept(collector))
+				{
+					Assert.Equal("commandConn", (string) silent.readJson()["op"]);
+					Assert.Equal("dataConn", (string) data.readJson()["op"]);
+				}
 			}
 			finally
 			{
