@@ -67,6 +67,14 @@ namespace SharePoint.Tests
 		}
 
 		[Fact]
+		public void APlaceholderThatATemplateRepeatsIsFilledInEveryPlace()
+		{
+			SPWeb web = new SPWeb(new SPSite("http://127.0.0.1:8080", "/sites/Team"), "/sites/Team/Projects", "http://127.0.0.1:8080/sites/Team/Projects/Default.aspx");
+			Assert.Equal("SharePoint|/projects|/default.aspx|Site /projects",
+				new ANameFormatter(start()).INameFormatter_format("SharePoint|{sitename}|{pagename}|Site {sitename}", data(new WebPart(web, "News"), "Render")));
+		}
+
+		[Fact]
 		public void PageMetricsAreThoseOfItsWholeRequest()
 		{
 			start();

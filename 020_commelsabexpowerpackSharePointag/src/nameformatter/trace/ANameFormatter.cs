@@ -72,6 +72,7 @@ namespace com.melsabex.powerpack.SharePoint.agent.extensions.nameformatter.trace
                     }
 
                     String[] metricsArray = componentizedMetric.GetComponentizedMetricArray();
+                    String[] templateArray = componentizedMetric.GetComponentizedMetricArray();
  
                     // The length check comes first because a shorter array has no list slot to
                     // read.
@@ -139,7 +140,9 @@ namespace com.melsabex.powerpack.SharePoint.agent.extensions.nameformatter.trace
 
                     for (int i = 0; i < metricsArray.Length; i++)
                     {
-                        sb.Append(metricsArray[i]);
+                        // A placeholder the template repeats takes the value set at its first place.
+                        int placeHolderIndex = componentizedMetric.GetComponentPlaceHolderIndex(templateArray[i]);
+                        sb.Append(metricsArray[placeHolderIndex >= 0 ? placeHolderIndex : i]);
                     }
 
                     return sb.ToString();

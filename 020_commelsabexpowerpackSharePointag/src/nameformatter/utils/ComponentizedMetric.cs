@@ -79,8 +79,9 @@ namespace com.melsabex.powerpack.SharePoint.agent.extensions.nameformatter.utils
 							String placeHldrStr = metricTemplateStr.Substring(placeHolderStartPos, placeHldrEndPos + 1);
 							String placeHldrInterned = String.Intern(placeHldrStr);
 							components.Add(placeHldrInterned);
+							// A repeated placeholder keeps the index of its first place.
 							int idx = components.IndexOf(placeHldrInterned);
-							componentPlacesHoldersIndex.Add(placeHldrInterned, idx);
+							componentPlacesHoldersIndex[placeHldrInterned] = idx;
 							// Steps past the '}' so the outer loop examines the next character
 							// and compEnd stays 0.
 							i++;
