@@ -93,11 +93,12 @@ namespace com.melsabex.introscope.agent.tracer.arf
                     } catch (Exception e) {
                         fFeedback.warn("ARF: error connecting to " + fHost + ":" + fPort + " "
                             + e.Message);
+                        Close();
                     }
                 }
             }
-            // This returns true even when the connect attempt just failed; Write then sees a null
-            // stream and skips writing.
+            // This returns true even when the connect attempt just failed; that attempt has closed
+            // the socket and streams, so Write and Read then see a null stream and skip.
             return true;
         }
 

@@ -155,6 +155,23 @@ namespace com.melsabex.tests.transports
 		}
 
 		[Fact]
+		public void WriteSkipsWhenTheReconnectToADroppedCollectorFails()
+		{
+			TcpListener collector = new TcpListener(IPAddress.Loopback, 0);
+			collector.Start();
+			ArfSocketMessageTransport transport = new ArfSocketMessageTransport("127.0.0.1", ((IPEndPoint) collector.LocalEndpoint).Port,
+				AgentProcess.start().IAgent_getModuleFeedback(), new ArfMessage(ArfMessage.kOpCommandConn));
+			Link.accept(collector).Dispose();
+			collector.Stop();
+			// a write into the dropped link fails, and the link reads as closed
+			Assert.ThrowsAny<Exception>(() => { for (int i = 0; i < 100; i++) { transport.Write("ping"); Thread.Sleep(20); } });
+			Assert.False(transport.IsOpen);
+			// past the 5 s between two connect attempts: the reconnect fails, and nothing is written
+			Thread.Sleep(5500);
+			Assert.Equal(5, transport.Write("ping"));
+		}
+
+		[Fact]
 		public void NullParameterIsWrittenAsJsonNull()
 		{
 			ArfMessage call = new ArfMessage(ArfMessage.kOpFunctionCall);
