@@ -232,8 +232,8 @@ namespace com.melsabex.introscope.agent.connection
 			fFailoverPolicy = failoverPolicy;
 			fReportingQueue = new ReportingQueue(manager, localizer, feedback);
 			fCommandQueue = new CommandQueue(manager, threadFactory, localizer, feedback);
-			// The command queue starts in the constructor, before any connection exists, so queued
-			// commands wait for a connection-up.
+			// The command queue starts in the constructor, before any connection exists, but it
+			// refuses commands until a connection-up.
 			fCommandQueue.start();
 			
 			// These run synchronously on connection changes. The reporting and command queues need
@@ -2059,9 +2059,10 @@ namespace com.melsabex.introscope.agent.connection
 		{
 			if (command != null)
 			{
-				// The bridge and server are captured when the command is queued, not when it runs.
-				// A command queued before a reconnect uses the old bridge, and a null bridge
-				// completes it as connection-not-available.
+				// The bridge and server are captured when the command is queued. The queue refuses
+				// commands while disconnected and empties itself on every connection-down and -up,
+				// so no connection change falls between queueing and running. A null bridge
+				// completes the command as connection-not-available.
 				AgentCommandBridgeWrapper wrapper = new AgentCommandBridgeWrapper(command, fAgentBridge, fConnectedServer);
 				return fCommandQueue.add(wrapper);
 			}
